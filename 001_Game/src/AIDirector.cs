@@ -1,0 +1,1613 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+
+using System.IO;
+namespace Game
+{
+	/// <summary>
+	/// Owns every faction in the game, keyed by faction ID, and the record of recently dug cells
+	/// used to hold back underground spawns.
+	/// </summary>
+	public sealed class AIDirector
+	{
+		private System.Collections.Generic.Dictionary<uint, Faction> mFactions;
+
+		/// <summary>
+		/// Maps a dug cell position to the game hour it was dug (day * 24 + time of day). Entries
+		/// older than 168 hours, one week, no longer block spawning.
+		/// </summary>
+		private Dictionary<Vector3, float> mMinedCellTimes;
+
+		public Faction PlayerFaction
+		{
+			get
+			{
+				// Throws KeyNotFoundException if the player faction has not been created or loaded
+				// yet.
+				return this.mFactions[Game.Faction.PlayerFactionID];
+			}
+		}
+
+		public Faction NeutralFaction
+		{
+			get
+			{
+				return this.mFactions[Game.Faction.NeutralFactionID];
+			}
+		}
+
+		public Dictionary<uint, Faction> Factions
+		{
+			get
+			{
+				return this.mFactions;
+			}
+		}
+
+		public AIDirector()
+		{
+			this.mFactions = new Dictionary<uint, Faction>();
+			this.mMinedCellTimes = new Dictionary<Vector3, float>();
+		}
+
+		/// <summary>
+		/// Reads the layout written by Serialize. Saves older than version 60 have no type tag
+		/// before each faction, so every entry is read as a plain Faction.
+		/// </summary>
+		public AIDirector(BinaryReader reader)
+		{
+			int num = reader.ReadInt32();
+			this.mFactions = new Dictionary<uint, Faction>(num);
+			for (int i = 0; i < num; i++)
+			{
+				if (GnomanEmpire.Instance.LoadingSaveVersion < 60u)
+				{
+					Faction faction = new Faction(reader, this);
+					this.mFactions.Add(faction.ID, faction);
+				}
+				else
+				{
+					GameLibrary.FactionType factionType = (GameLibrary.FactionType)reader.ReadInt32();
+					// The tag picks the subclass to build. A tag matching no case is skipped
+					// without reading its body, which would leave the reader misaligned for the
+					// rest of the stream.
+					switch (factionType)
+					{
+						case GameLibrary.FactionType.WaterDwellers:
+						{
+							BeetleFaction beetleFaction = new BeetleFaction(reader, this);
+							this.mFactions.Add(beetleFaction.ID, beetleFaction);
+							break;
+						}
+						case GameLibrary.FactionType.Mantids:
+						{
+							MantFaction mantFaction = new MantFaction(reader, this);
+							this.mFactions.Add(mantFaction.ID, mantFaction);
+							break;
+						}
+						case GameLibrary.FactionType.Wildlife:
+						{
+							WildFaction wildFaction = new WildFaction(reader, this);
+							this.mFactions.Add(wildFaction.ID, wildFaction);
+							break;
+						}
+						case GameLibrary.FactionType.Zombies:
+						{
+							UndeadFaction undeadFaction = new UndeadFaction(reader, this);
+							this.mFactions.Add(undeadFaction.ID, undeadFaction);
+							break;
+						}
+						case GameLibrary.FactionType.PlayerKingdom:
+						case GameLibrary.FactionType.AIKingdom:
+						case GameLibrary.FactionType.Bandits:
+						case GameLibrary.FactionType.Orcs:
+						case GameLibrary.FactionType.Neutral:
+						{
+							Faction faction2 = new Faction(reader, this);
+							this.mFactions.Add(faction2.ID, faction2);
+							break;
+						}
+						case GameLibrary.FactionType.Goblins:
+						{
+							GoblinFaction goblinFaction = new GoblinFaction(reader, this);
+							this.mFactions.Add(goblinFaction.ID, goblinFaction);
+							break;
+						}
+					}
+				}
+			}
+			// Dug-cell times exist only in saves from version 62. Older saves start with an empty
+			// record.
+			if (GnomanEmpire.Instance.LoadingSaveVersion >= 62u)
+			{
+				num = reader.ReadInt32();
+				this.mMinedCellTimes = new Dictionary<Vector3, float>(num);
+				for (int j = 0; j < num; j++)
+				{
+					// C# evaluates arguments left to right, so the reads happen in the order X, Y,
+					// Z, time, which matches what Serialize writes.
+					this.mMinedCellTimes.Add(new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle()), reader.ReadSingle());
+				}
+				return;
+			}
+			this.mMinedCellTimes = new Dictionary<Vector3, float>();
+		}
+
+		/// <summary>
+		/// Must run after the whole save has been read. It fills in factions that older saves lack,
+		/// expires stale dug-cell entries and hooks the day-start event, which the loading
+		/// constructor does not do.
+		/// </summary>
+		public void OnSerializationComplete()
+		{
+			if (GnomanEmpire.Instance.LoadingSaveVersion < 56u)
+			{
+				using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						KeyValuePair<uint, Faction> current = enumerator.Current;
+						// The loop breaks right after Remove because changing a Dictionary while
+						// enumerating it makes the next MoveNext throw. Because of this, at most
+						// one Unknown faction is dropped per load.
+						if (current.Value.FactionDef.Type == GameLibrary.FactionType.Unknown)
+						{
+							bool flag = this.mFactions.Remove(current.Key);
+							break;
+						}
+					}
+				}
+			}
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					current2.Value.OnSerializationComplete();
+				}
+			}
+			// Saves older than 62 have no wildlife, beetle or mantid factions, and saves older
+			// than 63 have no zombie faction, so these are created now.
+			if (GnomanEmpire.Instance.LoadingSaveVersion < 62u)
+			{
+				this.GenerateStartingWildFaction();
+				this.GenerateBeetleFaction();
+				this.GenerateStartingMantFaction();
+			}
+			if (GnomanEmpire.Instance.LoadingSaveVersion < 63u)
+			{
+				this.GenerateStartingZombieFaction();
+			}
+			// A copy is enumerated so that entries can be removed from mMinedCellTimes inside the
+			// loop.
+			List<KeyValuePair<Vector3, float>> list = Enumerable.ToList<KeyValuePair<Vector3, float>>(this.mMinedCellTimes);
+			// Current game hour. For example, day 3 at time 5.5 gives 3 * 24 + 5.5 = 77.5.
+			float num = (float)GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
+			using (List<KeyValuePair<Vector3, float>>.Enumerator enumerator3 = list.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					KeyValuePair<Vector3, float> current3 = enumerator3.Current;
+					// 168 hours is 7 days. This matches the expiry test in CanSpawnUnderground.
+					if (num - current3.Value > 168f)
+					{
+						bool flag2 = this.mMinedCellTimes.Remove(current3.Key);
+					}
+				}
+			}
+			this.SubscribeToExternalEvents();
+		}
+
+		/// <summary>
+		/// Writes the faction count, then for each faction its FactionDef type as an int followed
+		/// by its own data, then the dug-cell count and X, Y, Z, hour for each cell. The loading
+		/// constructor depends on this exact order.
+		/// </summary>
+		public void Serialize(BinaryWriter writer)
+		{
+			writer.Write(this.mFactions.Count);
+			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current = enumerator.Current;
+					writer.Write((int)current.Value.FactionDef.Type);
+					current.Value.Serialize(writer);
+				}
+			}
+			writer.Write(this.mMinedCellTimes.Count);
+			using (Dictionary<Vector3, float>.Enumerator enumerator2 = this.mMinedCellTimes.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<Vector3, float> current2 = enumerator2.Current;
+					writer.Write(current2.Key.X);
+					writer.Write(current2.Key.Y);
+					writer.Write(current2.Key.Z);
+					writer.Write(current2.Value);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Does nothing while the world is paused, so factions never see time pass during a pause.
+		/// </summary>
+		public void Update(float dt)
+		{
+			if (GnomanEmpire.Instance.World.Paused)
+			{
+				return;
+			}
+			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current = enumerator.Current;
+					current.Value.Update(dt);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Order matters. Each later Generate* call sets relations only with the factions already
+		/// in mFactions, and CreateOrcs looks up PlayerFaction, so the player must come first.
+		/// </summary>
+		public void GenerateStartingFactions(CreateWorldOptions worldOptions)
+		{
+			this.mFactions.Clear();
+			this.GeneratePlayerFaction(worldOptions.KingdomName);
+			this.GenerateAIKingdom();
+			this.GenerateOrcs(true);
+			this.GenerateStartingWildFaction();
+			this.GenerateStartingGoblinLoyalists();
+			this.GenerateStartingGoblins();
+			this.GenerateBeetleFaction();
+			this.GenerateStartingMantFaction();
+			this.GenerateStartingZombieFaction();
+		}
+
+		/// <summary>
+		/// Places the starting group and subscribes to day start. Call this once for a new world.
+		/// Loading a save subscribes through OnSerializationComplete instead.
+		/// </summary>
+		public void Embark()
+		{
+			this.SelectEmbarkPoint();
+			this.SubscribeToExternalEvents();
+		}
+
+		/// <summary>
+		/// The handler is never unsubscribed here. Calling this twice would run HandleDayStart
+		/// twice each day.
+		/// </summary>
+		private void SubscribeToExternalEvents()
+		{
+			GnomanEmpire.Instance.World.Region.OnDayStart += new DayStartEventHandler(this.HandleDayStart);
+		}
+
+		/// <summary>
+		/// Searches outward from the map centre in square rings, sampling every 4 cells, for the
+		/// first spot where the starting group's footprint touches liquid. If none is found, it
+		/// falls back to the centre.
+		/// </summary>
+		private void SelectEmbarkPoint()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Vector2 vector = new Vector2((float)(map.mMapWidth / 2), (float)(map.mMapHeight / 2));
+			// Ring radius is limited to a sixteenth of the map width. For a 256-wide map that
+			// gives radii 4, 8 and 12 only.
+			int num = map.mMapWidth / 16;
+			Rectangle zero = this.GroupBounds();
+			for (int i = 4; i < num; i += 4)
+			{
+				for (int j = -i; j <= i; j += 4)
+				{
+					Vector2 vector2;
+					vector2.Y = vector.Y + (float)j;
+					for (int k = -i; k <= i; k += 4)
+					{
+						vector2.X = vector.X + (float)k;
+						if (this.RectHasWater(vector2, zero))
+						{
+							this.GenerateWildlife(vector2);
+							return;
+						}
+					}
+				}
+			}
+			this.GenerateWildlife(vector);
+		}
+
+		/// <summary>
+		/// Bounding box of every starting offset (settlers, animals, items, containers, piles),
+		/// beginning from a 2x2 box at the origin so the box always contains (0,0).
+		/// </summary>
+		private Rectangle GroupBounds()
+		{
+			Rectangle result = new Rectangle(0, 0, 2, 2);
+			GameLibrary.NewGameSettings newGameSettings = GnomanEmpire.Instance.GameDefs.NewGameSettings;
+			using (List<GameLibrary.NewGameSettings.Settler>.Enumerator enumerator = newGameSettings.Settlers.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					GameLibrary.NewGameSettings.Settler current = enumerator.Current;
+					// Left and Top are updated before Right and Bottom are tested. Moving X leaves
+					// Width unchanged, so the right edge shifts too. The result can only grow,
+					// which only makes the water search cover more ground.
+					if (current.Offset.X < (float)result.Left)
+					{
+						result.X = (int)current.Offset.X;
+					}
+					if (current.Offset.X > (float)result.Right)
+					{
+						result.Width = (int)current.Offset.X - result.Left;
+					}
+					if (current.Offset.Y < (float)result.Top)
+					{
+						result.Y = (int)current.Offset.Y;
+					}
+					if (current.Offset.Y > (float)result.Bottom)
+					{
+						result.Height = (int)current.Offset.Y - result.Top;
+					}
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.FarmAnimal>.Enumerator enumerator2 = newGameSettings.FarmAnimals.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					GameLibrary.NewGameSettings.FarmAnimal current2 = enumerator2.Current;
+					if (current2.Offset.X < (float)result.Left)
+					{
+						result.X = (int)current2.Offset.X;
+					}
+					if (current2.Offset.X > (float)result.Right)
+					{
+						result.Width = (int)current2.Offset.X - result.Left;
+					}
+					if (current2.Offset.Y < (float)result.Top)
+					{
+						result.Y = (int)current2.Offset.Y;
+					}
+					if (current2.Offset.Y > (float)result.Bottom)
+					{
+						result.Height = (int)current2.Offset.Y - result.Top;
+					}
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator3 = newGameSettings.Items.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ItemGenSettings current3 = enumerator3.Current;
+					if (current3.Offset.X < (float)result.Left)
+					{
+						result.X = (int)current3.Offset.X;
+					}
+					if (current3.Offset.X > (float)result.Right)
+					{
+						result.Width = (int)current3.Offset.X - result.Left;
+					}
+					if (current3.Offset.Y < (float)result.Top)
+					{
+						result.Y = (int)current3.Offset.Y;
+					}
+					if (current3.Offset.Y > (float)result.Bottom)
+					{
+						result.Height = (int)current3.Offset.Y - result.Top;
+					}
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ContainerGenSettings>.Enumerator enumerator4 = newGameSettings.Containers.GetEnumerator())
+			{
+				while (enumerator4.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ContainerGenSettings current4 = enumerator4.Current;
+
+					if (current4.Offset.X < (float)result.Left)
+					{
+						result.X = (int)current4.Offset.X;
+					}
+					if (current4.Offset.X > (float)result.Right)
+					{
+						result.Width = (int)current4.Offset.X - result.Left;
+					}
+					if (current4.Offset.Y < (float)result.Top)
+					{
+						result.Y = (int)current4.Offset.Y;
+					}
+					if (current4.Offset.Y > (float)result.Bottom)
+					{
+						result.Height = (int)current4.Offset.Y - result.Top;
+					}
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator6 = newGameSettings.Piles.GetEnumerator())
+			{
+				while (enumerator6.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ItemGenSettings current6 = enumerator6.Current;
+					if (current6.Offset.X < (float)result.Left)
+					{
+						result.X = (int)current6.Offset.X;
+					}
+					if (current6.Offset.X > (float)result.Right)
+					{
+						result.Width = (int)current6.Offset.X - result.Left;
+					}
+					if (current6.Offset.Y < (float)result.Top)
+					{
+						result.Y = (int)current6.Offset.Y;
+					}
+					if (current6.Offset.Y > (float)result.Bottom)
+					{
+						result.Height = (int)current6.Offset.Y - result.Top;
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// True if any cell in the footprint, offset from point and dropped to its ground level,
+		/// holds liquid. The loops include both Right and Bottom, so a 2x2 box checks 3x3 cells.
+		/// </summary>
+		private bool RectHasWater(Vector2 point, Rectangle r)
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			for (int i = r.Top; i <= r.Bottom; i++)
+			{
+				for (int j = r.Left; j <= r.Right; j++)
+				{
+					MapCell cell = map.GetCell(this.EmbarkSpawnPoint(point + new Vector2((float)j, (float)i)));
+					if (cell.Liquid != null)
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Despite the name, this moves the camera to the chosen spot and places the settlers, farm
+		/// animals, items, containers and piles from the new-game settings, each at its offset from
+		/// center.
+		/// </summary>
+		private void GenerateWildlife(Vector2 center)
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			map.MoveCamera(this.EmbarkSpawnPoint(center));
+			GameLibrary.NewGameSettings newGameSettings = GnomanEmpire.Instance.GameDefs.NewGameSettings;
+			using (List<GameLibrary.NewGameSettings.Settler>.Enumerator enumerator = newGameSettings.Settlers.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					GameLibrary.NewGameSettings.Settler current = enumerator.Current;
+					this.CreateSettler(center, current);
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.FarmAnimal>.Enumerator enumerator2 = newGameSettings.FarmAnimals.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					GameLibrary.NewGameSettings.FarmAnimal current2 = enumerator2.Current;
+					this.CreateFarmAnimal(center, current2);
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator3 = newGameSettings.Items.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ItemGenSettings current3 = enumerator3.Current;
+					this.CreateItem(center, current3);
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ContainerGenSettings>.Enumerator enumerator4 = newGameSettings.Containers.GetEnumerator())
+			{
+				while (enumerator4.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ContainerGenSettings current4 = enumerator4.Current;
+					this.CreateContainer(center, current4);
+				}
+			}
+			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator6 = newGameSettings.Piles.GetEnumerator())
+			{
+				while (enumerator6.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ItemGenSettings current6 = enumerator6.Current;
+					this.CreatePile(center, current6);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Starts at 400, adds 20 for each player-kingdom faction, then spawns one bandit faction
+		/// for each whole unit that player strength / 50 exceeds this threshold. For example,
+		/// strength 22500 gives 450, and with one kingdom the threshold is 420, so 30 bandit
+		/// factions are added. Day 0 never spawns.
+		/// </summary>
+		private void HandleDayStart(object sender, EventArgs e)
+		{
+			int num = 400;
+			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current = enumerator.Current;
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.PlayerKingdom)
+					{
+						num += 20;
+					}
+				}
+			}
+			if (GnomanEmpire.Instance.Region.Day == 0u)
+			{
+				return;
+			}
+			int num2 = (int)(Game.Faction.PlayerSpawnStrength(false, false) / 50f);
+			if (num < num2)
+			{
+				int num3 = num2 - num;
+				for (int i = 0; i < num3; i++)
+				{
+					this.GenerateBandits(false);
+				}
+			}
+		}
+
+		private void GeneratePlayerFaction(string kingdomName)
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			List<GameLibrary.FactionDef> playerFactions = GnomanEmpire.Instance.GameDefs.GetPlayerFactions();
+			// Relation argument 0 is passed to the Faction constructor. Which player FactionDef is
+			// used is picked at random among those defined.
+			Faction faction = new Faction(playerFactions[random.Next(playerFactions.Count)], kingdomName, 0f);
+			this.AddFaction(faction);
+		}
+
+		private void GenerateAIKingdom()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.AIKingdom)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			// Throws if no AIKingdom FactionDef is defined, because Random.Next(0) returns 0 and
+			// indexing an empty list fails. The same holds for every Generate* method that picks
+			// from a filtered list.
+			Faction faction = new Faction(list[random.Next(list.Count)], null, 80f);
+			this.AddFaction(faction);
+		}
+
+		private void GenerateStartingGoblins()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Goblins || value.Type == GameLibrary.FactionType.Orcs)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			// Starts at 100 and adds 35 for each kingdom, so two kingdoms give 170. The third
+			// constructor argument is then drawn from 1000 + 500*170 = 86000 up to 3000 + 500*170
+			// = 88000.
+			float num = 100f;
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					if (current2.Value.FactionDef.Type == GameLibrary.FactionType.PlayerKingdom || current2.Value.FactionDef.Type == GameLibrary.FactionType.AIKingdom)
+					{
+						num += 35f;
+					}
+				}
+			}
+			GoblinFaction goblinFaction = new GoblinFaction(list[random.Next(list.Count)], null, GnomanEmpire.Instance.RandomInRange(1000f + 500f * num, 3000f + 500f * num));
+			using (Dictionary<uint, Faction>.Enumerator enumerator3 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current3 = enumerator3.Current;
+					// Sets neutral relation (0) both ways with every faction that already exists.
+					// Factions added later set their own relations with this one.
+					goblinFaction.SetFactionRelation(current3.Value.ID, 0f);
+					current3.Value.SetFactionRelation(goblinFaction.ID, 0f);
+				}
+			}
+			this.AddFaction(goblinFaction);
+		}
+
+		private void GenerateBeetleFaction()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.WaterDwellers)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			BeetleFaction beetleFaction = new BeetleFaction(list[random.Next(list.Count)], null);
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					beetleFaction.SetFactionRelation(current2.Value.ID, 0f);
+					current2.Value.SetFactionRelation(beetleFaction.ID, 0f);
+				}
+			}
+			this.AddFaction(beetleFaction);
+		}
+
+		private void GenerateStartingMantFaction()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Mantids)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			MantFaction mantFaction = new MantFaction(list[random.Next(list.Count)], null, 200f);
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					// Mantids start at -100 both ways with every faction that exists at this
+					// point.
+					mantFaction.SetFactionRelation(current2.Value.ID, -100f);
+					current2.Value.SetFactionRelation(mantFaction.ID, -100f);
+				}
+			}
+			this.AddFaction(mantFaction);
+		}
+
+		private void GenerateZombieFactions()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Zombies)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			// One faction per 5000 cells. For example, a 256x256 map gives (int)(65536 * 0.0002) =
+			// 13.
+			int num = (int)((float)map.MapHeight * map.mMapWidth * 0.0002f);
+			for (int i = 0; i < num; i++)
+			{
+				Faction faction = new Faction(list[random.Next(list.Count)], null, -50f);
+				int num2 = random.Next(map.MapWidth);
+				int num3 = random.Next(map.MapHeight);
+				int num4 = (int)(map.mMapWidth / 8f);
+				int num5 = (int)(map.mMapHeight / 8f);
+				// A point inside the inner area, away from the outer eighth of each side, is
+				// pushed to the nearer vertical or horizontal eighth line, chosen at random.
+				// Points already near an edge stay where they are.
+				if (num2 > num4)
+				{
+					if (num2 < map.MapWidth - num4 && num3 > num5)
+					{
+						if (num3 < map.MapHeight - num5)
+						{
+							if (random.Next(2) == 0)
+							{
+								if ((float)num2 > map.mMapWidth * 0.5f)
+								{
+									num2 = map.mMapWidth - num4;
+								}
+								else
+								{
+									num2 = num4;
+								}
+							}
+							else if ((float)num3 > map.mMapHeight * 0.5f)
+							{
+								num3 = map.mMapHeight - num5;
+							}
+							else
+							{
+								num3 = num5;
+							}
+						}
+					}
+				}
+				// The member is spawned before its faction is added to mFactions.
+				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)num2, (float)num3)), BehaviorType.Deliquent);
+				this.AddFaction(faction);
+			}
+		}
+
+		private void GenerateNeutralFaction()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			Faction neutralFaction = this.NeutralFaction;
+			// The count is recomputed every pass. For example, 256x256 gives (int)(65536 * 4E-05)
+			// = 2 members.
+			for (int i = 0; i < (int)(map.MapHeight * map.mMapWidth * 4E-05f); i++)
+			{
+				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)random.Next(map.MapWidth), (float)random.Next(map.MapHeight))), BehaviorType.Wilderness);
+			}
+		}
+
+		private void GenerateBandits(bool startingBandits = false)
+		{
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Bandits)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			// Bandits are built through CreateOrcs, so they get the same strength range and the
+			// same neutral relation with the player.
+			this.CreateOrcs(list[random.Next(list.Count)], startingBandits);
+		}
+
+		private void GenerateOrcs(bool startingOrcs = false)
+		{
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Orcs)
+					{
+						// Only the first Orcs definition found is used.
+						this.CreateOrcs(value, startingOrcs);
+						break;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Starts at 100 and adds 25 for each AI kingdom. One kingdom gives 125, so the strength is
+		/// drawn from -1000 + 62500 = 61500 up to -500 + 62500 = 62000.
+		/// </summary>
+		private void CreateOrcs(GameLibrary.FactionDef def, bool startingOrcs = false)
+		{
+			float num = 100f;
+			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current = enumerator.Current;
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.AIKingdom)
+					{
+						num += 25f;
+					}
+				}
+			}
+			Faction faction = new Faction(def, null, GnomanEmpire.Instance.RandomInRange(-1000f + 500f * num, -500f + 500f * num));
+			faction.SetFactionRelation(Game.Faction.PlayerFactionID, 0f);
+			this.PlayerFaction.SetFactionRelation(faction.ID, 0f);
+			this.AddFaction(faction);
+			// Only starting factions announce themselves. Bandits spawned at day start do not.
+			if (startingOrcs)
+			{
+				NotificationManager notificationManager = GnomanEmpire.Instance.World.NotificationManager;
+				string subType = faction.SubType();
+				// Picks "a" or "an" from the subtype's first letter. Throws if SubType returns an
+				// empty string.
+				if (LanguageSettings.IsLowerCaseVowel(subType[0]))
+				{
+					subType = "n " + subType;
+				}
+				else
+				{
+					subType = " " + subType;
+				}
+				notificationManager.AddNotification(string.Format("{0} has been recently founded by a{1}", faction.Name, subType), true);
+			}
+		}
+
+		private void GenerateStartingWildFaction()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Wildlife)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			WildFaction faction = new WildFaction(list[random.Next(list.Count)], null);
+			// Relation is set one way with the player here, and the loop sets it from each
+			// existing faction toward wildlife.
+			faction.SetFactionRelation(Game.Faction.PlayerFactionID, 0f);
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					current2.Value.SetFactionRelation(faction.ID, 0f);
+				}
+			}
+			this.AddFaction(faction);
+		}
+
+		private void GenerateStartingZombieFaction()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.Zombies)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			UndeadFaction faction = new UndeadFaction(list[random.Next(list.Count)], null);
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					faction.SetFactionRelation(current2.Value.ID, 0f);
+					current2.Value.SetFactionRelation(faction.ID, 0f);
+				}
+			}
+			this.AddFaction(faction);
+		}
+
+		private void GenerateStartingGoblinLoyalists()
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Random random = GnomanEmpire.Instance.Rand;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
+					GameLibrary.FactionDef value = current.Value;
+					if (value.Type == GameLibrary.FactionType.GoblinLoyalists)
+					{
+						list.Add(value);
+					}
+				}
+			}
+			Faction faction = new Faction(list[random.Next(list.Count)], null, 0f);
+			// Loyalists start at -100 with the player, and every existing faction is set to -100
+			// toward them.
+			faction.SetFactionRelation(Game.Faction.PlayerFactionID, -100f);
+			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					current2.Value.SetFactionRelation(faction.ID, -100f);
+				}
+			}
+			this.AddFaction(faction);
+		}
+
+		/// <summary>
+		/// Delegates to the first Zombies faction found. Returns null if there is none.
+		/// </summary>
+		public Zombie SpawnZombie(Character character)
+		{
+			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					KeyValuePair<uint, Faction> current = enumerator.Current;
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.Zombies)
+					{
+						// Assumes every Zombies-type faction is an UndeadFaction. A plain Faction
+						// of that type would make undeadFaction null and throw.
+						UndeadFaction undeadFaction = current.Value as UndeadFaction;
+						Zombie result = undeadFaction.SpawnZombie(character);
+						return result;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Climbs from Z = 0 to the first cell with a natural floor. If it walks off the top of the
+		/// map it steps back one level, so the result is always a valid column position.
+		/// </summary>
+		private Vector3 EmbarkSpawnPoint(Vector2 xy)
+		{
+			Map map = GnomanEmpire.Instance.Map;
+			Vector3 vector = new Vector3(xy.X, xy.Y, 0f);
+			MapCell cell = map.GetCell(vector);
+			while (cell != null && !cell.HasNaturalFloor())
+			{
+				vector.Z += 1f;
+				cell = map.GetCell(vector);
+			}
+			if (cell == null)
+			{
+				vector.Z -= 1f;
+			}
+			return vector;
+		}
+
+		/// <summary>
+		/// Estimates value from a randomly chosen recipe: the components' guessed values times the
+		/// quality multiplier, plus the item's base value. With no recipe, or with a conversion
+		/// recipe, it falls back to Item.Value. Results differ from call to call because the recipe
+		/// is random.
+		/// </summary>
+		public float GuessValue(string itemID, string materialID, GameLibrary.ItemQuality quality = GameLibrary.ItemQuality.Average)
+		{
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
+			if (dictionary.Count == 0)
+			{
+				return Item.Value(itemID, materialID, quality);
+			}
+			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
+			if (list.Count == 0)
+			{
+				return Item.Value(itemID, materialID, quality);
+			}
+			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			// A conversion recipe sets the material outright, so the value is read directly for
+			// that material.
+			if (ci.ConversionMaterial != "MATERIALID_NONE")
+			{
+				return Item.Value(itemID, ci.ConversionMaterial, quality);
+			}
+			GameLibrary.ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(itemID);
+			return this.GuessValue(ci, materialID) * Item.ValueMultiplier(itemID, quality) + itemDef.BaseValue;
+		}
+
+		/// <summary>
+		/// Only the first component keeps the given material. Other components get a guessed
+		/// material. This recursion ends only if the recipes contain no cycle.
+		/// </summary>
+		private float GuessValue(GameLibrary.CraftableItem ci, string useMatIfNone)
+		{
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			string materialID = (ci.ConversionMaterial != "MATERIALID_NONE") ? ci.ConversionMaterial : useMatIfNone;
+			float num = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[0].Quantity;
+			for (int i = 1; i < ci.Components.Length; i++)
+			{
+				materialID = this.GuessMaterial(ci.Components[i].ItemID, "MATERIALID_NONE");
+				num += this.GuessValue(ci.Components[i].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[i].Quantity;
+			}
+			return num;
+		}
+
+		/// <summary>
+		/// With MATERIALID_NONE, a material is guessed first. Non-conversion recipes build real
+		/// component items, which become the item's parts. Quality is applied only on recipe paths.
+		/// </summary>
+		public Item GenerateItem(Vector3 position, string itemID, string materialID, GameLibrary.ItemQuality quality = GameLibrary.ItemQuality.Average)
+		{
+			if (materialID == "MATERIALID_NONE")
+			{
+				materialID = this.GuessMaterial(itemID, "MATERIALID_NONE");
+			}
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
+			if (dictionary.Count == 0)
+			{
+				return new Item(position, itemID, materialID);
+			}
+			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
+			if (list.Count == 0)
+			{
+				return new Item(position, itemID, materialID);
+			}
+			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			if (ci.ConversionMaterial != "MATERIALID_NONE")
+			{
+				return new Item(position, itemID, ci.ConversionMaterial)
+				{
+					Quality = quality
+				};
+			}
+			List<Item> proto_items = this.GenerateProtoItems(position, ci, materialID);
+			return new Item(position, itemID, proto_items)
+			{
+				Quality = quality
+			};
+		}
+
+		public StorageContainer GenerateStorageContainer(Vector3 position, string itemID, string materialID, GameLibrary.ItemQuality quality = GameLibrary.ItemQuality.Average)
+		{
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
+			if (dictionary.Count == 0)
+			{
+				return new StorageContainer(position, itemID, materialID);
+			}
+			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
+			if (list.Count == 0)
+			{
+				return new StorageContainer(position, itemID, materialID);
+			}
+			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			List<Item> proto_items = this.GenerateProtoItems(position, ci, materialID);
+			return new StorageContainer(position, itemID, proto_items)
+			{
+				Quality = quality
+			};
+		}
+
+		/// <summary>
+		/// Spawns one item per component unit, then takes them off the map cell again, so the
+		/// caller owns them as parts and they are not left on the floor. The first component uses
+		/// the conversion material or useMatIfNone. The others get a guessed material.
+		/// </summary>
+		private List<Item> GenerateProtoItems(Vector3 pos, GameLibrary.CraftableItem ci, string useMatIfNone)
+		{
+			if (ci.Components.Length == 0)
+			{
+				return new List<Item>();
+			}
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			List<Item> list = new List<Item>();
+			string materialID = (ci.ConversionMaterial != "MATERIALID_NONE") ? ci.ConversionMaterial : useMatIfNone;
+			for (int i = 0; i < ci.Components[0].Quantity; i++)
+			{
+				Item item = this.GenerateItem(pos, ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average);
+				entityManager.SpawnEntityImmediate(item);
+				list.Add(item);
+			}
+			for (int j = 1; j < ci.Components.Length; j++)
+			{
+				materialID = this.GuessMaterial(ci.Components[j].ItemID, "MATERIALID_NONE");
+				for (int k = 0; k < ci.Components[j].Quantity; k++)
+				{
+					Item item = this.GenerateItem(pos, ci.Components[j].ItemID, materialID, GameLibrary.ItemQuality.Average);
+					entityManager.SpawnEntityImmediate(item);
+					list.Add(item);
+				}
+			}
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			MapCell cell = GnomanEmpire.Instance.Map.GetCell(pos);
+			using (List<Item>.Enumerator enumerator = list.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					Item current = enumerator.Current;
+					cell.RemoveObject(current);
+				}
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// Follows the first component of a random recipe down until it reaches a conversion
+		/// material or runs out of recipes, then picks a weighted material.
+		/// </summary>
+		public string GuessMaterial(string itemID, string materialID = "MATERIALID_NONE")
+		{
+			GameLibrary.WorkshopSettings workshopSettings = GnomanEmpire.Instance.GameDefs.WorkshopSettings;
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
+			if (dictionary.Count == 0)
+			{
+				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
+			}
+			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
+			if (list.Count == 0)
+			{
+				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
+			}
+			GameLibrary.CraftableItem cI = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			if (cI.Components.Length == 0)
+			{
+				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
+			}
+			if (cI.ConversionMaterial != "MATERIALID_NONE")
+			{
+				return cI.ConversionMaterial;
+			}
+			return this.GuessMaterial(cI.Components[0].ItemID, materialID);
+		}
+
+		/// <summary>
+		/// Appends ci to the list for workshopID, creating the list on first use.
+		/// </summary>
+		private void CropToWorkshop(ref Dictionary<string, List<GameLibrary.CraftableItem>> filtered, string workshopID, GameLibrary.CraftableItem ci)
+		{
+			if (filtered.TryGetValue(workshopID, out List<GameLibrary.CraftableItem> list))
+			{
+				list.Add(ci);
+				return;
+			}
+			list = new List<GameLibrary.CraftableItem>();
+			list.Add(ci);
+			filtered.Add(workshopID, list);
+		}
+
+		/// <summary>
+		/// Collects auto-generatable recipes for itemID, grouped by workshop, leaving out butcher,
+		/// tinker, market, smelter, prospector and training-ground workshops. Preference order:
+		/// conversions yielding materialID, then non-conversion recipes, then everything found.
+		/// </summary>
+		public Dictionary<string, List<GameLibrary.CraftableItem>> FindCraftableItems(string itemID, string materialID)
+		{
+			StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			GameLibrary.WorkshopSettings workshopSettings = gameDefs.WorkshopSettings;
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			using (Dictionary<string, GameLibrary.WorkshopDef>.Enumerator enumerator = gameDefs.WorkshopDefs.GetEnumerator())
+			{
+			    while (enumerator.MoveNext())
+			    {
+			        KeyValuePair<string, GameLibrary.WorkshopDef> current = enumerator.Current;
+			        if (!(current.Key == workshopSettings.ButcherShopID) && !(current.Key == workshopSettings.TinkerBenchID) && !(current.Key == workshopSettings.MarketStallID) && !(current.Key == workshopSettings.SmelterID) && !(current.Key == workshopSettings.ProspectorID) && !(current.Key == workshopSettings.TrainingGroundsID))
+			        {
+			            GameLibrary.WorkshopDef value = current.Value;
+			            List<GameLibrary.CraftableItem> list = new List<GameLibrary.CraftableItem>();
+			            GameLibrary.CraftableItem[] craftableItems = value.CraftableItems;
+			            for (int i = 0; i < craftableItems.Length; i++)
+			            {
+			                GameLibrary.CraftableItem craftableItem = craftableItems[i];
+			                if (craftableItem.ItemID == itemID && !craftableItem.DisallowAutoGen)
+			                {
+			                    // When a material is requested, a non-conversion recipe is kept
+			                    // only if its first component is not restricted from that material
+			                    // and can resolve to it.
+			                    if (materialID != "MATERIALID_NONE")
+			                    {
+			                        if (craftableItem.ConversionMaterial == "MATERIALID_NONE")
+			                        {
+			                            if (craftableItem.Components[0].RestrictedMaterials.Contains(materialID))
+			                            {
+			                                continue;
+			                            }
+			                            // Mutual recursion with GuessMaterial. This call is
+			                            // random, so the same inputs can return different sets.
+			                            if (this.GuessMaterial(craftableItem.Components[0].ItemID, materialID) != materialID)
+			                            {
+			                                continue;
+			                            }
+			                            list.Add(craftableItem);
+			                            continue;
+			                        }
+			                    }
+			                    list.Add(craftableItem);
+			                }
+			            }
+			            if (list.Count > 0)
+			            {
+			                dictionary.Add(current.Key, list);
+			            }
+			        }
+			    }
+			}
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary2 = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary3 = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			using (Dictionary<string, List<GameLibrary.CraftableItem>>.Enumerator enumerator2 = dictionary.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					KeyValuePair<string, List<GameLibrary.CraftableItem>> current2 = enumerator2.Current;
+					foreach (GameLibrary.CraftableItem current3 in current2.Value)
+					{
+						if (current3.ConversionMaterial != "MATERIALID_NONE")
+						{
+							if (current3.ConversionMaterial == materialID)
+							{
+								this.CropToWorkshop(ref dictionary3, current2.Key, current3);
+							}
+						}
+						else
+						{
+							this.CropToWorkshop(ref dictionary2, current2.Key, current3);
+						}
+					}
+				}
+			}
+			if (dictionary3.Count > 0)
+			{
+				return dictionary3;
+			}
+			if (dictionary2.Count > 0)
+			{
+				return dictionary2;
+			}
+			return dictionary;
+		}
+
+		private void CreateSettler(Vector2 embarkPoint, GameLibrary.NewGameSettings.Settler settler)
+		{
+			Vector3 vector = this.EmbarkSpawnPoint(embarkPoint + settler.Offset);
+			Character character = new Character(vector, settler.RaceID, Game.Faction.PlayerFactionID);
+			// Starting settlers get the Outlaw behavior.
+			character.SetBehavior(BehaviorType.Outlaw);
+			Profession profession = null;
+			using (List<Profession>.Enumerator enumerator = GnomanEmpire.Instance.Fortress.Professions.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					Profession current = enumerator.Current;
+					if (current.Title == settler.Profession)
+					{
+						profession = current;
+						break;
+					}
+				}
+			}
+			if (profession == null)
+			{
+				// An unknown profession title falls back to the first profession. This throws if
+				// the list is empty.
+				profession = GnomanEmpire.Instance.Fortress.Professions[0];
+			}
+			character.Mind.Profession = profession;
+			// Starting settlers get a happiness boost of 120.
+			character.Mind.AdjustHappiness(120f);
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
+			using (List<string>.Enumerator enumerator2 = laborSkills.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					string current2 = enumerator2.Current;
+					if (character.Mind.IsSkillAllowed(current2))
+					{
+						// Allowed labor skills range 8 to 20 around a mean of 14. Disallowed ones
+						// are set to 0 explicitly.
+						this.AssignSkill(character, current2, 8, 20, 14);
+					}
+					else
+					{
+						this.AssignSkill(character, current2, 0, 0, 0);
+					}
+				}
+			}
+			List<string> combatSkills = gameDefs.CharacterSettings.CombatSkills;
+			using (List<string>.Enumerator enumerator3 = combatSkills.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					string current3 = enumerator3.Current;
+					this.AssignSkill(character, current3, 5, 14, 10);
+				}
+			}
+			GnomanEmpire.Instance.EntityManager.SpawnEntity(character);
+			using (List<GameLibrary.NewGameSettings.ItemSettings>.Enumerator enumerator4 = settler.HeldItems.GetEnumerator())
+			{
+				while (enumerator4.MoveNext())
+				{
+					GameLibrary.NewGameSettings.ItemSettings current4 = enumerator4.Current;
+					string itemID = current4.SelectItem(GnomanEmpire.Instance.Rand);
+					// A quantity of -1 means one item.
+					int num = (current4.Quantity == -1) ? 1 : current4.Quantity;
+					for (int i = 0; i < num; i++)
+					{
+						bool s = character.PickupItem(this.CreateItem(vector, itemID, current4.MaterialID));
+					}
+				}
+			}
+		}
+
+		private void AssignSkill(Character newCharacter, string name, int min, int max, int mean)
+		{
+			// Spread is half the wider tail. For 8 to 20 with mean 14, that is max(6, 6) * 0.5 =
+			// 3.
+			double num = GnomanEmpire.MappedNormalDistribution(min, max, (float)mean, System.Math.Max(mean - min, max - mean) * 0.5f);
+			newCharacter.SetSkillLevel(name, (int)Math.Round(num));
+		}
+
+		/// <summary>
+		/// Looks up the animal's race in the neutral faction's squads. Returns null and spawns
+		/// nothing if the race is not found.
+		/// </summary>
+		private Character CreateFarmAnimal(Vector2 embarkPoint, GameLibrary.NewGameSettings.FarmAnimal farmAnimal)
+		{
+			Vector3 position = this.EmbarkSpawnPoint(embarkPoint + farmAnimal.Offset);
+			GameLibrary.RaceClassDef raceClassDef = null;
+			using (List<GameLibrary.SquadDef>.Enumerator enumerator = this.NeutralFaction.FactionDef.Squads.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					GameLibrary.SquadDef current = enumerator.Current;
+					using (List<GameLibrary.RaceClassDef>.Enumerator enumerator2 = current.Classes.GetEnumerator())
+					{
+						while (enumerator2.MoveNext())
+						{
+							GameLibrary.RaceClassDef current2 = enumerator2.Current;
+							if (current2.RaceID == farmAnimal.RaceID)
+							{
+								raceClassDef = current2;
+								break;
+							}
+						}
+					}
+					if (raceClassDef != null)
+					{
+						break;
+					}
+				}
+			}
+			if (raceClassDef == null)
+			{
+				return null;
+			}
+			Character result = this.NeutralFaction.SpawnMember(position, raceClassDef, BehaviorType.Farm);
+			result.History.SetGender(farmAnimal.Gender);
+			return result;
+		}
+
+		/// <summary>
+		/// Spawns the item at once and registers it with the fortress, so it becomes fortress
+		/// stock.
+		/// </summary>
+		private Item CreateItem(Vector3 gridPoint, string itemID, string materialID)
+		{
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			Item result = this.GenerateItem(gridPoint, itemID, materialID, GameLibrary.ItemQuality.Average);
+			entityManager.SpawnEntityImmediate(result);
+			fortress.AddItem(result);
+			return result;
+		}
+
+		private void CreateItem(Vector2 embarkPoint, GameLibrary.NewGameSettings.ItemGenSettings itemGenSettings)
+		{
+			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + itemGenSettings.Offset);
+			string itemID = itemGenSettings.SelectItem(GnomanEmpire.Instance.Rand);
+			int num = (itemGenSettings.Quantity == -1) ? 1 : itemGenSettings.Quantity;
+			for (int i = 0; i < num; i++)
+			{
+				Item item = this.CreateItem(gridPoint, itemID, itemGenSettings.MaterialID);
+			}
+		}
+
+		private void CreateContainer(Vector2 embarkPoint, GameLibrary.NewGameSettings.ContainerGenSettings containerGenSettings)
+		{
+			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + containerGenSettings.Offset);
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			// For containers and their contents, -1 means one container or a full container.
+			int quantity = (containerGenSettings.Quantity == -1) ? 1 : containerGenSettings.Quantity;
+			string itemID = containerGenSettings.SelectItem(GnomanEmpire.Instance.Rand);
+			GameLibrary.ItemDef itemDef = gameDefs.ItemDef(itemID);
+			GameLibrary.StorageDef storageDef = gameDefs.StorageDef(gameDefs.ItemSettings.ItemIDToStorageID(itemID));
+			for (int i = 0; i < quantity; i++)
+			{
+				StorageContainer storageContainer = this.GenerateStorageContainer(gridPoint, itemID, containerGenSettings.MaterialID, GameLibrary.ItemQuality.Average);
+				// Capacity is reset for each container. Each contents entry subtracts its count,
+				// and a later -1 entry fills only what is left.
+				int num = (int)itemDef.EffectAmount(GameLibrary.ItemEffectType.StorageCapacity);
+				using (List<GameLibrary.NewGameSettings.ItemSettings>.Enumerator enumerator = containerGenSettings.Contents.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						GameLibrary.NewGameSettings.ItemSettings current = enumerator.Current;
+						int num2 = (current.Quantity == -1) ? num : current.Quantity;
+						string text = current.SelectItem(GnomanEmpire.Instance.Rand);
+						if (storageDef.AllowedItems.IsItemAllowed(text))
+						{
+							string text2 = current.MaterialID;
+							// A container that requires one kind locks to the first item's ID and
+							// material. Later entries for other items are skipped.
+							if (storageDef.RequireSame)
+							{
+								if (storageContainer.ContainedResources.Count > 0)
+								{
+									if (text != storageContainer.ContainedResources[0].ItemID)
+									{
+										continue;
+									}
+									text2 = storageContainer.ContainedResources[0].MaterialID;
+								}
+								else
+								{
+									// Seeds the container with one item to fix its material. Both
+									// the entry's count and the capacity drop by one.
+									Item item = this.CreateItem(gridPoint, text, text2);
+									item.Cell().RemoveObject(item);
+									bool flag = storageContainer.AddItem(item);
+									text2 = item.MaterialID;
+									num2--;
+									num--;
+								}
+							}
+							for (int j = 0; j < num2; j++)
+							{
+								Item item = this.CreateItem(gridPoint, text, text2);
+								// Each item is taken off its cell so it exists only inside the
+								// container.
+								item.Cell().RemoveObject(item);
+								bool flag = storageContainer.AddItem(item);
+							}
+							num -= num2;
+						}
+					}
+				}
+				GnomanEmpire.Instance.Fortress.CreateItem(storageContainer);
+			}
+		}
+
+		private void CreatePile(Vector2 embarkPoint, GameLibrary.NewGameSettings.ItemGenSettings pileGenSettings)
+		{
+			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + pileGenSettings.Offset);
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			string itemID = pileGenSettings.SelectItem(GnomanEmpire.Instance.Rand);
+			Item item = this.CreateItem(gridPoint, itemID, pileGenSettings.MaterialID);
+			ResourcePile resourcePile = new ResourcePile(gridPoint, item);
+			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+			GameLibrary.ItemDef itemDef = gameDefs.ItemDef(gameDefs.ItemSettings.ItemIDToPileID(itemID));
+			// -1 fills the pile to its item type's maximum capacity. The first item passed to the
+			// constructor is counted on top of this.
+			int num = (pileGenSettings.Quantity == -1) ? ((int)itemDef.EffectAmount(GameLibrary.ItemEffectType.MaxPileCapacity)) : pileGenSettings.Quantity;
+			for (int i = 0; i < num; i++)
+			{
+				// Later items reuse the first item's material, so the whole pile shares one
+				// material.
+				item = this.CreateItem(gridPoint, itemID, item.MaterialID);
+				item.Cell().RemoveObject(item);
+				bool flag = resourcePile.AddItem(item);
+			}
+			GnomanEmpire.Instance.Fortress.CreateItem(resourcePile);
+		}
+
+		public Faction Faction(uint id)
+		{
+			// Returns null instead of throwing for an unknown ID.
+			if (this.mFactions.TryGetValue(id, out Faction result))
+			{
+				return result;
+			}
+			return null;
+		}
+
+		public void AddFaction(Faction faction)
+		{
+			// Throws ArgumentException if the ID is already present.
+			this.mFactions.Add(faction.ID, faction);
+		}
+
+		public void MinedCell(Vector3 pos)
+		{
+			// Cells at Z <= 0 are never recorded, so they never block spawns.
+			if (pos.Z <= 0f)
+			{
+				return;
+			}
+			Region region = GnomanEmpire.Instance.Region;
+			// Digging a cell again resets its time.
+			this.mMinedCellTimes[pos] = (float)region.Day * 24f + region.Time.Value;
+		}
+
+		/// <summary>
+		/// A dug cell blocks underground spawns for 168 game hours. Once that passes, the entry is
+		/// removed here.
+		/// </summary>
+		public bool CanSpawnUnderground(Vector3 pos)
+		{
+			float num;
+			if (!this.mMinedCellTimes.TryGetValue(pos, out num))
+			{
+				return true;
+			}
+			Region region = GnomanEmpire.Instance.Region;
+			float num2 = (float)region.Day * 24f + region.Time.Value;
+			if (num2 - num > 168f)
+			{
+				bool flag = this.mMinedCellTimes.Remove(pos);
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Maps a race number from a save to its ID name. Which number means dwarf depends on the
+		/// save version being loaded, and 7 means dwarf in every version. Any other number uses the
+		/// RaceID enum name.
+		/// </summary>
+		public static string ConvertRaceID(int race)
+		{
+			if (GnomanEmpire.Instance.LoadingSaveVersion < 61u)
+			{
+				int num = 2;
+				if (race == num)
+				{
+					return "RACEID_DWARF";
+				}
+			}
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < 64u)
+			{
+				int num2 = -528;
+				if (race == num2)
+				{
+					return "RACEID_DWARF";
+				}
+			}
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < 66u)
+			{
+				int num3 = 128;
+				if (race == num3)
+				{
+					return "RACEID_DWARF";
+				}
+			}
+			if (race == 7)
+			{
+				return "RACEID_DWARF";
+			}
+			return ((GameLibrary.RaceID)race).ToString();
+		}
+	}
+}

@@ -1,0 +1,77 @@
+namespace Game.Behaviors
+{
+
+	using BehaviorTree;
+	using Game;
+	using GameLibrary;
+
+    public sealed class FindUntroughedFood : Selector<Character>
+    {
+        #region Constructors (1)
+
+        public FindUntroughedFood()
+        {
+
+            //If we don't already have food in our hand
+            AddNode( new Condition<Character>((c, dt) => {
+
+                Item item = c.CurrentNeedGoal as Item;
+
+                if(item != null)
+                {
+                    if(c.RaceDef.AdditionalDiet.ContainsKey(item.ItemID))
+                    {
+                        //already have food
+                        return TaskResult.Success; 
+                    }
+                }
+
+                return TaskResult.Failure;
+
+
+
+                    
+                
+            }));
+
+
+            AddNode( new Action<Character>((c, dt) => {
+
+                
+
+                StockManager sm = GnomanEmpire.Instance.Fortress.StockManager;
+
+                foreach (var diet in c.RaceDef.AdditionalDiet)
+                {
+
+
+
+                    
+                    Item closestFood = sm.FindClosestItem(c.Position, diet.Key, 101f, ItemQuality.Mythical, false, true, true);
+                        //Try to find it near the claimants current position as well
+                        if(closestFood != null)
+                        {
+                            #if DEBUG
+                                GnomanEmpire.Instance.Log.Log("I found food, a " + closestFood.DisplayName + " that I want to eat.");
+                            #endif
+                            //Immediately change my desired position
+                            c.CurrentNeedGoal = closestFood;
+
+                            closestFood.Claim(c);
+
+                            return TaskResult.Success;
+                        }
+
+                }
+                
+                //no food found, bite the bullet and find somehing else to do
+                return TaskResult.Failure;
+
+
+                }));
+
+        }
+
+        #endregion Constructors 
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using Game.BehaviorTree;
+using Game.GameMessage;
+using Microsoft.Xna.Framework;
+
+namespace Game.Behaviors
+{
+    public sealed class MakeCocoon : Selector<Character>
+    {
+        public MakeCocoon() : base()
+        {
+            AddNode(new Condition<Character>(HasJob));
+
+            AddNode(new Action<Character>(CreateJob));
+        }
+
+
+        public TaskResult HasJob(Character character, float dt)
+        {
+            if (character.Job == null)
+            {
+                return TaskResult.Fail;
+            }
+
+            return TaskResult.Continue;
+        }
+
+        public TaskResult CreateJob(Character character, float dt)
+        {
+            // Candidate order is the hatch cell first, then each diagonal neighbour in random
+            // order, each tried at the same level, one above and one below; the first good cell
+            // wins.
+            Beetle beetle = character as Beetle;
+            List<Vector3> list = new List<Vector3>(); 
+            list.Add(beetle.HatchPos);
+            List<Vector3> remain = new List<Vector3>();
+            remain.Add(new Vector3(1,0,-1));
+            remain.Add(new Vector3(1,0,1));
+            remain.Add(new Vector3(-1,0,1));
+            remain.Add(new Vector3(-1,0,-1));
+            int index;
+            while (remain.Count > 0)
+            {
+                // Removing the picked offset keeps the loop to exactly four passes and each
+                // diagonal used once, so the list always holds thirteen cells.
+                index = GnomanEmpire.Instance.Rand.Next(remain.Count);
+                list.Add(beetle.HatchPos + remain[index]);
+                list.Add(beetle.HatchPos + remain[index]+ Vector3.UnitZ);
+                list.Add(beetle.HatchPos + remain[index]- Vector3.UnitZ);
+                remain.RemoveAt(index);
+            }
+
+            foreach (Vector3 item in list)
+            {
+                if (IsGoodCocoonLocation(beetle, item))
+                {
+                    MakeCocoonJob job = new MakeCocoonJob(item);
+                    beetle.TakeJob(job);
+                    // TakeJob may leave Job unset; then Continue is returned so the tree retries
+                    // next tick instead of failing.
+                    if (beetle.Job != null)
+                    {
+                        return TaskResult.Success;
+                    }
+                    return TaskResult.Continue;
+                }
+            }
+            // Fail only when none of the thirteen cells is walkable, reachable and free of a
+            // Cocoon.
+            return TaskResult.Fail;
+        }
+        /// <summary>
+        /// A cell is good only if walkable, reachable by this beetle, and holding no Cocoon
+        /// already.
+        /// </summary>
+        private bool IsGoodCocoonLocation(Beetle beetle, Vector3 pos)
+        {
+            MapCell queenBedCell = GnomanEmpire.Instance.Map.GetCell(pos);
+            if (GnomanEmpire.Instance.Map.IsWalkable(pos)){
+                if (beetle.CanReach(pos,false)) {
+					foreach (Character character in queenBedCell.Characters) {
+	                    if (character is Cocoon) {
+	                        return false;
+	                    }
+					}
+                    return true;
+                }
+            }
+            return false;
+        }
+
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
+using Game.BehaviorTree;
+
+
+namespace Game.Behaviors
+{
+    public sealed class PathToDropOff : Selector<Character>
+    {
+        public PathToDropOff()
+        {
+            AddNode(new Condition<Character>(DoAfter));
+            AddNode(new Action<Character>(DoBefore));
+        }
+
+        /// <summary>
+        /// Continue only while the active or finished path targets the job's component position;
+        /// any other destination falls through to DoBefore to re-path.
+        /// </summary>
+        private TaskResult DoAfter(Character me, float time)
+        {
+            if (me.Pathfinder.Pathing)
+            {
+                if (me.DesiredPosition == me.Job.ComponentPosition)
+                {
+                    return TaskResult.Continue;
+                }
+                return TaskResult.Return;
+            } // else
+            if (me.AtEndPosition())
+            {                                
+                if (me.DesiredPosition == me.Job.ComponentPosition)
+                {
+                    return TaskResult.Continue;
+                }
+            }            
+            return TaskResult.Return;
+        }
+
+        /// <summary>
+        /// AdjacentComponents is passed with the target, so the route may end next to the drop-off
+        /// rather than on it.
+        /// </summary>
+        private TaskResult DoBefore(Character me, float time)
+        {
+            if (!me.PathTo(me.Job.ComponentPosition, me.Job.AdjacentComponents))
+            {
+                // An unreachable drop-off cancels the whole job instead of retrying each tick.
+                me.CancelJob("No route found to drop off item. ");
+                return TaskResult.Return;
+            } // else
+            return TaskResult.Continue;
+        }
+    }
+}

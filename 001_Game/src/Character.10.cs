@@ -1,0 +1,12 @@
+namespace Game
+{
+    using Game.Behaviors;
+    using GameLibrary;
+    using GameLibrary.XML;
+    using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Graphics;
+
+    public partial class Character : GameEntity
+    {
+    }
+}

@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using GameLibrary;
+
+namespace Game
+{
+    public partial class Character : GameEntity
+    {
+        /// <summary>
+        /// Lists the labour skills the profession allows, one per line, in the order given by
+        /// LaborSkills. The result is empty when none are allowed.
+        /// </summary>
+        public string FormattedProfessionSkills( Profession profession )
+        {
+            GameEntityManager em = GnomanEmpire.Instance.EntityManager;
+            StringBuilder sb = new StringBuilder();
+            GameDefs gd = GnomanEmpire.Instance.GameDefs;
+            List<string> skills = gd.CharacterSettings.LaborSkills;
+            foreach ( String sk in skills )
+            {
+                if ( profession.AllowedSkills.IsSkillAllowed( sk ) )
+                {
+                    if ( sb.Length > 0 ) sb.Append( "\n" );
+                    sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(sk));
+                }
+            }
+            return sb.ToString();
+        }
+        public string FormattedTopSkills( int numSkills )
+        {
+            GameEntityManager em = GnomanEmpire.Instance.EntityManager;
+            StringBuilder sb = new StringBuilder();
+            int skillsAdded = 0;
+            GameDefs gd = GnomanEmpire.Instance.GameDefs;
+            // Combat skills are sorted from highest level to lowest. The sort is stable, so skills
+            // with equal levels stay in their listed order.
+            var skills = from skill in gd.CharacterSettings.CombatSkills orderby ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel( skill ) descending select skill;
+            foreach ( String sk in skills )
+            {
+                if ( sb.Length > 0 ) sb.Append( "\n" );
+                sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(sk) );
+                // The skill is added before the count is checked, so a numSkills of 0 or less
+                // still gives one line.
+                if ( ++skillsAdded >= numSkills ) break;
+            }
+            return sb.ToString();
+        }
+
+        //---------------------------------------------------------------------
+        public override void MoveTo(Vector3 position,bool stopPathing=false)
+        {
+            Camera camera = GnomanEmpire.Instance.Camera;
+            Vector2 direction = camera.RotateMapVector(
+                new Vector2( position.X - Position.X, position.Y - Position.Y )
+                );
+            // Which flip means which facing depends on the camera orientation. North and South use
+            // one mapping, East and West swap it. A move with both deltas zero matches the first
+            // test.
+            if ( ( GnomanEmpire.Instance.Camera.Orientation == WorldOrientation.North )
+                || ( GnomanEmpire.Instance.Camera.Orientation == WorldOrientation.South ) )
+            {
+                if ( ( direction.X >= 0 ) &&
+                    ( direction.Y <= 0 ) )
+                {
+                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipHorizontally;
+                }
+                else if ( ( direction.X <= 0 ) &&
+                    ( direction.Y >= 0 ) )
+                {
+                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipVertically;
+                }
+            }
+            else
+            {
+                if ( ( direction.X >= 0 ) &&
+                    ( direction.Y <= 0 ) )
+                {
+                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipVertically;
+                }
+                else if ( ( direction.X <= 0 ) &&
+                    ( direction.Y >= 0 ) )
+                {
+                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipHorizontally;
+                }
+            }
+
+            Map map = GnomanEmpire.Instance.Map;
+            // Out-of-bounds targets are ignored after the facing has already been updated.
+            if ( !map.InBounds( position ) )
+            {
+                return;
+            }
+            // -Vector3.One means not falling. MoveTo only starts a fall from that state, so
+            // calling it while already falling does not reset the fall or its accumulator.
+            if ( c55fc68db4bca070618f20f7c13e37530 == -Vector3.One )
+            {
+                //we're in the air if there's nothing to walk on and there's no floor
+                if ( !map.IsWalkable( position ) )
+                {
+                    if ( !Cell().HasFloor() )
+                    {
+                        c55fc68db4bca070618f20f7c13e37530 = Position;
+                        cc8679aab67d545304370250b17fbe057.ClearPath();
+                        c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0f;
+                    }
+                }
+            }
+            if ( stopPathing )
+            {
+                cc8679aab67d545304370250b17fbe057.ClearPath();
+                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+            }
+            // The character has to leave the old cell before Position changes. Cell() looks up the
+            // cell from Position, so doing this in another order would leave the character listed
+            // in the wrong cell.
+            Cell().RemoveCharacter( this );
+            Position = position;
+            Cell().AddCharacter( this );
+        }
+
+        //------------------------------------------------------------------------
+        //-- Rendering
+
+        public override void Draw( SpriteBatch spriteBatch, Vector3 position )
+        {
+            Map map = GnomanEmpire.Instance.Map;
+            GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+            Vector2 pos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords( Position );
+            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+
+            var defaultSprite = c862fe7208c380c5a693ab2c7f660b7bd.BodyDef().BaseSprite;
+
+            // An empty BaseSprite means the body is drawn as a single race sprite tinted by skin
+            // colour.
+            if (defaultSprite != "")
+            {
+                float color = Cell().LightLevel;
+
+                // Body tiles are drawn from highest Z to lowest.
+                foreach ( BodySectionTiles tiles in c862fe7208c380c5a693ab2c7f660b7bd.GetTiles().OrderByDescending( i => i.Position.Z ) )
+                {
+                    tiles.Draw( spriteBatch, pos, color, cb2f69d23e838f2a7ffa475a15b1c722b, 0 );
+                }
+
+            }
+            else
+            {
+                entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef( c862fe7208c380c5a693ab2c7f660b7bd.GetRaceVisual().SpriteID ), pos, Darken( c862fe7208c380c5a693ab2c7f660b7bd.SkinColor, Cell().LightLevel ), cb2f69d23e838f2a7ffa475a15b1c722b );
+            }
+
+            foreach (Item item in c862fe7208c380c5a693ab2c7f660b7bd.HeldItems)
+            {
+                ItemDef itemDef = gameDefs.ItemDef( item.ItemID );
+
+                // Items with no held sprites are drawn as ordinary items instead.
+                if ( itemDef.HeldSpriteIDs.Length == 0 )
+                {
+                    item.Draw( spriteBatch, position, cb2f69d23e838f2a7ffa475a15b1c722b );
+                    continue;
+                }
+                
+                Color materialColor = gameDefs.MaterialDef( item.MaterialID ).ConvertColor( Cell().LightLevel );
+                Color invalidColor = Darken( SpriteDef.NoTintColor, Cell().LightLevel );
+
+                List<Item> equippedItems = c862fe7208c380c5a693ab2c7f660b7bd.HeldItemsInSlot( EquipmentType.Right );
+
+                string offsetPackage = "";
+
+                // Held items that are not in the right-hand slot use the "_off" sprite variant.
+                // Two-handed items always use the base sprite, because that check comes second and
+                // overrides this one.
+                if ( !equippedItems.Contains(item ) )
+                {
+                    offsetPackage = "_off";
+                }
+
+                if ( item.ItemDef.TwoHanded )
+                {
+                    offsetPackage = "";
+                }
+
+                foreach ( SpriteDesc desc in itemDef.HeldSpriteIDs )
+                {
+                    Color laborColor = invalidColor;
+                    // A MaterialIndex of -1 means the layer takes no material tint and keeps the
+                    // untinted, darkened colour.
+                    if ( desc.MaterialIndex != -1 )
+                    {
+                        laborColor = gameDefs.MaterialDef( item.History.MaterialAtIndex( desc.MaterialIndex ) ).ConvertColor( Cell().LightLevel );
+                    }
+
+                    entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef(desc.SpriteID+offsetPackage), pos, laborColor, cb2f69d23e838f2a7ffa475a15b1c722b);
+                }
+            }
+
+            if ( FactionID == Faction.PlayerFactionID || c862fe7208c380c5a693ab2c7f660b7bd.IsSleeping )
+            {
+                // Only player-faction or sleeping characters are queued for status icons. They are
+                // drawn later by DrawStatusIcons, so the icons sit on top of all tiles drawn this
+                // frame.
+                ce8b2f26017d369f2d39328cf2b6f1bdb.Add( this );
+            }
+
+            base.Draw( spriteBatch, position );
+        }
+
+        public static void DrawStatusIcons( SpriteBatch spriteBatch )
+        {
+            Camera camera = GnomanEmpire.Instance.Camera;
+            Map map = GnomanEmpire.Instance.Map;
+            foreach ( Character ch in ce8b2f26017d369f2d39328cf2b6f1bdb )
+            {
+                ch.DrawOverlaySprite( spriteBatch, camera.MapIndexToScreenCoords(ch.Position) );
+            }
+            // The list is built again on every Draw pass, so it is cleared after the icons are
+            // drawn. Otherwise characters would pile up in it and get icons drawn more than once.
+            ce8b2f26017d369f2d39328cf2b6f1bdb.Clear();
+        }
+        private void DrawOverlaySprite( SpriteBatch drawBatch, Vector2 drawPos )
+        {
+            GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
+            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+            CharacterSettings csettings = GnomanEmpire.Instance.GameDefs.CharacterSettings;
+
+            String drawSpriteID = "";
+            //- Do work override if we have a target
+            if ( cbaa81aa4ae745df3a828cf2b1f636eab != null && ( !ShouldRunFromTarget() || WithinTargetRange() ) )
+            {
+                drawSpriteID = csettings.CombatSprite;
+            }
+
+            //-- Default to sleeping if we're sleeping
+            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsSleeping )
+            {
+                drawSpriteID = csettings.SleepingSprite;
+            }
+
+            //-- Overrride sleeping sprite for these conditions
+            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsDyingOfThirst )
+            {
+                entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+                drawSpriteID = csettings.DyingOfThirstSprite;
+            }
+            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsStarving )
+            {
+                entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+                drawSpriteID = csettings.StarvingSprite;
+            }
+            else //the order here is really, really important
+            {
+                //-- In order of highest priority to lowest
+                if ( c862fe7208c380c5a693ab2c7f660b7bd.IsThirsty && c26a53ec4d14e32354f0b6e7859e331a0 != null
+                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Thirst ) > 0 )
+                {
+                    entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+                    drawSpriteID = csettings.ThirstySprite;
+                }
+                else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsHungry && c26a53ec4d14e32354f0b6e7859e331a0 != null
+                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Hunger ) > 0 )
+                {
+                    entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+                    drawSpriteID = csettings.HungrySprite;
+                }
+                //-- Need to leave this one lowest because sleeping otherwise overrides effects
+                else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsTired && c26a53ec4d14e32354f0b6e7859e331a0 != null
+                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Sleep ) > 0 )
+                {
+                    entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+                    drawSpriteID = csettings.TiredSprite;
+                }
+                else if ( this is Automaton )
+                {
+                    Automaton a = this as Automaton;
+                    if ( !a.IsPowered() )
+                    {
+                        drawSpriteID = csettings.SleepingSprite;
+                    }
+                }
+            }
+
+            //-- if no sprite, don't draw anything else
+            if ( drawSpriteID != "" )
+            {
+                entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(drawSpriteID), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
+            }
+            return;
+        }
+
+
+        //------------------------------------------------------------------------
+        //-- Game Loop
+
+        public override void Update( float dt )
+        {
+            // Dead characters are not updated at all.
+            if ( c862fe7208c380c5a693ab2c7f660b7bd.IsDead )
+            {
+                return;
+            }
+            if ( IsOffMap )
+            { 
+                UpdateMapEdge( dt );
+                return;
+            }
+
+            Map map = GnomanEmpire.Instance.Map;
+            // A true result from UpdateRestrained skips the rest of this update.
+            if ( UpdateRestrained( dt ) )
+            {
+                return;
+            }
+
+            ceecf95ae0b0bf87fd2850644af3f3633.Update( dt );
+
+            CheckSurroundings();
+            HandleInteractionTarget( dt );
+
+            SquadPosition squadPosition = SquadPosition();
+            if ( squadPosition != null )
+            {
+                if ( squadPosition.Update( dt ) &&
+                    squadPosition.Perk == XmlData.Data.squadperks.Perk.CallToArms )
+                {
+                    SoundCallToArms();
+                }
+            }
+            if ( cc968392b497b87b3c25fd596df70904a != null )
+            {
+                Game.BehaviorTree.TaskResult result = cc968392b497b87b3c25fd596df70904a.Execute( this, dt );
+            }
+            // Executing the behaviour tree can take the character off the map, so the rest of the
+            // update is skipped.
+            if ( IsOffMap )
+            {
+                return;
+            }
+
+
+            ca32c13dacedad703e3e4723bde8b4e99 -= dt;
+            if ( c8f26b3c3cc9f1eaf0a1691929721dab7 > 0 )
+            {
+                c8f26b3c3cc9f1eaf0a1691929721dab7 -= dt;
+            }
+
+            //-- Pathing
+            if ( c55fc68db4bca070618f20f7c13e37530 != -Vector3.One )
+            {
+                c78d575e1c9ed1f6ef7290e0d8dc6d857 += GameConstants.Fact4 * dt;
+                // Each pass of this loop drops the character by GameConstants.Fact2 in Z and takes
+                // GameConstants.Fact4 back off the accumulator. Falling stops at the first cell
+                // that is walkable or has a floor, so one frame can fall several cells.
+                while ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f / ( (float)GameConstants.PathingFPS ) )
+                {
+                    c78d575e1c9ed1f6ef7290e0d8dc6d857 -= GameConstants.Fact4;
+                    MoveTo( new Vector3( Position.X, Position.Y, Position.Z - GameConstants.Fact2 ), true );
+
+                    if ( map.IsWalkable( Position ) || Cell().HasFloor() )
+                    {
+                        StopFalling();
+                        return;
+                    }
+                }
+                return;
+            }
+            // A fall also starts here when the character is standing still, not only when MoveTo
+            // is called.
+            if ( !( map.IsWalkable( Position ) ) )
+            {
+                if ( !Cell().HasFloor() )
+                {
+                    c55fc68db4bca070618f20f7c13e37530 = Position;
+                    cc8679aab67d545304370250b17fbe057.ClearPath();
+                    c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                }
+            }
+
+            if ( cc8679aab67d545304370250b17fbe057.Pathing )
+            {
+                float moveSpeed = c862fe7208c380c5a693ab2c7f660b7bd.MoveSpeed() * MoveModifier();
+                //If our mover is dependent on the movee, don't move faster than the target
+                if ( c24374358b128544d29691bcd3a78a0be != null && c24374358b128544d29691bcd3a78a0be.RequiredCharacter != null &&
+                    ( Position - c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Position ).LengthSquared() <= 2 )
+                {
+                    // Moving a required character that is dead or has no body makes no sense, so
+                    // the job is dropped.
+                    if ( c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body == null || c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body.IsDead )
+                    {
+                        CancelJob();
+                    }
+                    else
+                    {
+                        // The speed is capped by the slower of the two, so the pair stays together
+                        // while the other character is being led.
+                        moveSpeed = Math.Min( moveSpeed, c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body.MoveSpeed() );
+                    }
+                }
+
+                c78d575e1c9ed1f6ef7290e0d8dc6d857 += moveSpeed * dt;
+                // The accumulator gains moveSpeed * dt each frame, and each whole unit is one path
+                // step. For example, a speed of 2.5 at dt 0.5 adds 1.25, so one step is taken and
+                // 0.25 carries to the next frame. TeleportCharacters keeps stepping until the path
+                // ends, whatever the accumulator holds.
+                while ( cc8679aab67d545304370250b17fbe057.Pathing && ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f || TeleportCharacters ) )
+                {
+                    c78d575e1c9ed1f6ef7290e0d8dc6d857 -= 1;
+                    Vector3 next = cc8679aab67d545304370250b17fbe057.NextPos();
+                    MapCell nextCell = GnomanEmpire.Instance.Map.GetCell( next );
+                    // A cell that is not walkable may still be entered when it is the proposed
+                    // cell of this character's own job.
+                    if ( map.IsWalkable( next ) || c24374358b128544d29691bcd3a78a0be != null && nextCell.ProposedJob == c24374358b128544d29691bcd3a78a0be )
+                    {
+                        Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction( FactionID );
+                        // Hostile characters stop at a door instead of walking through it. The
+                        // accumulator is zeroed, so no more steps are taken this frame.
+                        if ( faction != null && faction.IsHostile( Faction.PlayerFactionID ) && nextCell.EmbeddedWall is Door )
+                        {
+                            c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                            HandleDoor( nextCell.EmbeddedWall as Door );
+                            break;
+                        }
+                        if ( ShouldStopRunning() )
+                        {
+                            cc8679aab67d545304370250b17fbe057.ClearPath();
+                            c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                            break;
+                        }
+                        if ( cc8679aab67d545304370250b17fbe057.Pathing )
+                        {
+                            // A required character standing within squared distance 2 (next to
+                            // this one, diagonals included) is moved into the cell being left, so
+                            // it trails one step behind. This must happen before this character
+                            // moves.
+                            if ( c24374358b128544d29691bcd3a78a0be != null && c24374358b128544d29691bcd3a78a0be.RequiredCharacter != null && ( Position - c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Position ).LengthSquared() <= 2 )
+                                c24374358b128544d29691bcd3a78a0be.RequiredCharacter.MoveTo( Position, true );
+                            MoveTo( next, true );
+                            // When StepPath returns false the path is used up, so the path and the
+                            // leftover progress are cleared together.
+                            if ( !cc8679aab67d545304370250b17fbe057.StepPath() )
+                            {
+                                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                                cc8679aab67d545304370250b17fbe057.ClearPath();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if ( c24374358b128544d29691bcd3a78a0be != null )
+                        {
+                            // The path is blocked, so the job gets a chance to find a new path. If
+                            // that fails, the job is cancelled and the loop goes on with Pathing
+                            // as the job left it.
+                            if ( c24374358b128544d29691bcd3a78a0be.PathTo( this ) == false )
+                            {
+                                CancelJob();
+                                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                                continue;
+                            }
+                        }
+                        cc8679aab67d545304370250b17fbe057.ClearPath();
+                    }
+                }
+            }
+            base.Update( dt );
+        }
+
+        //------------------------------------------------------------------------
+        //-- Spawn / Delete
+        public override void OnSpawn()
+        {
+            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+
+            // The character joins the update list and its cell before it is added to its faction
+            // and to history.
+            entityManager.AddToUpdateList( this );
+            Cell().AddCharacter( this );
+
+            Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction( FactionID );
+            if ( faction != null )
+            {
+                faction.AddMember( this );
+            }
+
+            HistoryManager historyManager = GnomanEmpire.Instance.Fortress.HistoryManager;
+            historyManager.AddHistory( ID, ceae31ea2f6f0cc01e34430f965ac0409 );
+        }
+
+        public override void OnDelete()
+        {
+            StopGathering();
+            cbaa81aa4ae745df3a828cf2b1f636eab = null;
+            c980483b0ea45c8bb60e3df31ae14147a = null;
+            StopProducingItems();
+            LeaveSquad();
+            LeavePasture();
+            // SetOwner(null) is expected to remove the entry from this list. The loop always reads
+            // index 0 and ends only when the list is empty.
+            while ( c99b5e261c5b87cf8f869868eba73b17f.Count > 0 )
+            {
+                c99b5e261c5b87cf8f869868eba73b17f[0].SetOwner( null );
+            }
+            // Same pattern as above: SetWorker(null) has to shrink this list, or the loop never
+            // ends.
+            while ( c315cd8ed80b90d167cf9b3768032d635.Count > 0 )
+            {
+                c315cd8ed80b90d167cf9b3768032d635[0].SetWorker( null );
+            }
+            if ( c24374358b128544d29691bcd3a78a0be != null )
+            {
+                CancelJob();
+            }
+            // Items are dropped into the world before the body is deleted and set to null, because
+            // DropItems needs the body to still exist.
+            foreach ( Item item in c862fe7208c380c5a693ab2c7f660b7bd.DropItems() )
+            {
+                AddItem( item );
+            }
+            c862fe7208c380c5a693ab2c7f660b7bd.OnDelete();
+            c862fe7208c380c5a693ab2c7f660b7bd = null;
+            ceecf95ae0b0bf87fd2850644af3f3633.OnDelete();
+            ceecf95ae0b0bf87fd2850644af3f3633 = null;
+
+            // The character is taken off the update list and out of its cell last, after the
+            // cleanup calls that may still use its Position.
+            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+            entityManager.RemoveFromUpdateList( this );
+            Cell().RemoveCharacter( this );
+        }
+
+    }
+}

@@ -1,0 +1,541 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Game.Behaviors;
+using GameLibrary;
+using Microsoft.Xna.Framework;
+using GameLibrary.Dependencies.Sound;
+using Math = System.Math;
+namespace Game
+{
+    public partial class Character : GameEntity
+    {
+        /// <summary>
+        /// Runs one health tick for the body. Returns true only when the body reports death this
+        /// tick; the caller should then treat the character as dead, since Killed() has already
+        /// run.
+        /// </summary>
+        private bool UpdateBody(float elapsed)
+        {
+            // Snapshot the ailment keys before the body update, because Update can add or remove
+            // entries in StatusEffects. Recoveries are found by comparing this copy with the
+            // dictionary afterwards.
+            List<HealthStatusAilment> preUpdateAilments = new List<HealthStatusAilment>();
+            foreach (HealthStatusAilment ailment in this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects.Keys)
+            {
+                preUpdateAilments.Add(ailment);
+            }
+            StringBuilder log = new StringBuilder();
+            // Characters without a unique name get a prefix before Name(), and every death and
+            // recovery message is formatted from this same text.
+            if (!HasUniqueName())
+            {
+                log.Append(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10863));
+            }
+            log.Append(Name());
+            // The death checks below are separate ifs, not else-ifs. A character short of both
+            // blood and food gets one notification for each cause.
+            if (this.c862fe7208c380c5a693ab2c7f660b7bd.Update(elapsed))
+            {
+                // Killed
+                NotificationManager notify = GnomanEmpire.Instance.World.NotificationManager;
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.BloodLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9756))
+                {
+                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10872), log.ToString());
+                    notify.AddNotification(text, Position, false);
+                    // The log is looked up lazily: first the last log for this character, then a
+                    // new combat log. That log is tied to the current target's History when there
+                    // is a target, otherwise to null.
+                    if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                    {
+                        this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.ceae31ea2f6f0cc01e34430f965ac0409);
+                        if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                        {
+                            this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.ceae31ea2f6f0cc01e34430f965ac0409, cbaa81aa4ae745df3a828cf2b1f636eab == null ? null : cbaa81aa4ae745df3a828cf2b1f636eab.History);
+                        }
+                    }
+                    // Only a blood-loss death is sure to have a log at this point. The hunger,
+                    // thirst and lung deaths below write to the log only when a target and a log
+                    // both already exist.
+                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                    if (this.c980483b0ea45c8bb60e3df31ae14147a != null)
+                    {
+                        this.c980483b0ea45c8bb60e3df31ae14147a.Killed(this); 
+                    }
+                }
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.HungerLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9768))
+                {
+                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10917), log.ToString());
+                    notify.AddNotification(text, Position, false);
+                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    {
+                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                    }
+                }
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.ThirstLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9780))
+                {
+                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10968), log.ToString());
+                    notify.AddNotification(text, Position, false);
+                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    {
+                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                    }
+                }
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.LungCapacity < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9792))
+                {
+                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11015), log.ToString());
+                    notify.AddNotification(text, Position, false);
+                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    {
+                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                    }
+                }
+                // Killed() runs only after all the notifications, so the messages are built while
+                // the character is still in its pre-death state. The returned body part is not
+                // used here.
+                BodyPartItem bodyPart = Killed();
+                return true;
+            }
+            else
+            {
+                // A log is fetched only if the character had an ailment before the update. Without
+                // one, the loop below has nothing to report, so no log is needed.
+                if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                {
+                    if (preUpdateAilments.Count > 0)
+                    {
+                        this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.ceae31ea2f6f0cc01e34430f965ac0409);
+                        if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                        {
+                            this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.ceae31ea2f6f0cc01e34430f965ac0409, cbaa81aa4ae745df3a828cf2b1f636eab == null ? null : cbaa81aa4ae745df3a828cf2b1f636eab.History);
+                        }
+                    }
+                }
+                Dictionary<HealthStatusAilment, HealthStatusEffect> Ailments = this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects;
+                // An ailment present before the update but gone now counts as a recovery and gets
+                // one message. Ailments that are still active, or newly gained, are not logged
+                // here.
+                foreach (HealthStatusAilment ailment in preUpdateAilments)
+                {
+                    if (Ailments.ContainsKey(ailment) == false)
+                    {
+                        switch (ailment)
+                        {
+                            case HealthStatusAilment.Unconcious:
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Unconcious, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11048), log.ToString())));
+                                break;
+                            case HealthStatusAilment.Dazed:
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dazed, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11099), log.ToString())));
+                                break;
+                            case HealthStatusAilment.Faint:
+                                // Automatons and living creatures use different recovery text for
+                                // the same Faint ailment.
+                                if (this is Automaton)
+                                {
+                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11146), log.ToString())));
+                                }
+                                else
+                                {
+                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11193), log.ToString())));
+                                }
+                                break;
+                            case HealthStatusAilment.Winded:
+                                // This is the only recovery message that takes a second format
+                                // argument: the possessive pronoun from History.
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Winded, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11240), log.ToString(), History.PossessivePronoun())));
+                                break;
+                            case HealthStatusAilment.Dizzy:
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dizzy, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11287), log.ToString())));
+                                break;
+                            case HealthStatusAilment.FallenOver:
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.FallenOver, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11334), log.ToString())));
+                                break;
+                            case HealthStatusAilment.Blind:
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Blind, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11359), log.ToString())));
+                                break;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+        /// <summary>
+        /// The job is completed on the tick when ProgressJob reports it done. With no current job,
+        /// nothing happens.
+        /// </summary>
+        private void UpdateJob(float elapsed)
+        {
+            if (this.c24374358b128544d29691bcd3a78a0be != null)
+            {
+                if (ProgressJob(elapsed))
+                {
+                    CompleteJob();
+                }
+            }
+        }
+        /// <summary>
+        /// Replaces any existing behaviour object. A BehaviorType with no case here leaves the
+        /// behaviour null.
+        /// </summary>
+        public void SetBehavior(BehaviorType type)
+        {
+            ca01bd7f79096e54a17357c7856beb0d1 = type;
+            cc968392b497b87b3c25fd596df70904a = null;
+            switch (ca01bd7f79096e54a17357c7856beb0d1)
+            {
+                case BehaviorType.PlayerCharacter:
+                    cc968392b497b87b3c25fd596df70904a = new PlayerCharacterBehavior();
+                    break;
+                case BehaviorType.Default:
+                    // For Default, livestock takes priority over the Merchant type check. A
+                    // merchant of a livestock race therefore gets LivestockBehavior.
+                    RaceDef def = GnomanEmpire.Instance.GameDefs.RaceDef(RaceID);
+                    if (def.Livestock)
+                    {
+                        cc968392b497b87b3c25fd596df70904a = new LivestockBehavior();
+                    }
+                    else if (this is Merchant)
+                    {
+                        cc968392b497b87b3c25fd596df70904a = new MerchantBehavior();
+                    }
+                    else
+                    cc968392b497b87b3c25fd596df70904a = new CharacterBehavior();
+                    break;
+                case BehaviorType.ComputerNeutralAnimal:
+                    cc968392b497b87b3c25fd596df70904a = new WildAnimalBehavior();
+                    break;
+                case BehaviorType.CreepyCrawlyNeutral:
+                    cc968392b497b87b3c25fd596df70904a = new BeetleBehavior();
+                    break;
+                case BehaviorType.Mantscout:
+                    cc968392b497b87b3c25fd596df70904a = new MantScoutBehavior();
+                    break;
+                case BehaviorType.Termanoobtani:
+                    cc968392b497b87b3c25fd596df70904a = new MantWorkerBehavior();
+                    break;
+                case BehaviorType.Ambassador:
+                    cc968392b497b87b3c25fd596df70904a = new AmbassadorBehavior();
+                    break;
+                case BehaviorType.Gobraider:
+                    cc968392b497b87b3c25fd596df70904a = new GoblinRaiderBehavior();
+                    break;
+                case BehaviorType.Gobsoldier:
+                    cc968392b497b87b3c25fd596df70904a = new GoblinSoldierBehavior();
+                    break;
+                case BehaviorType.Goblinmachinegunner:
+                    cc968392b497b87b3c25fd596df70904a = new GoblinTunnelerBehavior();
+                    break;
+                case BehaviorType.Automaton:
+                    cc968392b497b87b3c25fd596df70904a = new AutomatonBehavior();
+                    break;
+            }
+        }
+        public bool CanReach(Vector3 position, bool adjacent)
+        {
+            return cc8679aab67d545304370250b17fbe057.CanReach(Position, position, adjacent);
+        }
+        /// <summary>
+        /// A path that would take the character from a safe cell into a cell that suffocates or has
+        /// lava is dropped and reported as failure. If the start cell is already dangerous, any
+        /// found path is kept, so the character can still escape.
+        /// </summary>
+        public bool PathTo(Vector3 position, bool adjacent)
+        {
+            if (cc8679aab67d545304370250b17fbe057.FindNavPath(Position, position, adjacent))
+            {
+                MapCell myCell = GnomanEmpire.Instance.Map.GetCell(Position);
+                MapCell targetCell = GnomanEmpire.Instance.Map.GetCell(cc8679aab67d545304370250b17fbe057.EndPosition);
+                if (!myCell.WillSuffocate() && !myCell.HasLava() && (targetCell.WillSuffocate() || targetCell.HasLava()))
+                {
+                    cc8679aab67d545304370250b17fbe057.ClearPath();
+                    return false;
+                }
+                return true;
+            }
+            return false;
+        }
+        public bool FindDryLand()
+        {
+            return cc8679aab67d545304370250b17fbe057.FindDryLand(Position);
+        }
+        public bool ShouldRunFromTarget()
+        {
+            return ShouldRunFromTarget(this.cbaa81aa4ae745df3a828cf2b1f636eab);
+        }
+        /// <summary>
+        /// With no target, or a target without a body, this returns true only once the counter has
+        /// passed 10.
+        /// </summary>
+        public bool ShouldRunFromTarget(Character target)
+        {
+            if (target == null || target.c862fe7208c380c5a693ab2c7f660b7bd == null)
+            {
+                return ca32c13dacedad703e3e4723bde8b4e99 > 10;
+            }
+            Military military = GnomanEmpire.Instance.Fortress.Military;
+            // A target counts only if it is the formation's attack target, the squad leader's
+            // target, or within combat sight. The field check on this character bypasses the
+            // distance test. Out-of-range targets are never fled from.
+            if (!this.cd485eec3e17d4bf76a9f64fc7a3088b9 && !IsAttackTargetMember(target) && target != GetSquadLeaderTarget() && (target.Position - Position).Length() > GetCombatSightRadius())
+            {
+                return false;
+            }
+            else
+            {
+                return ShouldAttack(target);
+            }
+        }
+
+        public bool ShouldStopRunning()
+        {
+            if (WithinTargetRange())
+            {
+                return !ShouldMoveToMaxRange() && !IsRetreatingToRefill() && !IsRetreatingToEquip() && !IsRetreatingToRefillAmmo();
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// AvoidEnemies formations use 1024, effectively unlimited. Player-faction characters
+        /// outside a squad use 12. Everyone else uses their race's CombatSightRadius.
+        /// </summary>
+        private int GetCombatSightRadius()
+        {
+            if (this.c025d95e557d6605e8d6fd531a16bb60e != null)
+            {
+                if (this.c025d95e557d6605e8d6fd531a16bb60e.Formation != null)
+                {
+                    if (this.c025d95e557d6605e8d6fd531a16bb60e.Formation.AvoidEnemies)
+                    {
+                        return 1024;
+                    }
+                }
+            }
+            if (FactionID == Faction.PlayerFactionID && c025d95e557d6605e8d6fd531a16bb60e == null)
+            {
+                return 12;
+            }
+            return this.ceae31ea2f6f0cc01e34430f965ac0409.RaceDef.CombatSightRadius;
+        }
+        /// <summary>
+        /// Despite the name, this returns true when the character should flee. Guard squad
+        /// positions never flee. Otherwise it flees when the target is worth more than twice this
+        /// character's value plus the other combat value. For example, 2 × (3 + 2) = 10 &lt; 11
+        /// means flee.
+        /// </summary>
+        private bool ShouldAttack(Character t)
+        {
+            SquadPosition squadPosition = this.SquadPosition();
+            if (squadPosition != null)
+            {
+                if (squadPosition.Perk == SquadOrder.Guard)
+                {
+                    return false;
+                }
+            }
+            
+            return 2 * (this.CombatValue() + this.ceecf95ae0b0bf87fd2850644af3f3633.CombatValue()) < t.CombatValue();
+        }
+
+        private bool IsAttackTargetMember(Character t)
+        {
+            if (c025d95e557d6605e8d6fd531a16bb60e == null)
+            {
+                return false;
+            }
+            if (c025d95e557d6605e8d6fd531a16bb60e.Formation == null)
+            {
+                return false;
+            }
+            return c025d95e557d6605e8d6fd531a16bb60e.IsAttackTarget(t);
+        }
+
+        private Character GetSquadLeaderTarget()
+        {
+            SquadPosition squadPosition = this.SquadPosition();
+            if (squadPosition != null)
+            {
+                if (squadPosition.AttackSquadLeaderTarget)
+                {
+                    // The leader itself gets null here, so it does not treat its own target as
+                    // special.
+                    if (this.Squad.SquadLeader != this)
+                    {
+                        return this.Squad.SquadLeaderTarget();
+                    }
+                }
+            }
+            return null;
+        }
+        public float CombatValue()
+        {
+            // With no RaceClassDef, the base value defaults to 1, and the body's combat value is
+            // added on top.
+            float defValue = this.RaceClassDef == null ? 1f : this.RaceClassDef.BaseCombatValue;
+            float bodyValue = this.c862fe7208c380c5a693ab2c7f660b7bd.CombatValue();
+            return  defValue + bodyValue;
+        }
+
+        /// <summary>
+        /// Cancels the current job and tries to take one flee step away from the target. Returns
+        /// true when a step was pathed, or when, with no target, the character is in range or the
+        /// counter is 10 or less.
+        /// </summary>
+        public bool RunAwayFromTarget()
+        {
+            if (this.cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            {
+                if (this.WithinTargetRange())
+                {
+                    return true;
+                }
+                // With no target and the counter at 10 or less, this returns before cancelling the
+                // job or moving.
+                if (this.ca32c13dacedad703e3e4723bde8b4e99 <= 10f)
+                {
+                    return true;
+                }
+            }
+            else
+            {
+                // When a target exists, the counter is reset after the check. The happiness change
+                // applies only when the counter was still 10 or less and the target clearly
+                // outclasses this character.
+                if (this.ca32c13dacedad703e3e4723bde8b4e99 <= 10f)
+                {
+                    if (this.ShouldAttack(this.cbaa81aa4ae745df3a828cf2b1f636eab))
+                    {
+                        this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(30);
+                    }
+                }
+                this.ca32c13dacedad703e3e4723bde8b4e99 = 0f;
+            }
+            if (c24374358b128544d29691bcd3a78a0be != null)
+            {
+                CancelJob(null);
+            }
+            // On stairs, the character flees downward: two levels if standing on the stair cell
+            // itself, otherwise one.
+            Stairs stair = Cell().GetStairs();
+            if (stair != null)
+            {
+                if (stair.Position == Position)
+                {
+                    return PathTo(Position + new Vector3(0f, 0f, -2f), true);
+                }
+                else
+                {
+                    return PathTo(Position + new Vector3(0f, 0f, -1f), true);
+                }
+            }
+            else
+            {
+                // With no target, the flee direction points away from the stored position field
+                // instead.
+                Vector3 source = ((cbaa81aa4ae745df3a828cf2b1f636eab != null) ? cbaa81aa4ae745df3a828cf2b1f636eab.Position : c8c2255e693ebe06f978a1ee365b61f8d);
+                Vector2 forward = new Vector2(Position.X - source.X, Position.Y - source.Y);
+                List<float> angles = new List<float>();
+                // Angle 0 is tried first, straight away from the threat. Then come the randomly
+                // chosen side and diagonal directions, in list order. The first angle that
+                // succeeds ends the search.
+                angles.Add(0f);
+                if (mRand.NextDouble() < 0.5)
+                {
+                    angles.Add((float)Math.PI / 2f);
+                    angles.Add((float)Math.PI * 3f / 2f);
+                }
+                else
+                {
+                    angles.Add(-(float)Math.PI / 2f);
+                    angles.Add((float)Math.PI * 3f / 4f);
+                }
+                if (mRand.NextDouble() < 0.5)
+                {
+                    angles.Add((float)Math.PI / 4f);
+                    angles.Add(-(float)Math.PI / 4f);
+                }
+                else
+                {
+                    angles.Add((float)Math.PI * 3f / 2f);
+                    angles.Add(-(float)Math.PI * 3f / 4f);
+                }
+                Ramp ramp = Cell().Ramp;
+                Map map = GnomanEmpire.Instance.Map;
+                foreach (float angle in angles)
+                {
+                    Matrix rotate = Matrix.CreateRotationZ(angle);
+                    Vector2 rayDir = Vector2.Transform(forward, rotate);
+                    rayDir.Normalize();
+                    // After normalising, rounding snaps the direction to one of the eight
+                    // neighbouring cells. For example, (0.71, 0.71) becomes (1, 1).
+                    rayDir.X = (float)Math.Round(rayDir.X);
+                    rayDir.Y = (float)Math.Round(rayDir.Y);
+                    // While standing on a ramp, a walkable neighbour on the same level is taken
+                    // right away, without trying the other angles.
+                    if (ramp != null)
+                    {
+                        Vector3 down = Position + new Vector3(rayDir, 0f);
+                        if (map.IsWalkable(down))
+                        {
+                            return PathTo(down, true);
+                        }
+                    }
+                    // A ramp in the neighbouring cell one level up is taken as an escape route,
+                    // even if PathTo fails. That PathTo result is returned and the loop stops.
+                    Vector3 target = Position + new Vector3(rayDir, 1f);
+                    MapCell targetCell = map.GetCell(target);
+                    if (targetCell != null)
+                    {
+                        if (targetCell.HasRamp())
+                        {
+                            return PathTo(target, true);
+                        }
+                    }
+                    if (PathTo(Position + new Vector3(rayDir, 0f), true))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Only applies to squad positions set to StayAtMaxRange. A target that belongs to this
+        /// character's formation members always counts.
+        /// </summary>
+        public bool ShouldMoveToMaxRange()
+        {
+            if (cbaa81aa4ae745df3a828cf2b1f636eab != null)
+            {
+                SquadPosition squadPosition = this.SquadPosition();
+                if (squadPosition == null || !squadPosition.StayAtMaxRange)
+                {
+                    return false;
+                }
+                else
+                {
+                    if (this.c025d95e557d6605e8d6fd531a16bb60e != null)
+                    {
+                        if (this.c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(cbaa81aa4ae745df3a828cf2b1f636eab))
+                        {
+                            return true;
+                        }
+                    }
+                    // Distance here is squared, but it is compared with MaxRange - 1, which is not
+                    // squared. For example, a MaxRange of 5 is met from a squared distance of 4,
+                    // which is two cells away.
+                    float Distance = (Position - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                    float MaxRange = this.c862fe7208c380c5a693ab2c7f660b7bd.MaxRange();
+                    if (Distance >= (MaxRange - 1f))
+                    {
+                        return true;
+                    }
+                    return false;
+                }
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,753 @@
+using System;
+using System.Collections.Generic;
+using GameLibrary;
+using Microsoft.Xna.Framework;
+
+namespace Game
+{
+    public partial class Character : GameEntity
+    {
+        /// <summary>
+        /// Backs away from the target one cell at a time while staying within attack range. A
+        /// candidate cell is taken only if it is strictly farther from the target than the current
+        /// cell, no farther than MaxRange(), and the target is still in line from it. Distances are
+        /// squared lengths and are compared to MaxRange() as they are.
+        /// </summary>
+        public bool MoveToMaxRange()
+        {
+            // A character on stairs just steps one cell along X, away from the stairs cell or back
+            // toward it, and ignores the target's direction.
+            Stairs stairs = Cell().GetStairs();
+            if (stairs != null)
+            {
+                if (stairs.Position == Position)
+                {
+                    return PathTo(Position + new Vector3(-1f, 0, 0), false);
+                }
+                else
+                {
+                    return PathTo(Position + new Vector3(1f, 0, 0), false);
+                }
+            }
+            
+            // Direction pointing away from the target in the XY plane only; height differences are
+            // ignored.
+            Vector2 pathVec = new Vector2((float)(Position.X - cbaa81aa4ae745df3a828cf2b1f636eab.Position.X), (float)(Position.Y - cbaa81aa4ae745df3a828cf2b1f636eab.Position.Y));
+            // Rotations are tried in list order. Angle 0 (straight away) always comes first. The
+            // two side-steps come next in random order, then the two rear-leaning angles in random
+            // order, so equal choices don't always favour the same side.
+            List<float> radians = new List<float>();
+            radians.Add(0);
+            if (mRand.NextDouble() < 0.5)
+            {
+                radians.Add((float)(Math.PI * 0.5));
+                radians.Add((float)(3f / 2f * Math.PI));
+            }
+            else
+            {
+                radians.Add((float)(3f / 2f * Math.PI));
+                radians.Add((float)(Math.PI * 0.5));
+            }
+            if (mRand.NextDouble() < 0.5)
+            {
+                radians.Add((float)Math.PI);
+                // This is 135 degrees, not 270.
+                radians.Add((float)(Math.PI * 0.75));
+            }
+            else
+            {
+                radians.Add((float)(Math.PI * 0.75));
+                radians.Add((float)Math.PI);
+            }
+            Ramp ramp = Cell().Ramp;
+            Map map = GnomanEmpire.Instance.Map;
+            float distance;
+            float dist = (Position - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+            float maxRange = c862fe7208c380c5a693ab2c7f660b7bd.MaxRange();
+            foreach (float radian in radians)
+            {
+                Matrix rot = Matrix.CreateRotationZ(radian);
+                Vector2 position = Vector2.Transform(pathVec, rot);
+                // Normalizing then rounding snaps the direction to one of the eight neighbouring
+                // cells. For example (3, 4) normalizes to (0.6, 0.8) and rounds to (1, 1), a
+                // diagonal step. A zero vector, where the character stands on the target's X and
+                // Y, gives no usable direction.
+                position.Normalize();
+                position.X = (float)Math.Round(position.X);
+                position.Y = (float)Math.Round(position.Y);
+                //If our cell type is ramp, simply try the adjacent cells rather than trying Up.
+                if (ramp != null)
+                {
+                    // Standing on a ramp, the candidate one level up is accepted if it is merely
+                    // walkable; no ramp is needed there.
+                    Vector3 trypos = Position + new Vector3(position, 1);
+                    distance = (trypos - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                    // The same distance rule is applied to every candidate, so a step toward the
+                    // target or out of range is never chosen.
+                    if (distance <= dist || distance > maxRange)
+                    {
+                        continue;
+                    }
+                    if(map.IsWalkable(trypos))
+                    {
+                        if (IsTargetInLine(trypos, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                        {
+                            // This returns whatever PathTo reports, so a failed path here ends the
+                            // search instead of trying other angles.
+                            return PathTo(trypos, false);
+                        }
+                    }
+                }
+
+                // Checked for every angle, ramp or not. A failed distance test here skips the flat
+                // candidate for this angle as well.
+                Vector3 upPosition = Position + new Vector3(position, 1);
+                distance = (upPosition - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                if (distance <= dist || distance > maxRange)
+                {
+                    continue;
+                }
+                //The path to the next cell via moving up has to be a basic one, since otherwise moving up a ramp could
+                //cause us to "move diagonally" instead of straight up between cells.
+                MapCell cell = map.GetCell(upPosition);
+                if (cell != null)
+                {
+                    // Going up is only considered when the cell above holds a ramp.
+                    if (cell.HasRamp())
+                    {
+                        if (IsTargetInLine(upPosition, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                        {
+                            return PathTo(upPosition, false);
+                        }
+                    }
+                }
+                // Flat step on the same level, tried last for each angle.
+                Vector3 newPosition = Position + new Vector3(position, 0);
+                distance = (newPosition - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                if (distance <= dist || distance > maxRange)
+                {
+                    continue;
+                }
+
+                if (map.InBounds(newPosition))
+                {
+                    if (IsTargetInLine(newPosition, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                    {
+                        // Only this flat candidate falls through to the next angle when PathTo
+                        // fails.
+                        if (PathTo(newPosition, false))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            // No angle produced a usable cell, so the caller must handle staying put.
+            return false;
+        }
+
+        /// <summary>
+        /// True only when bleeding and the squad position asks to retreat when bleeding.
+        /// </summary>
+        bool IsRetreatingToAid()
+        {
+            if (!c862fe7208c380c5a693ab2c7f660b7bd.IsBleeding)
+            {
+                return false;
+            }
+            SquadPosition squadPos = SquadPosition();
+            if (squadPos == null || !squadPos.RetreatWhenBleeding)
+            {
+                return false;
+            }
+            //If we're currently doing the need job to fix ourself, don't retreat.
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Bleeding) == 0)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// True when the squad position asks to retreat to equip and the item held in this field is
+        /// armour or a weapon. A non-Item value never counts.
+        /// </summary>
+        public bool IsRetreatingToEquip()
+        {
+            SquadPosition squadPos = SquadPosition();
+            if (squadPos == null || !squadPos.RetreatToEquip)
+            {
+                return false;
+            }
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == null)
+            {
+                return false;
+            }
+            StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
+            UniformSettings uniformSettings = GnomanEmpire.Instance.GameDefs.UniformSettings;
+            Item item = c26a53ec4d14e32354f0b6e7859e331a0 as Item;
+            if (item != null && (uniformSettings.IsArmor(item.ItemID) || uniformSettings.IsWeapon(item.ItemID)))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// True when the squad position asks to retreat for ammo and the held item has an ammo ID
+        /// other than Invalid.
+        /// </summary>
+        public bool IsRetreatingToRefillAmmo()
+        {
+            SquadPosition squadPos = SquadPosition();
+            if (squadPos == null || !squadPos.RetreatToFillAmmo)
+            {
+                return false;
+            }
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == null)
+            {
+                return false;
+            }
+            Item item = c26a53ec4d14e32354f0b6e7859e331a0 as Item;
+            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID(item.ItemID) != ItemIDs.Invalid)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public bool AtEndPosition()
+        {
+            return cc8679aab67d545304370250b17fbe057.AtEndPosition(Position);
+        }
+
+        public bool AtJobSite()
+        {
+            if (c24374358b128544d29691bcd3a78a0be == null)
+            {
+                return false;
+            }
+            return c24374358b128544d29691bcd3a78a0be.AtSite(Position);
+        }
+
+        /// <summary>
+        /// Duplicates are ignored, so the list holds each bedroom once.
+        /// </summary>
+        public void AddPersonalQuarters(PersonalQuarters bedroom)
+        {
+            if (!c99b5e261c5b87cf8f869868eba73b17f.Contains(bedroom))
+            {
+                c99b5e261c5b87cf8f869868eba73b17f.Add(bedroom);
+            }
+        }
+
+        public void RemovePersonalQuarters(PersonalQuarters bedroom)
+        {
+            bool removed = c99b5e261c5b87cf8f869868eba73b17f.Remove(bedroom);
+        }
+
+        /// <summary>
+        /// Duplicates are ignored.
+        /// </summary>
+        public void AddWorkshop(Workshop workshop)
+        {
+            if (!c315cd8ed80b90d167cf9b3768032d635.Contains(workshop))
+            {
+                c315cd8ed80b90d167cf9b3768032d635.Add(workshop);
+            }
+        }
+
+        public void RemoveWorkshop(Workshop workshop)
+        {
+            // The current job is cancelled only when the workshop really was in the list and that
+            // job belongs to it.
+            if (c315cd8ed80b90d167cf9b3768032d635.Remove(workshop))
+            {
+                if (workshop.IsActiveJob(c24374358b128544d29691bcd3a78a0be))
+                {
+                    CancelJob(null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Duplicates are ignored.
+        /// </summary>
+        public void AddPossession(Item item)
+        {
+            if (!c291faca74fc3de0f3ba4afa7c82cf1c1.Contains(item))
+            {
+                c291faca74fc3de0f3ba4afa7c82cf1c1.Add(item);
+            }
+        }
+
+        public void RemovePossession(Item item)
+        {
+            bool removed = c291faca74fc3de0f3ba4afa7c82cf1c1.Remove(item);
+        }
+
+        public bool HasItem(Item item)
+        {
+            return c862fe7208c380c5a693ab2c7f660b7bd.HasItem(item);
+        }
+
+        /// <summary>
+        /// On failure a claim held by this character is released so others can take the item. A
+        /// claim held by someone else is left alone.
+        /// </summary>
+        public bool PickupItem(Item item)
+        {
+            if (!c862fe7208c380c5a693ab2c7f660b7bd.PickupItem(item))
+            {
+                if (item.ClaimedBy == this)
+                {
+                    item.Abandon();
+                }
+                return false;
+            }
+            PickupItemCleanup(item);
+            return true;
+        }
+
+        public bool PickupItem(Item item, EquipmentType equipType)
+        {
+            if (!c862fe7208c380c5a693ab2c7f660b7bd.PickupItem(item, equipType))
+            {
+                if (item.ClaimedBy == this)
+                {
+                    item.Abandon();
+                }
+                return false;
+            }
+            PickupItemCleanup(item);
+            return true;
+        }
+
+        /// <summary>
+        /// The order matters. The item leaves any container first, then is claimed, taken off its
+        /// map cell and parented to this character. The stockpile lookup uses item.Cell() after the
+        /// item has been removed from that cell.
+        /// </summary>
+        void PickupItemCleanup(Item item)
+        {
+            if (item.Parent != null)
+            {
+                StorageContainer parent = item.Parent as StorageContainer;
+                if (parent != null)
+                {
+                    parent.RemoveItem(item);
+                }
+            }
+            // The item may be the one stored in this field; it is cleared so it is not still
+            // treated as pending once picked up.
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == item)
+            {
+                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+            }
+            item.Claim(this);
+            item.Cell().RemoveObject(item);
+            item.Parent = this;
+            item.InStockpile = false;
+            Stockpile stockpile = item.Cell().Designation as Stockpile;
+            if (stockpile != null)
+            {
+                stockpile.RemoveItem(item);
+            }
+        }
+
+        /// <summary>
+        /// Cleanup runs only when the drop succeeded.
+        /// </summary>
+        public bool DropItem(Item item)
+        {
+            if (c862fe7208c380c5a693ab2c7f660b7bd.DropItem(item))
+            {
+                DropCleanup(item);
+                return true;
+            }
+            return false;
+        }
+
+        public bool DropItem(EquipmentType equipSlot)
+        {
+            List<Item> dropped = c862fe7208c380c5a693ab2c7f660b7bd.DropItem(equipSlot);
+            foreach (Item item in dropped)
+            {
+                DropCleanup(item);
+            }
+            // True if at least one item came out of the slot.
+            return dropped.Count > 0;
+        }
+
+        /// <summary>
+        /// The item is unclaimed, unparented and placed at this character's position. Non-player
+        /// characters also hand dropped items to the fortress when they are not already in stocks.
+        /// </summary>
+        void DropCleanup(Item item)
+        {
+            item.Abandon();
+            item.Parent = null;
+            item.MoveTo(Position, true);
+            if (FactionID != Faction.PlayerFactionID)
+            {
+                if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(item))
+                {
+                    GnomanEmpire.Instance.Fortress.AddItem(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ammo goes into the first equipped accessory that is an ammo container; later containers
+        /// are never tried. If that container can't hold it, the ammo is put at this character's
+        /// position and the method returns before claiming it. With no ammo container at all, the
+        /// ammo is still claimed and taken off its cell but stored nowhere.
+        /// </summary>
+        public void FillAmmo(Item ammo)
+        {           
+            //This code assumes that an ammo item currently has no other function/behavior other than being ammo,
+            //so we don't have to handle any other behaviors that might be expected/known of ammunition
+            if (ammo.Parent != null)
+            {
+                StorageContainer parent = ammo.Parent as StorageContainer;
+                if (parent != null)
+                {
+                    parent.RemoveItem(ammo);
+                }
+            }
+
+            ItemSettings settings = GnomanEmpire.Instance.GameDefs.ItemSettings;
+            List<Item> accessories = Body.EquippedItemsInSlot(EquipmentType.Accessory);
+            foreach (Item accessory in accessories)
+            {
+                if (settings.IsAmmoContainer(accessory.ItemID))
+                {
+                    // The cast assumes every ammo-container accessory is a StorageContainer.
+                    StorageContainer container = accessory as StorageContainer;
+                    if (!container.CanContain(ammo))
+                    {
+                        ammo.MoveTo(Position, true);
+                        return;
+                    }
+
+                    container.AddItem(ammo);
+                    break;
+                }
+            }
+            
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == ammo)
+            {
+                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+            }
+            ammo.Claim(this);
+            ammo.Cell().RemoveObject(ammo);
+            ammo.InStockpile = false;
+            Stockpile stockpile = ammo.Cell().Designation as Stockpile;
+            if (stockpile != null)
+            {
+                stockpile.RemoveItem(ammo);
+            }
+        }
+
+        public void EquipItem(Item item)
+        {
+            // CanEquip is the only gate. Once it passes, the claim and reparenting below run
+            // whatever Equip returns.
+            if (!c862fe7208c380c5a693ab2c7f660b7bd.CanEquip(item))
+            {
+                return;
+            }
+            if (item.Parent != null)
+            {
+                StorageContainer parent = item.Parent as StorageContainer;
+                if (parent != null)
+                {
+                    parent.RemoveItem(item);
+                }
+            }
+            bool equipped = c862fe7208c380c5a693ab2c7f660b7bd.Equip(item);
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == item)
+            {
+                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+            }
+            item.Claim(this);
+            item.Cell().RemoveObject(item);
+            item.Parent = this;
+            item.InStockpile = false;
+            Stockpile stockpile = item.Cell().Designation as Stockpile;
+            if (stockpile != null)
+            {
+                stockpile.RemoveItem(item);
+            }
+        }
+
+        public void UnequipItem(Item item)
+        {
+            // Items not currently equipped are ignored, so nothing is dropped twice.
+            if (c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Contains(item))
+            {
+                bool unequipped = c862fe7208c380c5a693ab2c7f660b7bd.Unequip(item);
+                DropCleanup(item);
+            }
+        }
+
+        public void UnequipItem(EquipmentType equipType)
+        {
+            List<Item> unequipped = c862fe7208c380c5a693ab2c7f660b7bd.Unequip(equipType);
+            foreach (Item item in unequipped)
+            {
+                DropCleanup(item);
+            }
+        }
+
+        /// <summary>
+        /// A held tool is dropped when it lists no related skills, or when none of its skills is
+        /// allowed. Non-tools are kept.
+        /// </summary>
+        public void DropUnusableTools()
+        {
+            ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
+            List<Item> unwantedTools = new List<Item>();
+            foreach (Item item in c862fe7208c380c5a693ab2c7f660b7bd.HeldItems)
+            {
+                if (itemSettings.IsTool(item.ItemID))
+                {                
+                    List<string> toolSkills = itemSettings.ToolRelatedSkills(item.ItemID);
+                    if (toolSkills == null)
+                    {
+                        unwantedTools.Add(item);
+                    }
+                    else
+                    {
+                        bool found = false;
+                        foreach (string skill in toolSkills)
+                        {
+                            if (ceecf95ae0b0bf87fd2850644af3f3633.IsSkillAllowed(skill))
+                            {
+                                found = true;
+                                break;
+                            }
+                        }
+                        if (!found)
+                        {
+                            unwantedTools.Add(item);
+                        }
+                    }
+                }
+            }
+            // Drops happen after the scan, so the held collection isn't changed while it is being
+            // enumerated.
+            foreach (Item item in unwantedTools)
+            {
+                DropItem(item);
+            }
+        }
+
+        public void JoinSquad(Squad squad)
+        {
+            c025d95e557d6605e8d6fd531a16bb60e = squad;
+        }
+
+        /// <summary>
+        /// Training jobs are cancelled and equipment is dropped only for a character on the map.
+        /// The squad is told first, while the membership field is still set. Calling this when not
+        /// in a squad only clears the field.
+        /// </summary>
+        public void LeaveSquad()
+        {
+            if (c025d95e557d6605e8d6fd531a16bb60e != null)
+            {
+                c025d95e557d6605e8d6fd531a16bb60e.LeavingSquad(this);
+                if (c24374358b128544d29691bcd3a78a0be is TrainOrder)
+                {
+                    CancelJob(null);
+                }
+                if (!IsOffMap)
+                {
+                    DropEverythingEquipped();
+                }
+                UpdateCharacterInfo();
+            }
+            c025d95e557d6605e8d6fd531a16bb60e = null;
+        }
+
+        public void DropEverythingEquipped()
+        {
+            List<Item> dropped = c862fe7208c380c5a693ab2c7f660b7bd.UnequipAllAttached();
+            foreach (Item item in dropped)
+            {
+                DropCleanup(item);
+            }
+        }
+
+        public SquadPosition SquadPosition()
+        {
+            if (c025d95e557d6605e8d6fd531a16bb60e == null)
+            {
+                return null;
+            }
+            return c025d95e557d6605e8d6fd531a16bb60e.Position(this);
+        }
+
+        /// <summary>
+        /// Leaves any current pasture first, so the animal belongs to at most one. Passing null
+        /// just leaves.
+        /// </summary>
+        public void JoinPasture(Pasture pasture)
+        {
+            LeavePasture();
+            if (pasture != null)
+            {
+                pasture.PastureAnimal(this);
+            }
+            cfb2882cb2b474669c5e92caf7c7d36bb = pasture;
+        }
+
+        public void LeavePasture()
+        {
+            if (cfb2882cb2b474669c5e92caf7c7d36bb != null)
+            {
+                cfb2882cb2b474669c5e92caf7c7d36bb.UnpastureAnimal(this);
+            }
+            cfb2882cb2b474669c5e92caf7c7d36bb = null;
+        }
+
+        /// <summary>
+        /// Checks run in a fixed order. Unusable tools are dropped first. An existing held item
+        /// counts as having work. A timer above 2 seconds blocks new jobs, as does being upset.
+        /// Alarm jobs come before the lockdown check, so they still run during lockdown. After
+        /// that, job groups are tried in the profession's order and the first group that yields a
+        /// job wins.
+        /// </summary>
+        public bool FindJob()
+        {
+            DropUnusableTools();
+
+            if (c26a53ec4d14e32354f0b6e7859e331a0 != null)
+            {
+                return true;
+            }
+            if (ca32c13dacedad703e3e4723bde8b4e99 > 2 /*seconds*/)
+            {
+                return false;
+            }
+            if (ceecf95ae0b0bf87fd2850644af3f3633.IsUpset)
+            {
+                return false;
+            }
+            if (FindAlarmJob())
+            {
+                return true;
+            }
+            if (GnomanEmpire.Instance.Fortress.LockDown)//Stop work!
+            {
+                return false;
+            }
+            
+            foreach (JobGroup jobGroup in ceecf95ae0b0bf87fd2850644af3f3633.Profession.JobGroupOrder)
+            {
+                if (FindJob(jobGroup))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Groups not listed here find nothing and return false.
+        /// </summary>
+        bool FindJob(JobGroup jobGroup)
+        {
+            switch (jobGroup)
+            {
+                case JobGroup.Mining:
+                    if (FindMiningJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Agriculture:
+                    if (FindAgricultureJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Build:
+                    if (FindConstructionJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Mechanic:
+                    if (FindMechanicJob())
+                    {
+                        return true;
+                    }
+                    break;
+
+                case JobGroup.Hospital:
+                    if (FindMedicalJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Workshop:
+                    if (FindWorkshopJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Farm:
+                    if (FindFarmJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Grove:
+                    if (FindGroveJob())
+                    {
+                        return true;
+                    }
+                    break;
+
+                case JobGroup.Pasture:
+                    if (FindPastureJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Tinker:
+                    if (FindTinkererJob())
+                    {
+                        return true;
+                    }
+                    break;
+                case JobGroup.Hauling:
+                    if (FindHaulingJob())
+                    {
+                        return true;
+                    }
+                    break;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Keeps only the job types this character may perform, in their input order. An empty
+        /// input gives an empty list.
+        /// </summary>
+        List<JobType> JobTypesForJobGroup(JobType[] jobTypes)
+        {
+            List<JobType> allowed = new List<JobType>();
+            foreach (JobType jobType in jobTypes)
+            {
+                if (ceecf95ae0b0bf87fd2850644af3f3633.AllowedToPerformJobType(jobType))
+                {
+                    allowed.Add(jobType);
+                }
+            }
+            return allowed;
+        }
+    }
+}

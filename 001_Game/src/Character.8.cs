@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Microsoft.Xna.Framework;
+
+namespace Game
+{
+    public partial class Character : GameEntity
+    {
+        /// <summary>
+        /// Drops every item queued in ItemsToDrop and reports them as one combat message and one
+        /// sound. Nothing happens when the queue is empty.
+        /// </summary>
+        private void DropCarriedItems(Character character)
+        {
+            if (character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count > 0)
+            {
+                StringBuilder stringBuilder = new StringBuilder();
+                if (!character.HasUniqueName())
+                {
+                    StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                }
+                StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} ", character.Name());
+                if (character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].HasUniqueName())
+                {
+                    StringBuilder stringBuilder4 = stringBuilder.Append(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].Name());
+                }
+                else
+                {
+                    StringBuilder stringBuilder5 = stringBuilder.AppendFormat("{0}", character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].Name());
+                }
+                bool flag = character.DropItem(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0]);
+                for (int i = 0; i < character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count; i++)
+                {
+                    if (i < character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count - 2)
+                    {
+                        StringBuilder stringBuilder6 = stringBuilder.Append(", ");
+                    }
+                    else
+                    {
+                        StringBuilder stringBuilder7 = stringBuilder.Append(" and ");
+                    }
+                    if (!character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i].HasUniqueName())
+                    {
+                        StringBuilder stringBuilder8 = stringBuilder.Append("the ");
+                    }
+                    StringBuilder stringBuilder9 = stringBuilder.Append(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i].Name());
+                    bool flag2 = character.DropItem(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i]);
+                }
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.DropItem, stringBuilder.ToString()));
+                StringBuilder stringBuilder10 = stringBuilder.Clear();
+                // One sound per batch, played at this character's position rather than the
+                // dropper's.
+                GnomanEmpire.Instance.AudioManager.FireSFXEvent3D("PawnDrop", Position);
+            }
+        }
+
+        /// <summary>
+        /// Called every update with the frame's elapsed seconds. The countdown only runs while the
+        /// cell holds lava, so a creature burns at most once per second of standing in it.
+        /// </summary>
+        private void UpdateLava(float elapsed)
+        {
+            MapCell mapCell = Cell();
+            if (!mapCell.HasLava())
+            {
+                // Setting the countdown to zero when the creature is off lava makes it burn on the
+                // very first update after it steps into lava, not one second later.
+                c874e9a41f0ac7b27c47ef75ff8b12e84 = 0f;
+                return;
+            }
+            c874e9a41f0ac7b27c47ef75ff8b12e84 -= elapsed;
+            if (c874e9a41f0ac7b27c47ef75ff8b12e84 > 0f)
+            {
+                return;
+            }
+            // Rearm for one second before dealing damage, so the next burn waits a full second
+            // even if this one kills.
+            c874e9a41f0ac7b27c47ef75ff8b12e84 = 1f;
+            Weapon weapon = new Weapon(GameLibrary.NaturalWeaponDef.LavaWeapon);
+            weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.LavaMaterialID;
+            // Damage grows with lava depth. For example, a liquid amount of 3 gives 3 * 50 = 150.
+            Attack attack = new Attack(weapon, weapon.AttackMoves[0], mapCell.Liquid.Amount * 50f, 0f);
+            List<string> list = new List<string>();
+            List<string> list2 = new List<string>();
+            StringBuilder stringBuilder = new StringBuilder();
+            if (!HasUniqueName())
+            {
+                StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+            }
+            StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} falls into the lava!", Name());
+            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
+            c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+            List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+            // Fetch the log again here because the stored log may belong to an earlier fight. Only
+            // this creature's id is passed, since lava has no opposing party.
+            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+            foreach (CombatMessage item in collection)
+            {
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+            }
+            if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            {
+                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+            }
+            StringBuilder stringBuilder4 = stringBuilder.Clear();
+            // Shed items before the death check, so they are dropped whether or not the burn
+            // kills.
+            DropCarriedItems(this);
+            if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+            {
+                if (!HasUniqueName())
+                {
+                    StringBuilder stringBuilder5 = stringBuilder.Append("The ");
+                }
+                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
+                BodyPartItem entry = Killed();
+            }
+        }
+
+        /// <summary>
+        /// Resolves a landing from the stored fall origin. The drop is truncated to whole levels.
+        /// For example, falling from Z 10.0 to Z 4.0 gives 6. A drop above 7 kills outright, 3 to 7
+        /// deals damage, and 2 or less does nothing to the faller.
+        /// </summary>
+        private void LandFromFall()
+        {
+            MapCell mapCell = Cell();
+            float z = Position.Z;
+            int num = (int)(z - c55fc68db4bca070618f20f7c13e37530.Z);
+            // Lethal fall. Anyone hit below still takes impact damage, but the faller is killed
+            // without a damage roll.
+            if (num > 7)
+            {
+                // Count > 1 guarantees some other character is in the cell, so the retry loop
+                // below ends. It keeps redrawing until the pick is not the faller itself.
+                if (mapCell.Characters.Count > 1)
+                {
+                    List<Character> characters = mapCell.Characters;
+                    Character entLandedOn;
+                    for (entLandedOn = characters[mRand.Next(characters.Count)]; entLandedOn == this; entLandedOn = characters[mRand.Next(characters.Count)])
+                    {
+                    }
+                    // The victim's impact damage scales with the same drop height.
+                    entLandedOn.EntityLandedOnCharacter(this, num);
+                }
+                StringBuilder stringBuilder = new StringBuilder();
+                if (!HasUniqueName())
+                {
+                    StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                }
+                StringBuilder stringBuilder3 = stringBuilder.Append(Name());
+                string text = string.Format("{0} collapsed onto {1}!", stringBuilder.ToString(), History.PossessivePronoun());
+                c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.ActionResult, text));
+                GnomanEmpire.Instance.World.NotificationManager.AddNotification(text, Position, true);
+                // Kills the faller directly, so no "is dead!" message follows; the collapse text
+                // above is the only report.
+                BodyPartItem entry = Killed();
+            }
+            else if (num > 2)
+            {
+                if (mapCell.Characters.Count > 1)
+                {
+                    List<Character> characters2 = mapCell.Characters;
+                    Character entLandedOn2;
+                    for (entLandedOn2 = characters2[mRand.Next(characters2.Count)]; entLandedOn2 == this; entLandedOn2 = characters2[mRand.Next(characters2.Count)])
+                    {
+                    }
+                    entLandedOn2.EntityLandedOnCharacter(this, num);
+                }
+                // The ground counts as the weapon. Its material comes from the natural floor
+                // first, then a constructed embedded floor, and dirt when neither is present.
+                Weapon weapon = new Weapon(GameLibrary.NaturalWeaponDef.GroundWeapon);
+                if (mapCell.HasNaturalFloor())
+                {
+                    weapon.MaterialID = mapCell.GetFloorMaterialID();
+                }
+                else if (mapCell.HasEmbeddedFloor() && mapCell.EmbeddedFloor is Construction)
+                {
+                    weapon.MaterialID = (mapCell.EmbeddedFloor as Construction).MaterialID;
+                }
+                else
+                {
+                    weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.DirtMaterialID;
+                }
+                // The speed term grows with height. For example, a 6-level drop gives 60.
+                Attack attack = new Attack(weapon, weapon.AttackMoves[0], 50f, (float)num * 10f);
+                List<string> list = new List<string>();
+                List<string> list2 = new List<string>();
+                List<BodySection> list3 = new List<BodySection>();
+                // Collect unsevered sections that have an unsevered moving-function neighbour,
+                // plus those neighbours. Landing damage then lands on legs and what joins them. A
+                // neighbour can be added more than once, which raises its odds in the random pick.
+                foreach (BodySection bodySection in c862fe7208c380c5a693ab2c7f660b7bd.BodySections)
+                {
+                    if ((bodySection.Status & BodySectionStatus.Severed) == 0)
+                    {
+                        foreach (BodySection bodySection2 in bodySection.ConnectsTo)
+                        {
+                            if ((bodySection2.Status & BodySectionStatus.Severed) == 0 && bodySection2.HasFunction(GameLibrary.BodyFunction.Moving))
+                            {
+                                list3.Add(bodySection2);
+                                if (!list3.Contains(bodySection))
+                                {
+                                    list3.Add(bodySection);
+                                }
+                            }
+                        }
+                    }
+                }
+                StringBuilder stringBuilder4 = new StringBuilder();
+                if (!HasUniqueName())
+                {
+                    StringBuilder stringBuilder5 = stringBuilder4.Append("The ");
+                }
+                StringBuilder stringBuilder6 = stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
+                // With nothing found, for example when every moving section is severed, fall back
+                // to the first body section. This assumes the body has at least one section.
+                BodySection bodySection3 = (list3.Count <= 0) ? c862fe7208c380c5a693ab2c7f660b7bd.BodySections[0] : list3[mRand.Next(list3.Count)];
+                c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection3, ref list, ref list2);
+                List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder4.ToString(), list, list2);
+                c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+                foreach (CombatMessage item in collection)
+                {
+                    c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                }
+                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                {
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                }
+                StringBuilder stringBuilder7 = stringBuilder4.Clear();
+                if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+                {
+                    if (!HasUniqueName())
+                    {
+                        StringBuilder stringBuilder8 = stringBuilder4.Append("The ");
+                    }
+                    StringBuilder stringBuilder9 = stringBuilder4.AppendFormat("{0} is dead!", Name());
+                    c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder4.ToString()));
+                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder4.ToString(), Position, true);
+                    BodyPartItem entry2 = Killed();
+                }
+            }
+            // Runs for every landing, even short ones. A natural wall in the landing cell is
+            // removed, and a deconstructable constructed wall is taken down, so the faller is not
+            // left inside solid terrain.
+            if (Cell().HasNaturalWall())
+            {
+                Item item2 = GnomanEmpire.Instance.Map.RemoveWall(Position);
+            }
+            else if (Cell().EmbeddedWall is Construction && (Cell().EmbeddedWall as Construction).Properties.HasFlag(GameLibrary.ConstructionProperty.Deconstructable))
+            {
+                (Cell().EmbeddedWall as Construction).Deconstruct();
+            }
+            // (-1,-1,-1) marks that no fall is in progress; the next fall must store a fresh
+            // origin before landing.
+            c55fc68db4bca070618f20f7c13e37530 = -Vector3.One;
+        }
+
+        /// <summary>
+        /// Applies blunt impact to this character from something that fell on it. An item or a
+        /// character becomes the weapon. For any other entity type the weapon stays null, and
+        /// Attack and weapon.Name then receive null.
+        /// </summary>
+        public void EntityLandedOnCharacter(GameEntity entWeapon, int fallHeight)
+        {
+            Weapon weapon = null;
+            if (entWeapon is Item)
+            {
+                weapon = new Weapon(entWeapon as Item);
+            }
+            else if (entWeapon is Character)
+            {
+                weapon = new Weapon(entWeapon as Character);
+            }
+            GameLibrary.AttackDef attackDef = new GameLibrary.AttackDef
+            {
+                DamageTypes = new GameLibrary.DamageType[1]
+            };
+            attackDef.DamageTypes[0] = GameLibrary.DamageType.Blunt;
+            // Damage speed scales with height. For example, a 6-level drop gives 300, five times
+            // the faller's own ground hit at the same height.
+            Attack attack = new Attack(weapon, attackDef, 50f, (float)fallHeight * 50f);
+            List<string> list = new List<string>();
+            List<string> list2 = new List<string>();
+            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
+            c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+            StringBuilder stringBuilder = new StringBuilder();
+            StringBuilder stringBuilder2 = stringBuilder.AppendFormat("{0} fell on ", weapon.Name);
+            if (!HasUniqueName())
+            {
+                StringBuilder stringBuilder3 = stringBuilder.Append("the ");
+            }
+            StringBuilder stringBuilder4 = stringBuilder.AppendFormat("{0}!", Name());
+            List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+            Character character = entWeapon as Character;
+            // When a character fell, the log is shared by both parties so the event appears in one
+            // fight record.
+            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, (character == null) ? null : character.ceae31ea2f6f0cc01e34430f965ac0409);
+            foreach (CombatMessage item in collection)
+            {
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+            }
+            if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            {
+                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+            }
+            stringBuilder.Clear();
+            // Items are shed before the death check, as in the lava case.
+            DropCarriedItems(this);
+            if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+            {
+                if (!HasUniqueName())
+                {
+                    StringBuilder stringBuilder5 = stringBuilder.Append("The ");
+                }
+                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
+                BodyPartItem entry = Killed();
+            }
+        }
+
+        /// <summary>
+        /// Only creatures hostile to the player faction can set traps off. Among those, only
+        /// Monstrous behaviour triggers, with a 50% chance each call. Every other hostile returns
+        /// false.
+        /// </summary>
+        public bool ShouldTriggerTrap(Trap trap)
+        {
+            AIDirector aIDirector = GnomanEmpire.Instance.World.AIDirector;
+            if (!aIDirector.Faction(Faction.PlayerFactionID).IsHostile(FactionID))
+            {
+                return false;
+            }
+            if (ca01bd7f79096e54a17357c7856beb0d1 == BehaviorType.Monstrous && GnomanEmpire.Instance.RandomInRange(0f, 1f) < 0.5f)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// One trap strike. A random attack move is chosen from the trap's weapon. A successful
+        /// defence skips damage entirely. Otherwise damage is applied and death is handled as for
+        /// falls and lava.
+        /// </summary>
+        public void TrapHitCharacter(Trap trap)
+        {
+            Weapon weapon = new Weapon(trap);
+            Attack attack = new Attack(weapon, weapon.AttackMoves[mRand.Next(weapon.AttackMoves.Length)], 50f, trap.AttackSpeed());
+            List<string> list = new List<string>();
+            List<string> list2 = new List<string>();
+            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
+            StringBuilder stringBuilder = new StringBuilder();
+            if (!HasUniqueName())
+            {
+                StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+            }
+            // Produces text such as "The goblin stabs for the spear trap". The verb is pluralised
+            // by appending "s".
+            StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} {1}s for {2}", Name(), attack.AttackDef.Verb, weapon.Name);
+            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+            // DefendAttack fills list with the defence details used in the message that follows.
+            if (DefendAttack(trap.AttackSkill(), attack, bodySection, ref list))
+            {
+                StringBuilder stringBuilder4 = stringBuilder.Append(", but ");
+                if (!HasUniqueName())
+                {
+                    StringBuilder stringBuilder5 = stringBuilder.Append("the ");
+                }
+                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} block{1} it", Name(), list[0]);
+                if (list.Count > 0)
+                {
+                    StringBuilder stringBuilder7 = stringBuilder.AppendFormat(" with {0}", list[0]);
+                }
+                StringBuilder stringBuilder8 = stringBuilder.Append(".");
+                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.DefendSucceedMajor, stringBuilder.ToString()));
+                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                {
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                }
+            }
+            else
+            {
+                c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+                List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+                foreach (CombatMessage item in collection)
+                {
+                    c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                }
+                // Clear only after the combat messages are built, because they read the prefix
+                // from this builder.
+                StringBuilder stringBuilder9 = stringBuilder.Clear();
+                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                {
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                }
+                if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+                {
+                    if (!HasUniqueName())
+                    {
+                        StringBuilder stringBuilder10 = stringBuilder.Append("The ");
+                    }
+                    StringBuilder stringBuilder11 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                    c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
+                    BodyPartItem entry = Killed();
+                }
+            }
+        }
+    }
+}

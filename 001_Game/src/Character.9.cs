@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using GameLibrary;
+using Microsoft.Xna.Framework;
+
+namespace Game
+{
+	public partial class Character : GameEntity
+	{
+		public virtual BodyPartItem Killed()
+		{
+			BodyPartItem bodyPartItem = null;
+			Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(FactionID);
+			// The DeceasedMembers check makes repeated calls for the same character produce no
+			// second corpse. With no faction, no corpse is made and the entity is not deleted, and
+			// the method returns null.
+			if (faction != null && !faction.DeceasedMembers.ContainsKey(ID))
+			{
+				bodyPartItem = new BodyPartItem(Position, this, null, GnomanEmpire.Instance.GameDefs.ItemSettings.CorpseItemID);
+				GnomanEmpire.Instance.Fortress.CreateItem(bodyPartItem);
+				if (faction != null)
+				{
+					faction.MemberDied(this);
+				}
+				LeaveCombat();
+				// The entity is deleted last, after the corpse copies this character and the
+				// faction records the death.
+				GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
+			}
+			return bodyPartItem;
+		}
+
+		public virtual void LeftRegion()
+		{
+			Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(FactionID);
+			// Only characters with a faction are removed. Items they drop or carry are destroyed
+			// and never left on the map.
+			if (faction != null)
+			{
+				faction.MemberLeftRegion(this);
+				LeaveCombat();
+				GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+				List<Item> list = c862fe7208c380c5a693ab2c7f660b7bd.DropItems();
+				foreach (Item current in list)
+				{
+					current.Destroy();
+				}
+				list = c862fe7208c380c5a693ab2c7f660b7bd.UnequipAllAttached();
+				foreach (Item current2 in list)
+				{
+					current2.Destroy();
+				}
+				entityManager.DeleteEntity(this);
+			}
+		}
+
+		public virtual void TravelOffMap()
+		{
+			LeaveCombat();
+			// The cell is looked up before Position is overwritten, so the character is removed
+			// from the cell it actually occupied.
+			Cell().RemoveCharacter(this);
+			// -Vector3.One marks the character as off the map until ReturnToMap is called.
+			Position = -Vector3.One;
+		}
+
+		public virtual void ReturnToMap(Vector3 position)
+		{
+			// Out-of-bounds positions are ignored, so the character stays off the map.
+			if (!GnomanEmpire.Instance.Map.InBounds(position))
+			{
+				return;
+			}
+			Position = position;
+			Cell().AddCharacter(this);
+		}
+
+		public void EnterCombat(Character target)
+		{
+			this.cbaa81aa4ae745df3a828cf2b1f636eab = target;
+		}
+
+		public void LeaveCombat()
+		{
+			GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(this.ceae31ea2f6f0cc01e34430f965ac0409);
+			this.cbaa81aa4ae745df3a828cf2b1f636eab = null;
+			this.c862fe7208c380c5a693ab2c7f660b7bd.RepairEquipment();
+		}
+
+		public void Spotted()
+		{
+			// A defend target is raised on every call while in combat, but the notification below
+			// is raised only once, guarded by the flag.
+			if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && !ShouldRunFromTarget())
+			{
+				GnomanEmpire.Instance.Fortress.Military.AddDefendTarget(this);
+			}
+			if (this.c3016f4f5bd2b5317b23cc900a4afa624)
+			{
+				return;
+			}
+			this.c3016f4f5bd2b5317b23cc900a4afa624 = true;
+			StringBuilder stringBuilder = new StringBuilder();
+			string text = Name();
+			if (!HasUniqueName())
+			{
+				// Generic names get an article matching their first letter; unique names are used
+				// bare.
+				if (LanguageSettings.IsLowerCaseVowel(text[0]))
+				{
+					stringBuilder.Append("An ");
+				}
+				else
+				{
+					stringBuilder.Append("A ");
+				}
+			}
+			stringBuilder.AppendFormat("{0} has spotted an enemy.", text);
+			GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
+			if (GnomanEmpire.Instance.Settings.PauseOnEnemySpotted)
+			{
+				GnomanEmpire.Instance.World.Paused.Value = true;
+				GnomanEmpire.Instance.Camera.MoveTo(Position, true);
+			}
+		}
+
+		public virtual void LostLimb(BodySection section)
+		{
+			GnomanEmpire.Instance.Fortress.CreateItem(new BodyPartItem(Position, this, section, GnomanEmpire.Instance.GameDefs.ItemSettings.LimbItemID));
+		}
+
+		public void Sleep()
+		{
+			if (this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.NeedSleep) > 0f)
+			{
+				float addedLevel = this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.RestorationSleep);
+				CurrentNeedGoal = null;
+				PersonalQuarters personalQuarters = Cell().Designation as PersonalQuarters;
+				if (personalQuarters != null && personalQuarters.Owner == this)
+				{
+					addedLevel *= (float)personalQuarters.TotalWorth();
+				}
+				// Diminishing return on sleep quality. With restoration 1 and personal quarters
+				// worth 10000, 10000^0.25 = 10, so the level is 1 + 10/10 = 2. That gives 0.5 for
+				// the second Sleep argument and +6 happiness.
+				addedLevel = 1f + (float)Math.Pow((double)addedLevel, 0.25) / 10f;
+				this.c862fe7208c380c5a693ab2c7f660b7bd.Sleep(addedLevel, addedLevel * 0.25f);
+				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(addedLevel * 3f);
+			}
+		}
+
+		public void PassedOut()
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			if (!HasUniqueName())
+			{
+				stringBuilder.Append("The ");
+			}
+			if (this.c862fe7208c380c5a693ab2c7f660b7bd.ShouldPassOut)
+			{
+				stringBuilder.AppendFormat("{0} passed out from exhaustion.", Name());
+			}
+			else
+			{
+				stringBuilder.AppendFormat("{0} couldn't keep his eyes open.", Name());
+			}
+			GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
+			// The second sleep argument is never below 1.
+			float num = Math.Max(this.c862fe7208c380c5a693ab2c7f660b7bd.RestLevel + 1f, 1f);
+			this.c862fe7208c380c5a693ab2c7f660b7bd.Sleep(5f, num);
+			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1f);
+		}
+
+		public void EatFood(Item item)
+		{
+			this.c862fe7208c380c5a693ab2c7f660b7bd.EatFood(item);
+			// Happiness rises with food quality only when the cell's embedded wall has a
+			// hunger-restoration effect. Otherwise eating costs 1.25 happiness.
+			if (Cell().HasEmbeddedWall())
+			{
+				if (Cell().EmbeddedWall.EffectAmount(ItemEffectType.RestorationHunger) > 0f)
+				{
+					this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.75f * ItemDef.ValueModifier(item.Quality));
+				}
+				else
+				{
+					this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1.25f);
+				}
+			}
+			else
+			{
+				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1.25f);
+			}
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			// The item is destroyed before the remaining food is counted, so the eaten item does
+			// not suppress the warning.
+			item.Destroy();
+			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.NeedHunger);
+			if (entities.Count == 0)
+			{
+				GnomanEmpire.Instance.World.NotificationManager.AddNotification("No more food.", true);
+			}
+		}
+
+		public void DrinkItem(Item item)
+		{
+			this.c862fe7208c380c5a693ab2c7f660b7bd.DrinkItem(item);
+			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.5f * ItemDef.ValueModifier(item.Quality));
+			Fortress fortress = GnomanEmpire.Instance.Fortress;
+			// As with food, the drunk item is destroyed before the remaining water is counted.
+			item.Destroy();
+			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.NeedThirst);
+			if (entities.Count == 0)
+			{
+				GnomanEmpire.Instance.World.NotificationManager.AddNotification("No more water.", true);
+			}
+		}
+
+		public void ConsumeItem(Item item)
+		{
+			// Items with both effects are treated as food only.
+			if (item.HasEffect(ItemEffectType.NeedHunger))
+			{
+				EatFood(item);
+			}
+			else if (item.HasEffect(ItemEffectType.NeedThirst))
+			{
+				DrinkItem(item);
+			}
+		}
+
+		public void DrinkFromWell(Well well)
+		{
+			this.c862fe7208c380c5a693ab2c7f660b7bd.DrinkFromWell(well);
+		}
+
+		public void HealWound(Item item)
+		{
+			this.c862fe7208c380c5a693ab2c7f660b7bd.UseBandage(item);
+			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.1f);
+			item.Destroy();
+		}
+
+		public void HealDestroyedBodySection()
+		{
+			this.c862fe7208c380c5a693ab2c7f660b7bd.RepairDestroyedBodySection();
+			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.25f);
+		}
+
+		private float CalculateCombatBonuses(Weapon weapon, AttackDef attack)
+		{
+			SquadPosition characterSquadPosition = this.SquadPosition();
+			// Characters outside a squad get a neutral multiplier and no commander or formation
+			// bonuses.
+			if (characterSquadPosition == null)
+			{
+				return 1f;
+			}
+			float num = 1f;
+			switch (characterSquadPosition.Perk)
+			{
+				case SquadPositionPerk.Commander:
+				{
+					if (weapon.Item != null)
+					{
+						ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(weapon.Item.ItemID);
+						if (itemDef.TwoHanded && this.c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Count == 0)
+						{
+							num += 0.1f;
+						}
+					}
+					break;
+				}
+				case SquadPositionPerk.Brawler:
+				{
+					if (this.c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Count == 0 && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems.Count == 0)
+					{
+						// This replaces the multiplier. Brawling skill 50 gives 1.5 when nothing
+						// is equipped or held.
+						num = 1f + SkillLevel(CharacterSkillType.Brawling.ToString()) / 100f;
+					}
+					break;
+				}
+				case SquadPositionPerk.Marksman:
+				{
+					if (attack.IsRangedAttack() && this.cbaa81aa4ae745df3a828cf2b1f636eab != null)
+					{
+						// LengthSquared is compared directly against 0.75 of the attack range's Y
+						// component.
+						float num2 = (this.cbaa81aa4ae745df3a828cf2b1f636eab.Position - this.Position).LengthSquared();
+						float num3 = (float)((double)attack.AttackRange.Y * 0.75);
+						if (num2 > num3)
+						{
+							// This replaces the multiplier rather than adding to it. With num3 = 6
+							// and num2 = 9 it gives (3/6)·(10/3) + 1/3 = 2. Just past the
+							// threshold it is near 1/3.
+							num = (num2 - num3) / num3 * (10.0f/3.0f) + (1.0f/3.0f);
+						}
+					}
+					break;
+				}
+				case SquadPositionPerk.FightAsADeathSquad:
+				{
+					if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.cbaa81aa4ae745df3a828cf2b1f636eab.Body.StatusEffects.ContainsKey(HealthStatusAilment.Flanked))
+					{
+						num += 0.05f;
+					}
+					break;
+				}
+				case SquadPositionPerk.Charge:
+				{
+					if (this.IsCharging() && this.cbaa81aa4ae745df3a828cf2b1f636eab.CurrentTarget != this)
+					{
+						num += 0.15f;
+					}
+					break;
+				}
+				case SquadPositionPerk.ProtectAndServeOfLife:
+				{
+					// This needs exactly a partisan and a shield held, in either order, with the
+					// partisan as the attacking weapon.
+					if (weapon.Item?.ItemID == ItemID.Partisan.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems.Count == 2 && (this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[0].ItemID == ItemID.Partisan.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[1].ItemID == ItemID.Shield.ToString() || this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[0].ItemID == ItemID.Shield.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[1].ItemID == ItemID.Partisan.ToString()))
+					{
+						float num2 = (this.cbaa81aa4ae745df3a828cf2b1f636eab.Position - this.Position).LengthSquared();
+						// A squared distance below 3 means the target is within about 1.73 tiles.
+						if (num2 < 3f)
+						{
+							num += 0.1f;
+						}
+					}
+					break;
+				}
+			}
+			// Perk bonuses are scaled by the commander bonus and then by one formation bonus,
+			// chosen by range.
+			num *= this.c025d95e557d6605e8d6fd531a16bb60e.CommanderDamageBonus(this);
+			// A maximum range above 2 counts as ranged for the formation bonus.
+			if (this.c862fe7208c380c5a693ab2c7f660b7bd.MaxRange() > 2f)
+			{
+				num *= this.c025d95e557d6605e8d6fd531a16bb60e.FormationRangedDamageBonus();
+			}
+			else
+			{
+				num *= this.c025d95e557d6605e8d6fd531a16bb60e.FormationMeleeDamageBonus();
+			}
+			return num;
+		}
+
+		private float FormationMoveSpeedBonus()
+		{
+			// These bonuses are additive, so 0 is neutral when there is no squad.
+			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			{
+				return 0f;
+			}
+			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationMoveSpeedBonus();
+		}
+
+		private float FormationVisionBonus()
+		{
+			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			{
+				return 0f;
+			}
+			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationVisionBonus();
+		}
+
+		private float FormationBlockChanceBonus()
+		{
+			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			{
+				return 0f;
+			}
+			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationBlockChanceBonus();
+		}
+
+		private float FormationBlockRateBonus()
+		{
+			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			{
+				return 0f;
+			}
+			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationBlockRateBonus();
+		}
+
+		private int HistorySkillLevel(string skillName) => ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(skillName);
+
+		private static float GetBodySectionDrawOrder(BodySectionTiles bodySectionTile)
+		{
+			return bodySectionTile.DrawOrder;
+		}
+
+		private float SquaredDistance(Job job)
+		{
+			return Map.DistanceSquaredWithBias(Position, job.Position);
+		}
+
+		private float GetJobDistance(Job job)
+		{
+			return Map.DistanceSquaredWithBias(Position, job.Position);
+		}
+
+		private float GetJobDistance2(Job job)
+		{
+			return Map.DistanceSquaredWithBias(Position, job.Position);
+		}
+
+		private float GetEntityDistance(GameEntity entity)
+		{
+			return Map.DistanceSquaredWithBias(entity.Position, Position);
+		}
+
+		private float GetDistance(CommunityRoom room)
+		{
+			return Map.DistanceSquaredWithBias(room.CenterPosition(), Position);
+		}
+
+		private int GetSkillLevel(string skillName) => SkillLevel(skillName);
+	}
+}

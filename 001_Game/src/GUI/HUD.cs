@@ -1,0 +1,1060 @@
+namespace Game.GUI
+{
+  /// <summary>
+  /// The screen-sized transparent HUD that hosts the top menu, the info labels, the speed controls,
+  /// the action panel and the notifications.
+  /// </summary>
+  public sealed class HUD : Game.GUI.Controls.Panel
+  {
+    private RightClickMenu rightClickMenu;
+    private Game.GUI.Controls.Panel topPanel;
+    private ActionPanel actionPanel;
+    private Game.GUI.Controls.Label levelLabel;
+    private System.Collections.Generic.List<Game.GUI.Controls.Label> stockTrackLabels;
+    private Game.GUI.Controls.Label yearLabel;
+    private Game.GUI.Controls.Label dayLabel;
+    private Game.GUI.Controls.Label timeLabel;
+    private Game.GUI.Controls.Label alarmLabel;
+    private Game.GUI.Controls.Label sunLabel;
+    private FpsDisplay fpsDisplay;
+    private Game.GUI.Controls.Button pauseButton;
+    private Game.GUI.Controls.Button normalSpeedButton;
+    private Game.GUI.Controls.Button fastSpeedButton;
+    private Microsoft.Xna.Framework.Vector2 rightClickStart;
+    private NotificationsUI notifications;
+
+    public HUD(Game.GUI.Controls.Manager manager) : base(manager)
+    {
+      // Init runs before the size is set, so the full-screen size is applied after the base setup.
+      Init();
+      Width = Manager.ScreenWidth;
+      Height = Manager.ScreenHeight;
+      Color = Microsoft.Xna.Framework.Color.Transparent;
+      // Passive and CanFocus control whether this full-screen panel takes mouse and focus away
+      // from the world beneath it.
+      Passive = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44260) != 0;
+      CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44264) != 0;
+      rightClickMenu = new RightClickMenu();
+      actionPanel = new ActionPanel(Manager);
+      Add(actionPanel);
+      SetupMenuButtons();
+      SetupInfoLabels();
+      // A starting press position, so a release before any press compares against a defined point.
+      rightClickStart = new Microsoft.Xna.Framework.Vector2(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44268), A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44272));
+      notifications = new NotificationsUI(Manager);
+      Add(notifications);
+      // The HUD adds itself to the GUI manager; the caller does not add it.
+      GnomanEmpire.Instance.GuiManager.Add(this);
+      // The handler is detached in Dispose; otherwise the graphics device would keep this HUD
+      // reachable after disposal.
+      GnomanEmpire.Instance.Graphics.DeviceReset += new System.EventHandler<System.EventArgs>(OnDeviceReset);
+    }
+
+    public ActionPanel ActionPanel
+    {
+      get
+      {
+        return actionPanel;
+      }
+    }
+
+    public NotificationsUI Notification
+    {
+      get
+      {
+        return notifications;
+      }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+      base.Dispose(disposing);
+      if (disposing)
+      {
+        GnomanEmpire.Instance.Graphics.DeviceReset -= new System.EventHandler<System.EventArgs>(OnDeviceReset);
+      }
+    }
+
+    private void SetupMenuButtons()
+    {
+      topPanel = new Game.GUI.Controls.Panel(Manager);
+      topPanel.Init();
+      topPanel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42744);
+      topPanel.Color = Microsoft.Xna.Framework.Color.Transparent;
+      topPanel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42748), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42752), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42756), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42760));
+      int left = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42764);
+      // Buttons are laid left to right. Each one's Left is the running total after the previous
+      // button's right margin plus its own left margin.
+      Game.GUI.Controls.Button kingdomButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1434), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24276), new Game.GUI.Controls.EventHandler(OnKingdomClick));
+      kingdomButton.Left = left;
+      left += kingdomButton.Width + kingdomButton.Margins.Right;
+      topPanel.Add(kingdomButton);
+      Game.GUI.Controls.Button stockButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24309), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24322), new Game.GUI.Controls.EventHandler(OnStockClick));
+      left += stockButton.Margins.Left;
+      stockButton.Left = left;
+      left += stockButton.Width + stockButton.Margins.Right;
+      topPanel.Add(stockButton);
+      Game.GUI.Controls.Button populationButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24377), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24398), new Game.GUI.Controls.EventHandler(OnPopulationClick));
+      left += populationButton.Margins.Left;
+      populationButton.Left = left;
+      left += populationButton.Width + populationButton.Margins.Right;
+      topPanel.Add(populationButton);
+      Game.GUI.Controls.Button militaryButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24467), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24484), new Game.GUI.Controls.EventHandler(OnMilitaryClick));
+      left += militaryButton.Margins.Left;
+      militaryButton.Left = left;
+      left += militaryButton.Width + militaryButton.Margins.Right;
+      topPanel.Add(militaryButton);
+      Game.GUI.Controls.Button notificationsButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(14530), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24533), new Game.GUI.Controls.EventHandler(OnNotificationsClick));
+      left += notificationsButton.Margins.Left;
+      notificationsButton.Left = left;
+      left += notificationsButton.Width + notificationsButton.Margins.Right;
+      topPanel.Add(notificationsButton);
+      Game.GUI.Controls.Button helpButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10401), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24594), new Game.GUI.Controls.EventHandler(OnHelpClick));
+      left += helpButton.Margins.Left;
+      helpButton.Left = left;
+      left += helpButton.Width + helpButton.Margins.Right;
+      topPanel.Add(helpButton);
+      // The panel starts as tall as one menu button. The speed row and the time row are added to
+      // this height later.
+      topPanel.Height = kingdomButton.Height;
+      topPanel.Top = topPanel.Margins.Top;
+      // The width ends at the right edge of the last button, so the margins of the first button
+      // are not counted on the left.
+      topPanel.Width = helpButton.Left + helpButton.Width;
+      // Centres the menu row horizontally. For example, a screen 1280 wide and a panel 600 wide
+      // give Left = 340 when the constant is 2.
+      topPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42768);
+      Add(topPanel);
+    }
+
+    private Game.GUI.Controls.Button CreateMenuButton(string text, string toolTip, Game.GUI.Controls.EventHandler onClick)
+    {
+      Game.GUI.Controls.Button button = new Game.GUI.Controls.Button(Manager);
+      button.Init();
+      Game.GUI.Controls.SkinLayer layer = button.Skin.Layers[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(529)];
+      button.Text = text;
+      Microsoft.Xna.Framework.Vector2 textSize = layer.Text.Font.Resource.MeasureString(button.Text);
+      // The width fits the measured caption plus the skin layer's horizontal content margins plus
+      // fixed padding. For example, text 50 wide with 10 of margins and 10 of padding gives 70.
+      button.Width = (int)textSize.X + layer.ContentMargins.Horizontal + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42772);
+      button.ToolTip.Text = toolTip;
+      button.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42776), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42780), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42784), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42788));
+      button.Click += onClick;
+      return button;
+    }
+
+    private void SetupInfoLabels()
+    {
+      levelLabel = new Game.GUI.Controls.Label(Manager);
+      levelLabel.Init();
+      // The level text is built from the camera's depth relative to the surface, not from the raw
+      // level index.
+      levelLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
+      levelLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42792), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42796), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42800), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42804));
+      levelLabel.Top = levelLabel.Margins.Top;
+      levelLabel.Left = levelLabel.Margins.Left;
+      levelLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42808);
+      levelLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42812);
+      Add(levelLabel);
+      fpsDisplay = new FpsDisplay(Manager);
+      fpsDisplay.Init();
+      fpsDisplay.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42820), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42824), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42828));
+      fpsDisplay.Left = fpsDisplay.Margins.Left;
+      fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42832) != 0;
+      fpsDisplay.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42836);
+      fpsDisplay.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42840);
+      Add(fpsDisplay);
+      // Tracked-stock labels are created after the level label and the FPS display exist, because
+      // arranging them reads the level label's position and moves the FPS display.
+      SetupStockTrackLabels();
+      dayLabel = new Game.GUI.Controls.Label(Manager);
+      dayLabel.Init();
+      dayLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42844), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42848), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42852), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42856));
+      dayLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42860);
+      dayLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42864);
+      dayLabel.Text = GnomanEmpire.Instance.Region.DayOfSeasonString();
+      dayLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42868);
+      dayLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42872);
+      dayLabel.Top = dayLabel.Margins.Top;
+      // Right-aligned: the left edge is the screen width minus the label width and its right
+      // margin.
+      dayLabel.Left = Width - dayLabel.Width - dayLabel.Margins.Right;
+      Add(dayLabel);
+      yearLabel = new Game.GUI.Controls.Label(Manager);
+      yearLabel.Init();
+      yearLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42876), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42880), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42884), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42888));
+      yearLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42892);
+      yearLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42896);
+      yearLabel.Text = GnomanEmpire.Instance.Region.YearString();
+      yearLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42900);
+      yearLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42904);
+      // The year sits under the day label, below the day's top margin, height and bottom margin
+      // plus its own top margin.
+      yearLabel.Top = dayLabel.Margins.Top + dayLabel.Height + dayLabel.Margins.Bottom + yearLabel.Margins.Top;
+      yearLabel.Left = Width - yearLabel.Width - yearLabel.Margins.Right;
+      Add(yearLabel);
+      sunLabel = new Game.GUI.Controls.Label(Manager);
+      sunLabel.Init();
+      sunLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42908), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42912), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42916), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42920));
+      sunLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42924);
+      sunLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42928);
+      // The sun label shows the next event: sunset during the day, sunrise at night. OnDayStart
+      // and OnNightStart keep it current.
+      if(GnomanEmpire.Instance.Region.IsDayTime())
+      {
+        sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24654), GnomanEmpire.Instance.Region.SunsetTime());
+      }
+      else
+      {
+        sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24677), GnomanEmpire.Instance.Region.SunriseTime());
+      }
+      sunLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42932);
+      sunLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42936);
+      // The sun label stacks under the year label in the same way the year stacks under the day.
+      sunLabel.Top = yearLabel.Top + yearLabel.Height + yearLabel.Margins.Bottom + sunLabel.Margins.Top;
+      sunLabel.Left = Width - sunLabel.Width - sunLabel.Margins.Right;
+      Add(sunLabel);
+      pauseButton = new Game.GUI.Controls.Button(Manager);
+      pauseButton.Init();
+      pauseButton.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42940), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42944), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42948), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42952));
+      // The pause row starts below the menu buttons, so topPanel.Height must still be the
+      // menu-button height here. Growing the panel before this line would push the speed buttons
+      // down.
+      pauseButton.Top = topPanel.Height + pauseButton.Margins.Top;
+      pauseButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42956) != 0;
+      pauseButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource);
+      pauseButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42960), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42964), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42968), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42972));
+      pauseButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42976);
+      pauseButton.Glyph.Color = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42980), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42984), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42988));
+      pauseButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42992);
+      pauseButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42996);
+      pauseButton.Click += new Game.GUI.Controls.EventHandler(OnPauseClick);
+      // The top panel grows to take in the speed-button row. timeLabel.Top below reads this grown
+      // height, so this line must stay between the two.
+      topPanel.Height += pauseButton.Height + pauseButton.Margins.Top;
+      normalSpeedButton = new Game.GUI.Controls.Button(Manager);
+      normalSpeedButton.Init();
+      normalSpeedButton.Top = pauseButton.Top;
+      normalSpeedButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43000) != 0;
+      normalSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource);
+      normalSpeedButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43004), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43008), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43012), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43016));
+      normalSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43020);
+      normalSpeedButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43024);
+      normalSpeedButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43028);
+      normalSpeedButton.Click += new Game.GUI.Controls.EventHandler(OnNormalSpeedClick);
+      fastSpeedButton = new Game.GUI.Controls.Button(Manager);
+      fastSpeedButton.Init();
+      fastSpeedButton.Top = normalSpeedButton.Top;
+      fastSpeedButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43032) != 0;
+      fastSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource, new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43036), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43040), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43044), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43048)));
+      fastSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43052);
+      fastSpeedButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43056);
+      fastSpeedButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43060);
+      fastSpeedButton.Click += new Game.GUI.Controls.EventHandler(OnFastSpeedClick);
+      topPanel.Add(pauseButton);
+      topPanel.Add(normalSpeedButton);
+      topPanel.Add(fastSpeedButton);
+      timeLabel = new Game.GUI.Controls.Label(Manager);
+      timeLabel.Init();
+      timeLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43064), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43068), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43072), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43076));
+      timeLabel.Text = GnomanEmpire.Instance.Region.TimeString();
+      timeLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43080);
+      timeLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43084);
+      timeLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43088);
+      // Placed under the speed row because topPanel.Height now covers the menu row plus the pause
+      // row.
+      timeLabel.Top = topPanel.Height + timeLabel.Margins.Top;
+      topPanel.Add(timeLabel);
+      // The panel grows again for the time row. alarmLabel.Top reads this final height, so the
+      // alarm notice sits below the whole top panel.
+      topPanel.Height += timeLabel.Height + timeLabel.Margins.Top;
+      // The clock is centred within topPanel, not the screen, so it moves with the panel on
+      // re-centring.
+      timeLabel.Left = (topPanel.Width - timeLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43092);
+      alarmLabel = new Game.GUI.Controls.Label(Manager);
+      alarmLabel.Init();
+      alarmLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43096), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43100), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43104), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43108));
+      alarmLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24737);
+      alarmLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43112), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43116), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43120), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43124));
+      alarmLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43128);
+      alarmLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43132);
+      alarmLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43136);
+      // The alarm notice is a child of the HUD, not of topPanel, but it is positioned against
+      // topPanel's local height. That works only because topPanel.Top equals its top margin and
+      // the notice takes the time label's margin.
+      alarmLabel.Top = topPanel.Height + timeLabel.Margins.Top;
+      // The alarm notice starts visible only if the fortress is already in lockdown.
+      alarmLabel.Visible = (bool)GnomanEmpire.Instance.Fortress.LockDown;
+      // The notice is centred on the HUD's client width; OnDeviceReset repeats this after a
+      // resize.
+      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43140);
+      Add(alarmLabel);
+      // Speed buttons are placed only after topPanel.Width is final. The normal button is centred
+      // in the panel and the other two are laid out from it.
+      normalSpeedButton.Left = (topPanel.Width - normalSpeedButton.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43144);
+      // Pause goes to the left of the normal button. For example, if normal is at Left 100,
+      // normal's left margin is 2, pause is 24 wide and pause's right margin is 2, then pause
+      // lands at 100 - 2 - 24 - 2 = 72.
+      pauseButton.Left = normalSpeedButton.Left - normalSpeedButton.Margins.Left - pauseButton.Width - pauseButton.Margins.Right;
+      // Fast goes to the right of the normal button. For example, normal at 100, 24 wide, with a
+      // right margin of 2 and fast's left margin of 2, puts fast at 100 + 24 + 2 + 2 = 128.
+      fastSpeedButton.Left = normalSpeedButton.Left + normalSpeedButton.Width + normalSpeedButton.Margins.Right + fastSpeedButton.Margins.Left;
+      // The labels follow live game properties through these events instead of being polled each
+      // frame.
+      GnomanEmpire.Instance.Camera.Level.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<int>>(OnLevelChanged);
+      GnomanEmpire.Instance.World.Paused.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<bool>>(OnPauseChanged);
+      GnomanEmpire.Instance.Region.Time.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<float>>(OnTimeChanged);
+      GnomanEmpire.Instance.Region.OnDayChange += new DayChangeEventHandler(OnDayChanged);
+      GnomanEmpire.Instance.Region.OnDayStart += new DayStartEventHandler(OnDayStart);
+      GnomanEmpire.Instance.Region.OnNightStart += new NightStartEventHandler(OnNightStart);
+      GnomanEmpire.Instance.Fortress.LockDown.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<bool>>(OnAlarmChanged);
+    }
+
+    private void SetupStockTrackLabels()
+    {
+      stockTrackLabels = new System.Collections.Generic.List<Game.GUI.Controls.Label>();
+      // One label per tracked group at startup, in the order the stock manager lists them.
+      foreach(TrackedItemGroup itemGroup in GnomanEmpire.Instance.Region.Fortress.StockManager.TrackedItemGroups)
+      {
+        AddStockTrackLabel(itemGroup, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43148) != 0);
+      }
+      ArrangeStockTrackLabels();
+    }
+
+    public void Update(float dt)
+    {
+      notifications.Update(dt);
+      // Notifications keep updating even while the pointer is over a GUI control or the window is
+      // inactive. Everything else in this method, including actionPanel.UpdateInput, is skipped in
+      // those cases.
+      if(GnomanEmpire.Instance.GuiManager.MouseOver || !GnomanEmpire.Instance.IsActive)
+      {
+        return;
+      }
+      InputManager input = GnomanEmpire.Instance.InputManager;
+      // While tile selection has focus, the right-click menu and the HUD hotkeys are ignored, but
+      // the action panel still gets its input update.
+      if(!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus)
+      {
+        if(input.IsPressed((MouseButtons)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43152)))
+        {
+          rightClickStart = input.MousePosition;
+        }
+        // The press and the release are tested separately, so the press position recorded above
+        // carries over to the frame in which the button comes up.
+        if(input.IsReleased((MouseButtons)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43156)))
+        {
+          // After game over a right click does nothing, even though the press position is still
+          // tracked.
+          if(!GnomanEmpire.Instance.IsGameOver())
+          {
+            // A right-button release opens the context menu only if the pointer moved less than
+            // the threshold on both axes since the press. A right drag therefore never pops the
+            // menu. rightClickStart holds the last press position between frames.
+            if(System.Math.Abs(rightClickStart.X - input.MousePosition.X) < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43160))
+            {
+              if(System.Math.Abs(rightClickStart.Y - input.MousePosition.Y) < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43164))
+              {
+                rightClickMenu.Show(input.MousePosition);
+              }
+            }
+          }
+        }
+        // The hotkey toggles the whole HUD based on topPanel's current visibility, so all the
+        // listed parts switch together. The action panel is not part of this toggle.
+        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43168)))
+        {
+          if(topPanel.Visible)
+          {
+            topPanel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43172) != 0;
+            levelLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43176) != 0;
+            foreach(Game.GUI.Controls.Label label in stockTrackLabels)
+            {
+              label.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43180) != 0;
+            }
+            fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43184) != 0;
+            dayLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43188) != 0;
+            yearLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43192) != 0;
+            alarmLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43196) != 0;
+            sunLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43200) != 0;
+            notifications.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43204) != 0;
+          }
+          else
+          {
+            topPanel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43208) != 0;
+            levelLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43212) != 0;
+            foreach(Game.GUI.Controls.Label label in stockTrackLabels)
+            {
+              label.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43216) != 0;
+            }
+            fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43220) != 0;
+            dayLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43224) != 0;
+            yearLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43228) != 0;
+            // On restore, the alarm notice follows the current lockdown state instead of a fixed
+            // flag, so it reappears only when lockdown is active.
+            alarmLabel.Visible = (bool)GnomanEmpire.Instance.Fortress.LockDown;
+            sunLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43232) != 0;
+            notifications.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43236) != 0;
+          }
+        }
+        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43240)))
+        {
+          // Flips the FPS display by comparing its current state against a constant. This is
+          // independent of the HUD-wide toggle above, which also sets this display.
+          fpsDisplay.Visible = (fpsDisplay.Visible ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43244);
+        }
+      }
+      // The action panel's input is handled after the HUD hotkeys, and only when the early return
+      // above did not fire.
+      actionPanel.UpdateInput(dt);
+    }
+
+    public void MoveStockTrackLabelUp(int index)
+    {
+      // The guard keeps both RemoveAt and Insert inside the list bounds. Indices outside the
+      // accepted range are ignored silently and nothing is rearranged.
+      if(index <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43248) || index >= stockTrackLabels.Count)
+      {
+        return;
+      }
+      // The label is removed before it is reinserted, so the insert index refers to the list with
+      // one item fewer.
+      Game.GUI.Controls.Label label = stockTrackLabels[index];
+      stockTrackLabels.RemoveAt(index);
+      stockTrackLabels.Insert(index - A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43252), label);
+      ArrangeStockTrackLabels();
+    }
+
+    public void MoveStockTrackLabelDown(int index)
+    {
+      // The upper bound is Count - 1 so that the last label cannot move past the end; Insert after
+      // RemoveAt would otherwise go out of range.
+      if(index < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43256) || index >= stockTrackLabels.Count - 1)
+      {
+        return;
+      }
+      Game.GUI.Controls.Label label = stockTrackLabels[index];
+      stockTrackLabels.RemoveAt(index);
+      stockTrackLabels.Insert(index + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43260), label);
+      ArrangeStockTrackLabels();
+    }
+
+    /// <summary>
+    /// Builds one label per tracked item group and wires it to that group's count and name
+    /// properties through a binding object. The group's events keep the binding alive for as long
+    /// as the group exists.
+    /// </summary>
+    public void AddStockTrackLabel(TrackedItemGroup itemGroup, bool reorder = true)
+    {
+      HUD.StockTrackLabelBinding binding = new HUD.StockTrackLabelBinding();
+      binding.Owner = this;
+      binding.TrackLabel = new Game.GUI.Controls.Label(Manager);
+      binding.TrackLabel.Init();
+      // The count is cached on the binding so the zero check and the text use the same value.
+      binding.Count = itemGroup.ItemCount.Value;
+      binding.TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, binding.Count);
+      // A group with zero items gets a distinct text colour; any non-zero count is drawn in white.
+      // The same rule is applied again on every count change.
+      if(binding.Count == 0)
+      {
+        binding.TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43264), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43268), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43272), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43276));
+      }
+      else
+      {
+        binding.TrackLabel.TextColor = Microsoft.Xna.Framework.Color.White;
+      }
+      binding.TrackLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43280), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43284), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43288), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43292));
+      binding.TrackLabel.Left = binding.TrackLabel.Margins.Left;
+      binding.TrackLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43296);
+      binding.TrackLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43300);
+      Add(binding.TrackLabel);
+      // The Tag carries the item group so the binding handlers can read the current name and count
+      // back from the label.
+      binding.TrackLabel.Tag = itemGroup;
+      itemGroup.ItemCount.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<int>>(binding.OnItemCountChanged);
+      itemGroup.Name.Changed += new System.EventHandler<Game.Common.GamePropertyEventArgs<string>>(binding.OnNameChanged);
+      // Arranging right after each add means labels created in a loop are laid out repeatedly. The
+      // final call in SetupStockTrackLabels leaves them in list order.
+      stockTrackLabels.Add(binding.TrackLabel);
+      ArrangeStockTrackLabels();
+    }
+
+    /// <summary>
+    /// An out-of-range index is ignored. Otherwise the label leaves both the control tree and the
+    /// list before the stack is re-laid out.
+    /// </summary>
+    public void RemoveStockTrackLabel(int index)
+    {
+      if(index < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43304) || index >= stockTrackLabels.Count)
+      {
+        return;
+      }
+      Remove(stockTrackLabels[index]);
+      stockTrackLabels.RemoveAt(index);
+      ArrangeStockTrackLabels();
+    }
+
+    private void ArrangeStockTrackLabels()
+    {
+      // Stacks the tracked-stock labels downward from just below the level label, with each
+      // label's own top and bottom margins between them. For example, if the level label ends at
+      // 40, each label has 2 top, 2 bottom and a height of 20, the labels land at 42, 66 and 90,
+      // and the running total ends at 112.
+      int top = levelLabel.Top + levelLabel.Height + levelLabel.Margins.Bottom;
+      foreach(Game.GUI.Controls.Label label in stockTrackLabels)
+      {
+        top += label.Margins.Top;
+        label.Top = top;
+        top += label.Height + label.Margins.Bottom;
+      }
+      // The FPS display always sits under the last tracked label, so every add, remove or reorder
+      // moves it too. With an empty list it sits directly under the level label's bottom margin.
+      fpsDisplay.Top = top;
+    }
+
+    /// <summary>
+    /// After a graphics device reset, the HUD is resized to the new screen and the centred elements
+    /// are re-centred. Labels anchored to the right edge rely on their anchors instead.
+    /// </summary>
+    private void OnDeviceReset(object sender, System.EventArgs e)
+    {
+      Width = Manager.ScreenWidth;
+      Height = Manager.ScreenHeight;
+      topPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43308);
+      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43312);
+      actionPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43316);
+      // Keeps the action panel pinned to the bottom edge, above its bottom margin.
+      actionPanel.Top = Height - actionPanel.Height - actionPanel.Margins.Bottom;
+    }
+
+    public void GameOver()
+    {
+      // After game over the speed controls are hidden; the right-click menu is blocked separately
+      // in Update.
+      pauseButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43320) != 0;
+      normalSpeedButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43324) != 0;
+      fastSpeedButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43328) != 0;
+    }
+
+    public void OnAlarmChanged(object e, Game.Common.GamePropertyEventArgs<bool> args)
+    {
+      // The visibility is read from the fortress property, not from the event arguments.
+      alarmLabel.Visible = (bool)GnomanEmpire.Instance.Fortress.LockDown;
+    }
+
+    public void OnLevelChanged(object e, Game.Common.GamePropertyEventArgs<int> args)
+    {
+      // Rebuilt with the same prefix and surface-relative level as in SetupInfoLabels.
+      levelLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
+    }
+
+    public void OnPauseChanged(object e, Game.Common.GamePropertyEventArgs<bool> args)
+    {
+      pauseButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      normalSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      fastSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      World world = GnomanEmpire.Instance.World;
+      // Pause takes priority over speed, so a fast speed setting is not shown while the game is
+      // paused.
+      if((bool)world.Paused)
+      {
+        HighlightSpeedButton(pauseButton);
+        // Refreshes the clock text so that any speed prefix added by OnTimeChanged is dropped
+        // while the game is paused.
+        timeLabel.Text = GnomanEmpire.Instance.Region.TimeString();
+        return;
+      }
+      // Exact float comparison against the fast-speed value. Any other unpaused speed, including
+      // ones set elsewhere, highlights the normal button.
+      if((float)world.GameSpeed == A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43332))
+      {
+        HighlightSpeedButton(fastSpeedButton);
+        return;
+      }
+      HighlightSpeedButton(normalSpeedButton);
+    }
+
+    /// <summary>
+    /// Resets all three glyphs to white, then tints only the given button, so exactly one speed
+    /// button is highlighted at a time.
+    /// </summary>
+    private void HighlightSpeedButton(Game.GUI.Controls.Button button)
+    {
+      pauseButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      normalSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      fastSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
+      button.Glyph.Color = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43336), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43340), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43344));
+    }
+
+    public void OnTimeChanged(object e, Game.Common.GamePropertyEventArgs<float> args)
+    {
+      timeLabel.Text = GnomanEmpire.Instance.Region.TimeString();
+      float gameSpeed = (float)GnomanEmpire.Instance.World.GameSpeed;
+      // The speed is shown in front of the clock only when the game speed is above the threshold.
+      // At or below it the plain time string stands.
+      if(gameSpeed > A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43348))
+      {
+        timeLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24748), gameSpeed, timeLabel.Text);
+      }
+    }
+
+    public void OnDayChanged(object e, System.EventArgs args)
+    {
+      dayLabel.Text = GnomanEmpire.Instance.Region.DayOfSeasonString();
+      // Both are refreshed on a day change, since a new day can also start a new year.
+      yearLabel.Text = GnomanEmpire.Instance.Region.YearString();
+    }
+
+    public void OnDayStart(object e, System.EventArgs args)
+    {
+      // At daybreak the label switches to the coming sunset.
+      sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24654), GnomanEmpire.Instance.Region.SunsetTime());
+    }
+
+    public void OnNightStart(object e, System.EventArgs args)
+    {
+      // At nightfall the label switches to the coming sunrise.
+      sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24677), GnomanEmpire.Instance.Region.SunriseTime());
+    }
+
+    private void OnKingdomClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Whether to open is decided before CloseWindow runs. Clicking a menu button while its own
+      // window is active just closes that window, and any other active window is replaced by this
+      // one.
+      bool open = (hud.ActiveWindow is KingdomUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43352);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new KingdomUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43356) != 0);
+      }
+    }
+
+    private void OnStockClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Same toggle rule as the kingdom button: this click either closes the stock window or
+      // replaces the current window with a new one.
+      bool open = (hud.ActiveWindow is StockUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43360);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new StockUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43364) != 0);
+      }
+    }
+
+    private void OnPopulationClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Same toggle rule; a new population window is created on each open, so no state carries
+      // over between openings.
+      bool open = (hud.ActiveWindow is PopulationUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43368);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new PopulationUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43372) != 0);
+      }
+    }
+
+    private void OnMilitaryClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Same toggle rule for the military window.
+      bool open = (hud.ActiveWindow is MilitaryUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43376);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new MilitaryUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43380) != 0);
+      }
+    }
+
+    private void OnNotificationsClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Same toggle rule for the notification overview.
+      bool open = (hud.ActiveWindow is NotificationOverviewWindow ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43384);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new NotificationOverviewWindow(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43388) != 0);
+      }
+    }
+
+    private void OnHelpClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+      // Same toggle rule for the help window.
+      bool open = (hud.ActiveWindow is HelpUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43392);
+      hud.CloseWindow();
+      if(open)
+      {
+        hud.ShowWindow(new HelpUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43396) != 0);
+      }
+    }
+
+    /// <summary>
+    /// Static tool handlers each arm the tile selection manager with one job type, so the next tile
+    /// selection issues that job. They touch no HUD instance state and can be attached to any
+    /// control.
+    /// </summary>
+    public static void OnMine(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43400), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43404) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43408) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43412) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43416) != 0);
+    }
+
+    public static void OnMineStairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43420), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43424) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43428) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43432) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43436) != 0);
+    }
+
+    public static void OnMineRampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43440), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43444) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43448) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43452) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43456) != 0);
+    }
+
+    public static void OnDigFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43460), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43464) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43468) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43472) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43476) != 0);
+    }
+
+    public static void OnDigRampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      // This handler uses the SetMouseAction overload without a JobData argument, unlike the
+      // mining handlers above, which pass null explicitly.
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43480), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43484) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43488) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43492) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43496) != 0);
+    }
+
+    public static void OnDigStairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43500), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43504) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43508) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43512) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43516) != 0);
+    }
+
+    public static void OnRemoveFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43520), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43524) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43528) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43532) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43536) != 0);
+    }
+
+    public static void OnFlatten(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      // Uses the shorter overload with three flags instead of four.
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43540), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43544) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43548) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43552) != 0);
+    }
+
+    public static void OnFellTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43556), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43560) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43564) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43568) != 0);
+    }
+
+    public static void OnTakeClipping(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43572), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43576) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43580) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43584) != 0);
+    }
+
+    public static void OnPlantTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43588), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43592) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43596) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43600) != 0);
+    }
+
+    public static void OnStockpile(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43604), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43608) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43612) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43616) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43620) != 0);
+    }
+
+    public static void OnFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43624), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43628) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43632) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43636) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43640) != 0);
+    }
+
+    public static void OnUndergroundFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43644), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43648) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43652) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43656) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43660) != 0);
+    }
+
+    public static void OnGrove(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43664), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43668) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43672) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43676) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43680) != 0);
+    }
+
+    public static void OnPasture(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43684), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43688) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43692) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43696) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43700) != 0);
+    }
+
+    public static void OnBedroom(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43704), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43708) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43712) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43716) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43720) != 0);
+    }
+
+    public static void OnDormitory(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43724), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43728) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43732) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43736) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43740) != 0);
+    }
+
+    public static void OnDiningRoom(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43744), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43748) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43752) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43756) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43760) != 0);
+    }
+
+    public static void OnHospital(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43764), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43768) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43772) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43776) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43780) != 0);
+    }
+
+    public static void OnForage(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43784), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43788) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43792) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43796) != 0);
+    }
+
+    public static void OnAttack(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43800), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43804) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43808) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43812) != 0);
+    }
+
+    public static void OnSquadStation(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43820) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43824) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43828) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43832) != 0);
+    }
+
+    public static void OnPatrolRoute(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43836), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43840) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43844) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43848) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43852) != 0);
+    }
+
+    public static void OnDeconstruct(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43856), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43860) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43864) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43868) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43872) != 0);
+    }
+
+    public static void OnRemoveDesignation(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43876), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43880) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43884) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43888) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43892) != 0);
+    }
+
+    public static void OnCancelJob(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43896), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43900) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43904) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43908) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43912) != 0);
+    }
+
+    public static void OnClearTile(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43916), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43920) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43924) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43928) != 0);
+    }
+
+    public static void OnSpawnLiquid(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43932), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43936) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43940) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43944) != 0);
+    }
+
+    public static void OnBuild_Wall(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      // Build handlers pass null JobData, so no job data is given with the mouse action they set.
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43948), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43952) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43956) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43960) != 0);
+    }
+
+    public static void OnReplaceWall(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43964), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43968) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43972) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43976) != 0);
+    }
+
+    public static void OnFillHole(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43980), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43984) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43988) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43992) != 0);
+    }
+
+    public static void OnBuild_Floor(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43996), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44000) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44004) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44008) != 0);
+    }
+
+    public static void OnReplaceFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      // Unlike the other build handlers, replacing a floor passes four flags after the null
+      // JobData.
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44012), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44016) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44020) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44024) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44028) != 0);
+    }
+
+    public static void OnBuild_StairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44032), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44036) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44040) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44044) != 0);
+    }
+
+    public static void OnBuild_StairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44048), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44052) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44056) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44060) != 0);
+    }
+
+    public static void OnBuild_Scaffolding(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44064), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44068) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44072) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44076) != 0);
+    }
+
+    public static void OnBuild_InclineUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44080), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44084) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44088) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44092) != 0);
+    }
+
+    public static void OnBuild_InclineDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44096), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44100) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44104) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44108) != 0);
+    }
+
+    public static void OnBuild_RampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44112), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44116) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44120) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44124) != 0);
+    }
+
+    public static void OnBuild_RampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44128), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44132) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44136) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44140) != 0);
+    }
+
+    public static void OnBuild_Door(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      // Door and well placement use the overload without JobData.
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44144), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44148) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44152) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44156) != 0);
+    }
+
+    public static void OnBuild_Furniture(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44160), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44164) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44168) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44172) != 0);
+    }
+
+    public static void OnBuild_Well(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44176), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44180) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44184) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44188) != 0);
+    }
+
+    public static void OnBuild_Containers(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44192), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44196) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44200) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44204) != 0);
+    }
+
+    public static void OnBuild_Workshops(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44208), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44212) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44216) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44220) != 0);
+    }
+
+    public static void OnBuild_Mechanisms(object sender, Game.GUI.Controls.EventArgs eventArgs)
+    {
+      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
+      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44224), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44228) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44232) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44236) != 0);
+    }
+
+    private void OnPauseClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      World world = GnomanEmpire.Instance.World;
+      // Sets the world's pause flag and highlights the button at once. OnPauseChanged also fires
+      // from the property change and applies the same highlight.
+      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44240) != 0;
+      HighlightSpeedButton(pauseButton);
+    }
+
+    private void OnNormalSpeedClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      World world = GnomanEmpire.Instance.World;
+      // Unpauses and sets the normal speed value. OnPauseChanged then compares GameSpeed against
+      // the fast value, so the normal value must differ from it.
+      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44244) != 0;
+      world.GameSpeed.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44248);
+      HighlightSpeedButton(normalSpeedButton);
+    }
+
+    private void OnFastSpeedClick(object sender, Game.GUI.Controls.EventArgs e)
+    {
+      World world = GnomanEmpire.Instance.World;
+      // Unpauses and sets the fast speed value. For the highlight to stay on this button, the
+      // value must equal the constant checked in OnPauseChanged.
+      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44252) != 0;
+      world.GameSpeed.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44256);
+      HighlightSpeedButton(fastSpeedButton);
+    }
+
+    /// <summary>
+    /// Ties one tracked-stock label to its item group's change events. It keeps the last seen count
+    /// and a back-reference to the owning HUD.
+    /// </summary>
+    private sealed class StockTrackLabelBinding
+    {
+      public Game.GUI.Controls.Label TrackLabel;
+      public int Count;
+      public HUD Owner;
+
+      public StockTrackLabelBinding()
+      {
+      }
+
+      public void OnItemCountChanged(object sender, Game.Common.GamePropertyEventArgs<int> e)
+      {
+        // The group is read back from the label's Tag, so the Tag must keep holding the
+        // TrackedItemGroup set in AddStockTrackLabel.
+        TrackedItemGroup itemGroup = TrackLabel.Tag as TrackedItemGroup;
+        Count = itemGroup.ItemCount.Value;
+        TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, Count);
+        // Zero gets the distinct colour and every other count gets white, matching the rule
+        // applied when the label was created.
+        if(Count == 0)
+        {
+          TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95812), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95820), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95824));
+        }
+        else
+        {
+          TrackLabel.TextColor = Microsoft.Xna.Framework.Color.White;
+        }
+      }
+
+      public void OnNameChanged(object sender, Game.Common.GamePropertyEventArgs<string> e)
+      {
+        // A rename rereads the live item count instead of the cached Count.
+        TrackedItemGroup itemGroup = TrackLabel.Tag as TrackedItemGroup;
+        TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, itemGroup.ItemCount.Value);
+      }
+    }
+  }
+}

@@ -1,0 +1,251 @@
+using Game.Common;
+using Game.GUI.Controls;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EventArgs = Game.GUI.Controls.EventArgs;
+using EventHandler = Game.GUI.Controls.EventHandler;
+
+namespace Game.GUI
+{
+	public sealed class LoadGameMenu : Panel
+	{
+		private Panel mainPanel;
+		private bool fallenKingdom;
+		public LoadGameMenu(Manager manager, bool fallenKingdom = false) : base(manager)
+		{
+			this.Init();
+			this.Width = base.Manager.ScreenWidth;
+			this.Height = base.Manager.ScreenHeight;
+			base.Color = Color.Transparent;
+			GnomanEmpire.Instance.GuiManager.Add(this);
+			// Must be set before CreateControls, which reads it to pick the set of save headers.
+			this.fallenKingdom = fallenKingdom;
+			this.CreateControls();
+			// Runs after CreateControls, because the centering needs mainPanel's final size.
+			this.CenterPanel();
+			GnomanEmpire.Instance.Graphics.DeviceReset += new EventHandler<System.EventArgs>(this.OnDeviceReset);
+		}
+		/// <summary>
+		/// Unsubscribing stops graphics-device resets from reaching a disposed menu.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			base.Dispose(disposing);
+			if (disposing)
+			{
+				GnomanEmpire.Instance.Graphics.DeviceReset -= new EventHandler<System.EventArgs>(this.OnDeviceReset);
+			}
+		}
+		private void CreateControls()
+		{
+			this.mainPanel = new RaisedPanel(base.Manager);
+			this.mainPanel.Init();
+			base.Add(this.mainPanel);
+            ListBox saveList = new ListBox(base.Manager);
+            saveList.Init();
+            saveList.Top = saveList.Margins.Top;
+            saveList.Left = saveList.Margins.Left;
+            saveList.Width = 200;
+            saveList.Height = 400;
+            saveList.HideSelection = false;
+            // Keys of the save files, kept in step index for index with saveList.Items, which
+            // shows only faction names. Any removal must be done in both lists or later lookups
+            // hit the wrong save.
+            List<string> list = new List<string>();
+            Dictionary<string, GameSaveHeader> saveFileHeaders = GnomanEmpire.Instance.SaveFileHeaders(this.fallenKingdom);
+            // Newest played first, so index 0 is the most recent save.
+            IOrderedEnumerable<KeyValuePair<string, GameSaveHeader>> sortedHeaders = from saveFile in saveFileHeaders
+                                                                               orderby saveFile.Value.LastPlayed descending
+                                                                               select saveFile;
+			foreach (KeyValuePair<string, GameSaveHeader> current in sortedHeaders)
+			{
+				list.Add(current.Key);
+				saveList.Items.Add(current.Value.FactionName);
+			}
+			this.mainPanel.Add(saveList);
+			LoweredPanel loweredPanel = new LoweredPanel(base.Manager);
+			loweredPanel.Init();
+			loweredPanel.Top = loweredPanel.Margins.Top;
+			loweredPanel.Left = saveList.Left + saveList.Width + saveList.Margins.Right + loweredPanel.Margins.Left;
+			loweredPanel.Width = 300;
+			loweredPanel.Height = 400;
+			this.mainPanel.Add(loweredPanel);
+			Label label = new Label(base.Manager);
+			label.Init();
+			label.Top = label.Margins.Top;
+			label.Left = label.Margins.Left;
+			label.Height = 25;
+			label.Width = loweredPanel.ClientWidth - label.Margins.Horizontal;
+			label.Text = "";
+			loweredPanel.Add(label);
+			Label label2 = new Label(base.Manager);
+			label2.Init();
+			label2.Left = label2.Margins.Left;
+			label2.Height = 25;
+			label2.Width = loweredPanel.Width - label2.Margins.Horizontal;
+			label2.Top = label.Top + label.Height;
+			label2.Text = "";
+			loweredPanel.Add(label2);
+			Label label3 = new Label(base.Manager);
+			label3.Init();
+			label3.Left = label3.Margins.Left;
+			label3.Width = loweredPanel.Width - label3.Margins.Horizontal;
+			label3.Top = label2.Top + label2.Height + label2.Margins.Bottom + label3.Margins.Top;
+			label3.Text = "";
+			loweredPanel.Add(label3);
+			Label label4 = new Label(base.Manager);
+			label4.Init();
+			label4.Left = label4.Margins.Left;
+			label4.Width = loweredPanel.Width - label4.Margins.Horizontal;
+			label4.Top = label3.Top + label3.Height;
+			label4.Text = "";
+			loweredPanel.Add(label4);
+            saveList.ItemIndexChanged += delegate(object sender, EventArgs e)
+            {
+                // Covers no selection (-1), including the list emptied by deleting the last save.
+                // All detail labels are blanked.
+                if (saveList.ItemIndex == -1 || saveList.ItemIndex >= list.Count)
+                {
+                    label.Text = "";
+                    label2.Text = "";
+                    label3.Text = "";
+                    label4.Text = "";
+                    return;
+                }
+                GameSaveHeader gameSaveHeader = saveFileHeaders[list[saveList.ItemIndex]];
+                label.Text = gameSaveHeader.FactionName;
+                label2.Text = Region.DayString(gameSaveHeader.Day);
+                label3.Text = string.Format(Resources.LoadGameWindowLastPlayed, gameSaveHeader.LastPlayed.ToString(Resources.DateTimeFormat));
+                if (gameSaveHeader.ModFolder != "")
+                {
+                    string text = "";
+                    string text2;
+                    string text3 = gameSaveHeader.ModFolder;
+                    // A zero workshop ID means the mod sits in the local mod folder. Otherwise its
+                    // path is asked from the Steam manager.
+                    if ((long)gameSaveHeader.WorkshopItemID == 0)
+                    {
+                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ExtensionSetting, Resources.ModFolder + gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
+                    }
+                    else
+                    {
+                        string text4;
+                        if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out text4))
+                        {
+                            GameDefs.ParseSettingsFile(text4 + Resources.AmpersandSetting, out text, out text2);
+                        }
+                        else
+                        {
+                            // With no folder path, the workshop ID is shown in place of the mod
+                            // name.
+                            text3 = gameSaveHeader.WorkshopItemID.ToString();
+                        }
+                    }
+                    // A name read from the settings file wins. If none was read, the folder name
+                    // or workshop ID is shown.
+                    if (text != "")
+                    {
+                        label4.Text = string.Format(Resources.LoadGameWindowModFolder, text);
+                        return;
+                    }
+                    label4.Text = string.Format(Resources.LoadGameWindowModFolder, text3);
+                    return;
+                }
+                label4.Text = "";
+            };
+            // Setting the index raises ItemIndexChanged, so the details panel is filled at open.
+            // This must come after the handler is attached. With no saves the index stays unset.
+            if (list.Count > 0)
+            {
+                saveList.ItemIndex = 0;
+            }
+			Button button = new Button(base.Manager);
+			button.Init();
+			button.Width = 150;
+			button.Top = saveList.Top + saveList.Height + saveList.Margins.Bottom + button.Margins.Top;
+			button.Text = Resources.LoadGameWindowLoadGame;
+			button.Click += new EventHandler(this.OnCloseClick);
+			this.mainPanel.Add(button);
+			Button loadButton = new Button(base.Manager);
+			loadButton.Init();
+			loadButton.Width = 150;
+			loadButton.Top = button.Top;
+			// Right edge lines up with the right edge of the details panel.
+			loadButton.Left = loweredPanel.Left + loweredPanel.Width - loadButton.Width;
+			loadButton.Text = Resources.LoadGameWindowStartNew;
+            loadButton.Click += delegate(object sender, EventArgs e)
+            {
+                // Nothing to load without a selection.
+                if (saveList.ItemIndex == -1)
+                {
+                    return;
+                }
+                GnomanEmpire.Instance.StartLoadingGame(list[saveList.ItemIndex], this.fallenKingdom);
+            };
+			this.mainPanel.Add(loadButton);
+			Button button2 = new Button(base.Manager);
+			button2.Init();
+			button2.Width = 150;
+			button2.Top = button.Top;
+			// Placed just left of loadButton, with both buttons' margins between them.
+			button2.Left = loadButton.Left - loadButton.Margins.Left - button2.Width - button2.Margins.Right;
+			button2.Text = Resources.LoadGameWindowDelete;
+			button2.Click += delegate(object sender, EventArgs e)
+			{
+				if (saveList.ItemIndex == -1)
+				{
+					return;
+				}
+				// The dialog shows the name held in the first detail label, which is the selected
+				// save's faction name.
+				DeleteConfirmationDialog deleteConfirmationDialog = new DeleteConfirmationDialog(base.Manager, label.Text);
+				deleteConfirmationDialog.ShowModal();
+				deleteConfirmationDialog.Closing += delegate(object dialogSender, WindowClosingEventArgs args)
+				{
+					if (deleteConfirmationDialog.Delete)
+					{
+						// The file is deleted while the index still points at its key. Only then
+						// are both lists shrunk.
+						GnomanEmpire.Instance.DeleteSave(list[saveList.ItemIndex], this.fallenKingdom);
+						list.RemoveAt(saveList.ItemIndex);
+						saveList.Items.RemoveAt(saveList.ItemIndex);
+						// Keeps the same index, so the next save moves up, or steps back when the
+						// last row was removed. For example, with 3 saves and index 2 deleted, the
+						// index becomes min(2, 1) = 1. With none left it becomes -1, which blanks
+						// the details.
+						saveList.ItemIndex = Math.Min(saveList.ItemIndex, saveList.Items.Count - 1);
+					}
+				};
+			};
+			this.mainPanel.Add(button2);
+			// Sized to wrap the details panel plus margins. The height reaches below the button
+			// row.
+			this.mainPanel.Width = loweredPanel.Left + loweredPanel.Width + this.mainPanel.ClientMargins.Horizontal + saveList.Margins.Right;
+			this.mainPanel.Height = loadButton.Top + loadButton.Height + loadButton.Margins.Bottom + this.mainPanel.ClientMargins.Vertical;
+		}
+		private void CenterPanel()
+		{
+			// Centers within the full-screen panel. For example, a 1280-wide screen and a 560-wide
+			// panel give a Left of 360.
+			this.mainPanel.Left = (this.Width - this.mainPanel.Width) / 2;
+			this.mainPanel.Top = (this.Height - this.mainPanel.Height) / 2;
+		}
+		/// <summary>
+		/// The screen size may change on reset, so this panel is resized to the new screen size and
+		/// recentered.
+		/// </summary>
+		private void OnDeviceReset(object sender, System.EventArgs e)
+		{
+			this.Width = base.Manager.ScreenWidth;
+			this.Height = base.Manager.ScreenHeight;
+			this.CenterPanel();
+		}
+		private void OnCloseClick(object sender, EventArgs e)
+		{
+			GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
+		}
+	}
+}

@@ -1,0 +1,727 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameLibrary;
+using Microsoft.Xna.Framework;
+
+namespace Game
+{
+	/// <summary>
+	/// Goblin enemy faction. It posts raid and tunnel-raid envoys on a timer, spawns their members
+	/// on arrival, tracks its live raiders and tunnel entrance, and saves them by entity ID.
+	/// </summary>
+	public sealed class GoblinFaction : Faction
+	{
+		private List<Character> mRaiders;
+		private GoblinTunnel mTunnelEntrance;
+		private float mRaidStrengthMultiplier;
+
+		public GoblinFaction(FactionDef factionDef, string name = null, float distance = 6f) : base(factionDef, name, distance)
+		{
+			mRaiders = new List<Character>();
+			this.mReadyToSpawn = (AssetLoader.LoadInt(80508) != 0);
+			mTunnelEntrance = null;
+			mRaidStrengthMultiplier = AssetLoader.LoadFloat(80512);
+			DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
+			// A higher AttackRate shortens the travel distance, so raids arrive sooner. For
+			// example, an AttackRate of 2 halves it.
+			this.mDistance /= difficultySettings.AttackRate;
+		}
+
+		public GoblinFaction(BinaryReader reader, AIDirector aiDirector) : base(reader, aiDirector)
+		{
+			// Saves older than this version hold none of this class's fields. Read nothing more
+			// from the stream and fall back to fresh defaults so the rest of the file stays
+			// aligned.
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80516))
+			{
+				mRaiders = new List<Character>();
+				DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
+				// The distance is rerolled within a range and then scaled by AttackRate, the same
+				// way the other constructor scales it.
+				this.mDistance = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80520), AssetLoader.LoadFloat(80524)) / difficultySettings.AttackRate;
+				this.mReadyToSpawn = (AssetLoader.LoadInt(80528) != 0);
+				mTunnelEntrance = null;
+				return;
+			}
+
+			// The read order must mirror Serialize: raider count, each raider ID, the tunnel ID,
+			// then the strength multiplier.
+			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
+			int raiderCount = reader.ReadInt32();
+			mRaiders = new List<Character>(raiderCount);
+			for (int i = AssetLoader.LoadInt(80532); i < raiderCount; i += AssetLoader.LoadInt(80536))
+			{
+				mRaiders.Add(entityManager.Entity(reader.ReadUInt32()) as Character);
+			}
+
+			// When Serialize had no tunnel, it wrote a placeholder ID, and this lookup gives null
+			// for it.
+			mTunnelEntrance = entityManager.Entity(reader.ReadUInt32()) as GoblinTunnel;
+
+			// Saves between the two version checks have raiders and a tunnel but no multiplier, so
+			// a default multiplier is used instead of reading one.
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80540))
+			{
+				mRaidStrengthMultiplier = AssetLoader.LoadFloat(80544);
+				return;
+			}
+
+			mRaidStrengthMultiplier = reader.ReadSingle();
+		}
+
+		public List<Character> Raiders
+		{
+			get
+			{
+				return mRaiders;
+			}
+		}
+
+		public GoblinTunnel TunnelEntrance
+		{
+			get
+			{
+				return mTunnelEntrance;
+			}
+		}
+
+		public override void OnSerializationComplete()
+		{
+			base.OnSerializationComplete();
+
+			// Recalculate Raid strengths. We have changed how these work.
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80092))
+			{
+				// Only raid envoys carry a strength that can be recalculated. Other envoy types
+				// are skipped.
+				foreach (Envoy current in this.mEnvoys)
+				{
+					RaidingEnvoy raidingEnvoy = current as RaidingEnvoy;
+					if (raidingEnvoy != null)
+					{
+						raidingEnvoy.RecalculateStrength();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Any change to this write order must be matched in the BinaryReader constructor, or every
+		/// later field in the save will be misread.
+		/// </summary>
+		public override void Serialize(BinaryWriter writer)
+		{
+			base.Serialize(writer);
+
+			writer.Write(mRaiders.Count);
+			foreach (Character current in mRaiders)
+			{
+				writer.Write(current.ID);
+			}
+
+			if (mTunnelEntrance == null)
+			{
+				// A null tunnel is written as a placeholder ID, so the reader always finds one
+				// uint here.
+				writer.Write((uint)AssetLoader.LoadInt(80096));
+			}
+			else
+			{
+				writer.Write(mTunnelEntrance.ID);
+			}
+
+			writer.Write(mRaidStrengthMultiplier);
+		}
+
+		/// <summary>
+		/// A timed raid is posted only when spawning is enabled, the spawn timer has run down past
+		/// the threshold, and the game is not peaceful.
+		/// </summary>
+		public override void Update(float dt)
+		{
+			base.Update(dt);
+
+			if (!this.mReadyToSpawn)
+			{
+				;
+			}
+			else if (this.mNextSpawnTime >= AssetLoader.LoadFloat(80100))
+			{
+				;
+			}
+			else if (GnomanEmpire.Instance.World.GameMode == GameMode.Peaceful)
+			{
+				;
+			}
+			else
+			{
+				CreateRaidingParty(AssetLoader.LoadFloat(80108));
+			}
+		}
+
+		/// <summary>
+		/// Picks a raider class from the goblin_raider squads, trying them from highest
+		/// BaseCombatValue down. The first squad with more allowed classes than the threshold is
+		/// used. If none qualifies, the classes of the last squad tried are used. Returns null when
+		/// no allowed class remains.
+		/// </summary>
+		public Character SpawnGoblinRaider(Vector3 pos)
+		{
+			var values = FactionDef.Squads;
+
+		    var validSquads =
+		        from squad in values
+		        where SquadDef.Squad_type.goblin_raider == squad.Type
+		        select squad;
+
+		    var combatGroups = (from goblin in validSquads
+		                        orderby goblin.BaseCombatValue descending
+		                        select goblin).ToList();
+
+			if (combatGroups.Count == 0)
+			{
+				return null;
+			}
+
+			DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
+			Random randomizer = GnomanEmpire.Instance.Rand;
+
+		    List<RaceClassDef> validRaceClasses = new List<RaceClassDef>();
+			foreach (SquadDef current in combatGroups)
+			{
+				validRaceClasses.Clear();
+				foreach (RaceClassDef current2 in current.Classes)
+				{
+					if (difficulty.IsRaceAllowed(current2.RaceID))
+					{
+						validRaceClasses.Add(current2);
+					}
+				}
+
+				if (validRaceClasses.Count > AssetLoader.LoadInt(80112))
+				{
+					break;
+				}
+			}
+
+			if (validRaceClasses.Count == 0)
+			{
+				return null;
+			}
+
+			// The raider joins mRaiders only after it is spawned. MemberDied and MemberLeftRegion
+			// remove it again.
+			Character character = new Character(pos, validRaceClasses[randomizer.Next(validRaceClasses.Count)], this.ID);
+			character.SetBehavior(BehaviorType.aggressive);
+
+			Profession profession = new Profession(character.RaceClassDef.Name);
+			character.Mind.Profession = profession;
+
+			GnomanEmpire.Instance.EntityManager.SpawnEntity(character);
+			mRaiders.Add(character);
+			return character;
+		}
+
+		/// <summary>
+		/// Picks a class with the same squad search as SpawnGoblinRaider, but over goblin_tunneler
+		/// squads. Unlike raiders, tunnelers get starting items and are not added to mRaiders.
+		/// </summary>
+		public Tunneler SpawnGoblinTunneler(Vector3 pos)
+		{
+			var values = base.FactionDef.Squads;
+
+		    var validSquads =
+		        from squad in values
+		        where SquadDef.Squad_type.goblin_tunneler == squad.Type
+		        select squad;
+
+		    var combatGroups = (from goblin in validSquads
+		                        orderby goblin.BaseCombatValue descending
+		                        select goblin).ToList();
+
+			if (!combatGroups.Any())
+			{
+				return null;
+			}
+
+			DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
+			Random randomizer = GnomanEmpire.Instance.Rand;
+
+            List<RaceClassDef> validRaceClasses = new List<RaceClassDef>();
+			foreach (SquadDef current in combatGroups)
+			{
+				validRaceClasses.Clear();
+				foreach (RaceClassDef current2 in current.Classes)
+				{
+					if (difficulty.IsRaceAllowed(current2.RaceID))
+					{
+						validRaceClasses.Add(current2);
+					}
+				}
+
+				if (validRaceClasses.Count > AssetLoader.LoadInt(80120))
+				{
+					break;
+				}
+			}
+
+			if (!validRaceClasses.Any())
+			{
+				return null;
+			}
+
+			Tunneler tunneler = new Tunneler(pos, validRaceClasses[randomizer.Next(validRaceClasses.Count)], this.ID);
+			tunneler.SetBehavior(BehaviorType.aggressive);
+
+			Profession profession = new Profession(tunneler.RaceClassDef.Name);
+			tunneler.Mind.Profession = profession;
+
+			GenerateStartingItems(tunneler);
+
+			GnomanEmpire.Instance.EntityManager.SpawnEntity(tunneler);
+
+			return tunneler;
+		}
+
+		public void SpawnTunnelRaid(Envoy envoy)
+		{
+			Vector3 vector = SpawnEnvoy(envoy);
+			// -Vector3.One is the value SpawnEnvoy returns when no region entry position was
+			// found.
+			if (vector == -Vector3.One)
+			{
+				envoy.Return(this.mDistance);
+			}
+			else
+			{
+				// The tunneler joins the raid spawned by SpawnEnvoy, so a tunnel raid brings a
+				// full raiding party plus one tunneler.
+				Character character = SpawnGoblinTunneler(vector);
+				if (character != null)
+				{
+					envoy.AddMember(character.ID);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Maps EnemySpawnStrength onto a piecewise-linear scale. Below the first threshold it
+		/// returns a fixed value. Each higher band has its own offset, divisor and base.
+		/// </summary>
+		private static float StrengthInterp()
+		{
+			float strength = Faction.EnemySpawnStrength();
+			if (strength < AssetLoader.LoadFloat(80128))
+			{
+				return AssetLoader.LoadFloat(80132);
+			}
+			if (strength < AssetLoader.LoadFloat(80136))
+			{
+				return (strength - AssetLoader.LoadFloat(80140)) / AssetLoader.LoadFloat(80144);
+			}
+			if (strength < AssetLoader.LoadFloat(80148))
+			{
+				return (strength - AssetLoader.LoadFloat(80152)) / AssetLoader.LoadFloat(80156) + AssetLoader.LoadFloat(80160);
+			}
+			if (strength < AssetLoader.LoadFloat(80164))
+			{
+				return (strength - AssetLoader.LoadFloat(80168)) / AssetLoader.LoadFloat(80172) + AssetLoader.LoadFloat(80176);
+			}
+			if (strength < AssetLoader.LoadFloat(80180))
+			{
+				return (strength - AssetLoader.LoadFloat(80184)) / AssetLoader.LoadFloat(80188) + AssetLoader.LoadFloat(80192);
+			}
+			return (strength - AssetLoader.LoadFloat(80196)) / AssetLoader.LoadFloat(80200) + AssetLoader.LoadFloat(80204);
+		}
+
+		public static float CalculatedGoblinStrength()
+		{
+			DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
+			return StrengthInterp() * difficultySettings.EnemyStrength;
+		}
+
+		public static float AdjustedGoblinStrength()
+		{
+			// The random factor lets two raids at the same colony strength differ in size.
+			return CalculatedGoblinStrength() * GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80208), AssetLoader.LoadFloat(80212));
+		}
+
+		public static int CalculateNumGoblinFactions()
+		{
+			float num = StrengthInterp();
+
+			// Easy peasy, minimum number of goblin factions ^_^
+			if (num < AssetLoader.LoadFloat(80216))
+			{
+				return AssetLoader.LoadInt(80220);
+			}
+
+			// The faction count grows by one per whole step of the interpolated strength above the
+			// offset, is capped, and then gets a base count added.
+			return Math.Min((int)(num - AssetLoader.LoadFloat(80224)), AssetLoader.LoadInt(80228)) + AssetLoader.LoadInt(80232);
+		}
+
+		/// <summary>
+		/// Spawns the raid members at a region entry point and returns that point, or returns
+		/// -Vector3.One after sending the envoy back.
+		/// </summary>
+		private Vector3 SpawnEnvoy(Envoy envoy)
+		{
+			Vector3 vector = FindRegionEntryPosition();
+			if (vector == -Vector3.One)
+			{
+				envoy.Return(this.mDistance);
+			}
+			else
+			{
+				DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
+				float num = envoy.Strength;
+
+				if (FactionDef.Type == SquadDef.Squad_type.goblin_raider || FactionDef.Type == SquadDef.Squad_type.goblin_tunneler )
+				{
+					if (this.Members.Count == 0 && num > AssetLoader.LoadFloat(80244))
+					{
+						// Play raid music. Big raid!
+						GnomanEmpire.Instance.AudioManager.PlaySong(StringLoader.Load(15562), AssetLoader.LoadFloat(80248));
+					}
+				}
+
+				// num2 is the whole part of the envoy strength, capped, and it selects the top
+				// squad tier. num3 is a lower tier that never falls below its floor.
+				int num2 = (int)System.Math.Min(System.Math.Floor((double)num), AssetLoader.LoadDouble(80252));
+				int num3 = System.Math.Max(num2 - AssetLoader.LoadInt(80260), AssetLoader.LoadInt(80264));
+				List<SquadDef> list = new List<SquadDef>();
+				List<SquadDef> list2 = new List<SquadDef>();
+				var values = this.FactionDef.Squads;
+
+			    var validSquads =
+			        from squad in values
+			        where SquadDef.Squad_type.goblin_raider == squad.Type
+			        orderby squad.BaseCombatValue descending
+			        select squad;
+                List<SquadDef> combatGroups = validSquads.ToList();
+
+				for (int index = 0; index < combatGroups.Count; index++)
+				{
+					var group = combatGroups[index];
+					// A squad is eligible only if every class in it is allowed by the difficulty.
+					// A single disallowed race excludes the whole squad.
+					if (group.BaseCombatValue == num2)
+					{
+						bool flag = AssetLoader.LoadInt(80268) != 0;
+						for (int index2 = 0; index2 < group.Classes.Count; index2++)
+						{
+							RaceClassDef item = group.Classes[index2];
+							if (!difficultySettings.IsRaceAllowed(item.RaceID))
+							{
+								flag = AssetLoader.LoadInt(80272) != 0;
+								break;
+							}
+						}
+						if (flag)
+						{
+							list.Add(group);
+						}
+					}
+					else if (group.BaseCombatValue == num3)
+					{
+						bool flag2 = AssetLoader.LoadInt(80276) != 0;
+						for (int index2 = 0; index2 < group.Classes.Count; index2++)
+						{
+							RaceClassDef item = group.Classes[index2];
+							if (!difficultySettings.IsRaceAllowed(item.RaceID))
+							{
+								flag2 = (AssetLoader.LoadInt(80280) != 0);
+								break;
+							}
+						}
+						if (flag2)
+						{
+							list2.Add(group);
+						}
+					}
+				}
+				// num4 is the fractional part of the strength. For example, a strength of 3.4
+				// gives num2 = 3 and num4 = 0.4. The fraction sets how many top-tier goblins spawn
+				// and widens the random range for lower-tier goblins.
+				float num4 = num - (float)num2;
+				int num5 = (int)((float)difficultySettings.AttackSize * (AssetLoader.LoadFloat(80284) * num4) + AssetLoader.LoadFloat(80288));
+				int num6 = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80292) + AssetLoader.LoadFloat(80296) * num4, AssetLoader.LoadFloat(80300) + AssetLoader.LoadFloat(80304) * num4)));
+				IEnumerable<Character> source = this.SpawnFromList(vector, num5, list, BehaviorType.aggressive);
+				// When both tiers land on the same value, list2 is empty anyway. Skipping the
+				// second tier here avoids spawning from it twice.
+				if (num3 != num2)
+				{
+					source = source.Concat(this.SpawnFromList(vector, num6, list2, BehaviorType.aggressive));
+				}
+				foreach (Character current in source)
+				{
+					if (current != null)
+					{
+						envoy.AddMember(current.ID);
+					}
+				}
+				// Plain raiders are added on top of the tiered squads. Their count is AttackSize
+				// times strength, with a minimum.
+				int num7 = System.Math.Max((int)((float)difficultySettings.AttackSize * num), AssetLoader.LoadInt(80316));
+				for (int i = AssetLoader.LoadInt(80320); i < num7; i += AssetLoader.LoadInt(80324))
+				{
+					Character character = this.SpawnGoblinRaider(vector);
+					if (character != null)
+					{
+						envoy.AddMember(character.ID);
+					}
+				}
+				// Members later leave the region through the point where they entered.
+				envoy.ExitPos = vector;
+			}
+			return vector;
+		}
+
+		public override void MemberDied(Character character)
+		{
+			// Here base runs before the raider is removed, while MemberLeftRegion removes the
+			// raider first. Keep each order as it is.
+			base.MemberDied(character);
+			bool isRemoved = mRaiders.Remove(character);
+		}
+
+		public override void MemberLeftRegion(Character character)
+		{
+			bool isRemoved = mRaiders.Remove(character);
+			base.MemberLeftRegion(character);
+		}
+
+		/// <summary>
+		/// The result comes from FinishedRaiding for a raid member, and from the fallback constant
+		/// otherwise. Only valuable items add to the collected loot. Everything the goblin held is
+		/// then dropped and destroyed, so stolen items leave the world.
+		/// </summary>
+		public override bool StealingItem(Character character)
+		{
+			foreach (Envoy current in this.mEnvoys)
+			{
+				if (current.ContainsMember(character.ID))
+				{
+					RaidingEnvoy raidingEnvoy = current as RaidingEnvoy;
+					if (raidingEnvoy == null)
+					{
+						// A member of a non-raid envoy stops the search and falls through to the
+						// fallback result.
+						break;
+					}
+					bool flag = AssetLoader.LoadInt(80328) != 0;
+					foreach (Item current2 in character.Body.HeldItems)
+					{
+						if (IsItemValuable(current2.ItemID))
+						{
+							raidingEnvoy.Collected(current2);
+							flag = (AssetLoader.LoadInt(80332) != 0);
+						}
+					}
+					if (flag)
+					{
+						raidingEnvoy.ReturningEmptyHanded();
+					}
+					List<Item> list = character.Body.DropItems();
+					foreach (Item current3 in list)
+					{
+						current3.Destroy();
+					}
+					return raidingEnvoy.FinishedRaiding();
+				}
+			}
+			return AssetLoader.LoadInt(80336) != 0;
+		}
+
+		private bool ContainsValuables(Character character)
+		{
+			foreach (Item current in character.Body.HeldItems)
+			{
+				if (IsItemValuable(current.ItemID))
+				{
+					return AssetLoader.LoadInt(80340) != 0;
+				}
+			}
+			return AssetLoader.LoadInt(80344) != 0;
+		}
+
+		public static bool IsItemValuable(string itemID)
+		{
+			GoblinSettings goblinSettings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
+			return goblinSettings.DesirableItemIDs.Contains(itemID);
+		}
+
+		public static bool IsGoblinMaterial(string materialID)
+		{
+			GoblinSettings goblinSettings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
+			return goblinSettings.MaterialIDs.Contains(materialID);
+		}
+
+		public static bool IsInsultingItem(string itemID)
+		{
+			GoblinSettings goblinSettings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
+			return goblinSettings.InsultAmounts.ContainsKey(itemID);
+		}
+
+		public static uint InsultAmount(string itemID)
+		{
+			GoblinSettings goblinSettings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
+			uint result;
+			if (goblinSettings.InsultAmounts.TryGetValue(itemID, out result))
+			{
+				return result;
+			}
+			// Items with no insult entry get the default amount.
+			return (uint)AssetLoader.LoadInt(80348);
+		}
+
+		public static uint DesiredRaidValue()
+		{
+			return GoblinFaction.DesiredRaidValue(GoblinFaction.CalculatedGoblinStrength());
+		}
+
+		/// <summary>
+		/// A step function: the raid value is strength times a per-band factor, truncated to uint.
+		/// </summary>
+		public static uint DesiredRaidValue(float strength)
+		{
+			if (strength < AssetLoader.LoadFloat(80352))
+			{
+				return (uint)(AssetLoader.LoadFloat(80356) * strength);
+			}
+			if (strength < AssetLoader.LoadFloat(80360))
+			{
+				return (uint)(AssetLoader.LoadFloat(80364) * strength);
+			}
+			if (strength < AssetLoader.LoadFloat(80368))
+			{
+				return (uint)(AssetLoader.LoadFloat(80372) * strength);
+			}
+			return (uint)(AssetLoader.LoadFloat(80376) * strength);
+		}
+
+		public override void GiveTribute(float amount)
+		{
+			base.GiveTribute(amount);
+			// we paid tribute, don't send more time-based attacks as fast
+			float num = System.Math.Min(amount / (float)GoblinFaction.DesiredRaidValue(), AssetLoader.LoadFloat(80380));
+			this.mNextSpawnTime += GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80384), AssetLoader.LoadFloat(80388)) * num;
+		}
+
+		public override void Threaten(float amount)
+		{
+			base.Threaten(amount);
+			// threaten reduces time until the next attack... our lands are rich!
+			float num = AssetLoader.LoadFloat(80392) - MathHelper.Clamp(amount / AssetLoader.LoadFloat(80396), AssetLoader.LoadFloat(80400), AssetLoader.LoadFloat(80404));
+			this.mNextSpawnTime *= num;
+			// being threatened raises the strength of the next raid
+			if (amount > AssetLoader.LoadFloat(80408))
+			{
+				// Only the part of a threat above the threshold adds to the multiplier, and the
+				// multiplier applies to the next raid posted.
+				this.mRaidStrengthMultiplier += (amount - AssetLoader.LoadFloat(80412)) / AssetLoader.LoadFloat(80416);
+			}
+		}
+
+		/// <summary>
+		/// Posts at most one raid, and only if some raider or tunneler squad has an allowed race.
+		/// The loops serve only as that check. Posting resets both the timer and the multiplier.
+		/// </summary>
+		protected void CreateRaidingParty(float additionalTime = 0f)
+		{
+			var values = FactionDef.Squads;
+
+            var validSquads =
+			    from squad in values
+			    where SquadDef.Squad_type.goblin_raider == squad.Type ||
+			          SquadDef.Squad_type.goblin_tunneler == squad.Type
+			    select squad;
+
+		    var combatGroups = validSquads.ToList();
+
+			DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
+			foreach (SquadDef current in combatGroups)
+			{
+				foreach (RaceClassDef current2 in current.Classes)
+				{
+					if (difficulty.IsRaceAllowed(current2.RaceID))
+					{
+						this.mEnvoys.Add(new RaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
+						this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80424), AssetLoader.LoadFloat(80428));
+						this.mRaidStrengthMultiplier = AssetLoader.LoadFloat(80432);
+						return;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Posts a tunnel raid unless tunnelers are disallowed. It consumes the strength multiplier
+		/// in the same way as a normal raid.
+		/// </summary>
+		public void CreateTunnelRaidParty(float additionalTime = 0f)
+		{
+			DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
+			if (difficultySettings.DisallowGoblinTunneler)
+			{
+				return;
+			}
+			this.mEnvoys.Add(new Envoy(EnvoyType.tunnelRaid, GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
+			this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80444), AssetLoader.LoadFloat(80448));
+			this.mRaidStrengthMultiplier = AssetLoader.LoadFloat(80452);
+		}
+
+		protected override bool EnvoyIsOnLocation(Envoy envoy)
+		{
+			EnvoyType type = envoy.Type;
+			switch (type)
+			{
+			case EnvoyType.raid:
+				this.ArriveRaid(envoy);
+				return AssetLoader.LoadInt(80460) != 0;
+			case EnvoyType.tunnelRaid:
+				this.ArriveTunnelRaid(envoy);
+				return AssetLoader.LoadInt(80464) != 0;
+			}
+			return AssetLoader.LoadInt(80468) != 0;
+		}
+
+		protected override bool EnvoyHasReturned(Envoy envoy)
+		{
+			// A raid that comes back empty handed is followed by a tunnel raid.
+			if ( envoy.Type == EnvoyType.raid)
+			{
+				RaidingEnvoy raidingEnvoy = envoy as RaidingEnvoy;
+				if ( raidingEnvoy != null )
+				{
+					// A raid that collected nothing, or was marked empty-handed, gets a
+					// tunnel-raid follow-up after a delay.
+					if (raidingEnvoy.IsReturningEmptyHanded || raidingEnvoy.CollectedValue == 0)
+					{
+						this.CreateTunnelRaidParty(AssetLoader.LoadFloat(80476));
+					}
+				}
+			}
+
+			return AssetLoader.LoadInt(80480) != 0;
+		}
+
+		private void ArriveRaid(Envoy envoy)
+		{
+			SpawnEnvoy(envoy);
+		}
+
+		private void ArriveTunnelRaid(Envoy envoy)
+		{
+			SpawnTunnelRaid(envoy);
+		}
+
+		public void SetTunnelEntrance(GoblinTunnel tunnel)
+		{
+			mTunnelEntrance = tunnel;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+#region Using Statements
+
+#endregion
+namespace GameLibrary
+{
+}

@@ -1,0 +1,61 @@
+using Microsoft.Xna.Framework.Content;
+using System.Xml;
+
+namespace GameLibrary
+{
+    public sealed class AutomatonSettings
+    {
+		public string AutomatonItemID;
+
+		public string CoreItemID;
+		public string FuelItemID;
+		
+		public string FuelMaterialID;
+		
+		public string RepairWorkshopID;
+
+        public AutomatonSettings()
+        {
+        }
+
+		/// <summary>
+		/// Reads item and material IDs from the root's direct children; any field whose element is
+		/// missing stays null, and a repeated element keeps the last value.
+		/// </summary>
+		public static AutomatonSettings ParseXML(string path)
+		{
+			var temp = new AutomatonSettings();
+
+			XmlDocument xmlDocument = new XmlDocument();
+
+			xmlDocument.Load(path);
+
+			foreach (XmlNode xmlNode1 in xmlDocument.DocumentElement.ChildNodes)
+			{
+				switch (xmlNode1.Name)
+				{
+					case "AutomatonItemID":
+						temp.AutomatonItemID = xmlNode1.InnerText;
+						break;
+
+					case "CoreItemID":
+						temp.CoreItemID = xmlNode1.InnerText;
+						break;
+					case "FuelItemID":
+						temp.FuelItemID = xmlNode1.InnerText;
+						break;
+
+					case "FuelMaterialID":
+						temp.FuelMaterialID = xmlNode1.InnerText;
+						break;
+
+					case "RepairWorkshopID":
+						temp.RepairWorkshopID = xmlNode1.InnerText;
+						break;
+				}
+			}
+
+			return temp;
+		}
+	}
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Xml;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+
+namespace GameLibrary
+{
+    public sealed class GenderDef
+    {
+        // Properties
+        public GenderType Gender;
+        public string Name;
+        public float RandomWeight;
+
+        /// <summary>
+        /// Unknown or unparsable fields keep their defaults: the first GenderType value, a null
+        /// Name and a RandomWeight of zero.
+        /// </summary>
+        public static GenderDef ParseXML(XmlNode xmlNode)
+        {
+            GenderDef data = new GenderDef();
+
+            foreach (XmlNode current in xmlNode.ChildNodes)
+            {
+                switch (current.Name)
+                {
+                    case "Type":
+                        GenderType gt;
+                        if (!Enum.TryParse<GenderType>(current.InnerText, out gt))
+                            continue;
+                        data.Gender = gt;
+                        break;
+                    case "Name":
+                        data.Name = current.InnerText;
+                        break;
+                    case "RandomWeight":
+                        float w;
+                        // float.TryParse uses the current culture, so the decimal separator in the
+                        // data must match it.
+                        if (float.TryParse(current.InnerText, out w))
+                            data.RandomWeight = w;
+                        break;
+                }
+            }
+
+            return data;
+        }
+
+    }
+
+    /// <summary>
+    /// Min, Max and Mean are taken as written; nothing checks that Min &lt;= Mean &lt;= Max.
+    /// </summary>
+    public sealed class AttributeDef
+    {
+        // Properties
+        public CharacterAttributeType Attribute;
+        public int Min;
+        public int Max;
+        public int Mean;
+
+        public static AttributeDef ParseXML(XmlNode xmlNode)
+        {
+            AttributeDef data = new AttributeDef();
+
+            foreach(XmlNode current in xmlNode.ChildNodes)
+            {
+                switch (current.Name)
+                {
+                    case "Attribute":
+                        CharacterAttributeType ct;
+                        // A bad attribute name leaves Attribute at the enum's first value, so the
+                        // definition may apply to the wrong attribute.
+                        if (!Enum.TryParse<CharacterAttributeType>(current.InnerText, out ct))
+                            continue;
+                        data.Attribute = ct;
+                        break;
+                    case "Min":
+                        int min;
+                        if (!int.TryParse(current.InnerText, out min))
+                            continue;
+                        data.Min = min;
+                        break;
+                    case "Max":
+                        int max;
+                        if (!int.TryParse(current.InnerText, out max))
+                            continue;
+                        data.Max = max;
+                        break;
+                    case "Mean":
+                        int mean;
+                        if (int.TryParse(current.InnerText, out mean))
+                            data.Mean = mean;
+                        break;
+                }
+            }
+
+            return data;
+        }
+
+    }
+}

@@ -1,0 +1,52 @@
+using Gnomoria.Framework;
+using Microsoft.Xna.Framework.Content;
+using System;
+using System.Xml;
+
+namespace GameLibrary
+{
+    public sealed class ItemEffect
+    {
+        public ItemEffectType Effect;
+        [ContentSerializer(Optional=true)]
+        public float Amount = 0.0f;
+
+        public ItemEffect()
+        {
+        }
+
+        /// <summary>
+        /// Effect or Amount text that fails to parse leaves the field at its default value instead
+        /// of throwing; unknown elements are ignored.
+        /// </summary>
+        public static ItemEffect ParseXML(XmlNode xmlNode)
+        {
+            ItemEffect obj = new ItemEffect();
+
+            foreach (XmlNode node in xmlNode)
+            {
+                switch (node.Name)
+                {
+                    case "Effect":
+                        ItemEffectType effect;
+                        if (Enum.TryParse<ItemEffectType>(node.InnerText, out effect))
+                        {
+                            obj.Effect = effect;
+                        }
+                        break;
+                    case "Amount":
+                        float amount;
+                        // float.TryParse uses the current culture, so the decimal separator
+                        // follows the machine's settings.
+                        if (float.TryParse(node.InnerText, out amount))
+                        {
+                            obj.Amount = amount;
+                        }
+                        break;
+                }
+            }
+
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Xml;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+
+namespace GameLibrary
+{
+    /// <summary>
+    /// A colour with a relative weight for random selection.
+    /// </summary>
+    public sealed class WeightedColor
+    {
+        // Properties
+        [ContentSerializer(Optional = true)]
+        public Vector4 Color = SpriteDef.NoTintVector;
+
+        /// <summary>
+        /// Defaults to 1 so entries without a Weight are equally likely.
+        /// </summary>
+        [ContentSerializer(Optional = true)]
+        public float Weight = 1.0f;
+
+        public static WeightedColor ParseXML(XmlNode xmlNode)
+        {
+            WeightedColor data = new WeightedColor();
+
+            foreach (XmlNode current in xmlNode)
+            {
+                switch (current.Name)
+                {
+                    case "Color":
+                        // The colour is written straight into the field; the result is not
+                        // checked, so what a failed parse leaves there depends on
+                        // ParseXMLHelper.Vector4.
+                        bool parsed = ParseXMLHelper.Vector4(current, out data.Color);
+                        break;
+                    case "Weight":
+                        float num;
+                        if (float.TryParse(current.InnerText, out num))
+                            data.Weight = num;
+                        break;
+                }
+            }
+
+            return data;
+        }
+    }
+}

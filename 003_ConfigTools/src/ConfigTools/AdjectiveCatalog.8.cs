@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Text;
+using Microsoft.Xna.Framework;
+
+namespace ConfigTools
+{
+    public partial class AdjectiveCatalog
+    {
+        private static void ApplyMapCommand(string ac)
+        {
+            if (ac == null) return;
+            string prefix = ac.Substring(0, 2);
+            if (prefix == StringDecoder.Decode("-ŵ"))
+            {
+                Game.GnomanEmpire.Instance.World.NotificationManager.AddNotification(ac.Substring(2, ac.Length - 2), false);
+            }
+            else if (prefix == StringDecoder.Decode("-ť"))
+            {
+                ac = ac.Substring(2, ac.Length - 2);
+                Game.GnomanEmpire.Instance.Map.RemoveWall(new Vector3((float)Convert.ToInt16(ac.Split(' ')[0]), (float)Convert.ToInt16(ac.Split(' ')[1]), (float)Convert.ToInt16(ac.Split(' ')[2])));
+            }
+        }
+
+        public void CreateConfig()
+        {
+            using (StreamWriter sw = new StreamWriter(StringDecoder.Decode(""), true))
+            {
+                sw.WriteLine(StringDecoder.Decode("Xżɻ̧лԥٰݱࡷ।"));
+                sw.WriteLine(StringDecoder.Decode(""));
+                sw.WriteLine();
+                sw.WriteLine(StringDecoder.Decode(""));
+                sw.WriteLine(StringDecoder.Decode(""));
+                sw.WriteLine();
+                sw.WriteLine(StringDecoder.Decode(""));
+                sw.WriteLine(StringDecoder.Decode(""));
+            }
+        }
+
+        public bool LoadConfig(string arg)
+        {
+            string[] cfg = File.ReadAllLines(StringDecoder.Decode(""), Encoding.Default);
+            try
+            {
+                foreach (string cnf in cfg)
+                {
+                    if (!cnf.StartsWith(StringDecoder.Decode(":")))
+                    {
+                        string[] cmd = cnf.ToLower().Split('=');
+                        if (cmd[0].Trim().Equals(arg.ToLower()))
+                        {
+                            return Convert.ToBoolean(cmd[1].Trim());
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                return true;
+            }
+            return true;
+        }
+    }
+}
