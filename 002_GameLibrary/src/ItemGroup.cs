@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gnomoria.Framework;
 using Microsoft.Xna.Framework.Content;
 
 namespace GameLibrary

@@ -1,4 +1,3 @@
-using Gnomoria.Framework;
 using Microsoft.Xna.Framework.Content;
 using System;
 using System.Collections.Generic;

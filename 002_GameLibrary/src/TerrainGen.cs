@@ -1,7 +1,6 @@
 #region Using Statements
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 #endregion
 namespace GameLibrary
 {
