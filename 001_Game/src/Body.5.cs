@@ -32,11 +32,11 @@ namespace Game
                 this.c3ce7bc27b05330616a1b42f5cc9ef8ae -= item.CombatValue();
                 this.ccaed2a020e5916d2f4e349a808b11a03 -= item.MovementPenalty();
                 this.c3283914d2f4f8c8803fa9828f5e9f8a7 -= item.JobPenalty();
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93316) != 0);
+                return (A.ConstantPool.GetInt32(93316) != 0);
             }
             else
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93320) != 0);
+                return (A.ConstantPool.GetInt32(93320) != 0);
             }
         }
         /// <summary>
@@ -50,7 +50,7 @@ namespace Game
             // it.
             if (!this.cf6bf9b410e91c22ae69da89b7782000a.Contains(item))
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93324) != 0);
+                return (A.ConstantPool.GetInt32(93324) != 0);
             }
             ItemDef d = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             // Slots with no body sections mapped to them are held in a separate item-slot table,
@@ -70,10 +70,10 @@ namespace Game
                     // while the item is still known to be carried.
                     bool r = this.Remove(item);
                     section.Unequip(item);
-                    return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93328) != 0);
+                    return (A.ConstantPool.GetInt32(93328) != 0);
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93332) != 0);
+            return (A.ConstantPool.GetInt32(93332) != 0);
         }
         /// <summary>
         /// Handles slots that are stored directly as slot-to-item entries rather than through body
@@ -83,25 +83,25 @@ namespace Game
         {
             if (!this.cf6bf9b410e91c22ae69da89b7782000a.Contains(item))
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93336) != 0);
+                return (A.ConstantPool.GetInt32(93336) != 0);
             }
             ItemDef d = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             Item candidate = null;
             // A slot missing from the table means nothing was ever placed there.
             if (!this.c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(d.EquipSlot, out candidate))
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93340) != 0);
+                return (A.ConstantPool.GetInt32(93340) != 0);
             }
             // The slot may hold a different item; only an exact reference match is removed.
             if (candidate != item)
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93344) != 0);
+                return (A.ConstantPool.GetInt32(93344) != 0);
             }
             bool r2 = this.Remove(candidate);
             // The entry is set to null rather than deleted, so the slot key stays present and
             // later TryGetValue calls find it empty.
             this.c9e4aa78d070cbd0912c4e2fff8ccca14[d.EquipSlot] = null;
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93348) != 0);
+            return (A.ConstantPool.GetInt32(93348) != 0);
         }
         /// <summary>
         /// Unequips all the equipment in the given slot
@@ -113,7 +113,7 @@ namespace Game
             List<Item> items = new List<Item>();
             // The flag passed here controls whether sections with a particular status are skipped;
             // see UnequipSlot.
-            this.UnequipSlot(ref items, equipType, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93352) != 0);
+            this.UnequipSlot(ref items, equipType, A.ConstantPool.GetInt32(93352) != 0);
             return items;
         }
         /// <summary>
@@ -125,13 +125,13 @@ namespace Game
             List<Item> items = new List<Item>();
             // Each call appends to the same list, so the result gathers items from every listed
             // slot in this order.
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93356), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93360) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93364), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93368) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93372), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93376) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93380), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93384) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93388), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93392) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93396), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93400) != 0);
-            this.UnequipSlot(ref items, (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93404), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93408) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93356), A.ConstantPool.GetInt32(93360) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93364), A.ConstantPool.GetInt32(93368) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93372), A.ConstantPool.GetInt32(93376) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93380), A.ConstantPool.GetInt32(93384) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93388), A.ConstantPool.GetInt32(93392) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93396), A.ConstantPool.GetInt32(93400) != 0);
+            this.UnequipSlot(ref items, (EquipmentType)A.ConstantPool.GetInt32(93404), A.ConstantPool.GetInt32(93408) != 0);
             return items;
         }
         /// <summary>
@@ -152,7 +152,7 @@ namespace Game
             {
                 // When checkStatus is set, sections whose status carries the tested flag keep
                 // their equipment; otherwise every section in the slot is emptied.
-                if (!checkStatus || !((System.Enum)section.Status).HasFlag((System.Enum)(BodySectionStatus)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93412)))
+                if (!checkStatus || !((System.Enum)section.Status).HasFlag((System.Enum)(BodySectionStatus)A.ConstantPool.GetInt32(93412)))
                 {
                     if (section.EquippedItem != null)
                     {
@@ -194,7 +194,7 @@ namespace Game
             EquipmentType et;
             // Walks a contiguous range of slot values; slots stored only in the item-slot table
             // are not checked, so an empty slot there does not count.
-            for (et = (EquipmentType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93416); (int)et <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93428); et = (EquipmentType)((int)et + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93424)))
+            for (et = (EquipmentType)A.ConstantPool.GetInt32(93416); (int)et <= A.ConstantPool.GetInt32(93428); et = (EquipmentType)((int)et + A.ConstantPool.GetInt32(93424)))
             {
                 if (this.c84902ae9715059a75c9a709d767b4cc8.ContainsKey(et))
                 {
@@ -204,12 +204,12 @@ namespace Game
                         // One free section in any mapped slot is enough to answer true.
                         if (section.EquippedItem == null)
                         {
-                            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93420) != 0);
+                            return (A.ConstantPool.GetInt32(93420) != 0);
                         }
                     }
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93432) != 0);
+            return (A.ConstantPool.GetInt32(93432) != 0);
         }
         /// <summary>
         /// Returns true if the character has something that can be farmed.
@@ -220,25 +220,25 @@ namespace Game
             // An empty regrow-timer list means the race has no farmable products.
             if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count == 0)
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93436) != 0);
+                return (A.ConstantPool.GetInt32(93436) != 0);
             }
             BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.c301fac00bbd803970730a371afadaf50.RaceDef.BodyID);
             // Timer index i lines up with entry i of the body definition's FarmedItems; both lists
             // must stay in the same order and length.
-            for (int i = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93440)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93452)))
+            for (int i = (A.ConstantPool.GetInt32(93440)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.ConstantPool.GetInt32(93452)))
             {
                 // A timer at or below the threshold means that product has regrown.
-                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93444))
+                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.ConstantPool.GetSingle(93444))
                 {
                     // A product is only available if the creature's gender is listed for it, so a
                     // ready timer alone is not enough.
                     if (def.FarmedItems[i].Genders.Contains(this.c301fac00bbd803970730a371afadaf50.History.Gender))
                     {
-                        return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93448) != 0);
+                        return (A.ConstantPool.GetInt32(93448) != 0);
                     }
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93456) != 0);
+            return (A.ConstantPool.GetInt32(93456) != 0);
         }
         /// <summary>
         /// Creates the farmed items and resets their regrow timers
@@ -249,17 +249,17 @@ namespace Game
             // Unlike CanBeFarmed, this does not check gender, so callers are expected to have
             // checked CanBeFarmed first.
             BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.c301fac00bbd803970730a371afadaf50.RaceDef.BodyID);
-            for (int i = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93460)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93480)))
+            for (int i = (A.ConstantPool.GetInt32(93460)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.ConstantPool.GetInt32(93480)))
             {
-                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93464))
+                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.ConstantPool.GetSingle(93464))
                 {
                     FarmedAnimalItemDef itemDef = def.FarmedItems[i];
                     // The timer is reset before items are created, so a product is harvested once
                     // per regrow period; the random range is scaled by a fixed factor into timer
                     // units.
-                    this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] = GnomanEmpire.Instance.RandomInRange(itemDef.RegrowRateMin, itemDef.RegrowRateMax) * A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93468);
+                    this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] = GnomanEmpire.Instance.RandomInRange(itemDef.RegrowRateMin, itemDef.RegrowRateMax) * A.ConstantPool.GetSingle(93468);
                     // Quantity of zero or less produces no items but still resets the timer.
-                    for (int j = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93472)); j < itemDef.Quantity; j += (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93476)))
+                    for (int j = (A.ConstantPool.GetInt32(93472)); j < itemDef.Quantity; j += (A.ConstantPool.GetInt32(93476)))
                     {
                         // New items appear at the creature's current position and are only added
                         // to the caller's list, not placed anywhere else here.
@@ -278,9 +278,9 @@ namespace Game
         {
             // Only a body with the breeding flag set and of the required gender can impregnate; a
             // null mate is rejected here.
-            if ((mate == null) || (!this.c03802696d8faae44e7719d5122fa5f8d || ((int)this.c301fac00bbd803970730a371afadaf50.History.Gender != A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93484))))
+            if ((mate == null) || (!this.c03802696d8faae44e7719d5122fa5f8d || ((int)this.c301fac00bbd803970730a371afadaf50.History.Gender != A.ConstantPool.GetInt32(93484))))
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93488) != 0);
+                return (A.ConstantPool.GetInt32(93488) != 0);
             }
             // A mate that is already pregnant, dead, or of the wrong gender leaves both bodies
             // unchanged.
@@ -288,38 +288,38 @@ namespace Game
             {
                 if (!mate.Body.IsDead)
                 {
-                    if ((int)mate.History.Gender == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93492))
+                    if ((int)mate.History.Gender == A.ConstantPool.GetInt32(93492))
                     {
                         // The gestation timer is set on the mate, scaled from the race's min and
                         // max gestation time; the race used is this body's, not the mate's.
-                        mate.Body.ce0713b9a150d71be2238dd015badef00 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93496) * GnomanEmpire.Instance.RandomInRange(this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMin, this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMax);
+                        mate.Body.ce0713b9a150d71be2238dd015badef00 = A.ConstantPool.GetSingle(93496) * GnomanEmpire.Instance.RandomInRange(this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMin, this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMax);
                         // The breeding flag is consumed so this body cannot impregnate again until
                         // something resets it.
-                        this.c03802696d8faae44e7719d5122fa5f8d = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93500) != 0);
-                        return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93504) != 0);
+                        this.c03802696d8faae44e7719d5122fa5f8d = (A.ConstantPool.GetInt32(93500) != 0);
+                        return (A.ConstantPool.GetInt32(93504) != 0);
                     }
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93508) != 0);
+            return (A.ConstantPool.GetInt32(93508) != 0);
         }
         private void GiveBirth()
         {
             Faction neutralFaction = GnomanEmpire.Instance.World.AIDirector.NeutralFaction;
             // The newborn joins the neutral faction with this body's race class, at the mother's
             // position.
-            Character newborn = neutralFaction.SpawnMember(this.c301fac00bbd803970730a371afadaf50.Position, this.c301fac00bbd803970730a371afadaf50.RaceClassDef, (BehaviorType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93512));
+            Character newborn = neutralFaction.SpawnMember(this.c301fac00bbd803970730a371afadaf50.Position, this.c301fac00bbd803970730a371afadaf50.RaceClassDef, (BehaviorType)A.ConstantPool.GetInt32(93512));
             string childName = newborn.Name();
             // The first letter of the name picks between two notification formats; an empty name
             // would throw here.
-            if (LanguageSettings.IsLowerCaseVowel(childName[(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93516))]))
+            if (LanguageSettings.IsLowerCaseVowel(childName[(A.ConstantPool.GetInt32(93516))]))
             {
-                childName = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57992), childName);
+                childName = string.Format(A.StringPool.GetString(57992), childName);
             }
             else
             {
-                childName = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(58021), childName);
+                childName = string.Format(A.StringPool.GetString(58021), childName);
             }
-            GnomanEmpire.Instance.World.NotificationManager.AddNotification(childName, this.c301fac00bbd803970730a371afadaf50.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93520) != 0);
+            GnomanEmpire.Instance.World.NotificationManager.AddNotification(childName, this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93520) != 0);
         }
         /// <summary>
         /// Gets the overall combat value of the character.
@@ -333,12 +333,12 @@ namespace Game
         {
             // Converts the accumulated penalty into a multiplier by subtracting a scaled penalty
             // from a fixed base.
-            return (float)(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93524) - this.ccaed2a020e5916d2f4e349a808b11a03 * A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93528));
+            return (float)(A.ConstantPool.GetSingle(93524) - this.ccaed2a020e5916d2f4e349a808b11a03 * A.ConstantPool.GetSingle(93528));
         }
         public float JobPenalty()
         {
             // Same conversion as MovementPenalty, applied to the accumulated job penalty.
-            return (float)(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93532) - this.c3283914d2f4f8c8803fa9828f5e9f8a7 * A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93536));
+            return (float)(A.ConstantPool.GetSingle(93532) - this.c3283914d2f4f8c8803fa9828f5e9f8a7 * A.ConstantPool.GetSingle(93536));
         }
         /// <summary>
         /// Checks if the body needs a bandage
@@ -352,11 +352,11 @@ namespace Game
                     BodySection sect = enumerator.Current;
                     if (sect.NeedsBandage())
                     {
-                        return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93540) != 0);
+                        return (A.ConstantPool.GetInt32(93540) != 0);
                     }
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93544) != 0);
+            return (A.ConstantPool.GetInt32(93544) != 0);
         }
         /// <summary>
         /// Checks if the body needs a cast
@@ -370,11 +370,11 @@ namespace Game
                     BodySection sect = enumerator.Current;
                     if (sect.NeedsCast())
                     {
-                        return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93548) != 0);
+                        return (A.ConstantPool.GetInt32(93548) != 0);
                     }
                 }
             }
-            return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93552) != 0);
+            return (A.ConstantPool.GetInt32(93552) != 0);
         }
         /// <summary>
         /// Checks if the body needs an artificial limb.
@@ -448,13 +448,13 @@ namespace Game
             BodySection sect = this.NeedsArtificialLimb();
             if (sect == null)
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93556) != 0);
+                return (A.ConstantPool.GetInt32(93556) != 0);
             }
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
             // The limb's item type must match the one mapped to the section's body part.
             if (defs.ItemSettings.BodyPartToItemID(sect.BodyPartID) != limb.ItemID)
             {
-                return (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93560) != 0);
+                return (A.ConstantPool.GetInt32(93560) != 0);
             }
             BodyPartDef part = defs.BodyPartDef(defs.ItemSettings.ItemIDToArtificialLimb(limb.ItemID));
             return sect.InstallArtificialPart(part, limb);
@@ -483,7 +483,7 @@ namespace Game
                             Item part = section.RemoveArtificialPart();
                             // The limb is placed at the character's position and then released
                             // from ownership.
-                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93564) != 0);
+                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93564) != 0);
                             limb.Abandon();
                             return;
                         }
@@ -513,7 +513,7 @@ namespace Game
                         if (section.BodyPart.ProstheticPart == limb)
                         {
                             Item part = section.RemoveArtificialPart();
-                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93568) != 0);
+                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93568) != 0);
                             limb.Deconstruct();
                             return;
                         }
@@ -567,9 +567,9 @@ namespace Game
             // The value is recomputed after treatment, and when it falls to or below the threshold
             // the related field is reset to a fixed value.
             this.ca1e33315182933f3194afd5d29fb631e = this.c9276a8dfc9afcff98f1711b72ba04838();
-            if (this.ca1e33315182933f3194afd5d29fb631e <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93572))
+            if (this.ca1e33315182933f3194afd5d29fb631e <= A.ConstantPool.GetSingle(93572))
             {
-                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93576);
+                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.ConstantPool.GetSingle(93576);
             }
         }
         /// <summary>
@@ -596,9 +596,9 @@ namespace Game
                 }
             }
             this.ca1e33315182933f3194afd5d29fb631e = this.c9276a8dfc9afcff98f1711b72ba04838();
-            if (this.ca1e33315182933f3194afd5d29fb631e <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93580))
+            if (this.ca1e33315182933f3194afd5d29fb631e <= A.ConstantPool.GetSingle(93580))
             {
-                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93584);
+                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.ConstantPool.GetSingle(93584);
             }
         }
         /// <summary>
@@ -623,47 +623,47 @@ namespace Game
         {
             if (this.IsSleeping)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(20944);
+                return A.StringPool.GetString(20944);
             }
             if (this.IsSuffocating)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32382);
+                return A.StringPool.GetString(32382);
             }
             if (this.IsBleeding)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32405);
+                return A.StringPool.GetString(32405);
             }
             if (this.IsDyingOfThirst)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32422);
+                return A.StringPool.GetString(32422);
             }
             if (this.IsStarving)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32453);
+                return A.StringPool.GetString(32453);
             }
             if (this.IsExhausted)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32470);
+                return A.StringPool.GetString(32470);
             }
             if (this.IsThirsty)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32500);
+                return A.StringPool.GetString(32500);
             }
             if (this.IsHungry)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32515);
+                return A.StringPool.GetString(32515);
             }
             if (this.IsTired)
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32528);
+                return A.StringPool.GetString(32528);
             }
             // Ailments are only reported when none of the needs above apply; the order of the
             // checks sets display priority.
-            if (this.cbb5566a5c8f321bc77c9e5950a623939.Count > (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93588)))
+            if (this.cbb5566a5c8f321bc77c9e5950a623939.Count > (A.ConstantPool.GetInt32(93588)))
             {
-                return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(58048);
+                return A.StringPool.GetString(58048);
             }
-            return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(32554);
+            return A.StringPool.GetString(32554);
         }
         /// <summary>
         /// Returns the text representation of the character's ailments.
@@ -682,24 +682,24 @@ namespace Game
             // Creatures without a unique name get a prefix before their name.
             if (!this.c301fac00bbd803970730a371afadaf50.HasUniqueName())
             {
-                str = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10863);
+                str = A.StringPool.GetString(10863);
             }
             str = (str + this.c301fac00bbd803970730a371afadaf50.Name());
             StringBuilder sb = new StringBuilder();
             // The first ailment goes into the format string; the loop adds the rest with
             // separators.
-            sb.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11490), (object)str, (object)AilmentDescription(ailments[(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93592))]));
-            for (int i = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93596)); i < ailments.Count; i += (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93604)))
+            sb.AppendFormat(A.StringPool.GetString(11490), (object)str, (object)AilmentDescription(ailments[(A.ConstantPool.GetInt32(93592))]));
+            for (int i = (A.ConstantPool.GetInt32(93596)); i < ailments.Count; i += (A.ConstantPool.GetInt32(93604)))
             {
                 // The last ailment gets a different separator from the ones before it, for example
                 // three ailments give "a, b and c" style joining.
-                if (i == ailments.Count - (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93600)))
+                if (i == ailments.Count - (A.ConstantPool.GetInt32(93600)))
                 {
-                    sb.Append(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11799));
+                    sb.Append(A.StringPool.GetString(11799));
                 }
                 else
                 {
-                    sb.Append(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11794));
+                    sb.Append(A.StringPool.GetString(11794));
                 }
                 sb.Append(AilmentDescription(ailments[i]));
             }
@@ -717,46 +717,46 @@ namespace Game
             {
                 case HealthStatusAilment.Unconcious:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(58063);
+                     return A.StringPool.GetString(58063);
                 }
                 case HealthStatusAilment.Dazed:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57502);
+                     return A.StringPool.GetString(57502);
                 }
                 case HealthStatusAilment.Faint:
                 {
                     // Automatons get a different wording for the Faint ailment.
                     if (this.c301fac00bbd803970730a371afadaf50 is Automaton)
                     {
-                        return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57519);
+                        return A.StringPool.GetString(57519);
                     }
-                    return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57550);
+                    return A.StringPool.GetString(57550);
                 }
                 case HealthStatusAilment.Winded:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57583);
+                     return A.StringPool.GetString(57583);
                 }
                 case HealthStatusAilment.Dizzy:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(58090);
+                     return A.StringPool.GetString(58090);
                 }
                 case HealthStatusAilment.FallenOver:
                 {
                     // The wording for FallenOver depends on whether a body ability is at or below
                     // a threshold.
-                    if (this.AbilityLevel((BodyFunction)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(93608)) <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(93612))
+                    if (this.AbilityLevel((BodyFunction)A.ConstantPool.GetInt32(93608)) <= A.ConstantPool.GetSingle(93612))
                     {
-                        return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57836);
+                        return A.StringPool.GetString(57836);
                     }
-                    return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(58107);
+                    return A.StringPool.GetString(58107);
                 }
                 case HealthStatusAilment.Blind:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57766);
+                     return A.StringPool.GetString(57766);
                 }
                 case HealthStatusAilment.ZombieVirus:
                 {
-                     return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(57908);
+                     return A.StringPool.GetString(57908);
                 }
                 // Ailments without a case give null, and AilmentText would append it as empty
                 // text.

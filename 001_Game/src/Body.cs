@@ -343,7 +343,7 @@ namespace Game
             {
                 // Breath is compared against a fixed threshold from the shared lookup table. The
                 // value is below it while the body suffocates.
-                return this.c7d03d3e816fa9b9881a407e01979b4f2 < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(91788);
+                return this.c7d03d3e816fa9b9881a407e01979b4f2 < A.ConstantPool.GetSingle(91788);
             }
         }
 
@@ -361,7 +361,7 @@ namespace Game
             {
                 // The body counts as pregnant while this value stays above a threshold from the
                 // lookup table.
-                return this.ce0713b9a150d71be2238dd015badef00 > A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(91792);
+                return this.ce0713b9a150d71be2238dd015badef00 > A.ConstantPool.GetSingle(91792);
             }
         }
 
@@ -384,7 +384,7 @@ namespace Game
                 // The comparison with the threshold becomes 1 or 0, and that result is checked
                 // against a second value from the lookup table. Dodging therefore depends on which
                 // side of the threshold the recovery value lies.
-                return (!(this.cfde58deb0f3c590efe227d33a377770f <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(91796)) ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(91800);
+                return (!(this.cfde58deb0f3c590efe227d33a377770f <= A.ConstantPool.GetSingle(91796)) ? 1 : 0) == A.ConstantPool.GetInt32(91800);
             }
         }
 
@@ -394,7 +394,7 @@ namespace Game
             {
                 // This uses the same pattern as CanDodge, but with its own recovery value and its
                 // own threshold pair.
-                return (!(this.cb41b1408a1981b62b0133b210b18fc46 <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(91804)) ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(91808);
+                return (!(this.cb41b1408a1981b62b0133b210b18fc46 <= A.ConstantPool.GetSingle(91804)) ? 1 : 0) == A.ConstantPool.GetInt32(91808);
             }
         }
 

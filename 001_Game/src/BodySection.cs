@@ -38,7 +38,7 @@ namespace Game
         /// </summary>
         public BodySection(Body body, BodySectionDef sectionDef, string nameModifier = "")
 		{
-			this.mName = nameModifier + ((nameModifier == "") ? "" : ConstantPool.Strings.GetString(10718)) + sectionDef.Name;
+			this.mName = nameModifier + ((nameModifier == "") ? "" : A.StringPool.GetString(10718)) + sectionDef.Name;
 			this.mBody = body;
             this.mSectionTile = null;
 
@@ -58,10 +58,10 @@ namespace Game
                 }
                 this.mSectionTile = new BodySectionTiles(sectionDef.Tile, this.mBody, symmetrical, othertile);
             }
-			this.mHasGrip = ConstantPool.Numbers.GetInt(69148) != 0;
+			this.mHasGrip = A.ConstantPool.GetInt32(69148) != 0;
 			this.mBodyPartID = sectionDef.BodyPartID;
 			this.mBodyPart = new BodyPart (this, GnomanEmpire.Instance.GameDefs.BodyPartDef (this.mBodyPartID), "", (BodyPart)null, (Item)null);
-            if (sectionDef.TemplateMaterialIndex >= ConstantPool.Numbers.GetInt(69152))
+            if (sectionDef.TemplateMaterialIndex >= A.ConstantPool.GetInt32(69152))
             {
                 // A non-negative template index picks the material from the character's template
                 // list, which lets one body definition take per-character colours.
@@ -82,18 +82,18 @@ namespace Game
 			{
                 if (nameModifier == "Right")
                 {
-                    this.mBody.AddEquipmentSlot(this, (EquipmentType)ConstantPool.Numbers.GetInt(69156));
+                    this.mBody.AddEquipmentSlot(this, (EquipmentType)A.ConstantPool.GetInt32(69156));
                 }
                 else
                 {
-                    this.mBody.AddEquipmentSlot(this, (EquipmentType)ConstantPool.Numbers.GetInt(69160));
+                    this.mBody.AddEquipmentSlot(this, (EquipmentType)A.ConstantPool.GetInt32(69160));
                 }
 			}
 
 			this.mHeldItem = null;
-			this.mHeldItemID = (uint)ConstantPool.Numbers.GetInt(69164);
-            this.mBloodLossRate = ConstantPool.Numbers.GetFloat(69168);
-            this.mNeedsArtificialLimbRemoved = ConstantPool.Numbers.GetInt(69172) != 0;
+			this.mHeldItemID = (uint)A.ConstantPool.GetInt32(69164);
+            this.mBloodLossRate = A.ConstantPool.GetSingle(69168);
+            this.mNeedsArtificialLimbRemoved = A.ConstantPool.GetInt32(69172) != 0;
 
             this.mConnectsTo = new List<BodySection>();
 			foreach (BodySectionDef current in sectionDef.ConnectedSections)
@@ -142,7 +142,7 @@ namespace Game
             this.mBloodLossRate = reader.ReadSingle();
             // Older saves lack the removal flag, so the field keeps its default of false instead
             // of consuming a byte that belongs to the tile flag.
-            if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint)ConstantPool.Numbers.GetInt(69176))
+            if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint)A.ConstantPool.GetInt32(69176))
             {
                 this.mNeedsArtificialLimbRemoved = reader.ReadBoolean();
             }
@@ -151,7 +151,7 @@ namespace Game
             {
                 this.mSectionTile = new BodySectionTiles (reader);
             }
-            if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint)ConstantPool.Numbers.GetInt(69180))
+            if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint)A.ConstantPool.GetInt32(69180))
             {
                 bool hasLimb = reader.ReadBoolean();
                 if (hasLimb)
@@ -160,7 +160,7 @@ namespace Game
                     // Older saves stored the limb as a BodyPartType enum number, and newer ones
                     // store its name; both are turned into the same string key for the part
                     // definition lookup.
-                    if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)ConstantPool.Numbers.GetInt(69184))
+                    if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(69184))
                     {
                         name = ((BodyPartType)reader.ReadUInt32()).ToString();
                     }
@@ -179,11 +179,11 @@ namespace Game
 			{
                 if (nameModifier == "Right")
                 {
-                    this.mBody.AddEquipmentSlot(this, (EquipmentType)ConstantPool.Numbers.GetInt(69188));
+                    this.mBody.AddEquipmentSlot(this, (EquipmentType)A.ConstantPool.GetInt32(69188));
                 }
                 else
                 {
-                    this.mBody.AddEquipmentSlot(this, (EquipmentType)ConstantPool.Numbers.GetInt(69192));
+                    this.mBody.AddEquipmentSlot(this, (EquipmentType)A.ConstantPool.GetInt32(69192));
                 }
 			}
 
@@ -350,7 +350,7 @@ namespace Game
 
             // The template material is resolved here and not in the loading constructor because
             // the character's template list may not be ready at that point.
-            if (this.mTemplateMaterialIndex >= ConstantPool.Numbers.GetInt(68672))
+            if (this.mTemplateMaterialIndex >= A.ConstantPool.GetInt32(68672))
             {
                 mMaterialID = this.Body.Character.TemplateMaterialIDs[mTemplateMaterialIndex];
             }
@@ -362,9 +362,9 @@ namespace Game
 			}
 			// The version-gated blocks below repair states that older saves could hold and run
 			// only when such a save is loaded.
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)ConstantPool.Numbers.GetInt(68676))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(68676))
 			{
-				if (((BodySectionStatus)this.mStatus).HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68680)))
+				if (((BodySectionStatus)this.mStatus).HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68680)))
 				{
 					if (this.mEquippedItem != null)
 					{
@@ -373,15 +373,15 @@ namespace Game
 				}
 			}
 
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)ConstantPool.Numbers.GetInt(68684))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(68684))
 			{
-				if (this.mBodyPartID == ((BodyPartType)ConstantPool.Numbers.GetInt(68688)).ToString())
+				if (this.mBodyPartID == ((BodyPartType)A.ConstantPool.GetInt32(68688)).ToString())
 				{
-					this.mBody.RemoveFunction((BodyFunction)ConstantPool.Numbers.GetInt(68692));
+					this.mBody.RemoveFunction((BodyFunction)A.ConstantPool.GetInt32(68692));
 				}
 			}
 
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)ConstantPool.Numbers.GetInt(68696))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(68696))
 			{
 				if (this.mBody.Character is Automaton && this.mSectionTile != null)
 				{
@@ -405,34 +405,34 @@ namespace Game
 
 		public void AddFunction(BodyPart bodyPart)
 		{
-			if ((int)bodyPart.Function == ConstantPool.Numbers.GetInt(68700))
+			if ((int)bodyPart.Function == A.ConstantPool.GetInt32(68700))
 			{
-				this.mHasGrip = ConstantPool.Numbers.GetInt(68704) != 0;
+				this.mHasGrip = A.ConstantPool.GetInt32(68704) != 0;
 			}
 			this.mBody.AddFunction(bodyPart);
 		}
 
 		public void RegainFunction(BodyPart bodyPart)
 		{
-			if ((int)bodyPart.Function == ConstantPool.Numbers.GetInt(68708))
+			if ((int)bodyPart.Function == A.ConstantPool.GetInt32(68708))
 			{
-				this.mHasGrip = ConstantPool.Numbers.GetInt(68712) != 0;
+				this.mHasGrip = A.ConstantPool.GetInt32(68712) != 0;
 			}
 			this.mBody.RegainFunction(bodyPart);
 		}
 
 		public void LostFunction(BodyPart bodyPart)
 		{
-			if ((int)bodyPart.Function == ConstantPool.Numbers.GetInt(68716))
+			if ((int)bodyPart.Function == A.ConstantPool.GetInt32(68716))
 			{
-				this.mHasGrip = ConstantPool.Numbers.GetInt(68720) != 0;
+				this.mHasGrip = A.ConstantPool.GetInt32(68720) != 0;
 			}
 
 			this.mBody.LostFunction(bodyPart);
 
 			// When a part with one of these functions is lost, the parts connected to it are told,
 			// so they can react to losing what they depend on.
-			if ((int)bodyPart.Function == ConstantPool.Numbers.GetInt(68724) || (int)bodyPart.Function == ConstantPool.Numbers.GetInt(68728))
+			if ((int)bodyPart.Function == A.ConstantPool.GetInt32(68724) || (int)bodyPart.Function == A.ConstantPool.GetInt32(68728))
 			{
 				foreach (BodySection current in this.mConnectsTo)
 				{
@@ -445,7 +445,7 @@ namespace Game
 		{
 			this.mBody.DamageFunction (bodyPart);
 
-			if ((int)bodyPart.Function == ConstantPool.Numbers.GetInt(68732) || (int)bodyPart.Function == ConstantPool.Numbers.GetInt(68736))
+			if ((int)bodyPart.Function == A.ConstantPool.GetInt32(68732) || (int)bodyPart.Function == A.ConstantPool.GetInt32(68736))
 			{
 				foreach (BodySection current in this.mConnectsTo)
 				{
@@ -456,8 +456,8 @@ namespace Game
 
 		public bool HasFunction(BodyFunction function)
 		{
-			if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68740)) || 
-			    this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68744)))
+			if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68740)) || 
+			    this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68744)))
 			{
 				return false;
 			}
@@ -466,8 +466,8 @@ namespace Game
 
 		public bool DirectlyConnectsToFunction(BodyFunction function)
 		{
-			if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68752)) || 
-			    this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68756)))
+			if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68752)) || 
+			    this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68756)))
 			{
 				return false;
 			}
@@ -504,11 +504,11 @@ namespace Game
 
             if (this.mEquippedItem != null)
             {
-                this.DamageEquipment(attack, ConstantPool.Numbers.GetInt(68772), ref hitEffects);
+                this.DamageEquipment(attack, A.ConstantPool.GetInt32(68772), ref hitEffects);
             }
             else
             {
-                this.BodyPart.Damage(attack, ConstantPool.Numbers.GetInt(68776), ref hitEffects);
+                this.BodyPart.Damage(attack, A.ConstantPool.GetInt32(68776), ref hitEffects);
             }
 
 			// Status flags and blood loss are recomputed after every hit from the body part's
@@ -520,8 +520,8 @@ namespace Game
         {
             StringBuilder sfxIndex = new StringBuilder();
 
-            sfxIndex.Append(attack.Damages[ConstantPool.Numbers.GetInt(68780)].mType.ToString().ToUpper());
-            sfxIndex.Append(ConstantPool.Strings.GetString(13888));
+            sfxIndex.Append(attack.Damages[A.ConstantPool.GetInt32(68780)].mType.ToString().ToUpper());
+            sfxIndex.Append(A.StringPool.GetString(13888));
             
             if (this.mEquippedItem != null)
             {
@@ -588,7 +588,7 @@ namespace Game
                     // If no share is transferred, the remaining damage entries are tried against
                     // the armour in turn; recursion ends when the index passes the end of the
                     // list.
-                    if (propertyDef.PercentTransfered > ConstantPool.Numbers.GetFloat(68784))
+                    if (propertyDef.PercentTransfered > A.ConstantPool.GetSingle(68784))
                     {
                         attack.Damages[damageTypeIndex].mDamage = mitigatedDamage * propertyDef.PercentTransfered;
                         this.BodyPart.Damage(attack, damageTypeIndex, ref hitEffects);
@@ -596,7 +596,7 @@ namespace Game
                     }
                     else
                     {
-                        damageTypeIndex += ConstantPool.Numbers.GetInt(68788);
+                        damageTypeIndex += A.ConstantPool.GetInt32(68788);
                         if (damageTypeIndex < attack.Damages.Count)
                         {
                             this.DamageEquipment(attack, damageTypeIndex, ref hitEffects);
@@ -607,7 +607,7 @@ namespace Game
             }
             else
             {
-                damageTypeIndex += ConstantPool.Numbers.GetInt(68792);
+                damageTypeIndex += A.ConstantPool.GetInt32(68792);
                 if (damageTypeIndex < attack.Damages.Count)
                 {
                     this.DamageEquipment(attack, damageTypeIndex, ref hitEffects);
@@ -625,23 +625,23 @@ namespace Game
         {
             if (this.mEquippedItem == null)
             {
-                return ConstantPool.Numbers.GetFloat(68796);
+                return A.ConstantPool.GetSingle(68796);
             }
 
             switch (this.mEquippedItem.Quality)
             {
                 case ItemQuality.Worst:
-                    return ConstantPool.Numbers.GetFloat(68800);
+                    return A.ConstantPool.GetSingle(68800);
                 case ItemQuality.Poor:
-                    return ConstantPool.Numbers.GetFloat(68804);
+                    return A.ConstantPool.GetSingle(68804);
                 case ItemQuality.Good:
-                    return ConstantPool.Numbers.GetFloat(68808);
+                    return A.ConstantPool.GetSingle(68808);
                 case ItemQuality.Excellent:
-                    return ConstantPool.Numbers.GetFloat(68812);
+                    return A.ConstantPool.GetSingle(68812);
                 case ItemQuality.Best:
-                    return ConstantPool.Numbers.GetFloat(68816);
+                    return A.ConstantPool.GetSingle(68816);
                 default:
-                    return ConstantPool.Numbers.GetFloat(68820);
+                    return A.ConstantPool.GetSingle(68820);
             }
         }
 
@@ -668,7 +668,7 @@ namespace Game
             {
                 if (this.BodyPart.IsSevered())
                 {
-                    if (!this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68824)))
+                    if (!this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68824)))
                     {
                         this.SetMissing();
 						// Artificial limbs are removed when a limb is severed
@@ -677,30 +677,30 @@ namespace Game
 							this.mBody.RemoveArtificialLimb(this.BodyPart.ProstheticPart);
 						}
 
-                        GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(ConstantPool.Strings.GetString(41190), this.mBody.Character.Position);
+                        GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(A.StringPool.GetString(41190), this.mBody.Character.Position);
                     }
                 }
             }
 
             if (this.BodyPart.IsBleeding())
             {
-                this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(68828);
+                this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(68828);
             }
             if (this.BodyPart.HasInternalBleeding())
             {
-                this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(68832);
+                this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(68832);
             }
             if (this.BodyPart.IsArteryStruck())
             {
-                this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(68836);
+                this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(68836);
             }
             if (this.BodyPart.IsCompletelyDestroyed())
             {
-                if (!this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68840)))
+                if (!this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68840)))
                 {
-                    this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(68844);
+                    this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(68844);
                     this.BodyPart.Disable();
-                    this.mBody.Character.Mind.AdjustHappiness(ConstantPool.Numbers.GetFloat(68848));
+                    this.mBody.Character.Mind.AdjustHappiness(A.ConstantPool.GetSingle(68848));
 					if (this.BodyPart.ProstheticPart != null)
 					{
 						this.mBody.RemoveArtificialLimb(this.BodyPart.ProstheticPart);
@@ -710,7 +710,7 @@ namespace Game
 
             // Blood loss is recalculated from scratch rather than added to, so it falls to the
             // base level once the wounds are gone.
-            this.mBloodLossRate = ConstantPool.Numbers.GetFloat(68852) * this.BodyPart.BleedingCount() + ConstantPool.Numbers.GetFloat(68856) * this.BodyPart.DamagedArteriesCount();
+            this.mBloodLossRate = A.ConstantPool.GetSingle(68852) * this.BodyPart.BleedingCount() + A.ConstantPool.GetSingle(68856) * this.BodyPart.DamagedArteriesCount();
         }
 
         /// <summary>
@@ -719,10 +719,10 @@ namespace Game
         /// </summary>
         public void SetMissing()
         {
-            this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(68860);
-			this.mBody.Character.Mind.AdjustHappiness(ConstantPool.Numbers.GetFloat(68864));
+            this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(68860);
+			this.mBody.Character.Mind.AdjustHappiness(A.ConstantPool.GetSingle(68864));
             this.BodyPart.Disable();
-            if ((int)this.mEquipType != ConstantPool.Numbers.GetInt(68868))
+            if ((int)this.mEquipType != A.ConstantPool.GetInt32(68868))
             {
                 if (this.mBody.Remove(this.mEquippedItem)) { };
             }
@@ -752,8 +752,8 @@ namespace Game
             {
                 return false;
             }
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68876)) || 
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68880)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68876)) || 
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68880)))
             {
                 return false;
             }
@@ -783,9 +783,9 @@ namespace Game
 
         public bool CanEquip(Item item)
         {
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68896)) ||
-			    this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68900)) ||
-			    this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68904)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68896)) ||
+			    this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68900)) ||
+			    this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68904)))
 			{
 				return false;
 			}
@@ -794,7 +794,7 @@ namespace Game
                 return false;
             }
             ItemDef def = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-            if ((int)def.EquipSlot == ConstantPool.Numbers.GetInt(68916))
+            if ((int)def.EquipSlot == A.ConstantPool.GetInt32(68916))
             {
                 return false;
             }
@@ -901,14 +901,14 @@ namespace Game
 
 		public bool NeedsBandage()
 		{
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68952)) ||
-				this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68956)) ||
-			    this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68960)))
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68952)) ||
+				this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68956)) ||
+			    this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68960)))
 			{
 				return false;
 			}
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68968)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68972)))
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68968)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68972)))
 			{
 				return false;
 			}
@@ -917,7 +917,7 @@ namespace Game
 
 		public bool NeedsCast()
 		{
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68980)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68980)))
 			{
 				return true;
 			}
@@ -926,16 +926,16 @@ namespace Game
 
 		public bool NeedsArtificialLimb()
 		{
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68984)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68988)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(68992)))
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68984)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68988)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(68992)))
 			{
 				return false;
 			}
 
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69000)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69000)))
 			{
-                if (!this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69004)))
+                if (!this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69004)))
                 {
                     return GnomanEmpire.Instance.GameDefs.ItemSettings.BodyPartToItemID(this.mBodyPartID) != "Invalid";
                 }
@@ -959,36 +959,36 @@ namespace Game
         /// </summary>
         public void UseBandage()
         {
-            this.mBloodLossRate = ConstantPool.Numbers.GetFloat(69016);
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69020)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69024)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69028)))
+            this.mBloodLossRate = A.ConstantPool.GetSingle(69016);
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69020)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69024)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69028)))
 			{
 				this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69032);
 			}
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69036)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69040)))
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69036)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69040)))
 			{
 				return;
 			}
 
             // This replaces the whole status value and does not just clear bits, so any flag not
             // restored here is lost.
-            this.mStatus = (BodySectionStatus)ConstantPool.Numbers.GetInt(69044);
+            this.mStatus = (BodySectionStatus)A.ConstantPool.GetInt32(69044);
             this.BodyPart.HealWound();
         }
 
 		public void RepairDestroyedBodySection()
 		{
 			this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69048);
-			if(this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69052)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69056)) ||
-                this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69060)))
+			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69052)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69056)) ||
+                this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69060)))
 			{
 				this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69064);
 			}
 
-            this.mBloodLossRate = ConstantPool.Numbers.GetFloat(69068);
+            this.mBloodLossRate = A.ConstantPool.GetSingle(69068);
             this.BodyPart.HealWound();
 		}
 
@@ -1019,7 +1019,7 @@ namespace Game
 
 			if(!getMissing)
 			{
-                if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69084)))
+                if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69084)))
 				{
 					return;
 				}
@@ -1029,11 +1029,11 @@ namespace Game
 			{
                 // An artificial limb is drawn from the item's sprite, tinted by its material, at
                 // the natural tile's position and draw order.
-                if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69088)) && this.mProstheticPart != null)
+                if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69088)) && this.mProstheticPart != null)
 				{
                     ItemDef def = this.mProstheticPart.ProstheticPart.ItemDef;
 					
-                    if (def.EquippedSpriteID != ConstantPool.Strings.GetString(10836))
+                    if (def.EquippedSpriteID != A.StringPool.GetString(10836))
 					{
                         MaterialProperty materialProperties = GnomanEmpire.Instance.GameDefs.MaterialDef(this.mProstheticPart.ProstheticPart.MaterialID);
                         Color color = new Color((int)materialProperties.Color.X, (int)materialProperties.Color.Y, (int)materialProperties.Color.Z, (int)materialProperties.Color.W);
@@ -1071,7 +1071,7 @@ namespace Game
         {
 			if(!getMissing)
 			{
-                if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69092)))
+                if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69092)))
 				{
 					return;
 				}
@@ -1081,7 +1081,7 @@ namespace Game
 			{
 				GameDefs defs = GnomanEmpire.Instance.GameDefs;
 				ItemDef itemDef = defs.ItemDef(this.mEquippedItem.ItemID);
-				if(itemDef.EquippedSpriteID != ConstantPool.Strings.GetString(10836))
+				if(itemDef.EquippedSpriteID != A.StringPool.GetString(10836))
 				{
 					MaterialProperty materialProperties = defs.MaterialDef(this.mEquippedItem.MaterialID);
 					Color color = new Color((int)materialProperties.Color.X, (int)materialProperties.Color.Y, (int)materialProperties.Color.Z, (int)materialProperties.Color.W);
@@ -1091,7 +1091,7 @@ namespace Game
 					
 					tiles.Add(equippedTile);
 					
-					if(itemDef.EquippedDetailSpriteID != ConstantPool.Strings.GetString(10836))
+					if(itemDef.EquippedDetailSpriteID != A.StringPool.GetString(10836))
 					{
 						BodySectionTiles detailTile = new BodySectionTiles(itemDef.EquippedDetailSpriteID, SpriteDef.NoTintColor, this.mName.Contains("Right"));
 						detailTile.DrawOrder = this.mSectionTile.DrawOrder;
@@ -1110,7 +1110,7 @@ namespace Game
 
 		public void GetCorpseTiles(ref List<BodyPartEquipmentTile> tiles)
 		{
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69096)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69096)))
 			{
 				return;
 			}
@@ -1135,9 +1135,9 @@ namespace Game
         {
 			if(!includeMissing)
 			{
-                if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69100)))
+                if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69100)))
 				{
-                    return (uint)ConstantPool.Numbers.GetInt(69104);
+                    return (uint)A.ConstantPool.GetInt32(69104);
 				}
 			}
             UInt32 quantity = this.mTemplatePartsQuantity;
@@ -1159,12 +1159,12 @@ namespace Game
         /// </summary>
         public bool InstallArtificialPart (BodyPartDef bodyPartDef, Item item)
 		{
-            if (!this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69108)) || this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69112)))
+            if (!this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69108)) || this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69112)))
 			{
 				return false;
 			}
-            this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt(69120);
-            this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(69124);
+            this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69120);
+            this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(69124);
 			this.mMaterialID = item.MaterialID;
             this.mProstheticPart = new BodyPart(this, bodyPartDef, "", (BodyPart)null, item);
 			// An item that already has a parent is left with it.
@@ -1204,8 +1204,8 @@ namespace Game
 				return null;
 			}
 			Item item = this.mProstheticPart.RemoveProstheticPart();
-            this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt(69132);
-            this.mStatus |= (BodySectionStatus)ConstantPool.Numbers.GetInt(69136);
+            this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69132);
+            this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(69136);
             this.mProstheticPart.OnDelete();
 			this.mProstheticPart = null;
 			this.mNeedsArtificialLimbRemoved = false;
@@ -1243,7 +1243,7 @@ namespace Game
 		/// </summary>
 		private BodyPart GetCurrentBodyPart()
 		{
-            if (this.mStatus.HasFlag((BodySectionStatus)ConstantPool.Numbers.GetInt(69144)))
+            if (this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69144)))
 			{
 				return this.mProstheticPart;
 			}

@@ -31,7 +31,7 @@ namespace Game
             // recovery message is formatted from this same text.
             if (!HasUniqueName())
             {
-                log.Append(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10863));
+                log.Append(A.StringPool.GetString(10863));
             }
             log.Append(Name());
             // The death checks below are separate ifs, not else-ifs. A character short of both
@@ -40,9 +40,9 @@ namespace Game
             {
                 // Killed
                 NotificationManager notify = GnomanEmpire.Instance.World.NotificationManager;
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.BloodLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9756))
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.BloodLevel < A.ConstantPool.GetSingle(9756))
                 {
-                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10872), log.ToString());
+                    string text = string.Format(A.StringPool.GetString(10872), log.ToString());
                     notify.AddNotification(text, Position, false);
                     // The log is looked up lazily: first the last log for this character, then a
                     // new combat log. That log is tied to the current target's History when there
@@ -64,27 +64,27 @@ namespace Game
                         this.c980483b0ea45c8bb60e3df31ae14147a.Killed(this); 
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.HungerLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9768))
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.HungerLevel < A.ConstantPool.GetSingle(9768))
                 {
-                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10917), log.ToString());
+                    string text = string.Format(A.StringPool.GetString(10917), log.ToString());
                     notify.AddNotification(text, Position, false);
                     if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
                     {
                         this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.ThirstLevel < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9780))
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.ThirstLevel < A.ConstantPool.GetSingle(9780))
                 {
-                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10968), log.ToString());
+                    string text = string.Format(A.StringPool.GetString(10968), log.ToString());
                     notify.AddNotification(text, Position, false);
                     if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
                     {
                         this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.LungCapacity < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9792))
+                if (this.c862fe7208c380c5a693ab2c7f660b7bd.LungCapacity < A.ConstantPool.GetSingle(9792))
                 {
-                    string text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11015), log.ToString());
+                    string text = string.Format(A.StringPool.GetString(11015), log.ToString());
                     notify.AddNotification(text, Position, false);
                     if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
                     {
@@ -123,36 +123,36 @@ namespace Game
                         switch (ailment)
                         {
                             case HealthStatusAilment.Unconcious:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Unconcious, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11048), log.ToString())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Unconcious, string.Format(A.StringPool.GetString(11048), log.ToString())));
                                 break;
                             case HealthStatusAilment.Dazed:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dazed, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11099), log.ToString())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dazed, string.Format(A.StringPool.GetString(11099), log.ToString())));
                                 break;
                             case HealthStatusAilment.Faint:
                                 // Automatons and living creatures use different recovery text for
                                 // the same Faint ailment.
                                 if (this is Automaton)
                                 {
-                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11146), log.ToString())));
+                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.StringPool.GetString(11146), log.ToString())));
                                 }
                                 else
                                 {
-                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11193), log.ToString())));
+                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.StringPool.GetString(11193), log.ToString())));
                                 }
                                 break;
                             case HealthStatusAilment.Winded:
                                 // This is the only recovery message that takes a second format
                                 // argument: the possessive pronoun from History.
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Winded, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11240), log.ToString(), History.PossessivePronoun())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Winded, string.Format(A.StringPool.GetString(11240), log.ToString(), History.PossessivePronoun())));
                                 break;
                             case HealthStatusAilment.Dizzy:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dizzy, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11287), log.ToString())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dizzy, string.Format(A.StringPool.GetString(11287), log.ToString())));
                                 break;
                             case HealthStatusAilment.FallenOver:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.FallenOver, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11334), log.ToString())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.FallenOver, string.Format(A.StringPool.GetString(11334), log.ToString())));
                                 break;
                             case HealthStatusAilment.Blind:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Blind, string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(11359), log.ToString())));
+                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Blind, string.Format(A.StringPool.GetString(11359), log.ToString())));
                                 break;
                         }
                     }

@@ -56,7 +56,7 @@ namespace Game
             // A missing mod file is skipped without an error or a log entry.
             if (System.IO.File.Exists(path))
             {
-                log.AppendLine(string.Format(GnomanEmpire.Instance.TextHelper.GetText(524), path));
+                log.AppendLine(string.Format(A.StringPool.GetString(524), path));
                 this.AddDefs(GameLibrary.ConstructionSettings.ParseXML(path));
             }
         }

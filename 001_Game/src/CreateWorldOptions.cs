@@ -33,21 +33,21 @@ namespace Game
 
 		public CreateWorldOptions()
 		{
-			this.SizeX = EmbeddedConstants.ReadInt(52280);
-			this.SizeY = EmbeddedConstants.ReadInt(52284);
-			this.SizeZ = EmbeddedConstants.ReadInt(52288);
+			this.SizeX = A.ConstantPool.GetInt32(52280);
+			this.SizeY = A.ConstantPool.GetInt32(52284);
+			this.SizeZ = A.ConstantPool.GetInt32(52288);
 			// Only the low 32 bits of the tick count survive the cast, so each new options object
 			// gets a time-based seed.
 			this.Seed = (uint)Math.Abs(DateTime.Now.Ticks);
-			this.OffsetX = EmbeddedConstants.ReadInt(52292);
-			this.OffsetY = EmbeddedConstants.ReadInt(52296);
-			this.GroundHeight = EmbeddedConstants.ReadDouble(52300);
-			this.GroundFrequency = EmbeddedConstants.ReadDouble(52308);
-			this.GroundOctave = EmbeddedConstants.ReadInt(52316);
+			this.OffsetX = A.ConstantPool.GetInt32(52292);
+			this.OffsetY = A.ConstantPool.GetInt32(52296);
+			this.GroundHeight = A.ConstantPool.GetDouble(52300);
+			this.GroundFrequency = A.ConstantPool.GetDouble(52308);
+			this.GroundOctave = A.ConstantPool.GetInt32(52316);
 			this.KingdomName = null;
-			this.DifficultySettings = new DifficultySetting((GameMode)EmbeddedConstants.ReadInt(52320));
+			this.DifficultySettings = new DifficultySetting((GameMode)A.ConstantPool.GetInt32(52320));
 			this.ModFolder = "";
-			this.WorkshopItemID = (ulong)EmbeddedConstants.ReadInt(52324);
+			this.WorkshopItemID = (ulong)A.ConstantPool.GetInt32(52324);
 		}
 
 		/// <summary>
@@ -56,9 +56,9 @@ namespace Game
 		/// </summary>
 		public void ResetTerrainDefaults()
 		{
-			this.GroundHeight = EmbeddedConstants.ReadDouble(52260);
-			this.GroundFrequency = EmbeddedConstants.ReadDouble(52268);
-			this.GroundOctave = EmbeddedConstants.ReadInt(52276);
+			this.GroundHeight = A.ConstantPool.GetDouble(52260);
+			this.GroundFrequency = A.ConstantPool.GetDouble(52268);
+			this.GroundOctave = A.ConstantPool.GetInt32(52276);
 		}
 	}
 }

@@ -14,17 +14,17 @@ namespace Game
 
 		public EquipmentSlot()
 		{
-			this.mItemID = A.StringTable.Decrypt(10767);
-			this.mMaterialID = A.StringTable.Decrypt(2103);
-			this.mQuality = (ItemQuality)A.ConstantTable.GetValue(70000);
-			this.mAtLeastQuality = (A.ConstantTable.GetValue(70004) != 0);
+			this.mItemID = A.StringPool.GetString(10767);
+			this.mMaterialID = A.StringPool.GetString(2103);
+			this.mQuality = (ItemQuality)A.ConstantPool.GetInt32(70000);
+			this.mAtLeastQuality = (A.ConstantPool.GetInt32(70004) != 0);
 		}
 
 		public EquipmentSlot(BinaryReader reader)
 		{
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantTable.GetValue(70008))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(70008))
 			{
-				this.mItemID = Item.ConvertItemID(reader.ReadInt32(), A.ConstantTable.GetValue(70012) != 0);
+				this.mItemID = Item.ConvertItemID(reader.ReadInt32(), A.ConstantPool.GetInt32(70012) != 0);
 			}
 			else
 			{
@@ -33,15 +33,15 @@ namespace Game
 			// Material IDs pass through several legacy formats, and each branch reads only the one
 			// layout that matched the save version, so the checks must stay in ascending version
 			// order.
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantTable.GetValue(70016))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(70016))
 			{
 				this.mMaterialID = Map.ConvertMaterialID(reader.ReadInt32());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantTable.GetValue(70020))
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(70020))
 			{
 				this.mMaterialID = Map.ConvertMaterialID_Pre76(reader.ReadString());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantTable.GetValue(70024))
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(70024))
 			{
 				this.mMaterialID = Map.ConvertMaterialID_Pre78(reader.ReadString());
 			}
@@ -49,12 +49,12 @@ namespace Game
 			{
 				this.mMaterialID = reader.ReadString();
 			}
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantTable.GetValue(70028))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(70028))
 			{
 				// Saves this old store no quality, so defaults are applied and nothing more is
 				// read from the stream.
-				this.mQuality = (ItemQuality)A.ConstantTable.GetValue(70032);
-				this.mAtLeastQuality = (A.ConstantTable.GetValue(70036) != 0);
+				this.mQuality = (ItemQuality)A.ConstantPool.GetInt32(70032);
+				this.mAtLeastQuality = (A.ConstantPool.GetInt32(70036) != 0);
 				return;
 			}
 			// Current format: quality is stored as an Int32 and followed by the at-least flag, the

@@ -14,12 +14,12 @@ namespace Game
 
 		private static int IntConstant(int key)
 		{
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(key);
+			return A.ConstantPool.GetInt32(key);
 		}
 
 		private static float FloatConstant(int key)
 		{
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(key);
+			return A.ConstantPool.GetSingle(key);
 		}
 
 		public Squad(string name)

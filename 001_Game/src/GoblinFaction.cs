@@ -20,9 +20,9 @@ namespace Game
 		public GoblinFaction(FactionDef factionDef, string name = null, float distance = 6f) : base(factionDef, name, distance)
 		{
 			mRaiders = new List<Character>();
-			this.mReadyToSpawn = (AssetLoader.LoadInt(80508) != 0);
+			this.mReadyToSpawn = (A.ConstantPool.GetInt32(80508) != 0);
 			mTunnelEntrance = null;
-			mRaidStrengthMultiplier = AssetLoader.LoadFloat(80512);
+			mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80512);
 			DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
 			// A higher AttackRate shortens the travel distance, so raids arrive sooner. For
 			// example, an AttackRate of 2 halves it.
@@ -34,14 +34,14 @@ namespace Game
 			// Saves older than this version hold none of this class's fields. Read nothing more
 			// from the stream and fall back to fresh defaults so the rest of the file stays
 			// aligned.
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80516))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(80516))
 			{
 				mRaiders = new List<Character>();
 				DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
 				// The distance is rerolled within a range and then scaled by AttackRate, the same
 				// way the other constructor scales it.
-				this.mDistance = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80520), AssetLoader.LoadFloat(80524)) / difficultySettings.AttackRate;
-				this.mReadyToSpawn = (AssetLoader.LoadInt(80528) != 0);
+				this.mDistance = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80520), A.ConstantPool.GetSingle(80524)) / difficultySettings.AttackRate;
+				this.mReadyToSpawn = (A.ConstantPool.GetInt32(80528) != 0);
 				mTunnelEntrance = null;
 				return;
 			}
@@ -51,7 +51,7 @@ namespace Game
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			int raiderCount = reader.ReadInt32();
 			mRaiders = new List<Character>(raiderCount);
-			for (int i = AssetLoader.LoadInt(80532); i < raiderCount; i += AssetLoader.LoadInt(80536))
+			for (int i = A.ConstantPool.GetInt32(80532); i < raiderCount; i += A.ConstantPool.GetInt32(80536))
 			{
 				mRaiders.Add(entityManager.Entity(reader.ReadUInt32()) as Character);
 			}
@@ -62,9 +62,9 @@ namespace Game
 
 			// Saves between the two version checks have raiders and a tunnel but no multiplier, so
 			// a default multiplier is used instead of reading one.
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80540))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(80540))
 			{
-				mRaidStrengthMultiplier = AssetLoader.LoadFloat(80544);
+				mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80544);
 				return;
 			}
 
@@ -92,7 +92,7 @@ namespace Game
 			base.OnSerializationComplete();
 
 			// Recalculate Raid strengths. We have changed how these work.
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AssetLoader.LoadInt(80092))
+			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)A.ConstantPool.GetInt32(80092))
 			{
 				// Only raid envoys carry a strength that can be recalculated. Other envoy types
 				// are skipped.
@@ -125,7 +125,7 @@ namespace Game
 			{
 				// A null tunnel is written as a placeholder ID, so the reader always finds one
 				// uint here.
-				writer.Write((uint)AssetLoader.LoadInt(80096));
+				writer.Write((uint)A.ConstantPool.GetInt32(80096));
 			}
 			else
 			{
@@ -147,7 +147,7 @@ namespace Game
 			{
 				;
 			}
-			else if (this.mNextSpawnTime >= AssetLoader.LoadFloat(80100))
+			else if (this.mNextSpawnTime >= A.ConstantPool.GetSingle(80100))
 			{
 				;
 			}
@@ -157,7 +157,7 @@ namespace Game
 			}
 			else
 			{
-				CreateRaidingParty(AssetLoader.LoadFloat(80108));
+				CreateRaidingParty(A.ConstantPool.GetSingle(80108));
 			}
 		}
 
@@ -200,7 +200,7 @@ namespace Game
 					}
 				}
 
-				if (validRaceClasses.Count > AssetLoader.LoadInt(80112))
+				if (validRaceClasses.Count > A.ConstantPool.GetInt32(80112))
 				{
 					break;
 				}
@@ -261,7 +261,7 @@ namespace Game
 					}
 				}
 
-				if (validRaceClasses.Count > AssetLoader.LoadInt(80120))
+				if (validRaceClasses.Count > A.ConstantPool.GetInt32(80120))
 				{
 					break;
 				}
@@ -313,27 +313,27 @@ namespace Game
 		private static float StrengthInterp()
 		{
 			float strength = Faction.EnemySpawnStrength();
-			if (strength < AssetLoader.LoadFloat(80128))
+			if (strength < A.ConstantPool.GetSingle(80128))
 			{
-				return AssetLoader.LoadFloat(80132);
+				return A.ConstantPool.GetSingle(80132);
 			}
-			if (strength < AssetLoader.LoadFloat(80136))
+			if (strength < A.ConstantPool.GetSingle(80136))
 			{
-				return (strength - AssetLoader.LoadFloat(80140)) / AssetLoader.LoadFloat(80144);
+				return (strength - A.ConstantPool.GetSingle(80140)) / A.ConstantPool.GetSingle(80144);
 			}
-			if (strength < AssetLoader.LoadFloat(80148))
+			if (strength < A.ConstantPool.GetSingle(80148))
 			{
-				return (strength - AssetLoader.LoadFloat(80152)) / AssetLoader.LoadFloat(80156) + AssetLoader.LoadFloat(80160);
+				return (strength - A.ConstantPool.GetSingle(80152)) / A.ConstantPool.GetSingle(80156) + A.ConstantPool.GetSingle(80160);
 			}
-			if (strength < AssetLoader.LoadFloat(80164))
+			if (strength < A.ConstantPool.GetSingle(80164))
 			{
-				return (strength - AssetLoader.LoadFloat(80168)) / AssetLoader.LoadFloat(80172) + AssetLoader.LoadFloat(80176);
+				return (strength - A.ConstantPool.GetSingle(80168)) / A.ConstantPool.GetSingle(80172) + A.ConstantPool.GetSingle(80176);
 			}
-			if (strength < AssetLoader.LoadFloat(80180))
+			if (strength < A.ConstantPool.GetSingle(80180))
 			{
-				return (strength - AssetLoader.LoadFloat(80184)) / AssetLoader.LoadFloat(80188) + AssetLoader.LoadFloat(80192);
+				return (strength - A.ConstantPool.GetSingle(80184)) / A.ConstantPool.GetSingle(80188) + A.ConstantPool.GetSingle(80192);
 			}
-			return (strength - AssetLoader.LoadFloat(80196)) / AssetLoader.LoadFloat(80200) + AssetLoader.LoadFloat(80204);
+			return (strength - A.ConstantPool.GetSingle(80196)) / A.ConstantPool.GetSingle(80200) + A.ConstantPool.GetSingle(80204);
 		}
 
 		public static float CalculatedGoblinStrength()
@@ -345,7 +345,7 @@ namespace Game
 		public static float AdjustedGoblinStrength()
 		{
 			// The random factor lets two raids at the same colony strength differ in size.
-			return CalculatedGoblinStrength() * GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80208), AssetLoader.LoadFloat(80212));
+			return CalculatedGoblinStrength() * GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80208), A.ConstantPool.GetSingle(80212));
 		}
 
 		public static int CalculateNumGoblinFactions()
@@ -353,14 +353,14 @@ namespace Game
 			float num = StrengthInterp();
 
 			// Easy peasy, minimum number of goblin factions ^_^
-			if (num < AssetLoader.LoadFloat(80216))
+			if (num < A.ConstantPool.GetSingle(80216))
 			{
-				return AssetLoader.LoadInt(80220);
+				return A.ConstantPool.GetInt32(80220);
 			}
 
 			// The faction count grows by one per whole step of the interpolated strength above the
 			// offset, is capped, and then gets a base count added.
-			return Math.Min((int)(num - AssetLoader.LoadFloat(80224)), AssetLoader.LoadInt(80228)) + AssetLoader.LoadInt(80232);
+			return Math.Min((int)(num - A.ConstantPool.GetSingle(80224)), A.ConstantPool.GetInt32(80228)) + A.ConstantPool.GetInt32(80232);
 		}
 
 		/// <summary>
@@ -381,17 +381,17 @@ namespace Game
 
 				if (FactionDef.Type == SquadDef.Squad_type.goblin_raider || FactionDef.Type == SquadDef.Squad_type.goblin_tunneler )
 				{
-					if (this.Members.Count == 0 && num > AssetLoader.LoadFloat(80244))
+					if (this.Members.Count == 0 && num > A.ConstantPool.GetSingle(80244))
 					{
 						// Play raid music. Big raid!
-						GnomanEmpire.Instance.AudioManager.PlaySong(StringLoader.Load(15562), AssetLoader.LoadFloat(80248));
+						GnomanEmpire.Instance.AudioManager.PlaySong(A.StringPool.GetString(15562), A.ConstantPool.GetSingle(80248));
 					}
 				}
 
 				// num2 is the whole part of the envoy strength, capped, and it selects the top
 				// squad tier. num3 is a lower tier that never falls below its floor.
-				int num2 = (int)System.Math.Min(System.Math.Floor((double)num), AssetLoader.LoadDouble(80252));
-				int num3 = System.Math.Max(num2 - AssetLoader.LoadInt(80260), AssetLoader.LoadInt(80264));
+				int num2 = (int)System.Math.Min(System.Math.Floor((double)num), A.ConstantPool.GetDouble(80252));
+				int num3 = System.Math.Max(num2 - A.ConstantPool.GetInt32(80260), A.ConstantPool.GetInt32(80264));
 				List<SquadDef> list = new List<SquadDef>();
 				List<SquadDef> list2 = new List<SquadDef>();
 				var values = this.FactionDef.Squads;
@@ -410,13 +410,13 @@ namespace Game
 					// A single disallowed race excludes the whole squad.
 					if (group.BaseCombatValue == num2)
 					{
-						bool flag = AssetLoader.LoadInt(80268) != 0;
+						bool flag = A.ConstantPool.GetInt32(80268) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
 						{
 							RaceClassDef item = group.Classes[index2];
 							if (!difficultySettings.IsRaceAllowed(item.RaceID))
 							{
-								flag = AssetLoader.LoadInt(80272) != 0;
+								flag = A.ConstantPool.GetInt32(80272) != 0;
 								break;
 							}
 						}
@@ -427,13 +427,13 @@ namespace Game
 					}
 					else if (group.BaseCombatValue == num3)
 					{
-						bool flag2 = AssetLoader.LoadInt(80276) != 0;
+						bool flag2 = A.ConstantPool.GetInt32(80276) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
 						{
 							RaceClassDef item = group.Classes[index2];
 							if (!difficultySettings.IsRaceAllowed(item.RaceID))
 							{
-								flag2 = (AssetLoader.LoadInt(80280) != 0);
+								flag2 = (A.ConstantPool.GetInt32(80280) != 0);
 								break;
 							}
 						}
@@ -447,8 +447,8 @@ namespace Game
 				// gives num2 = 3 and num4 = 0.4. The fraction sets how many top-tier goblins spawn
 				// and widens the random range for lower-tier goblins.
 				float num4 = num - (float)num2;
-				int num5 = (int)((float)difficultySettings.AttackSize * (AssetLoader.LoadFloat(80284) * num4) + AssetLoader.LoadFloat(80288));
-				int num6 = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80292) + AssetLoader.LoadFloat(80296) * num4, AssetLoader.LoadFloat(80300) + AssetLoader.LoadFloat(80304) * num4)));
+				int num5 = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * num4) + A.ConstantPool.GetSingle(80288));
+				int num6 = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * num4, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * num4)));
 				IEnumerable<Character> source = this.SpawnFromList(vector, num5, list, BehaviorType.aggressive);
 				// When both tiers land on the same value, list2 is empty anyway. Skipping the
 				// second tier here avoids spawning from it twice.
@@ -465,8 +465,8 @@ namespace Game
 				}
 				// Plain raiders are added on top of the tiered squads. Their count is AttackSize
 				// times strength, with a minimum.
-				int num7 = System.Math.Max((int)((float)difficultySettings.AttackSize * num), AssetLoader.LoadInt(80316));
-				for (int i = AssetLoader.LoadInt(80320); i < num7; i += AssetLoader.LoadInt(80324))
+				int num7 = System.Math.Max((int)((float)difficultySettings.AttackSize * num), A.ConstantPool.GetInt32(80316));
+				for (int i = A.ConstantPool.GetInt32(80320); i < num7; i += A.ConstantPool.GetInt32(80324))
 				{
 					Character character = this.SpawnGoblinRaider(vector);
 					if (character != null)
@@ -512,13 +512,13 @@ namespace Game
 						// fallback result.
 						break;
 					}
-					bool flag = AssetLoader.LoadInt(80328) != 0;
+					bool flag = A.ConstantPool.GetInt32(80328) != 0;
 					foreach (Item current2 in character.Body.HeldItems)
 					{
 						if (IsItemValuable(current2.ItemID))
 						{
 							raidingEnvoy.Collected(current2);
-							flag = (AssetLoader.LoadInt(80332) != 0);
+							flag = (A.ConstantPool.GetInt32(80332) != 0);
 						}
 					}
 					if (flag)
@@ -533,7 +533,7 @@ namespace Game
 					return raidingEnvoy.FinishedRaiding();
 				}
 			}
-			return AssetLoader.LoadInt(80336) != 0;
+			return A.ConstantPool.GetInt32(80336) != 0;
 		}
 
 		private bool ContainsValuables(Character character)
@@ -542,10 +542,10 @@ namespace Game
 			{
 				if (IsItemValuable(current.ItemID))
 				{
-					return AssetLoader.LoadInt(80340) != 0;
+					return A.ConstantPool.GetInt32(80340) != 0;
 				}
 			}
-			return AssetLoader.LoadInt(80344) != 0;
+			return A.ConstantPool.GetInt32(80344) != 0;
 		}
 
 		public static bool IsItemValuable(string itemID)
@@ -575,7 +575,7 @@ namespace Game
 				return result;
 			}
 			// Items with no insult entry get the default amount.
-			return (uint)AssetLoader.LoadInt(80348);
+			return (uint)A.ConstantPool.GetInt32(80348);
 		}
 
 		public static uint DesiredRaidValue()
@@ -588,41 +588,41 @@ namespace Game
 		/// </summary>
 		public static uint DesiredRaidValue(float strength)
 		{
-			if (strength < AssetLoader.LoadFloat(80352))
+			if (strength < A.ConstantPool.GetSingle(80352))
 			{
-				return (uint)(AssetLoader.LoadFloat(80356) * strength);
+				return (uint)(A.ConstantPool.GetSingle(80356) * strength);
 			}
-			if (strength < AssetLoader.LoadFloat(80360))
+			if (strength < A.ConstantPool.GetSingle(80360))
 			{
-				return (uint)(AssetLoader.LoadFloat(80364) * strength);
+				return (uint)(A.ConstantPool.GetSingle(80364) * strength);
 			}
-			if (strength < AssetLoader.LoadFloat(80368))
+			if (strength < A.ConstantPool.GetSingle(80368))
 			{
-				return (uint)(AssetLoader.LoadFloat(80372) * strength);
+				return (uint)(A.ConstantPool.GetSingle(80372) * strength);
 			}
-			return (uint)(AssetLoader.LoadFloat(80376) * strength);
+			return (uint)(A.ConstantPool.GetSingle(80376) * strength);
 		}
 
 		public override void GiveTribute(float amount)
 		{
 			base.GiveTribute(amount);
 			// we paid tribute, don't send more time-based attacks as fast
-			float num = System.Math.Min(amount / (float)GoblinFaction.DesiredRaidValue(), AssetLoader.LoadFloat(80380));
-			this.mNextSpawnTime += GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80384), AssetLoader.LoadFloat(80388)) * num;
+			float num = System.Math.Min(amount / (float)GoblinFaction.DesiredRaidValue(), A.ConstantPool.GetSingle(80380));
+			this.mNextSpawnTime += GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80384), A.ConstantPool.GetSingle(80388)) * num;
 		}
 
 		public override void Threaten(float amount)
 		{
 			base.Threaten(amount);
 			// threaten reduces time until the next attack... our lands are rich!
-			float num = AssetLoader.LoadFloat(80392) - MathHelper.Clamp(amount / AssetLoader.LoadFloat(80396), AssetLoader.LoadFloat(80400), AssetLoader.LoadFloat(80404));
+			float num = A.ConstantPool.GetSingle(80392) - MathHelper.Clamp(amount / A.ConstantPool.GetSingle(80396), A.ConstantPool.GetSingle(80400), A.ConstantPool.GetSingle(80404));
 			this.mNextSpawnTime *= num;
 			// being threatened raises the strength of the next raid
-			if (amount > AssetLoader.LoadFloat(80408))
+			if (amount > A.ConstantPool.GetSingle(80408))
 			{
 				// Only the part of a threat above the threshold adds to the multiplier, and the
 				// multiplier applies to the next raid posted.
-				this.mRaidStrengthMultiplier += (amount - AssetLoader.LoadFloat(80412)) / AssetLoader.LoadFloat(80416);
+				this.mRaidStrengthMultiplier += (amount - A.ConstantPool.GetSingle(80412)) / A.ConstantPool.GetSingle(80416);
 			}
 		}
 
@@ -650,8 +650,8 @@ namespace Game
 					if (difficulty.IsRaceAllowed(current2.RaceID))
 					{
 						this.mEnvoys.Add(new RaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
-						this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80424), AssetLoader.LoadFloat(80428));
-						this.mRaidStrengthMultiplier = AssetLoader.LoadFloat(80432);
+						this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80424), A.ConstantPool.GetSingle(80428));
+						this.mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80432);
 						return;
 					}
 				}
@@ -670,8 +670,8 @@ namespace Game
 				return;
 			}
 			this.mEnvoys.Add(new Envoy(EnvoyType.tunnelRaid, GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
-			this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(AssetLoader.LoadFloat(80444), AssetLoader.LoadFloat(80448));
-			this.mRaidStrengthMultiplier = AssetLoader.LoadFloat(80452);
+			this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80444), A.ConstantPool.GetSingle(80448));
+			this.mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80452);
 		}
 
 		protected override bool EnvoyIsOnLocation(Envoy envoy)
@@ -681,12 +681,12 @@ namespace Game
 			{
 			case EnvoyType.raid:
 				this.ArriveRaid(envoy);
-				return AssetLoader.LoadInt(80460) != 0;
+				return A.ConstantPool.GetInt32(80460) != 0;
 			case EnvoyType.tunnelRaid:
 				this.ArriveTunnelRaid(envoy);
-				return AssetLoader.LoadInt(80464) != 0;
+				return A.ConstantPool.GetInt32(80464) != 0;
 			}
-			return AssetLoader.LoadInt(80468) != 0;
+			return A.ConstantPool.GetInt32(80468) != 0;
 		}
 
 		protected override bool EnvoyHasReturned(Envoy envoy)
@@ -701,12 +701,12 @@ namespace Game
 					// tunnel-raid follow-up after a delay.
 					if (raidingEnvoy.IsReturningEmptyHanded || raidingEnvoy.CollectedValue == 0)
 					{
-						this.CreateTunnelRaidParty(AssetLoader.LoadFloat(80476));
+						this.CreateTunnelRaidParty(A.ConstantPool.GetSingle(80476));
 					}
 				}
 			}
 
-			return AssetLoader.LoadInt(80480) != 0;
+			return A.ConstantPool.GetInt32(80480) != 0;
 		}
 
 		private void ArriveRaid(Envoy envoy)

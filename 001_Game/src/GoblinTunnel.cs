@@ -36,10 +36,10 @@ namespace Game
       this.mAutomatonMind = new Mind(reader);
       // Older saves have no workshop ID; a fixed value is used, which the lookup after loading
       // turns into a null or absent workshop.
-      if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint) ConstantTable.Int(80728))
+      if (GnomanEmpire.Instance.LoadingSaveVersion >= (uint) A.ConstantPool.GetInt32(80728))
         this.mWorkshopID = reader.ReadUInt32();
       else
-        this.mWorkshopID = (uint) ConstantTable.Int(80732);
+        this.mWorkshopID = (uint) A.ConstantPool.GetInt32(80732);
     }
 
     public uint AutomatonID
@@ -87,7 +87,7 @@ namespace Game
       {
         // A fixed placeholder ID is written for no workshop, mirroring the value read from older
         // saves.
-        writer.Write((uint) ConstantTable.Int(80720));
+        writer.Write((uint) A.ConstantPool.GetInt32(80720));
       }
       else
       {
@@ -97,7 +97,7 @@ namespace Game
 
     public override int TypeID()
     {
-      return ConstantTable.Int(80724);
+      return A.ConstantPool.GetInt32(80724);
     }
   }
 
@@ -114,7 +114,7 @@ namespace Game
       : base(position)
     {
       this.mLinkedTunnel = null;
-      this.mDigTime = GnomanEmpire.Instance.RandomInRange(ConstantTable.Float(80712), ConstantTable.Float(80716));
+      this.mDigTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80712), A.ConstantPool.GetSingle(80716));
     }
 
     public GoblinTunnel(BinaryReader reader, GameEntityManager entMan)
@@ -138,7 +138,7 @@ namespace Game
     {
       base.Serialize(writer);
       if (this.mLinkedTunnel == null)
-        writer.Write((uint) ConstantTable.Int(80676));
+        writer.Write((uint) A.ConstantPool.GetInt32(80676));
       else
         writer.Write(this.mLinkedTunnel.ID);
       writer.Write(this.mDigTime);
@@ -148,18 +148,18 @@ namespace Game
     {
       base.OnSerializationComplete();
       // The placeholder ID written for an unlinked tunnel is skipped so no lookup is made.
-      if ((int) this.mLinkedTunnelID != ConstantTable.Int(80680))
+      if ((int) this.mLinkedTunnelID != A.ConstantPool.GetInt32(80680))
         this.mLinkedTunnel = GnomanEmpire.Instance.EntityManager.Entity(this.mLinkedTunnelID) as GoblinTunnel;
     }
 
     public override int TypeID()
     {
-      return ConstantTable.Int(80684);
+      return A.ConstantPool.GetInt32(80684);
     }
 
     public override string Name()
     {
-      return StringTable.Get(50065);
+      return A.StringPool.GetString(50065);
     }
 
     public override void OnSpawn()
@@ -195,8 +195,8 @@ namespace Game
       int y = (int) position2.Y;
       Microsoft.Xna.Framework.Vector3 position3 = this.Position;
       int z = (int) position3.Z;
-      int lastSection = ConstantTable.Int(80696);
-      int section = ConstantTable.Int(80700);
+      int lastSection = A.ConstantPool.GetInt32(80696);
+      int section = A.ConstantPool.GetInt32(80700);
       // Each tile section of this cell is told the wall is gone.
       while (section <= lastSection)
       {
@@ -204,7 +204,7 @@ namespace Game
         MapCell cell2 = map.GetCell(z, y, x, tileSection);
         if (cell2 != null)
           cell2.OnWallRemoved(cell1);
-        section += ConstantTable.Int(80704);
+        section += A.ConstantPool.GetInt32(80704);
       }
       if (this.mLinkedTunnel != null)
       {
@@ -231,7 +231,7 @@ namespace Game
       this.mDigTime -= dt;
       // Dig time counts down by dt; e.g. starting at 5 with dt 1, it returns true on the sixth
       // call once the time drops below the threshold, if that threshold is 0.
-      return this.mDigTime < ConstantTable.Float(80708);
+      return this.mDigTime < A.ConstantPool.GetSingle(80708);
     }
 
     public void Link(GoblinTunnel tunnel)

@@ -32,7 +32,7 @@ namespace Game
 
     public override int TypeID()
     {
-      return ConstantTable.Int(80592);
+      return A.ConstantPool.GetInt32(80592);
     }
 
     public override void PrepareForDeletion(bool cleanUp = false)
@@ -40,7 +40,7 @@ namespace Game
       base.PrepareForDeletion(cleanUp);
       // Opening on removal takes the tile out of the floor and nav graph so the deleted entity is
       // not left as a floor.
-      this.OpenHatch(ConstantTable.Int(80596) != 0);
+      this.OpenHatch(A.ConstantPool.GetInt32(80596) != 0);
     }
 
     public override void Update(float dt)
@@ -59,7 +59,7 @@ namespace Game
         GnomanEmpire.Instance.EntityManager.AddToUpdateList(this);
       MapCell cell = this.Cell();
       cell.SetInWall(this);
-      if (this.mProperties.HasFlag((ConstructionProperty) ConstantTable.Int(80600)))
+      if (this.mProperties.HasFlag((ConstructionProperty) A.ConstantPool.GetInt32(80600)))
         GnomanEmpire.Instance.Map.NavGraph.RemoveTile(this.Position);
       if (cell.Designation != null)
       {
@@ -104,8 +104,8 @@ namespace Game
       Microsoft.Xna.Framework.Vector2 drawPosition = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(this.Position);
       SpriteDesc[] spriteDescArray = this.mConstructionDef.SpriteIDs;
       // When the flag is not set the state sprite set is drawn instead of the default sprites.
-      if (!this.mProperties.HasFlag((ConstructionProperty) ConstantTable.Int(80604)))
-        spriteDescArray = this.mConstructionDef.StateSprites[StringTable.Get(1873)];
+      if (!this.mProperties.HasFlag((ConstructionProperty) A.ConstantPool.GetInt32(80604)))
+        spriteDescArray = this.mConstructionDef.StateSprites[A.StringPool.GetString(1873)];
       GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
       foreach (SpriteDesc spriteDesc in spriteDescArray)
       {
@@ -113,7 +113,7 @@ namespace Game
         string spriteId = spriteDesc.GetSpriteID(materialAtIndex);
         // Sprites with the special material index get the untinted, light-darkened color; others
         // take their material's color.
-        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), drawPosition, spriteDesc.MaterialIndex == ConstantTable.Int(80612) ? color : gameDefs.MaterialDef(materialAtIndex).ConvertColor(lightLevel));
+        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), drawPosition, spriteDesc.MaterialIndex == A.ConstantPool.GetInt32(80612) ? color : gameDefs.MaterialDef(materialAtIndex).ConvertColor(lightLevel));
       }
     }
 
@@ -125,7 +125,7 @@ namespace Game
       }
       else
       {
-        this.OpenHatch(ConstantTable.Int(80620) != 0);
+        this.OpenHatch(A.ConstantPool.GetInt32(80620) != 0);
       }
     }
 
@@ -133,15 +133,15 @@ namespace Game
     {
       // A hatch with no system uses the fixed default from the constant table.
       if (this.System == null)
-        return ConstantTable.Int(80624) != 0;
+        return A.ConstantPool.GetInt32(80624) != 0;
       return this.System.IsActive;
     }
 
     private void OpenHatch(bool skipAudio = false)
     {
-      if (!this.mProperties.HasFlag((ConstructionProperty) ConstantTable.Int(80628)))
+      if (!this.mProperties.HasFlag((ConstructionProperty) A.ConstantPool.GetInt32(80628)))
         return;
-      this.mProperties.ClearFlag((ConstructionProperty) ConstantTable.Int(80632));
+      this.mProperties.ClearFlag((ConstructionProperty) A.ConstantPool.GetInt32(80632));
       MapCell mapCell = this.Cell();
       // Removing the floor must happen before objects and liquid are told, so they react to a cell
       // with no floor.
@@ -161,24 +161,24 @@ namespace Game
         cell.Liquid.OnFloorRemoved(mapCell);
       // Light and outside exposure change once the floor is gone.
       GnomanEmpire.Instance.Fortress.UpdateLightSources(this.Position);
-      GnomanEmpire.Instance.Map.PropagateOutside(this.Position + new Microsoft.Xna.Framework.Vector3(ConstantTable.Float(80636), ConstantTable.Float(80640), ConstantTable.Float(80644)), ConstantTable.Int(80648) != 0);
+      GnomanEmpire.Instance.Map.PropagateOutside(this.Position + new Microsoft.Xna.Framework.Vector3(A.ConstantPool.GetSingle(80636), A.ConstantPool.GetSingle(80640), A.ConstantPool.GetSingle(80644)), A.ConstantPool.GetInt32(80648) != 0);
       if (skipAudio)
         return;
-      GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(StringTable.Get(50021), this.Position);
+      GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(A.StringPool.GetString(50021), this.Position);
     }
 
     private void CloseHatch()
     {
-      if (this.mProperties.HasFlag((ConstructionProperty) ConstantTable.Int(80652)))
+      if (this.mProperties.HasFlag((ConstructionProperty) A.ConstantPool.GetInt32(80652)))
         return;
-      this.mProperties.AddFlag((ConstructionProperty) ConstantTable.Int(80656));
+      this.mProperties.AddFlag((ConstructionProperty) A.ConstantPool.GetInt32(80656));
       // Restoring the floor before adding the nav tile keeps pathing from seeing a walkable tile
       // without floor.
       this.Cell().SetInFloor(this);
       GnomanEmpire.Instance.Map.NavGraph.AddTile(this.Position);
       GnomanEmpire.Instance.Fortress.UpdateLightSources(this.Position);
-      GnomanEmpire.Instance.Map.PropagateOutside(this.Position + new Microsoft.Xna.Framework.Vector3(ConstantTable.Float(80660), ConstantTable.Float(80664), ConstantTable.Float(80668)), ConstantTable.Int(80672) != 0);
-      GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(StringTable.Get(50042), this.Position);
+      GnomanEmpire.Instance.Map.PropagateOutside(this.Position + new Microsoft.Xna.Framework.Vector3(A.ConstantPool.GetSingle(80660), A.ConstantPool.GetSingle(80664), A.ConstantPool.GetSingle(80668)), A.ConstantPool.GetInt32(80672) != 0);
+      GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(A.StringPool.GetString(50042), this.Position);
     }
   }
 }

@@ -29,14 +29,14 @@ namespace Game
       : base(pos)
     {
       this.mHistory = new ItemHistory(id, materialID, "");
-      this.mDamageTaken = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9372);
-      this.mInStockpile = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9376) != 0;
+      this.mDamageTaken = A.ConstantPool.GetSingle(9372);
+      this.mInStockpile = A.ConstantPool.GetInt32(9376) != 0;
       this.mClaimedBy = (Character) null;
-      this.mClaimedByID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9380);
+      this.mClaimedByID = (uint) A.ConstantPool.GetInt32(9380);
       this.mParent = (GameEntity) null;
-      this.mParentID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9384);
+      this.mParentID = (uint) A.ConstantPool.GetInt32(9384);
       this.mFallStartPosition = -Vector3.One;
-      this.mFallTimer = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9388);
+      this.mFallTimer = A.ConstantPool.GetSingle(9388);
       this.mItemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.ItemID);
     }
 
@@ -52,14 +52,14 @@ namespace Game
           enumerator.Current.Parent = (GameEntity) this;
       }
       this.mHistory = new ItemHistory(id, components, "");
-      this.mDamageTaken = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9392);
-      this.mInStockpile = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9396) != 0;
+      this.mDamageTaken = A.ConstantPool.GetSingle(9392);
+      this.mInStockpile = A.ConstantPool.GetInt32(9396) != 0;
       this.mClaimedBy = (Character) null;
-      this.mClaimedByID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9400);
+      this.mClaimedByID = (uint) A.ConstantPool.GetInt32(9400);
       this.mParent = (GameEntity) null;
-      this.mParentID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9404);
+      this.mParentID = (uint) A.ConstantPool.GetInt32(9404);
       this.mFallStartPosition = -Vector3.One;
-      this.mFallTimer = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9408);
+      this.mFallTimer = A.ConstantPool.GetSingle(9408);
       this.mItemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.ItemID);
     }
 
@@ -70,17 +70,17 @@ namespace Game
     public Item(BinaryReader reader, GameEntityManager entMan)
       : base(reader, entMan)
     {
-      this.mDamageTaken = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(9412);
+      this.mDamageTaken = A.ConstantPool.GetSingle(9412);
       // Saves older than a given version stored an array of floats here instead of a single damage
       // value. The array is read only to advance the stream and is then discarded, so mDamageTaken
       // keeps its default.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9416))
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9416))
       {
         int length = reader.ReadInt32();
         // A length at or below the threshold yields no array. The loop below then does not run, so
         // nothing further is read.
-        float[] numArray = length <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9420) ? (float[]) null : new float[length];
-        for (int index = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9424); index < length; index += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9428))
+        float[] numArray = length <= A.ConstantPool.GetInt32(9420) ? (float[]) null : new float[length];
+        for (int index = A.ConstantPool.GetInt32(9424); index < length; index += A.ConstantPool.GetInt32(9428))
           numArray[index] = reader.ReadSingle();
       }
       else
@@ -97,7 +97,7 @@ namespace Game
       // Claimant and parent are kept only as IDs here. They are resolved in
       // OnSerializationComplete once every entity exists.
       entMan.AddToSerializationFinishedCallback((GameEntity) this);
-      this.mHasSpawned = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9432) != 0;
+      this.mHasSpawned = A.ConstantPool.GetInt32(9432) != 0;
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ namespace Game
     {
       get
       {
-        return (this.mClaimedBy == null ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8664);
+        return (this.mClaimedBy == null ? 1 : 0) == A.ConstantPool.GetInt32(8664);
       }
     }
 
@@ -278,16 +278,16 @@ namespace Game
       if (this.mHistory == null)
         return;
       GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-      if ((int) this.mClaimedByID != A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8668))
+      if ((int) this.mClaimedByID != A.ConstantPool.GetInt32(8668))
       {
         this.mClaimedBy = (object) entityManager.Entity(this.mClaimedByID) as Character;
       }
       // The stored claimant ID is cleared after resolution, whether or not a Character was found.
       // A claimant that is missing or is not a Character leaves mClaimedBy null.
-      this.mClaimedByID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8672);
+      this.mClaimedByID = (uint) A.ConstantPool.GetInt32(8672);
       // A stored parent that no longer exists means this item was inside something that did not
       // survive loading, so the item is destroyed rather than left floating on the map.
-      if ((int) this.mParentID != A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8676))
+      if ((int) this.mParentID != A.ConstantPool.GetInt32(8676))
       {
         this.mParent = entityManager.Entity(this.mParentID);
         if (this.mParent == null)
@@ -295,21 +295,21 @@ namespace Game
       }
       // The stored parent ID is cleared after resolution so that only the live mParent reference
       // is used from here on. Serialize writes the ID back out from mParent.
-      this.mParentID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8680);
+      this.mParentID = (uint) A.ConstantPool.GetInt32(8680);
       // Only items lying directly in a map cell are checked for falling. Items held in a container
       // or carried by someone are not in the cell's object list and are skipped.
-      if ((int) this.ID != A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8684) && !this.IsOffMap && this.Cell().Objects.Contains((GameEntity) this))
+      if ((int) this.ID != A.ConstantPool.GetInt32(8684) && !this.IsOffMap && this.Cell().Objects.Contains((GameEntity) this))
         this.FallCheck();
       // Conversion for saves older than a given version. It applies only to one specific item type
       // whose first component is also of a given type, and it removes and destroys the matching
       // component entries.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8688) && this.ItemID == ((object) (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8692)).ToString() && (this.mHistory.Components.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8696) && this.mHistory.Components[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8700)].ItemID == ((object) (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8704)).ToString()))
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8688) && this.ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8692)).ToString() && (this.mHistory.Components.Count > A.ConstantPool.GetInt32(8696) && this.mHistory.Components[A.ConstantPool.GetInt32(8700)].ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8704)).ToString()))
       {
         Item component;
-        for (int index = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8708); index < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8724); index += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8720))
+        for (int index = A.ConstantPool.GetInt32(8708); index < A.ConstantPool.GetInt32(8724); index += A.ConstantPool.GetInt32(8720))
         {
-          component = this.mHistory.Components[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8712)];
-          if (component.ItemID == ((object) (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8716)).ToString())
+          component = this.mHistory.Components[A.ConstantPool.GetInt32(8712)];
+          if (component.ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8716)).ToString())
           {
             bool flag = this.mHistory.Components.Remove(component);
             component.Destroy();
@@ -319,18 +319,18 @@ namespace Game
       // For newer saves, on-map items are reconciled with the stock manager. The second check
       // moves a parentless item that the stock manager knows about, but that is missing from its
       // cell, back into that cell.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion >= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8728) && !this.IsOffMap)
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion >= A.ConstantPool.GetInt32(8728) && !this.IsOffMap)
       {
         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this) && this.Cell().Objects.Contains((GameEntity) this))
           this.Destroy();
         if (this.mParent == null && !this.Cell().Objects.Contains((GameEntity) this) && GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this))
-          this.MoveTo(this.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8732) != 0);
+          this.MoveTo(this.Position, A.ConstantPool.GetInt32(8732) != 0);
       }
       StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
       // Conversion for older saves: an artificial limb that is attached to a Character but not in
       // stocks is claimed by that Character and registered with the fortress. Each of its
       // components is then re-parented to the limb.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8736) && GnomanEmpire.Instance.GameDefs.ItemSettings.IsArtificialLimb(this.ItemID) && this.mParent is Character && !stockManager.IsItemInStocks(this))
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8736) && GnomanEmpire.Instance.GameDefs.ItemSettings.IsArtificialLimb(this.ItemID) && this.mParent is Character && !stockManager.IsItemInStocks(this))
       {
         this.Claim(this.mParent as Character);
         GnomanEmpire.Instance.Fortress.AddItem(this);
@@ -343,7 +343,7 @@ namespace Game
             // The fields are assigned directly rather than through the Parent setter. This skips
             // SetParent's container removal and fall reset while the component is being re-homed.
             component.mParent = (GameEntity) this;
-            component.mParentID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8740);
+            component.mParentID = (uint) A.ConstantPool.GetInt32(8740);
           }
         }
       }
@@ -352,7 +352,7 @@ namespace Game
       // Otherwise the flag is cleared through the setter so that the stock manager is notified.
       if (!this.InStockpile || this.Cell().Designation is Stockpile)
         return;
-      this.InStockpile = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8744) != 0;
+      this.InStockpile = A.ConstantPool.GetInt32(8744) != 0;
     }
 
     /// <summary>
@@ -367,11 +367,11 @@ namespace Game
       // Missing references are written as the sentinel ID, which OnSerializationComplete compares
       // against to skip resolution.
       if (this.mClaimedBy == null)
-        writer.Write((uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8748));
+        writer.Write((uint) A.ConstantPool.GetInt32(8748));
       else
         writer.Write(this.mClaimedBy.ID);
       if (this.mParent == null)
-        writer.Write((uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8752));
+        writer.Write((uint) A.ConstantPool.GetInt32(8752));
       else
         writer.Write(this.mParent.ID);
       // The fractional part of the fall start is dropped. Fall positions come from map cell
@@ -395,7 +395,7 @@ namespace Game
 
     public override int TypeID()
     {
-      return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8756);
+      return A.ConstantPool.GetInt32(8756);
     }
 
     /// <summary>
@@ -438,7 +438,7 @@ namespace Game
       MaterialProperty materialProperty = GnomanEmpire.Instance.GameDefs.MaterialDef(materialID);
       StringBuilder stringBuilder = new StringBuilder();
       if (itemDef.Prefix != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10696), (object) itemDef.Prefix);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10696), (object) itemDef.Prefix);
       if (item != null)
         stringBuilder.Append(item.MaterialName());
       else if (materialProperty.GroupName != null)
@@ -448,9 +448,9 @@ namespace Game
       // The separator is added only when something has already been written, so the name has no
       // leading separator.
       if (itemDef.Name != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10705), (object) (stringBuilder.Length == 0 ? "" : A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10718)), (object) itemDef.Name);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10705), (object) (stringBuilder.Length == 0 ? "" : A.StringPool.GetString(10718)), (object) itemDef.Name);
       if (itemDef.Suffix != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10705), (object) (stringBuilder.Length == 0 ? "" : A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10718)), (object) itemDef.Suffix);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10705), (object) (stringBuilder.Length == 0 ? "" : A.StringPool.GetString(10718)), (object) itemDef.Suffix);
       return stringBuilder.ToString();
     }
 
@@ -462,13 +462,13 @@ namespace Game
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(itemID);
       StringBuilder stringBuilder = new StringBuilder();
       if (itemDef.Prefix != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10696), (object) itemDef.Prefix);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10696), (object) itemDef.Prefix);
       if (itemDef.GroupName != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10721), (object) itemDef.GroupName);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10721), (object) itemDef.GroupName);
       else if (itemDef.Name != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10721), (object) itemDef.Name);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10721), (object) itemDef.Name);
       if (itemDef.Suffix != null)
-        stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10728), (object) itemDef.Suffix);
+        stringBuilder.AppendFormat(A.StringPool.GetString(10728), (object) itemDef.Suffix);
       return stringBuilder.ToString();
     }
 
@@ -477,7 +477,7 @@ namespace Game
     /// </summary>
     public virtual uint Value()
     {
-      return (uint) ((double) this.RawValue() + (double) A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8760));
+      return (uint) ((double) this.RawValue() + (double) A.ConstantPool.GetSingle(8760));
     }
 
     /// <summary>
@@ -489,7 +489,7 @@ namespace Game
     {
       if (this.History.Components.Count == 0)
         return Item.Value(this.History.ItemID, this.History.MaterialID, this.History.Quality);
-      float num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8764);
+      float num1 = A.ConstantPool.GetSingle(8764);
       foreach (Item component in this.History.Components)
         num1 += component.RawValue();
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
@@ -504,9 +504,9 @@ namespace Game
     public void PrintValue(int indent = 0)
     {
       StringBuilder stringBuilder = new StringBuilder();
-      for (int index = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8768); index < indent; index += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8772))
-        stringBuilder.Append(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10737));
-      stringBuilder.AppendFormat(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10744), (object) this.Name());
+      for (int index = A.ConstantPool.GetInt32(8768); index < indent; index += A.ConstantPool.GetInt32(8772))
+        stringBuilder.Append(A.StringPool.GetString(10737));
+      stringBuilder.AppendFormat(A.StringPool.GetString(10744), (object) this.Name());
       if (this.History.Components.Count == 0)
       {
         float num2 = Item.Value(this.History.ItemID, this.History.MaterialID, this.History.Quality);
@@ -515,14 +515,14 @@ namespace Game
       }
       else
       {
-        float num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8780);
+        float num2 = A.ConstantPool.GetSingle(8780);
         foreach (Item component in this.History.Components)
         {
           num2 += (float) component.Value();
-          component.PrintValue(indent + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8784));
+          component.PrintValue(indent + A.ConstantPool.GetInt32(8784));
         }
         ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
-        float num3 = (float) ((double) num2 * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue + (double) A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8788));
+        float num3 = (float) ((double) num2 * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue + (double) A.ConstantPool.GetSingle(8788));
         stringBuilder.Append(num3);
         Console.WriteLine(stringBuilder.ToString());
       }
@@ -548,7 +548,7 @@ namespace Game
 
     public override void ShowDetailsUI()
     {
-      GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.ViewItemUI(GnomanEmpire.Instance.GuiManager.Manager, this), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8792) != 0);
+      GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.ViewItemUI(GnomanEmpire.Instance.GuiManager.Manager, this), A.ConstantPool.GetInt32(8792) != 0);
     }
 
     /// <summary>
@@ -572,7 +572,7 @@ namespace Game
     public virtual void Abandon()
     {
       this.mClaimedBy = (Character) null;
-      this.mClaimedByID = (uint) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8796);
+      this.mClaimedByID = (uint) A.ConstantPool.GetInt32(8796);
     }
 
     /// <summary>
@@ -582,7 +582,7 @@ namespace Game
     public override void OnSpawn()
     {
       base.OnSpawn();
-      this.mHasSpawned = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8800) != 0;
+      this.mHasSpawned = A.ConstantPool.GetInt32(8800) != 0;
       if (this.mHistory == null)
       {
         GnomanEmpire.Instance.EntityManager.DeleteEntity((GameEntity) this);
@@ -607,7 +607,7 @@ namespace Game
     {
       base.PrepareForDeletion(cleanUp);
       this.Abandon();
-      if ((int) this.Quality == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8804))
+      if ((int) this.Quality == A.ConstantPool.GetInt32(8804))
         return;
       GnomanEmpire.Instance.Fortress.HistoryManager.RemoveItemHistory(this.ID);
     }
@@ -626,7 +626,7 @@ namespace Game
       foreach (Item component in this.History.Components)
       {
         component.Parent = (GameEntity) null;
-        component.MoveTo(this.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8808) != 0);
+        component.MoveTo(this.Position, A.ConstantPool.GetInt32(8808) != 0);
         fortress.AddItem(component);
       }
       this.History.Components.Clear();
@@ -657,7 +657,7 @@ namespace Game
 
     public override void Draw(SpriteBatch spriteBatch, Vector3 position)
     {
-      this.Draw(spriteBatch, position, (SpriteEffects) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8812));
+      this.Draw(spriteBatch, position, (SpriteEffects) A.ConstantPool.GetInt32(8812));
     }
 
     /// <summary>
@@ -677,7 +677,7 @@ namespace Game
       foreach (SpriteDesc spriteDesc in this.mItemDef.SpriteIDs)
       {
         string material = this.History.MaterialAtIndex(spriteDesc.MaterialIndex);
-        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.GetSpriteID(material)), position1, spriteDesc.MaterialIndex == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8820) ? tintColor : gameDefs.MaterialDef(material).ConvertColor(lightLevel), spriteEffect, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8824));
+        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.GetSpriteID(material)), position1, spriteDesc.MaterialIndex == A.ConstantPool.GetInt32(8820) ? tintColor : gameDefs.MaterialDef(material).ConvertColor(lightLevel), spriteEffect, A.ConstantPool.GetSingle(8824));
       }
       base.Draw(spriteBatch, position, spriteEffect);
     }
@@ -697,21 +697,21 @@ namespace Game
       {
         // The timer accumulates scaled frame time. Each whole step past the threshold moves the
         // item down one Z level, so a long frame can drop it several levels at once.
-        this.mFallTimer += A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8832) * dt;
-        while ((double) this.mFallTimer > A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8852))
+        this.mFallTimer += A.ConstantPool.GetSingle(8832) * dt;
+        while ((double) this.mFallTimer > A.ConstantPool.GetSingle(8852))
         {
-          this.mFallTimer -= A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8836);
+          this.mFallTimer -= A.ConstantPool.GetSingle(8836);
           // Reaching the map's depth limit destroys the item instead of moving it out of bounds.
-          if (this.Position.Z + A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8840) == map.mMapDepth)
+          if (this.Position.Z + A.ConstantPool.GetSingle(8840) == map.mMapDepth)
           {
             this.Destroy();
           }
           else
           {
-            Vector3 position = new Vector3(this.Position.X, this.Position.Y, this.Position.Z + A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8844));
+            Vector3 position = new Vector3(this.Position.X, this.Position.Y, this.Position.Z + A.ConstantPool.GetSingle(8844));
             // MoveTo runs FallCheck, which calls HasLanded. Landing resets mFallStartPosition, and
             // the check below then stops the loop.
-            this.MoveTo(position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8848) != 0);
+            this.MoveTo(position, A.ConstantPool.GetInt32(8848) != 0);
           }
           // This ends the loop once the item has landed, or once it was destroyed and given a
           // parent of null, so that it does not keep stepping.
@@ -750,7 +750,7 @@ namespace Game
         if (map.IsWalkable(this.Position) || this.Cell().HasFloor())
           return;
         // Recording where the fall began is what lets HasLanded compute the drop height.
-        this.mFallTimer = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8856);
+        this.mFallTimer = A.ConstantPool.GetSingle(8856);
         this.mFallStartPosition = this.Position;
         GnomanEmpire.Instance.EntityManager.AddToUpdateList((GameEntity) this);
       }
@@ -770,7 +770,7 @@ namespace Game
         int num1 = (int) (this.Position.Z - this.mFallStartPosition.Z);
         // Only drops past the height threshold hurt someone. A single character in the landing
         // cell is picked at random to take the hit.
-        if (num1 > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8860) && characters.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8864))
+        if (num1 > A.ConstantPool.GetInt32(8860) && characters.Count > A.ConstantPool.GetInt32(8864))
         {
           Character character = characters[GnomanEmpire.Instance.Rand.Next(characters.Count)];
           character.EntityLandedOnCharacter((GameEntity) this, num1);
@@ -784,17 +784,17 @@ namespace Game
         else
         {
           Construction construction = this.Cell().EmbeddedWall as Construction;
-          if (construction != null && construction.Properties.HasFlag((ConstructionProperty) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8868)))
+          if (construction != null && construction.Properties.HasFlag((ConstructionProperty) A.ConstantPool.GetInt32(8868)))
             construction.Deconstruct();
         }
         // Resetting the start marker ends the fall. The item also leaves the update list so that
         // Update stops running for it.
         this.mFallStartPosition = -Vector3.One;
         entityManager.RemoveFromUpdateList((GameEntity) this);
-        return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8872) != 0;
+        return A.ConstantPool.GetInt32(8872) != 0;
       }
       else
-        return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8876) != 0;
+        return A.ConstantPool.GetInt32(8876) != 0;
     }
 
     /// <summary>
@@ -812,7 +812,7 @@ namespace Game
 
     public void Repair()
     {
-      this.mDamageTaken = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(8880);
+      this.mDamageTaken = A.ConstantPool.GetSingle(8880);
     }
 
     public float CombatValue()
@@ -844,7 +844,7 @@ namespace Game
       if (stockpile != null)
         stockpile.StockStateChanged(this);
       else if (this.mInStockpile)
-        this.mInStockpile = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8884) != 0;
+        this.mInStockpile = A.ConstantPool.GetInt32(8884) != 0;
       GnomanEmpire.Instance.Fortress.StockManager.StockStateChanged(this);
     }
 
@@ -869,7 +869,7 @@ namespace Game
     /// </summary>
     public static string ConvertItemID(int itemID, bool skipCount = false)
     {
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8888))
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8888))
         return Item.ConvertItemIDPre74((int) Item.ConvertItemIDPre73(itemID, skipCount));
       else
         return Item.ConvertItemIDPre74(itemID);
@@ -881,12 +881,12 @@ namespace Game
     public static string ConvertItemIDPre74(int itemID)
     {
       ItemID itemId = (ItemID) itemID;
-      if ((int) itemId == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8892))
-        return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10767);
-      if ((int) itemId == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8896))
-        return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10790);
-      if ((int) itemId == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8900))
-        return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10811);
+      if ((int) itemId == A.ConstantPool.GetInt32(8892))
+        return A.StringPool.GetString(10767);
+      if ((int) itemId == A.ConstantPool.GetInt32(8896))
+        return A.StringPool.GetString(10790);
+      if ((int) itemId == A.ConstantPool.GetInt32(8900))
+        return A.StringPool.GetString(10811);
       else
         return ((object) itemId).ToString();
     }
@@ -898,206 +898,206 @@ namespace Game
     /// </summary>
     public static ItemID ConvertItemIDPre73(int itemID, bool skipCount = false)
     {
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8904))
+      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8904))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8908);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8912);
+        int num1 = A.ConstantPool.GetInt32(8908);
+        int num2 = A.ConstantPool.GetInt32(8912);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8916);
+          return (ItemID) A.ConstantPool.GetInt32(8916);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8920);
+          return (ItemID) A.ConstantPool.GetInt32(8920);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8924))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8924))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8928);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8932);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8936);
+        int num1 = A.ConstantPool.GetInt32(8928);
+        int num2 = A.ConstantPool.GetInt32(8932);
+        int num3 = A.ConstantPool.GetInt32(8936);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8940);
+          return (ItemID) A.ConstantPool.GetInt32(8940);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8944);
+          return (ItemID) A.ConstantPool.GetInt32(8944);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8948);
+          return (ItemID) A.ConstantPool.GetInt32(8948);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8952))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8952))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8956);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8960);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8964);
+        int num1 = A.ConstantPool.GetInt32(8956);
+        int num2 = A.ConstantPool.GetInt32(8960);
+        int num3 = A.ConstantPool.GetInt32(8964);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8968);
+          return (ItemID) A.ConstantPool.GetInt32(8968);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8972);
+          return (ItemID) A.ConstantPool.GetInt32(8972);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8976);
+          return (ItemID) A.ConstantPool.GetInt32(8976);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8980))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8980))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8984);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8988);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8992);
+        int num1 = A.ConstantPool.GetInt32(8984);
+        int num2 = A.ConstantPool.GetInt32(8988);
+        int num3 = A.ConstantPool.GetInt32(8992);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(8996);
+          return (ItemID) A.ConstantPool.GetInt32(8996);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9000);
+          return (ItemID) A.ConstantPool.GetInt32(9000);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9004);
+          return (ItemID) A.ConstantPool.GetInt32(9004);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9008) && !skipCount)
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9008) && !skipCount)
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9012);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9016);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9020);
+        int num1 = A.ConstantPool.GetInt32(9012);
+        int num2 = A.ConstantPool.GetInt32(9016);
+        int num3 = A.ConstantPool.GetInt32(9020);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9024);
+          return (ItemID) A.ConstantPool.GetInt32(9024);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9028);
+          return (ItemID) A.ConstantPool.GetInt32(9028);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9032);
+          return (ItemID) A.ConstantPool.GetInt32(9032);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9036))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9036))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9040);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9044);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9048);
+        int num1 = A.ConstantPool.GetInt32(9040);
+        int num2 = A.ConstantPool.GetInt32(9044);
+        int num3 = A.ConstantPool.GetInt32(9048);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9052);
+          return (ItemID) A.ConstantPool.GetInt32(9052);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9056);
+          return (ItemID) A.ConstantPool.GetInt32(9056);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9060);
+          return (ItemID) A.ConstantPool.GetInt32(9060);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9064))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9064))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9068);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9072);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9076);
+        int num1 = A.ConstantPool.GetInt32(9068);
+        int num2 = A.ConstantPool.GetInt32(9072);
+        int num3 = A.ConstantPool.GetInt32(9076);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9080);
+          return (ItemID) A.ConstantPool.GetInt32(9080);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9084);
+          return (ItemID) A.ConstantPool.GetInt32(9084);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9088);
+          return (ItemID) A.ConstantPool.GetInt32(9088);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9092))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9092))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9096);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9100);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9104);
+        int num1 = A.ConstantPool.GetInt32(9096);
+        int num2 = A.ConstantPool.GetInt32(9100);
+        int num3 = A.ConstantPool.GetInt32(9104);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9108);
+          return (ItemID) A.ConstantPool.GetInt32(9108);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9112);
+          return (ItemID) A.ConstantPool.GetInt32(9112);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9116);
+          return (ItemID) A.ConstantPool.GetInt32(9116);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9120))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9120))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9124);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9128);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9132);
+        int num1 = A.ConstantPool.GetInt32(9124);
+        int num2 = A.ConstantPool.GetInt32(9128);
+        int num3 = A.ConstantPool.GetInt32(9132);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9136);
+          return (ItemID) A.ConstantPool.GetInt32(9136);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9140);
+          return (ItemID) A.ConstantPool.GetInt32(9140);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9144);
+          return (ItemID) A.ConstantPool.GetInt32(9144);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9148))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9148))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9152);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9156);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9160);
+        int num1 = A.ConstantPool.GetInt32(9152);
+        int num2 = A.ConstantPool.GetInt32(9156);
+        int num3 = A.ConstantPool.GetInt32(9160);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9164);
+          return (ItemID) A.ConstantPool.GetInt32(9164);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9168);
+          return (ItemID) A.ConstantPool.GetInt32(9168);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9172);
+          return (ItemID) A.ConstantPool.GetInt32(9172);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9176))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9176))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9180);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9184);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9188);
+        int num1 = A.ConstantPool.GetInt32(9180);
+        int num2 = A.ConstantPool.GetInt32(9184);
+        int num3 = A.ConstantPool.GetInt32(9188);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9192);
+          return (ItemID) A.ConstantPool.GetInt32(9192);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9196);
+          return (ItemID) A.ConstantPool.GetInt32(9196);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9200);
+          return (ItemID) A.ConstantPool.GetInt32(9200);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9204))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9204))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9208);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9212);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9216);
+        int num1 = A.ConstantPool.GetInt32(9208);
+        int num2 = A.ConstantPool.GetInt32(9212);
+        int num3 = A.ConstantPool.GetInt32(9216);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9220);
+          return (ItemID) A.ConstantPool.GetInt32(9220);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9224);
+          return (ItemID) A.ConstantPool.GetInt32(9224);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9228);
+          return (ItemID) A.ConstantPool.GetInt32(9228);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9232))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9232))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9236);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9240);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9244);
+        int num1 = A.ConstantPool.GetInt32(9236);
+        int num2 = A.ConstantPool.GetInt32(9240);
+        int num3 = A.ConstantPool.GetInt32(9244);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9248);
+          return (ItemID) A.ConstantPool.GetInt32(9248);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9252);
+          return (ItemID) A.ConstantPool.GetInt32(9252);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9256);
+          return (ItemID) A.ConstantPool.GetInt32(9256);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9260))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9260))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9264);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9268);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9272);
+        int num1 = A.ConstantPool.GetInt32(9264);
+        int num2 = A.ConstantPool.GetInt32(9268);
+        int num3 = A.ConstantPool.GetInt32(9272);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9276);
+          return (ItemID) A.ConstantPool.GetInt32(9276);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9280);
+          return (ItemID) A.ConstantPool.GetInt32(9280);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9284);
+          return (ItemID) A.ConstantPool.GetInt32(9284);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9288))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9288))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9292);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9296);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9300);
+        int num1 = A.ConstantPool.GetInt32(9292);
+        int num2 = A.ConstantPool.GetInt32(9296);
+        int num3 = A.ConstantPool.GetInt32(9300);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9304);
+          return (ItemID) A.ConstantPool.GetInt32(9304);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9308);
+          return (ItemID) A.ConstantPool.GetInt32(9308);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9312);
+          return (ItemID) A.ConstantPool.GetInt32(9312);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9316))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9316))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9320);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9324);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9328);
+        int num1 = A.ConstantPool.GetInt32(9320);
+        int num2 = A.ConstantPool.GetInt32(9324);
+        int num3 = A.ConstantPool.GetInt32(9328);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9332);
+          return (ItemID) A.ConstantPool.GetInt32(9332);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9336);
+          return (ItemID) A.ConstantPool.GetInt32(9336);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9340);
+          return (ItemID) A.ConstantPool.GetInt32(9340);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9344))
+      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9344))
       {
-        int num1 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9348);
-        int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9352);
-        int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9356);
+        int num1 = A.ConstantPool.GetInt32(9348);
+        int num2 = A.ConstantPool.GetInt32(9352);
+        int num3 = A.ConstantPool.GetInt32(9356);
         if (itemID == num1)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9360);
+          return (ItemID) A.ConstantPool.GetInt32(9360);
         if (itemID == num2)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9364);
+          return (ItemID) A.ConstantPool.GetInt32(9364);
         if (itemID == num3)
-          return (ItemID) A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(9368);
+          return (ItemID) A.ConstantPool.GetInt32(9368);
       }
       return (ItemID) itemID;
     }

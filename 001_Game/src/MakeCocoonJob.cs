@@ -3,9 +3,9 @@ namespace Game
     public sealed class MakeCocoonJob : Job
     {
         public MakeCocoonJob(Microsoft.Xna.Framework.Vector3 position)
-            : base((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67408), position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67412) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(67416), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67420), null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67424) != 0)
+            : base((GameLibrary.JobType)A.ConstantPool.GetInt32(67408), position, A.ConstantPool.GetInt32(67412) != 0, A.ConstantPool.GetSingle(67416), A.ConstantPool.GetInt32(67420), null, A.ConstantPool.GetInt32(67424) != 0)
         {
-            this.mAttributeUsed = (GameLibrary.CharacterAttributeType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67428);
+            this.mAttributeUsed = (GameLibrary.CharacterAttributeType)A.ConstantPool.GetInt32(67428);
         }
 
         /// <summary>

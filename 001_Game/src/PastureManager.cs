@@ -18,7 +18,7 @@ public sealed class PastureManager
 	{
 		int count = reader.ReadInt32();
 		this.mPastures = new System.Collections.Generic.List<Pasture>(count);
-		for (int i = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67400); i < count; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67404))
+		for (int i = A.ConstantPool.GetInt32(67400); i < count; i += A.ConstantPool.GetInt32(67404))
 		{
 			this.mPastures.Add(new Pasture(reader));
 		}
@@ -62,7 +62,7 @@ public sealed class PastureManager
 		}
 		Pasture pasture = new Pasture(level);
 		pasture.DivideIntoAllowedAreas(area);
-		if (pasture.Areas.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67340))
+		if (pasture.Areas.Count > A.ConstantPool.GetInt32(67340))
 		{
 			this.mPastures.Add(pasture);
 			pasture.ShowUI();
@@ -76,9 +76,9 @@ public sealed class PastureManager
 	{
 		System.Collections.Generic.List<Pasture> list = new System.Collections.Generic.List<Pasture>();
 		Map map = GnomanEmpire.Instance.Map;
-		for (int i = area.Top; i <= area.Bottom; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67348))
+		for (int i = area.Top; i <= area.Bottom; i += A.ConstantPool.GetInt32(67348))
 		{
-			for (int j = area.Left; j <= area.Right; j += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67344))
+			for (int j = area.Left; j <= area.Right; j += A.ConstantPool.GetInt32(67344))
 			{
 				Microsoft.Xna.Framework.Vector3 position = new Microsoft.Xna.Framework.Vector3((float)j, (float)i, (float)level);
 				MapCell cell = map.GetCell(position);
@@ -105,12 +105,12 @@ public sealed class PastureManager
 	private bool TryExtendExistingPasture(Microsoft.Xna.Framework.Rectangle area, int level)
 	{
 		System.Collections.Generic.List<Pasture> list = this.ConnectedPastures(area, level);
-		if (list.Count == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67352))
+		if (list.Count == A.ConstantPool.GetInt32(67352))
 		{
-			list[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67356)].DivideIntoAllowedAreas(area);
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67360) != 0;
+			list[A.ConstantPool.GetInt32(67356)].DivideIntoAllowedAreas(area);
+			return A.ConstantPool.GetInt32(67360) != 0;
 		}
-		return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67364) != 0;
+		return A.ConstantPool.GetInt32(67364) != 0;
 	}
 	/// <summary>
 	/// The pasture is torn down only when it was really in this list, so a repeated or foreign
@@ -143,13 +143,13 @@ public sealed class PastureManager
 				Microsoft.Xna.Framework.Vector3 position = current.RandomPosition();
 				// The random spot must be reachable by the worker, and below, by the animal too,
 				// before the job is kept.
-				if (character.CanReach(position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67368) != 0))
+				if (character.CanReach(position, A.ConstantPool.GetInt32(67368) != 0))
 				{
 					Character character2 = current.FindUnpasturedAnimal(character);
 					if (character2 != null)
 					{
-						PastureAnimalJob pastureAnimalJob = new PastureAnimalJob(position, character2, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(67372), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67376));
-						if (character2.CanReach(pastureAnimalJob.Position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67380) != 0) && pastureAnimalJob.PathTo(character))
+						PastureAnimalJob pastureAnimalJob = new PastureAnimalJob(position, character2, A.ConstantPool.GetSingle(67372), A.ConstantPool.GetInt32(67376));
+						if (character2.CanReach(pastureAnimalJob.Position, A.ConstantPool.GetInt32(67380) != 0) && pastureAnimalJob.PathTo(character))
 						{
 							return pastureAnimalJob;
 						}
@@ -181,7 +181,7 @@ public sealed class PastureManager
 				Character character2 = current.FindFarmableAnimal();
 				if (character2 != null)
 				{
-					FarmAnimalJob farmAnimalJob = new FarmAnimalJob(character2.Position, character2, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(67384), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67388));
+					FarmAnimalJob farmAnimalJob = new FarmAnimalJob(character2.Position, character2, A.ConstantPool.GetSingle(67384), A.ConstantPool.GetInt32(67388));
 					if (farmAnimalJob.PathTo(character))
 					{
 						return farmAnimalJob;
@@ -201,10 +201,10 @@ public sealed class PastureManager
 		{
 			if (current.CanFitAnimal(character))
 			{
-				return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67392) != 0;
+				return A.ConstantPool.GetInt32(67392) != 0;
 			}
 		}
-		return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67396) != 0;
+		return A.ConstantPool.GetInt32(67396) != 0;
 	}
 	/// <summary>
 	/// Same pasture ordering; a trough is claimed for the job only after the path succeeds, so

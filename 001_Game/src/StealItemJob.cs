@@ -1,7 +1,7 @@
 namespace Game {
 public sealed class StealItemJob : Job
 {
-	public StealItemJob(Microsoft.Xna.Framework.Vector3 position) : base((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67460), position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67464) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(67468), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67472), null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67476) != 0)
+	public StealItemJob(Microsoft.Xna.Framework.Vector3 position) : base((GameLibrary.JobType)A.ConstantPool.GetInt32(67460), position, A.ConstantPool.GetInt32(67464) != 0, A.ConstantPool.GetSingle(67468), A.ConstantPool.GetInt32(67472), null, A.ConstantPool.GetInt32(67476) != 0)
 	{
 	}
 	/// <summary>
@@ -18,7 +18,7 @@ public sealed class StealItemJob : Job
 	}
 	public override bool Progress(Character character, float dt)
 	{
-		return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(67456) != 0;
+		return A.ConstantPool.GetInt32(67456) != 0;
 	}
 	/// <summary>
 	/// A character without a known faction keeps nothing; it leaves the region only when its

@@ -18,7 +18,7 @@ namespace Game
 		/// Bundles several single-item storage jobs into one haul; the sub-jobs keep their own
 		/// components, and this job mirrors them so base job logic sees the whole load.
 		/// </summary>
-		public StockMultiple(Vector3 position, List<StockItemJob> jobs) : base((JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89300), position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89304) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(89308), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89312), null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89316) != 0)
+		public StockMultiple(Vector3 position, List<StockItemJob> jobs) : base((JobType)A.ConstantPool.GetInt32(89300), position, A.ConstantPool.GetInt32(89304) != 0, A.ConstantPool.GetSingle(89308), A.ConstantPool.GetInt32(89312), null, A.ConstantPool.GetInt32(89316) != 0)
 		{
 			this.mStockJobs = jobs;
 			foreach (StockItemJob job in this.mStockJobs)
@@ -42,7 +42,7 @@ namespace Game
 			// in list order.
 			int num = reader.ReadInt32();
 			this.mStockJobs = new List<StockItemJob>(num);
-			for (int i = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89320); i < num; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89324))
+			for (int i = A.ConstantPool.GetInt32(89320); i < num; i += A.ConstantPool.GetInt32(89324))
 			{
 				this.mStockJobs.Add(new StockItemJob(reader));
 			}
@@ -65,7 +65,7 @@ namespace Game
 		public override void Validate()
 		{
 			base.Validate();
-			int num = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89224);
+			int num = A.ConstantPool.GetInt32(89224);
 			while (num < this.mStockJobs.Count)
 			{
 				this.mStockJobs[num].Validate();
@@ -75,7 +75,7 @@ namespace Game
 				}
 				else
 				{
-					num += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89228);
+					num += A.ConstantPool.GetInt32(89228);
 				}
 			}
 			// With no sub-jobs left the bundle has nothing to do, so it clears itself.
@@ -104,9 +104,9 @@ namespace Game
 			Item item = this.FindClosestComponent(this.mWheelbarrow.Position);
 			bool flag = this.mClaimedComponents.Remove(item);
 			list.Add(item);
-			while (this.mClaimedComponents.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89236))
+			while (this.mClaimedComponents.Count > A.ConstantPool.GetInt32(89236))
 			{
-				item = this.FindClosestComponent(list[list.Count - A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89232)].Position);
+				item = this.FindClosestComponent(list[list.Count - A.ConstantPool.GetInt32(89232)].Position);
 				bool flag2 = this.mClaimedComponents.Remove(item);
 				list.Add(item);
 			}
@@ -122,7 +122,7 @@ namespace Game
 		private Item FindClosestComponent(Vector3 position)
 		{
 			Item result = null;
-			float num = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(89240);
+			float num = A.ConstantPool.GetSingle(89240);
 			foreach (Item mClaimedComponent in this.mClaimedComponents)
 			{
 				float num2 = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
@@ -141,10 +141,10 @@ namespace Game
 		/// </summary>
 		public override bool Progress(Character character, float dt)
 		{
-			if (this.mStockJobs.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89244))
+			if (this.mStockJobs.Count > A.ConstantPool.GetInt32(89244))
 			{
-				StockItemJob stockItemJob = this.mStockJobs[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89248)];
-				this.mStockJobs.RemoveAt(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89252));
+				StockItemJob stockItemJob = this.mStockJobs[A.ConstantPool.GetInt32(89248)];
+				this.mStockJobs.RemoveAt(A.ConstantPool.GetInt32(89252));
 				bool result = stockItemJob.Progress(character, dt);
 				stockItemJob.Complete(character);
 				foreach (JobComponent requiredComponent in stockItemJob.RequiredComponents)
@@ -162,20 +162,20 @@ namespace Game
 				// When more sub-jobs remain, the job moves its position to the next sub-job and
 				// releases its proposed-job mark on the old cell so that cell can be proposed
 				// again.
-				if (this.mStockJobs.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89256))
+				if (this.mStockJobs.Count > A.ConstantPool.GetInt32(89256))
 				{
 					if (cell.ProposedJob == this)
 					{
 						cell.ProposedJob = null;
 					}
-					this.mPosition = this.mStockJobs[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89260)].Position;
+					this.mPosition = this.mStockJobs[A.ConstantPool.GetInt32(89260)].Position;
 				}
-				return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89264) != 0;
+				return A.ConstantPool.GetInt32(89264) != 0;
 			}
 			// With no sub-jobs left, progression is pushed past difficulty so the job counts as
 			// done.
 			this.mProgression = this.mDifficulty + dt;
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89268) != 0;
+			return A.ConstantPool.GetInt32(89268) != 0;
 		}
 
 		/// <summary>
@@ -239,27 +239,27 @@ namespace Game
 		/// </summary>
 		public override Item NextComponentToDrop()
 		{
-			if (this.mStockJobs.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89272))
+			if (this.mStockJobs.Count > A.ConstantPool.GetInt32(89272))
 			{
-				return this.mStockJobs[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89276)].NextComponentToDrop();
+				return this.mStockJobs[A.ConstantPool.GetInt32(89276)].NextComponentToDrop();
 			}
 			return null;
 		}
 
 		public override bool AreComponentsGathered()
 		{
-			if (this.mStockJobs.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89280))
+			if (this.mStockJobs.Count > A.ConstantPool.GetInt32(89280))
 			{
-				return this.mStockJobs[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89284)].AreComponentsGathered();
+				return this.mStockJobs[A.ConstantPool.GetInt32(89284)].AreComponentsGathered();
 			}
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89288) != 0;
+			return A.ConstantPool.GetInt32(89288) != 0;
 		}
 
 		private Vector3 GetCurrentComponentPosition()
 		{
-			if (this.mStockJobs.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89292))
+			if (this.mStockJobs.Count > A.ConstantPool.GetInt32(89292))
 			{
-				return this.mStockJobs[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89296)].ComponentPosition;
+				return this.mStockJobs[A.ConstantPool.GetInt32(89296)].ComponentPosition;
 			}
 			return base.ComponentPosition;
 		}

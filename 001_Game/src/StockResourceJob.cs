@@ -17,7 +17,7 @@ namespace Game
 
 		private List<Item> mStockItems;
 
-		public StockResourceJob(Vector3 position, List<Item> items, StorageContainer container) : base((JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89468), position, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89472) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(89476), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89480), null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89484) != 0)
+		public StockResourceJob(Vector3 position, List<Item> items, StorageContainer container) : base((JobType)A.ConstantPool.GetInt32(89468), position, A.ConstantPool.GetInt32(89472) != 0, A.ConstantPool.GetSingle(89476), A.ConstantPool.GetInt32(89480), null, A.ConstantPool.GetInt32(89484) != 0)
 		{
 			mStockItems = items;
 			mStockContainer = container;
@@ -39,7 +39,7 @@ namespace Game
 			mStockContainer = (entityManager.Entity(iD) as StorageContainer);
 			int num = reader.ReadInt32();
 			mStockItems = new List<Item>(num);
-			for (int i = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89488); i < num; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89492))
+			for (int i = A.ConstantPool.GetInt32(89488); i < num; i += A.ConstantPool.GetInt32(89492))
 			{
 				mStockItems.Add((entityManager.Entity(reader.ReadUInt32())) as Item);
 			}
@@ -61,7 +61,7 @@ namespace Game
 			{
 				// Writes a placeholder ID when there is no container, so the reader can look it up
 				// and get null back.
-				writer.Write((uint)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89328));
+				writer.Write((uint)A.ConstantPool.GetInt32(89328));
 			}
 			writer.Write(mStockItems.Count);
 			foreach (Item item in mStockItems)
@@ -114,7 +114,7 @@ namespace Game
 			base.Claim(character);
 			// The job is given up if it has no items, or if its first item is already claimed by
 			// someone else, so two workers never haul the same item.
-			if (mClaimedComponents.Count == 0 || (mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89332)].Claimed && mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89336)].ClaimedBy != character))
+			if (mClaimedComponents.Count == 0 || (mClaimedComponents[A.ConstantPool.GetInt32(89332)].Claimed && mClaimedComponents[A.ConstantPool.GetInt32(89336)].ClaimedBy != character))
 			{
 				mClaimedBy = null;
 				RemoveJob();
@@ -142,7 +142,7 @@ namespace Game
 		public override bool Progress(Character character, float dt)
 		{
 			mProgression = mDifficulty + dt;
-			return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89340) != 0;
+			return A.ConstantPool.GetInt32(89340) != 0;
 		}
 
 		public override void Cancel()
@@ -174,22 +174,22 @@ namespace Game
 			// container.
 			if (item.Position != ComponentPosition && (!AdjacentComponents || !Pathfinder.IsAdjacent(item.Position, ComponentPosition)))
 			{
-				return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89344) != 0;
+				return A.ConstantPool.GetInt32(89344) != 0;
 			}
 			if (item.Parent != null && !(item.Parent is ResourcePile))
 			{
-				return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89348) != 0;
+				return A.ConstantPool.GetInt32(89348) != 0;
 			}
-			return (mClaimedBy.HasItem(item) ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89352);
+			return (mClaimedBy.HasItem(item) ? 1 : 0) == A.ConstantPool.GetInt32(89352);
 		}
 
 		public override bool AreComponentsGathered()
 		{
 			// With no container and items still claimed, gathering never reports done through this
 			// path.
-			if (mStockContainer == null && mClaimedComponents.Count > A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89356))
+			if (mStockContainer == null && mClaimedComponents.Count > A.ConstantPool.GetInt32(89356))
 			{
-				return A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89360) != 0;
+				return A.ConstantPool.GetInt32(89360) != 0;
 			}
 			return base.AreComponentsGathered();
 		}
@@ -205,20 +205,20 @@ namespace Game
 			{
 				// Single-item case: if the target container is no longer valid, the item's pile
 				// itself is put on the stockpile.
-				if (mClaimedComponents.Count == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89364))
+				if (mClaimedComponents.Count == A.ConstantPool.GetInt32(89364))
 				{
-					ResourcePile resourcePile = mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89368)].Parent as ResourcePile;
+					ResourcePile resourcePile = mClaimedComponents[A.ConstantPool.GetInt32(89368)].Parent as ResourcePile;
 					if (!mStockContainer.IsValid())
 					{
-						mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89372)].InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89376) != 0);
-						resourcePile.InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89380) != 0);
+						mClaimedComponents[A.ConstantPool.GetInt32(89372)].InStockpile = (A.ConstantPool.GetInt32(89376) != 0);
+						resourcePile.InStockpile = (A.ConstantPool.GetInt32(89380) != 0);
 						(cell.Designation as Stockpile).AddItem(resourcePile);
 					}
 					else
 					{
 						if (resourcePile != mStockContainer)
 						{
-							resourcePile.RemoveItem(mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89384)]);
+							resourcePile.RemoveItem(mClaimedComponents[A.ConstantPool.GetInt32(89384)]);
 							// A pile emptied by the move is removed from the map so empty piles
 							// don't linger.
 							if (resourcePile.ContainedResources.Count == 0)
@@ -231,13 +231,13 @@ namespace Game
 						{
 							// If the container refuses the item, it is dropped at the job position
 							// instead.
-							if (!mStockContainer.AddItem(mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89388)]))
+							if (!mStockContainer.AddItem(mClaimedComponents[A.ConstantPool.GetInt32(89388)]))
 							{
-								mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89392)].MoveTo(mPosition, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89396) != 0);
+								mClaimedComponents[A.ConstantPool.GetInt32(89392)].MoveTo(mPosition, A.ConstantPool.GetInt32(89396) != 0);
 							}
 							else
 							{
-								mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89400)].InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89404) != 0);
+								mClaimedComponents[A.ConstantPool.GetInt32(89400)].InStockpile = (A.ConstantPool.GetInt32(89404) != 0);
 							}
 						}
 					}
@@ -262,18 +262,18 @@ namespace Game
 						{
 							if (!mStockContainer.AddItem(mClaimedComponent))
 							{
-								mClaimedComponent.MoveTo(mPosition, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89408) != 0);
+								mClaimedComponent.MoveTo(mPosition, A.ConstantPool.GetInt32(89408) != 0);
 							}
 							else
 							{
-								mClaimedComponent.InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89412) != 0);
+								mClaimedComponent.InStockpile = (A.ConstantPool.GetInt32(89412) != 0);
 							}
 						}
 					}
 				}
 				if (mStockContainer.IsValid() && !mStockContainer.InStockpile)
 				{
-					mStockContainer.InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89416) != 0);
+					mStockContainer.InStockpile = (A.ConstantPool.GetInt32(89416) != 0);
 				}
 				if (mWheelbarrow != null)
 				{
@@ -294,27 +294,27 @@ namespace Game
 			{
 				// Barrow-as-target case: the item goes into the barrow, or is dropped at the job
 				// position when there is no container, and the barrow joins the stockpile.
-				StorageContainer storageContainer2 = mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89420)].Parent as StorageContainer;
+				StorageContainer storageContainer2 = mClaimedComponents[A.ConstantPool.GetInt32(89420)].Parent as StorageContainer;
 				if (storageContainer2 != mStockContainer)
 				{
-					storageContainer2.RemoveItem(mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89424)]);
+					storageContainer2.RemoveItem(mClaimedComponents[A.ConstantPool.GetInt32(89424)]);
 					if (mStockContainer == null)
 					{
-						mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89428)].MoveTo(mPosition, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89432) != 0);
-						mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89436)].InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89440) != 0);
+						mClaimedComponents[A.ConstantPool.GetInt32(89428)].MoveTo(mPosition, A.ConstantPool.GetInt32(89432) != 0);
+						mClaimedComponents[A.ConstantPool.GetInt32(89436)].InStockpile = (A.ConstantPool.GetInt32(89440) != 0);
 					}
-					else if (!mStockContainer.AddItem(mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89444)]))
+					else if (!mStockContainer.AddItem(mClaimedComponents[A.ConstantPool.GetInt32(89444)]))
 					{
-						mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89448)].MoveTo(mPosition, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89452) != 0);
+						mClaimedComponents[A.ConstantPool.GetInt32(89448)].MoveTo(mPosition, A.ConstantPool.GetInt32(89452) != 0);
 					}
 					else
 					{
-						mClaimedComponents[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89456)].InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89460) != 0);
+						mClaimedComponents[A.ConstantPool.GetInt32(89456)].InStockpile = (A.ConstantPool.GetInt32(89460) != 0);
 					}
 				}
 				if (mStockContainer != null)
 				{
-					mStockContainer.InStockpile = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(89464) != 0);
+					mStockContainer.InStockpile = (A.ConstantPool.GetInt32(89464) != 0);
 					(cell.Designation as Stockpile).AddItem(mStockContainer);
 				}
 			}

@@ -52,7 +52,7 @@ namespace Game
 
     public override int TypeID()
     {
-      return ConstantTable.Int(80548);
+      return A.ConstantPool.GetInt32(80548);
     }
 
     public override void OnSpawn()
@@ -72,14 +72,14 @@ namespace Game
 
     public override void ShowBuildMenu()
     {
-      GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.TinkerBenchUI(GnomanEmpire.Instance.GuiManager.Manager, this), ConstantTable.Int(80552) != 0);
+      GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.TinkerBenchUI(GnomanEmpire.Instance.GuiManager.Manager, this), A.ConstantPool.GetInt32(80552) != 0);
     }
 
     protected override Microsoft.Xna.Framework.Color FloorColor()
     {
       if (this.mTinkerJob != null && this.mTinkerJob.Claimed)
-        return new Microsoft.Xna.Framework.Color(ConstantTable.Float(80556), ConstantTable.Float(80560), ConstantTable.Float(80564), ConstantTable.Float(80568));
-      return new Microsoft.Xna.Framework.Color(ConstantTable.Float(80572), ConstantTable.Float(80576), ConstantTable.Float(80580), ConstantTable.Float(80584));
+        return new Microsoft.Xna.Framework.Color(A.ConstantPool.GetSingle(80556), A.ConstantPool.GetSingle(80560), A.ConstantPool.GetSingle(80564), A.ConstantPool.GetSingle(80568));
+      return new Microsoft.Xna.Framework.Color(A.ConstantPool.GetSingle(80572), A.ConstantPool.GetSingle(80576), A.ConstantPool.GetSingle(80580), A.ConstantPool.GetSingle(80584));
     }
 
     public override Job GetJob(Character character)
@@ -121,7 +121,7 @@ namespace Game
     {
       // The job sits at the workshop's defined craft position offset from the bench, with a fixed
       // height offset.
-      this.mTinkerJob = new TinkerJob(this.Position + new Microsoft.Xna.Framework.Vector3(GnomanEmpire.Instance.GameDefs.WorkshopDef(this.WorkshopID).CraftPosition, ConstantTable.Float(80588)), new TinkerJobData(this.ID));
+      this.mTinkerJob = new TinkerJob(this.Position + new Microsoft.Xna.Framework.Vector3(GnomanEmpire.Instance.GameDefs.WorkshopDef(this.WorkshopID).CraftPosition, A.ConstantPool.GetSingle(80588)), new TinkerJobData(this.ID));
     }
   }
 }

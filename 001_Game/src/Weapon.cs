@@ -52,7 +52,7 @@ namespace Game
         /// </summary>
         public Weapon(Character character)
         {
-            name = character.HasUniqueName() ? character.Name() : string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(49950), character.Name());
+            name = character.HasUniqueName() ? character.Name() : string.Format(A.StringPool.GetString(49950), character.Name());
             size = character.RaceDef.Size;
             materialID = character.Body.BodySections[(int)BodyPartType.Torso].MaterialID;
             weaponDef = NaturalWeaponDef.GroundWeapon.WeaponDef;

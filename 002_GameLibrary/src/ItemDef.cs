@@ -19,14 +19,14 @@ namespace GameLibrary
 		/// </summary>
 		public ItemDef()
 		{
-			this.Description = string.Format(StringTable.Get(896), StringTable.Get(909));
-			this.Thickness = ConstantTable.GetSingle(380);
-			this.Value = ConstantTable.GetSingle(384);
-			this.HasQuality = (ConstantTable.GetInt32(388) != 0);
-			this.WeaponSize = ConstantTable.GetSingle(392);
-			this.EquipSlot = (EquipmentType)ConstantTable.GetInt32(396);
-			this.EquippedSpriteID = StringTable.Get(934);
-			this.EquippedDetailSpriteID = StringTable.Get(934);
+			this.Description = string.Format(A.StringPool.GetString(896), A.StringPool.GetString(909));
+			this.Thickness = A.ConstantPool.GetSingle(380);
+			this.Value = A.ConstantPool.GetSingle(384);
+			this.HasQuality = (A.ConstantPool.GetInt32(388) != 0);
+			this.WeaponSize = A.ConstantPool.GetSingle(392);
+			this.EquipSlot = (EquipmentType)A.ConstantPool.GetInt32(396);
+			this.EquippedSpriteID = A.StringPool.GetString(934);
+			this.EquippedDetailSpriteID = A.StringPool.GetString(934);
 		}
 
 		/// <summary>
@@ -208,14 +208,14 @@ namespace GameLibrary
 					return itemEffect.Amount;
 				}
 			}
-			return ConstantTable.GetSingle(288);
+			return A.ConstantPool.GetSingle(288);
 		}
 
 		public bool HasEffect(ItemEffectType effectType)
 		{
 			// Compares the amount with a table constant and then compares that 0/1 result with
 			// another table constant. The meaning depends on both constants.
-			return (this.EffectAmount(effectType) == ConstantTable.GetSingle(292) ? 1 : 0) == ConstantTable.GetInt32(296);
+			return (this.EffectAmount(effectType) == A.ConstantPool.GetSingle(292) ? 1 : 0) == A.ConstantPool.GetInt32(296);
 		}
 
 		/// <summary>
@@ -227,19 +227,19 @@ namespace GameLibrary
 			switch (quality)
 			{
 			case ItemQuality.Poor:
-				return ConstantTable.GetSingle(300);
+				return A.ConstantPool.GetSingle(300);
 			case ItemQuality.Average:
-				return ConstantTable.GetSingle(304);
+				return A.ConstantPool.GetSingle(304);
 			case ItemQuality.Fine:
-				return ConstantTable.GetSingle(308);
+				return A.ConstantPool.GetSingle(308);
 			case ItemQuality.Superior:
-				return ConstantTable.GetSingle(312);
+				return A.ConstantPool.GetSingle(312);
 			case ItemQuality.Masterful:
-				return ConstantTable.GetSingle(316);
+				return A.ConstantPool.GetSingle(316);
 			case ItemQuality.Legendary:
-				return ConstantTable.GetSingle(320);
+				return A.ConstantPool.GetSingle(320);
 			default:
-				return ConstantTable.GetSingle(324);
+				return A.ConstantPool.GetSingle(324);
 			}
 		}
 
@@ -251,17 +251,17 @@ namespace GameLibrary
 			switch (quality)
 			{
 			case ItemQuality.Poor:
-				return ConstantTable.GetSingle(328);
+				return A.ConstantPool.GetSingle(328);
 			case ItemQuality.Fine:
-				return ConstantTable.GetSingle(332);
+				return A.ConstantPool.GetSingle(332);
 			case ItemQuality.Superior:
-				return ConstantTable.GetSingle(336);
+				return A.ConstantPool.GetSingle(336);
 			case ItemQuality.Masterful:
-				return ConstantTable.GetSingle(340);
+				return A.ConstantPool.GetSingle(340);
 			case ItemQuality.Legendary:
-				return ConstantTable.GetSingle(344);
+				return A.ConstantPool.GetSingle(344);
 			default:
-				return ConstantTable.GetSingle(348);
+				return A.ConstantPool.GetSingle(348);
 			}
 		}
 
@@ -270,19 +270,19 @@ namespace GameLibrary
 			switch (quality)
 			{
 			case ItemQuality.Poor:
-				return ConstantTable.GetSingle(352);
+				return A.ConstantPool.GetSingle(352);
 			case ItemQuality.Average:
-				return ConstantTable.GetSingle(356);
+				return A.ConstantPool.GetSingle(356);
 			case ItemQuality.Fine:
-				return ConstantTable.GetSingle(360);
+				return A.ConstantPool.GetSingle(360);
 			case ItemQuality.Superior:
-				return ConstantTable.GetSingle(364);
+				return A.ConstantPool.GetSingle(364);
 			case ItemQuality.Masterful:
-				return ConstantTable.GetSingle(368);
+				return A.ConstantPool.GetSingle(368);
 			case ItemQuality.Legendary:
-				return ConstantTable.GetSingle(372);
+				return A.ConstantPool.GetSingle(372);
 			default:
-				return ConstantTable.GetSingle(376);
+				return A.ConstantPool.GetSingle(376);
 			}
 		}
 
@@ -294,17 +294,17 @@ namespace GameLibrary
 			switch (quality)
 			{
 			case ItemQuality.Poor:
-				return StringTable.Get(743);
+				return A.StringPool.GetString(743);
 			case ItemQuality.Average:
 				return null;
 			case ItemQuality.Fine:
-				return StringTable.Get(772);
+				return A.StringPool.GetString(772);
 			case ItemQuality.Superior:
-				return StringTable.Get(801);
+				return A.StringPool.GetString(801);
 			case ItemQuality.Masterful:
-				return StringTable.Get(838);
+				return A.StringPool.GetString(838);
 			case ItemQuality.Legendary:
-				return StringTable.Get(877);
+				return A.StringPool.GetString(877);
 			default:
 				return null;
 			}

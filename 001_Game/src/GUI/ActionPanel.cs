@@ -51,7 +51,7 @@ namespace Game.GUI
             //Init Body
             ImageBox body = new ImageBox(Manager);
             body.Init();
-            body.Image = Manager.Skin.Images[Strings.Get(30851)].Resource;
+            body.Image = Manager.Skin.Images[A.StringPool.GetString(30851)].Resource;
             body.SizeMode = SizeMode.Stretched;
             Add(body);
 
@@ -103,81 +103,81 @@ namespace Game.GUI
             ActionBarHotKeyLables = new List<Label>();
             CancelButton = null;
 
-            ActionButton clear = new ActionButton(Strings.Get(30185), new Rectangle(0, 16, 16, 16), null, null);
-                ActionButton deconstruct = new ActionButton(Strings.Get(30200), new Rectangle(32, 16, 16, 16), null, ActionMenu);
+            ActionButton clear = new ActionButton(A.StringPool.GetString(30185), new Rectangle(0, 16, 16, 16), null, null);
+                ActionButton deconstruct = new ActionButton(A.StringPool.GetString(30200), new Rectangle(32, 16, 16, 16), null, ActionMenu);
                     // This passes clear.ChildButtons as a list reference, so the back target is
                     // filled in later when clear.AddChild runs below. Going back from this submenu
                     // returns to the clear submenu.
-                    deconstruct.AddChild(new ActionButton(Strings.Get(25393), new Rectangle(0, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMine), clear.ChildButtons));
-                    deconstruct.AddChild(new ActionButton(Strings.Get(25412), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMineStairsUp), null));
-                    deconstruct.AddChild(new ActionButton(Strings.Get(25441), new Rectangle(0, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMineRampUp), null));
-                ActionButton remove = new ActionButton(Strings.Get(30209), new Rectangle(64, 16, 16, 16), null, ActionMenu);
-                    remove.AddChild(new ActionButton(Strings.Get(25466), new Rectangle(0, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigFloor), clear.ChildButtons));
-                    remove.AddChild(new ActionButton(Strings.Get(25510), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigStairsDown), null));
-                    remove.AddChild(new ActionButton(Strings.Get(25483), new Rectangle(0, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigRampDown), null));
+                    deconstruct.AddChild(new ActionButton(A.StringPool.GetString(25393), new Rectangle(0, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMine), clear.ChildButtons));
+                    deconstruct.AddChild(new ActionButton(A.StringPool.GetString(25412), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMineStairsUp), null));
+                    deconstruct.AddChild(new ActionButton(A.StringPool.GetString(25441), new Rectangle(0, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnMineRampUp), null));
+                ActionButton remove = new ActionButton(A.StringPool.GetString(30209), new Rectangle(64, 16, 16, 16), null, ActionMenu);
+                    remove.AddChild(new ActionButton(A.StringPool.GetString(25466), new Rectangle(0, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigFloor), clear.ChildButtons));
+                    remove.AddChild(new ActionButton(A.StringPool.GetString(25510), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigStairsDown), null));
+                    remove.AddChild(new ActionButton(A.StringPool.GetString(25483), new Rectangle(0, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDigRampDown), null));
             // The deconstruct and remove submenus are fully built before being added here, so
             // clear keeps them in this order.
             clear.AddChild(deconstruct);
             clear.AddChild(remove);
-                clear.AddChild(new ActionButton(Strings.Get(25541), new Rectangle(32, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnRemoveFloor), null));
-                clear.AddChild(new ActionButton(Strings.Get(30216), new Rectangle(32, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFlatten), null));
-                clear.AddChild(new ActionButton(Strings.Get(26437), new Rectangle(48, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnReplaceWall), null));
-                clear.AddChild(new ActionButton(Strings.Get(26462), new Rectangle(32, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnReplaceFloor), null));
-                clear.AddChild(new ActionButton(Strings.Get(26596), new Rectangle(0, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFillHole), null));
+                clear.AddChild(new ActionButton(A.StringPool.GetString(25541), new Rectangle(32, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnRemoveFloor), null));
+                clear.AddChild(new ActionButton(A.StringPool.GetString(30216), new Rectangle(32, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFlatten), null));
+                clear.AddChild(new ActionButton(A.StringPool.GetString(26437), new Rectangle(48, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnReplaceWall), null));
+                clear.AddChild(new ActionButton(A.StringPool.GetString(26462), new Rectangle(32, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnReplaceFloor), null));
+                clear.AddChild(new ActionButton(A.StringPool.GetString(26596), new Rectangle(0, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFillHole), null));
             ActionMenu.Add(clear);
 
-            ActionButton jobs = new ActionButton(Strings.Get(30239), new Rectangle(0, 0, 16, 16), null, null);
-                jobs.AddChild(new ActionButton(Strings.Get(30262), new Rectangle(16, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFarm), ActionMenu));
-                jobs.AddChild(new ActionButton(Strings.Get(30271), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnUndergroundFarm), null));
-                jobs.AddChild(new ActionButton(Strings.Get(30304), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPasture), null));
-                jobs.AddChild(new ActionButton(Strings.Get(30319), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnGrove), null));
-                jobs.AddChild(new ActionButton(Strings.Get(30330), new Rectangle(16, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPlantTree), null));
-                jobs.AddChild(new ActionButton(Strings.Get(30353), new Rectangle(32, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFellTree), null));
-                jobs.AddChild(new ActionButton(Strings.Get(30374), new Rectangle(32, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnTakeClipping), null));
-                jobs.AddChild(new ActionButton(Strings.Get(26367), new Rectangle(16, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnForage), null));
+            ActionButton jobs = new ActionButton(A.StringPool.GetString(30239), new Rectangle(0, 0, 16, 16), null, null);
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30262), new Rectangle(16, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFarm), ActionMenu));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30271), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnUndergroundFarm), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30304), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPasture), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30319), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnGrove), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30330), new Rectangle(16, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPlantTree), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30353), new Rectangle(32, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFellTree), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(30374), new Rectangle(32, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnTakeClipping), null));
+                jobs.AddChild(new ActionButton(A.StringPool.GetString(26367), new Rectangle(16, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnForage), null));
             ActionMenu.Add(jobs);
 
-            ActionButton build = new ActionButton(Strings.Get(24874), new Rectangle(16, 32, 16, 16), null, null);
-                build.AddChild(new ActionButton(Strings.Get(30401), new Rectangle(32, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Workshops), ActionMenu));
-                build.AddChild(new ActionButton(Strings.Get(30418), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Mechanisms), null));
-                build.AddChild(new ActionButton(Strings.Get(1171), new Rectangle(48, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Furniture), null));
-                build.AddChild(new ActionButton(Strings.Get(30437), new Rectangle(16, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Containers), null));
+            ActionButton build = new ActionButton(A.StringPool.GetString(24874), new Rectangle(16, 32, 16, 16), null, null);
+                build.AddChild(new ActionButton(A.StringPool.GetString(30401), new Rectangle(32, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Workshops), ActionMenu));
+                build.AddChild(new ActionButton(A.StringPool.GetString(30418), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Mechanisms), null));
+                build.AddChild(new ActionButton(A.StringPool.GetString(1171), new Rectangle(48, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Furniture), null));
+                build.AddChild(new ActionButton(A.StringPool.GetString(30437), new Rectangle(16, 128, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Containers), null));
                 // Structures reuses the clear menu's tooltip text, but it is a separate submenu
                 // under build.
-                ActionButton structures = new ActionButton(Strings.Get(30185), new Rectangle(16, 16, 16, 16), null, null);
-                    structures.AddChild(new ActionButton(Strings.Get(30452), new Rectangle(16, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Wall), build.ChildButtons));
-                    structures.AddChild(new ActionButton(Strings.Get(30461), new Rectangle(16, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Floor), null));
-                    structures.AddChild(new ActionButton(Strings.Get(30472), new Rectangle(16, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_StairsUp), null));
-                    structures.AddChild(new ActionButton(Strings.Get(30491), new Rectangle(16, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_StairsDown), null));
-                    structures.AddChild(new ActionButton(Strings.Get(30514), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_RampUp), null));
-                    structures.AddChild(new ActionButton(Strings.Get(30529), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_RampDown), null));
-                    structures.AddChild(new ActionButton(Strings.Get(30548), new Rectangle(32, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Scaffolding), null));
+                ActionButton structures = new ActionButton(A.StringPool.GetString(30185), new Rectangle(16, 16, 16, 16), null, null);
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30452), new Rectangle(16, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Wall), build.ChildButtons));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30461), new Rectangle(16, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Floor), null));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30472), new Rectangle(16, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_StairsUp), null));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30491), new Rectangle(16, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_StairsDown), null));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30514), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_RampUp), null));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30529), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_RampDown), null));
+                    structures.AddChild(new ActionButton(A.StringPool.GetString(30548), new Rectangle(32, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBuild_Scaffolding), null));
                 build.AddChild(structures);
             ActionMenu.Add(build);
 
-            ActionButton assign = new ActionButton(Strings.Get(30571), new Rectangle(16, 64, 16, 16), null, null);
-                assign.AddChild(new ActionButton(Strings.Get(30600), new Rectangle(48, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnStockpile), ActionMenu));
-                ActionButton work = new ActionButton(Strings.Get(30239), new Rectangle(48, 16, 16, 16), null, null);
-                    work.AddChild(new ActionButton(Strings.Get(30262), new Rectangle(16, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFarm), assign.ChildButtons));
-                        work.AddChild(new ActionButton(Strings.Get(30271), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnUndergroundFarm), null));
-                        work.AddChild(new ActionButton(Strings.Get(30304), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPasture), null));
-                        work.AddChild(new ActionButton(Strings.Get(30319), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnGrove), null));
+            ActionButton assign = new ActionButton(A.StringPool.GetString(30571), new Rectangle(16, 64, 16, 16), null, null);
+                assign.AddChild(new ActionButton(A.StringPool.GetString(30600), new Rectangle(48, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnStockpile), ActionMenu));
+                ActionButton work = new ActionButton(A.StringPool.GetString(30239), new Rectangle(48, 16, 16, 16), null, null);
+                    work.AddChild(new ActionButton(A.StringPool.GetString(30262), new Rectangle(16, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnFarm), assign.ChildButtons));
+                        work.AddChild(new ActionButton(A.StringPool.GetString(30271), new Rectangle(32, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnUndergroundFarm), null));
+                        work.AddChild(new ActionButton(A.StringPool.GetString(30304), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPasture), null));
+                        work.AddChild(new ActionButton(A.StringPool.GetString(30319), new Rectangle(48, 0, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnGrove), null));
                 assign.AddChild(work);
-                ActionButton rooms = new ActionButton(Strings.Get(30619), new Rectangle(0, 80, 16, 16), null, null);
-                    rooms.AddChild(new ActionButton(Strings.Get(30628), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBedroom), assign.ChildButtons));
-                    rooms.AddChild(new ActionButton(Strings.Get(30663), new Rectangle(32, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDormitory), null));
-                    rooms.AddChild(new ActionButton(Strings.Get(30682), new Rectangle(16, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDiningRoom), null));
-                    rooms.AddChild(new ActionButton(Strings.Get(30705), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnHospital), null));
+                ActionButton rooms = new ActionButton(A.StringPool.GetString(30619), new Rectangle(0, 80, 16, 16), null, null);
+                    rooms.AddChild(new ActionButton(A.StringPool.GetString(30628), new Rectangle(0, 96, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnBedroom), assign.ChildButtons));
+                    rooms.AddChild(new ActionButton(A.StringPool.GetString(30663), new Rectangle(32, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDormitory), null));
+                    rooms.AddChild(new ActionButton(A.StringPool.GetString(30682), new Rectangle(16, 112, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDiningRoom), null));
+                    rooms.AddChild(new ActionButton(A.StringPool.GetString(30705), new Rectangle(48, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnHospital), null));
                 assign.AddChild(rooms);
-                assign.AddChild(new ActionButton(Strings.Get(30722), new Rectangle(32, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnSquadStation), null));
-                assign.AddChild(new ActionButton(Strings.Get(30743), new Rectangle(48, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPatrolRoute), null));
+                assign.AddChild(new ActionButton(A.StringPool.GetString(30722), new Rectangle(32, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnSquadStation), null));
+                assign.AddChild(new ActionButton(A.StringPool.GetString(30743), new Rectangle(48, 16, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnPatrolRoute), null));
             ActionMenu.Add(assign);
 
             // These root items run their command directly and have no submenu.
-            ActionMenu.Add(new ActionButton(Strings.Get(26686), new Rectangle(64, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnClearTile), null));
-            ActionMenu.Add(new ActionButton(Strings.Get(25801), new Rectangle(0, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDeconstruct), null));
-            ActionMenu.Add(new ActionButton(Strings.Get(30768), new Rectangle(48, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnRemoveDesignation), null));
-            ActionMenu.Add(new ActionButton(Strings.Get(30805), new Rectangle(16, 48, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnCancelJob), null));            
+            ActionMenu.Add(new ActionButton(A.StringPool.GetString(26686), new Rectangle(64, 80, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnClearTile), null));
+            ActionMenu.Add(new ActionButton(A.StringPool.GetString(25801), new Rectangle(0, 64, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnDeconstruct), null));
+            ActionMenu.Add(new ActionButton(A.StringPool.GetString(30768), new Rectangle(48, 32, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnRemoveDesignation), null));
+            ActionMenu.Add(new ActionButton(A.StringPool.GetString(30805), new Rectangle(16, 48, 16, 16), new Game.GUI.Controls.EventHandler(HUD.OnCancelJob), null));            
 
             //Init Action Bar
             SetMenu(ActionMenu);
@@ -233,7 +233,7 @@ namespace Game.GUI
                 x = 0;
                 // The back button uses index -1. Its label is the last one added, which
                 // UpdateHotKeyText relies on.
-                CancelButton = AddMenuButton(new ActionButton(Strings.Get(1425), new Rectangle(32, 48, 16, 16), OnMenuBack_Click, null), -1, ref x);
+                CancelButton = AddMenuButton(new ActionButton(A.StringPool.GetString(1425), new Rectangle(32, 48, 16, 16), OnMenuBack_Click, null), -1, ref x);
             }
         }
 
@@ -264,14 +264,14 @@ namespace Game.GUI
                 };
             }
 
-            menuButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[Strings.Get(30826)].Resource, menuItem.SourceRect);
+            menuButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.StringPool.GetString(30826)].Resource, menuItem.SourceRect);
             menuButton.Glyph.SizeMode = SizeMode.Normal;
 
             Rectangle pressedSourceRect = menuItem.SourceRect;
             // In the icon sheet, the pressed image sits one 16-pixel row below the normal one. For
             // example, source (0,16) presses as (0,32).
             pressedSourceRect.Y += 16;
-            menuButton.PressedGlyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[Strings.Get(30826)].Resource, pressedSourceRect);
+            menuButton.PressedGlyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.StringPool.GetString(30826)].Resource, pressedSourceRect);
             menuButton.PressedGlyph.SizeMode = SizeMode.Normal;
 
             Add(menuButton);

@@ -23,31 +23,31 @@ namespace Game.GUI
 		public ChangeKeyDialog(Manager manager, Button button, KeyboardActions action) : base(manager)
 		{
 			this.Init();
-			base.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36190);
-			base.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63892);
-			base.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63896);
-			this.Resizable = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63900) != 0);
+			base.Text = A.StringPool.GetString(36190);
+			base.Width = A.ConstantPool.GetInt32(63892);
+			base.Height = A.ConstantPool.GetInt32(63896);
+			this.Resizable = (A.ConstantPool.GetInt32(63900) != 0);
 			this.Center();
 			Label label = new Label(base.Manager);
 			label.Init();
 			label.Top = label.Margins.Top;
 			label.Left = label.Margins.Left;
-			label.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36219);
+			label.Text = A.StringPool.GetString(36219);
 			label.Width = this.ClientWidth - label.Margins.Horizontal;
-			label.Alignment = (Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63904);
+			label.Alignment = (Alignment)A.ConstantPool.GetInt32(63904);
 			this.Add(label);
 			Label label2 = new Label(base.Manager);
 			label2.Init();
 			label2.Text = ControlOptions.KeyboardActionFriendlyName(action);
 			label2.Width = this.ClientWidth - label2.Margins.Horizontal;
-			label2.Alignment = (Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63908);
+			label2.Alignment = (Alignment)A.ConstantPool.GetInt32(63908);
 			label2.Top = label.Top + label.Height;
 			label2.Left = label2.Margins.Left;
 			this.Add(label2);
 			Button button2 = new Button(base.Manager);
 			button2.Top = label2.Top + label2.Height + label2.Margins.Bottom + button2.Margins.Top;
-			button2.Left = (this.ClientWidth - button2.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63912);
-			button2.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8956);
+			button2.Left = (this.ClientWidth - button2.Width) / A.ConstantPool.GetInt32(63912);
+			button2.Text = A.StringPool.GetString(8956);
 			button2.Click += delegate(object sender, Game.GUI.Controls.EventArgs e)
 			{
 				this.Close();
@@ -56,7 +56,7 @@ namespace Game.GUI
 			// Seeded with the current binding, so closing via the button without pressing a key
 			// reassigns the same keys.
 			this.newKeys = GnomanEmpire.Instance.Settings.ActionKeyMap[action];
-			this.modifierKey = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63916);
+			this.modifierKey = (Keys)A.ConstantPool.GetInt32(63916);
 			// Every close path ends here: the binding is saved, the caller's button label is
 			// refreshed and the dialog removes itself from the GUI manager.
 			this.Closing += delegate(object sender, WindowClosingEventArgs e)
@@ -87,16 +87,16 @@ namespace Game.GUI
 			base.Update(gameTime);
 			InputManager inputManager = GnomanEmpire.Instance.InputManager;
 			Keys[] pressedKeys = inputManager.GetPressedKeys();
-			Keys[] modifierKeys = new Keys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63808)];
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63812)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63816);
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63820)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63824);
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63828)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63832);
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63836)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63840);
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63844)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63848);
-			modifierKeys[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63852)] = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63856);
+			Keys[] modifierKeys = new Keys[A.ConstantPool.GetInt32(63808)];
+			modifierKeys[A.ConstantPool.GetInt32(63812)] = (Keys)A.ConstantPool.GetInt32(63816);
+			modifierKeys[A.ConstantPool.GetInt32(63820)] = (Keys)A.ConstantPool.GetInt32(63824);
+			modifierKeys[A.ConstantPool.GetInt32(63828)] = (Keys)A.ConstantPool.GetInt32(63832);
+			modifierKeys[A.ConstantPool.GetInt32(63836)] = (Keys)A.ConstantPool.GetInt32(63840);
+			modifierKeys[A.ConstantPool.GetInt32(63844)] = (Keys)A.ConstantPool.GetInt32(63848);
+			modifierKeys[A.ConstantPool.GetInt32(63852)] = (Keys)A.ConstantPool.GetInt32(63856);
 			// Reset every frame, so only a modifier held in the same frame as the main key counts.
-			this.modifierKey = (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63860);
-			for (int i = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63864); i < modifierKeys.Length; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63868))
+			this.modifierKey = (Keys)A.ConstantPool.GetInt32(63860);
+			for (int i = A.ConstantPool.GetInt32(63864); i < modifierKeys.Length; i += A.ConstantPool.GetInt32(63868))
 			{
 				Keys keys = modifierKeys[i];
 				if (pressedKeys.Contains(keys))
@@ -105,7 +105,7 @@ namespace Game.GUI
 					break;
 				}
 			}
-			for (int j = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63872); j < pressedKeys.Length; j += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63888))
+			for (int j = A.ConstantPool.GetInt32(63872); j < pressedKeys.Length; j += A.ConstantPool.GetInt32(63888))
 			{
 				Keys keys2 = pressedKeys[j];
 				// Modifiers alone never complete a binding; the dialog keeps waiting while only
@@ -114,9 +114,9 @@ namespace Game.GUI
 				{
 					// This one key does not bind itself; it writes a fixed pair and closes at
 					// once.
-					if ((int)keys2 == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63876))
+					if ((int)keys2 == A.ConstantPool.GetInt32(63876))
 					{
-						this.newKeys = new Tuple<Keys, Keys>((Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63880), (Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63884));
+						this.newKeys = new Tuple<Keys, Keys>((Keys)A.ConstantPool.GetInt32(63880), (Keys)A.ConstantPool.GetInt32(63884));
 						this.Close();
 						return;
 					}

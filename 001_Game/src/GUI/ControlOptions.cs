@@ -21,17 +21,17 @@ namespace Game.GUI
 			this.keyButtons = new List<Button>();
 			LoweredPanel loweredPanel = new LoweredPanel(base.Manager);
 			loweredPanel.Init();
-			loweredPanel.AutoScroll = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63920) != 0);
-			loweredPanel.Passive = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63924) != 0);
-			loweredPanel.CanFocus = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63928) != 0);
-			loweredPanel.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63932);
-			loweredPanel.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63936), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63940), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63944), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63948));
+			loweredPanel.AutoScroll = (A.ConstantPool.GetInt32(63920) != 0);
+			loweredPanel.Passive = (A.ConstantPool.GetInt32(63924) != 0);
+			loweredPanel.CanFocus = (A.ConstantPool.GetInt32(63928) != 0);
+			loweredPanel.Anchor = (Anchors)A.ConstantPool.GetInt32(63932);
+			loweredPanel.Margins = new Margins(A.ConstantPool.GetInt32(63936), A.ConstantPool.GetInt32(63940), A.ConstantPool.GetInt32(63944), A.ConstantPool.GetInt32(63948));
 			loweredPanel.Left = loweredPanel.Margins.Left;
 			loweredPanel.Top = loweredPanel.Margins.Top;
 			loweredPanel.Width = this.ClientWidth - loweredPanel.Margins.Horizontal;
 			// This is the running vertical offset for the key rows. AddKeyRow advances it by
 			// reference, so each row is placed below the previous one.
-			int num = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63952);
+			int num = A.ConstantPool.GetInt32(63952);
 			// Adds one row per enum value, in ascending value order. The position of each button
 			// in keyButtons therefore equals its action's integer value, which OnActivate relies
 			// on.
@@ -56,9 +56,9 @@ namespace Game.GUI
 			}
 			Button button = new Button(base.Manager);
 			button.Init();
-			button.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63956), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63960), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63964), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63968));
-			button.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63972);
-			button.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1425);
+			button.Margins = new Margins(A.ConstantPool.GetInt32(63956), A.ConstantPool.GetInt32(63960), A.ConstantPool.GetInt32(63964), A.ConstantPool.GetInt32(63968));
+			button.Anchor = (Anchors)A.ConstantPool.GetInt32(63972);
+			button.Text = A.StringPool.GetString(1425);
 			button.Left = button.Margins.Left;
 			// Pins the close button to the bottom of the client area, above its own bottom margin.
 			button.Top = this.Height - base.ClientMargins.Vertical - button.Height - button.Margins.Bottom;
@@ -66,10 +66,10 @@ namespace Game.GUI
 			base.Add(button);
 			Button button2 = new Button(base.Manager);
 			button2.Init();
-			button2.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63976), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63980), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63984), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63988));
-			button2.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63992);
-			button2.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(815);
-			button2.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63996);
+			button2.Margins = new Margins(A.ConstantPool.GetInt32(63976), A.ConstantPool.GetInt32(63980), A.ConstantPool.GetInt32(63984), A.ConstantPool.GetInt32(63988));
+			button2.Anchor = (Anchors)A.ConstantPool.GetInt32(63992);
+			button2.Text = A.StringPool.GetString(815);
+			button2.Width = A.ConstantPool.GetInt32(63996);
 			// Places the reset button to the right of the close button, keeping both buttons'
 			// margins between them. It shares the close button's top so the two sit on one line.
 			button2.Left = button.Left + button.Width + button.Margins.Right + button2.Margins.Left;
@@ -97,7 +97,7 @@ namespace Game.GUI
 			GameSettings instance = GnomanEmpire.Instance.Settings;
 			// The start, upper bound and step come from looked-up values. The bound is inclusive,
 			// so it must not exceed the number of rows that AddKeyRow created.
-			for (KeyboardActions keyboardActions = (KeyboardActions)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64000); keyboardActions <= (KeyboardActions)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64008); keyboardActions = (KeyboardActions)((int)keyboardActions + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64004)))
+			for (KeyboardActions keyboardActions = (KeyboardActions)A.ConstantPool.GetInt32(64000); keyboardActions <= (KeyboardActions)A.ConstantPool.GetInt32(64008); keyboardActions = (KeyboardActions)((int)keyboardActions + A.ConstantPool.GetInt32(64004)))
 			{
 				// Indexes the button list by the action's integer value, so this works only while
 				// the enum values run 0, 1, 2… in order. Enum.GetValues returns values sorted by
@@ -118,7 +118,7 @@ namespace Game.GUI
 			label.Init();
 			label.Left = label.Margins.Left;
 			label.Top = top + label.Margins.Top;
-			label.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64012);
+			label.Width = A.ConstantPool.GetInt32(64012);
 			label.Text = ControlOptions.KeyboardActionFriendlyName(action);
 			// A null tooltip means the action has none. The label and button tooltips are then
 			// left untouched instead of being set to null.
@@ -135,7 +135,7 @@ namespace Game.GUI
 			// controls' margins. It copies the label's top and height so the row lines up.
 			button.Left = label.Left + label.Width + label.Margins.Right + button.Margins.Left;
 			button.Height = label.Height;
-			button.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64016);
+			button.Width = A.ConstantPool.GetInt32(64016);
 			button.Text = GnomanEmpire.Instance.Settings.GetFriendlyKeyString(action);
 			if (text != null)
 			{
@@ -165,9 +165,9 @@ namespace Game.GUI
 		public static string KeyboardActionToolTip(KeyboardActions action)
 		{
 			KeyboardActions keyboardActions = action;
-			if (keyboardActions == (KeyboardActions)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(64020))
+			if (keyboardActions == (KeyboardActions)A.ConstantPool.GetInt32(64020))
 			{
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36270);
+				return A.StringPool.GetString(36270);
 			}
 			return null;
 		}
@@ -181,165 +181,165 @@ namespace Game.GUI
 			switch (action)
 			{
 			case KeyboardActions.QuickSave:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8649);
+				return A.StringPool.GetString(8649);
 			case KeyboardActions.Pause:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36428);
+				return A.StringPool.GetString(36428);
 			case KeyboardActions.RotateObject:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36453);
+				return A.StringPool.GetString(36453);
 			case KeyboardActions.ShortWalls:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36476);
+				return A.StringPool.GetString(36476);
 			case KeyboardActions.HiddenCells:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36499);
+				return A.StringPool.GetString(36499);
 			case KeyboardActions.ShowAxles:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36524);
+				return A.StringPool.GetString(36524);
 			case KeyboardActions.ShowDarkness:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36545);
+				return A.StringPool.GetString(36545);
 			case KeyboardActions.PanCameraUp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36572);
+				return A.StringPool.GetString(36572);
 			case KeyboardActions.PanCameraLeft:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36585);
+				return A.StringPool.GetString(36585);
 			case KeyboardActions.PanCameraDown:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36602);
+				return A.StringPool.GetString(36602);
 			case KeyboardActions.PanCameraRight:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36619);
+				return A.StringPool.GetString(36619);
 			case KeyboardActions.DecreaseDepth:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36638);
+				return A.StringPool.GetString(36638);
 			case KeyboardActions.IncreaseDepth:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36667);
+				return A.StringPool.GetString(36667);
 			case KeyboardActions.RotateCameraLeft:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36696);
+				return A.StringPool.GetString(36696);
 			case KeyboardActions.RotateCameraRight:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36719);
+				return A.StringPool.GetString(36719);
 			case KeyboardActions.ZoomIn:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36744);
+				return A.StringPool.GetString(36744);
 			case KeyboardActions.ZoomOut:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36759);
+				return A.StringPool.GetString(36759);
 			case KeyboardActions.ActionButton1:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36776);
+				return A.StringPool.GetString(36776);
 			case KeyboardActions.ActionButton2:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36807);
+				return A.StringPool.GetString(36807);
 			case KeyboardActions.ActionButton3:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36838);
+				return A.StringPool.GetString(36838);
 			case KeyboardActions.ActionButton4:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36869);
+				return A.StringPool.GetString(36869);
 			case KeyboardActions.ActionButton5:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36900);
+				return A.StringPool.GetString(36900);
 			case KeyboardActions.ActionButton6:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36931);
+				return A.StringPool.GetString(36931);
 			case KeyboardActions.ActionButton7:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36962);
+				return A.StringPool.GetString(36962);
 			case KeyboardActions.ActionButton8:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36993);
+				return A.StringPool.GetString(36993);
 			case KeyboardActions.ActionButton9:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37024);
+				return A.StringPool.GetString(37024);
 			case KeyboardActions.ActionButton10:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37055);
+				return A.StringPool.GetString(37055);
 			case KeyboardActions.RecallBookmark1:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37088);
+				return A.StringPool.GetString(37088);
 			case KeyboardActions.RecallBookmark2:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37109);
+				return A.StringPool.GetString(37109);
 			case KeyboardActions.RecallBookmark3:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37130);
+				return A.StringPool.GetString(37130);
 			case KeyboardActions.RecallBookmark4:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37151);
+				return A.StringPool.GetString(37151);
 			case KeyboardActions.RecallBookmark5:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37172);
+				return A.StringPool.GetString(37172);
 			case KeyboardActions.RecallBookmark6:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37193);
+				return A.StringPool.GetString(37193);
 			case KeyboardActions.RecallBookmark7:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37214);
+				return A.StringPool.GetString(37214);
 			case KeyboardActions.RecallBookmark8:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37235);
+				return A.StringPool.GetString(37235);
 			case KeyboardActions.SetBookmark1:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37256);
+				return A.StringPool.GetString(37256);
 			case KeyboardActions.SetBookmark2:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37285);
+				return A.StringPool.GetString(37285);
 			case KeyboardActions.SetBookmark3:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37314);
+				return A.StringPool.GetString(37314);
 			case KeyboardActions.SetBookmark4:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37343);
+				return A.StringPool.GetString(37343);
 			case KeyboardActions.SetBookmark5:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37372);
+				return A.StringPool.GetString(37372);
 			case KeyboardActions.SetBookmark6:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37401);
+				return A.StringPool.GetString(37401);
 			case KeyboardActions.SetBookmark7:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37430);
+				return A.StringPool.GetString(37430);
 			case KeyboardActions.SetBookmark8:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37459);
+				return A.StringPool.GetString(37459);
 			case KeyboardActions.MineWall:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25393);
+				return A.StringPool.GetString(25393);
 			case KeyboardActions.MineStairsUp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25412);
+				return A.StringPool.GetString(25412);
 			case KeyboardActions.MineRampUp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25441);
+				return A.StringPool.GetString(25441);
 			case KeyboardActions.DigHole:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25466);
+				return A.StringPool.GetString(25466);
 			case KeyboardActions.DigStairsDown:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25510);
+				return A.StringPool.GetString(25510);
 			case KeyboardActions.DigRampDown:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25483);
+				return A.StringPool.GetString(25483);
 			case KeyboardActions.RemoveFloor:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25541);
+				return A.StringPool.GetString(25541);
 			case KeyboardActions.RemoveRamp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30216);
+				return A.StringPool.GetString(30216);
 			case KeyboardActions.ReplaceWall:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26437);
+				return A.StringPool.GetString(26437);
 			case KeyboardActions.ReplaceFloor:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26462);
+				return A.StringPool.GetString(26462);
 			case KeyboardActions.PlantTree:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26202);
+				return A.StringPool.GetString(26202);
 			case KeyboardActions.FellTree:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26156);
+				return A.StringPool.GetString(26156);
 			case KeyboardActions.CutClipping:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37488);
+				return A.StringPool.GetString(37488);
 			case KeyboardActions.Forage:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26367);
+				return A.StringPool.GetString(26367);
 			case KeyboardActions.BuildWorkshop:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25896);
+				return A.StringPool.GetString(25896);
 			case KeyboardActions.BuildMechanism:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26406);
+				return A.StringPool.GetString(26406);
 			case KeyboardActions.BuildFurniture:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37513);
+				return A.StringPool.GetString(37513);
 			case KeyboardActions.BuildContainers:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37544);
+				return A.StringPool.GetString(37544);
 			case KeyboardActions.BuildWall:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25591);
+				return A.StringPool.GetString(25591);
 			case KeyboardActions.BuildFloor:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25612);
+				return A.StringPool.GetString(25612);
 			case KeyboardActions.BuildStairsUp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25635);
+				return A.StringPool.GetString(25635);
 			case KeyboardActions.BuildStairsDown:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25666);
+				return A.StringPool.GetString(25666);
 			case KeyboardActions.BuildRampUp:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37571);
+				return A.StringPool.GetString(37571);
 			case KeyboardActions.BuildRampDown:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(37598);
+				return A.StringPool.GetString(37598);
 			case KeyboardActions.DesignateStockpile:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30600);
+				return A.StringPool.GetString(30600);
 			case KeyboardActions.DesignateFarm:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30262);
+				return A.StringPool.GetString(30262);
 			case KeyboardActions.DesignatePasture:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30304);
+				return A.StringPool.GetString(30304);
 			case KeyboardActions.DesignatePersonalQuarters:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30628);
+				return A.StringPool.GetString(30628);
 			case KeyboardActions.DesignateDorm:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30663);
+				return A.StringPool.GetString(30663);
 			case KeyboardActions.DesignateDiningRoom:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30682);
+				return A.StringPool.GetString(30682);
 			case KeyboardActions.DesignateHospital:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30705);
+				return A.StringPool.GetString(30705);
 			case KeyboardActions.DesignateGuardArea:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30722);
+				return A.StringPool.GetString(30722);
 			case KeyboardActions.DesignateRoute:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30743);
+				return A.StringPool.GetString(30743);
 			case KeyboardActions.CleanFloor:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(26686);
+				return A.StringPool.GetString(26686);
 			case KeyboardActions.Deconstruct:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(25801);
+				return A.StringPool.GetString(25801);
 			case KeyboardActions.RemoveDesignation:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30768);
+				return A.StringPool.GetString(30768);
 			case KeyboardActions.CancelJob:
-				return A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30805);
+				return A.StringPool.GetString(30805);
 			default:
 				return "";
 			}

@@ -8,10 +8,10 @@ namespace Game.GUI
 		public GameOverWindow(Manager manager) : base(manager)
 		{
 			this.Init();
-			base.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36157);
-			base.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63796);
-			base.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63800);
-			this.Resizable = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63804) != 0);
+			base.Text = A.StringPool.GetString(36157);
+			base.Height = A.ConstantPool.GetInt32(63796);
+			base.Width = A.ConstantPool.GetInt32(63800);
+			this.Resizable = (A.ConstantPool.GetInt32(63804) != 0);
 			this.Center();
 			this.InitControls();
 		}
@@ -24,8 +24,8 @@ namespace Game.GUI
 		{
 			Label label = new Label(base.Manager);
 			label.Init();
-			label.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36121), GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Name);
-			label.Alignment = (Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63768);
+			label.Text = string.Format(A.StringPool.GetString(36121), GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Name);
+			label.Alignment = (Alignment)A.ConstantPool.GetInt32(63768);
 			label.Left = label.Margins.Left;
 			label.Top = label.Margins.Top;
 			label.Width = this.ClientWidth - label.Left - label.Margins.Right;
@@ -33,11 +33,11 @@ namespace Game.GUI
 			// The button is created from the global GUI manager, not the one passed in.
 			Button button = new Button(GnomanEmpire.Instance.GuiManager.Manager);
 			button.Init();
-			button.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36152);
-			button.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63772), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63776), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63780), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63784));
-			button.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63788);
+			button.Text = A.StringPool.GetString(36152);
+			button.Margins = new Margins(A.ConstantPool.GetInt32(63772), A.ConstantPool.GetInt32(63776), A.ConstantPool.GetInt32(63780), A.ConstantPool.GetInt32(63784));
+			button.Width = A.ConstantPool.GetInt32(63788);
 			button.Top = label.Top + label.Height + label.Margins.Bottom + button.Margins.Top;
-			button.Left = (this.ClientWidth - button.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63792);
+			button.Left = (this.ClientWidth - button.Width) / A.ConstantPool.GetInt32(63792);
 			button.Click += new EventHandler(this.OnCloseButtonClick);
 			this.Add(button);
 			// The window registers itself with the GUI manager, so callers only construct it.

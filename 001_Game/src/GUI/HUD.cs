@@ -32,15 +32,15 @@ namespace Game.GUI
       Color = Microsoft.Xna.Framework.Color.Transparent;
       // Passive and CanFocus control whether this full-screen panel takes mouse and focus away
       // from the world beneath it.
-      Passive = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44260) != 0;
-      CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44264) != 0;
+      Passive = A.ConstantPool.GetInt32(44260) != 0;
+      CanFocus = A.ConstantPool.GetInt32(44264) != 0;
       rightClickMenu = new RightClickMenu();
       actionPanel = new ActionPanel(Manager);
       Add(actionPanel);
       SetupMenuButtons();
       SetupInfoLabels();
       // A starting press position, so a release before any press compares against a defined point.
-      rightClickStart = new Microsoft.Xna.Framework.Vector2(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44268), A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44272));
+      rightClickStart = new Microsoft.Xna.Framework.Vector2(A.ConstantPool.GetSingle(44268), A.ConstantPool.GetSingle(44272));
       notifications = new NotificationsUI(Manager);
       Add(notifications);
       // The HUD adds itself to the GUI manager; the caller does not add it.
@@ -79,37 +79,37 @@ namespace Game.GUI
     {
       topPanel = new Game.GUI.Controls.Panel(Manager);
       topPanel.Init();
-      topPanel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42744);
+      topPanel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(42744);
       topPanel.Color = Microsoft.Xna.Framework.Color.Transparent;
-      topPanel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42748), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42752), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42756), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42760));
-      int left = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42764);
+      topPanel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42748), A.ConstantPool.GetInt32(42752), A.ConstantPool.GetInt32(42756), A.ConstantPool.GetInt32(42760));
+      int left = A.ConstantPool.GetInt32(42764);
       // Buttons are laid left to right. Each one's Left is the running total after the previous
       // button's right margin plus its own left margin.
-      Game.GUI.Controls.Button kingdomButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1434), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24276), new Game.GUI.Controls.EventHandler(OnKingdomClick));
+      Game.GUI.Controls.Button kingdomButton = CreateMenuButton(A.StringPool.GetString(1434), A.StringPool.GetString(24276), new Game.GUI.Controls.EventHandler(OnKingdomClick));
       kingdomButton.Left = left;
       left += kingdomButton.Width + kingdomButton.Margins.Right;
       topPanel.Add(kingdomButton);
-      Game.GUI.Controls.Button stockButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24309), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24322), new Game.GUI.Controls.EventHandler(OnStockClick));
+      Game.GUI.Controls.Button stockButton = CreateMenuButton(A.StringPool.GetString(24309), A.StringPool.GetString(24322), new Game.GUI.Controls.EventHandler(OnStockClick));
       left += stockButton.Margins.Left;
       stockButton.Left = left;
       left += stockButton.Width + stockButton.Margins.Right;
       topPanel.Add(stockButton);
-      Game.GUI.Controls.Button populationButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24377), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24398), new Game.GUI.Controls.EventHandler(OnPopulationClick));
+      Game.GUI.Controls.Button populationButton = CreateMenuButton(A.StringPool.GetString(24377), A.StringPool.GetString(24398), new Game.GUI.Controls.EventHandler(OnPopulationClick));
       left += populationButton.Margins.Left;
       populationButton.Left = left;
       left += populationButton.Width + populationButton.Margins.Right;
       topPanel.Add(populationButton);
-      Game.GUI.Controls.Button militaryButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24467), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24484), new Game.GUI.Controls.EventHandler(OnMilitaryClick));
+      Game.GUI.Controls.Button militaryButton = CreateMenuButton(A.StringPool.GetString(24467), A.StringPool.GetString(24484), new Game.GUI.Controls.EventHandler(OnMilitaryClick));
       left += militaryButton.Margins.Left;
       militaryButton.Left = left;
       left += militaryButton.Width + militaryButton.Margins.Right;
       topPanel.Add(militaryButton);
-      Game.GUI.Controls.Button notificationsButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(14530), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24533), new Game.GUI.Controls.EventHandler(OnNotificationsClick));
+      Game.GUI.Controls.Button notificationsButton = CreateMenuButton(A.StringPool.GetString(14530), A.StringPool.GetString(24533), new Game.GUI.Controls.EventHandler(OnNotificationsClick));
       left += notificationsButton.Margins.Left;
       notificationsButton.Left = left;
       left += notificationsButton.Width + notificationsButton.Margins.Right;
       topPanel.Add(notificationsButton);
-      Game.GUI.Controls.Button helpButton = CreateMenuButton(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(10401), A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24594), new Game.GUI.Controls.EventHandler(OnHelpClick));
+      Game.GUI.Controls.Button helpButton = CreateMenuButton(A.StringPool.GetString(10401), A.StringPool.GetString(24594), new Game.GUI.Controls.EventHandler(OnHelpClick));
       left += helpButton.Margins.Left;
       helpButton.Left = left;
       left += helpButton.Width + helpButton.Margins.Right;
@@ -123,7 +123,7 @@ namespace Game.GUI
       topPanel.Width = helpButton.Left + helpButton.Width;
       // Centres the menu row horizontally. For example, a screen 1280 wide and a panel 600 wide
       // give Left = 340 when the constant is 2.
-      topPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42768);
+      topPanel.Left = (Width - topPanel.Width) / A.ConstantPool.GetInt32(42768);
       Add(topPanel);
     }
 
@@ -131,14 +131,14 @@ namespace Game.GUI
     {
       Game.GUI.Controls.Button button = new Game.GUI.Controls.Button(Manager);
       button.Init();
-      Game.GUI.Controls.SkinLayer layer = button.Skin.Layers[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(529)];
+      Game.GUI.Controls.SkinLayer layer = button.Skin.Layers[A.StringPool.GetString(529)];
       button.Text = text;
       Microsoft.Xna.Framework.Vector2 textSize = layer.Text.Font.Resource.MeasureString(button.Text);
       // The width fits the measured caption plus the skin layer's horizontal content margins plus
       // fixed padding. For example, text 50 wide with 10 of margins and 10 of padding gives 70.
-      button.Width = (int)textSize.X + layer.ContentMargins.Horizontal + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42772);
+      button.Width = (int)textSize.X + layer.ContentMargins.Horizontal + A.ConstantPool.GetInt32(42772);
       button.ToolTip.Text = toolTip;
-      button.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42776), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42780), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42784), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42788));
+      button.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42776), A.ConstantPool.GetInt32(42780), A.ConstantPool.GetInt32(42784), A.ConstantPool.GetInt32(42788));
       button.Click += onClick;
       return button;
     }
@@ -149,32 +149,32 @@ namespace Game.GUI
       levelLabel.Init();
       // The level text is built from the camera's depth relative to the surface, not from the raw
       // level index.
-      levelLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
-      levelLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42792), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42796), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42800), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42804));
+      levelLabel.Text = A.StringPool.GetString(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
+      levelLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42792), A.ConstantPool.GetInt32(42796), A.ConstantPool.GetInt32(42800), A.ConstantPool.GetInt32(42804));
       levelLabel.Top = levelLabel.Margins.Top;
       levelLabel.Left = levelLabel.Margins.Left;
-      levelLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42808);
-      levelLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42812);
+      levelLabel.Width = A.ConstantPool.GetInt32(42808);
+      levelLabel.Height = A.ConstantPool.GetInt32(42812);
       Add(levelLabel);
       fpsDisplay = new FpsDisplay(Manager);
       fpsDisplay.Init();
-      fpsDisplay.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42820), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42824), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42828));
+      fpsDisplay.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42816), A.ConstantPool.GetInt32(42820), A.ConstantPool.GetInt32(42824), A.ConstantPool.GetInt32(42828));
       fpsDisplay.Left = fpsDisplay.Margins.Left;
-      fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42832) != 0;
-      fpsDisplay.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42836);
-      fpsDisplay.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42840);
+      fpsDisplay.Visible = A.ConstantPool.GetInt32(42832) != 0;
+      fpsDisplay.Width = A.ConstantPool.GetInt32(42836);
+      fpsDisplay.Height = A.ConstantPool.GetInt32(42840);
       Add(fpsDisplay);
       // Tracked-stock labels are created after the level label and the FPS display exist, because
       // arranging them reads the level label's position and moves the FPS display.
       SetupStockTrackLabels();
       dayLabel = new Game.GUI.Controls.Label(Manager);
       dayLabel.Init();
-      dayLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42844), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42848), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42852), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42856));
-      dayLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42860);
-      dayLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42864);
+      dayLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42844), A.ConstantPool.GetInt32(42848), A.ConstantPool.GetInt32(42852), A.ConstantPool.GetInt32(42856));
+      dayLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(42860);
+      dayLabel.Alignment = (Game.GUI.Controls.Alignment)A.ConstantPool.GetInt32(42864);
       dayLabel.Text = GnomanEmpire.Instance.Region.DayOfSeasonString();
-      dayLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42868);
-      dayLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42872);
+      dayLabel.Width = A.ConstantPool.GetInt32(42868);
+      dayLabel.Height = A.ConstantPool.GetInt32(42872);
       dayLabel.Top = dayLabel.Margins.Top;
       // Right-aligned: the left edge is the screen width minus the label width and its right
       // margin.
@@ -182,12 +182,12 @@ namespace Game.GUI
       Add(dayLabel);
       yearLabel = new Game.GUI.Controls.Label(Manager);
       yearLabel.Init();
-      yearLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42876), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42880), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42884), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42888));
-      yearLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42892);
-      yearLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42896);
+      yearLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42876), A.ConstantPool.GetInt32(42880), A.ConstantPool.GetInt32(42884), A.ConstantPool.GetInt32(42888));
+      yearLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(42892);
+      yearLabel.Alignment = (Game.GUI.Controls.Alignment)A.ConstantPool.GetInt32(42896);
       yearLabel.Text = GnomanEmpire.Instance.Region.YearString();
-      yearLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42900);
-      yearLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42904);
+      yearLabel.Width = A.ConstantPool.GetInt32(42900);
+      yearLabel.Height = A.ConstantPool.GetInt32(42904);
       // The year sits under the day label, below the day's top margin, height and bottom margin
       // plus its own top margin.
       yearLabel.Top = dayLabel.Margins.Top + dayLabel.Height + dayLabel.Margins.Bottom + yearLabel.Margins.Top;
@@ -195,39 +195,39 @@ namespace Game.GUI
       Add(yearLabel);
       sunLabel = new Game.GUI.Controls.Label(Manager);
       sunLabel.Init();
-      sunLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42908), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42912), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42916), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42920));
-      sunLabel.Anchor = (Game.GUI.Controls.Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42924);
-      sunLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42928);
+      sunLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42908), A.ConstantPool.GetInt32(42912), A.ConstantPool.GetInt32(42916), A.ConstantPool.GetInt32(42920));
+      sunLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(42924);
+      sunLabel.Alignment = (Game.GUI.Controls.Alignment)A.ConstantPool.GetInt32(42928);
       // The sun label shows the next event: sunset during the day, sunrise at night. OnDayStart
       // and OnNightStart keep it current.
       if(GnomanEmpire.Instance.Region.IsDayTime())
       {
-        sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24654), GnomanEmpire.Instance.Region.SunsetTime());
+        sunLabel.Text = string.Format(A.StringPool.GetString(24654), GnomanEmpire.Instance.Region.SunsetTime());
       }
       else
       {
-        sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24677), GnomanEmpire.Instance.Region.SunriseTime());
+        sunLabel.Text = string.Format(A.StringPool.GetString(24677), GnomanEmpire.Instance.Region.SunriseTime());
       }
-      sunLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42932);
-      sunLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42936);
+      sunLabel.Width = A.ConstantPool.GetInt32(42932);
+      sunLabel.Height = A.ConstantPool.GetInt32(42936);
       // The sun label stacks under the year label in the same way the year stacks under the day.
       sunLabel.Top = yearLabel.Top + yearLabel.Height + yearLabel.Margins.Bottom + sunLabel.Margins.Top;
       sunLabel.Left = Width - sunLabel.Width - sunLabel.Margins.Right;
       Add(sunLabel);
       pauseButton = new Game.GUI.Controls.Button(Manager);
       pauseButton.Init();
-      pauseButton.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42940), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42944), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42948), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42952));
+      pauseButton.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(42940), A.ConstantPool.GetInt32(42944), A.ConstantPool.GetInt32(42948), A.ConstantPool.GetInt32(42952));
       // The pause row starts below the menu buttons, so topPanel.Height must still be the
       // menu-button height here. Growing the panel before this line would push the speed buttons
       // down.
       pauseButton.Top = topPanel.Height + pauseButton.Margins.Top;
-      pauseButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42956) != 0;
-      pauseButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource);
-      pauseButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42960), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42964), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42968), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42972));
-      pauseButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42976);
-      pauseButton.Glyph.Color = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42980), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42984), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42988));
-      pauseButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42992);
-      pauseButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(42996);
+      pauseButton.CanFocus = A.ConstantPool.GetInt32(42956) != 0;
+      pauseButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.StringPool.GetString(24702)].Resource);
+      pauseButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.ConstantPool.GetInt32(42960), A.ConstantPool.GetInt32(42964), A.ConstantPool.GetInt32(42968), A.ConstantPool.GetInt32(42972));
+      pauseButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.ConstantPool.GetInt32(42976);
+      pauseButton.Glyph.Color = new Microsoft.Xna.Framework.Color(A.ConstantPool.GetInt32(42980), A.ConstantPool.GetInt32(42984), A.ConstantPool.GetInt32(42988));
+      pauseButton.Width = A.ConstantPool.GetInt32(42992);
+      pauseButton.Height = A.ConstantPool.GetInt32(42996);
       pauseButton.Click += new Game.GUI.Controls.EventHandler(OnPauseClick);
       // The top panel grows to take in the speed-button row. timeLabel.Top below reads this grown
       // height, so this line must stay between the two.
@@ -235,32 +235,32 @@ namespace Game.GUI
       normalSpeedButton = new Game.GUI.Controls.Button(Manager);
       normalSpeedButton.Init();
       normalSpeedButton.Top = pauseButton.Top;
-      normalSpeedButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43000) != 0;
-      normalSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource);
-      normalSpeedButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43004), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43008), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43012), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43016));
-      normalSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43020);
-      normalSpeedButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43024);
-      normalSpeedButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43028);
+      normalSpeedButton.CanFocus = A.ConstantPool.GetInt32(43000) != 0;
+      normalSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.StringPool.GetString(24702)].Resource);
+      normalSpeedButton.Glyph.SourceRect = new Microsoft.Xna.Framework.Rectangle(A.ConstantPool.GetInt32(43004), A.ConstantPool.GetInt32(43008), A.ConstantPool.GetInt32(43012), A.ConstantPool.GetInt32(43016));
+      normalSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.ConstantPool.GetInt32(43020);
+      normalSpeedButton.Width = A.ConstantPool.GetInt32(43024);
+      normalSpeedButton.Height = A.ConstantPool.GetInt32(43028);
       normalSpeedButton.Click += new Game.GUI.Controls.EventHandler(OnNormalSpeedClick);
       fastSpeedButton = new Game.GUI.Controls.Button(Manager);
       fastSpeedButton.Init();
       fastSpeedButton.Top = normalSpeedButton.Top;
-      fastSpeedButton.CanFocus = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43032) != 0;
-      fastSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24702)].Resource, new Microsoft.Xna.Framework.Rectangle(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43036), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43040), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43044), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43048)));
-      fastSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43052);
-      fastSpeedButton.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43056);
-      fastSpeedButton.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43060);
+      fastSpeedButton.CanFocus = A.ConstantPool.GetInt32(43032) != 0;
+      fastSpeedButton.Glyph = new Game.GUI.Controls.Glyph(Manager.Skin.Images[A.StringPool.GetString(24702)].Resource, new Microsoft.Xna.Framework.Rectangle(A.ConstantPool.GetInt32(43036), A.ConstantPool.GetInt32(43040), A.ConstantPool.GetInt32(43044), A.ConstantPool.GetInt32(43048)));
+      fastSpeedButton.Glyph.SizeMode = (Game.GUI.Controls.SizeMode)A.ConstantPool.GetInt32(43052);
+      fastSpeedButton.Width = A.ConstantPool.GetInt32(43056);
+      fastSpeedButton.Height = A.ConstantPool.GetInt32(43060);
       fastSpeedButton.Click += new Game.GUI.Controls.EventHandler(OnFastSpeedClick);
       topPanel.Add(pauseButton);
       topPanel.Add(normalSpeedButton);
       topPanel.Add(fastSpeedButton);
       timeLabel = new Game.GUI.Controls.Label(Manager);
       timeLabel.Init();
-      timeLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43064), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43068), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43072), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43076));
+      timeLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(43064), A.ConstantPool.GetInt32(43068), A.ConstantPool.GetInt32(43072), A.ConstantPool.GetInt32(43076));
       timeLabel.Text = GnomanEmpire.Instance.Region.TimeString();
-      timeLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43080);
-      timeLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43084);
-      timeLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43088);
+      timeLabel.Alignment = (Game.GUI.Controls.Alignment)A.ConstantPool.GetInt32(43080);
+      timeLabel.Width = A.ConstantPool.GetInt32(43084);
+      timeLabel.Height = A.ConstantPool.GetInt32(43088);
       // Placed under the speed row because topPanel.Height now covers the menu row plus the pause
       // row.
       timeLabel.Top = topPanel.Height + timeLabel.Margins.Top;
@@ -270,15 +270,15 @@ namespace Game.GUI
       topPanel.Height += timeLabel.Height + timeLabel.Margins.Top;
       // The clock is centred within topPanel, not the screen, so it moves with the panel on
       // re-centring.
-      timeLabel.Left = (topPanel.Width - timeLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43092);
+      timeLabel.Left = (topPanel.Width - timeLabel.Width) / A.ConstantPool.GetInt32(43092);
       alarmLabel = new Game.GUI.Controls.Label(Manager);
       alarmLabel.Init();
-      alarmLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43096), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43100), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43104), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43108));
-      alarmLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24737);
-      alarmLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43112), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43116), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43120), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43124));
-      alarmLabel.Alignment = (Game.GUI.Controls.Alignment)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43128);
-      alarmLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43132);
-      alarmLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43136);
+      alarmLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(43096), A.ConstantPool.GetInt32(43100), A.ConstantPool.GetInt32(43104), A.ConstantPool.GetInt32(43108));
+      alarmLabel.Text = A.StringPool.GetString(24737);
+      alarmLabel.TextColor = new Microsoft.Xna.Framework.Color(A.ConstantPool.GetInt32(43112), A.ConstantPool.GetInt32(43116), A.ConstantPool.GetInt32(43120), A.ConstantPool.GetInt32(43124));
+      alarmLabel.Alignment = (Game.GUI.Controls.Alignment)A.ConstantPool.GetInt32(43128);
+      alarmLabel.Width = A.ConstantPool.GetInt32(43132);
+      alarmLabel.Height = A.ConstantPool.GetInt32(43136);
       // The alarm notice is a child of the HUD, not of topPanel, but it is positioned against
       // topPanel's local height. That works only because topPanel.Top equals its top margin and
       // the notice takes the time label's margin.
@@ -287,11 +287,11 @@ namespace Game.GUI
       alarmLabel.Visible = (bool)GnomanEmpire.Instance.Fortress.LockDown;
       // The notice is centred on the HUD's client width; OnDeviceReset repeats this after a
       // resize.
-      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43140);
+      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.ConstantPool.GetInt32(43140);
       Add(alarmLabel);
       // Speed buttons are placed only after topPanel.Width is final. The normal button is centred
       // in the panel and the other two are laid out from it.
-      normalSpeedButton.Left = (topPanel.Width - normalSpeedButton.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43144);
+      normalSpeedButton.Left = (topPanel.Width - normalSpeedButton.Width) / A.ConstantPool.GetInt32(43144);
       // Pause goes to the left of the normal button. For example, if normal is at Left 100,
       // normal's left margin is 2, pause is 24 wide and pause's right margin is 2, then pause
       // lands at 100 - 2 - 24 - 2 = 72.
@@ -316,7 +316,7 @@ namespace Game.GUI
       // One label per tracked group at startup, in the order the stock manager lists them.
       foreach(TrackedItemGroup itemGroup in GnomanEmpire.Instance.Region.Fortress.StockManager.TrackedItemGroups)
       {
-        AddStockTrackLabel(itemGroup, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43148) != 0);
+        AddStockTrackLabel(itemGroup, A.ConstantPool.GetInt32(43148) != 0);
       }
       ArrangeStockTrackLabels();
     }
@@ -336,13 +336,13 @@ namespace Game.GUI
       // the action panel still gets its input update.
       if(!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus)
       {
-        if(input.IsPressed((MouseButtons)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43152)))
+        if(input.IsPressed((MouseButtons)A.ConstantPool.GetInt32(43152)))
         {
           rightClickStart = input.MousePosition;
         }
         // The press and the release are tested separately, so the press position recorded above
         // carries over to the frame in which the button comes up.
-        if(input.IsReleased((MouseButtons)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43156)))
+        if(input.IsReleased((MouseButtons)A.ConstantPool.GetInt32(43156)))
         {
           // After game over a right click does nothing, even though the press position is still
           // tracked.
@@ -351,9 +351,9 @@ namespace Game.GUI
             // A right-button release opens the context menu only if the pointer moved less than
             // the threshold on both axes since the press. A right drag therefore never pops the
             // menu. rightClickStart holds the last press position between frames.
-            if(System.Math.Abs(rightClickStart.X - input.MousePosition.X) < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43160))
+            if(System.Math.Abs(rightClickStart.X - input.MousePosition.X) < A.ConstantPool.GetSingle(43160))
             {
-              if(System.Math.Abs(rightClickStart.Y - input.MousePosition.Y) < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43164))
+              if(System.Math.Abs(rightClickStart.Y - input.MousePosition.Y) < A.ConstantPool.GetSingle(43164))
               {
                 rightClickMenu.Show(input.MousePosition);
               }
@@ -362,46 +362,46 @@ namespace Game.GUI
         }
         // The hotkey toggles the whole HUD based on topPanel's current visibility, so all the
         // listed parts switch together. The action panel is not part of this toggle.
-        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43168)))
+        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.ConstantPool.GetInt32(43168)))
         {
           if(topPanel.Visible)
           {
-            topPanel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43172) != 0;
-            levelLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43176) != 0;
+            topPanel.Visible = A.ConstantPool.GetInt32(43172) != 0;
+            levelLabel.Visible = A.ConstantPool.GetInt32(43176) != 0;
             foreach(Game.GUI.Controls.Label label in stockTrackLabels)
             {
-              label.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43180) != 0;
+              label.Visible = A.ConstantPool.GetInt32(43180) != 0;
             }
-            fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43184) != 0;
-            dayLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43188) != 0;
-            yearLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43192) != 0;
-            alarmLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43196) != 0;
-            sunLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43200) != 0;
-            notifications.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43204) != 0;
+            fpsDisplay.Visible = A.ConstantPool.GetInt32(43184) != 0;
+            dayLabel.Visible = A.ConstantPool.GetInt32(43188) != 0;
+            yearLabel.Visible = A.ConstantPool.GetInt32(43192) != 0;
+            alarmLabel.Visible = A.ConstantPool.GetInt32(43196) != 0;
+            sunLabel.Visible = A.ConstantPool.GetInt32(43200) != 0;
+            notifications.Visible = A.ConstantPool.GetInt32(43204) != 0;
           }
           else
           {
-            topPanel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43208) != 0;
-            levelLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43212) != 0;
+            topPanel.Visible = A.ConstantPool.GetInt32(43208) != 0;
+            levelLabel.Visible = A.ConstantPool.GetInt32(43212) != 0;
             foreach(Game.GUI.Controls.Label label in stockTrackLabels)
             {
-              label.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43216) != 0;
+              label.Visible = A.ConstantPool.GetInt32(43216) != 0;
             }
-            fpsDisplay.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43220) != 0;
-            dayLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43224) != 0;
-            yearLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43228) != 0;
+            fpsDisplay.Visible = A.ConstantPool.GetInt32(43220) != 0;
+            dayLabel.Visible = A.ConstantPool.GetInt32(43224) != 0;
+            yearLabel.Visible = A.ConstantPool.GetInt32(43228) != 0;
             // On restore, the alarm notice follows the current lockdown state instead of a fixed
             // flag, so it reappears only when lockdown is active.
             alarmLabel.Visible = (bool)GnomanEmpire.Instance.Fortress.LockDown;
-            sunLabel.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43232) != 0;
-            notifications.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43236) != 0;
+            sunLabel.Visible = A.ConstantPool.GetInt32(43232) != 0;
+            notifications.Visible = A.ConstantPool.GetInt32(43236) != 0;
           }
         }
-        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43240)))
+        if(input.IsPressed((Microsoft.Xna.Framework.Input.Keys)A.ConstantPool.GetInt32(43240)))
         {
           // Flips the FPS display by comparing its current state against a constant. This is
           // independent of the HUD-wide toggle above, which also sets this display.
-          fpsDisplay.Visible = (fpsDisplay.Visible ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43244);
+          fpsDisplay.Visible = (fpsDisplay.Visible ? 1 : 0) == A.ConstantPool.GetInt32(43244);
         }
       }
       // The action panel's input is handled after the HUD hotkeys, and only when the early return
@@ -413,7 +413,7 @@ namespace Game.GUI
     {
       // The guard keeps both RemoveAt and Insert inside the list bounds. Indices outside the
       // accepted range are ignored silently and nothing is rearranged.
-      if(index <= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43248) || index >= stockTrackLabels.Count)
+      if(index <= A.ConstantPool.GetInt32(43248) || index >= stockTrackLabels.Count)
       {
         return;
       }
@@ -421,7 +421,7 @@ namespace Game.GUI
       // one item fewer.
       Game.GUI.Controls.Label label = stockTrackLabels[index];
       stockTrackLabels.RemoveAt(index);
-      stockTrackLabels.Insert(index - A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43252), label);
+      stockTrackLabels.Insert(index - A.ConstantPool.GetInt32(43252), label);
       ArrangeStockTrackLabels();
     }
 
@@ -429,13 +429,13 @@ namespace Game.GUI
     {
       // The upper bound is Count - 1 so that the last label cannot move past the end; Insert after
       // RemoveAt would otherwise go out of range.
-      if(index < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43256) || index >= stockTrackLabels.Count - 1)
+      if(index < A.ConstantPool.GetInt32(43256) || index >= stockTrackLabels.Count - 1)
       {
         return;
       }
       Game.GUI.Controls.Label label = stockTrackLabels[index];
       stockTrackLabels.RemoveAt(index);
-      stockTrackLabels.Insert(index + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43260), label);
+      stockTrackLabels.Insert(index + A.ConstantPool.GetInt32(43260), label);
       ArrangeStockTrackLabels();
     }
 
@@ -452,21 +452,21 @@ namespace Game.GUI
       binding.TrackLabel.Init();
       // The count is cached on the binding so the zero check and the text use the same value.
       binding.Count = itemGroup.ItemCount.Value;
-      binding.TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, binding.Count);
+      binding.TrackLabel.Text = string.Format(A.StringPool.GetString(1227), itemGroup.Name.Value, binding.Count);
       // A group with zero items gets a distinct text colour; any non-zero count is drawn in white.
       // The same rule is applied again on every count change.
       if(binding.Count == 0)
       {
-        binding.TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43264), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43268), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43272), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43276));
+        binding.TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.ConstantPool.GetInt32(43264), A.ConstantPool.GetInt32(43268), A.ConstantPool.GetInt32(43272), A.ConstantPool.GetInt32(43276));
       }
       else
       {
         binding.TrackLabel.TextColor = Microsoft.Xna.Framework.Color.White;
       }
-      binding.TrackLabel.Margins = new Game.GUI.Controls.Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43280), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43284), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43288), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43292));
+      binding.TrackLabel.Margins = new Game.GUI.Controls.Margins(A.ConstantPool.GetInt32(43280), A.ConstantPool.GetInt32(43284), A.ConstantPool.GetInt32(43288), A.ConstantPool.GetInt32(43292));
       binding.TrackLabel.Left = binding.TrackLabel.Margins.Left;
-      binding.TrackLabel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43296);
-      binding.TrackLabel.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43300);
+      binding.TrackLabel.Width = A.ConstantPool.GetInt32(43296);
+      binding.TrackLabel.Height = A.ConstantPool.GetInt32(43300);
       Add(binding.TrackLabel);
       // The Tag carries the item group so the binding handlers can read the current name and count
       // back from the label.
@@ -485,7 +485,7 @@ namespace Game.GUI
     /// </summary>
     public void RemoveStockTrackLabel(int index)
     {
-      if(index < A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43304) || index >= stockTrackLabels.Count)
+      if(index < A.ConstantPool.GetInt32(43304) || index >= stockTrackLabels.Count)
       {
         return;
       }
@@ -520,9 +520,9 @@ namespace Game.GUI
     {
       Width = Manager.ScreenWidth;
       Height = Manager.ScreenHeight;
-      topPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43308);
-      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43312);
-      actionPanel.Left = (Width - topPanel.Width) / A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43316);
+      topPanel.Left = (Width - topPanel.Width) / A.ConstantPool.GetInt32(43308);
+      alarmLabel.Left = (ClientWidth - alarmLabel.Width) / A.ConstantPool.GetInt32(43312);
+      actionPanel.Left = (Width - topPanel.Width) / A.ConstantPool.GetInt32(43316);
       // Keeps the action panel pinned to the bottom edge, above its bottom margin.
       actionPanel.Top = Height - actionPanel.Height - actionPanel.Margins.Bottom;
     }
@@ -531,9 +531,9 @@ namespace Game.GUI
     {
       // After game over the speed controls are hidden; the right-click menu is blocked separately
       // in Update.
-      pauseButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43320) != 0;
-      normalSpeedButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43324) != 0;
-      fastSpeedButton.Visible = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43328) != 0;
+      pauseButton.Visible = A.ConstantPool.GetInt32(43320) != 0;
+      normalSpeedButton.Visible = A.ConstantPool.GetInt32(43324) != 0;
+      fastSpeedButton.Visible = A.ConstantPool.GetInt32(43328) != 0;
     }
 
     public void OnAlarmChanged(object e, Game.Common.GamePropertyEventArgs<bool> args)
@@ -545,7 +545,7 @@ namespace Game.GUI
     public void OnLevelChanged(object e, Game.Common.GamePropertyEventArgs<int> args)
     {
       // Rebuilt with the same prefix and surface-relative level as in SetupInfoLabels.
-      levelLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
+      levelLabel.Text = A.StringPool.GetString(24639) + GnomanEmpire.Instance.Camera.LevelFromSurface().ToString();
     }
 
     public void OnPauseChanged(object e, Game.Common.GamePropertyEventArgs<bool> args)
@@ -566,7 +566,7 @@ namespace Game.GUI
       }
       // Exact float comparison against the fast-speed value. Any other unpaused speed, including
       // ones set elsewhere, highlights the normal button.
-      if((float)world.GameSpeed == A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43332))
+      if((float)world.GameSpeed == A.ConstantPool.GetSingle(43332))
       {
         HighlightSpeedButton(fastSpeedButton);
         return;
@@ -583,7 +583,7 @@ namespace Game.GUI
       pauseButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
       normalSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
       fastSpeedButton.Glyph.Color = Microsoft.Xna.Framework.Color.White;
-      button.Glyph.Color = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43336), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43340), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43344));
+      button.Glyph.Color = new Microsoft.Xna.Framework.Color(A.ConstantPool.GetInt32(43336), A.ConstantPool.GetInt32(43340), A.ConstantPool.GetInt32(43344));
     }
 
     public void OnTimeChanged(object e, Game.Common.GamePropertyEventArgs<float> args)
@@ -592,9 +592,9 @@ namespace Game.GUI
       float gameSpeed = (float)GnomanEmpire.Instance.World.GameSpeed;
       // The speed is shown in front of the clock only when the game speed is above the threshold.
       // At or below it the plain time string stands.
-      if(gameSpeed > A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(43348))
+      if(gameSpeed > A.ConstantPool.GetSingle(43348))
       {
-        timeLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24748), gameSpeed, timeLabel.Text);
+        timeLabel.Text = string.Format(A.StringPool.GetString(24748), gameSpeed, timeLabel.Text);
       }
     }
 
@@ -608,13 +608,13 @@ namespace Game.GUI
     public void OnDayStart(object e, System.EventArgs args)
     {
       // At daybreak the label switches to the coming sunset.
-      sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24654), GnomanEmpire.Instance.Region.SunsetTime());
+      sunLabel.Text = string.Format(A.StringPool.GetString(24654), GnomanEmpire.Instance.Region.SunsetTime());
     }
 
     public void OnNightStart(object e, System.EventArgs args)
     {
       // At nightfall the label switches to the coming sunrise.
-      sunLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(24677), GnomanEmpire.Instance.Region.SunriseTime());
+      sunLabel.Text = string.Format(A.StringPool.GetString(24677), GnomanEmpire.Instance.Region.SunriseTime());
     }
 
     private void OnKingdomClick(object sender, Game.GUI.Controls.EventArgs e)
@@ -623,11 +623,11 @@ namespace Game.GUI
       // Whether to open is decided before CloseWindow runs. Clicking a menu button while its own
       // window is active just closes that window, and any other active window is replaced by this
       // one.
-      bool open = (hud.ActiveWindow is KingdomUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43352);
+      bool open = (hud.ActiveWindow is KingdomUI ? 1 : 0) == A.ConstantPool.GetInt32(43352);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new KingdomUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43356) != 0);
+        hud.ShowWindow(new KingdomUI(Manager), A.ConstantPool.GetInt32(43356) != 0);
       }
     }
 
@@ -636,11 +636,11 @@ namespace Game.GUI
       InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
       // Same toggle rule as the kingdom button: this click either closes the stock window or
       // replaces the current window with a new one.
-      bool open = (hud.ActiveWindow is StockUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43360);
+      bool open = (hud.ActiveWindow is StockUI ? 1 : 0) == A.ConstantPool.GetInt32(43360);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new StockUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43364) != 0);
+        hud.ShowWindow(new StockUI(Manager), A.ConstantPool.GetInt32(43364) != 0);
       }
     }
 
@@ -649,11 +649,11 @@ namespace Game.GUI
       InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
       // Same toggle rule; a new population window is created on each open, so no state carries
       // over between openings.
-      bool open = (hud.ActiveWindow is PopulationUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43368);
+      bool open = (hud.ActiveWindow is PopulationUI ? 1 : 0) == A.ConstantPool.GetInt32(43368);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new PopulationUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43372) != 0);
+        hud.ShowWindow(new PopulationUI(Manager), A.ConstantPool.GetInt32(43372) != 0);
       }
     }
 
@@ -661,11 +661,11 @@ namespace Game.GUI
     {
       InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
       // Same toggle rule for the military window.
-      bool open = (hud.ActiveWindow is MilitaryUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43376);
+      bool open = (hud.ActiveWindow is MilitaryUI ? 1 : 0) == A.ConstantPool.GetInt32(43376);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new MilitaryUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43380) != 0);
+        hud.ShowWindow(new MilitaryUI(Manager), A.ConstantPool.GetInt32(43380) != 0);
       }
     }
 
@@ -673,11 +673,11 @@ namespace Game.GUI
     {
       InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
       // Same toggle rule for the notification overview.
-      bool open = (hud.ActiveWindow is NotificationOverviewWindow ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43384);
+      bool open = (hud.ActiveWindow is NotificationOverviewWindow ? 1 : 0) == A.ConstantPool.GetInt32(43384);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new NotificationOverviewWindow(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43388) != 0);
+        hud.ShowWindow(new NotificationOverviewWindow(Manager), A.ConstantPool.GetInt32(43388) != 0);
       }
     }
 
@@ -685,11 +685,11 @@ namespace Game.GUI
     {
       InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
       // Same toggle rule for the help window.
-      bool open = (hud.ActiveWindow is HelpUI ? 1 : 0) == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43392);
+      bool open = (hud.ActiveWindow is HelpUI ? 1 : 0) == A.ConstantPool.GetInt32(43392);
       hud.CloseWindow();
       if(open)
       {
-        hud.ShowWindow(new HelpUI(Manager), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43396) != 0);
+        hud.ShowWindow(new HelpUI(Manager), A.ConstantPool.GetInt32(43396) != 0);
       }
     }
 
@@ -701,25 +701,25 @@ namespace Game.GUI
     public static void OnMine(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43400), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43404) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43408) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43412) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43416) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43400), (JobData)null, A.ConstantPool.GetInt32(43404) != 0, A.ConstantPool.GetInt32(43408) != 0, A.ConstantPool.GetInt32(43412) != 0, A.ConstantPool.GetInt32(43416) != 0);
     }
 
     public static void OnMineStairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43420), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43424) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43428) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43432) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43436) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43420), (JobData)null, A.ConstantPool.GetInt32(43424) != 0, A.ConstantPool.GetInt32(43428) != 0, A.ConstantPool.GetInt32(43432) != 0, A.ConstantPool.GetInt32(43436) != 0);
     }
 
     public static void OnMineRampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43440), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43444) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43448) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43452) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43456) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43440), (JobData)null, A.ConstantPool.GetInt32(43444) != 0, A.ConstantPool.GetInt32(43448) != 0, A.ConstantPool.GetInt32(43452) != 0, A.ConstantPool.GetInt32(43456) != 0);
     }
 
     public static void OnDigFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43460), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43464) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43468) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43472) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43476) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43460), (JobData)null, A.ConstantPool.GetInt32(43464) != 0, A.ConstantPool.GetInt32(43468) != 0, A.ConstantPool.GetInt32(43472) != 0, A.ConstantPool.GetInt32(43476) != 0);
     }
 
     public static void OnDigRampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
@@ -727,177 +727,177 @@ namespace Game.GUI
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // This handler uses the SetMouseAction overload without a JobData argument, unlike the
       // mining handlers above, which pass null explicitly.
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43480), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43484) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43488) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43492) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43496) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43480), A.ConstantPool.GetInt32(43484) != 0, A.ConstantPool.GetInt32(43488) != 0, A.ConstantPool.GetInt32(43492) != 0, A.ConstantPool.GetInt32(43496) != 0);
     }
 
     public static void OnDigStairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43500), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43504) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43508) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43512) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43516) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43500), A.ConstantPool.GetInt32(43504) != 0, A.ConstantPool.GetInt32(43508) != 0, A.ConstantPool.GetInt32(43512) != 0, A.ConstantPool.GetInt32(43516) != 0);
     }
 
     public static void OnRemoveFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43520), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43524) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43528) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43532) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43536) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43520), (JobData)null, A.ConstantPool.GetInt32(43524) != 0, A.ConstantPool.GetInt32(43528) != 0, A.ConstantPool.GetInt32(43532) != 0, A.ConstantPool.GetInt32(43536) != 0);
     }
 
     public static void OnFlatten(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Uses the shorter overload with three flags instead of four.
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43540), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43544) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43548) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43552) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43540), A.ConstantPool.GetInt32(43544) != 0, A.ConstantPool.GetInt32(43548) != 0, A.ConstantPool.GetInt32(43552) != 0);
     }
 
     public static void OnFellTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43556), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43560) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43564) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43568) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43556), A.ConstantPool.GetInt32(43560) != 0, A.ConstantPool.GetInt32(43564) != 0, A.ConstantPool.GetInt32(43568) != 0);
     }
 
     public static void OnTakeClipping(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43572), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43576) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43580) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43584) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43572), A.ConstantPool.GetInt32(43576) != 0, A.ConstantPool.GetInt32(43580) != 0, A.ConstantPool.GetInt32(43584) != 0);
     }
 
     public static void OnPlantTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43588), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43592) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43596) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43600) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43588), A.ConstantPool.GetInt32(43592) != 0, A.ConstantPool.GetInt32(43596) != 0, A.ConstantPool.GetInt32(43600) != 0);
     }
 
     public static void OnStockpile(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43604), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43608) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43612) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43616) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43620) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43604), A.ConstantPool.GetInt32(43608) != 0, A.ConstantPool.GetInt32(43612) != 0, A.ConstantPool.GetInt32(43616) != 0, A.ConstantPool.GetInt32(43620) != 0);
     }
 
     public static void OnFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43624), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43628) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43632) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43636) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43640) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43624), A.ConstantPool.GetInt32(43628) != 0, A.ConstantPool.GetInt32(43632) != 0, A.ConstantPool.GetInt32(43636) != 0, A.ConstantPool.GetInt32(43640) != 0);
     }
 
     public static void OnUndergroundFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43644), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43648) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43652) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43656) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43660) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43644), A.ConstantPool.GetInt32(43648) != 0, A.ConstantPool.GetInt32(43652) != 0, A.ConstantPool.GetInt32(43656) != 0, A.ConstantPool.GetInt32(43660) != 0);
     }
 
     public static void OnGrove(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43664), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43668) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43672) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43676) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43680) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43664), A.ConstantPool.GetInt32(43668) != 0, A.ConstantPool.GetInt32(43672) != 0, A.ConstantPool.GetInt32(43676) != 0, A.ConstantPool.GetInt32(43680) != 0);
     }
 
     public static void OnPasture(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43684), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43688) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43692) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43696) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43700) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43684), A.ConstantPool.GetInt32(43688) != 0, A.ConstantPool.GetInt32(43692) != 0, A.ConstantPool.GetInt32(43696) != 0, A.ConstantPool.GetInt32(43700) != 0);
     }
 
     public static void OnBedroom(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43704), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43708) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43712) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43716) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43720) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43704), A.ConstantPool.GetInt32(43708) != 0, A.ConstantPool.GetInt32(43712) != 0, A.ConstantPool.GetInt32(43716) != 0, A.ConstantPool.GetInt32(43720) != 0);
     }
 
     public static void OnDormitory(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43724), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43728) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43732) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43736) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43740) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43724), A.ConstantPool.GetInt32(43728) != 0, A.ConstantPool.GetInt32(43732) != 0, A.ConstantPool.GetInt32(43736) != 0, A.ConstantPool.GetInt32(43740) != 0);
     }
 
     public static void OnDiningRoom(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43744), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43748) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43752) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43756) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43760) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43744), A.ConstantPool.GetInt32(43748) != 0, A.ConstantPool.GetInt32(43752) != 0, A.ConstantPool.GetInt32(43756) != 0, A.ConstantPool.GetInt32(43760) != 0);
     }
 
     public static void OnHospital(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43764), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43768) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43772) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43776) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43780) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43764), A.ConstantPool.GetInt32(43768) != 0, A.ConstantPool.GetInt32(43772) != 0, A.ConstantPool.GetInt32(43776) != 0, A.ConstantPool.GetInt32(43780) != 0);
     }
 
     public static void OnForage(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43784), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43788) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43792) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43796) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43784), A.ConstantPool.GetInt32(43788) != 0, A.ConstantPool.GetInt32(43792) != 0, A.ConstantPool.GetInt32(43796) != 0);
     }
 
     public static void OnAttack(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43800), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43804) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43808) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43812) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43800), A.ConstantPool.GetInt32(43804) != 0, A.ConstantPool.GetInt32(43808) != 0, A.ConstantPool.GetInt32(43812) != 0);
     }
 
     public static void OnSquadStation(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43820) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43824) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43828) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43832) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43816), A.ConstantPool.GetInt32(43820) != 0, A.ConstantPool.GetInt32(43824) != 0, A.ConstantPool.GetInt32(43828) != 0, A.ConstantPool.GetInt32(43832) != 0);
     }
 
     public static void OnPatrolRoute(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43836), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43840) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43844) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43848) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43852) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43836), A.ConstantPool.GetInt32(43840) != 0, A.ConstantPool.GetInt32(43844) != 0, A.ConstantPool.GetInt32(43848) != 0, A.ConstantPool.GetInt32(43852) != 0);
     }
 
     public static void OnDeconstruct(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43856), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43860) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43864) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43868) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43872) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43856), A.ConstantPool.GetInt32(43860) != 0, A.ConstantPool.GetInt32(43864) != 0, A.ConstantPool.GetInt32(43868) != 0, A.ConstantPool.GetInt32(43872) != 0);
     }
 
     public static void OnRemoveDesignation(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43876), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43880) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43884) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43888) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43892) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43876), A.ConstantPool.GetInt32(43880) != 0, A.ConstantPool.GetInt32(43884) != 0, A.ConstantPool.GetInt32(43888) != 0, A.ConstantPool.GetInt32(43892) != 0);
     }
 
     public static void OnCancelJob(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43896), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43900) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43904) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43908) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43912) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43896), A.ConstantPool.GetInt32(43900) != 0, A.ConstantPool.GetInt32(43904) != 0, A.ConstantPool.GetInt32(43908) != 0, A.ConstantPool.GetInt32(43912) != 0);
     }
 
     public static void OnClearTile(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43916), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43920) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43924) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43928) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43916), A.ConstantPool.GetInt32(43920) != 0, A.ConstantPool.GetInt32(43924) != 0, A.ConstantPool.GetInt32(43928) != 0);
     }
 
     public static void OnSpawnLiquid(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43932), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43936) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43940) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43944) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43932), A.ConstantPool.GetInt32(43936) != 0, A.ConstantPool.GetInt32(43940) != 0, A.ConstantPool.GetInt32(43944) != 0);
     }
 
     public static void OnBuild_Wall(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Build handlers pass null JobData, so no job data is given with the mouse action they set.
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43948), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43952) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43956) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43960) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43948), (JobData)null, A.ConstantPool.GetInt32(43952) != 0, A.ConstantPool.GetInt32(43956) != 0, A.ConstantPool.GetInt32(43960) != 0);
     }
 
     public static void OnReplaceWall(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43964), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43968) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43972) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43976) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43964), (JobData)null, A.ConstantPool.GetInt32(43968) != 0, A.ConstantPool.GetInt32(43972) != 0, A.ConstantPool.GetInt32(43976) != 0);
     }
 
     public static void OnFillHole(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43980), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43984) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43988) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43992) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43980), (JobData)null, A.ConstantPool.GetInt32(43984) != 0, A.ConstantPool.GetInt32(43988) != 0, A.ConstantPool.GetInt32(43992) != 0);
     }
 
     public static void OnBuild_Floor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(43996), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44000) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44004) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44008) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43996), (JobData)null, A.ConstantPool.GetInt32(44000) != 0, A.ConstantPool.GetInt32(44004) != 0, A.ConstantPool.GetInt32(44008) != 0);
     }
 
     public static void OnReplaceFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
@@ -905,86 +905,86 @@ namespace Game.GUI
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Unlike the other build handlers, replacing a floor passes four flags after the null
       // JobData.
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44012), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44016) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44020) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44024) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44028) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44012), (JobData)null, A.ConstantPool.GetInt32(44016) != 0, A.ConstantPool.GetInt32(44020) != 0, A.ConstantPool.GetInt32(44024) != 0, A.ConstantPool.GetInt32(44028) != 0);
     }
 
     public static void OnBuild_StairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44032), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44036) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44040) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44044) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44032), (JobData)null, A.ConstantPool.GetInt32(44036) != 0, A.ConstantPool.GetInt32(44040) != 0, A.ConstantPool.GetInt32(44044) != 0);
     }
 
     public static void OnBuild_StairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44048), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44052) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44056) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44060) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44048), (JobData)null, A.ConstantPool.GetInt32(44052) != 0, A.ConstantPool.GetInt32(44056) != 0, A.ConstantPool.GetInt32(44060) != 0);
     }
 
     public static void OnBuild_Scaffolding(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44064), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44068) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44072) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44076) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44064), (JobData)null, A.ConstantPool.GetInt32(44068) != 0, A.ConstantPool.GetInt32(44072) != 0, A.ConstantPool.GetInt32(44076) != 0);
     }
 
     public static void OnBuild_InclineUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44080), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44084) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44088) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44092) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44080), (JobData)null, A.ConstantPool.GetInt32(44084) != 0, A.ConstantPool.GetInt32(44088) != 0, A.ConstantPool.GetInt32(44092) != 0);
     }
 
     public static void OnBuild_InclineDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44096), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44100) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44104) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44108) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44096), (JobData)null, A.ConstantPool.GetInt32(44100) != 0, A.ConstantPool.GetInt32(44104) != 0, A.ConstantPool.GetInt32(44108) != 0);
     }
 
     public static void OnBuild_RampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44112), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44116) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44120) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44124) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44112), (JobData)null, A.ConstantPool.GetInt32(44116) != 0, A.ConstantPool.GetInt32(44120) != 0, A.ConstantPool.GetInt32(44124) != 0);
     }
 
     public static void OnBuild_RampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44128), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44132) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44136) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44140) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44128), (JobData)null, A.ConstantPool.GetInt32(44132) != 0, A.ConstantPool.GetInt32(44136) != 0, A.ConstantPool.GetInt32(44140) != 0);
     }
 
     public static void OnBuild_Door(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Door and well placement use the overload without JobData.
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44144), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44148) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44152) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44156) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44144), A.ConstantPool.GetInt32(44148) != 0, A.ConstantPool.GetInt32(44152) != 0, A.ConstantPool.GetInt32(44156) != 0);
     }
 
     public static void OnBuild_Furniture(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44160), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44164) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44168) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44172) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44160), (JobData)null, A.ConstantPool.GetInt32(44164) != 0, A.ConstantPool.GetInt32(44168) != 0, A.ConstantPool.GetInt32(44172) != 0);
     }
 
     public static void OnBuild_Well(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44176), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44180) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44184) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44188) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44176), A.ConstantPool.GetInt32(44180) != 0, A.ConstantPool.GetInt32(44184) != 0, A.ConstantPool.GetInt32(44188) != 0);
     }
 
     public static void OnBuild_Containers(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44192), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44196) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44200) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44204) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44192), (JobData)null, A.ConstantPool.GetInt32(44196) != 0, A.ConstantPool.GetInt32(44200) != 0, A.ConstantPool.GetInt32(44204) != 0);
     }
 
     public static void OnBuild_Workshops(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44208), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44212) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44216) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44220) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44208), (JobData)null, A.ConstantPool.GetInt32(44212) != 0, A.ConstantPool.GetInt32(44216) != 0, A.ConstantPool.GetInt32(44220) != 0);
     }
 
     public static void OnBuild_Mechanisms(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
       TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44224), (JobData)null, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44228) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44232) != 0, A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44236) != 0);
+      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44224), (JobData)null, A.ConstantPool.GetInt32(44228) != 0, A.ConstantPool.GetInt32(44232) != 0, A.ConstantPool.GetInt32(44236) != 0);
     }
 
     private void OnPauseClick(object sender, Game.GUI.Controls.EventArgs e)
@@ -992,7 +992,7 @@ namespace Game.GUI
       World world = GnomanEmpire.Instance.World;
       // Sets the world's pause flag and highlights the button at once. OnPauseChanged also fires
       // from the property change and applies the same highlight.
-      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44240) != 0;
+      world.Paused.Value = A.ConstantPool.GetInt32(44240) != 0;
       HighlightSpeedButton(pauseButton);
     }
 
@@ -1001,8 +1001,8 @@ namespace Game.GUI
       World world = GnomanEmpire.Instance.World;
       // Unpauses and sets the normal speed value. OnPauseChanged then compares GameSpeed against
       // the fast value, so the normal value must differ from it.
-      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44244) != 0;
-      world.GameSpeed.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44248);
+      world.Paused.Value = A.ConstantPool.GetInt32(44244) != 0;
+      world.GameSpeed.Value = A.ConstantPool.GetSingle(44248);
       HighlightSpeedButton(normalSpeedButton);
     }
 
@@ -1011,8 +1011,8 @@ namespace Game.GUI
       World world = GnomanEmpire.Instance.World;
       // Unpauses and sets the fast speed value. For the highlight to stay on this button, the
       // value must equal the constant checked in OnPauseChanged.
-      world.Paused.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(44252) != 0;
-      world.GameSpeed.Value = A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(44256);
+      world.Paused.Value = A.ConstantPool.GetInt32(44252) != 0;
+      world.GameSpeed.Value = A.ConstantPool.GetSingle(44256);
       HighlightSpeedButton(fastSpeedButton);
     }
 
@@ -1036,12 +1036,12 @@ namespace Game.GUI
         // TrackedItemGroup set in AddStockTrackLabel.
         TrackedItemGroup itemGroup = TrackLabel.Tag as TrackedItemGroup;
         Count = itemGroup.ItemCount.Value;
-        TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, Count);
+        TrackLabel.Text = string.Format(A.StringPool.GetString(1227), itemGroup.Name.Value, Count);
         // Zero gets the distinct colour and every other count gets white, matching the rule
         // applied when the label was created.
         if(Count == 0)
         {
-          TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95812), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95816), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95820), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(95824));
+          TrackLabel.TextColor = new Microsoft.Xna.Framework.Color(A.ConstantPool.GetInt32(95812), A.ConstantPool.GetInt32(95816), A.ConstantPool.GetInt32(95820), A.ConstantPool.GetInt32(95824));
         }
         else
         {
@@ -1053,7 +1053,7 @@ namespace Game.GUI
       {
         // A rename rereads the live item count instead of the cached Count.
         TrackedItemGroup itemGroup = TrackLabel.Tag as TrackedItemGroup;
-        TrackLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1227), itemGroup.Name.Value, itemGroup.ItemCount.Value);
+        TrackLabel.Text = string.Format(A.StringPool.GetString(1227), itemGroup.Name.Value, itemGroup.ItemCount.Value);
       }
     }
   }

@@ -57,7 +57,7 @@ namespace Game.GUI
 			/// </summary>
 			public void OnFilterChanged(object sender, EventArgs e)
 			{
-				if (owner.seedFilter.ItemIndex == A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96800))
+				if (owner.seedFilter.ItemIndex == A.ConstantPool.GetInt32(96800))
 				{
 					return;
 				}
@@ -85,11 +85,11 @@ namespace Game.GUI
 				}
 				// Totals are reset before summing, so every filter change shows counts for the
 				// chosen group only rather than adding onto the previous group.
-				totalPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96804);
-				plantedPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96808);
-				growingPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96812);
-				harvestablePlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96816);
-				int top = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96820);
+				totalPlots = A.ConstantPool.GetInt32(96804);
+				plantedPlots = A.ConstantPool.GetInt32(96808);
+				growingPlots = A.ConstantPool.GetInt32(96812);
+				harvestablePlots = A.ConstantPool.GetInt32(96816);
+				int top = A.ConstantPool.GetInt32(96820);
 				foreach (Farm farm in farms)
 				{
 					FarmButtonContext buttonContext = new FarmButtonContext();
@@ -101,13 +101,13 @@ namespace Game.GUI
 					harvestablePlots += harvestable;
 					buttonContext.button = new Button(owner.Manager);
 					buttonContext.button.Init();
-					buttonContext.button.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96824), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96828), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96832), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96836));
-					buttonContext.button.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96840);
+					buttonContext.button.Margins = new Margins(A.ConstantPool.GetInt32(96824), A.ConstantPool.GetInt32(96828), A.ConstantPool.GetInt32(96832), A.ConstantPool.GetInt32(96836));
+					buttonContext.button.Anchor = (Anchors)A.ConstantPool.GetInt32(96840);
 					buttonContext.button.Text = farm.Name;
 					// Buttons fill the list panel's client width less their own horizontal
 					// margins.
 					buttonContext.button.Width = farmListPanel.ClientWidth - buttonContext.button.Margins.Horizontal;
-					buttonContext.button.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96844);
+					buttonContext.button.Height = A.ConstantPool.GetInt32(96844);
 					buttonContext.button.Left = buttonContext.button.Margins.Left;
 					// The farm is stored in Tag so the click handler can open that farm's details
 					// without a separate lookup.
@@ -123,9 +123,9 @@ namespace Game.GUI
 					farmListPanel.Add(buttonContext.button);
 					owner.farmButtons.Add(buttonContext.button);
 				}
-				plotsLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21041), plantedPlots, totalPlots);
-				growingLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21084) + growingPlots;
-				harvestableLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21115) + harvestablePlots;
+				plotsLabel.Text = string.Format(A.StringPool.GetString(21041), plantedPlots, totalPlots);
+				growingLabel.Text = A.StringPool.GetString(21084) + growingPlots;
+				harvestableLabel.Text = A.StringPool.GetString(21115) + harvestablePlots;
 			}
 		}
 
@@ -149,16 +149,16 @@ namespace Game.GUI
 			// farmButtons stays null until the end of setup; the handler is attached after it is
 			// created, so the first selection change finds a list to clear.
 			this.farmButtons = null;
-			context.totalPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85036);
-			context.plantedPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85040);
-			context.growingPlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85044);
-			context.harvestablePlots = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85048);
+			context.totalPlots = A.ConstantPool.GetInt32(85036);
+			context.plantedPlots = A.ConstantPool.GetInt32(85040);
+			context.growingPlots = A.ConstantPool.GetInt32(85044);
+			context.harvestablePlots = A.ConstantPool.GetInt32(85048);
 			context.allFarms = fortress.FarmManager.Farms;
 			context.farmsBySeed = new SortedDictionary<string, List<Farm>>();
 			this.seedIds = new List<string>();
 			// The "all" key is added first, so it is always the first entry of seedIds and of the
 			// combo box items.
-			context.allFilterKey = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(51015);
+			context.allFilterKey = A.StringPool.GetString(51015);
 			this.seedIds.Add(context.allFilterKey);
 			foreach (Farm farm in context.allFarms)
 			{
@@ -179,10 +179,10 @@ namespace Game.GUI
 			}
 			this.seedFilter = new ComboBox(base.Manager);
 			this.seedFilter.Init();
-			this.seedFilter.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85052), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85056), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85060), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85064));
+			this.seedFilter.Margins = new Margins(A.ConstantPool.GetInt32(85052), A.ConstantPool.GetInt32(85056), A.ConstantPool.GetInt32(85060), A.ConstantPool.GetInt32(85064));
 			this.seedFilter.Top = this.seedFilter.Margins.Top;
 			this.seedFilter.Left = this.seedFilter.Margins.Left;
-			this.seedFilter.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85068);
+			this.seedFilter.Width = A.ConstantPool.GetInt32(85068);
 			base.Add(this.seedFilter);
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			foreach (string seedId in this.seedIds)
@@ -192,44 +192,44 @@ namespace Game.GUI
 				// their farm count.
 				if (seedId == context.allFilterKey)
 				{
-					this.seedFilter.Items.Add(string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(14606), context.allFarms.Count));
+					this.seedFilter.Items.Add(string.Format(A.StringPool.GetString(14606), context.allFarms.Count));
 				}
 				else
 				{
-					if (seedId == A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(2103))
+					if (seedId == A.StringPool.GetString(2103))
 					{
-						this.seedFilter.Items.Add(string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(17008), context.farmsBySeed[seedId].Count));
+						this.seedFilter.Items.Add(string.Format(A.StringPool.GetString(17008), context.farmsBySeed[seedId].Count));
 					}
 					else
 					{
-						this.seedFilter.Items.Add(string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(17029), gameDefs.MaterialDef(seedId).Name, context.farmsBySeed[seedId].Count));
+						this.seedFilter.Items.Add(string.Format(A.StringPool.GetString(17029), gameDefs.MaterialDef(seedId).Name, context.farmsBySeed[seedId].Count));
 					}
 				}
 			}
 			LoweredPanel loweredPanel = new LoweredPanel(base.Manager);
 			loweredPanel.Init();
-			loweredPanel.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85072);
+			loweredPanel.Anchor = (Anchors)A.ConstantPool.GetInt32(85072);
 			// The summary panel sits directly below the filter, and its height takes up the rest
 			// of the client area.
 			loweredPanel.Top = this.seedFilter.Top + this.seedFilter.Height + this.seedFilter.Margins.Bottom + loweredPanel.Margins.Top;
 			loweredPanel.Left = loweredPanel.Margins.Left;
-			loweredPanel.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85076);
+			loweredPanel.Width = A.ConstantPool.GetInt32(85076);
 			loweredPanel.Height = base.ClientHeight - loweredPanel.Top - loweredPanel.Margins.Bottom;
-			loweredPanel.Passive = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85080) != 0);
-			loweredPanel.CanFocus = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85084) != 0);
+			loweredPanel.Passive = (A.ConstantPool.GetInt32(85080) != 0);
+			loweredPanel.CanFocus = (A.ConstantPool.GetInt32(85084) != 0);
 			base.Add(loweredPanel);
 			context.plotsLabel = new Label(base.Manager);
 			context.plotsLabel.Init();
-			context.plotsLabel.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85088), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85092), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85096), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85100));
-			context.plotsLabel.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21041), context.plantedPlots, context.totalPlots);
+			context.plotsLabel.Margins = new Margins(A.ConstantPool.GetInt32(85088), A.ConstantPool.GetInt32(85092), A.ConstantPool.GetInt32(85096), A.ConstantPool.GetInt32(85100));
+			context.plotsLabel.Text = string.Format(A.StringPool.GetString(21041), context.plantedPlots, context.totalPlots);
 			context.plotsLabel.Left = context.plotsLabel.Margins.Left;
 			context.plotsLabel.Top = context.plotsLabel.Margins.Top;
 			context.plotsLabel.Width = loweredPanel.ClientWidth - context.plotsLabel.Margins.Horizontal;
 			loweredPanel.Add(context.plotsLabel);
 			context.growingLabel = new Label(base.Manager);
 			context.growingLabel.Init();
-			context.growingLabel.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85104), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85108), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85112), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85116));
-			context.growingLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21084) + context.growingPlots;
+			context.growingLabel.Margins = new Margins(A.ConstantPool.GetInt32(85104), A.ConstantPool.GetInt32(85108), A.ConstantPool.GetInt32(85112), A.ConstantPool.GetInt32(85116));
+			context.growingLabel.Text = A.StringPool.GetString(21084) + context.growingPlots;
 			context.growingLabel.Left = context.plotsLabel.Margins.Left;
 			// Each label is placed below the previous one, adding that label's height and bottom
 			// margin and its own top margin.
@@ -238,33 +238,33 @@ namespace Game.GUI
 			loweredPanel.Add(context.growingLabel);
 			context.harvestableLabel = new Label(base.Manager);
 			context.harvestableLabel.Init();
-			context.harvestableLabel.Margins = new Margins(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85120), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85124), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85128), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85132));
-			context.harvestableLabel.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(21115) + context.harvestablePlots;
+			context.harvestableLabel.Margins = new Margins(A.ConstantPool.GetInt32(85120), A.ConstantPool.GetInt32(85124), A.ConstantPool.GetInt32(85128), A.ConstantPool.GetInt32(85132));
+			context.harvestableLabel.Text = A.StringPool.GetString(21115) + context.harvestablePlots;
 			context.harvestableLabel.Left = context.plotsLabel.Margins.Left;
 			context.harvestableLabel.Top = context.growingLabel.Top + context.growingLabel.Height + context.growingLabel.Margins.Bottom + context.harvestableLabel.Margins.Top;
 			context.harvestableLabel.Width = loweredPanel.ClientWidth - context.harvestableLabel.Margins.Horizontal;
 			loweredPanel.Add(context.harvestableLabel);
 			context.farmListPanel = new LoweredPanel(base.Manager);
 			context.farmListPanel.Init();
-			context.farmListPanel.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85136);
+			context.farmListPanel.Anchor = (Anchors)A.ConstantPool.GetInt32(85136);
 			context.farmListPanel.Top = this.seedFilter.Top;
 			// The farm list sits to the right of the filter column, level with its top, and fills
 			// the remaining width and height.
 			context.farmListPanel.Left = this.seedFilter.Left + this.seedFilter.Width + this.seedFilter.Margins.Right + context.farmListPanel.Margins.Left;
 			context.farmListPanel.Width = base.ClientWidth - context.farmListPanel.Left - context.farmListPanel.Margins.Right;
 			context.farmListPanel.Height = this.Height - context.farmListPanel.Top - context.farmListPanel.Margins.Bottom;
-			context.farmListPanel.AutoScroll = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85140) != 0);
-			context.farmListPanel.HorizontalScrollBarEnabled = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85144) != 0);
-			context.farmListPanel.VerticalScrollBarShow = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85148) != 0);
-			context.farmListPanel.Passive = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85152) != 0);
-			context.farmListPanel.CanFocus = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85156) != 0);
-			context.farmListPanel.ScrollTo(A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85160), A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85164));
+			context.farmListPanel.AutoScroll = (A.ConstantPool.GetInt32(85140) != 0);
+			context.farmListPanel.HorizontalScrollBarEnabled = (A.ConstantPool.GetInt32(85144) != 0);
+			context.farmListPanel.VerticalScrollBarShow = (A.ConstantPool.GetInt32(85148) != 0);
+			context.farmListPanel.Passive = (A.ConstantPool.GetInt32(85152) != 0);
+			context.farmListPanel.CanFocus = (A.ConstantPool.GetInt32(85156) != 0);
+			context.farmListPanel.ScrollTo(A.ConstantPool.GetInt32(85160), A.ConstantPool.GetInt32(85164));
 			base.Add(context.farmListPanel);
 			this.farmButtons = new List<Button>();
 			// The handler is attached before ItemIndex is set, so this assignment can fill the
 			// list straight away for the first time.
 			this.seedFilter.ItemIndexChanged += new EventHandler(context.OnFilterChanged);
-			this.seedFilter.ItemIndex = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85168);
+			this.seedFilter.ItemIndex = A.ConstantPool.GetInt32(85168);
 		}
 
 		public override void OnActivate()
@@ -272,7 +272,7 @@ namespace Game.GUI
 			base.OnActivate();
 			// Setting the index again on activation can raise ItemIndexChanged, which rebuilds the
 			// buttons and counts when the tab is shown.
-			this.seedFilter.ItemIndex = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(85172);
+			this.seedFilter.ItemIndex = A.ConstantPool.GetInt32(85172);
 		}
 	}
 }

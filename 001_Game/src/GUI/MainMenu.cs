@@ -19,7 +19,7 @@ namespace Game.GUI
             label.Init();
             label.Top = label.Margins.Top;
             label.Left = label.Margins.Left;
-            label.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8658);
+            label.Text = A.StringPool.GetString(8658);
             label.Width = ClientWidth - label.Margins.Horizontal;
             Add(label);
 
@@ -27,23 +27,23 @@ namespace Game.GUI
             listBox.Init();
             listBox.Top = label.Top + label.Height;
             listBox.Left = listBox.Margins.Left;
-            listBox.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7548);
+            listBox.Width = A.ConstantPool.GetInt32(7548);
             listBox.Height = ClientHeight - listBox.Top - listBox.Margins.Bottom;
-            listBox.HideSelection = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7552) != 0;
+            listBox.HideSelection = A.ConstantPool.GetInt32(7552) != 0;
 
             // The list is filled once, when the panel is set up; files added later appear only
             // when the dialog is built again.
             string[] files = Directory.GetFiles(
-                GnomanEmpire.SaveFolderPath(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8713)),
-                A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8738));
-            for (int i = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7556); i < files.Length; i += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7560))
+                GnomanEmpire.SaveFolderPath(A.StringPool.GetString(8713)),
+                A.StringPool.GetString(8738));
+            for (int i = A.ConstantPool.GetInt32(7556); i < files.Length; i += A.ConstantPool.GetInt32(7560))
             {
                 string file = files[i];
                 // Replace removes every occurrence of each string, not just a leading or trailing
                 // one, so a name containing either string is shortened there too.
                 listBox.Items.Add((object) file
-                    .Replace(GnomanEmpire.SaveFolderPath(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8713)), "")
-                    .Replace(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8749), ""));
+                    .Replace(GnomanEmpire.SaveFolderPath(A.StringPool.GetString(8713)), "")
+                    .Replace(A.StringPool.GetString(8749), ""));
             }
             Add(listBox);
 
@@ -53,12 +53,12 @@ namespace Game.GUI
             // width is left over.
             importButton.Left = listBox.Left + listBox.Width + listBox.Margins.Right + importButton.Margins.Left;
             importButton.Width = ClientWidth - importButton.Left - importButton.Margins.Right;
-            importButton.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8543);
+            importButton.Text = A.StringPool.GetString(8543);
             importButton.Click += (sender, args) =>
             {
                 // Import runs only when the selected index is inside the list; with nothing
                 // selected or an empty list, the button simply closes the dialog.
-                if (listBox.ItemIndex >= A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(94644))
+                if (listBox.ItemIndex >= A.ConstantPool.GetInt32(94644))
                 {
                     if (listBox.ItemIndex < listBox.Items.Count)
                     {
@@ -78,7 +78,7 @@ namespace Game.GUI
             cancelButton.Top = importButton.Top + importButton.Height + importButton.Margins.Bottom + cancelButton.Margins.Top;
             cancelButton.Left = importButton.Left;
             cancelButton.Width = ClientWidth - cancelButton.Left - cancelButton.Margins.Right;
-            cancelButton.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(1425);
+            cancelButton.Text = A.StringPool.GetString(1425);
             cancelButton.Click += (sender, args) => GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
             Add(cancelButton);
         }
@@ -91,9 +91,9 @@ namespace Game.GUI
         /// These statics are shared by every instance, so a layout chosen in one trading window
         /// carries over to the next one opened during the session.
         /// </summary>
-        private static int defaultWidth = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7592);
-	    private static int defaultHeight = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7596);
-	    private static Vector2 defaultPosition = new Vector2(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(7600));
+        private static int defaultWidth = A.ConstantPool.GetInt32(7592);
+	    private static int defaultHeight = A.ConstantPool.GetInt32(7596);
+	    private static Vector2 defaultPosition = new Vector2(A.ConstantPool.GetSingle(7600));
         
         public static int DefaultWidth
         {
@@ -144,13 +144,13 @@ namespace Game.GUI
         public SendMerchantUI(Manager manager, Faction faction) : base(manager)
         {
             base.Init();
-            this.MinimumHeight = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7564);
-            this.MinimumWidth = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7568);
-            this.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7572);
-            this.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7576);
-            this.Resizable = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(7580) != 0;
-            this.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8758), (object) faction.Name);
-            this.AddPage(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(8799), new FactionTradeUI(this.Manager, faction));
+            this.MinimumHeight = A.ConstantPool.GetInt32(7564);
+            this.MinimumWidth = A.ConstantPool.GetInt32(7568);
+            this.Height = A.ConstantPool.GetInt32(7572);
+            this.Width = A.ConstantPool.GetInt32(7576);
+            this.Resizable = A.ConstantPool.GetInt32(7580) != 0;
+            this.Text = string.Format(A.StringPool.GetString(8758), (object) faction.Name);
+            this.AddPage(A.StringPool.GetString(8799), new FactionTradeUI(this.Manager, faction));
             base.OnActivate();
             this.Center();
             // Stored sizes are raised to the minimums first, so the bounds test below and the size
@@ -163,8 +163,8 @@ namespace Game.GUI
             // right or bottom edge, it is discarded and replaced by this window's centred default
             // size and position, so a saved layout from a larger screen cannot place the window
             // out of reach.
-            if (SendMerchantUI.defaultPosition.X < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(7584)
-                || SendMerchantUI.defaultPosition.Y < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(7588)
+            if (SendMerchantUI.defaultPosition.X < A.ConstantPool.GetSingle(7584)
+                || SendMerchantUI.defaultPosition.Y < A.ConstantPool.GetSingle(7588)
                 || SendMerchantUI.defaultPosition.X + SendMerchantUI.DefaultWidth >= this.Manager.ScreenWidth
                 || SendMerchantUI.defaultPosition.Y + SendMerchantUI.DefaultHeight >= this.Manager.ScreenHeight)
             {

@@ -52,7 +52,7 @@ namespace Game.GUI
 			Button button = new Button(base.Manager);
 			button.Init();
 			button.Width = 120;
-			button.Text = Strings.Get(43);
+			button.Text = A.StringPool.GetString(43);
 			button.Click += OnResumeClick;
 			m_Panel.Add(button);
 			Button button2 = new Button(base.Manager);
@@ -61,14 +61,14 @@ namespace Game.GUI
 			// Each button sits below the previous one, its top offset by the previous height plus
 			// both margins.
 			button2.Top = button.Top + button.Height + button.Margins.Bottom + button2.Margins.Top;
-			button2.Text = Strings.Get(44);
+			button2.Text = A.StringPool.GetString(44);
 			button2.Click += OnOptionsClick;
 			m_Panel.Add(button2);
 			Button button3 = new Button(base.Manager);
 			button3.Init();
 			button3.Width = 120;
 			button3.Top = button2.Top + button2.Height + button2.Margins.Bottom + button3.Margins.Top;
-			button3.Text = Strings.Get(45);
+			button3.Text = A.StringPool.GetString(45);
 			button3.Click += OnImportExportClick;
 			m_Panel.Add(button3);
 			// Running bottom edge, so the quit button stacks correctly whether or not the save

@@ -21,22 +21,22 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 		Label label = new Label(Manager);
 		label.Init();
-		label.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50122), playerFaction.Members.Count);
+		label.Text = string.Format(A.StringPool.GetString(50122), playerFaction.Members.Count);
 		label.Left = label.Margins.Left;
 		label.Top = label.Margins.Top;
-		label.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81624);
-		label.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81628);
+		label.Width = A.ConstantPool.GetInt32(81624);
+		label.Height = A.ConstantPool.GetInt32(81628);
 		Add(label);
 		Label label2 = new Label(Manager);
 		label2.Init();
-		label2.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(12632), playerFaction.DeceasedMembers.Count);
+		label2.Text = string.Format(A.StringPool.GetString(12632), playerFaction.DeceasedMembers.Count);
 		label2.Left = label.Left;
 		label2.Top = label.Top + label.Height;
-		label2.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81632);
-		label2.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81636);
+		label2.Width = A.ConstantPool.GetInt32(81632);
+		label2.Height = A.ConstantPool.GetInt32(81636);
 		Add(label2);
-		int num = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81640);
-		int num2 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81644);
+		int num = A.ConstantPool.GetInt32(81640);
+		int num2 = A.ConstantPool.GetInt32(81644);
 		foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 		{
 			// A member counts as idle only with no job and while awake. Unhealthy is counted
@@ -45,62 +45,62 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			{
 				if (!member.Value.Body.IsSleeping)
 				{
-					num += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81648);
+					num += A.ConstantPool.GetInt32(81648);
 				}
 			}
 			if (!member.Value.IsHealthy())
 			{
-				num2 += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81652);
+				num2 += A.ConstantPool.GetInt32(81652);
 			}
 		}
 		Label label3 = new Label(Manager);
 		label3.Init();
-		label3.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(29644), num);
+		label3.Text = string.Format(A.StringPool.GetString(29644), num);
 		label3.Left = label.Left;
 		label3.Top = label2.Top + label2.Height;
-		label3.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81656);
-		label3.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81660);
+		label3.Width = A.ConstantPool.GetInt32(81656);
+		label3.Height = A.ConstantPool.GetInt32(81660);
 		Add(label3);
 		Label label4 = new Label(Manager);
 		label4.Init();
-		label4.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50153), num2);
+		label4.Text = string.Format(A.StringPool.GetString(50153), num2);
 		label4.Left = label.Left;
 		label4.Top = label3.Top + label3.Height;
-		label4.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81664);
-		label4.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81668);
+		label4.Width = A.ConstantPool.GetInt32(81664);
+		label4.Height = A.ConstantPool.GetInt32(81668);
 		Add(label4);
 		Label label5 = new Label(Manager);
 		label5.Init();
-		label5.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50178);
+		label5.Text = A.StringPool.GetString(50178);
 		label5.Left = label.Left;
 		// The added margins leave a wider gap between the totals and the uniform section.
 		label5.Top = label4.Top + label4.Height + label4.Margins.Bottom + label5.Margins.Top;
-		label5.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81672);
-		label5.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81676);
+		label5.Width = A.ConstantPool.GetInt32(81672);
+		label5.Height = A.ConstantPool.GetInt32(81676);
 		Add(label5);
 		ComboBox comboBox = new ComboBox(Manager);
 		comboBox.Init();
 		comboBox.Top = label5.Top + label5.Height + label5.Margins.Bottom;
 		comboBox.Left = label5.Left;
-		comboBox.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81680);
+		comboBox.Width = A.ConstantPool.GetInt32(81680);
 		comboBox.Items.Clear();
-		comboBox.Items.Add(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(17390));
+		comboBox.Items.Add(A.StringPool.GetString(17390));
 		foreach (Uniform uniform in GnomanEmpire.Instance.Fortress.Military.Uniforms)
 		{
 			comboBox.Items.Add(uniform.Name);
 		}
 		// This stays selected when DefaultUniform matches no uniform, including when it is null.
-		comboBox.ItemIndex = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81684);
+		comboBox.ItemIndex = A.ConstantPool.GetInt32(81684);
 		Military military = GnomanEmpire.Instance.Fortress.Military;
-		int num3 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81688);
+		int num3 = A.ConstantPool.GetInt32(81688);
 		while (num3 < military.Uniforms.Count)
 		{
 			if (military.DefaultUniform == military.Uniforms[num3])
 			{
-				comboBox.ItemIndex = num3 + A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81692);
+				comboBox.ItemIndex = num3 + A.ConstantPool.GetInt32(81692);
 				break;
 			}
-			num3 += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81696);
+			num3 += A.ConstantPool.GetInt32(81696);
 		}
 		comboBox.ItemIndexChanged += (sender, args) =>
 		{
@@ -111,25 +111,25 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			}
 			// Index 0 is the entry added ahead of the uniforms, so combo indices sit one slot past
 			// their position in Uniforms.
-			military.DefaultUniform = military.Uniforms[comboBox.ItemIndex - A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96608)];
+			military.DefaultUniform = military.Uniforms[comboBox.ItemIndex - A.ConstantPool.GetInt32(96608)];
 		};
 		Add(comboBox);
 		Label label6 = new Label(Manager);
 		label6.Init();
-		label6.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50209);
+		label6.Text = A.StringPool.GetString(50209);
 		label6.Left = label.Left;
 		label6.Top = comboBox.Top + comboBox.Height + comboBox.Margins.Bottom + label6.Margins.Top;
-		label6.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81700);
-		label6.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81704);
+		label6.Width = A.ConstantPool.GetInt32(81700);
+		label6.Height = A.ConstantPool.GetInt32(81704);
 		Add(label6);
 		TextBox populationCapTextBox = new TextBox(Manager);
 		populationCapTextBox.Init();
 		populationCapTextBox.Text = playerFaction.PopulationCap.ToString();
-		populationCapTextBox.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81708);
+		populationCapTextBox.Width = A.ConstantPool.GetInt32(81708);
 		populationCapTextBox.Left = label.Left;
 		populationCapTextBox.Top = label6.Top + label6.Height + label6.Margins.Bottom;
-		populationCapTextBox.Enabled = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81712) != 0;
-		populationCapTextBox.ToolTip.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50238);
+		populationCapTextBox.Enabled = A.ConstantPool.GetInt32(81712) != 0;
+		populationCapTextBox.ToolTip.Text = A.StringPool.GetString(50238);
 		populationCapTextBox.TextChanged += (sender, args) =>
 		{
 			uint cap;
@@ -137,10 +137,10 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			{
 				// Values below the minimum are replaced in both the text and the cap, so the
 				// faction never stores a cap under that floor.
-				if (cap < (uint)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96612))
+				if (cap < (uint)A.ConstantPool.GetInt32(96612))
 				{
-					populationCapTextBox.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(30976);
-					cap = (uint)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(96616);
+					populationCapTextBox.Text = A.StringPool.GetString(30976);
+					cap = (uint)A.ConstantPool.GetInt32(96616);
 				}
 				playerFaction.PopulationCap = cap;
 				return;
@@ -154,55 +154,55 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			}
 		};
 		Add(populationCapTextBox);
-		int num4 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81716);
+		int num4 = A.ConstantPool.GetInt32(81716);
 		int num5 = label.Top;
 		laborCountLabels = new List<Label>();
 		Label label7 = new Label(Manager);
 		label7.Init();
 		label7.Left = num4 + label7.Margins.Left;
 		label7.Top = num5;
-		label7.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81720);
-		label7.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81724);
-		label7.Text = A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(50303);
+		label7.Width = A.ConstantPool.GetInt32(81720);
+		label7.Height = A.ConstantPool.GetInt32(81724);
+		label7.Text = A.StringPool.GetString(50303);
 		Add(label7);
 		laborPanel = new LoweredPanel(Manager);
 		laborPanel.Init();
-		laborPanel.Anchor = (Anchors)A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81728);
+		laborPanel.Anchor = (Anchors)A.ConstantPool.GetInt32(81728);
 		laborPanel.Top = label7.Top + label7.Height + label7.Margins.Bottom;
 		laborPanel.Left = label7.Left;
 		// The labor panel fills the rest of the client area to the right of and below its header.
 		laborPanel.Width = ClientWidth - laborPanel.Left - laborPanel.Margins.Right;
 		laborPanel.Height = ClientHeight - laborPanel.Top - laborPanel.Margins.Bottom;
-		laborPanel.AutoScroll = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81732) != 0;
-		laborPanel.HorizontalScrollBarEnabled = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81736) != 0;
+		laborPanel.AutoScroll = A.ConstantPool.GetInt32(81732) != 0;
+		laborPanel.HorizontalScrollBarEnabled = A.ConstantPool.GetInt32(81736) != 0;
 		Add(laborPanel);
 		// The position is reset for rows added to laborPanel, not to this panel.
-		num5 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81740);
-		num4 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81744);
+		num5 = A.ConstantPool.GetInt32(81740);
+		num4 = A.ConstantPool.GetInt32(81744);
 		GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
 		foreach (string item in laborSkills)
 		{
 			Label label8 = new Label(Manager);
 			label8.Init();
-			label8.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81748);
+			label8.Height = A.ConstantPool.GetInt32(81748);
 			label8.Left = num4 + label8.Margins.Left;
-			label8.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81752);
-			label8.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(12774), gameDefs.SkillDef(item).Title);
+			label8.Width = A.ConstantPool.GetInt32(81752);
+			label8.Text = string.Format(A.StringPool.GetString(12774), gameDefs.SkillDef(item).Title);
 			label8.Top = num5;
 			num5 += label8.Height;
 			laborPanel.Add(label8);
-			int num6 = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81756);
+			int num6 = A.ConstantPool.GetInt32(81756);
 			foreach (KeyValuePair<uint, Character> member2 in playerFaction.Members)
 			{
 				if (member2.Value.Mind.IsSkillAllowed(item))
 				{
-					num6 += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81760);
+					num6 += A.ConstantPool.GetInt32(81760);
 				}
 			}
 			Label label9 = new Label(Manager);
 			label9.Init();
-			label9.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81764);
+			label9.Height = A.ConstantPool.GetInt32(81764);
 			label9.Left = label8.Left + label8.Width + label8.Margins.Right;
 			label9.Top = label8.Top;
 			label9.Text = num6.ToString();
@@ -222,8 +222,8 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 	{
 		// Needs SetupPanel to have run first and at least one labor skill; otherwise the list is
 		// null or empty and indexing throws. The position is read before the labels are disposed.
-		int left = laborCountLabels[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81768)].Left;
-		int top = laborCountLabels[A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81772)].Top;
+		int left = laborCountLabels[A.ConstantPool.GetInt32(81768)].Left;
+		int top = laborCountLabels[A.ConstantPool.GetInt32(81772)].Top;
 		// Only the count labels are rebuilt. The skill title rows from SetupPanel stay, so the new
 		// counts line up only while LaborSkills keeps the same order and length.
 		foreach (Label item in laborCountLabels)
@@ -238,17 +238,17 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
 		foreach (string item2 in laborSkills)
 		{
-			int num = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81776);
+			int num = A.ConstantPool.GetInt32(81776);
 			foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 			{
 				if (member.Value.Mind.IsSkillAllowed(item2))
 				{
-					num += A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81780);
+					num += A.ConstantPool.GetInt32(81780);
 				}
 			}
 			Label label = new Label(Manager);
 			label.Init();
-			label.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(81784);
+			label.Height = A.ConstantPool.GetInt32(81784);
 			label.Left = left;
 			label.Top = top;
 			label.Text = num.ToString();

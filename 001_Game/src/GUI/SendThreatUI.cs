@@ -10,11 +10,11 @@ namespace Game.GUI
 	/// </summary>
 	public sealed class SendThreatUI : TabbedWindow
 	{
-		private static int defaultWidth = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63756);
+		private static int defaultWidth = A.ConstantPool.GetInt32(63756);
 
-		private static int defaultHeight = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63760);
+		private static int defaultHeight = A.ConstantPool.GetInt32(63760);
 
-		private static Vector2 defaultPosition = new Vector2(A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(63764));
+		private static Vector2 defaultPosition = new Vector2(A.ConstantPool.GetSingle(63764));
 
 		public static int DefaultHeight
 		{
@@ -55,13 +55,13 @@ namespace Game.GUI
 		public SendThreatUI(Manager manager, Faction faction) : base(manager)
 		{
 			this.Init();
-			base.MinimumHeight = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63728);
-			base.MinimumWidth = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63732);
-			base.Height = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63736);
-			base.Width = A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63740);
-			this.Resizable = (A.c06e20ef4ff40d34b3efb1fbaea234a1b.ce712b56bdc0366b254182b3172155410(63744) != 0);
-			base.Text = string.Format(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36071), faction.Name);
-			this.AddPage(A.c1b644453eb21426f5c82db1d63df5f7e.c1d2b96876a333d66df46330c3229edbb(36108), new FactionThreatenUI(base.Manager, faction));
+			base.MinimumHeight = A.ConstantPool.GetInt32(63728);
+			base.MinimumWidth = A.ConstantPool.GetInt32(63732);
+			base.Height = A.ConstantPool.GetInt32(63736);
+			base.Width = A.ConstantPool.GetInt32(63740);
+			this.Resizable = (A.ConstantPool.GetInt32(63744) != 0);
+			base.Text = string.Format(A.StringPool.GetString(36071), faction.Name);
+			this.AddPage(A.StringPool.GetString(36108), new FactionThreatenUI(base.Manager, faction));
 			this.OnActivate();
 			this.Center();
 			// Stored size is raised to the minimum before use, so a value saved under smaller
@@ -77,7 +77,7 @@ namespace Game.GUI
 			// A stored rectangle that starts off-screen or reaches the right or bottom screen edge
 			// is replaced by the centered default, so a changed resolution cannot leave the window
 			// unreachable.
-			if (SendThreatUI.defaultPosition.X < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(63748) || (SendThreatUI.defaultPosition.Y < A.c06e20ef4ff40d34b3efb1fbaea234a1b.c4d14004e36fb94c7a25cae5c71e848e5(63752) || SendThreatUI.defaultPosition.X + SendThreatUI.defaultWidth >= (float)base.Manager.ScreenWidth || SendThreatUI.defaultPosition.Y + SendThreatUI.defaultHeight >= (float)base.Manager.ScreenHeight))
+			if (SendThreatUI.defaultPosition.X < A.ConstantPool.GetSingle(63748) || (SendThreatUI.defaultPosition.Y < A.ConstantPool.GetSingle(63752) || SendThreatUI.defaultPosition.X + SendThreatUI.defaultWidth >= (float)base.Manager.ScreenWidth || SendThreatUI.defaultPosition.Y + SendThreatUI.defaultHeight >= (float)base.Manager.ScreenHeight))
 			{
 				SendThreatUI.defaultWidth = base.Width;
 				SendThreatUI.defaultHeight = base.Height;

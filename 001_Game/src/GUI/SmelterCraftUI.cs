@@ -20,11 +20,11 @@ namespace Game.GUI
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef(mWorkshop.WorkshopID);
             
             Label itemsLabel = new Label(manager);
-            itemsLabel.Text = StringTable.Get(34418);
-            itemsLabel.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60064);
+            itemsLabel.Text = A.StringPool.GetString(34418);
+            itemsLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60064);
             itemsLabel.Left = itemsLabel.Margins.Left;
             itemsLabel.Top = itemsLabel.Margins.Top;
-			itemsLabel.Width = ValueTable.Get(60068);
+			itemsLabel.Width = A.ConstantPool.GetInt32(60068);
             Add(itemsLabel);
             
             mCraftableItemsPanel            = CreateCraftableItemsPanel();
@@ -33,56 +33,56 @@ namespace Game.GUI
             Add(mCraftableItemsPanel);
             
 	            Label skillLabel = new Label(manager);
-	            skillLabel.Text = StringTable.Get(14041);
-	            skillLabel.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60072);
+	            skillLabel.Text = A.StringPool.GetString(14041);
+	            skillLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60072);
 	            skillLabel.Left = skillLabel.Margins.Left;
 	            // Each control's Top is derived from the control above it, including margins.
 	            // Inserting a control means re-chaining the next one's Top.
 	            skillLabel.Top = mCraftableItemsPanel.Top + mCraftableItemsPanel.Height + mCraftableItemsPanel.Margins.Top + skillLabel.Margins.Top;
-				skillLabel.Width = ValueTable.Get(60076);
+				skillLabel.Width = A.ConstantPool.GetInt32(60076);
 	            Add(skillLabel);
             
             mQualityBox = new ComboBox(Manager);
             mQualityBox.Init();
-            mQualityBox.ReadOnly = ValueTable.Get(60080) != 0;
-            mQualityBox.Margins = new Margins(ValueTable.Get(60084));
+            mQualityBox.ReadOnly = A.ConstantPool.GetInt32(60080) != 0;
+            mQualityBox.Margins = new Margins(A.ConstantPool.GetInt32(60084));
             mQualityBox.Left = skillLabel.Left;
             mQualityBox.Top = skillLabel.Top + skillLabel.Height + skillLabel.Margins.Bottom + mQualityBox.Margins.Top;
-            mQualityBox.Width = ValueTable.Get(60088);
-            mQualityBox.MaxItems = ValueTable.Get(60092);
-            mQualityBox.Items.Add(StringTable.Get(34059));
-            mQualityBox.Items.Add(StringTable.Get(34449));
-            mQualityBox.Items.Add(StringTable.Get(34484));
-            mQualityBox.Items.Add(StringTable.Get(34517));
-            mQualityBox.Items.Add(StringTable.Get(34542));
-            mQualityBox.Items.Add(StringTable.Get(1591));
-            mQualityBox.Items.Add(StringTable.Get(1600));
-            mQualityBox.Items.Add(StringTable.Get(1615));
-            mQualityBox.Items.Add(StringTable.Get(1624));
-            mQualityBox.Items.Add(StringTable.Get(1641));
-            mQualityBox.Items.Add(StringTable.Get(1660));
-            mQualityBox.ItemIndex = ValueTable.Get(60096);
+            mQualityBox.Width = A.ConstantPool.GetInt32(60088);
+            mQualityBox.MaxItems = A.ConstantPool.GetInt32(60092);
+            mQualityBox.Items.Add(A.StringPool.GetString(34059));
+            mQualityBox.Items.Add(A.StringPool.GetString(34449));
+            mQualityBox.Items.Add(A.StringPool.GetString(34484));
+            mQualityBox.Items.Add(A.StringPool.GetString(34517));
+            mQualityBox.Items.Add(A.StringPool.GetString(34542));
+            mQualityBox.Items.Add(A.StringPool.GetString(1591));
+            mQualityBox.Items.Add(A.StringPool.GetString(1600));
+            mQualityBox.Items.Add(A.StringPool.GetString(1615));
+            mQualityBox.Items.Add(A.StringPool.GetString(1624));
+            mQualityBox.Items.Add(A.StringPool.GetString(1641));
+            mQualityBox.Items.Add(A.StringPool.GetString(1660));
+            mQualityBox.ItemIndex = A.ConstantPool.GetInt32(60096);
             Add(mQualityBox);
             
             mIngredientsPanel = new CraftItemPanel(manager);
-            mIngredientsPanel.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60100);
+            mIngredientsPanel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60100);
             mIngredientsPanel.Top = mQualityBox.Top + mQualityBox.Height + mQualityBox.Margins.Bottom + mIngredientsPanel.Margins.Top;
             mIngredientsPanel.Left = mIngredientsPanel.Margins.Left;
-            mIngredientsPanel.Width = ValueTable.Get(60104);
+            mIngredientsPanel.Width = A.ConstantPool.GetInt32(60104);
             Add(mIngredientsPanel);
             
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            if (mCraftableItemsPanel.ListItemsArray.Count > ValueTable.Get(60108))
+            if (mCraftableItemsPanel.ListItemsArray.Count > A.ConstantPool.GetInt32(60108))
             {
-                mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[ValueTable.Get(60112)]);
-                skillLabel.Text = string.Format(StringTable.Get(1882), gameDefs.SkillDef(workshopDef.CraftableItems[ValueTable.Get(60116)].SkillUsed).Name, workshopDef.CraftableItems[ValueTable.Get(60120)].RequiredSkillLevel);
+                mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[A.ConstantPool.GetInt32(60112)]);
+                skillLabel.Text = string.Format(A.StringPool.GetString(1882), gameDefs.SkillDef(workshopDef.CraftableItems[A.ConstantPool.GetInt32(60116)].SkillUsed).Name, workshopDef.CraftableItems[A.ConstantPool.GetInt32(60120)].RequiredSkillLevel);
             }
             // This is a second ItemIndexChanged handler. CreateCraftableItemsPanel subscribed the
             // first, so both run on every selection change. This one also refreshes the skill
             // label, which only SetupPanel can reach.
             mCraftableItemsPanel.ItemIndexChanged += delegate(object sender, EventArgs e)
             {
-                if (mCraftableItemsPanel.ItemIndex == ValueTable.Get(96352))
+                if (mCraftableItemsPanel.ItemIndex == A.ConstantPool.GetInt32(96352))
                 {
                     return;
                 }
@@ -90,26 +90,26 @@ namespace Game.GUI
                 // an index into workshopDef.CraftableItems.
                 CraftableItem craftableItem = workshopDef.CraftableItems[mCraftableItemsPanel.ItemIndex];
                 mIngredientsPanel.UpdateComponent(craftableItem);
-                skillLabel.Text = string.Format(StringTable.Get(1882), gameDefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
-                mCraftButton.Text = string.Format(StringTable.Get(58651), mCraftableItemsPanel.ListItemsArray[mCraftableItemsPanel.ItemIndex]);
+                skillLabel.Text = string.Format(A.StringPool.GetString(1882), gameDefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
+                mCraftButton.Text = string.Format(A.StringPool.GetString(58651), mCraftableItemsPanel.ListItemsArray[mCraftableItemsPanel.ItemIndex]);
 				// Changing the item resets the quality choice, so a limit picked for one item is
 				// never carried over to the next.
-				mQualityBox.ItemIndex = ValueTable.Get(96356);				
+				mQualityBox.ItemIndex = A.ConstantPool.GetInt32(96356);				
             };
                         
             mCraftButton = new Button(manager);
             mCraftButton.Init();
-            mCraftButton.Text = StringTable.Get(34573);
-            mCraftButton.Margins = new Margins(ValueTable.Get(60124));
-            mCraftButton.Width = ValueTable.Get(60128);
+            mCraftButton.Text = A.StringPool.GetString(34573);
+            mCraftButton.Margins = new Margins(A.ConstantPool.GetInt32(60124));
+            mCraftButton.Width = A.ConstantPool.GetInt32(60128);
             mCraftButton.Left = mCraftButton.Margins.Left;
             // The button is placed at the bottom of the client area. The queue box and ingredients
             // panel are later stretched down to just above it.
             mCraftButton.Top = ClientHeight - mCraftButton.Height - mCraftButton.Margins.Vertical;
-            mCraftButton.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60132);
+            mCraftButton.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60132);
             
             // With no unlocked items, the button gets no Click handler at all, so it does nothing.
-            if (mCraftableItemsPanel.ListItemsArray.Count > ValueTable.Get(60136))
+            if (mCraftableItemsPanel.ListItemsArray.Count > A.ConstantPool.GetInt32(60136))
             {
                 mCraftButton.Click += delegate(object sender, EventArgs e)
                 {
@@ -122,15 +122,15 @@ namespace Game.GUI
                         // The job name follows the same rule as JobName. When the item has the
                         // StringTable 2103 entry as its conversion material, the name comes from
                         // the first chosen material instead of a fixed one.
-                        if (mIngredientsPanel.ItemToCraft.ConversionMaterial == StringTable.Get(2103))
+                        if (mIngredientsPanel.ItemToCraft.ConversionMaterial == A.StringPool.GetString(2103))
                         {
-                            if (materials[ValueTable.Get(60280)] == StringTable.Get(2103))
+                            if (materials[A.ConstantPool.GetInt32(60280)] == A.StringPool.GetString(2103))
                             {
                                 jobName = Item.GroupName(mIngredientsPanel.ItemToCraft.ItemID);
                             }
                             else
                             {
-                                jobName = Item.Name(mIngredientsPanel.ItemToCraft.ItemID, materials[ValueTable.Get(60284)], null);
+                                jobName = Item.Name(mIngredientsPanel.ItemToCraft.ItemID, materials[A.ConstantPool.GetInt32(60284)], null);
                             }
                         }
                         else
@@ -144,7 +144,7 @@ namespace Game.GUI
                         mJobQueueBox.ListItemsArray.Add(jobName);
                         // The newly queued job, the last row, becomes selected, and that fills the
                         // repeat, craft-to and quality controls from it.
-                        mJobQueueBox.ItemIndex = mJobQueueBox.ListItemsArray.Count - ValueTable.Get(60288);
+                        mJobQueueBox.ItemIndex = mJobQueueBox.ListItemsArray.Count - A.ConstantPool.GetInt32(60288);
                     }
                 };
             }
@@ -153,47 +153,47 @@ namespace Game.GUI
             CreateSmeltJobQueue(mCraftableItemsPanel.Left + mCraftableItemsPanel.Width + mCraftableItemsPanel.Margins.Right);
             Label qualityLabel = new Label(Manager);
 			qualityLabel.Init();
-			qualityLabel.Text = StringTable.Get(14378);
-			qualityLabel.Margins = new Margins(ValueTable.Get(60140));
-			qualityLabel.Width = ValueTable.Get(60144);
+			qualityLabel.Text = A.StringPool.GetString(14378);
+			qualityLabel.Margins = new Margins(A.ConstantPool.GetInt32(60140));
+			qualityLabel.Width = A.ConstantPool.GetInt32(60144);
             qualityLabel.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + qualityLabel.Margins.Left;
             qualityLabel.Top = mJobQueueBox.Top + qualityLabel.Margins.Top;
-            qualityLabel.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60148);
+            qualityLabel.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60148);
             Add(qualityLabel);
             
             CheckBox repeatBox = new CheckBox(manager);
             repeatBox.Init();
-            repeatBox.Text = StringTable.Get(14069);
-            repeatBox.ToolTip.Text = StringTable.Get(14082);
-            repeatBox.Margins = new Margins(ValueTable.Get(60152));
-            repeatBox.Width = ValueTable.Get(60156);
+            repeatBox.Text = A.StringPool.GetString(14069);
+            repeatBox.ToolTip.Text = A.StringPool.GetString(14082);
+            repeatBox.Margins = new Margins(A.ConstantPool.GetInt32(60152));
+            repeatBox.Width = A.ConstantPool.GetInt32(60156);
             repeatBox.Left = qualityLabel.Left;
             repeatBox.Top = qualityLabel.Top + qualityLabel.Height + qualityLabel.Margins.Bottom + repeatBox.Margins.Top;
-            repeatBox.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60160);
+            repeatBox.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60160);
             Add(repeatBox);
             
             mCraftToBox = new CheckBox(manager);
             mCraftToBox.Init();
-            mCraftToBox.Text = StringTable.Get(34584);
-            mCraftToBox.ToolTip.Text = StringTable.Get(14188);
-            mCraftToBox.Margins = new Margins(ValueTable.Get(60164));
+            mCraftToBox.Text = A.StringPool.GetString(34584);
+            mCraftToBox.ToolTip.Text = A.StringPool.GetString(14188);
+            mCraftToBox.Margins = new Margins(A.ConstantPool.GetInt32(60164));
             mCraftToBox.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + mCraftToBox.Margins.Left;
             mCraftToBox.Top = repeatBox.Top + repeatBox.Height + repeatBox.Margins.Bottom + mCraftToBox.Margins.Top;
             mCraftToBox.Width = ClientWidth - mCraftToBox.Margins.Right - mCraftToBox.Left;
-            mCraftToBox.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60168);
+            mCraftToBox.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60168);
             Add(mCraftToBox);
             
             mCraftToNumber = new TextBox(manager);
             mCraftToNumber.Init();
-            mCraftToNumber.Text = StringTable.Get(14332);
-            mCraftToNumber.Width = ValueTable.Get(60172);
+            mCraftToNumber.Text = A.StringPool.GetString(14332);
+            mCraftToNumber.Width = A.ConstantPool.GetInt32(60172);
             mCraftToNumber.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + mCraftToNumber.Margins.Left;
             mCraftToNumber.Top = mCraftToBox.Top + mCraftToBox.Height + mCraftToBox.Margins.Bottom + mCraftToNumber.Margins.Top;
-            mCraftToNumber.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60176);
-            mCraftToNumber.Enabled = ValueTable.Get(60180) != 0;
+            mCraftToNumber.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60176);
+            mCraftToNumber.Enabled = A.ConstantPool.GetInt32(60180) != 0;
             mCraftToNumber.TextChanged += delegate(object sender, EventArgs e)
 			{
-				if (mJobQueueBox.ItemIndex != ValueTable.Get(60328))
+				if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(60328))
 				{
 					// The list can hold more rows than the workshop has jobs, until
 					// CompletedSmeltJob trims it. This check keeps the JobQueue index in range.
@@ -208,14 +208,14 @@ namespace Game.GUI
 							// A value below the lower limit is replaced by the default text and
 							// number rather than rejected, so the job always receives a usable
 							// CraftTo.
-							if (craftTo < (uint)ValueTable.Get(60332))
+							if (craftTo < (uint)A.ConstantPool.GetInt32(60332))
 							{
-								mCraftToNumber.Text = StringTable.Get(14332);
-								craftTo = (uint)ValueTable.Get(60336);
+								mCraftToNumber.Text = A.StringPool.GetString(14332);
+								craftTo = (uint)A.ConstantPool.GetInt32(60336);
 							}
 							job.CraftTo = craftTo;
 						}
-						else if (mCraftToNumber.Text != StringTable.Get(2103))
+						else if (mCraftToNumber.Text != A.StringPool.GetString(2103))
 						{
 							mCraftToNumber.Text = job.CraftTo.ToString();
 						}
@@ -228,7 +228,7 @@ namespace Game.GUI
             
             repeatBox.Click += delegate(object sender, EventArgs e)
             {
-                if (mJobQueueBox.ItemIndex != ValueTable.Get(96360))
+                if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(96360))
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -246,7 +246,7 @@ namespace Game.GUI
             };
             mCraftToBox.Click += delegate(object sender, EventArgs e)
             {
-                if (mJobQueueBox.ItemIndex != ValueTable.Get(96364))
+                if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(96364))
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -256,8 +256,8 @@ namespace Game.GUI
                         // not parse, the job keeps its previous CraftTo.
                         if (mCraftToBox.Checked)
                         {
-                            job.Repeat = ValueTable.Get(96368) != 0;
-                            repeatBox.Checked = ValueTable.Get(96372) != 0;
+                            job.Repeat = A.ConstantPool.GetInt32(96368) != 0;
+                            repeatBox.Checked = A.ConstantPool.GetInt32(96372) != 0;
                             uint craftTo;
                             if (System.UInt32.TryParse(mCraftToNumber.Text, out craftTo))
                             {
@@ -269,7 +269,7 @@ namespace Game.GUI
                             // Unchecking writes a fixed CraftTo value. JobName and the selection
                             // handler compare against a matching limit to decide whether a
                             // craft-to target exists.
-                            job.CraftTo = (uint)ValueTable.Get(96376);
+                            job.CraftTo = (uint)A.ConstantPool.GetInt32(96376);
                         }
                         mJobQueueBox.ListItemsArray[mJobQueueBox.ItemIndex] = JobName(job);
                     }
@@ -279,74 +279,74 @@ namespace Game.GUI
             {
                 // Both the no-selection value and indexes beyond the real queue fall to the else
                 // branch, which blanks the quality label.
-                if (mJobQueueBox.ItemIndex != ValueTable.Get(96380) && mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
+                if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(96380) && mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                 {
                     WorkshopJob job = mWorkshop.JobQueue[mJobQueueBox.ItemIndex];
                     repeatBox.Checked = job.Repeat;
                     qualityLabel.Text = QualityDescription(job);
                     // These assignments to Checked raise CheckedChanged but not Click, so showing
                     // a job never changes it.
-                    mCraftToBox.Checked = job.CraftTo > (uint)ValueTable.Get(96384);
+                    mCraftToBox.Checked = job.CraftTo > (uint)A.ConstantPool.GetInt32(96384);
                     // The number box is only overwritten when the job has a target. Otherwise it
                     // keeps its last text.
-                    if (job.CraftTo > (uint)ValueTable.Get(96388))
+                    if (job.CraftTo > (uint)A.ConstantPool.GetInt32(96388))
                     {
                         mCraftToNumber.Text = job.CraftTo.ToString();
                     }
                 }
                 else
                 {
-                    qualityLabel.Text = StringTable.Get(2103);
+                    qualityLabel.Text = A.StringPool.GetString(2103);
                 }
             };
             
             Button moveUpButton = new Button(manager);
             moveUpButton.Init();
-            moveUpButton.Text = StringTable.Get(14370);
-            moveUpButton.Margins = new Margins(ValueTable.Get(60184));
-            moveUpButton.Width = ValueTable.Get(60188);
+            moveUpButton.Text = A.StringPool.GetString(14370);
+            moveUpButton.Margins = new Margins(A.ConstantPool.GetInt32(60184));
+            moveUpButton.Width = A.ConstantPool.GetInt32(60188);
             moveUpButton.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + moveUpButton.Margins.Left;
             moveUpButton.Top = mCraftToNumber.Top + mCraftToNumber.Height + mCraftToNumber.Margins.Bottom + moveUpButton.Margins.Top;
-            moveUpButton.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60192);
+            moveUpButton.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60192);
             moveUpButton.Click += delegate(object sender, EventArgs e)
 			{
 				// Moving up is allowed only above the lower bound. The workshop queue is moved
 				// first, then the row is moved the same way so both lists stay in the same order.
-				if (mJobQueueBox.ItemIndex > ValueTable.Get(60340))
+				if (mJobQueueBox.ItemIndex > A.ConstantPool.GetInt32(60340))
 				{
-					mWorkshop.MoveJob(mJobQueueBox.ItemIndex, ValueTable.Get(60344) != 0);
+					mWorkshop.MoveJob(mJobQueueBox.ItemIndex, A.ConstantPool.GetInt32(60344) != 0);
 					Object entry = mJobQueueBox.ListItemsArray[mJobQueueBox.ItemIndex];
 					mJobQueueBox.ListItemsArray.RemoveAt(mJobQueueBox.ItemIndex);
 					// RemoveAt does not change ItemIndex, so the old index is still used for the
 					// insert and the new selection.
-					mJobQueueBox.ListItemsArray.Insert(mJobQueueBox.ItemIndex - ValueTable.Get(60348), entry);
-					mJobQueueBox.ItemIndex = mJobQueueBox.ItemIndex - ValueTable.Get(60352);
+					mJobQueueBox.ListItemsArray.Insert(mJobQueueBox.ItemIndex - A.ConstantPool.GetInt32(60348), entry);
+					mJobQueueBox.ItemIndex = mJobQueueBox.ItemIndex - A.ConstantPool.GetInt32(60352);
 				}
 			};
             Add(moveUpButton);
             
             Button moveDownButton = new Button(manager);
             moveDownButton.Init();
-            moveDownButton.Text = StringTable.Get(14385);
-            moveDownButton.Margins = new Margins(ValueTable.Get(60196));
-            moveDownButton.Width = ValueTable.Get(60200);
+            moveDownButton.Text = A.StringPool.GetString(14385);
+            moveDownButton.Margins = new Margins(A.ConstantPool.GetInt32(60196));
+            moveDownButton.Width = A.ConstantPool.GetInt32(60200);
             moveDownButton.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + moveDownButton.Margins.Left;
             moveDownButton.Top = moveUpButton.Top + moveUpButton.Height + moveUpButton.Margins.Bottom + moveDownButton.Margins.Top;
-            moveDownButton.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60204);
+            moveDownButton.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60204);
             moveDownButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (mJobQueueBox.ItemIndex != ValueTable.Get(60356))
+				if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(60356))
 				{
 					if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
 					{
 						// This stops the last row from being moved down past the end.
-						if (mJobQueueBox.ItemIndex < mJobQueueBox.ListItemsArray.Count - ValueTable.Get(60360))
+						if (mJobQueueBox.ItemIndex < mJobQueueBox.ListItemsArray.Count - A.ConstantPool.GetInt32(60360))
 						{
-							mWorkshop.MoveJob(mJobQueueBox.ItemIndex, ValueTable.Get(60364) != 0);
+							mWorkshop.MoveJob(mJobQueueBox.ItemIndex, A.ConstantPool.GetInt32(60364) != 0);
 							Object entry = mJobQueueBox.ListItemsArray[mJobQueueBox.ItemIndex];
 							mJobQueueBox.ListItemsArray.RemoveAt(mJobQueueBox.ItemIndex);
-							mJobQueueBox.ListItemsArray.Insert(mJobQueueBox.ItemIndex + ValueTable.Get(60368), entry);
-							mJobQueueBox.ItemIndex = mJobQueueBox.ItemIndex + ValueTable.Get(60372);
+							mJobQueueBox.ListItemsArray.Insert(mJobQueueBox.ItemIndex + A.ConstantPool.GetInt32(60368), entry);
+							mJobQueueBox.ItemIndex = mJobQueueBox.ItemIndex + A.ConstantPool.GetInt32(60372);
 						}
 					}
 				}
@@ -355,15 +355,15 @@ namespace Game.GUI
             
             Button cancelButton = new Button(manager);
             cancelButton.Init();
-            cancelButton.Text = StringTable.Get(8956);
-            cancelButton.Margins = new Margins(ValueTable.Get(60208));
-            cancelButton.Width = ValueTable.Get(60212);
+            cancelButton.Text = A.StringPool.GetString(8956);
+            cancelButton.Margins = new Margins(A.ConstantPool.GetInt32(60208));
+            cancelButton.Width = A.ConstantPool.GetInt32(60212);
             cancelButton.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + cancelButton.Margins.Left;
             cancelButton.Top = moveDownButton.Top + moveDownButton.Height + moveDownButton.Margins.Bottom + cancelButton.Margins.Top;
-            cancelButton.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60216);
+            cancelButton.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60216);
             cancelButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (mJobQueueBox.ItemIndex != ValueTable.Get(60376))
+				if (mJobQueueBox.ItemIndex != A.ConstantPool.GetInt32(60376))
 				{
 					if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
 					{
@@ -373,7 +373,7 @@ namespace Game.GUI
 						mJobQueueBox.ListItemsArray.RemoveAt(mJobQueueBox.ItemIndex);
 						// The selection is clamped so it never points past the shortened list
 						// after the last row is removed.
-						mJobQueueBox.ItemIndex = Math.Min(mJobQueueBox.ItemIndex, mJobQueueBox.ListItemsArray.Count - ValueTable.Get(60380));
+						mJobQueueBox.ItemIndex = Math.Min(mJobQueueBox.ItemIndex, mJobQueueBox.ListItemsArray.Count - A.ConstantPool.GetInt32(60380));
 					}
 				}
 			};
@@ -387,7 +387,7 @@ namespace Game.GUI
             // This must stay the last step. Setting the index raises both ItemIndexChanged
             // handlers, which use mIngredientsPanel, mCraftButton and mQualityBox, so those must
             // already exist.
-            mCraftableItemsPanel.ItemIndex = ValueTable.Get(60220);
+            mCraftableItemsPanel.ItemIndex = A.ConstantPool.GetInt32(60220);
         }        
         
         /// <summary>
@@ -399,19 +399,19 @@ namespace Game.GUI
         {
 			Label queueLabel = new Label(Manager);
 			queueLabel.Init();
-			queueLabel.Text = StringTable.Get(14422);
+			queueLabel.Text = A.StringPool.GetString(14422);
 			queueLabel.Left = left + queueLabel.Margins.Left;
             queueLabel.Top = queueLabel.Margins.Top;
-			queueLabel.Width = ValueTable.Get(60224);
+			queueLabel.Width = A.ConstantPool.GetInt32(60224);
 			Add(queueLabel);
             
             mJobQueueBox = new ListBox(Manager);
             mJobQueueBox.Init();
-            mJobQueueBox.HideSelection = ValueTable.Get(60228) != 0;
-            mJobQueueBox.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60232);
+            mJobQueueBox.HideSelection = A.ConstantPool.GetInt32(60228) != 0;
+            mJobQueueBox.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60232);
             mJobQueueBox.Top = queueLabel.ControlRect.Bottom + queueLabel.Margins.Bottom + mJobQueueBox.Margins.Top;
             mJobQueueBox.Left = left + mJobQueueBox.Margins.Left;
-            mJobQueueBox.Width = ValueTable.Get(60236);
+            mJobQueueBox.Width = A.ConstantPool.GetInt32(60236);
             foreach (WorkshopJob job in mWorkshop.JobQueue)
             {
                 mJobQueueBox.ListItemsArray.Add(JobName(job));
@@ -432,10 +432,10 @@ namespace Game.GUI
             WorkshopDef workshopDef = gameDefs.WorkshopDef(mWorkshop.WorkshopID);
             ListBox listBox = new ListBox(manager);
             listBox.Init();
-            listBox.HideSelection = ValueTable.Get(60240) != 0;
-            listBox.Anchor = (Game.GUI.Controls.Anchors)ValueTable.Get(60244);
-            listBox.Width = ValueTable.Get(60248);
-            listBox.Height = ValueTable.Get(60252);
+            listBox.HideSelection = A.ConstantPool.GetInt32(60240) != 0;
+            listBox.Anchor = (Game.GUI.Controls.Anchors)A.ConstantPool.GetInt32(60244);
+            listBox.Width = A.ConstantPool.GetInt32(60248);
+            listBox.Height = A.ConstantPool.GetInt32(60252);
             
             BlueprintManager blueprints = GnomanEmpire.Instance.Fortress.BlueprintManager;
             foreach(CraftableItem item in workshopDef.CraftableItems)
@@ -445,14 +445,14 @@ namespace Game.GUI
                     ItemDef itemDef = gameDefs.ItemDef(item.ItemID);
                     if (itemDef.Name != null)
                     {
-                        String prefix = StringTable.Get(2103);
+                        String prefix = A.StringPool.GetString(2103);
                         // The quantity prefix appears only when the quantity is above the limit,
                         // so single-output items show a bare name.
-                        if (item.Quantity > (uint)ValueTable.Get(60260))
+                        if (item.Quantity > (uint)A.ConstantPool.GetInt32(60260))
                         {
-                            prefix = string.Format(StringTable.Get(14441), item.Quantity);
+                            prefix = string.Format(A.StringPool.GetString(14441), item.Quantity);
                         }
-                        if (item.ConversionMaterial == StringTable.Get(2103))
+                        if (item.ConversionMaterial == A.StringPool.GetString(2103))
                         {
                             listBox.ListItemsArray.Add(prefix + Item.GroupName(item.ItemID));
                         }
@@ -470,13 +470,13 @@ namespace Game.GUI
             
             listBox.ItemIndexChanged += delegate(object sender, EventArgs e)
             {
-                if (listBox.ItemIndex == ValueTable.Get(96392))
+                if (listBox.ItemIndex == A.ConstantPool.GetInt32(96392))
                 {
                     return;
                 }
                 mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[listBox.ItemIndex]);
-                mCraftButton.Text = string.Format(StringTable.Get(58651), listBox.ListItemsArray[listBox.ItemIndex]);
-				mQualityBox.ItemIndex = ValueTable.Get(96396);				
+                mCraftButton.Text = string.Format(A.StringPool.GetString(58651), listBox.ListItemsArray[listBox.ItemIndex]);
+				mQualityBox.ItemIndex = A.ConstantPool.GetInt32(96396);				
             };
                         
             return listBox;
@@ -489,15 +489,15 @@ namespace Game.GUI
         private String JobName(WorkshopJob job)
         {
             String name;
-            if (job.CraftableItem.ConversionMaterial == StringTable.Get(2103))
+            if (job.CraftableItem.ConversionMaterial == A.StringPool.GetString(2103))
             {
-                if (job.MaterialIDs[ValueTable.Get(60268)] == StringTable.Get(2103))
+                if (job.MaterialIDs[A.ConstantPool.GetInt32(60268)] == A.StringPool.GetString(2103))
                 {
                     name = Item.GroupName(job.CraftableItem.ItemID);
                 }
                 else
                 {
-                    name = Item.Name(job.CraftableItem.ItemID, job.MaterialIDs[ValueTable.Get(60272)], null);
+                    name = Item.Name(job.CraftableItem.ItemID, job.MaterialIDs[A.ConstantPool.GetInt32(60272)], null);
                 }
             }
             else
@@ -506,11 +506,11 @@ namespace Game.GUI
             }
             if (job.Repeat)
             {
-                name += StringTable.Get(14452);
+                name += A.StringPool.GetString(14452);
             }
-            else if (job.CraftTo > (uint)ValueTable.Get(60276))
+            else if (job.CraftTo > (uint)A.ConstantPool.GetInt32(60276))
             {
-                name += string.Format(StringTable.Get(14471), job.CraftTo);
+                name += string.Format(A.StringPool.GetString(14471), job.CraftTo);
             }
             return name;
         }
@@ -523,7 +523,7 @@ namespace Game.GUI
         {
             if (mJobQueueBox.ListItemsArray.Count > mWorkshop.JobQueue.Count)
             {
-                mJobQueueBox.ListItemsArray.RemoveAt(ValueTable.Get(60292));
+                mJobQueueBox.ListItemsArray.RemoveAt(A.ConstantPool.GetInt32(60292));
             }
         }        
         
@@ -536,7 +536,7 @@ namespace Game.GUI
         {
             if (mCraftableItemsPanel != null)
             {
-				mCraftableItemsPanel.ItemIndex = ValueTable.Get(60296);
+				mCraftableItemsPanel.ItemIndex = A.ConstantPool.GetInt32(60296);
             }			
             if (mCraftToNumber != null && mCraftToBox != null)
             {
@@ -551,46 +551,46 @@ namespace Game.GUI
         {
             if (mQualityBox == null)
             {
-                return ValueTable.Get(60300) != 0;
+                return A.ConstantPool.GetInt32(60300) != 0;
             }
-            return mQualityBox.ItemIndex < ValueTable.Get(60304);
+            return mQualityBox.ItemIndex < A.ConstantPool.GetInt32(60304);
         }        
         
         private ItemQuality SelectedQuality()
         {
             if (mQualityBox == null)
             {
-                return (ItemQuality)ValueTable.Get(60308);
+                return (ItemQuality)A.ConstantPool.GetInt32(60308);
             }
             else if (IsAtMostQuality())
             {
                 // "At most" rows map in reverse. With base B, row i gives quality B − i, so lower
                 // rows give higher limits.
-                return (ItemQuality)(ValueTable.Get(60312) - mQualityBox.ItemIndex);
+                return (ItemQuality)(A.ConstantPool.GetInt32(60312) - mQualityBox.ItemIndex);
             }
             else
             {
                 // "At least" rows map forward. With offset K, row i gives quality i − K.
-                return (ItemQuality)(mQualityBox.ItemIndex - ValueTable.Get(60316));
+                return (ItemQuality)(mQualityBox.ItemIndex - A.ConstantPool.GetInt32(60316));
             }
         }        
         
         private String QualityDescription(WorkshopJob job)
         {
-            String text = StringTable.Get(2103);
+            String text = A.StringPool.GetString(2103);
             if (job.AtMostQuality)
             {
-                text = StringTable.Get(34601);
+                text = A.StringPool.GetString(34601);
             }
             // Two "at most" values get dedicated wording instead of QualityName. Any other quality
             // falls through to the generic prefix plus name.
-            if (job.AtMostQuality && (int)job.Quality == ValueTable.Get(60320))
+            if (job.AtMostQuality && (int)job.Quality == A.ConstantPool.GetInt32(60320))
             {
-                text = StringTable.Get(34059);
+                text = A.StringPool.GetString(34059);
             }
-            else if (job.AtMostQuality && (int)job.Quality == ValueTable.Get(60324))
+            else if (job.AtMostQuality && (int)job.Quality == A.ConstantPool.GetInt32(60324))
             {
-                text += StringTable.Get(1600);
+                text += A.StringPool.GetString(1600);
             }
             else
             {
@@ -607,17 +607,17 @@ namespace Game.GUI
             switch (quality)
             {
                 case ItemQuality.Terrible:
-                    return StringTable.Get(33928);
+                    return A.StringPool.GetString(33928);
                 case ItemQuality.Great:
-                    return StringTable.Get(33939);
+                    return A.StringPool.GetString(33939);
                 case ItemQuality.Incredible:
-                    return StringTable.Get(33950);
+                    return A.StringPool.GetString(33950);
                 case ItemQuality.Masterwork:
-                    return StringTable.Get(33969);
+                    return A.StringPool.GetString(33969);
                 case ItemQuality.Legendary:
-                    return StringTable.Get(33990);
+                    return A.StringPool.GetString(33990);
                 default:
-                    return StringTable.Get(2103);
+                    return A.StringPool.GetString(2103);
             }
         }
     }

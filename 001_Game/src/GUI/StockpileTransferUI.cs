@@ -35,10 +35,10 @@ namespace Game.GUI
 			// Setup our input controls
 			Label inputLabel = new Label(Manager);
 			inputLabel.Init();
-			inputLabel.Margins = new Margins(ComputerMaster.RawArchive.Read(38824), ComputerMaster.RawArchive.Read(38828), ComputerMaster.RawArchive.Read(38832), ComputerMaster.RawArchive.Read(38836));
+			inputLabel.Margins = new Margins(A.ConstantPool.GetInt32(38824), A.ConstantPool.GetInt32(38828), A.ConstantPool.GetInt32(38832), A.ConstantPool.GetInt32(38836));
 			inputLabel.Left = inputLabel.Margins.Left;
 			inputLabel.Top = inputLabel.Margins.Top;
-			inputLabel.Width = ComputerMaster.RawArchive.Read(38840);
+			inputLabel.Width = A.ConstantPool.GetInt32(38840);
 			inputLabel.Text = "Input:";
 			this.Add(inputLabel);
 
@@ -46,21 +46,21 @@ namespace Game.GUI
 			this.inputCombobox.Init();
 			this.inputCombobox.Left = this.inputCombobox.Margins.Left;
 			this.inputCombobox.Top = inputLabel.Top + inputLabel.Height + inputLabel.Margins.Bottom + this.inputCombobox.Margins.Top;
-			this.inputCombobox.ReadOnly = ComputerMaster.RawArchive.Read(38844) != 0;
-			this.inputCombobox.Width = ComputerMaster.RawArchive.Read(38848);
+			this.inputCombobox.ReadOnly = A.ConstantPool.GetInt32(38844) != 0;
+			this.inputCombobox.Width = A.ConstantPool.GetInt32(38848);
 			this.inputCombobox.ToolTip.Text = "Used to import any items from a different stockpile into this one.";
 			// The visible item count grows with the number of stockpiles but is clamped between
 			// the two archive limits.
-			this.inputCombobox.MaxItems = Math.Min(Math.Max(ComputerMaster.RawArchive.Read(38852), stockpilesCount), ComputerMaster.RawArchive.Read(38856));
+			this.inputCombobox.MaxItems = Math.Min(Math.Max(A.ConstantPool.GetInt32(38852), stockpilesCount), A.ConstantPool.GetInt32(38856));
 			this.Add(this.inputCombobox);
 
 			// Setup our output controls
 			Label outputLabel = new Label(Manager);
 			outputLabel.Init();
-			outputLabel.Margins = new Margins(ComputerMaster.RawArchive.Read(38860), ComputerMaster.RawArchive.Read(38864), ComputerMaster.RawArchive.Read(38868), ComputerMaster.RawArchive.Read(38872));
+			outputLabel.Margins = new Margins(A.ConstantPool.GetInt32(38860), A.ConstantPool.GetInt32(38864), A.ConstantPool.GetInt32(38868), A.ConstantPool.GetInt32(38872));
 			outputLabel.Left = outputLabel.Margins.Left;
 			outputLabel.Top = this.inputCombobox.Top + this.inputCombobox.Height + this.inputCombobox.Margins.Bottom + outputLabel.Margins.Top;
-			outputLabel.Width = ComputerMaster.RawArchive.Read(38876);
+			outputLabel.Width = A.ConstantPool.GetInt32(38876);
 			outputLabel.Text = "Output:";
 			this.Add(outputLabel);
 
@@ -68,9 +68,9 @@ namespace Game.GUI
 			this.outputCombobox.Init();
 			this.outputCombobox.Left = this.outputCombobox.Margins.Left;
 			this.outputCombobox.Top = outputLabel.Top + outputLabel.Height + outputLabel.Margins.Bottom + this.outputCombobox.Margins.Top;
-			this.outputCombobox.Width = ComputerMaster.RawArchive.Read(38880);
+			this.outputCombobox.Width = A.ConstantPool.GetInt32(38880);
 			this.outputCombobox.ToolTip.Text = "Used to export items that are stored in this stockpile when they have sufficient room in the output stockpile";
-			this.outputCombobox.MaxItems = Math.Min(Math.Max(ComputerMaster.RawArchive.Read(38884), stockpilesCount), ComputerMaster.RawArchive.Read(38888));
+			this.outputCombobox.MaxItems = Math.Min(Math.Max(A.ConstantPool.GetInt32(38884), stockpilesCount), A.ConstantPool.GetInt32(38888));
 			this.Add(this.outputCombobox);
 
 			// Fill the comboboxes with the other stockpiles
@@ -85,12 +85,12 @@ namespace Game.GUI
 			// Set up a stockpile reserve list label
 			Label reserveLabel = new Label(Manager);
 			reserveLabel.Init();
-			reserveLabel.Margins = new Margins(ComputerMaster.RawArchive.Read(38892), ComputerMaster.RawArchive.Read(38896), ComputerMaster.RawArchive.Read(38900), ComputerMaster.RawArchive.Read(38904));
+			reserveLabel.Margins = new Margins(A.ConstantPool.GetInt32(38892), A.ConstantPool.GetInt32(38896), A.ConstantPool.GetInt32(38900), A.ConstantPool.GetInt32(38904));
 			// The reserve column starts to the right of the comboboxes so the two columns do not
 			// overlap.
 			reserveLabel.Left = this.inputCombobox.Left + this.inputCombobox.Width + this.inputCombobox.Margins.Right + inputLabel.Margins.Left;
 			reserveLabel.Top = inputLabel.Margins.Top;
-			reserveLabel.Width = ComputerMaster.RawArchive.Read(38908);
+			reserveLabel.Width = A.ConstantPool.GetInt32(38908);
 			reserveLabel.Text = "Reserve Stockpiles:";
 			this.Add(reserveLabel);
 
@@ -98,16 +98,16 @@ namespace Game.GUI
 			 * These buttons open that stockpile's UI when pressed. */
 			this.reserveListScroller = new LoweredPanel(Manager);
 			this.reserveListScroller.Init();
-			this.reserveListScroller.Anchor = (Anchors)ComputerMaster.RawArchive.Read(38912);
+			this.reserveListScroller.Anchor = (Anchors)A.ConstantPool.GetInt32(38912);
 			this.reserveListScroller.Left = this.inputCombobox.Left + this.inputCombobox.Width + this.inputCombobox.Margins.Right + this.reserveListScroller.Margins.Left;
 			this.reserveListScroller.Top = reserveLabel.Top + reserveLabel.Height + reserveLabel.Margins.Bottom + this.reserveListScroller.Margins.Top;
 			// The scroller fills the rest of the client area to the right and below.
 			this.reserveListScroller.Width = this.ClientWidth - this.reserveListScroller.Left - this.reserveListScroller.Margins.Right;
 			this.reserveListScroller.Height = this.ClientHeight - this.reserveListScroller.Top - this.reserveListScroller.Margins.Bottom;
-			this.reserveListScroller.AutoScroll = ComputerMaster.RawArchive.Read(38916) != 0;
-			this.reserveListScroller.HorizontalScrollBarEnabled = ComputerMaster.RawArchive.Read(38920) != 0;
-			this.reserveListScroller.VerticalScrollBarShow = ComputerMaster.RawArchive.Read(38924) != 0;
-			this.reserveListScroller.ScrollTo(ComputerMaster.RawArchive.Read(38928), ComputerMaster.RawArchive.Read(38932));
+			this.reserveListScroller.AutoScroll = A.ConstantPool.GetInt32(38916) != 0;
+			this.reserveListScroller.HorizontalScrollBarEnabled = A.ConstantPool.GetInt32(38920) != 0;
+			this.reserveListScroller.VerticalScrollBarShow = A.ConstantPool.GetInt32(38924) != 0;
+			this.reserveListScroller.ScrollTo(A.ConstantPool.GetInt32(38928), A.ConstantPool.GetInt32(38932));
 			this.Add(this.reserveListScroller);
 
 			// Fill this with buttons for our own stockpile's reserves
@@ -131,18 +131,18 @@ namespace Game.GUI
 			this.reserveButtons.Clear();
 
 			// Run through our stockpile's reserve list
-			int currentY = ComputerMaster.RawArchive.Read(38936);
+			int currentY = A.ConstantPool.GetInt32(38936);
 			foreach (Stockpile reservePile in this.stockpile.ReservePiles)
 			{
 				// Create a button for this stockpile
 				Button newButton = new Button(Manager);
 				newButton.Init();
-				newButton.Margins = new Margins(ComputerMaster.RawArchive.Read(38940), ComputerMaster.RawArchive.Read(38944), ComputerMaster.RawArchive.Read(38948), ComputerMaster.RawArchive.Read(38952));
+				newButton.Margins = new Margins(A.ConstantPool.GetInt32(38940), A.ConstantPool.GetInt32(38944), A.ConstantPool.GetInt32(38948), A.ConstantPool.GetInt32(38952));
 				newButton.Text = reservePile.Name;
 				newButton.Width = this.reserveListScroller.ClientWidth - newButton.Margins.Horizontal;
-				newButton.Height = ComputerMaster.RawArchive.Read(38956);
+				newButton.Height = A.ConstantPool.GetInt32(38956);
 				newButton.Left = newButton.Margins.Left;
-				newButton.Anchor = (Anchors)ComputerMaster.RawArchive.Read(38960);
+				newButton.Anchor = (Anchors)A.ConstantPool.GetInt32(38960);
 				newButton.Tag = reservePile;
 				// The stockpile is read back from the button's tag, so each button opens the pile
 				// it was built for.
@@ -177,11 +177,11 @@ namespace Game.GUI
 			this.outputCombobox.Items.Add("None");
 			if (this.stockpile.InputPile == null)
 			{
-				this.inputCombobox.ItemIndex = ComputerMaster.RawArchive.Read(38964);
+				this.inputCombobox.ItemIndex = A.ConstantPool.GetInt32(38964);
 			}
 			if (this.stockpile.OutputPile == null)
 			{
-				this.outputCombobox.ItemIndex = ComputerMaster.RawArchive.Read(38968);
+				this.outputCombobox.ItemIndex = A.ConstantPool.GetInt32(38968);
 			}
 
 			// Create a list of stockpiles in alphabetic order
@@ -209,7 +209,7 @@ namespace Game.GUI
 				{
 					// The index is taken after the name was added, so it is derived from the
 					// current item count; with "None" and two names added the count is three.
-					this.inputCombobox.ItemIndex = ((this.inputCombobox.Items.Count) - ComputerMaster.RawArchive.Read(38972));
+					this.inputCombobox.ItemIndex = ((this.inputCombobox.Items.Count) - A.ConstantPool.GetInt32(38972));
 				}
 
 				// Check if this stockpile is our output pile
@@ -217,7 +217,7 @@ namespace Game.GUI
 				{
 					// The input combobox count is used here too, which works only because both
 					// lists are filled in step.
-					this.outputCombobox.ItemIndex = ((this.inputCombobox.Items.Count) - ComputerMaster.RawArchive.Read(38976));
+					this.outputCombobox.ItemIndex = ((this.inputCombobox.Items.Count) - A.ConstantPool.GetInt32(38976));
 				}
 			}
 		}
@@ -236,7 +236,7 @@ namespace Game.GUI
 		{
 			// Index zero ("None") and anything outside the mapping clear the input pile; mapped
 			// indexes run from one up to the mapping's count.
-			if ((this.inputCombobox.ItemIndex > ComputerMaster.RawArchive.Read(38980)) && (this.inputCombobox.ItemIndex <= this.comboNumIDMapping.Count))
+			if ((this.inputCombobox.ItemIndex > A.ConstantPool.GetInt32(38980)) && (this.inputCombobox.ItemIndex <= this.comboNumIDMapping.Count))
 			{
 				Stockpile changedStockpile = GnomanEmpire.Instance.Fortress.StockManager.Stockpile(this.comboNumIDMapping[this.inputCombobox.ItemIndex]);
 				this.stockpile.InputPile = changedStockpile;
@@ -252,7 +252,7 @@ namespace Game.GUI
 		{
 			// Same range rule as the input handler: zero or an unmapped index clears the output
 			// pile.
-			if ((this.outputCombobox.ItemIndex > ComputerMaster.RawArchive.Read(38984)) && (this.outputCombobox.ItemIndex <= this.comboNumIDMapping.Count))
+			if ((this.outputCombobox.ItemIndex > A.ConstantPool.GetInt32(38984)) && (this.outputCombobox.ItemIndex <= this.comboNumIDMapping.Count))
 			{
 				Stockpile changedStockpile = GnomanEmpire.Instance.Fortress.StockManager.Stockpile(this.comboNumIDMapping[this.outputCombobox.ItemIndex]);
 				this.stockpile.OutputPile = changedStockpile;

@@ -12,11 +12,11 @@ namespace Game.GUI
 			: base(manager)
 		{
 			// Setup window size
-			this.MinimumHeight = ComputerMaster.RawArchive.Read(38988);
-			this.MinimumWidth = ComputerMaster.RawArchive.Read(38992);
-			this.Height = ComputerMaster.RawArchive.Read(38996);
-			this.Width = ComputerMaster.RawArchive.Read(39000);
-			this.Resizable = ComputerMaster.RawArchive.Read(39004) != 0;
+			this.MinimumHeight = A.ConstantPool.GetInt32(38988);
+			this.MinimumWidth = A.ConstantPool.GetInt32(38992);
+			this.Height = A.ConstantPool.GetInt32(38996);
+			this.Width = A.ConstantPool.GetInt32(39000);
+			this.Resizable = A.ConstantPool.GetInt32(39004) != 0;
 			this.Center();
 
 			// Update defaults after above checks
@@ -33,8 +33,8 @@ namespace Game.GUI
 			/* If our default position is off-screen (because it was saved in settings 
 			 * at a custom screen resolution) then default it to our own default, as 
 			 * setup above. */
-			if ((StockpileUI.DefaultPosition.X < ComputerMaster.RawArchive.ReadSingle(39008))
-				|| (StockpileUI.DefaultPosition.Y < ComputerMaster.RawArchive.ReadSingle(39012))
+			if ((StockpileUI.DefaultPosition.X < A.ConstantPool.GetSingle(39008))
+				|| (StockpileUI.DefaultPosition.Y < A.ConstantPool.GetSingle(39012))
 				|| (StockpileUI.DefaultPosition.X + StockpileUI.DefaultWidth) >= this.Manager.ScreenWidth
 				|| (StockpileUI.DefaultPosition.Y + StockpileUI.DefaultHeight) >= this.Manager.ScreenHeight)
 			{
@@ -117,9 +117,9 @@ namespace Game.GUI
 		/// These statics are shared by every stockpile window, so all of them open with the last
 		/// used size and place.
 		/// </summary>
-		private static int defaultWidth = ComputerMaster.RawArchive.Read(39016);
-		private static int defaultHeight = ComputerMaster.RawArchive.Read(39020);
-		private static Vector2 defaultPosition = new Vector2(ComputerMaster.RawArchive.ReadSingle(39024));
+		private static int defaultWidth = A.ConstantPool.GetInt32(39016);
+		private static int defaultHeight = A.ConstantPool.GetInt32(39020);
+		private static Vector2 defaultPosition = new Vector2(A.ConstantPool.GetSingle(39024));
 
 		#endregion
 	}

@@ -154,7 +154,7 @@ namespace Game.GUI
             // compares against exactly what is on screen.
             CopyValues();
 
-            string materialName = Localize.LocalizeText(2103);
+            string materialName = A.StringPool.GetString(2103);
             bool isNatural = true;
             var gameDefs = GnomanEmpire.Instance.GameDefs;
 
@@ -189,12 +189,12 @@ namespace Game.GUI
 
             // A name other than the placeholder from text 2103 means a material was found above.
             // Otherwise the floor index is used as the fallback material.
-            if (materialName != Localize.LocalizeText(2103))
+            if (materialName != A.StringPool.GetString(2103))
             {
                 if (isNatural)
-                    floorPart = Localize.LocalizeText(46344); //" (Cave Floor)";
+                    floorPart = A.StringPool.GetString(46344); //" (Cave Floor)";
                 else
-                    floorPart = Localize.LocalizeText(46355); //" (Man Made Floor)";
+                    floorPart = A.StringPool.GetString(46355); //" (Man Made Floor)";
             }
             else
             {
@@ -208,7 +208,7 @@ namespace Game.GUI
             // the player can still see and cancel work queued on unexplored ground.
             if (!m_Cell.IsVisible && !showDebugInfo)
             {
-                Text = Localize.LocalizeText(46368);//"Unknown tile.";
+                Text = A.StringPool.GetString(46368);//"Unknown tile.";
 
                 if (m_Cell.ProposedJob != null)
                 {
@@ -234,7 +234,7 @@ namespace Game.GUI
             {
                 // Text 46381 takes the amount as a whole percentage first, for example 0.42
                 // becomes 42, and the liquid name second.
-                var liquidLabel = GenButton(string.Format(Localize.LocalizeText(46381), (int)(m_Cell.Liquid.Amount * 100), m_Cell.Liquid.Name()), m_Cell.Liquid);
+                var liquidLabel = GenButton(string.Format(A.StringPool.GetString(46381), (int)(m_Cell.Liquid.Amount * 100), m_Cell.Liquid.Name()), m_Cell.Liquid);
                 top += liquidLabel.Margins.Top;
                 liquidLabel.Top = top;
                 top += (liquidLabel.Height + liquidLabel.Margins.Bottom);
@@ -389,7 +389,7 @@ namespace Game.GUI
         private Button GenJobButton(Job job)
         {
             // Text 1839 is a format string that takes the job name as its only argument.
-            var label = GenButton(string.Format(Localize.LocalizeText(1839), job.JobName()));
+            var label = GenButton(string.Format(A.StringPool.GetString(1839), job.JobName()));
             label.Tag = job;
             label.Click += (o, s) => ((Job)label.Tag).ShowUI();
             return label;

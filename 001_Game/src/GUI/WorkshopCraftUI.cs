@@ -54,7 +54,7 @@ namespace Game.GUI
 
 
             GUI.Controls.Label title = new Label(manager);
-            title.Text = GnomanEmpire.Instance.LanguageManager.getString(14010);//"To Craft...";
+            title.Text = A.StringPool.GetString(14010);//"To Craft...";
             title.Anchor = Anchors.Left | Anchors.Top;
             title.Left = title.Margins.Left;
             title.Top = title.Margins.Top;
@@ -74,7 +74,7 @@ namespace Game.GUI
             WorkshopDef workshopDef = gamedefs.WorkshopDef(mWorkshop.WorkshopID);
 
             Label component = new Label(manager);
-            component.Text = GnomanEmpire.Instance.LanguageManager.getString(14041);//"Components...";
+            component.Text = A.StringPool.GetString(14041);//"Components...";
             component.Anchor = Anchors.Left | Anchors.Top;
             component.Left = component.Margins.Left;
             component.Top = mCraftableItemsPanel.Top + mCraftableItemsPanel.Height + mCraftableItemsPanel.Margins.Top + component.Margins.Top;
@@ -96,7 +96,7 @@ namespace Game.GUI
                 int selectedWorkshopIndex = mCraftItemsPanelIndexToWorkshopCrafablesIndex[0];
                 mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[selectedWorkshopIndex]);
 
-                component.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(1882), gamedefs.SkillDef(workshopDef.CraftableItems[selectedWorkshopIndex].SkillUsed).Name, workshopDef.CraftableItems[selectedWorkshopIndex].RequiredSkillLevel);
+                component.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(workshopDef.CraftableItems[selectedWorkshopIndex].SkillUsed).Name, workshopDef.CraftableItems[selectedWorkshopIndex].RequiredSkillLevel);
             }
 
             // This handler and the one added in createCraftableItemsPanel both run on a selection
@@ -112,18 +112,18 @@ namespace Game.GUI
                 CraftableItem craftableItem = workshopDef.CraftableItems[actualIndex];
                 mIngredientsPanel.UpdateComponent(craftableItem);
 
-                component.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(1882), gamedefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
+                component.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
 
                 // The panel is created before mCraftButton, so a selection change that fired
                 // before this point would find the button null. The first programmatic selection
                 // is made at the end of SetupPanel, after the button exists.
-                mCraftButton.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(58394), mCraftableItemsPanel.Items[mCraftableItemsPanel.ItemIndex]);
+                mCraftButton.Text = String.Format(A.StringPool.GetString(58394), mCraftableItemsPanel.Items[mCraftableItemsPanel.ItemIndex]);
             });
 
 
             mCraftButton = new Button(manager);
             mCraftButton.Init();
-            mCraftButton.Text = GnomanEmpire.Instance.LanguageManager.getString(14058);// "Craft";
+            mCraftButton.Text = A.StringPool.GetString(14058);// "Craft";
 
             mCraftButton.Margins = new Margins(10);
             mCraftButton.Width = 80;
@@ -183,8 +183,8 @@ namespace Game.GUI
 
             CheckBox craftRepeat = new CheckBox(manager);
             craftRepeat.Init();
-            craftRepeat.Text = GnomanEmpire.Instance.LanguageManager.getString(14069);//"Repeat Job";
-            craftRepeat.ToolTip.Text = GnomanEmpire.Instance.LanguageManager.getString(14082);
+            craftRepeat.Text = A.StringPool.GetString(14069);//"Repeat Job";
+            craftRepeat.ToolTip.Text = A.StringPool.GetString(14082);
             craftRepeat.Margins = new Margins(10);
             craftRepeat.Width = 200;
             craftRepeat.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + craftRepeat.Margins.Left;
@@ -194,8 +194,8 @@ namespace Game.GUI
 
             mCraftToBox = new CheckBox(manager);
             mCraftToBox.Init();
-            mCraftToBox.Text = GnomanEmpire.Instance.LanguageManager.getString(14171);//"Repeat Until (a total)";
-            mCraftToBox.ToolTip.Text = GnomanEmpire.Instance.LanguageManager.getString(14188);
+            mCraftToBox.Text = A.StringPool.GetString(14171);//"Repeat Until (a total)";
+            mCraftToBox.ToolTip.Text = A.StringPool.GetString(14188);
             mCraftToBox.Margins = new Margins(10);
             mCraftToBox.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + mCraftToBox.Margins.Left;
             mCraftToBox.Top = craftRepeat.Top + craftRepeat.Height + craftRepeat.Margins.Bottom + mCraftToBox.Margins.Top;
@@ -205,7 +205,7 @@ namespace Game.GUI
 
             mCraftToNumber = new TextBox(manager);
             mCraftToNumber.Init();
-            mCraftToNumber.Text = GnomanEmpire.Instance.LanguageManager.getString(14332);//"20";
+            mCraftToNumber.Text = A.StringPool.GetString(14332);//"20";
             mCraftToNumber.Width = 110;
             mCraftToNumber.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + mCraftToNumber.Margins.Left;
             mCraftToNumber.Top = mCraftToBox.Top + mCraftToBox.Height + mCraftToBox.Margins.Bottom + mCraftToNumber.Margins.Top;
@@ -228,7 +228,7 @@ namespace Game.GUI
                             // to the default text and the job gets 20.
                             if (craftTo < 1)
                             {
-                                mCraftToNumber.Text = GnomanEmpire.Instance.LanguageManager.getString(14332);//"20";
+                                mCraftToNumber.Text = A.StringPool.GetString(14332);//"20";
                                 craftTo = 20;
                             }
                             job.CraftTo = craftTo;
@@ -306,8 +306,8 @@ namespace Game.GUI
 
             CheckBox autoJob = new CheckBox(manager);
             autoJob.Init();
-            autoJob.Text = GnomanEmpire.Instance.LanguageManager.getString(14335);//"Auto Queue Sub-job";
-            autoJob.ToolTip.Text = GnomanEmpire.Instance.LanguageManager.getString(1968);
+            autoJob.Text = A.StringPool.GetString(14335);//"Auto Queue Sub-job";
+            autoJob.ToolTip.Text = A.StringPool.GetString(1968);
             autoJob.Margins = new Margins(10);
             autoJob.Width = 200;
             autoJob.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + autoJob.Margins.Left;
@@ -328,7 +328,7 @@ namespace Game.GUI
 
             Button moveJobUp = new Button(manager);
             moveJobUp.Init();
-            moveJobUp.Text = GnomanEmpire.Instance.LanguageManager.getString(14370);
+            moveJobUp.Text = A.StringPool.GetString(14370);
             moveJobUp.Margins = new Margins(10);
             moveJobUp.Width = 110;
             moveJobUp.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + moveJobUp.Margins.Left;
@@ -357,7 +357,7 @@ namespace Game.GUI
 
             Button moveJobDown = new Button(manager);
             moveJobDown.Init();
-            moveJobDown.Text = GnomanEmpire.Instance.LanguageManager.getString(14385);
+            moveJobDown.Text = A.StringPool.GetString(14385);
             moveJobDown.Margins = new Margins(10);
             moveJobDown.Width = 110;
             moveJobDown.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + moveJobDown.Margins.Left;
@@ -389,7 +389,7 @@ namespace Game.GUI
 
             Button cancelJob = new Button(manager);
             cancelJob.Init();
-            cancelJob.Text = GnomanEmpire.Instance.LanguageManager.getString(8956);
+            cancelJob.Text = A.StringPool.GetString(8956);
             cancelJob.Margins = new Margins(10);
             cancelJob.Width = 110;
             cancelJob.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + cancelJob.Margins.Left;
@@ -415,7 +415,7 @@ namespace Game.GUI
             Label subJobLabel = new Label(manager);
             subJobLabel.Init();
             subJobLabel.Visible = false;
-            subJobLabel.Text = GnomanEmpire.Instance.LanguageManager.getString(14404);//"Sub Job";
+            subJobLabel.Text = A.StringPool.GetString(14404);//"Sub Job";
             subJobLabel.Margins = new Margins(10);
             subJobLabel.Width = 110;
             // The sub-job and parent-job label and button share one column. Their Top is set per
@@ -427,7 +427,7 @@ namespace Game.GUI
             Button subJobButton = new Button(manager);
             subJobButton.Init();
             subJobButton.Visible = false;
-            subJobButton.Text = GnomanEmpire.Instance.LanguageManager.getString(14404);//"Sub Job";
+            subJobButton.Text = A.StringPool.GetString(14404);//"Sub Job";
             subJobButton.Margins = new Margins(10);
             subJobButton.Width = 110;
             subJobButton.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + cancelJob.Margins.Left;
@@ -459,7 +459,7 @@ namespace Game.GUI
             Label parentJobLabel = new Label(manager);
             parentJobLabel.Init();
             parentJobLabel.Visible = false;
-            parentJobLabel.Text = GnomanEmpire.Instance.LanguageManager.getString(14415);//"Parent Job";
+            parentJobLabel.Text = A.StringPool.GetString(14415);//"Parent Job";
             parentJobLabel.Margins = new Margins(10);
             parentJobLabel.Width = 110;
             parentJobLabel.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + cancelJob.Margins.Left;
@@ -469,7 +469,7 @@ namespace Game.GUI
             Button parentJobButton = new Button(manager);
             parentJobButton.Init();
             parentJobButton.Visible = false;
-            parentJobButton.Text = GnomanEmpire.Instance.LanguageManager.getString(14415);//"Parent Job";
+            parentJobButton.Text = A.StringPool.GetString(14415);//"Parent Job";
             parentJobButton.Margins = new Margins(10);
             parentJobButton.Width = 110;
             parentJobButton.Left = mJobQueueBox.Left + mJobQueueBox.Width + mJobQueueBox.Margins.Right + cancelJob.Margins.Left;
@@ -549,7 +549,7 @@ namespace Game.GUI
                     subJobButton.Visible = job.HasChildJob;
                     if (job.HasChildJob)
                     {
-                        subJobLabel.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(58413), job.ChildName());
+                        subJobLabel.Text = String.Format(A.StringPool.GetString(58413), job.ChildName());
                         subJobLabel.Top = top + subJobLabel.Margins.Top;
                         top += subJobLabel.Height + subJobLabel.Margins.Bottom;
 
@@ -564,7 +564,7 @@ namespace Game.GUI
                     parentJobButton.Visible = job.HasParent;
                     if (job.HasParent)
                     {
-                        parentJobLabel.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(58438), job.ParentName());
+                        parentJobLabel.Text = String.Format(A.StringPool.GetString(58438), job.ParentName());
                         parentJobLabel.Top = top + parentJobLabel.Margins.Top;
                         top += parentJobLabel.Height + parentJobLabel.Margins.Bottom;
 
@@ -616,7 +616,7 @@ namespace Game.GUI
         {
             Label component = new Label(Manager);
             component.Init();
-            component.Text = GnomanEmpire.Instance.LanguageManager.getString(14422);// "Job Queue";
+            component.Text = A.StringPool.GetString(14422);// "Job Queue";
             component.Left = left + component.Margins.Left;
             component.Top = component.Margins.Top;
             component.Width = ClientWidth / 3;
@@ -702,7 +702,7 @@ namespace Game.GUI
                         string amount = "";
                         if (craftableItem.Quantity > 1)
                         {
-                            amount = String.Format(GnomanEmpire.Instance.LanguageManager.getString(14441), craftableItem.Quantity);
+                            amount = String.Format(A.StringPool.GetString(14441), craftableItem.Quantity);
                         }
                         if (craftableItem.ConversionMaterial == "none")
                         {
@@ -732,7 +732,7 @@ namespace Game.GUI
                 }
                 int actualIndex = mCraftItemsPanelIndexToWorkshopCrafablesIndex[craftableItems.ItemIndex];
                 mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[actualIndex]);
-                mCraftButton.Text = String.Format(GnomanEmpire.Instance.LanguageManager.getString(58394), craftableItems.Items[craftableItems.ItemIndex]);
+                mCraftButton.Text = String.Format(A.StringPool.GetString(58394), craftableItems.Items[craftableItems.ItemIndex]);
             });
             return craftableItems;
         }
@@ -766,19 +766,19 @@ namespace Game.GUI
 
             if (job.Repeat)
             {
-                itemStr += GnomanEmpire.Instance.LanguageManager.getString(14452);//" Repeating";
+                itemStr += A.StringPool.GetString(14452);//" Repeating";
             }
             else if (job.CraftTo > 0)
             {
-                itemStr += String.Format(GnomanEmpire.Instance.LanguageManager.getString(14471), job.CraftTo);
+                itemStr += String.Format(A.StringPool.GetString(14471), job.CraftTo);
             }
             if (job.HasParent)
             {
-                itemStr += String.Format(GnomanEmpire.Instance.LanguageManager.getString(14484), job.ParentName());
+                itemStr += String.Format(A.StringPool.GetString(14484), job.ParentName());
             }
             if (job.HasChildJob)
             {
-                itemStr += String.Format(GnomanEmpire.Instance.LanguageManager.getString(14505), job.ChildName());
+                itemStr += String.Format(A.StringPool.GetString(14505), job.ChildName());
             }
             return itemStr;
         }

@@ -14,7 +14,7 @@ namespace A {
                 byte[] b = System.Convert.FromBase64String(s);
                 s = System.Text.Encoding.UTF8.GetString(b, 0, b.Length);
                 Stream str = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(s);
-                Data = cdbb6d493046cfb51f83625c2aa242758.c4eac508e78d6a7365578852d9df674b4(0, str);
+                Data = Protection.ResourceDecoder.Decode(0, str);
             }
         }
         
