@@ -13,6 +13,8 @@ namespace GameLibrary
         /// </summary>
         public const string AMMOID_NONE = "AMMOID_NONE";
 
+        public const float DEFAULT_WEAPON_SIZE = 1f;
+
         public string AmmoID;
         [ContentSerializerAttribute(FlattenContent = true, CollectionItemName = "Damage")]
         public DamageType[] DamageTypes;

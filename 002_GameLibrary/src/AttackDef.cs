@@ -278,9 +278,8 @@ namespace GameLibrary
         /// AttackType.Slash, AttackType.Pierce, AttackType.Blunt.
         /// </summary>
         public bool IsPhysicalAttack() {
-            // Range check over the enum's numeric values. It holds only while Slash, Pierce and
-            // Blunt stay contiguous with Slash first and Blunt last.
-            return this.AttackType >= AttackType.Slash && this.AttackType <= AttackType.Blunt;
+            // Range check over the enum's numeric values, from PhysicalStart to PhysicalEnd.
+            return this.AttackType >= AttackType.PhysicalStart && this.AttackType <= AttackType.PhysicalEnd;
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace GameLibrary
                 {
                     AttackMoves = new AttackDef[1]
                     { 
-                        new AttackDef() { AttackType = GameLibrary.AttackType.Unarmed, DamageTypes = new DamageType[1] { DamageType.Blunt}}
+                        new AttackDef() { AttackType = GameLibrary.AttackType.HandToHand, DamageTypes = new DamageType[1] { DamageType.Blunt}}
                     },
                     TargetedAttackMoves = new TargetedAttackDef[0],
                     DefendMoves = new DefendDef[0]

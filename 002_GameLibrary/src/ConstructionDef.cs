@@ -74,12 +74,12 @@ namespace GameLibrary
 		{
 			// Constructor defaults are what ParseXML keeps when the XML omits a tag; RequiresFloor
 			// starts true, so a construction needs a floor unless the XML says false.
-			this.Description = string.Format(ApplicationDef.NONE_NAME, Strings.CONSTRUCTION_NAME);
+			this.Description = string.Format(ApplicationDef.NONE_NAME, CONSTRUCTION_NAME);
 			this.Properties = new ConstructionProperties();
 			this.Value = 0f;
 			this.Thickness = 0f;
 			this.RequiresFloor = true;
-			this.BlueprintID = Strings.CONSTRUCTIONID_NONE;
+			this.BlueprintID = CONSTRUCTIONID_NONE;
 		}
 
 		/// <summary>

@@ -408,7 +408,7 @@ namespace GameLibrary
 		public string MaterialID = "Specific";
 		
 		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
-		public GameLibrary.ItemQuality Quality = ItemQuality.Normal;
+		public GameLibrary.ItemQuality Quality = ItemQuality.Average;
 		
 		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
 		public uint FixedValue;

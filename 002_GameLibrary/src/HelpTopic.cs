@@ -120,7 +120,7 @@ namespace GameLibrary
 
             // This default is never stored unless a Type element parsed, because materialTypeFound
             // gates the add below.
-            MaterialType materialType = MaterialType.MineralClay;
+            MaterialType materialType = MaterialType.Soil;
             List<WeightedMaterial> weightedMaterialIDs = new List<WeightedMaterial>();
 
             foreach (XmlNode child in node.ChildNodes)

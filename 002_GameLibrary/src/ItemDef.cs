@@ -393,5 +393,7 @@ namespace GameLibrary
 		public const string ITEMID_ANY = "ITEMID_ANY";
 
 		public const string ITEMID_ANY2H = "ITEMID_ANY2H";
+
+		public const string ITEMID_ANYMEDICAL = "ITEMID_ANYMEDICAL";
 	}
 }

@@ -85,9 +85,9 @@ namespace GameLibrary
 
             public BitArray()
             {
-                // One 32-bit word per 32 IDs, for example ItemType5Max 100 gives 100/32+1 = 4
+                // One 32-bit word per 32 IDs, for example Any2H 100 gives 100/32+1 = 4
                 // words covering IDs 0 to 127.
-                int length = ((int)ItemID.ItemType5Max / 32) + 1;
+                int length = ((int)ItemID.Any2H / 32) + 1;
                 _array = new uint[length];
                 for (uint i = 0; i < _array.Length; i += 1)
                 {
@@ -99,7 +99,7 @@ namespace GameLibrary
 
             public BitArray(uint[] array)
             {
-                int length = ((int)ItemID.ItemType5Max / 32) + 1;
+                int length = ((int)ItemID.Any2H / 32) + 1;
                 _array = new uint[length];
                 for (uint i = 0; i < _array.Length; i += 1)
                 {
@@ -182,9 +182,9 @@ namespace GameLibrary
             {
                 allowedItems = new HashSet<string>();
 
-                // IDs from 0 up to but not including ItemType5Max are checked, and names come from
+                // IDs from 0 up to but not including Any2H are checked, and names come from
                 // the enum's ToString.
-                for (ItemID i = 0; i < ItemID.ItemType5Max; i += 1)
+                for (ItemID i = 0; i < ItemID.Any2H; i += 1)
                 {
                     if (IsItemAllowed(i))
                         allowedItems.Add(i.ToString());

@@ -306,7 +306,7 @@ namespace GameLibrary
 
       // id
 
-      MaterialType id = MaterialType.None;
+      MaterialType id = MaterialType.Air;
 
       // itemID
 

@@ -56,7 +56,7 @@ namespace GameLibrary
     {
         public JobType Type;
         [ContentSerializer(Optional = true)]
-        public string SkillID = CharacterSkillType.Job.ToString();
+        public string SkillID = CharacterSkillType.Count.ToString();
         [ContentSerializer(Optional = true)]
         public float SkillIncreaseScale = 1f;
         [ContentSerializer(Optional = true, FlattenContent=true, CollectionItemName="IncreaseAdditionalSkill")]
@@ -64,7 +64,7 @@ namespace GameLibrary
         [ContentSerializer(Optional=true, CollectionItemName = "SpriteID")]
         public SpriteDesc[] Sprites;
         [ContentSerializer(Optional = true)]
-        public string RequiredToolItemID = Item.ITEM_UNIQUEID_TYPE_NONE;
+        public string RequiredToolItemID = ItemDef.ITEMID_NONE;
         [ContentSerializer(Optional = true, FlattenContent=true, CollectionItemName = "StateSprite")]
         public Dictionary<String, SpriteDesc[]> StateSprites;
         [ContentSerializer(Optional = true, FlattenContent=true, CollectionItemName="ConstructionID")]

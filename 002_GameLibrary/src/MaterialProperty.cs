@@ -131,10 +131,10 @@ namespace GameLibrary
 
 		public MaterialProperty()
 		{
-			// Sized DamageType.All + 1 so every enum value up to All has a slot, and each slot is
+			// Sized DamageType.Count + 1 so every enum value up to Count has a slot, and each slot is
 			// filled so a material with no damage elements still has default properties, never
 			// null.
-			DamageProperties = new DamageProperty[(int)DamageType.All + 1];
+			DamageProperties = new DamageProperty[(int)DamageType.Count + 1];
 
 			for (int i = 0; i < DamageProperties.Length; ++i)
 				DamageProperties[i] = new DamageProperty();

@@ -9,6 +9,10 @@ namespace GameLibrary
 {
     public sealed partial class WeaponDef
     {
+        public const float DEFAULT_BLUNT_MODIFIER = 0f;
+        public const float DEFAULT_PROJECTILE_MODIFIER = 0f;
+        public const float DEFAULT_KNOCKBACK_MODIFIER = 0f;
+
         /// <summary>
         /// Skill is read from save files as a string; saves before version 94 store it as a
         /// CharacterSkillType integer, which is converted to its name on load.
@@ -41,7 +45,7 @@ namespace GameLibrary
         [ContentSerializerAttribute(Optional = true)]
         public WeaponStatusEffectType StatusEffect;
         [ContentSerializerAttribute(Optional=true)]
-        public string AmmoItemID = Item.ITEM_UNIQUEID_TYPE_NONE;
+        public string AmmoItemID = ItemDef.ITEMID_NONE;
 
         public WeaponDef()
         {
@@ -59,7 +63,7 @@ namespace GameLibrary
             BluntModifier = 0f;
             ProjectileModifier = 0f;
             VelocityModifier = 0f;
-            AmmoItemID = Item.ITEM_UNIQUEID_TYPE_NONE;
+            AmmoItemID = ItemDef.ITEMID_NONE;
 
             // Version 94 switched Skill from an int enum value to a string; the enum name keeps
             // old saves matching string-based skills.
@@ -111,7 +115,7 @@ namespace GameLibrary
                 BluntModifier = (float)WeaponDef.DEFAULT_BLUNT_MODIFIER;
                 ProjectileModifier = (float)WeaponDef.DEFAULT_PROJECTILE_MODIFIER;
                 KnockbackModifier = (float)WeaponDef.DEFAULT_KNOCKBACK_MODIFIER;
-                AmmoItemID = Item.ITEM_UNIQUEID_TYPE_NONE;
+                AmmoItemID = ItemDef.ITEMID_NONE;
             }
             else
             {

@@ -14,7 +14,7 @@ namespace GameLibrary {
         [ContentSerializer( Optional = true, FlattenContent = true, CollectionItemName = "SpriteIDByMaterialID" )]
         public Dictionary<string, string> SpriteIDByMaterialID = new Dictionary<string, string>();
         [ContentSerializer( Optional = true )]
-        public CameraOrientation Orientation = CameraOrientation.Orientation_South;
+        public CameraOrientation Orientation = CameraOrientation.FrontLeft;
         [ContentSerializer( Optional = true )]
         public int MaterialIndex = 0;
         [ContentSerializer( Optional = true )]

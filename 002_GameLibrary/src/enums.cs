@@ -548,6 +548,7 @@ namespace GameLibrary
         BlocksMovement = 0x00000001,
         BlocksLOS = 0x00000002,
         BlocksVerticalLOS = 0x00000004,
+        DestroyOnDemolish = 0x00000008,
     }
 
 

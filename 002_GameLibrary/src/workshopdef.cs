@@ -233,7 +233,7 @@ namespace GameLibrary
             // The enum's none value is written as the string "BLUEPRINT_NONE", the same default
             // the field and the XML loader use. Any other value keeps its enum member name.
             BlueprintID blueprintID = (BlueprintID)reader.ReadInt32();
-            if (blueprintID == GameLibrary.BlueprintID.BLUEPRINTID_NONE)
+            if (blueprintID == GameLibrary.BlueprintID.Count)
                 newItem.BlueprintID = "BLUEPRINT_NONE";
             else
                 newItem.BlueprintID = blueprintID.ToString();
@@ -259,7 +259,7 @@ namespace GameLibrary
             newItem.Difficulty = reader.ReadSingle();
             newItem.DisallowAutoGen = reader.ReadBoolean();
             BlueprintID blueprintID = (BlueprintID)reader.ReadInt32();
-            if (blueprintID == GameLibrary.BlueprintID.BLUEPRINTID_NONE)
+            if (blueprintID == GameLibrary.BlueprintID.Count)
                 newItem.BlueprintID = "BLUEPRINT_NONE";
             else
                 newItem.BlueprintID = blueprintID.ToString();
@@ -289,7 +289,7 @@ namespace GameLibrary
             newItem.Difficulty = reader.ReadSingle();
             newItem.DisallowAutoGen = reader.ReadBoolean();
             BlueprintID blueprintID = (BlueprintID)reader.ReadInt32();
-            if (blueprintID == GameLibrary.BlueprintID.BLUEPRINTID_NONE)
+            if (blueprintID == GameLibrary.BlueprintID.Count)
                 newItem.BlueprintID = "BLUEPRINT_NONE";
             else
                 newItem.BlueprintID = blueprintID.ToString();
