@@ -766,7 +766,7 @@ namespace Game
 					}
 				}
 				// The member is spawned before its faction is added to mFactions.
-				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)num2, (float)num3)), BehaviorType.Deliquent);
+				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)num2, (float)num3)), BehaviorType.Default);
 				this.AddFaction(faction);
 			}
 		}
@@ -780,7 +780,7 @@ namespace Game
 			// = 2 members.
 			for (int i = 0; i < (int)(map.MapHeight * map.mMapWidth * 4E-05f); i++)
 			{
-				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)random.Next(map.MapWidth), (float)random.Next(map.MapHeight))), BehaviorType.Wilderness);
+				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)random.Next(map.MapWidth), (float)random.Next(map.MapHeight))), BehaviorType.ComputerNeutralAnimal);
 			}
 		}
 
@@ -1291,7 +1291,7 @@ namespace Game
 			Vector3 vector = this.EmbarkSpawnPoint(embarkPoint + settler.Offset);
 			Character character = new Character(vector, settler.RaceID, Game.Faction.PlayerFactionID);
 			// Starting settlers get the Outlaw behavior.
-			character.SetBehavior(BehaviorType.Outlaw);
+			character.SetBehavior(BehaviorType.PlayerCharacter);
 			Profession profession = null;
 			using (List<Profession>.Enumerator enumerator = GnomanEmpire.Instance.Fortress.Professions.GetEnumerator())
 			{
@@ -1402,7 +1402,7 @@ namespace Game
 			{
 				return null;
 			}
-			Character result = this.NeutralFaction.SpawnMember(position, raceClassDef, BehaviorType.Farm);
+			Character result = this.NeutralFaction.SpawnMember(position, raceClassDef, BehaviorType.Default);
 			result.History.SetGender(farmAnimal.Gender);
 			return result;
 		}

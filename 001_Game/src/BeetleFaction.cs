@@ -232,7 +232,7 @@ namespace Game
             return raceClasses;
         }
 
-        public override Character SpawnMember(Vector3 pos, RaceClassDef raceClassDef, BehaviorType behaviorType = BehaviorType.GenericCharacter)
+        public override Character SpawnMember(Vector3 pos, RaceClassDef raceClassDef, BehaviorType behaviorType = BehaviorType.Default)
         {
             foreach (SquadDef squadDef in FactionDef.Squads)
             {
@@ -259,7 +259,7 @@ namespace Game
             Random random = GnomanEmpire.Instance.Rand;
 
             Beetle beetle = new Beetle(pos, raceClassDef, ID);
-            beetle.SetBehavior(BehaviorType.BeetleAttack);
+            beetle.SetBehavior(BehaviorType.CreepyCrawlyNeutral);
 
             Profession myProfession = new Profession(raceClassDef.Name);
 
@@ -282,11 +282,11 @@ namespace Game
             // their own.
             if (ID == Faction.PlayerFactionID)
             {
-                cocoon.SetBehavior(BehaviorType.WaitForLair);
+                cocoon.SetBehavior(BehaviorType.None);
             }
             else
             {
-                cocoon.SetBehavior(BehaviorType.CocoonHatch);
+                cocoon.SetBehavior(BehaviorType.None);
             }
 
             Profession myProfession = new Profession(raceClassDef.Name);

@@ -336,7 +336,7 @@ namespace Game
             {
                 return false;
             }
-            if (ca01bd7f79096e54a17357c7856beb0d1 == BehaviorType.Monstrous && GnomanEmpire.Instance.RandomInRange(0f, 1f) < 0.5f)
+            if (ca01bd7f79096e54a17357c7856beb0d1 == BehaviorType.ComputerNeutralAnimal && GnomanEmpire.Instance.RandomInRange(0f, 1f) < 0.5f)
             {
                 return true;
             }

@@ -213,7 +213,7 @@ namespace Game
         #region Construction
 
         public MantRaidingEnvoy(float time, float strength, EnvoyState state = EnvoyState.Departing)
-            : base(EnvoyType.MantRaiding, time, strength, state)
+            : base(EnvoyType.MantRaid, time, strength, state)
         {
             mItemValues = 0.0f;
         }

@@ -153,10 +153,10 @@ namespace Game
                         EnvoyType type = (EnvoyType)reader.ReadUInt32();
                         switch (type)
                         {
-                            case EnvoyType.Raider:
+                            case EnvoyType.Raid:
                                 mEnvoys.Add(new RaidingEnvoy(reader));
                                 break;
-                            case EnvoyType.MantRaider:
+                            case EnvoyType.MantRaid:
                                 mEnvoys.Add(new MantRaidingEnvoy(reader));
                                 break;
                             default:
@@ -359,14 +359,14 @@ namespace Game
                     {
                         // An arriving envoy is removed only when EnvoyIsOnLocation reports
                         // success. A stalled arrival stays in the list and is updated again later.
-                        case EnvoyState.Arriving:
+                        case EnvoyState.OnLocation:
                             if (EnvoyIsOnLocation(envoy))
                             {
                                 mEnvoys.RemoveAt(i);
                                 continue;
                             }
                             break;
-                        case EnvoyState.Returning:
+                        case EnvoyState.Lost:
                             // If EnvoyHasReturned is false, i does not advance and the same envoy
                             // is handled again straight away. The base version always returns
                             // true.
@@ -428,7 +428,7 @@ namespace Game
         /// Picks a squad at random, then a class within it, and spawns one member. This throws if
         /// the faction has no squads or the chosen squad has no classes.
         /// </summary>
-        public Character SpawnRandomMember(Vector3 pos, BehaviorType behaviorType = BehaviorType.GenericCharacter)
+        public Character SpawnRandomMember(Vector3 pos, BehaviorType behaviorType = BehaviorType.Default)
         {
             Random rand = GnomanEmpire.Instance.Rand;
             SquadDef squadDef = mFactionDef.Squads[rand.Next(0, mFactionDef.Squads.Count)];
@@ -440,7 +440,7 @@ namespace Game
         /// starting skills, equips its starting items and adds it to the world straight away.
         /// </summary>
         public virtual Character SpawnMember(Vector3 pos, RaceClassDef raceClassDef,
-            BehaviorType behaviorType = BehaviorType.GenericCharacter)
+            BehaviorType behaviorType = BehaviorType.Default)
         {
             Random rand = GnomanEmpire.Instance.Rand;
 
@@ -448,7 +448,7 @@ namespace Game
             // Every member of the player faction becomes a Citizen, whatever behavior is asked
             // for.
             if (mID == PlayerFactionID)
-                character.SetBehavior(BehaviorType.Citizen);
+                character.SetBehavior(BehaviorType.PlayerCharacter);
             else
                 character.SetBehavior(behaviorType);
 
@@ -549,7 +549,7 @@ namespace Game
         {
             mEnvoys.Add(new Envoy(EnvoyType.Merchant,
                 GnomanEmpire.Instance.Region.TotalTime() + mDistance + additionalTime,
-                PlayerSpawnStrength(), EnvoyState.Arriving));
+                PlayerSpawnStrength(), EnvoyState.Departing));
             mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(12.0f, 24.0f);
         }
 
@@ -560,7 +560,7 @@ namespace Game
         {
             mEnvoys.Add(new Envoy(EnvoyType.Ambassador,
                 GnomanEmpire.Instance.Region.TotalTime() + mDistance + additionalTime,
-                PlayerSpawnStrength(), EnvoyState.Arriving));
+                PlayerSpawnStrength(), EnvoyState.Departing));
             mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(120.0f, 240.0f);
         }
 
@@ -911,7 +911,7 @@ namespace Game
             }
             RaceClassDef raceClassDef = squadDef.Classes[rand.Next(squadDef.Classes.Count)];
             Ambassador ambassador = new Ambassador(pos, raceClassDef, mID);
-            ambassador.SetBehavior(BehaviorType.GenericCharacter);
+            ambassador.SetBehavior(BehaviorType.Ambassador);
             ambassador.History.SetName(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomPersonName
                 (ambassador.RaceDef.LanguageID, ambassador.History.Gender));
 
@@ -959,7 +959,7 @@ namespace Game
             }
 
             Merchant merchant = new Merchant(pos, squadDef.Classes[rand.Next(squadDef.Classes.Count)], mID);
-            merchant.SetBehavior(BehaviorType.Merchant);
+            merchant.SetBehavior(BehaviorType.Default);
             merchant.SetMarketStall(marketStall);
 
             Profession profession = new Profession(merchant.RaceClassDef.Name);
@@ -974,13 +974,13 @@ namespace Game
         /// Same steps as SpawnMember, but builds a Golem from the given body-part items.
         /// </summary>
         protected virtual Golem SpawnGolem(Vector3 pos, RaceClassDef raceClassDef,
-            List<Item> parts, BehaviorType behaviorType = BehaviorType.GenericCharacter)
+            List<Item> parts, BehaviorType behaviorType = BehaviorType.Default)
         {
             Random rand = GnomanEmpire.Instance.Rand;
 
             Golem character = new Golem(pos, parts, raceClassDef, mID);
             if (mID == PlayerFactionID)
-                character.SetBehavior(BehaviorType.Citizen);
+                character.SetBehavior(BehaviorType.PlayerCharacter);
             else
                 character.SetBehavior(behaviorType);
 
@@ -1033,7 +1033,7 @@ namespace Game
             // This assigns to the shared class definition, so every later use of that class sees
             // this material too.
             raceClassDef.TemplateMaterialIDs = new String[] { golemParts[0].MaterialID };
-            Golem golem = SpawnGolem(character.Position, raceClassDef, golemParts, BehaviorType.Citizen);
+            Golem golem = SpawnGolem(character.Position, raceClassDef, golemParts, BehaviorType.PlayerCharacter);
             var notificationManager = GnomanEmpire.Instance.World.NotificationManager;
             notificationManager.UpdateHistoryReferences(character.History, golem.History);
             // The golem takes over the character's history, and notifications that pointed to the
@@ -1062,7 +1062,7 @@ namespace Game
             var automaton = new Automaton(position, automatonItem, raceClassDef, mID);
             automaton.History.SetRaceClassDef(raceClassDef);
 
-            automaton.SetBehavior(BehaviorType.Followerpermanent);
+            automaton.SetBehavior(BehaviorType.Automaton);
 
             Profession profession = new Profession(raceClassDef.Name);
             // Add skills to profession that are starting skills that belong to you, not things you are bad at
@@ -1236,7 +1236,7 @@ namespace Game
                 // The chosen class's value is subtracted, not the squad's, so a class with a value
                 // below 1 would loop forever.
                 counter -= (int)raceClassDef.BaseCombatValue;
-                Character character = SpawnMember(pos, raceClassDef, BehaviorType.GenericCharacter);
+                Character character = SpawnMember(pos, raceClassDef, BehaviorType.Default);
             }
         }
 
@@ -1245,7 +1245,7 @@ namespace Game
         /// at once, so the number of characters can be larger than count.
         /// </summary>
         protected List<Character> SpawnFromList(Vector3 pos, int count, List<SquadDef> squads,
-            BehaviorType behaviorType = BehaviorType.GenericCharacter)
+            BehaviorType behaviorType = BehaviorType.Default)
         {
             if (squads.Count == 0)
                 return new List<Character>();
@@ -1308,11 +1308,11 @@ namespace Game
                 if (squadDef.AllClasses)
                 {
                     foreach (RaceClassDef raceClassDef in squadDef.Classes)
-                        SpawnMember(pos, raceClassDef, BehaviorType.Trespasser);
+                        SpawnMember(pos, raceClassDef, BehaviorType.Default);
                 }
                 else
                     SpawnMember(pos, squadDef.Classes[GnomanEmpire.Instance.Rand.Next(
-                        squadDef.Classes.Count)], BehaviorType.Trespasser);
+                        squadDef.Classes.Count)], BehaviorType.Default);
             }
             // Only non-Enemy hostile factions set their members moving toward the player here.
             if (mFactionDef.Type != FactionType.Enemy)
@@ -1608,12 +1608,12 @@ namespace Game
                     foreach (RaceClassDef raceClassDef in squadDef.Classes)
                     {
                         if (difficultySetting.IsRaceAllowed(raceClassDef.RaceID))
-                            SpawnMember(pos, raceClassDef, BehaviorType.Trespasser);
+                            SpawnMember(pos, raceClassDef, BehaviorType.Default);
                     }
                 }
                 else
                     SpawnMember(pos, squadDef.Classes[GnomanEmpire.Instance.Rand.Next(
-                        squadDef.Classes.Count)], BehaviorType.Trespasser);
+                        squadDef.Classes.Count)], BehaviorType.Default);
             }
             if (IsHostile(PlayerFactionID))
             {
@@ -1685,7 +1685,7 @@ namespace Game
                                 RaceClassDef raceClassDef = potentialGolem;
                                 raceClassDef.TemplateMaterialIDs = new[] { unstockedParts.Key };
                                 Golem golem = SpawnGolem(furthestPart.Position, raceClassDef,
-                                    golemParts, BehaviorType.Trespasser);
+                                    golemParts, BehaviorType.Default);
                                 golem.History.SetRaceClassDef(potentialGolem);
 
                                 distChance = GolemSpawnChance((int)(unstockedParts.Value.Count * 50

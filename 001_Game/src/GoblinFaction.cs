@@ -214,7 +214,7 @@ namespace Game
 			// The raider joins mRaiders only after it is spawned. MemberDied and MemberLeftRegion
 			// remove it again.
 			Character character = new Character(pos, validRaceClasses[randomizer.Next(validRaceClasses.Count)], this.ID);
-			character.SetBehavior(BehaviorType.aggressive);
+			character.SetBehavior(BehaviorType.Gobraider);
 
 			Profession profession = new Profession(character.RaceClassDef.Name);
 			character.Mind.Profession = profession;
@@ -273,7 +273,7 @@ namespace Game
 			}
 
 			Tunneler tunneler = new Tunneler(pos, validRaceClasses[randomizer.Next(validRaceClasses.Count)], this.ID);
-			tunneler.SetBehavior(BehaviorType.aggressive);
+			tunneler.SetBehavior(BehaviorType.Goblinmachinegunner);
 
 			Profession profession = new Profession(tunneler.RaceClassDef.Name);
 			tunneler.Mind.Profession = profession;
@@ -449,12 +449,12 @@ namespace Game
 				float num4 = num - (float)num2;
 				int num5 = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * num4) + A.ConstantPool.GetSingle(80288));
 				int num6 = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * num4, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * num4)));
-				IEnumerable<Character> source = this.SpawnFromList(vector, num5, list, BehaviorType.aggressive);
+				IEnumerable<Character> source = this.SpawnFromList(vector, num5, list, BehaviorType.Gobsoldier);
 				// When both tiers land on the same value, list2 is empty anyway. Skipping the
 				// second tier here avoids spawning from it twice.
 				if (num3 != num2)
 				{
-					source = source.Concat(this.SpawnFromList(vector, num6, list2, BehaviorType.aggressive));
+					source = source.Concat(this.SpawnFromList(vector, num6, list2, BehaviorType.Gobsoldier));
 				}
 				foreach (Character current in source)
 				{
@@ -649,7 +649,7 @@ namespace Game
 				{
 					if (difficulty.IsRaceAllowed(current2.RaceID))
 					{
-						this.mEnvoys.Add(new RaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
+						this.mEnvoys.Add(new RaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.Departing));
 						this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80424), A.ConstantPool.GetSingle(80428));
 						this.mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80432);
 						return;
@@ -669,7 +669,7 @@ namespace Game
 			{
 				return;
 			}
-			this.mEnvoys.Add(new Envoy(EnvoyType.tunnelRaid, GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.posted));
+			this.mEnvoys.Add(new Envoy(EnvoyType.TunnelRaid, GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.Departing));
 			this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80444), A.ConstantPool.GetSingle(80448));
 			this.mRaidStrengthMultiplier = A.ConstantPool.GetSingle(80452);
 		}
@@ -679,10 +679,10 @@ namespace Game
 			EnvoyType type = envoy.Type;
 			switch (type)
 			{
-			case EnvoyType.raid:
+			case EnvoyType.Raid:
 				this.ArriveRaid(envoy);
 				return A.ConstantPool.GetInt32(80460) != 0;
-			case EnvoyType.tunnelRaid:
+			case EnvoyType.TunnelRaid:
 				this.ArriveTunnelRaid(envoy);
 				return A.ConstantPool.GetInt32(80464) != 0;
 			}
@@ -692,7 +692,7 @@ namespace Game
 		protected override bool EnvoyHasReturned(Envoy envoy)
 		{
 			// A raid that comes back empty handed is followed by a tunnel raid.
-			if ( envoy.Type == EnvoyType.raid)
+			if ( envoy.Type == EnvoyType.Raid)
 			{
 				RaidingEnvoy raidingEnvoy = envoy as RaidingEnvoy;
 				if ( raidingEnvoy != null )

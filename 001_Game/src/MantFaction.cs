@@ -124,7 +124,7 @@ namespace Game
             RaceClassDef raceClass = possibleClasses[random.Next(possibleClasses.Count)];
 
             Character c = new Character(spawnPosition, raceClass, ID);
-            c.SetBehavior(BehaviorType.Scout);
+            c.SetBehavior(BehaviorType.Mantscout);
             Profession profession = new Profession(raceClass.Name);
             foreach (StartingSkillDef skill in raceClass.Skills)
             {
@@ -219,7 +219,7 @@ namespace Game
         {
             System.Random random = GnomanEmpire.Instance.Rand;
             Character c = new Character(spawnPosition, classDef, ID);
-            c.SetBehavior(BehaviorType.Raider);
+            c.SetBehavior(BehaviorType.Termanoobtani);
 
             Profession profession = new Profession(classDef.Name);
             foreach (StartingSkillDef skill in classDef.Skills)
@@ -296,7 +296,7 @@ namespace Game
                         new Envoy(
                             EnvoyType.Scout, 
                             GnomanEmpire.Instance.Region.TotalTime() + mDistance + additionalTime, 
-                            AdjustedMantStrength(), EnvoyState.Traveling));
+                            AdjustedMantStrength(), EnvoyState.Departing));
                     mNextSpawnTime = (GnomanEmpire.Instance.RandomInRange(3.0f, 4.0f));
                 }
             }
@@ -317,7 +317,7 @@ namespace Game
                     // raiding envoy. The envoy's strength comes from the current food and drink
                     // stock.
                     mEnvoys.Add(new MantRaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + mDistance + additionalTime,
-                        AdjustedMantStrength(), EnvoyState.Traveling));
+                        AdjustedMantStrength(), EnvoyState.Departing));
                     mNextSpawnTime = (GnomanEmpire.Instance.RandomInRange(4.0f, 5.0f));
                 }
             }
@@ -388,7 +388,7 @@ namespace Game
                         SpawnScout(envoy);
                         return true;
                     }
-                case EnvoyType.Raid:
+                case EnvoyType.MantRaid:
                     {
                         SpawnRaiders(envoy);
                         return true;

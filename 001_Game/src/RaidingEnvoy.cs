@@ -7,7 +7,7 @@ namespace Game
         private bool isReturningEmptyHanded;
         private uint collectedValue;
 
-        public RaidingEnvoy(float time, float strength, EnvoyState state = EnvoyState.Departing) : base(EnvoyType.Raiding, time, strength, state)
+        public RaidingEnvoy(float time, float strength, EnvoyState state = EnvoyState.Departing) : base(EnvoyType.Raid, time, strength, state)
         {
             this.isReturningEmptyHanded = false;
             this.collectedValue = 0;

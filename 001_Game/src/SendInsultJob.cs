@@ -135,7 +135,7 @@ namespace Game
                 // Emptied so Cancel or Complete cannot act on items that are already destroyed.
                 mClaimedComponents.Clear();
                 // The envoy's arrival time is the current total time plus the faction's distance.
-                mEnvoy = new Envoy(EnvoyType.SendMerchant, GnomanEmpire.Instance.Region.TotalTime() + faction.Distance,
+                mEnvoy = new Envoy(EnvoyType.TradeDepart, GnomanEmpire.Instance.Region.TotalTime() + faction.Distance,
                     mInsult, EnvoyState.Departing);
                 mEnvoy.AddMember(character.ID);
             }

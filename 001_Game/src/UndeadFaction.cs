@@ -70,7 +70,7 @@ namespace Game
             corpse.Position, GnomanEmpire.Instance.GameDefs.CharacterSettings.ZombieRaceID, ID);
 
             // Go straight to attacking the player
-            newZombie.SetBehavior(BehaviorType.AttackingFortress);
+            newZombie.SetBehavior(BehaviorType.Default);
 
             Profession profession = new Profession("");
             newZombie.Mind.Profession = profession;
@@ -207,12 +207,12 @@ namespace Game
             int small = (int) Math.Round(GnomanEmpire.Instance.RandomInRange(diff * 5, 15 + diff*5) * settings.AttackSize);
 
             // Spawn the little guys and move them into position.
-            var newLittles = SpawnFromList(spawnLocation, big, highList, BehaviorType.MovingToCombat);
+            var newLittles = SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
 
             if(highVal != lowVal)
             {
                 // Spawn the big guys and move them into position.
-                var newBigs = SpawnFromList(spawnLocation, small, lowList, BehaviorType.MovingToCombat);
+                var newBigs = SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
             }
 
             if (IsHostile(Faction.PlayerFactionID))

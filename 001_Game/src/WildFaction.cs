@@ -103,7 +103,7 @@ namespace Game
         {
             Random rand = GnomanEmpire.Instance.Rand;
             Character spawned = new Character( pos, raceClassDef, ID );
-            spawned.SetBehavior( BehaviorType.WildAnimal );
+            spawned.SetBehavior( BehaviorType.ComputerNeutralAnimal );
             Profession profession = new Profession( raceClassDef.Name );
             foreach (StartingSkillDef skillDef in raceClassDef.Skills)
             {
