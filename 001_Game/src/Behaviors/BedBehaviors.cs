@@ -23,10 +23,10 @@ namespace Game.Behaviors
                     if (charObject.Job.CancelWhenSleeping)
                         charObject.CancelJob(null);
 
-                return TaskResult.Continue;
+                return TaskResult.Success;
             }
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace Game.Behaviors
         {
             if (charObject.Body.IsExhausted && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)
-                return TaskResult.Continue;
+                return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
     }
 
@@ -93,9 +93,9 @@ namespace Game.Behaviors
         {
             if (charObject.Body.ShouldPassOut && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)
-                return TaskResult.Continue;
+                return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         private TaskResult SatisfyPassOutToSleep(Character charObject, float dt)

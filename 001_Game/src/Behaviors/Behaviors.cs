@@ -15,18 +15,18 @@ namespace Game.Behaviors
             {
                 if( c.Pathfinder.Pathing )
                 {
-                    return BehaviorTree.TaskResult.Succeed;
+                    return BehaviorTree.TaskResult.Success;
                 }
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             } ) );
 
             AddNode( new BehaviorTree.Condition<Character>( ( c, x ) =>
             {
                 if( c.AtEndPosition() )
                 {
-                    return BehaviorTree.TaskResult.Succeed;
+                    return BehaviorTree.TaskResult.Success;
                 }
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             } ) );
         }
     }
@@ -47,30 +47,30 @@ namespace Game.Behaviors
                     // lets the next node path to the goal instead.
                     if( c.CurrentNeedGoal.Position == c.DesiredPosition )
                     {
-                        return BehaviorTree.TaskResult.Succeed;
+                        return BehaviorTree.TaskResult.Success;
                     }
                     
-                    return BehaviorTree.TaskResult.Fail;
+                    return BehaviorTree.TaskResult.Failure;
                 }
 
                 if( c.AtEndPosition() )
                 {
                     if( c.CurrentNeedGoal.Position == c.DesiredPosition )
                     {
-                        return BehaviorTree.TaskResult.Succeed;
+                        return BehaviorTree.TaskResult.Success;
                     }
                 }
 
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             } ) );
 
             AddNode( new BehaviorTree.Action<Character>( ( c, x ) =>
             {
                 if( c.PathTo( c.CurrentNeedGoal.Position, true ) )
                 {
-                    return BehaviorTree.TaskResult.Succeed;
+                    return BehaviorTree.TaskResult.Success;
                 }
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             } ) );
         }
     }

@@ -18,21 +18,21 @@ namespace Game.Behaviors {
 			if (character.Pasture != null) {
 				return TaskResult.Success;
 			}
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 
 		private TaskResult IsReadyToMate(Character character, float dt) {
 			if (character.Body.ReadyToMate) {
 				return TaskResult.Success;
 			}
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 
 		private TaskResult IsNotClaimed(Character character, float dt) {
 			if (!character.Claimed) {
 				return TaskResult.Success;
 			}
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 	}
 }

@@ -14,35 +14,35 @@ namespace Game.Behaviors {
     }
     public sealed class ObserveLockdown : Sequence<Character> {
         public ObserveLockdown() {
-            // CANCELED when the fortress is locked down ends the lockdown branch, letting the
-            // selector fall through to normal work.
+            // Only a locked-down fortress goes on into the lockdown branch; otherwise the
+            // selector falls through to normal work.
             AddNode(new Condition<Character>((c, t) => {
                 if (GnomanEmpire.Instance.Fortress.LockDown) {
-                    return TaskResult.CANCELED;
+                    return TaskResult.Success;
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
             AddNode(new Condition<Character>((c, t) => {
                 // A settler already doing a SoundAlarm job keeps it during lockdown and skips the
                 // lockdown handling below.
                 if (c.Job == null || c.Job is SoundAlarm == false) {
-                    return TaskResult.CANCELED;
+                    return TaskResult.Success;
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
             AddNode(new Action<Character>((c, t) => {
                 if (c.Job != null) {
                     c.CancelJob();
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
             // A lockdown job found here passes control to HandleLockdown; if none is found the
             // branch fails.
             AddNode(new Action<Character>((c, t) => {
                 if (c.FindJob()) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
                 }
-                return TaskResult.FAILURE;
+                return TaskResult.Failure;
             }));
             AddNode(new HandleLockdown());
         }
@@ -69,15 +69,15 @@ namespace Game.Behaviors {
                 // A settler with no job passes straight to the FindJob action; one that already
                 // has a job cancels this check and keeps that job.
                 if (c.Job == null) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Failure;
                 }
-                return TaskResult.CANCELED;
+                return TaskResult.Success;
             }));
             AddNode(new Action<Character>((c, t) => {
                 if (c.FindJob()) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
                 }
-                return TaskResult.FAILURE;
+                return TaskResult.Failure;
             }));
         }
     }
@@ -86,14 +86,14 @@ namespace Game.Behaviors {
             AddNode(new Condition<Character>((c, t) => {
                 if (c.Job.IsSuspended()) {
                     c.CancelJob();
-                    return TaskResult.CANCELED;
+                    return TaskResult.Failure;
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
             AddNode(new Condition<Character>((c, t) => {
                 if (c.Mind.IsSkillAllowed(c.Job.SkillUsed) == false) {
                     c.CancelJob();
-                    return TaskResult.CANCELED;
+                    return TaskResult.Failure;
                 }
                 else if (c.Job.Type == JobType.SoundAlarm) {
                     var alarmJob = (c.Job as SoundAlarm);
@@ -101,23 +101,23 @@ namespace Game.Behaviors {
                     // state already matches the alarm's target.
                     if (alarmJob.AlarmStatus == GnomanEmpire.Instance.Fortress.LockDown) {
                         c.KillJob();
-                        return TaskResult.CANCELED;
+                        return TaskResult.Failure;
                     }
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
             AddNode(new Condition<Character>((c, t) => {
                 // A pending need goal that is an item must be the tool this job requires,
                 // otherwise the job is cancelled.
                 if (c.CurrentNeedGoal is Item == false) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
                 }
                 var tool = (c.CurrentNeedGoal as Item);
                 if (c.Job.ToolRequired() == false || c.Job.ToolID != tool.ItemID) {
                     c.CancelJob();
-                    return TaskResult.CANCELED;
+                    return TaskResult.Failure;
                 }
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
             // Tools, components and helpers are gathered before pathing, so the walk to the site
             // happens only once all are ready.
@@ -127,13 +127,13 @@ namespace Game.Behaviors {
             AddNode(new PathToJobSite());
             AddNode(new Action<Character>((c, t) => {
                 if (c.ProgressJob(t)) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
                 }
-                return TaskResult.FAILURE;
+                return TaskResult.Failure;
             }));
             AddNode(new Action<Character>((c, t) => {
                 c.CompleteJob();
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
         }
     }
@@ -144,24 +144,24 @@ namespace Game.Behaviors {
                 // stale path forces a new PathTo.
                 if (c.Pathfinder.Pathing) {
                     if (c.Job.Position == c.DesiredPosition) {
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
                     }
                 }else if (c.AtEndPosition()) {
                     if (c.Job.Position == c.DesiredPosition) {
                         if (c.AtJobSite()) {
-                            return TaskResult.SUCCESS;
+                            return TaskResult.Success;
                         }
                     }
                 }
-                return TaskResult.CANCELED;
+                return TaskResult.Failure;
             }));
             AddNode(new Action<Character>((c, t) => {
                 if (c.Job.PathTo(c)) {
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
                 }
                 // Unreachable sites cancel the job, letting a later TakeJob choose another.
                 c.CancelJob("Cannot find job site");
-                return TaskResult.FAILURE;
+                return TaskResult.Failure;
             }));
         }
     }

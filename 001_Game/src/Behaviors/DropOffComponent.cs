@@ -24,7 +24,7 @@ namespace Game.Behaviors
             var nextComponent = me.Job.NextComponent();
             if (nextComponent == null)
             {
-                return TaskResult.Return;
+                return TaskResult.Failure;
             }
             // manager is fetched but not used below.
             GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
@@ -39,12 +39,12 @@ namespace Game.Behaviors
                 // stays reserved for this character.
                 nextComponent.Claim(me);
 
-                return TaskResult.Continue;
+                return TaskResult.Success;
             }
 
             // Not holding the component returns Return, so the sequence does not report a finished
             // drop.
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
     }
 }

@@ -19,12 +19,12 @@ namespace Game.Behaviors
                     {
                         if (GnomanEmpire.Instance.GameDefs.ItemSettings.IsAmmoContainer(item.ItemID))
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
                     }
                 }
 
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
 
             // Searches for a container that holds the ammo used by any item held in the toolbelt
@@ -61,13 +61,13 @@ namespace Game.Behaviors
                                     // condition node above succeeds on the next tick.
                                     c.CurrentNeedGoal = equipItem;
                                     equipItem.Claim(c);
-                                    return TaskResult.Succeeded;
+                                    return TaskResult.Success;
                                 }
                             }
                         }
                     }
                 }
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
         }
     }
@@ -88,10 +88,10 @@ namespace Game.Behaviors
         {
             if (c.Body.HasEmptyEquipSlot())
             {
-                return TaskResult.Succeeded;
+                return TaskResult.Success;
             }
 
-            return TaskResult.Failed;
+            return TaskResult.Failure;
         }
     }
 
@@ -112,12 +112,12 @@ namespace Game.Behaviors
                         {
                             if (GnomanEmpire.Instance.GameDefs.UniformSettings.IsArmor(item.ItemID))
                             {
-                                return TaskResult.Succeeded;
+                                return TaskResult.Success;
                             }
                         }
                     }
 
-                    return TaskResult.Failed;
+                    return TaskResult.Failure;
                 }));
 
             AddNode(new Action<Character>((c, dt) =>
@@ -163,10 +163,10 @@ namespace Game.Behaviors
 
                             c.CurrentNeedGoal = item;
                             item.Claim(c);
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
                     }
-                    return TaskResult.Failed;
+                    return TaskResult.Failure;
                 }));
         }
     }
@@ -185,7 +185,7 @@ namespace Game.Behaviors
                     Item item = c.CurrentNeedGoal as Item;
                     if (item == null)
                     {
-                        return TaskResult.Failed;
+                        return TaskResult.Failure;
                     }
 
                     SquadPosition squadPos = c.SquadPosition();
@@ -211,7 +211,7 @@ namespace Game.Behaviors
                     // Clearing the goal lets the look-up nodes choose a fresh target on the next
                     // pass.
                     c.CurrentNeedGoal = null;
-                    return TaskResult.Succeeded;
+                    return TaskResult.Success;
                 }));
         }
     }

@@ -16,10 +16,10 @@ namespace Game.Behaviors
 		{
 			if(character.Body.IsHungry)
 			{
-				return Game.BehaviorTree.TaskResult.Pass;
+				return Game.BehaviorTree.TaskResult.Success;
 			}
 
-			return Game.BehaviorTree.TaskResult.Fail;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 	}
 

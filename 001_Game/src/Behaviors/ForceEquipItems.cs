@@ -19,9 +19,9 @@ namespace Game.Behaviors
 			// Equipping only happens with no job at all, or while defending, attacking or
 			// training.
 			if( character.Job == null || character.Job is DefendOrder || character.Job is AttackOrder || character.Job is TrainOrder )
-				return TaskResult.Continue;
+				return TaskResult.Success;
 
-			return TaskResult.Stop;
+			return TaskResult.Failure;
 		}
 
 		private TaskResult HaveTheCorrectEquipment( Character character, float elapsed )
@@ -33,18 +33,18 @@ namespace Game.Behaviors
             if (squadPosition == null)
             {
                 if (character.Mind.Profession.Uniform != null)
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
 
 				character.DropEverythingEquipped();
-				return TaskResult.Stop;
+				return TaskResult.Failure;
 			}
 
             // A squad position with no uniform stops here, so DropOverEquippedItems can assume
             // some uniform exists.
             if (squadPosition.Uniform == null)
-                return TaskResult.Stop;
+                return TaskResult.Failure;
 
-            return TaskResult.Continue;
+            return TaskResult.Success;
 		}
 	}
 
@@ -211,7 +211,7 @@ namespace Game.Behaviors
             }
 
             // Stop lets the enclosing Selector move on to equipping.
-            return TaskResult.Stop;
+            return TaskResult.Failure;
         }
     }
 
@@ -227,7 +227,7 @@ namespace Game.Behaviors
         {
 			// If the Character has a free hand we'll always grab something
             if (character.Body.CanCarry())
-                return TaskResult.Continue;
+                return TaskResult.Success;
 
 			SquadPosition squadPosition = character.SquadPosition();
 			Uniform uniform = squadPosition == null ? null : squadPosition.Uniform;
@@ -248,7 +248,7 @@ namespace Game.Behaviors
 					foreach( Item item in items )
 					{
 						if( uniform.IsBestItem( character, item, slot ) == false )
-							return TaskResult.Continue;
+							return TaskResult.Success;
 					}
 				}
 				else if( targetItemID != Item.ITEMID_NONE )
@@ -258,12 +258,12 @@ namespace Game.Behaviors
 					foreach( Item item in items )
 					{
 						if( uniform.IsBestItem( character, item, slot ) == false )
-							return TaskResult.Continue;
+							return TaskResult.Success;
 					}
 				}
 			}
 
-            return TaskResult.Stop;
+            return TaskResult.Failure;
         }
     }
 
@@ -286,11 +286,11 @@ namespace Game.Behaviors
                     UniformSettings settings = GnomanEmpire.Instance.GameDefs.UniformSettings;
 
                     if( settings.IsWeapon( item.ItemID ) )
-                        return TaskResult.Continue;
+                        return TaskResult.Success;
                 }
             }
 
-            return TaskResult.Stop;
+            return TaskResult.Failure;
         }
 
         private TaskResult FindAWeapon(Character character, float elapsed)
@@ -342,13 +342,13 @@ namespace Game.Behaviors
 						// We found an item we can equip
 						character.CurrentNeedGoal = item;
 						item.Claim( character );
-						return TaskResult.Continue;
+						return TaskResult.Success;
 					}
 				}
             }
 
 			// We don't have anything to equip and can't find anything
-			return TaskResult.Stop;
+			return TaskResult.Failure;
         }
     }
 
@@ -419,7 +419,7 @@ namespace Game.Behaviors
 			// again from scratch.
 			character.CurrentNeedGoal = null;
 
-			return TaskResult.Stop;
+			return TaskResult.Failure;
         }
     }
 
@@ -441,7 +441,7 @@ namespace Game.Behaviors
 			// Any item already on the back counts as satisfied, even one unrelated to the held
 			// weapon's ammo.
 			if( backItems.Count > 0 )
-				return TaskResult.Stop;
+				return TaskResult.Failure;
 
 			ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
 
@@ -459,11 +459,11 @@ namespace Game.Behaviors
 
                     // If there is a list of valid item IDs we need to satisfy
                     if( validItems != null )
-                        return TaskResult.Continue;
+                        return TaskResult.Success;
                 }
             }
 
-            return TaskResult.Stop;
+            return TaskResult.Failure;
         }
     }
 }

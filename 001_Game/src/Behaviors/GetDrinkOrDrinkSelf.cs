@@ -22,7 +22,7 @@ namespace Game.Behaviors
             {
                 return TaskResult.Success;
             }
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
     }
     
@@ -160,7 +160,7 @@ namespace Game.Behaviors
             {
                 if (character.CurrentNeedGoal.Position == character.DesiredPosition)
                 {
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }
                 return TaskResult.Success;
             }
@@ -168,7 +168,7 @@ namespace Game.Behaviors
             {
                 if (character.CurrentNeedGoal.Position == character.DesiredPosition)
                 {
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }
             }
             return TaskResult.Success;

@@ -22,7 +22,7 @@ namespace Game.Behaviors
         {
             return GnomanEmpire.Instance.Fortress.RoomManager.GreatHall != null
                 ? BehaviorTree.TaskResult.Success
-                : BehaviorTree.TaskResult.Failed;
+                : BehaviorTree.TaskResult.Failure;
         }
 
         public BehaviorTree.TaskResult CanReach(Character character, float dt)
@@ -31,7 +31,7 @@ namespace Game.Behaviors
             // other parts of the hall are reachable.
             return character.CanReach(GnomanEmpire.Instance.Fortress.RoomManager.GreatHall.RandomPosition(), false)
                 ? BehaviorTree.TaskResult.Success
-                : BehaviorTree.TaskResult.Failed;
+                : BehaviorTree.TaskResult.Failure;
         }
     }
 
@@ -56,7 +56,7 @@ namespace Game.Behaviors
                 return BehaviorTree.TaskResult.Running;
             }
 
-            return BehaviorTree.TaskResult.Failed;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         public BehaviorTree.TaskResult PathToGreatHall(Character character, float dt)
@@ -66,7 +66,7 @@ namespace Game.Behaviors
                 return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Failed;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         public BehaviorTree.TaskResult Wait(Character character, float dt)
@@ -138,14 +138,14 @@ namespace Game.Behaviors
                 return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Failed;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         private BehaviorTree.TaskResult FindChair(Character c, float dt)
         {
             return c.FindRandomChairInGreatHall()
                 ? BehaviorTree.TaskResult.Success
-                : BehaviorTree.TaskResult.Failed;
+                : BehaviorTree.TaskResult.Failure;
         }
     }
 }

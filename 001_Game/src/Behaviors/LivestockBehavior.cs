@@ -34,7 +34,7 @@ namespace Game.Behaviors
                 {
                     if (!character.Claimed)
                         return TaskResult.Success;
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
             this.AddNode(new LeaveRegion());
         }

@@ -15,7 +15,7 @@ namespace Game.Behaviors
             {
                 if (c.CurrentNeedGoal == null)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Failure;
                 }
 
                 // The goal must sit in a hospital designation; otherwise the guard passes and the
@@ -24,7 +24,7 @@ namespace Game.Behaviors
 
                 if (hospital == null)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Failure;
                 }
 
                 Construction construction = c.CurrentNeedGoal as Construction;
@@ -44,22 +44,22 @@ namespace Game.Behaviors
                                 c.CancelJob();
                             }
 
-                            return TaskResult.Fail;
+                            return TaskResult.Success;
                         }
                     }
                 }  
 
-                return TaskResult.Continue;
+                return TaskResult.Failure;
             }));
             this.AddNode(new Action<Character>((c, dt) => 
             {
                 // Fails the whole selector when no free bed is found.
                 if (c.FindHospitalBed())
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
                 }
 
-                return TaskResult.Fail;
+                return TaskResult.Failure;
             }));
         }
     }

@@ -36,13 +36,13 @@ namespace Game.Behaviors {
 			if ((character.CurrentNeedGoal as Character) != null) {
 				return TaskResult.Success;
 			}
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 
 		public TaskResult FindNewMate(Character character, float dt) {
 			Character pastureMate = character.Pasture.FindMate();
 			if (pastureMate == null) {
-				return TaskResult.Fail;
+				return TaskResult.Failure;
 			}
 			// Claiming the mate makes its own IsNotClaimed check fail, so it does not start
 			// breeding on its own.
@@ -65,19 +65,19 @@ namespace Game.Behaviors {
 			if (character.Position == character.CurrentNeedGoal.Position) {
 				return TaskResult.Success;
 			}
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 
 		public TaskResult PathingToMate(Character character, float dt) {
 			if (character.Pathfinder.Pathing) {
 				if (character.CurrentNeedGoal.Position == character.DesiredPosition) {
-					return TaskResult.Fail;
+					return TaskResult.Failure;
 				}
 				return TaskResult.Success;
 			}
 			// Fails when the path already ends at the mate, so PathTo is not called again.
 			if (character.AtEndPosition() && character.CurrentNeedGoal.Position == character.DesiredPosition) {
-				return TaskResult.Fail;
+				return TaskResult.Failure;
 			}
 			return TaskResult.Success;
 		}

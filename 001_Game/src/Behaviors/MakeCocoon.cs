@@ -20,10 +20,10 @@ namespace Game.Behaviors
         {
             if (character.Job == null)
             {
-                return TaskResult.Fail;
+                return TaskResult.Failure;
             }
 
-            return TaskResult.Continue;
+            return TaskResult.Success;
         }
 
         public TaskResult CreateJob(Character character, float dt)
@@ -63,12 +63,12 @@ namespace Game.Behaviors
                     {
                         return TaskResult.Success;
                     }
-                    return TaskResult.Continue;
+                    return TaskResult.Running;
                 }
             }
             // Fail only when none of the thirteen cells is walkable, reachable and free of a
             // Cocoon.
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
         /// <summary>
         /// A cell is good only if walkable, reachable by this beetle, and holding no Cocoon

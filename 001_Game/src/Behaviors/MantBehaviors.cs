@@ -79,7 +79,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
 
             // Keeps an earlier chosen goal instead of searching and claiming again on every tick.
@@ -88,7 +88,7 @@ namespace Game.Behaviors
                 if (c.CurrentNeedGoal != null)
                     return TaskResult.Success;
                 else
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
              AddNode(new Action<Character>((c, dt) =>
@@ -128,7 +128,7 @@ namespace Game.Behaviors
 
                      // Reached only when no desirable ID had any warehouse stock, including when
                      // the ID list is empty.
-                     return TaskResult.Fail;
+                     return TaskResult.Failure;
                  }));
         }
 
@@ -169,7 +169,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
 
             AddNode(new PickupNeedGoal());
@@ -203,7 +203,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
             AddNode(new TryToLeaveWithItem());
             AddNode(new PerformJob());
@@ -233,7 +233,7 @@ namespace Game.Behaviors
                 if (c.Body.IsStarving || c.Body.IsDyingOfThirst)            
                     return TaskResult.Success;
 
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
             AddNode(new TryToLeave());
@@ -255,7 +255,7 @@ namespace Game.Behaviors
                 if (!GnomanEmpire.Instance.Region.IsDayTime())
                     return TaskResult.Success;
 
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
             AddNode(new TryToLeave());
@@ -279,7 +279,7 @@ namespace Game.Behaviors
         public TaskResult HasJob(Character character, float dt)
         {
             if (character.Job == null)
-                return TaskResult.Fail;
+                return TaskResult.Failure;
 
             return TaskResult.Success;
         }
@@ -304,7 +304,7 @@ namespace Game.Behaviors
                 exitPos      = GnomanEmpire.Instance.World.AIDirector.Faction(character.FactionID).FindRegionEntryPosition();
 
                 if (exitPos == -Vector3.One)                
-                    return TaskResult.Fail;                
+                    return TaskResult.Failure;                
             }
 
             // The fallback position is checked again, because it can also be unwalkable or
@@ -317,12 +317,12 @@ namespace Game.Behaviors
                 // TakeJob may leave the character without a job, so the result comes from the job
                 // actually held, not from the call.
                 if (character.Job == null)
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 else
                     return TaskResult.Success;
             }
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
 

@@ -175,7 +175,7 @@ namespace Game.Behaviors
                     Merchant merchant = cc as Merchant;
                     // Continue keeps this node running while the walk is under way.
                     if (merchant.PathToMarketStall())
-                        return TaskResult.Continue;
+                        return TaskResult.Running;
 
                     return TaskResult.Failure;
                 }));
@@ -214,7 +214,7 @@ namespace Game.Behaviors
                 {
                     Merchant merchant = cc as Merchant;
                     if (merchant.PathToExit())
-                        return TaskResult.Continue;
+                        return TaskResult.Running;
 
                     return TaskResult.Failure;
                 }));

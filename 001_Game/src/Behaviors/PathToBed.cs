@@ -18,7 +18,7 @@ namespace Game.Behaviors
         {
             if (entity.CurrentNeedGoal == null)
             {
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Failure;
             }
 
             bool canGetAdjacent = false;
@@ -31,10 +31,10 @@ namespace Game.Behaviors
             // non-construction goals, needs the exact cell.
             if (entity.PathTo(entity.CurrentNeedGoal.Position, canGetAdjacent))
             {
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         private BehaviorTree.TaskResult Condition(Character entity, float dt)
@@ -43,7 +43,7 @@ namespace Game.Behaviors
             // If we are adjacent to the entity/construction, then we are close enough, promote it to a real claim
             if (entity.CurrentNeedGoal == null)
             {
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             }
 
             // While pathing toward the goal, this checks whether the next step enters the goal
@@ -65,15 +65,15 @@ namespace Game.Behaviors
                                 {
                                     entity.Pathfinder.ClearPath();
                                     entity.CurrentNeedGoal = null;
-                                    return BehaviorTree.TaskResult.Fail;
+                                    return BehaviorTree.TaskResult.Failure;
                                 }
                             }
                         }
                     }
-                    return BehaviorTree.TaskResult.End;
+                    return BehaviorTree.TaskResult.Success;
                 }
 
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Failure;
             }
             else
             {
@@ -83,11 +83,11 @@ namespace Game.Behaviors
                 {
                     if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                     {
-                        return BehaviorTree.TaskResult.Fail;
+                        return BehaviorTree.TaskResult.Failure;
                     }
                 }
 
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             }
         }
     }

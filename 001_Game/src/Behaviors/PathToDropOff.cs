@@ -26,18 +26,18 @@ namespace Game.Behaviors
             {
                 if (me.DesiredPosition == me.Job.ComponentPosition)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
                 }
-                return TaskResult.Return;
+                return TaskResult.Failure;
             } // else
             if (me.AtEndPosition())
             {                                
                 if (me.DesiredPosition == me.Job.ComponentPosition)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
                 }
             }            
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace Game.Behaviors
             {
                 // An unreachable drop-off cancels the whole job instead of retrying each tick.
                 me.CancelJob("No route found to drop off item. ");
-                return TaskResult.Return;
+                return TaskResult.Failure;
             } // else
-            return TaskResult.Continue;
+            return TaskResult.Success;
         }
     }
 }

@@ -33,28 +33,28 @@ namespace Game.Behaviors
                 if (nextComponent != null && nextComponent.IsValid() 
                     && nextComponent.Position == me.DesiredPosition)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
                 }
-                return TaskResult.Return;
+                return TaskResult.Failure;
             } // else
             if (nextComponent != null && !nextComponent.IsValid())
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             } // else
             if (me.AtEndPosition() && nextComponent != null && nextComponent.Position == me.DesiredPosition)
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             }
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
 
         private TaskResult DoBefore(Character me, float time)
         {
             if (PathToJobComponent(me))
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             } // else
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
 
         /// <summary>

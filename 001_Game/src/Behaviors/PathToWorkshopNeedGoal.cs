@@ -22,12 +22,12 @@ namespace Game.Behaviors
 
 			if (ws == null)
 			{
-				return BehaviorTree.TaskResult.Error;
+				return BehaviorTree.TaskResult.Failure;
 			}
 
 			if (!who.PathTo(ws.ComponentsPos()))
 			{
-				return BehaviorTree.TaskResult.Failed;
+				return BehaviorTree.TaskResult.Failure;
 			}
 
 			return BehaviorTree.TaskResult.Success;
@@ -39,7 +39,7 @@ namespace Game.Behaviors
 
 			if (ws == null)
 			{
-				return BehaviorTree.TaskResult.Error;
+				return BehaviorTree.TaskResult.Failure;
 			}
 
 			var thisPos = ws.ComponentsPos();
@@ -50,7 +50,7 @@ namespace Game.Behaviors
 			{
 				if (thisPos != who.DesiredPosition)
 				{
-					return BehaviorTree.TaskResult.Cancel;
+					return BehaviorTree.TaskResult.Failure;
 				}
 				else
 				{
@@ -65,11 +65,11 @@ namespace Game.Behaviors
 			{
 				if (thisPos == who.DesiredPosition)
 				{
-					return BehaviorTree.TaskResult.Complete;
+					return BehaviorTree.TaskResult.Success;
 				}
 			}
 
-			return BehaviorTree.TaskResult.Failed;
+			return BehaviorTree.TaskResult.Failure;
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Game.Behaviors
             AddNode(new SatisfyBreathing());
             // Falling yields CONTINUE and otherwise SUCCESS. The same result convention is used by
             // all the conditions below.
-            AddNode(new Condition<Character>((c, dt) => c.IsFalling ? TaskResult.CONTINUE : TaskResult.SUCCESS));
+            AddNode(new Condition<Character>((c, dt) => c.IsFalling ? TaskResult.Success : TaskResult.Failure));
             // Retreating to heal, equip or reload is placed ahead of threat handling, so a squad
             // member set to retreat does so before engaging.
             AddNode(new RetreatToWork());
@@ -79,7 +79,7 @@ namespace Game.Behaviors
             {
                 // Ignore unscathed
                 if (c.Body.IsBleeding == false)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Failure;
 
                 // A character with no squad position counts as set to retreat when bleeding, so
                 // unassigned characters always go to treat wounds.
@@ -87,9 +87,9 @@ namespace Game.Behaviors
                 // This is the one point where a null squad position means "retreat". The equip and
                 // ammo checks below treat null as "do not retreat".
                 if (squadPos == null || squadPos.RetreatWhenBleeding)
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Success;
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
             AddNode(new SatisfyWounds());
         }
@@ -110,7 +110,7 @@ namespace Game.Behaviors
                 // Only squad positions that opt in to retreating for equipment go on. Characters
                 // without a position never do.
                 if (squadPos == null || squadPos.RetreatToEquip == false)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Failure;
 
                 // With a target present, the check only goes on if the character should be running
                 // from it. Otherwise it keeps fighting.
@@ -118,14 +118,14 @@ namespace Game.Behaviors
                 {
                     // Flee from enemy
                     if (c.ShouldRunFromTarget() == false)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Failure;
                 }
 
                 // Already retreating to equip
                 if (c.IsRetreatingToEquip())
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Success;
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
             AddNode(new ForceEquipItems());
         }
@@ -147,20 +147,20 @@ namespace Game.Behaviors
             {
                 SquadPosition squadPos = c.SquadPosition();
                 if (squadPos == null || squadPos.RetreatToFillAmmo == false)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Failure;
 
                 if (c.CurrentTarget != null)
                 {
                     // Flee from enemy
                     if (c.ShouldRunFromTarget() == false)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Failure;
                 }
 
                 // Already retreating to refill ammo
                 if (c.IsRetreatingToRefillAmmo())
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Success;
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
             AddNode(new RefillAmmoIfEmpty());
         }
@@ -187,7 +187,7 @@ namespace Game.Behaviors
                 // Non-player characters, and characters pursuing a need, keep whatever they are
                 // holding.
                 if (c.FactionID != Faction.PlayerFactionID || c.CurrentNeedGoal != null)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Failure;
 
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
                 List<Item> dropItems = new List<Item>();
@@ -238,7 +238,7 @@ namespace Game.Behaviors
                     bool unequip = c.DropItem(item);
                 }
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
         }
 
@@ -256,17 +256,17 @@ namespace Game.Behaviors
             {
                 // Ignore NPC and needy characters
                 if (c.FactionID != Faction.PlayerFactionID)
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
 
                 if (c.CurrentNeedGoal != null)
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
 
 
                 // Draw item
                 if (c.Body.DrawItem())
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
         }
 
@@ -288,23 +288,23 @@ namespace Game.Behaviors
                 {
                     // Only while engaging a target
                     if (c.ShouldRunFromTarget() == false)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
                 }
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
 
             AddNode(new Condition<Character>((c, dt) =>
             {
                 // Ignore full inventory
                 if (c.Body.CanPickupWeapon == false)
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
 
                 // Floor containts items
                 if (c.Cell().Objects.Count > 0)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
 
             AddNode(new Action<Character>((c, dt) => 
@@ -327,7 +327,7 @@ namespace Game.Behaviors
                             foreach (Weapon weapon in c.Body.NaturalWeapons)
                             {
                                 if (c.SkillLevel(weapon.WeaponDef.Skill) > c.SkillLevel(pickupItemDef.WeaponDef.Skill))
-                                    return TaskResult.CONTINUE;
+                                    return TaskResult.Failure;
                             }
                         }
 
@@ -344,11 +344,11 @@ namespace Game.Behaviors
 
                         // Pickup item
                         bool pickup = c.PickupItem(pickupItem);
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
                     }
                 }
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
         }
 
@@ -397,16 +397,16 @@ namespace Game.Behaviors
                 // A character keeps fleeing only until ShouldStopRunning reports true, even if
                 // ShouldRunFromTarget still holds.
                 if (c.ShouldRunFromTarget() && c.ShouldStopRunning() == false)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
             AddNode(new Action<Character>((c, dt) => 
             {
                 if (c.RunAwayFromTarget())
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
         }
 
@@ -424,9 +424,9 @@ namespace Game.Behaviors
             {
                 // Without a target there is nothing to position for or attack.
                 if (c.CurrentTarget == null)
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
             AddNode(new GetInPosition());
 
@@ -437,7 +437,7 @@ namespace Game.Behaviors
                 if (c.Pathfinder.Pathing == false)
                     c.AttackTarget(dt);
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
         }
 
@@ -460,10 +460,10 @@ namespace Game.Behaviors
                     bool getInRange = c.MoveToMaxRange();
 
                     // Continue into position or while idle
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
                 }
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
             AddNode(new PathToEnemy());
         }
@@ -483,9 +483,9 @@ namespace Game.Behaviors
                 // Being within range of the target yields CONTINUE here. Out of range yields
                 // SUCCESS.
                 if (c.WithinTargetRange())
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Success;
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Failure;
             }));
 
             AddNode(new Condition<Character>((c, dt) =>
@@ -495,21 +495,21 @@ namespace Game.Behaviors
                     // The current path stays valid only while its destination equals the target's
                     // present position. A moved target forces a new path.
                     if (c.CurrentTarget.Position == c.DesiredPosition)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
 
                     // Target changed
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
                 }
                 else if (c.AtEndPosition())
                 {
                     // Having arrived where the target was is accepted only if the target is still
                     // there.
                     if (c.CurrentTarget.Position == c.DesiredPosition)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
                 }
 
                 // Path to end of line of sight
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
 
             AddNode(new Action<Character>((c, dt) =>
@@ -518,9 +518,9 @@ namespace Game.Behaviors
                 // CONTINUE.
                 bool path = c.PathTo(c.CurrentTarget.Position, false);
                 if (path)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
         }
 
@@ -539,9 +539,9 @@ namespace Game.Behaviors
                 // Tracking only happens while the TrackEnemy flag is set. The nodes below clear it
                 // once tracking ends.
                 if (c.TrackEnemy)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
             AddNode(new PathToLastEnemyLocation());
         }
@@ -563,10 +563,10 @@ namespace Game.Behaviors
                     // An ongoing path is kept only while it still leads to the last known enemy
                     // location.
                     if (c.LastEnemyLocation == c.DesiredPosition)
-                        return TaskResult.SUCCESS;
+                        return TaskResult.Success;
 
                     // Target location changed
-                    return TaskResult.CONTINUE;
+                    return TaskResult.Failure;
                 }
                 else if (c.AtEndPosition())
                 {
@@ -575,12 +575,12 @@ namespace Game.Behaviors
                         // Reaching the last known location without meeting the enemy ends
                         // tracking.
                         c.TrackEnemy = false;
-                        return TaskResult.CONTINUE;
+                        return TaskResult.Failure;
                     }
                 }
 
                 // Path towards last known enemy location
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
             AddNode(new Action<Character>((c, dt) =>
             {
@@ -588,11 +588,11 @@ namespace Game.Behaviors
                 // the same path forever.
                 bool path = c.PathTo(c.LastEnemyLocation, false);
                 if (path)
-                    return TaskResult.SUCCESS;
+                    return TaskResult.Success;
 
                 // Did not path to last location
                 c.TrackEnemy = false;
-                return TaskResult.CONTINUE;
+                return TaskResult.Failure;
             }));
         }
 

@@ -23,7 +23,7 @@ namespace Game.Behaviors
                         StorageContainer container = item as StorageContainer;
                         if (container.HasOpenSlot())
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
 
                         // Only reached when there is no open slot, so the container is full and
@@ -40,12 +40,12 @@ namespace Game.Behaviors
                         if (uniform != null 
                             && !uniform.IsBestAmmo(c, containedItem.ItemID, containedItem.MaterialID))
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
                     }
                 }
 
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
 
             AddNode(new LookForAmmo());
@@ -66,7 +66,7 @@ namespace Game.Behaviors
                 if (c.IsRetreatingToRefillAmmo())
                 {
                     //Don't need to check otherwise, retreating to retrieve ammo
-                    return TaskResult.Failed;
+                    return TaskResult.Failure;
                 }
 
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
@@ -84,12 +84,12 @@ namespace Game.Behaviors
 
                         if (container.ContainedResources.Count == 0)
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
                     }
                 }
 
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
 
             AddNode(new LookForAmmo());
@@ -107,7 +107,7 @@ namespace Game.Behaviors
                         StorageContainer container = item as StorageContainer;
                         if (container.HasOpenSlot())
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
 
                         Item containedItem = container.ContainedResources[0];
@@ -121,12 +121,12 @@ namespace Game.Behaviors
                         if (uniform != null
                             && !uniform.IsBestAmmo(c, containedItem.ItemID, containedItem.MaterialID))
                         {
-                            return TaskResult.Succeeded;
+                            return TaskResult.Success;
                         }
                     }
                 }
 
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
             // This only claims the next ammo item; actually collecting it is left to a later pass.
             AddNode(new LookForAmmo());
@@ -156,14 +156,14 @@ namespace Game.Behaviors
                                 ItemDef def = GnomanEmpire.Instance.GameDefs.ItemDef(equippedItem.ItemID);
                                 if (def.WeaponDef.AmmoItemID == neededItem.ItemID)
                                 {
-                                    return TaskResult.Succeeded;
+                                    return TaskResult.Success;
                                 }
                             }
                         }
                     }
                 }
 
-                return TaskResult.Failed;
+                return TaskResult.Failure;
             }));
 
             AddNode(new Action<Character>((c, dt) =>
@@ -246,11 +246,11 @@ namespace Game.Behaviors
                                 }
                                 c.CurrentNeedGoal = ammoItem;
                                 ammoItem.Claim(c);
-                                return TaskResult.Succeeded;
+                                return TaskResult.Success;
                             }
                         }
                     }
-                    return TaskResult.Failed;
+                    return TaskResult.Failure;
                 }));
         }
     }
@@ -268,7 +268,7 @@ namespace Game.Behaviors
                     Item ammoItem = c.CurrentNeedGoal as Item;
                     c.FillAmmo(ammoItem);
                     c.CurrentNeedGoal = null;
-                    return TaskResult.Succeeded;
+                    return TaskResult.Success;
                 }));
         }
     }

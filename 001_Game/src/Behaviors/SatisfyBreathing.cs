@@ -70,7 +70,7 @@ namespace Game.Behaviors
                 {
                     return TaskResult.Success;
                 }
-                return TaskResult.Continue;
+                return TaskResult.Running;
             }
 
             return TaskResult.Failure;

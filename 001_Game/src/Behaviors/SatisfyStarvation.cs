@@ -15,7 +15,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult Condition(Character character, float dt)
         {
-            return character.Body.IsStarving || character.Body.IsLookingForFood ? BehaviorTree.TaskResult.Continue : BehaviorTree.TaskResult.Fail;
+            return character.Body.IsStarving || character.Body.IsLookingForFood ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Failure;
         }
     }
 
@@ -46,11 +46,11 @@ namespace Game.Behaviors
             // down.
             if (character.Body.IsLookingForFood && !character.Body.IsStarving)
             {
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
             else
             {
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             }
         }
     }
@@ -81,11 +81,11 @@ namespace Game.Behaviors
         {
             if (character.Body.AbilityLevel(GameLibrary.BodyFunction.Consumption) > 0)
             {
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
             else
             {
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             }
         }
     }
@@ -117,7 +117,7 @@ namespace Game.Behaviors
             }
             // The goal is cleared so the next hunger pass starts a fresh search.
             entity.CurrentNeedGoal = null;
-            return BehaviorTree.TaskResult.End;
+            return BehaviorTree.TaskResult.Success;
         }
     }
 
@@ -152,7 +152,7 @@ namespace Game.Behaviors
                             bool success = entity.PickupItem(removedJobItem);
                         }
                     }
-                    return BehaviorTree.TaskResult.End;
+                    return BehaviorTree.TaskResult.Success;
                 }
             }
             // A goal that already has a food effect means an earlier pass found food, so searching
@@ -163,10 +163,10 @@ namespace Game.Behaviors
                 {
                     entity.CancelJob();
                 }
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Continue;
+            return BehaviorTree.TaskResult.Failure;
         }
         private BehaviorTree.TaskResult EntityLookForFoodAction(Character entity, float dt)
         {
@@ -175,10 +175,10 @@ namespace Game.Behaviors
                 // Marks the body as looking for food, which lets the table branch run on later
                 // passes.
                 entity.Body.LookingForFood();
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
     }
 
@@ -202,10 +202,10 @@ namespace Game.Behaviors
                     {
                         entity.CancelJob();
                     }
-                    return BehaviorTree.TaskResult.End;
+                    return BehaviorTree.TaskResult.Success;
                 }
             }
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
     }
 
@@ -227,7 +227,7 @@ namespace Game.Behaviors
             // The goal is cleared even if the pickup did not succeed, and the step always
             // continues so the eating step runs on what is held.
             entity.CurrentNeedGoal = null;
-            return BehaviorTree.TaskResult.Continue;
+            return BehaviorTree.TaskResult.Success;
         }
     }
 
@@ -246,10 +246,10 @@ namespace Game.Behaviors
         {
             if (entity.PathTo(entity.CurrentNeedGoal.Position, true))
             {
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         private BehaviorTree.TaskResult Condition(Character entity, float dt)
@@ -263,10 +263,10 @@ namespace Game.Behaviors
                 // on LookForFood having set one.
                 if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                 {
-                    return BehaviorTree.TaskResult.End;
+                    return BehaviorTree.TaskResult.Success;
                 }
 
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Failure;
             }
             else
             {
@@ -274,11 +274,11 @@ namespace Game.Behaviors
                 {
                     if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                     {
-                        return BehaviorTree.TaskResult.End;
+                        return BehaviorTree.TaskResult.Success;
                     }
                 }
 
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Failure;
             }
         }
     }
@@ -309,7 +309,7 @@ namespace Game.Behaviors
                 }
             }
             entity.CurrentNeedGoal = null;
-            return BehaviorTree.TaskResult.End;
+            return BehaviorTree.TaskResult.Success;
         }
     }
 
@@ -340,18 +340,18 @@ namespace Game.Behaviors
                 {
                     entity.CancelJob();
                 }
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Success;
             }
-            return BehaviorTree.TaskResult.Continue;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         private BehaviorTree.TaskResult LookForChairAction(Character entity, float dt)
         {
             if (entity.FindEntity(GameLibrary.ItemEffectType.ConsumeOrientation))
             {
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Success;
             }
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
     }
 
@@ -378,9 +378,9 @@ namespace Game.Behaviors
                 // Adding instead of resetting carries any overshoot into the next wait; with a max
                 // of 2 and a last dt that leaves -0.1, the next wait is 1.9.
                 foodWaitTime += FOOD_WAIT_TIMER_MAX;
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Success;
             }
-            return BehaviorTree.TaskResult.Continue;
+            return BehaviorTree.TaskResult.Running;
         }
 
         private BehaviorTree.TaskResult EatHeldItems(Character entity, float dt)
@@ -398,7 +398,7 @@ namespace Game.Behaviors
                 }
             }
             entity.CurrentNeedGoal = null;
-            return BehaviorTree.TaskResult.End;
+            return BehaviorTree.TaskResult.Success;
         }
     }
 
@@ -415,22 +415,22 @@ namespace Game.Behaviors
             // Ending with no goal lets the sequence move on to waiting and eating in place.
             if (entity.CurrentNeedGoal == null)
             {
-                return BehaviorTree.TaskResult.End;
+                return BehaviorTree.TaskResult.Success;
             }
 
             if (entity.PathTo(entity.CurrentNeedGoal.Position, true))
             {
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Success;
             }
 
-            return BehaviorTree.TaskResult.Fail;
+            return BehaviorTree.TaskResult.Failure;
         }
 
         private BehaviorTree.TaskResult Condition(Character entity, float dt)
         {
             if (entity.CurrentNeedGoal == null)
             {
-                return BehaviorTree.TaskResult.Fail;
+                return BehaviorTree.TaskResult.Failure;
             }
 
             // Once the path targets the chair, the node ends at once and the following Wait step
@@ -439,10 +439,10 @@ namespace Game.Behaviors
             {
                 if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                 {
-                    return BehaviorTree.TaskResult.End;
+                    return BehaviorTree.TaskResult.Success;
                 }
 
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Failure;
             }
             else
             {
@@ -450,11 +450,11 @@ namespace Game.Behaviors
                 {
                     if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                     {
-                        return BehaviorTree.TaskResult.End;
+                        return BehaviorTree.TaskResult.Success;
                     }
                 }
 
-                return BehaviorTree.TaskResult.Continue;
+                return BehaviorTree.TaskResult.Failure;
             }
         }
     }

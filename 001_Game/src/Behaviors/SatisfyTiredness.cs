@@ -21,9 +21,9 @@ namespace Game.Behaviors
         // Sleep only when tired and neither starving nor dying of thirst, so those needs win over
         // sleep.
         if (Tired && !(Starving || Thirsty))
-          return TaskResult.SUCCESS;
+          return TaskResult.Success;
 
-        return TaskResult.FAIL;
+        return TaskResult.Failure;
       })));
 
       AddNode(new FindSomePlaceToSleep());
@@ -43,7 +43,7 @@ namespace Game.Behaviors
                 // the settler can go to it.
                 if (character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.BED))
                 {
-                    return TaskResult.FAIL;
+                    return TaskResult.Failure;
                 }
 
                 if (character.Job != null)
@@ -51,7 +51,7 @@ namespace Game.Behaviors
                     character.CancelJob(null);
                 }
 
-                return TaskResult.SUCCESS;
+                return TaskResult.Success;
             }));
 
             AddNode(new Action<Character>((character, dt) =>
@@ -59,10 +59,10 @@ namespace Game.Behaviors
                 // The search fails only when the position is neither walkable nor on a floor.
                 if (!GnomanEmpire.Instance.Map.IsWalkable(character.Position) && !character.Cell().HasFloor())
                 {
-                    return TaskResult.FAIL;
+                    return TaskResult.Failure;
                 }
 
-                return !character.FindEntity(ItemEffectType.BED) ? TaskResult.FAIL : TaskResult.SUCCESS;
+                return !character.FindEntity(ItemEffectType.BED) ? TaskResult.Failure : TaskResult.Success;
             }));
         }
     }
@@ -78,7 +78,7 @@ namespace Game.Behaviors
       AddNode(new Action<Character>((character, dt) =>
       {
         character.Sleep();
-        return TaskResult.SUCCESS;
+        return TaskResult.Success;
       }));
     }
   }

@@ -14,7 +14,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult CheckConditions(Character character, float elapsedTime)
         {
-            return character.Job is TrainOrder ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Fail;
+            return character.Job is TrainOrder ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Failure;
         }
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace Game.Behaviors
         /// </summary>
         private BehaviorTree.TaskResult Find(Character character, float elapsedTime)
         {
-            return character.FindTrainingPost() ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Fail;
+            return character.FindTrainingPost() ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Failure;
         }
     }
 }

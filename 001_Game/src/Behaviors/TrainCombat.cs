@@ -16,7 +16,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult CheckConditions(Character character, float elapsedTime)
         {
-            return character.Squad.Station is TrainingStation ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Fail;
+            return character.Squad.Station is TrainingStation ? BehaviorTree.TaskResult.Success : BehaviorTree.TaskResult.Failure;
         }
     }
 }

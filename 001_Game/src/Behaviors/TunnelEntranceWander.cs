@@ -34,7 +34,7 @@ namespace Game.Behaviors
         /// </summary>
         public TaskResult Pathing(Character character, float dt)
         {
-            return character.Pathfinder.Pathing ? TaskResult.Pass : TaskResult.Fail;
+            return character.Pathfinder.Pathing ? TaskResult.Success : TaskResult.Failure;
         }
 
         /// <summary>
@@ -46,13 +46,13 @@ namespace Game.Behaviors
             Random r = GnomanEmpire.Instance.Rand;
             var faction = GnomanEmpire.Instance.World.AIDirector.Faction( character.FactionID ) as GoblinFaction;
             if ( faction == null || faction.TunnelEntrance == null )
-                return TaskResult.Fail;
+                return TaskResult.Failure;
 
             var cell = GnomanEmpire.Instance.Map.GetCell( faction.TunnelEntrance.Position );
             var navnode = cell.NavGraphNode;
             // if no nav node, fail
             if (navnode == null)
-                return TaskResult.Fail;
+                return TaskResult.Failure;
 
 
             if ( navnode.Connections == null || navnode.Connections.Count == 0 ) {
@@ -64,7 +64,7 @@ namespace Game.Behaviors
                 var result = character.PathTo( new Microsoft.Xna.Framework.Vector3( x, y, navnode.Level ), false );
                 // The PathTo result is not checked, so this passes even when no path is found; the
                 // Pathing check then fails and the wait runs again.
-                return TaskResult.Pass;
+                return TaskResult.Success;
 
             }
 
@@ -74,7 +74,7 @@ namespace Game.Behaviors
             int y2 = r.Next( neighbour.Area.Top, neighbour.Area.Bottom + 1 );
 
             var result2 = character.PathTo( new Microsoft.Xna.Framework.Vector3( x2, y2, neighbour.Level), false );
-            return TaskResult.Pass;
+            return TaskResult.Success;
         }
 
         /// <summary>
@@ -84,12 +84,12 @@ namespace Game.Behaviors
         {
             m_WaitTimer -= dt;
             if (m_WaitTimer > 0f)
-                return TaskResult.Continue;
+                return TaskResult.Running;
 
             // Adding rather than assigning keeps the overshoot: a timer at -0.3 becomes 19.7, so
             // waits average 20 seconds whatever the frame length.
             m_WaitTimer += 20f;
-            return TaskResult.Pass;
+            return TaskResult.Failure;
         }
     }
 }

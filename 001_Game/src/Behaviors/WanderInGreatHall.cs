@@ -29,7 +29,7 @@ namespace Game.Behaviors
         public TaskResult Pathing(Character character, float dt)
         {
             if (character.Pathfinder.Pathing) return TaskResult.Success;
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         public TaskResult PathToGreatHall(Character character, float dt)
@@ -37,7 +37,7 @@ namespace Game.Behaviors
             if (character.PathTo(GnomanEmpire.Instance.Fortress.RoomManager.GreatHall.RandomPosition(),true))
                 return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         public TaskResult Wait(Character character, float dt)
@@ -45,13 +45,13 @@ namespace Game.Behaviors
             _wait -= dt;
             if (_wait > 0)
             {
-                return TaskResult.Continue;
+                return TaskResult.Running;
             }
 
             // Adding rather than resetting keeps the overshoot: with 20 seconds and a step that
             // drives the counter to -0.5, the next wait lasts 19.5 seconds.
             _wait += WaitTime;
-            return TaskResult.Success;
+            return TaskResult.Failure;
         }
     }
 

@@ -31,7 +31,7 @@ namespace Game.Behaviors
 				return TaskResult.Success;
 			}
 
-			return TaskResult.Fail;
+			return TaskResult.Failure;
 		}
 
 		public TaskResult PathToNeighbourNode(Character character, float dt)
@@ -45,7 +45,7 @@ namespace Game.Behaviors
 			if (node == null)
 			{
 				// No nav node under the character: wait and try again next tick.
-				return TaskResult.Continue;
+				return TaskResult.Running;
 			}
 			Beetle beetle = character as Beetle;
 			int row = -1;
@@ -95,11 +95,11 @@ namespace Game.Behaviors
 			BeetleFaction faction = GnomanEmpire.Instance.World.AIDirector.Faction(character.FactionID) as Game.BeetleFaction;
 			if (faction == null)
 			{
-				return TaskResult.Continue;
+				return TaskResult.Failure;
 			}
 
 			faction.AttackIfAtPopulationCap(character);
-			return TaskResult.Success;
+			return TaskResult.Failure;
 		}
 
 		public TaskResult Wait(Character character, float dt)
@@ -107,11 +107,11 @@ namespace Game.Behaviors
 			_currentWaitTime -= dt;
 			if (_currentWaitTime > 0)
 			{
-				return TaskResult.Continue;
+				return TaskResult.Running;
 			}
 			// Adding rather than resetting carries any overshoot of dt into the next wait.
 			_currentWaitTime += 5f;
-			return TaskResult.Success;
+			return TaskResult.Failure;
 		}
 	}
 }
