@@ -216,8 +216,9 @@ namespace Game
                     mExitAt = pos;
                     return PathTo( mExitAt, true );
                 }
+                return false;
             }
-            return false;
+            return true;
         }
     }
 }

@@ -231,7 +231,7 @@ namespace Game
                     break;
             }
         }
-        public bool CanReach(Vector3 position, bool adjacent)
+        public bool CanReach(Vector3 position, bool adjacent = false)
         {
             return cc8679aab67d545304370250b17fbe057.CanReach(Position, position, adjacent);
         }
@@ -240,7 +240,7 @@ namespace Game
         /// lava is dropped and reported as failure. If the start cell is already dangerous, any
         /// found path is kept, so the character can still escape.
         /// </summary>
-        public bool PathTo(Vector3 position, bool adjacent)
+        public bool PathTo(Vector3 position, bool adjacent = false)
         {
             if (cc8679aab67d545304370250b17fbe057.FindNavPath(Position, position, adjacent))
             {

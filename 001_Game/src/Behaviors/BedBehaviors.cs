@@ -8,7 +8,7 @@ namespace Game.Behaviors
         public UnconsciousThought() : base()
         {
             this.AddNode(new Condition<Character>(this.IsUnconscious));
-            this.AddNode(new Action<Character>(this.WakeUpIfNecessary));
+            this.AddNode(new BehaviorTree.Action<Character>(this.WakeUpIfNecessary));
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Game.Behaviors
         public SatisfyPassOut() : base()
         {
             this.AddNode(new Condition<Character>(this.IsWellRestedEnough));
-            this.AddNode(new Action<Character>(this.SatisfyPassOutToSleep));
+            this.AddNode(new BehaviorTree.Action<Character>(this.SatisfyPassOutToSleep));
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Game.Behaviors
         public FindSomePlaceToSleep() : base()
         {
             this.AddNode(new FindBed());
-            this.AddNode(new Action<Character>(this.PassOutOnFloor));
+            this.AddNode(new BehaviorTree.Action<Character>(this.PassOutOnFloor));
         }
 
         private TaskResult PassOutOnFloor(Character charObject, float dt)

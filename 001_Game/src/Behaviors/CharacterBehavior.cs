@@ -25,7 +25,7 @@ namespace Game.Behaviors
         {
             AddNode(new Condition<Character>(
                 (character, dt) => character.Squad.Station is GuardStation ? 
-                    TaskResult.Running : 
+                    TaskResult.Success : 
                     TaskResult.Failure
             ));
             AddNode(new TakeGuardPost());

@@ -16,7 +16,7 @@ namespace Game.Behaviors
         public DropOffComponent()
         {
             AddNode(new PathToDropOff());
-            AddNode(new Action<Character>(GetThere));          
+            AddNode(new BehaviorTree.Action<Character>(GetThere));          
         }
 
         private TaskResult GetThere(Character me, float time)

@@ -75,7 +75,7 @@ namespace Game.Behaviors
 			{
 				return TaskResult.Success;
 			}
-			return TaskResult.Running;
+			return TaskResult.Failure;
 		}
 	}
 }

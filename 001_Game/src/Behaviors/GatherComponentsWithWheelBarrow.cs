@@ -50,7 +50,7 @@ namespace Game.Behaviors
             this.AddNode(new PathToWheelbarrow());
             // Hands are emptied before pickup so the wheelbarrow can be held.
             this.AddNode(new FreeHandsForItem());
-            this.AddNode(new Action<Character>(PickupWheelbarrow));
+            this.AddNode(new BehaviorTree.Action<Character>(PickupWheelbarrow));
         }
 
         private TaskResult PickupWheelbarrow(Character character, float dt)
@@ -81,7 +81,7 @@ namespace Game.Behaviors
         public PathToWheelbarrow()
         {
             this.AddNode(new Condition<Character>(IsAtOrPathingToWheelbarrow));
-            this.AddNode(new Action<Character>(StartPathToWheelbarrow));
+            this.AddNode(new BehaviorTree.Action<Character>(StartPathToWheelbarrow));
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Game.Behaviors
         public GetNextComponentWB()
         {
             this.AddNode(new PathToNextComponent());
-            this.AddNode(new Action<Character>(LoadNextComponent));
+            this.AddNode(new BehaviorTree.Action<Character>(LoadNextComponent));
         }
 
         private TaskResult LoadNextComponent(Character character, float dt)
@@ -231,7 +231,7 @@ namespace Game.Behaviors
             // Guards the Job dereferences in PathToDropOff and DropOffNextComponent.
             this.AddNode(new Condition<Character>(HasJob));
             this.AddNode(new PathToDropOff());
-            this.AddNode(new Action<Character>(DropOffNextComponent));
+            this.AddNode(new BehaviorTree.Action<Character>(DropOffNextComponent));
         }
 
         private TaskResult HasJob(Character character, float dt)

@@ -10,7 +10,7 @@ namespace Game.Behaviors
 	{
 		public EscortRaiders()
 		{
-			AddNode(new Action<Character>((c, dt) =>
+			AddNode(new BehaviorTree.Action<Character>((c, dt) =>
 			{
 				var faction = GnomanEmpire.Instance.World.AIDirector.Faction(c.FactionID) as GoblinFaction;
 
@@ -188,7 +188,7 @@ namespace Game.Behaviors
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    })); 
-			AddNode(new Action<Character>((c, dt) =>
+			AddNode(new BehaviorTree.Action<Character>((c, dt) =>
 			    {
 			    	var tunneler = c as Tunneler;
 			    	if (tunneler == null)
@@ -222,8 +222,8 @@ namespace Game.Behaviors
 			    	return TaskResult.Success;
 			    })); 
 			AddNode(new GoToTunnelEntrance());
-			AddNode(new Action<Character>(ProgressDig));
-			AddNode(new Action<Character>((c, dt) =>
+			AddNode(new BehaviorTree.Action<Character>(ProgressDig));
+			AddNode(new BehaviorTree.Action<Character>((c, dt) =>
 			    {
 			    	var tunneler = c as Tunneler;
 			    	if (tunneler == null)
@@ -322,7 +322,7 @@ namespace Game.Behaviors
 			    	}
 			    	return TaskResult.Failure;
 			    }));
-			AddNode(new Action<Character>((c, dt) =>
+			AddNode(new BehaviorTree.Action<Character>((c, dt) =>
 			    {
 			    	var faction = GnomanEmpire.Instance.World.AIDirector.Faction(c.FactionID) as GoblinFaction;
 			    	if(faction == null)
@@ -368,7 +368,7 @@ namespace Game.Behaviors
 			    	}
 			    	return TaskResult.Failure;
 			    }));
-			AddNode(new Action<Character>((c, dt) =>
+			AddNode(new BehaviorTree.Action<Character>((c, dt) =>
 			    {
 			    	var faction = GnomanEmpire.Instance.World.AIDirector.Faction(c.FactionID) as GoblinFaction;
 			    	if(faction == null || faction.TunnelEntrance == null)

@@ -12,7 +12,7 @@ namespace Game.Behaviors
         {
             AddNode(new Condition<Character>(HasJob));
 
-            AddNode(new Action<Character>(CreateJob));
+            AddNode(new BehaviorTree.Action<Character>(CreateJob));
         }
 
 

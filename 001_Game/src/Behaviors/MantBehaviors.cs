@@ -91,7 +91,7 @@ namespace Game.Behaviors
                 return TaskResult.Failure; 
             }));
 
-             AddNode(new Action<Character>((c, dt) =>
+             AddNode(new BehaviorTree.Action<Character>((c, dt) =>
                  {
                      //find some goals
                      var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
@@ -273,7 +273,7 @@ namespace Game.Behaviors
             : base()
         {
             AddNode(new Condition<Character>(HasJob));
-            AddNode(new Action<Character>(CreateJob));
+            AddNode(new BehaviorTree.Action<Character>(CreateJob));
         }
 
         public TaskResult HasJob(Character character, float dt)

@@ -92,7 +92,7 @@ namespace Game.Behaviors
                         return TaskResult.Failure;
                     }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                     (cc, dt) =>
                     {
                         Merchant merchant = cc as Merchant;
@@ -169,7 +169,7 @@ namespace Game.Behaviors
                     return TaskResult.Failure;
                 }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                 (cc, dt) =>
                 {
                     Merchant merchant = cc as Merchant;
@@ -209,7 +209,7 @@ namespace Game.Behaviors
                     return TaskResult.Failure;
                 }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                 (cc, dt) =>
                 {
                     Merchant merchant = cc as Merchant;

@@ -8,9 +8,9 @@ namespace Game.Behaviors
         {
             // Only unclaimed animals that have a pasture wander in it.
             AddNode(new Condition<Character>((c, dt) =>
-                c.Pasture != null ? TaskResult.Running : TaskResult.Failure));
+                c.Pasture != null ? TaskResult.Success : TaskResult.Failure));
             AddNode(new Condition<Character>((c, dt) =>
-                !c.Claimed ? TaskResult.Running : TaskResult.Failure));
+                !c.Claimed ? TaskResult.Success : TaskResult.Failure));
             AddNode(new PastureWander());
         }
     }
@@ -50,7 +50,7 @@ namespace Game.Behaviors
                 // Adding rather than resetting carries the overshoot forward; a timer at -0.2
                 // becomes 4.8.
                 mWaitTimer += 5f;
-                return TaskResult.Success;
+                return TaskResult.Failure;
             }
         }
     }

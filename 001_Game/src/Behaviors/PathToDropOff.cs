@@ -13,7 +13,7 @@ namespace Game.Behaviors
         public PathToDropOff()
         {
             AddNode(new Condition<Character>(DoAfter));
-            AddNode(new Action<Character>(DoBefore));
+            AddNode(new BehaviorTree.Action<Character>(DoBefore));
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Game.Behaviors
         public PathToNextComponent()
         {
             AddNode(new Condition<Character>(DoAfter));
-            AddNode(new Action<Character>(DoBefore));
+            AddNode(new BehaviorTree.Action<Character>(DoBefore));
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Game.Behaviors
         {
             this.AddNode(new PathToNextComponent());
             this.AddNode(new FreeHandsForItem());
-            this.AddNode(new Action<Character>(PickupComponent));
+            this.AddNode(new BehaviorTree.Action<Character>(PickupComponent));
 
         }
 

@@ -24,8 +24,8 @@ namespace Game.Behaviors
         /// </summary>
         public TunnelEntranceWander() {
             AddNode(new Condition<Character>(Pathing));
-            AddNode(new Action<Character>(Wait));
-            AddNode(new Action<Character>(PathToNeighbourNode));
+            AddNode(new BehaviorTree.Action<Character>(Wait));
+            AddNode(new BehaviorTree.Action<Character>(PathToNeighbourNode));
         }
 
         /// <summary>

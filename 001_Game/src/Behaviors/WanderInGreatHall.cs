@@ -21,9 +21,9 @@ namespace Game.Behaviors
             // picks a new spot.
             AddNode(new Condition<Character>(Pathing));
 
-            AddNode(new Action<Character>(Wait));
+            AddNode(new BehaviorTree.Action<Character>(Wait));
 
-            AddNode(new Action<Character>(PathToGreatHall));
+            AddNode(new BehaviorTree.Action<Character>(PathToGreatHall));
         }
 
         public TaskResult Pathing(Character character, float dt)

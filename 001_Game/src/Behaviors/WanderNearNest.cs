@@ -17,11 +17,11 @@ namespace Game.Behaviors
 		{
 			AddNode(new Condition<Character>(Pathing));
 			
-			AddNode(new Action<Character>(AttackIfAtPopCap));
+			AddNode(new BehaviorTree.Action<Character>(AttackIfAtPopCap));
 			
-			AddNode(new Action<Character>(Wait));
+			AddNode(new BehaviorTree.Action<Character>(Wait));
 
-			AddNode(new Action<Character>(PathToNeighbourNode));
+			AddNode(new BehaviorTree.Action<Character>(PathToNeighbourNode));
 		}
 
 		public TaskResult Pathing(Character character, float dt)
