@@ -4,7 +4,6 @@ using System.IO;
 
 using GameLibrary;
 
-using Game.Serializers;
 using Microsoft.Xna.Framework;
 
 

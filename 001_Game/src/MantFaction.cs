@@ -88,7 +88,7 @@ namespace Game
             }
             // Squads are ordered by descending combat value, so the loop below picks the strongest
             // squad that has at least one race the difficulty allows.
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Scout orderby raceClass.BaseCombatValue descending select raceClass;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Scout orderby squad.BaseCombatValue descending select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             // If we couldn't find a scout group, we are done here
             if (validSquads.Count == 0)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using GameLibrary;
-using GameLibrary.Factory;
 
 namespace Game
 {
@@ -15,7 +14,7 @@ namespace Game
     public sealed class WildFaction : Faction
     {
         public WildFaction( FactionDef factionDef, string name = null )
-            : base( factionDef, name, FactionType.Wild )
+            : base( factionDef, name )
         {
             mReadyToSpawn = true;
             // The first spawn lands between half and one and a half times the base spawn time;

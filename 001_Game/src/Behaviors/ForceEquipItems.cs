@@ -96,7 +96,7 @@ namespace Game.Behaviors
 				// The uniform is never null here: when the squad position has none, the profession
 				// uniform is used. The range RIGHT_HAND..RIGHT_QUIVER relies on the held slots
 				// being contiguous in the enum.
-				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
+				string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
 
 				if( targetItemID == Item.ITEMID_NONE )
                     character.DropItem( slot );
@@ -140,8 +140,8 @@ namespace Game.Behaviors
             // Now, the same for equipped slots...
             for( EquipmentType slot = EquipmentType.HEAD; slot <= EquipmentType.FEET; ++slot )
 			{
-                string targetItemID = uniform.EquipmentSlots[slot].mItemID;
-                string targetMaterialID = uniform.EquipmentSlots[slot].mMaterialID;
+                string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
+                string targetMaterialID = uniform.EquipmentSlots[(int)slot].mMaterialID;
 
                 if( targetItemID == Item.ITEMID_NONE )
                     character.UnequipItem( slot );
@@ -239,7 +239,7 @@ namespace Game.Behaviors
 			// through RIGHT_QUIVER, so the last held slot is never searched or filled here.
 			for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.LEFT_QUIVER; ++slot )
             {
-				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
+				string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
 
 				if( (targetItemID != Item.ITEMID_ANYWEAPON) && (targetItemID != Item.ITEMID_ANYRANGEDWEAPON) )
 				{
@@ -374,8 +374,8 @@ namespace Game.Behaviors
 
             for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.LEFT_QUIVER; ++slot )
             {
-				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
-				string targetMaterialID = uniform.EquipmentSlots[slot].mMaterialID;
+				string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
+				string targetMaterialID = uniform.EquipmentSlots[(int)slot].mMaterialID;
 
                 // A slot takes the goal item if its uniform entry names that exact item or allows
                 // any weapon. Either way, the material must also match unless the slot accepts any

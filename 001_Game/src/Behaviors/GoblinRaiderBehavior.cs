@@ -264,10 +264,10 @@ namespace Game.Behaviors
 			// goal.
 			AddNode(new PathToNeedGoal());
 			AddNode(new FreeHandsForItem());
-			AddNode(new Action<Character>(PickupNeedGoal));
+			AddNode(new Action<Character>(PickupNeedGoalItem));
 		}
 		
-		private BehaviorTree.TaskResult PickupNeedGoal(Character character, float dt)
+		private BehaviorTree.TaskResult PickupNeedGoalItem(Character character, float dt)
 		{
 			var item = character.CurrentNeedGoal as Item;
 			if (item != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.BehaviorTree;
-using Game.GameMessage;
 using Microsoft.Xna.Framework;
 
 namespace Game.Behaviors

@@ -70,7 +70,7 @@ namespace Game.Behaviors
             }
             // A failed path request is handled like an invalid component, so the job learns the
             // item is missing instead of retrying forever.
-            if (!nextComponent.IsValid() || !me.PathTo(nextComponent.Position, Game.Constants.ALLOW_PARTIAL_PATHS))
+            if (!nextComponent.IsValid() || !me.PathTo(nextComponent.Position, true))
             {
                 me.ComponentMissing();
                 return true;

@@ -1,9 +1,6 @@
 using System;
 using Game.BehaviorTree;
-using GameData;
 using Game;
-using Game.Rooms;
-using Utils;
 
 namespace Game.Behaviors
 {

@@ -1,6 +1,5 @@
 using System;
 using Game.BehaviorTree;
-using Game.GameMessage;
 using Microsoft.Xna.Framework;
 
 namespace Game.Behaviors
