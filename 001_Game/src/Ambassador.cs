@@ -4,7 +4,6 @@ using System.IO;
 
 using GameLibrary;
 
-using Game.Serializers;
 using Microsoft.Xna.Framework;
 
 
@@ -216,8 +215,9 @@ namespace Game
                     mExitAt = pos;
                     return PathTo( mExitAt, true );
                 }
+                return false;
             }
-            return false;
+            return true;
         }
     }
 }

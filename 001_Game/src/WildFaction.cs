@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using GameLibrary;
-using GameLibrary.Factory;
 
 namespace Game
 {
@@ -15,7 +14,7 @@ namespace Game
     public sealed class WildFaction : Faction
     {
         public WildFaction( FactionDef factionDef, string name = null )
-            : base( factionDef, name, FactionType.Wild )
+            : base( factionDef, name )
         {
             mReadyToSpawn = true;
             // The first spawn lands between half and one and a half times the base spawn time;
@@ -103,7 +102,7 @@ namespace Game
         {
             Random rand = GnomanEmpire.Instance.Rand;
             Character spawned = new Character( pos, raceClassDef, ID );
-            spawned.SetBehavior( BehaviorType.WildAnimal );
+            spawned.SetBehavior( BehaviorType.ComputerNeutralAnimal );
             Profession profession = new Profession( raceClassDef.Name );
             foreach (StartingSkillDef skillDef in raceClassDef.Skills)
             {

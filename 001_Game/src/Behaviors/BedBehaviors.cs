@@ -8,7 +8,7 @@ namespace Game.Behaviors
         public UnconsciousThought() : base()
         {
             this.AddNode(new Condition<Character>(this.IsUnconscious));
-            this.AddNode(new Action<Character>(this.WakeUpIfNecessary));
+            this.AddNode(new BehaviorTree.Action<Character>(this.WakeUpIfNecessary));
         }
 
         /// <summary>
@@ -23,10 +23,10 @@ namespace Game.Behaviors
                     if (charObject.Job.CancelWhenSleeping)
                         charObject.CancelJob(null);
 
-                return TaskResult.Continue;
+                return TaskResult.Success;
             }
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace Game.Behaviors
         {
             if (charObject.Body.IsExhausted && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)
-                return TaskResult.Continue;
+                return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
     }
 
@@ -82,7 +82,7 @@ namespace Game.Behaviors
         public SatisfyPassOut() : base()
         {
             this.AddNode(new Condition<Character>(this.IsWellRestedEnough));
-            this.AddNode(new Action<Character>(this.SatisfyPassOutToSleep));
+            this.AddNode(new BehaviorTree.Action<Character>(this.SatisfyPassOutToSleep));
         }
 
         /// <summary>
@@ -93,9 +93,9 @@ namespace Game.Behaviors
         {
             if (charObject.Body.ShouldPassOut && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)
-                return TaskResult.Continue;
+                return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         private TaskResult SatisfyPassOutToSleep(Character charObject, float dt)
@@ -114,7 +114,7 @@ namespace Game.Behaviors
         public FindSomePlaceToSleep() : base()
         {
             this.AddNode(new FindBed());
-            this.AddNode(new Action<Character>(this.PassOutOnFloor));
+            this.AddNode(new BehaviorTree.Action<Character>(this.PassOutOnFloor));
         }
 
         private TaskResult PassOutOnFloor(Character charObject, float dt)

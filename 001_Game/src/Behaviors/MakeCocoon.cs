@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.BehaviorTree;
-using Game.GameMessage;
 using Microsoft.Xna.Framework;
 
 namespace Game.Behaviors
@@ -12,7 +11,7 @@ namespace Game.Behaviors
         {
             AddNode(new Condition<Character>(HasJob));
 
-            AddNode(new Action<Character>(CreateJob));
+            AddNode(new BehaviorTree.Action<Character>(CreateJob));
         }
 
 
@@ -20,10 +19,10 @@ namespace Game.Behaviors
         {
             if (character.Job == null)
             {
-                return TaskResult.Fail;
+                return TaskResult.Failure;
             }
 
-            return TaskResult.Continue;
+            return TaskResult.Success;
         }
 
         public TaskResult CreateJob(Character character, float dt)
@@ -63,12 +62,12 @@ namespace Game.Behaviors
                     {
                         return TaskResult.Success;
                     }
-                    return TaskResult.Continue;
+                    return TaskResult.Running;
                 }
             }
             // Fail only when none of the thirteen cells is walkable, reachable and free of a
             // Cocoon.
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
         /// <summary>
         /// A cell is good only if walkable, reachable by this beetle, and holding no Cocoon

@@ -79,7 +79,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
 
             // Keeps an earlier chosen goal instead of searching and claiming again on every tick.
@@ -88,10 +88,10 @@ namespace Game.Behaviors
                 if (c.CurrentNeedGoal != null)
                     return TaskResult.Success;
                 else
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
-             AddNode(new Action<Character>((c, dt) =>
+             AddNode(new BehaviorTree.Action<Character>((c, dt) =>
                  {
                      //find some goals
                      var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
@@ -128,7 +128,7 @@ namespace Game.Behaviors
 
                      // Reached only when no desirable ID had any warehouse stock, including when
                      // the ID list is empty.
-                     return TaskResult.Fail;
+                     return TaskResult.Failure;
                  }));
         }
 
@@ -169,7 +169,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
 
             AddNode(new PickupNeedGoal());
@@ -203,7 +203,7 @@ namespace Game.Behaviors
                             return TaskResult.Success;
                         }
 
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 }));
             AddNode(new TryToLeaveWithItem());
             AddNode(new PerformJob());
@@ -233,7 +233,7 @@ namespace Game.Behaviors
                 if (c.Body.IsStarving || c.Body.IsDyingOfThirst)            
                     return TaskResult.Success;
 
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
             AddNode(new TryToLeave());
@@ -255,7 +255,7 @@ namespace Game.Behaviors
                 if (!GnomanEmpire.Instance.Region.IsDayTime())
                     return TaskResult.Success;
 
-                return TaskResult.Fail; 
+                return TaskResult.Failure; 
             }));
 
             AddNode(new TryToLeave());
@@ -273,13 +273,13 @@ namespace Game.Behaviors
             : base()
         {
             AddNode(new Condition<Character>(HasJob));
-            AddNode(new Action<Character>(CreateJob));
+            AddNode(new BehaviorTree.Action<Character>(CreateJob));
         }
 
         public TaskResult HasJob(Character character, float dt)
         {
             if (character.Job == null)
-                return TaskResult.Fail;
+                return TaskResult.Failure;
 
             return TaskResult.Success;
         }
@@ -304,7 +304,7 @@ namespace Game.Behaviors
                 exitPos      = GnomanEmpire.Instance.World.AIDirector.Faction(character.FactionID).FindRegionEntryPosition();
 
                 if (exitPos == -Vector3.One)                
-                    return TaskResult.Fail;                
+                    return TaskResult.Failure;                
             }
 
             // The fallback position is checked again, because it can also be unwalkable or
@@ -317,12 +317,12 @@ namespace Game.Behaviors
                 // TakeJob may leave the character without a job, so the result comes from the job
                 // actually held, not from the call.
                 if (character.Job == null)
-                    return TaskResult.Fail;
+                    return TaskResult.Failure;
                 else
                     return TaskResult.Success;
             }
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
 

@@ -92,7 +92,7 @@ namespace Game.Behaviors
                         return TaskResult.Failure;
                     }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                     (cc, dt) =>
                     {
                         Merchant merchant = cc as Merchant;
@@ -169,13 +169,13 @@ namespace Game.Behaviors
                     return TaskResult.Failure;
                 }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                 (cc, dt) =>
                 {
                     Merchant merchant = cc as Merchant;
                     // Continue keeps this node running while the walk is under way.
                     if (merchant.PathToMarketStall())
-                        return TaskResult.Continue;
+                        return TaskResult.Running;
 
                     return TaskResult.Failure;
                 }));
@@ -209,12 +209,12 @@ namespace Game.Behaviors
                     return TaskResult.Failure;
                 }));
 
-            base.AddNode(new Action<Character>(
+            base.AddNode(new BehaviorTree.Action<Character>(
                 (cc, dt) =>
                 {
                     Merchant merchant = cc as Merchant;
                     if (merchant.PathToExit())
-                        return TaskResult.Continue;
+                        return TaskResult.Running;
 
                     return TaskResult.Failure;
                 }));

@@ -16,7 +16,7 @@ namespace Game.Behaviors
         public PathToNextComponent()
         {
             AddNode(new Condition<Character>(DoAfter));
-            AddNode(new Action<Character>(DoBefore));
+            AddNode(new BehaviorTree.Action<Character>(DoBefore));
         }
 
         /// <summary>
@@ -33,28 +33,28 @@ namespace Game.Behaviors
                 if (nextComponent != null && nextComponent.IsValid() 
                     && nextComponent.Position == me.DesiredPosition)
                 {
-                    return TaskResult.Continue;
+                    return TaskResult.Success;
                 }
-                return TaskResult.Return;
+                return TaskResult.Failure;
             } // else
             if (nextComponent != null && !nextComponent.IsValid())
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             } // else
             if (me.AtEndPosition() && nextComponent != null && nextComponent.Position == me.DesiredPosition)
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             }
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
 
         private TaskResult DoBefore(Character me, float time)
         {
             if (PathToJobComponent(me))
             {
-                return TaskResult.Continue;
+                return TaskResult.Success;
             } // else
-            return TaskResult.Return;
+            return TaskResult.Failure;
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Game.Behaviors
             }
             // A failed path request is handled like an invalid component, so the job learns the
             // item is missing instead of retrying forever.
-            if (!nextComponent.IsValid() || !me.PathTo(nextComponent.Position, Game.Constants.ALLOW_PARTIAL_PATHS))
+            if (!nextComponent.IsValid() || !me.PathTo(nextComponent.Position, true))
             {
                 me.ComponentMissing();
                 return true;

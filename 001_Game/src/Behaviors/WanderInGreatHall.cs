@@ -1,9 +1,6 @@
 using System;
 using Game.BehaviorTree;
-using GameData;
 using Game;
-using Game.Rooms;
-using Utils;
 
 namespace Game.Behaviors
 {
@@ -21,15 +18,15 @@ namespace Game.Behaviors
             // picks a new spot.
             AddNode(new Condition<Character>(Pathing));
 
-            AddNode(new Action<Character>(Wait));
+            AddNode(new BehaviorTree.Action<Character>(Wait));
 
-            AddNode(new Action<Character>(PathToGreatHall));
+            AddNode(new BehaviorTree.Action<Character>(PathToGreatHall));
         }
 
         public TaskResult Pathing(Character character, float dt)
         {
             if (character.Pathfinder.Pathing) return TaskResult.Success;
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         public TaskResult PathToGreatHall(Character character, float dt)
@@ -37,7 +34,7 @@ namespace Game.Behaviors
             if (character.PathTo(GnomanEmpire.Instance.Fortress.RoomManager.GreatHall.RandomPosition(),true))
                 return TaskResult.Success;
 
-            return TaskResult.Fail;
+            return TaskResult.Failure;
         }
 
         public TaskResult Wait(Character character, float dt)
@@ -45,13 +42,13 @@ namespace Game.Behaviors
             _wait -= dt;
             if (_wait > 0)
             {
-                return TaskResult.Continue;
+                return TaskResult.Running;
             }
 
             // Adding rather than resetting keeps the overshoot: with 20 seconds and a step that
             // drives the counter to -0.5, the next wait lasts 19.5 seconds.
             _wait += WaitTime;
-            return TaskResult.Success;
+            return TaskResult.Failure;
         }
     }
 
