@@ -21,6 +21,11 @@ namespace Game.GUI.Controls
 
         #endregion
 
+        /// <summary>
+        /// Gets the controls this box holds.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<Control> Controls { get { return children; } }
+
         #region Methods
 
         protected override void DrawControl(Renderer renderer, Microsoft.Xna.Framework.Rectangle rect, Microsoft.Xna.Framework.GameTime gameTime)

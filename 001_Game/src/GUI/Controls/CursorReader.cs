@@ -3,7 +3,6 @@ namespace Game.GUI.Controls
     using System;
     using System.IO;
     using System.Runtime.InteropServices;
-    using System.Windows.Forms;
     using Microsoft.Xna.Framework.Content;
 
     /// <summary>

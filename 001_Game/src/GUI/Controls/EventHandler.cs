@@ -1,0 +1,4 @@
+namespace Game.GUI.Controls
+{
+    public delegate void EventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,10 @@
+namespace Game.GUI.Controls
+{
+    public enum MouseButton
+    {
+        None,
+        Left,
+        Right,
+        Middle
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game.GUI.Controls
+{
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

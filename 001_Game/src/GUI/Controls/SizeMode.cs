@@ -1,0 +1,14 @@
+namespace Game.GUI.Controls
+{
+    /// <summary>
+    /// How an image is fitted into the rectangle it is drawn in.
+    /// </summary>
+    public enum SizeMode
+    {
+        Normal,
+        Auto,
+        Centered,
+        Stretched,
+        Fit
+    }
+}

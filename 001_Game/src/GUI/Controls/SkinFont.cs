@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Game.GUI.Controls
+{
+    public class SkinFont : SkinElement
+    {
+        public SpriteFont Resource { get; set; }
+    }
+}
