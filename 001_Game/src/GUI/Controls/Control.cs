@@ -48,6 +48,7 @@ namespace Game.GUI.Controls
             BackColor = UndefinedColor;
             TextColor = UndefinedColor;
             Alpha = 255;
+            ResizeEdge = Anchors.All;
             // Every control carries its hint; the manager shows it when the pointer rests on
             // the control and its text is not empty.
             if (!(this is ToolTip))
@@ -240,6 +241,7 @@ namespace Game.GUI.Controls
         public event MouseEventHandler MouseOver;
         public event MouseEventHandler MouseOut;
         public event MouseEventHandler MouseWheel;
+        public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyPress;
         public event EventHandler FocusGained;
         public event EventHandler FocusLost;
@@ -477,6 +479,8 @@ namespace Game.GUI.Controls
 
         protected virtual void OnKeyDown(KeyEventArgs e)
         {
+            if (KeyDown != null)
+                KeyDown(this, e);
         }
 
         protected virtual void OnKeyPress(KeyEventArgs e)

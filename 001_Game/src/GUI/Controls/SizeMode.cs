@@ -6,7 +6,6 @@ namespace Game.GUI.Controls
     public enum SizeMode
     {
         Normal,
-        Auto,
         Centered,
         Stretched,
         Fit
