@@ -18,6 +18,8 @@ using GameLibrary;
 using Game.Common;
 using Game.GUI;
 using Game.GUI.Controls;
+using EventArgs = System.EventArgs;
+using Console = System.Console;
 
 using SevenZip;
 

@@ -1,6 +1,7 @@
 using System;
 using GameLibrary;
 using Game.GUI.Controls;
+using EventArgs = Game.GUI.Controls.EventArgs;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Game.GUI

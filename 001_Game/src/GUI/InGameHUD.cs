@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 
 using Game.Common;
 using Game.GUI.Controls;
+using EventArgs = System.EventArgs;
 
 namespace Game.GUI
 {

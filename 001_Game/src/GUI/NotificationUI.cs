@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Game.GUI.Controls;
+using EventArgs = Game.GUI.Controls.EventArgs;
 using Microsoft.Xna.Framework;
 
 namespace Game.GUI

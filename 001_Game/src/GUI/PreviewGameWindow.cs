@@ -3,6 +3,7 @@
 using System;
 
 using Game.GUI.Controls;
+using EventArgs = System.EventArgs;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

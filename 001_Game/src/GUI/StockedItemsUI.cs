@@ -5,6 +5,7 @@ using GameLibrary;
 using GameLibrary.Simulation;
 using Game.GUI;
 using Game.GUI.Controls;
+using EventArgs = Game.GUI.Controls.EventArgs;
 using Microsoft.Xna.Framework;
 
 namespace Game.GUI

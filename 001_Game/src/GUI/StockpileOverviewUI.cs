@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Game.GUI.Controls;
-using Game.GUI.Panel;
 
 namespace Game.GUI
 {

@@ -40,7 +40,7 @@ namespace Game.GUI
             listPanel.AutoScroll = true;
             listPanel.Passive = false;
             listPanel.CanFocus = false;
-            listPanel.Anchor = Anchors.Left + Anchors.Top + Anchors.Bottom;
+            listPanel.Anchor = Anchors.Left | Anchors.Top | Anchors.Bottom;
 
             Add(listPanel);
 
@@ -73,7 +73,7 @@ namespace Game.GUI
             txtGroupName.Left = lstGroups.Left + lstGroups.Width + lstGroups.Margins.Right + txtGroupName.Margins.Left;
             txtGroupName.Top = txtGroupName.Margins.Top;
             txtGroupName.Width = 138;
-            txtGroupName.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            txtGroupName.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             // Renaming writes straight into the selected group and its list row on every
             // keystroke. The index guard covers the empty list and a list briefly longer than the
             // group collection.
@@ -98,7 +98,7 @@ namespace Game.GUI
             btnAdd.Top = txtGroupName.Top + txtGroupName.Height + txtGroupName.Margins.Bottom + btnAdd.Margins.Top;
             btnAdd.Text = Strings.UI.New;
             btnAdd.Width = 64;
-            btnAdd.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            btnAdd.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             btnAdd.Click += (s, e) =>
                 {
                     // Caps the number of groups at 26; further clicks do nothing.
@@ -125,7 +125,7 @@ namespace Game.GUI
             btnRemove.Top = btnAdd.Top;
             btnRemove.Text = Strings.UI.Delete;
             btnRemove.Width = 64;
-            btnRemove.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            btnRemove.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             btnRemove.Click += (s, e) =>
                 {
                     if (lstGroups.ItemIndex == -1 ||
@@ -152,7 +152,7 @@ namespace Game.GUI
             btnMoveUp.Top = btnAdd.Top + btnAdd.Height + btnRemove.Margins.Bottom + btnMoveUp.Margins.Top;
             btnMoveUp.Text = Strings.UI.MoveUp;
             btnMoveUp.Width = btnRemove.Left + btnRemove.Width - btnAdd.Left;
-            btnMoveUp.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            btnMoveUp.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             btnMoveUp.Click += (s, e) =>
                 {
                     // Index 0 cannot move up, and -1 is also excluded by the <= 0 test.
@@ -187,7 +187,7 @@ namespace Game.GUI
             btnMoveDown.Top = btnMoveUp.Top + btnMoveUp.Height + btnMoveUp.Margins.Bottom + btnMoveDown.Margins.Top;
             btnMoveDown.Text = Strings.UI.MoveDown;
             btnMoveDown.Width = btnMoveUp.Width;
-            btnMoveDown.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            btnMoveDown.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             btnMoveDown.Click += (s, e) =>
                 {
                     // The last group cannot move down, so the upper bound is Count - 1.
@@ -265,7 +265,7 @@ namespace Game.GUI
             chkItems.Left = chkItems.Margins.Left;
             chkItems.Top = chkItems.Margins.Top;
             chkItems.Expanded = false;
-            chkItems.Anchor = Anchors.Left + Anchors.Top + Anchors.Right;
+            chkItems.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
 
             CreateCheckBoxTree(chkItems, seta.MenuItems);
 

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using GameLibrary;
 using Game.GUI.Controls;
+using EventArgs = Game.GUI.Controls.EventArgs;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Game.GUI
