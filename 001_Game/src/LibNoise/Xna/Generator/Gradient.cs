@@ -67,7 +67,7 @@ namespace LibNoise.Xna.Generator
 			// The dot product is divided by the difference vector's length and clamped to 0..1.
 			// With endpoints (0,0,0) and (2,0,0), a sample at x = 0.5 gives 1 / 2 = 0.5.
 			phi = MathHelper.Clamp( phi / m_diagonal, 0f, 1f );
-			return MathHelper.Lerp( phi, 0.0f, 1.0f );
+			return MathHelper.Lerp( 0.0f, 1.0f, phi );
 		}
 
 		// Endpoint1

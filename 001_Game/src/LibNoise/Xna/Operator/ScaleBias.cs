@@ -26,6 +26,13 @@ namespace LibNoise.Xna.Operator
 		/// </summary>
 		public ScaleBias() : base(1) { }
 
+		public ScaleBias(double scale, double bias, ModuleBase input) : base(1)
+		{
+			m_modules[0] = input;
+			m_scale = scale;
+			m_bias = bias;
+		}
+
 		/// <summary>
 		/// Gets or sets the bias to apply to the scaled output value from the source module.
 		/// </summary>
