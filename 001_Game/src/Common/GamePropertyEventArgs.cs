@@ -1,0 +1,8 @@
+using System;
+
+namespace Game.Common
+{
+    public sealed class GamePropertyEventArgs<T> : EventArgs
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Game
+{
+    public delegate void DayChangeEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Game
+{
+    public delegate void DayStartEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Game
+{
+    public delegate void NightStartEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Game
+{
+    public delegate void SeasonChangeEventHandler(object sender, EventArgs e);
+}
