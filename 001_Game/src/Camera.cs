@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using System.IO;
 
 using GameLibrary;
-using GameLibrary.Geometry;
 
 using Game.Common;
 using Microsoft.Xna.Framework.Graphics;

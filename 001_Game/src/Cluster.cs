@@ -1,3 +1,4 @@
+using GameLibrary;
 using System;
 
 using Microsoft.Xna.Framework;

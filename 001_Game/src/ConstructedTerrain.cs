@@ -53,7 +53,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return Constants.SaveLoad.ConstructedTerrainTypeID;
+            return (int)GameEntityType.ConstructedTerrain;
         }
 
         public override void Draw(SpriteBatch spriteBatch, Vector3 position)

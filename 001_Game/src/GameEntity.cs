@@ -10,13 +10,18 @@ namespace Game
 {
     public partial class GameEntity
     {
+        /// <summary>
+        /// The id of an entity the manager has not spawned; the manager's ids start at 1.
+        /// </summary>
+        public const uint INVALID = 0;
+
         uint m_id;
         bool m_markForDelete;
         Vector3 m_position;
 
         public GameEntity(Vector3 position)
         {
-            m_id = InvalidGUID;
+            m_id = INVALID;
             m_position = position;
             m_markForDelete = false;
         }
@@ -93,7 +98,7 @@ namespace Game
         {
             // An entity counts as valid only once it holds an ID and is not yet marked for
             // deletion.
-            return m_id != InvalidGUID && !m_markForDelete;
+            return m_id != INVALID && !m_markForDelete;
         }
         public virtual string Name()
         {

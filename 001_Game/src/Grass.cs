@@ -160,7 +160,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return (int)EntityType.GrassID;
+			return (int)GameEntityType.Grass;
 		}
 
 		public override string Name()

@@ -26,7 +26,7 @@ namespace Game
         private float mUpdateAccumulator;
         private float mMoveAccumulator;
 
-        public Liquid(Vector3 pos, string materialID, float amount, Vector3 dir, bool infinite, bool generated = false)
+        public Liquid(Vector3 pos, string materialID, float amount, Vector3 dir, bool infinite = false, bool generated = false)
             : base(pos)
         {
             LiquidDef def = GnomanEmpire.Instance.GameDefs.LiquidDefFromMaterial(materialID);

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
 using GameLibrary;
-using GameLibrary.Util;
 
 namespace Game
 {
@@ -607,6 +606,17 @@ namespace Game
         private void AddStars()
         {
 
+        }
+
+        /// <summary>
+        /// Lays mud on the floor of the cell, unless something already lies on that floor.
+        /// </summary>
+        private void AddMud(int col, int row, int level)
+        {
+            if (!GetCell(level, row, col).HasEmbeddedFloor())
+            {
+                GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(new Mud(new Vector3(col, row, level)));
+            }
         }
 
         /// <summary>

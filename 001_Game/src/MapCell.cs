@@ -1,6 +1,5 @@
 using Game;
 using GameLibrary;
-using GameLibrary.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;

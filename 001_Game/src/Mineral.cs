@@ -56,7 +56,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return (int)EntityType.MineralID;
+			return (int)GameEntityType.Mineral;
 		}
 
 		public override string Name()

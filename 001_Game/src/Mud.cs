@@ -4,9 +4,7 @@ namespace Game
     using BehaviorTree;
     using Behaviors;
     using GameLibrary;
-    using GameLibrary.Extensions;
-    using GameLibrary.XML;
-    using Microsoft.Xna.Framework;
+            using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
 
@@ -41,7 +39,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GameConstants.TypeID.Mud;
+            return (int)GameEntityType.Mud;
         }
 
         public override string Name()

@@ -140,7 +140,7 @@ namespace Game
             // top using set 2.
             if( !mHasClipping )
             {
-                sprites = plant.StateSprites[ 1 ];
+                sprites = plant.StateSprites[ "1" ];
             }
 
             GameEntityManager ge = GnomanEmpire.Instance.EntityManager;
@@ -152,7 +152,7 @@ namespace Game
 
             if( mHasFruit )
             {
-                sprites = plant.StateSprites[ 2 ];
+                sprites = plant.StateSprites[ "2" ];
 
                 foreach( SpriteDesc spriteDesc in sprites )
                 {
@@ -177,7 +177,7 @@ namespace Game
             }
             else
             {
-                if( GnomanEmpire.Instance.Region.Season() != RegionSeason.Winter )
+                if( GnomanEmpire.Instance.Region.Season() != Season.Winter )
                 {
                     if( GnomanEmpire.Instance.Region.OutsideLight > 0.7f )
                     {
