@@ -76,7 +76,7 @@ namespace Game
 
         public virtual int TypeID()
         {
-            return GameEntityType.GENERIC;
+            return (int)GameEntityType.Base;
         }
         public virtual void MoveTo(Vector3 position, bool stopPathing = false)
         {

@@ -16,6 +16,9 @@ namespace Game
     /// </summary>
     public sealed class NavGraphNode : IEquatable<NavGraphNode>
     {
+        // Nodes cover their area cell by cell.
+        private const int GridSize = 1;
+
         private Rectangle mArea;
         private Vector3 mCenter;
         private int mLevel;
@@ -57,9 +60,9 @@ namespace Game
             {
                 // Bounds are inclusive: Rectangle.Bottom and Right are Y+Height and X+Width, so
                 // the edge row and column are visited too, matching Contains.
-                for (int row = mArea.Top; row <= mArea.Bottom; row += GameState.GridSize)
+                for (int row = mArea.Top; row <= mArea.Bottom; row += GridSize)
                 {
-                    for (int col = mArea.Left; col <= mArea.Right; col += GameState.GridSize)
+                    for (int col = mArea.Left; col <= mArea.Right; col += GridSize)
                     {
                         map.GetCell(mLevel, row, col).NavGraphNode = this;
                     }
@@ -254,9 +257,9 @@ namespace Game
 
             // Scans from the top-left corner row by row and returns the first cell that neither
             // suffocates nor has lava; pos is left untouched when none is found.
-            for (int row = 0; row <= mArea.Height; row += GameState.GridSize)
+            for (int row = 0; row <= mArea.Height; row += GridSize)
             {
-                for (int col = 0; col <= mArea.Width; col += GameState.GridSize)
+                for (int col = 0; col <= mArea.Width; col += GridSize)
                 {
                     MapCell cell = map.GetCell(mLevel, row + mArea.Top, col +mArea.Left);
                     if (!cell.WillSuffocate() && ! cell.HasLava())

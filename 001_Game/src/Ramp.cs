@@ -22,7 +22,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)Construction.Types.Ramp;
+            return (int)GameEntityType.Ramp;
         }
 
         public override void OnSpawn()

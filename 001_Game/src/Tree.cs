@@ -99,7 +99,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GameEntity.TREE;
+            return (int)GameEntityType.Tree;
         }
 
         public override string Name()

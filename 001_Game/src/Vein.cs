@@ -146,7 +146,7 @@ namespace Game
             MaterialProperty oldMaterial = GnomanEmpire.Instance.GameDefs.MaterialDef(curBlock.Wall);
 
             // only stone walls should become veins
-            if (oldMaterial.Type != MaterialProperty.MaterialTypes.Stone)
+            if (oldMaterial.Type != MaterialType.Stone)
             {
                 return false;
             }
