@@ -28,100 +28,100 @@ namespace Game
         {
             // A dead body changes nothing further; the incapacitated flag is returned as it
             // stands.
-            if ( mDead )
-                return Incapacitated;
+            if ( m_IsDead )
+                return m_IsIncapacitated;
 
             // Blood drains in proportion to total bleeding across sections, so mBloodLoss counts
             // down toward death rather than up.
-            mBloodLoss -= Section.BloodTotal * CurrentCharacter.RaceDef.BloodLossRate * dt;
+            m_BloodLevel -= m_BleedingLevel * m_Character.RaceDef.BloodLossRate * dt;
             // The death threshold is drawn fresh each frame from the 1.8 to 1.4 range, so the
             // exact point of death from blood loss varies between frames.
-            if ( (float)mBloodLoss < GameLibrary.Random.SimpleRand.GetFloatRange( 1.8f, 1.4f ) )
+            if ( (float)m_BloodLevel < GameLibrary.Random.SimpleRand.GetFloatRange( 1.8f, 1.4f ) )
             {
-                mDead = true;
-                return Incapacitated;
+                m_IsDead = true;
+                return m_IsIncapacitated;
             }
 
             // Only bleeding above a randomly drawn threshold in the 6 to 4 range lowers happiness
             // and leaves blood on the ground.
-            if ( Section.BloodTotal > GameLibrary.Random.SimpleRand.GetFloatRange( 6.0f, 4.0f ) )
+            if ( m_BleedingLevel > GameLibrary.Random.SimpleRand.GetFloatRange( 6.0f, 4.0f ) )
             {
-                CurrentCharacter.Mind.AdjustHappiness( -0.5f * dt );
+                m_Character.Mind.AdjustHappiness( -0.5f * dt );
                 // Heavier bleeding empties the timer faster, so blood is spawned more often.
-                bleedTime -= dt * Section.BloodTotal;
-                if ( bleedTime < 0.0f )
+                m_BleedTime -= dt * m_BleedingLevel;
+                if ( m_BleedTime < 0.0f )
                 {
-                    bleedTime = GnomanEmpire.Instance.RandomInRange( 5.0f, 0.2f );
+                    m_BleedTime = GnomanEmpire.Instance.RandomInRange( 5.0f, 0.2f );
                     // At most one blood entity per cell; the timer still resets when the cell
                     // already has blood.
-                    if ( !CurrentCharacter.Cell().HasBlood() )
-                        GnomanEmpire.Instance.EntityManager.SpawnEntity( new Blood(CurrentCharacter.Position, CurrentCharacter.ID, IsBleedingALot) );
+                    if ( !m_Character.Cell().HasBlood() )
+                        GnomanEmpire.Instance.EntityManager.SpawnEntity( new Blood(m_Character.Position, m_Character.ID, IsBleedingALot) );
                 }
             }
             
-            if ( IsResting )
+            if ( m_IsSleeping )
             {
                 // Resting restores fatigue in proportion to the race's rest time measured against
                 // the game's day length, so a longer TimePerDay speeds recovery.
-                mFatigue += 3.0f / ( 30f * CurrentCharacter.RaceDef.RestTime / GnomanEmpire.Instance.GameDefs.GameSettings.TimePerDay ) * dt;
+                m_RestLevel += 3.0f / ( 30f * m_Character.RaceDef.RestTime / GnomanEmpire.Instance.GameDefs.GameSettings.TimePerDay ) * dt;
             }
-            else if ( CurrentCharacter.RaceDef.ExhaustionTime > 0.0f )
-                mFatigue -= 1.0f / ( 30f * CurrentCharacter.RaceDef.ExhaustionTime ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Stamina );
+            else if ( m_Character.RaceDef.ExhaustionTime > 0.0f )
+                m_RestLevel -= 1.0f / ( 30f * m_Character.RaceDef.ExhaustionTime ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Stamina );
 
             // A race with a HungerRate of zero or below never gets hungry, and the starvation
             // check below then cannot trigger through this path.
-            if (CurrentCharacter.RaceDef.HungerRate > 0.0f)
-                mHungerLevel -= 1.0f / (30f * CurrentCharacter.RaceDef.HungerRate) * dt / CurrentCharacter.AttributeLevel(CharacterAttributeType.Stamina);
+            if (m_Character.RaceDef.HungerRate > 0.0f)
+                m_HungerLevel -= 1.0f / (30f * m_Character.RaceDef.HungerRate) * dt / m_Character.AttributeLevel(CharacterAttributeType.Stamina);
             
             // Hunger below zero kills outright; IsStarving only costs happiness before that point.
-            if ( mHungerLevel < 0.0f )
+            if ( m_HungerLevel < 0.0f )
             {
-                mDead = true;
-                return Incapacitated;
+                m_IsDead = true;
+                return m_IsIncapacitated;
             }
 
             if ( IsStarving )
-                CurrentCharacter.Mind.AdjustHappiness( -0.3f * dt );
+                m_Character.Mind.AdjustHappiness( -0.3f * dt );
 
             // Same rule as hunger: a ThirstRate of zero or below disables thirst.
-            if ( CurrentCharacter.RaceDef.ThirstRate > 0.0f )
-                mThirstLevel -= 1.0f / ( 30 * CurrentCharacter.RaceDef.ThirstRate ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Stamina );
+            if ( m_Character.RaceDef.ThirstRate > 0.0f )
+                m_ThirstLevel -= 1.0f / ( 30 * m_Character.RaceDef.ThirstRate ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Stamina );
             
-            if ( mThirstLevel < 0.0f )
+            if ( m_ThirstLevel < 0.0f )
             {
-                mDead = true;
-                return Incapacitated;
+                m_IsDead = true;
+                return m_IsIncapacitated;
             }
             
             if ( IsDyingOfThirst )
-                CurrentCharacter.Mind.AdjustHappiness( -0.7f * dt );
+                m_Character.Mind.AdjustHappiness( -0.7f * dt );
 
             // Only bodies with at least one breathing part can suffocate.
-            if ( mFunctionTotals[ BodyFunction.Breathing ] > 0 )
+            if ( m_BodyFunctions[ BodyFunction.Breathing ] > 0 )
             {
-                if ( CurrentCharacter.Cell().WillSuffocate() )
+                if ( m_Character.Cell().WillSuffocate() )
                 {
                     // A full timer of 1.0 drained at twice dt gives about half a second in a
                     // suffocating cell before death.
-                    suffocationTime -= dt * 2.0f;
-                    if ( suffocationTime < 0.0f )
+                    m_OxygenLevel -= dt * 2.0f;
+                    if ( m_OxygenLevel < 0.0f )
                     {
-                        mDead = true;
-                        return Incapacitated;
+                        m_IsDead = true;
+                        return m_IsIncapacitated;
                     }
                 }
                 else
                 {
                     // Leaving the suffocating cell restores the full timer, so short exposures
                     // never add up.
-                    suffocationTime = 1.0f;
+                    m_OxygenLevel = 1.0f;
                 }
             }
 
             // Expired ailments are gathered first and removed afterwards, because removing from
             // the dictionary while enumerating it would throw.
             List<HealthStatusAilment> removeList = new List<HealthStatusAilment>();
-            foreach ( KeyValuePair<HealthStatusAilment, HealthStatusEffect> healthStatusPair in mHealthStatusEffects )
+            foreach ( KeyValuePair<HealthStatusAilment, HealthStatusEffect> healthStatusPair in m_StatusEffects )
             {
                 if ( healthStatusPair.Value.Update( dt ) )
                     removeList.Add( healthStatusPair.Key );
@@ -129,29 +129,29 @@ namespace Game
 
             foreach ( HealthStatusAilment removedAilment in removeList )
             {
-                bool removed = mHealthStatusEffects.Remove( removedAilment );
+                bool removed = m_StatusEffects.Remove( removedAilment );
             }
 
             // Infection timers stop at or just below zero and are not removed here.
-            for ( int i = 0; i < mInfectionTimers.Count; ++i )
+            for ( int i = 0; i < m_InfectionTimers.Count; ++i )
             {
-                if ( mInfectionTimers[i] > 0.0f )
-                    mInfectionTimers[i] -= dt;
+                if ( m_InfectionTimers[i] > 0.0f )
+                    m_InfectionTimers[i] -= dt;
             }
 
             // The health check fires once, on the frame the timer crosses zero; a timer already at
             // zero or below stays idle.
-            if ( timeTillHealthCheck > 0.0f )
+            if ( m_TimeTillHealthCheck > 0.0f )
             {
-                timeTillHealthCheck -= dt;
-                if ( timeTillHealthCheck <= 0.0f )
+                m_TimeTillHealthCheck -= dt;
+                if ( m_TimeTillHealthCheck <= 0.0f )
                     HealthCheck();
             }
 
             // Each active ailment cuts regeneration by 30 percent; with two ailments and Health
             // 1.0 the rate is 0.49. Sepsis stops regeneration entirely.
-            float regainMod = CurrentCharacter.AttributeLevel(CharacterAttributeType.Health);
-            foreach ( HealthStatusAilment key in mHealthStatusEffects.Keys )
+            float regainMod = m_Character.AttributeLevel(CharacterAttributeType.Health);
+            foreach ( HealthStatusAilment key in m_StatusEffects.Keys )
             {
                 if ( key == HealthStatusAilment.Sepsis )
                 {
@@ -161,17 +161,17 @@ namespace Game
                 regainMod *= 0.7f;
             }
 
-            SquadPosition squad = CurrentCharacter.SquadPosition();
+            SquadPosition squad = m_Character.SquadPosition();
 
             float movementModifier = 1.0f;
             // The dodge perk only applies with no unarmed weapons and no held weapons.
-            if (squad != null && squad.Perk == SquadPerk.Dodge)
+            if (squad != null && squad.Perk == SquadPositionPerk.SurvivalInstinct)
             {
-                if (mUnarmedWeapons.Count == 0)
+                if (m_HeldItems.Count == 0)
                 {
-                    if (mHeldWeapons.Count == 0)
+                    if (m_HeldWeapons.Count == 0)
                     {
-                        float dodgeSkill = CurrentCharacter.SkillLevel(GnomanEmpire.Instance.GameDefs.CharacterSettings.DodgeSkill);
+                        float dodgeSkill = m_Character.SkillLevel(GnomanEmpire.Instance.GameDefs.CharacterSettings.DodgeSkill);
                         // Example: a dodge skill of 100 becomes 150, so the modifier is 1 minus
                         // 1/(150 + 0.25), about 0.993.
                         dodgeSkill += dodgeSkill * (1 - (dodgeSkill / 200));
@@ -191,30 +191,30 @@ namespace Game
             // Recover our weapons
             StockManager Stocks = GnomanEmpire.Instance.Fortress.StockManager;
             UniformSettings uniformSettings = GnomanEmpire.Instance.GameDefs.UniformSettings;
-            foreach ( Weapon weapon in mHeldWeapons )
+            foreach ( Weapon weapon in m_HeldWeapons )
             {
                 float attackSpeed = 1.0f;
                 // In a ranged offense formation, the formation bonus replaces the Defense perk's
                 // 1.1 for weapons reaching beyond 3, rather than stacking with it.
                 if (squad != null)
                 {
-                    if (squad.Perk == SquadPerk.Defense)
+                    if (squad.Perk == SquadPositionPerk.WayOfTheGnome)
                     {
-                        if (mUnarmedWeapons.Count == 1)
+                        if (m_HeldItems.Count == 1)
                         {
-                            if (!uniformSettings.IsShield(mUnarmedWeapons[0].ItemID) && !uniformSettings.IsShield(mUnarmedWeapons[0].ItemID))
+                            if (!uniformSettings.IsShield(m_HeldItems[0].ItemID) && !uniformSettings.IsShield(m_HeldItems[0].ItemID))
                             {
                                 attackSpeed = 1.1f;
                             }
                         }
                     }
-                    if (CurrentCharacter.Squad.Formation != null)
+                    if (m_Character.Squad.Formation != null)
                     {
-                        if (CurrentCharacter.Squad.Formation.Perk == FormationPerk.OffenseRanged)
+                        if (m_Character.Squad.Formation.Perk == FormationPerk.FireAtWill)
                         {
-                            if (weapon.MaxRange(CurrentCharacter) > 3)
+                            if (weapon.MaxRange(m_Character) > 3)
                             {
-                                attackSpeed = CurrentCharacter.Squad.FormationAttackSpeedBonus();
+                                attackSpeed = m_Character.Squad.FormationAttackSpeedBonus();
                             }
                         }
                     }
@@ -227,36 +227,36 @@ namespace Game
             float clothingRegainRate = 1.0f;
             if (squad != null)
             {
-                if (squad.Perk == SquadPerk.Agility)
+                if (squad.Perk == SquadPositionPerk.Swashbuckler)
                 {
-                    if (mHeldWeapons.Count == 0)
+                    if (m_HeldWeapons.Count == 0)
                     {
                         // Example: an Evasion skill of 30 gives a rate of 0.9 + 30/300 = 1.0.
-                        clothingRegainRate = 0.9f + ((CurrentCharacter.SkillLevel(CharacterSkillType.Evasion.ToString())) / 300);
+                        clothingRegainRate = 0.9f + ((m_Character.SkillLevel(CharacterSkillType.Evasion.ToString())) / 300);
                     }
                 }
             }
 
-            foreach ( Weapon weapon in mNaturalWeapons )
+            foreach ( Weapon weapon in m_NaturalWeapons )
                 weapon.Update( dt * movementModifier * clothingRegainRate );
-            if (mCurrentInjury != null)
+            if (m_BreathingSfx != null)
             {
-                if (CurrentCharacter != null)
-                    mCurrentInjury.Position = CurrentCharacter.Position;
-                mCurrentInjury.Update();
+                if (m_Character != null)
+                    m_BreathingSfx.Position = m_Character.Position;
+                m_BreathingSfx.Update();
                 // The injury effect follows the creature and pauses while the world is paused.
                 if (GnomanEmpire.Instance.World.Paused.Value)
-                    mCurrentInjury.Paused = true;
-                else if (mCurrentInjury.Paused)
-                    mCurrentInjury.Paused = false;
+                    m_BreathingSfx.Paused = true;
+                else if (m_BreathingSfx.Paused)
+                    m_BreathingSfx.Paused = false;
             }
 
-            return Incapacitated;
+            return m_IsIncapacitated;
         }
     
         public void AddSection(BodySection section)
         {
-            mBodySections.Add(section);
+            m_BodySections.Add(section);
             AddBodyPart(section);
         }
 
@@ -269,8 +269,8 @@ namespace Game
             if (bodyPart.Function == BodyFunction.None)
                 return;
 
-            mFunctionTotals[ bodyPart.Function ] += 1;
-            mFunctionWorking[ bodyPart.Function ] += 1;
+            m_BodyFunctions[ bodyPart.Function ] += 1;
+            m_BodyFunctionsModifiers[ bodyPart.Function ] += 1;
         }
 
         /// <summary>
@@ -282,8 +282,8 @@ namespace Game
             if (function == BodyFunction.None)
                 return;
 
-            mFunctionTotals[ function ] -= 1;
-            mFunctionWorking[ function ] -= 1;
+            m_BodyFunctions[ function ] -= 1;
+            m_BodyFunctionsModifiers[ function ] -= 1;
         }
 
         public void RegainFunction( BodyPart bodyPart )
@@ -292,7 +292,7 @@ namespace Game
                 return;
 
             // Regaining any working grip clears the dropped-item ailment.
-            mFunctionWorking[ bodyPart.Function ] += 1;
+            m_BodyFunctionsModifiers[ bodyPart.Function ] += 1;
             if ( bodyPart.Function == BodyFunction.Gripping )
             {
                 if ( AbilityLevel( BodyFunction.Gripping ) > 0.0f )
@@ -310,16 +310,16 @@ namespace Game
             {
                 if (bodyPart.BodySection.HeldItem != null)
                 {
-                    if(!mItemsToDrop.Contains(bodyPart.BodySection.HeldItem))
-                        mItemsToDrop.Add(bodyPart.BodySection.HeldItem);
+                    if(!m_ItemsToDrop.Contains(bodyPart.BodySection.HeldItem))
+                        m_ItemsToDrop.Add(bodyPart.BodySection.HeldItem);
                 }
             }
 
-            mFunctionStatus[ bodyPart.Function ] = false;
+            m_BodyFunctionAlerts[ bodyPart.Function ] = false;
 
-            mFunctionWorking[ bodyPart.Function ] -= 1;
+            m_BodyFunctionsModifiers[ bodyPart.Function ] -= 1;
             // When no working part is left for a vital function, the body becomes incapacitated.
-            if ( mFunctionWorking[ bodyPart.Function ] <= 0 )
+            if ( m_BodyFunctionsModifiers[ bodyPart.Function ] <= 0 )
             {
                 CheckFunctionFailure( bodyPart.Function );
             }
@@ -335,19 +335,19 @@ namespace Game
             {
                 if ( bodyPart.BodySection.HeldItem != null )
                 {
-                    if ( !mItemsToDrop.Contains( bodyPart.BodySection.HeldItem ) )
+                    if ( !m_ItemsToDrop.Contains( bodyPart.BodySection.HeldItem ) )
                     {
                         ItemDef weaponDef = GnomanEmpire.Instance.GameDefs.ItemDef( bodyPart.BodySection.HeldItem.ItemID );
                         // Damage drops the held item only on a failed roll; higher weapon skill
                         // and Strength make keeping it more likely.
-                        if ( random.NextDouble() > ( 0.4f + CurrentCharacter.SkillModifier( weaponDef.WeaponDef.Skill ) ) * CurrentCharacter.AttributeLevel( CharacterAttributeType.Strength ) )
-                            mItemsToDrop.Add( bodyPart.BodySection.HeldItem );
+                        if ( m_Random.NextDouble() > ( 0.4f + m_Character.SkillModifier( weaponDef.WeaponDef.Skill ) ) * m_Character.AttributeLevel( CharacterAttributeType.Strength ) )
+                            m_ItemsToDrop.Add( bodyPart.BodySection.HeldItem );
                     }
                 }
             }
 
             // Damage flags the function without changing the working count.
-            mFunctionStatus[ bodyPart.Function ] = false;
+            m_BodyFunctionAlerts[ bodyPart.Function ] = false;
         }
 
         //reset all body functions to zero
@@ -365,7 +365,7 @@ namespace Game
             
             // A body with no parts for a function counts as fully able, except for gripping, which
             // counts as unable.
-            if ( mFunctionTotals[ bodyFunction ] == 0 )
+            if ( m_BodyFunctions[ bodyFunction ] == 0 )
             {
                 if ( bodyFunction == BodyFunction.Gripping )
                     return 0.0f;
@@ -373,26 +373,26 @@ namespace Game
                     return 1.0f;
             }
 
-            return (float)mFunctionWorking[ bodyFunction ] / (float)mFunctionTotals[ bodyFunction ];
+            return (float)m_BodyFunctionsModifiers[ bodyFunction ] / (float)m_BodyFunctions[ bodyFunction ];
         }
         
         public float MoveSpeed()
         {
-            if ( mIncapacitated )
+            if ( m_IsIncapacitated )
                 return 0.0f;
 
-            float speed = CurrentCharacter.RaceDef.MoveSpeed * ExhaustionModifier() * CurrentCharacter.AttributeLevel(CharacterAttributeType.Stamina);
-            if ( mHealthStatusEffects.ContainsKey( HealthStatusAilment.Stunned ) )
+            float speed = m_Character.RaceDef.MoveSpeed * ExhaustionModifier() * m_Character.AttributeLevel(CharacterAttributeType.Stamina);
+            if ( m_StatusEffects.ContainsKey( HealthStatusAilment.Stunned ) )
                 speed *= 0.25f;
             speed *= MovementPenalty();
-            SquadPosition squad = CurrentCharacter.SquadPosition();
+            SquadPosition squad = m_Character.SquadPosition();
             if (squad != null)
             {
-                if (squad.Perk == SquadPerk.Mobility)
+                if (squad.Perk == SquadPositionPerk.Scout)
                 {
                     speed *= 1.2f;
                 }
-                else if (squad.Perk == SquadPerk.Disengage)
+                else if (squad.Perk == SquadPositionPerk.SurvivalInstinct)
                 {
                     if (IsBleeding)
                     {
@@ -406,19 +406,19 @@ namespace Game
         public float ExhaustionModifier()
         {
             // Tiredness can slow a creature to no less than a quarter of its speed.
-            return MathHelper.Clamp( mFatigue / CurrentCharacter.RaceDef.TiredLevel, 0.25f, 1.0f );
+            return MathHelper.Clamp( m_RestLevel / m_Character.RaceDef.TiredLevel, 0.25f, 1.0f );
         }
 
         public float StarvationModifier()
         {
             // Hunger can reduce this modifier to no less than 0.6.
-            return MathHelper.Clamp( mHungerLevel / CurrentCharacter.RaceDef.StarvationLevel, 0.6f, 1.0f );
+            return MathHelper.Clamp( m_HungerLevel / m_Character.RaceDef.StarvationLevel, 0.6f, 1.0f );
         }
 
         public float ThirstModifier()
         {
             // Unlike the others, thirst can drive this modifier all the way to zero.
-            return MathHelper.Clamp( mThirstLevel / CurrentCharacter.RaceDef.DyingOfThirstLevel, 0.0f, 1.0f );
+            return MathHelper.Clamp( m_ThirstLevel / m_Character.RaceDef.DyingOfThirstLevel, 0.0f, 1.0f );
         }
 
         void CheckFunctionFailure( BodyFunction bodyFunction )
@@ -432,7 +432,7 @@ namespace Game
                 case BodyFunction.Standing:
                 case BodyFunction.Gripping:
                 case BodyFunction.Orientation:
-                    mIncapacitated = true;
+                    m_IsIncapacitated = true;
                     break;
                 default:
                     break;
@@ -441,12 +441,12 @@ namespace Game
         
         public void AddNaturalWeapon(Weapon weapon)
         {
-            mNaturalWeapons.Add( weapon );
+            m_NaturalWeapons.Add( weapon );
         }
 
         public void LoseNaturalWeapon(Weapon weapon)
         {
-            bool removed = mNaturalWeapons.Remove( weapon );
+            bool removed = m_NaturalWeapons.Remove( weapon );
         }
 
         public List<Weapon> Weapons()

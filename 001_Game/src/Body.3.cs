@@ -13,36 +13,36 @@ namespace Game
         /// </summary>
         private void AddDeathReasons(ref List<string> reasons)
         {
-            if (reasons.Count == 0 && DeathDetails.Count > 4)
+            if (reasons.Count == 0 && m_BodyFunctionCritical.Count > 4)
             {
                 string title = "";
-                if (!CharacterDef.HasUniqueName())
+                if (!m_Character.HasUniqueName())
                 {
                     title = "The ";
                 }
-                title += CharacterDef.Name();
+                title += m_Character.Name();
                 reasons.Add(title);
             }
 
-            foreach (BodyFunction deathDetail in DeathDetails.Keys)
+            foreach (BodyFunction deathDetail in m_BodyFunctionCritical.Keys)
             {
                 switch (deathDetail)
                 {
                     case BodyFunction.Bleeding:
-                        if (DeathDetailLevels[BodyFunction.Bleeding] > 4)
+                        if (m_BodyFunctionsModifiers[BodyFunction.Bleeding] > 4)
                         {
                             reasons.Add("blood loss");
                             // The random amount is in [0.5, 1.0) and the recovery rate in [0.1,
                             // 0.2); passing true replaces the stored rate.
-                            AddStatusAilment(HealthStatusAilment.BloodLoss, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
+                            AddStatusAilment(HealthStatusAilment.BloodLoss, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
                     case BodyFunction.BrainDamage:
-                        if (DeathDetailLevels[BodyFunction.BrainDamage] > 4)
+                        if (m_BodyFunctionsModifiers[BodyFunction.BrainDamage] > 4)
                         {
                             // The cast to object makes the type test run against the runtime type
                             // of CharacterDef.
-                            if ((object)CharacterDef is Automaton)
+                            if ((object)m_Character is Automaton)
                             {
                                 reasons.Add("intense brain damage");
                             }
@@ -50,25 +50,25 @@ namespace Game
                             {
                                 reasons.Add("intense, almost fatal brain damage");
                             }
-                            AddStatusAilment(HealthStatusAilment.BrainDamage, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
+                            AddStatusAilment(HealthStatusAilment.BrainDamage, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
                     case BodyFunction.BodyPartDestroyed:
-                        if (DeathDetailLevels[BodyFunction.BodyPartDestroyed] == 0)
+                        if (m_BodyFunctionsModifiers[BodyFunction.BodyPartDestroyed] == 0)
                         {
                             reasons.Add("destroyed vital body parts");
                         }
                         else
                         {
                             reasons.Add("already missing vital body parts, and took more damage");
-                            AddStatusAilment(HealthStatusAilment.ExistingDamage, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
+                            AddStatusAilment(HealthStatusAilment.ExistingDamage, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
                     case BodyFunction.VitalPartMissing:
                         reasons.Add("destroyed vital body parts");
                         break;
                     case BodyFunction.Aging:
-                        if (DeathDetailLevels[BodyFunction.Aging] == 0)
+                        if (m_BodyFunctionsModifiers[BodyFunction.Aging] == 0)
                         {
                             reasons.Add("old age");
                             AddStatusAilment(HealthStatusAilment.Old, 0.5f, 0.1f, true);
@@ -76,8 +76,8 @@ namespace Game
                         else
                         {
                             // The same pronoun fills both placeholders.
-                            reasons.Add(string.Format("{0} reached the end of {0} natural lifetime", CharacterDef.History.Pronoun()));
-                            AddStatusAilment(HealthStatusAilment.Old, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
+                            reasons.Add(string.Format("{0} reached the end of {0} natural lifetime", m_Character.History.Pronoun()));
+                            AddStatusAilment(HealthStatusAilment.Old, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
                     case BodyFunction.SleepForever:
@@ -88,7 +88,7 @@ namespace Game
                             // otherwise the phrase starts with a leading space.
                             if (reasons.Count > 0)
                             {
-                                reason = string.Format("{0} was", CharacterDef.History.Pronoun());
+                                reason = string.Format("{0} was", m_Character.History.Pronoun());
                             }
                             reason += " born with a sleep disorder";
                             reasons.Add(reason);
@@ -101,7 +101,7 @@ namespace Game
                             string reason = "";
                             if (reasons.Count > 0)
                             {
-                                reason = string.Format("{0} was", CharacterDef.History.Pronoun());
+                                reason = string.Format("{0} was", m_Character.History.Pronoun());
                             }
                             reason += " born with a social deficiency";
                             reasons.Add(reason);
@@ -118,7 +118,7 @@ namespace Game
         /// </summary>
         private void AddWellnessDetails(List<HealthStatusAilment> acquired, ref List<string> reasons)
         {
-            if (acquired.Count == HealthStatusEffects.Count)
+            if (acquired.Count == m_StatusEffects.Count)
             {
                 return;
             }
@@ -126,15 +126,15 @@ namespace Game
             if (reasons.Count == 0)
             {
                 string title = "";
-                if (!CharacterDef.HasUniqueName())
+                if (!m_Character.HasUniqueName())
                 {
                     title = "The ";
                 }
-                title += CharacterDef.Name();
+                title += m_Character.Name();
                 reasons.Add(title);
             }
 
-            foreach (KeyValuePair<HealthStatusAilment, HealthStatusEffect> healthStatusEffect in HealthStatusEffects)
+            foreach (KeyValuePair<HealthStatusAilment, HealthStatusEffect> healthStatusEffect in m_StatusEffects)
             {
                 if (!acquired.Contains(healthStatusEffect.Key))
                 {
@@ -184,7 +184,7 @@ namespace Game
             // The draw lies in [0, total). For example, weights 2 and 3 give a total of 5.1; a
             // draw of 2.0 is below 2.1, so it picks the first section, and a draw of 4.0 picks the
             // second.
-            float randomFloat = (float)Rand.NextDouble() * total;
+            float randomFloat = (float)m_Random.NextDouble() * total;
             float currentSum = 0.1f;
             foreach (BodySection section in BodySections)
             {
@@ -213,7 +213,7 @@ namespace Game
         {
             switch (perk)
             {
-                case SquadPositionPerk.CasterMageStrikes:
+                case SquadPositionPerk.Sharpshooter:
                     // The caster perk checks only the attacker's gear, not the section, so when it
                     // applies it gives every section the same 0.25.
                     if (attacker.Body.HeldItems.Count == 1 && attacker.Body.EquippedItems.Count == 0)
@@ -225,19 +225,19 @@ namespace Game
                         }
                     }
                     break;
-                case SquadPositionPerk.MeleeMageStrikes:
+                case SquadPositionPerk.Disarm:
                     if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
                     {
                         return 0.25f;
                     }
                     break;
-                case SquadPositionPerk.RangerStrikes:
+                case SquadPositionPerk.Cripple:
                     if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
                     {
                         return 0.25f;
                     }
                     break;
-                case SquadPositionPerk.ArcherStrikes:
+                case SquadPositionPerk.Marksgnome:
                     if (section.HasFunction(BodyFunction.Acid))
                     {
                         return 0.25f;
@@ -254,7 +254,7 @@ namespace Game
         public void AddStatusAilment(HealthStatusAilment ailment, float amount, float recoveryRate, bool effectRecoveryRate)
         {
             HealthStatusEffect healthStatusEffect;
-            if (HealthStatusEffects.TryGetValue(ailment, out healthStatusEffect))
+            if (m_StatusEffects.TryGetValue(ailment, out healthStatusEffect))
             {
                 healthStatusEffect.Amount += amount;
                 if (effectRecoveryRate)
@@ -264,13 +264,13 @@ namespace Game
             }
             else
             {
-                HealthStatusEffects[ailment] = new HealthStatusEffect(ailment, amount, recoveryRate);
+                m_StatusEffects[ailment] = new HealthStatusEffect(ailment, amount, recoveryRate);
             }
         }
 
         private void RemoveStatusAilment(HealthStatusAilment ailment)
         {
-            HealthStatusEffects.Remove(ailment);
+            m_StatusEffects.Remove(ailment);
         }
 
         /// <summary>
@@ -287,15 +287,15 @@ namespace Game
             }
             // Without a CharacterDef there is no position for the sound, so only the total is
             // returned.
-            if (CharacterDef != null)
+            if (m_Character != null)
             {
-                if (total > 0.0f && BloodSquirtSFX == null)
+                if (total > 0.0f && m_BreathingSfx == null)
                 {
-                    BloodSquirtSFX = new SFXEvent("ss_blood_squirt", CharacterDef.Position);
+                    m_BreathingSfx = new SFXEvent("ss_blood_squirt", m_Character.Position);
                 }
-                else if (total <= 0.0f && BloodSquirtSFX != null)
+                else if (total <= 0.0f && m_BreathingSfx != null)
                 {
-                    BloodSquirtSFX = null;
+                    m_BreathingSfx = null;
                 }
             }
             return total;
@@ -303,9 +303,9 @@ namespace Game
 
         public void Sleep(float rate, float level = 100f)
         {
-            AsleepChanged = true;
-            SleepRate = rate;
-            SleepLevel = level;
+            m_IsSleeping = true;
+            m_SleepRate = rate;
+            m_AwakeLevelFatigued = level;
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace Game
         /// </summary>
         public bool ShouldWakeUp()
         {
-            if (Awarness < SleepLevel && !IsStarving && !IsDyingOfThirst && !IsSuffocating && !GnomanEmpire.Instance.Fortress.LockDown)
+            if (m_RestLevel < m_AwakeLevelFatigued && !IsStarving && !IsDyingOfThirst && !IsSuffocating && !GnomanEmpire.Instance.Fortress.LockDown)
             {
                 return false;
             }
@@ -323,8 +323,8 @@ namespace Game
 
         public void WakeUp()
         {
-            CharacterDef.CurrentNeedGoal = null;
-            AsleepChanged = false;
+            m_Character.CurrentNeedGoal = null;
+            m_IsSleeping = false;
         }
 
         public void EatFood(Item item)
@@ -332,15 +332,15 @@ namespace Game
             float rawCalories;
             // A race-specific diet bonus is added on top of the item's food value, and a missing
             // entry counts as 0. The sum is then scaled by the race's FoodRatio.
-            if (!CharacterDef.RaceDef.AdditionalDiet.TryGetValue(item.ItemID, out rawCalories))
+            if (!m_Character.RaceDef.AdditionalDiet.TryGetValue(item.ItemID, out rawCalories))
             {
                 rawCalories = 0.0f;
             }
-            Calories += (item.EffectAmount(ItemEffectType.Food) + rawCalories) * CharacterDef.RaceDef.FoodRatio;
+            m_HungerLevel += (item.EffectAmount(ItemEffectType.Food) + rawCalories) * m_Character.RaceDef.FoodRatio;
             bool dropped = DropItem(item);
-            if (Calories > 0.0f)
+            if (m_HungerLevel > 0.0f)
             {
-                lookingForFood = true;
+                m_LookingForFood = true;
             }
         }
 
@@ -357,30 +357,30 @@ namespace Game
             if (trough.EatFromTrough())
             {
                 float rawCalories;
-                if (!CharacterDef.RaceDef.AdditionalDiet.TryGetValue(str, out rawCalories))
+                if (!m_Character.RaceDef.AdditionalDiet.TryGetValue(str, out rawCalories))
                 {
                     rawCalories = 0.0f;
                 }
-                Calories += rawCalories * CharacterDef.RaceDef.FoodRatio;
-                if (Calories > 0.0f)
+                m_HungerLevel += rawCalories * m_Character.RaceDef.FoodRatio;
+                if (m_HungerLevel > 0.0f)
                 {
-                    lookingForFood = true;
+                    m_LookingForFood = true;
                 }
             }
         }
 
         public void LookingForFood()
         {
-            lookingForFood = true;
+            m_LookingForFood = true;
         }
 
         public void DrinkItem(Item item)
         {
-            Hydration += item.EffectAmount(ItemEffectType.Drink) * CharacterDef.RaceDef.DrinkRatio;
+            m_ThirstLevel += item.EffectAmount(ItemEffectType.Drink) * m_Character.RaceDef.DrinkRatio;
             bool dropped = DropItem(item);
-            if (Hydration > 0.0f)
+            if (m_ThirstLevel > 0.0f)
             {
-                lookingForDrink = true;
+                m_LookingForDrink = true;
             }
         }
 
@@ -388,16 +388,16 @@ namespace Game
         {
             // The well is drawn from before its drink value is read.
             well.GetDrink();
-            Hydration += well.EffectAmount(ItemEffectType.Drink) * CharacterDef.RaceDef.DrinkRatio;
-            if (Hydration > 0.0f)
+            m_ThirstLevel += well.EffectAmount(ItemEffectType.Drink) * m_Character.RaceDef.DrinkRatio;
+            if (m_ThirstLevel > 0.0f)
             {
-                lookingForDrink = true;
+                m_LookingForDrink = true;
             }
         }
 
         public void LookingForDrink()
         {
-            lookingForDrink = true;
+            m_LookingForDrink = true;
         }
 
         private void AddEquipmentSlot(BodySection section)
@@ -415,9 +415,9 @@ namespace Game
             {
                 return;
             }
-            if (!EquippedItems.ContainsKey(equipType))
+            if (!m_EquipmentSlotItems.ContainsKey(equipType))
             {
-                EquippedItems.Add(equipType, null);
+                m_EquipmentSlotItems.Add(equipType, null);
             }
         }
 

@@ -16,10 +16,10 @@ namespace Game {
       if (equipType != EquipmentType.LeftHand && equipType != EquipmentType.RightHand) {
         return false;
       }
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType)) {
+      if (!m_EquipmentSlots.ContainsKey(equipType)) {
         return false;
       }
-      return AnyMissing(c84902ae9715059a75c9a709d767b4cc8[equipType]);
+      return AnyMissing(m_EquipmentSlots[equipType]);
     }
 
     private bool AnyMissing(List<BodySection> sections) {
@@ -47,7 +47,7 @@ namespace Game {
     }
 
     public bool PickupItem(Item item, EquipmentType equipType) {
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType)) {
+      if (!m_EquipmentSlots.ContainsKey(equipType)) {
         return false;
       }
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
@@ -56,7 +56,7 @@ namespace Game {
       if (itemDef.TwoHanded) {
         return PickupTwoHanded(item);
       }
-      return PickupInSections(item, c84902ae9715059a75c9a709d767b4cc8[equipType]);
+      return PickupInSections(item, m_EquipmentSlots[equipType]);
     }
 
     private bool PickupTwoHanded(Item item) {
@@ -64,7 +64,7 @@ namespace Game {
       BodySection leftSection = null;
       // This indexes the section map directly and throws if the body has no RightHand entry; the
       // left-hand lookup below does the same.
-      foreach (BodySection candidate in c84902ae9715059a75c9a709d767b4cc8[EquipmentType.RightHand]) {
+      foreach (BodySection candidate in m_EquipmentSlots[EquipmentType.RightHand]) {
         if (candidate.CanCarry()) {
           rightSection = candidate;
           break;
@@ -73,7 +73,7 @@ namespace Game {
       if (rightSection == null) {
         return false;
       }
-      foreach (BodySection candidate in c84902ae9715059a75c9a709d767b4cc8[EquipmentType.LeftHand]) {
+      foreach (BodySection candidate in m_EquipmentSlots[EquipmentType.LeftHand]) {
         if (candidate.CanCarry()) {
           leftSection = candidate;
           break;
@@ -88,14 +88,14 @@ namespace Game {
       // Only items with a weapon size above zero add combat value and a Weapon entry; dropping
       // must apply the same check so the totals balance.
       if (itemDef.WeaponSize > 0) {
-        c3ce7bc27b05330616a1b42f5cc9ef8ae += item.CombatValue();
-        ca771428ebdf1bae39bffcf00e3a20e30.Add(new Weapon(item));
+        m_CombatValue += item.CombatValue();
+        m_HeldWeapons.Add(new Weapon(item));
       }
       rightSection.CarryItem(item);
       leftSection.CarryItem(item);
       // The carried list gets the item once even though two sections hold it, so one Remove on
       // drop is enough.
-      cfe739722d5bbf163ea6dc5df1b69accc.Add(item);
+      m_HeldItems.Add(item);
       return true;
     }
 
@@ -104,23 +104,23 @@ namespace Game {
         if (section.CanCarry()) {
           ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
           if (itemDef.WeaponSize > 0) {
-            c3ce7bc27b05330616a1b42f5cc9ef8ae += item.CombatValue();
-            ca771428ebdf1bae39bffcf00e3a20e30.Add(new Weapon(item));
+            m_CombatValue += item.CombatValue();
+            m_HeldWeapons.Add(new Weapon(item));
           }
           section.CarryItem(item);
-          cfe739722d5bbf163ea6dc5df1b69accc.Add(item);
+          m_HeldItems.Add(item);
           return true;
         }
       }
       return false;
     }
 
-    private void OnItemDropped() { cb41b1408a1981b62b0133b210b18fc46 += 1f; }
+    private void OnItemDropped() { m_PickupRecovery += 1f; }
 
     public bool DropItem(Item item) {
       // Items not in the carried list are refused before any section is touched, so a section
       // holding an untracked item cannot be cleared here.
-      if (!cfe739722d5bbf163ea6dc5df1b69accc.Contains(item)) {
+      if (!m_HeldItems.Contains(item)) {
         return false;
       }
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
@@ -129,12 +129,12 @@ namespace Game {
       }
       // If the item is not in a right-hand section, the left hand is searched next; a missing slot
       // just falls through.
-      if (c84902ae9715059a75c9a709d767b4cc8.ContainsKey(EquipmentType.RightHand)
-          && DropFromSections(item, c84902ae9715059a75c9a709d767b4cc8[EquipmentType.RightHand])) {
+      if (m_EquipmentSlots.ContainsKey(EquipmentType.RightHand)
+          && DropFromSections(item, m_EquipmentSlots[EquipmentType.RightHand])) {
         return true;
       }
-      if (c84902ae9715059a75c9a709d767b4cc8.ContainsKey(EquipmentType.LeftHand)) {
-        return DropFromSections(item, c84902ae9715059a75c9a709d767b4cc8[EquipmentType.LeftHand]);
+      if (m_EquipmentSlots.ContainsKey(EquipmentType.LeftHand)) {
+        return DropFromSections(item, m_EquipmentSlots[EquipmentType.LeftHand]);
       }
       return false;
     }
@@ -144,13 +144,13 @@ namespace Game {
       BodySection leftSection = null;
       // Sections are matched by reference; if either hand no longer holds the item, that side is
       // skipped but the drop still succeeds.
-      foreach (BodySection candidate in c84902ae9715059a75c9a709d767b4cc8[EquipmentType.RightHand]) {
+      foreach (BodySection candidate in m_EquipmentSlots[EquipmentType.RightHand]) {
         if (candidate.HeldItem == item) {
           rightSection = candidate;
           break;
         }
       }
-      foreach (BodySection candidate in c84902ae9715059a75c9a709d767b4cc8[EquipmentType.LeftHand]) {
+      foreach (BodySection candidate in m_EquipmentSlots[EquipmentType.LeftHand]) {
         if (candidate.HeldItem == item) {
           leftSection = candidate;
           break;
@@ -158,12 +158,12 @@ namespace Game {
       }
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
       if (itemDef.WeaponSize > 0) {
-        c3ce7bc27b05330616a1b42f5cc9ef8ae -= item.CombatValue();
+        m_CombatValue -= item.CombatValue();
         // The loop breaks right after Remove, which avoids the exception from changing a List
         // while enumerating it.
-        foreach (Weapon weapon in ca771428ebdf1bae39bffcf00e3a20e30) {
+        foreach (Weapon weapon in m_HeldWeapons) {
           if (weapon.Item == item) {
-            ca771428ebdf1bae39bffcf00e3a20e30.Remove(weapon);
+            m_HeldWeapons.Remove(weapon);
             break;
           }
         }
@@ -176,7 +176,7 @@ namespace Game {
       }
       // Each successful drop, one-handed or two-handed, increments the counter by one.
       OnItemDropped();
-      cfe739722d5bbf163ea6dc5df1b69accc.Remove(item);
+      m_HeldItems.Remove(item);
       return true;
     }
 
@@ -188,17 +188,17 @@ namespace Game {
         if (section.HeldItem == item) {
           ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
           if (itemDef.WeaponSize > 0) {
-            c3ce7bc27b05330616a1b42f5cc9ef8ae -= item.CombatValue();
-            foreach (Weapon weapon in ca771428ebdf1bae39bffcf00e3a20e30) {
+            m_CombatValue -= item.CombatValue();
+            foreach (Weapon weapon in m_HeldWeapons) {
               if (weapon.Item == item) {
-                ca771428ebdf1bae39bffcf00e3a20e30.Remove(weapon);
+                m_HeldWeapons.Remove(weapon);
                 break;
               }
             }
           }
           OnItemDropped();
           section.DropItem();
-          cfe739722d5bbf163ea6dc5df1b69accc.Remove(item);
+          m_HeldItems.Remove(item);
           return true;
         }
       }
@@ -210,10 +210,10 @@ namespace Game {
       if (equipType != EquipmentType.RightHand && equipType != EquipmentType.LeftHand) {
         return list;
       }
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType)) {
+      if (!m_EquipmentSlots.ContainsKey(equipType)) {
         return list;
       }
-      List<BodySection> sections = c84902ae9715059a75c9a709d767b4cc8[equipType];
+      List<BodySection> sections = m_EquipmentSlots[equipType];
       // A two-handed item seen in this hand is released from both hands by DropItem(Item), and
       // because the other hand is not iterated here it is counted only once.
       foreach (BodySection section in sections) {
@@ -232,10 +232,10 @@ namespace Game {
       List<BodySection> sections;
       // The left hand goes first, so a two-handed item is picked up there and the Contains check
       // skips it when the right hand is scanned.
-      if (c84902ae9715059a75c9a709d767b4cc8.TryGetValue(EquipmentType.LeftHand, out sections)) {
+      if (m_EquipmentSlots.TryGetValue(EquipmentType.LeftHand, out sections)) {
         CollectDroppedItems(ref list, sections);
       }
-      if (c84902ae9715059a75c9a709d767b4cc8.TryGetValue(EquipmentType.RightHand, out sections)) {
+      if (m_EquipmentSlots.TryGetValue(EquipmentType.RightHand, out sections)) {
         CollectDroppedItems(ref list, sections);
       }
       return list;
@@ -255,10 +255,10 @@ namespace Game {
       }
     }
 
-    public bool HasItem(Item item) { return cfe739722d5bbf163ea6dc5df1b69accc.Contains(item); }
+    public bool HasItem(Item item) { return m_HeldItems.Contains(item); }
 
     public bool HasItem(string itemID) {
-      foreach (Item item in cfe739722d5bbf163ea6dc5df1b69accc) {
+      foreach (Item item in m_HeldItems) {
         if (item.ItemID == itemID) {
           return true;
         }
@@ -268,10 +268,10 @@ namespace Game {
 
     public List<Item> HeldItemsInSlot(EquipmentType equipType) {
       var list = new List<Item>();
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType)) {
+      if (!m_EquipmentSlots.ContainsKey(equipType)) {
         return list;
       }
-      List<BodySection> sections = c84902ae9715059a75c9a709d767b4cc8[equipType];
+      List<BodySection> sections = m_EquipmentSlots[equipType];
       foreach (BodySection section in sections) {
         if (section.HeldItem != null) {
           list.Add(section.HeldItem);
@@ -282,12 +282,12 @@ namespace Game {
 
     public List<Item> EquippedItemsInSlot(EquipmentType equipType) {
       var list = new List<Item>();
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType)) {
+      if (!m_EquipmentSlots.ContainsKey(equipType)) {
         // Slots that no body section covers are looked up in the separate single-item slot map and
         // yield at most one item.
         return EquippedItemsInOtherSlot(equipType);
       }
-      List<BodySection> sections = c84902ae9715059a75c9a709d767b4cc8[equipType];
+      List<BodySection> sections = m_EquipmentSlots[equipType];
       foreach (BodySection section in sections) {
         if (section.EquippedItem != null) {
           list.Add(section.EquippedItem);
@@ -299,7 +299,7 @@ namespace Game {
     private List<Item> EquippedItemsInOtherSlot(EquipmentType equipType) {
       var list = new List<Item>();
       Item equippedItem = null;
-      if (c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(equipType,
+      if (m_EquipmentSlotItems.TryGetValue(equipType,
                                                         out equippedItem)) {
         if (equippedItem != null) {
           list.Add(equippedItem);
@@ -313,10 +313,10 @@ namespace Game {
       if (itemDef.EquipSlot == EquipmentType.Unequippable) {
         return false;
       }
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(itemDef.EquipSlot)) {
+      if (!m_EquipmentSlots.ContainsKey(itemDef.EquipSlot)) {
         return CanEquipInOtherSlot(item);
       }
-      List<BodySection> sections = c84902ae9715059a75c9a709d767b4cc8[itemDef.EquipSlot];
+      List<BodySection> sections = m_EquipmentSlots[itemDef.EquipSlot];
       foreach (BodySection section in sections) {
         if (section.CanEquip(item)) {
           return true;
@@ -333,7 +333,7 @@ namespace Game {
       Item equippedItem = null;
       // A slot absent from that map cannot be equipped at all; a slot present with null is empty
       // and free.
-      if (!c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(itemDef.EquipSlot, out equippedItem)) {
+      if (!m_EquipmentSlotItems.TryGetValue(itemDef.EquipSlot, out equippedItem)) {
         return false;
       }
       return equippedItem == null;
@@ -344,19 +344,19 @@ namespace Game {
       if (itemDef.EquipSlot == EquipmentType.Unequippable) {
         return false;
       }
-      if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(itemDef.EquipSlot)) {
+      if (!m_EquipmentSlots.ContainsKey(itemDef.EquipSlot)) {
         return EquipInOtherSlot(item);
       }
-      List<BodySection> sections = c84902ae9715059a75c9a709d767b4cc8[itemDef.EquipSlot];
+      List<BodySection> sections = m_EquipmentSlots[itemDef.EquipSlot];
       foreach (BodySection section in sections) {
         if (section.CanEquip(item)) {
           // Combat value and both penalties are added on equip, so anything that unequips must
           // subtract the same three values.
-          c3ce7bc27b05330616a1b42f5cc9ef8ae += item.CombatValue();
-          ccaed2a020e5916d2f4e349a808b11a03 += item.MovementPenalty();
-          c3283914d2f4f8c8803fa9828f5e9f8a7 += item.JobPenalty();
+          m_CombatValue += item.CombatValue();
+          m_MovementPenalty += item.MovementPenalty();
+          m_JobPenalty += item.JobPenalty();
           section.Equip(item);
-          cf6bf9b410e91c22ae69da89b7782000a.Add(item);
+          m_EquippedItems.Add(item);
           return true;
         }
       }
@@ -369,24 +369,24 @@ namespace Game {
         return false;
       }
       Item equippedItem = null;
-      if (!c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(itemDef.EquipSlot, out equippedItem)) {
+      if (!m_EquipmentSlotItems.TryGetValue(itemDef.EquipSlot, out equippedItem)) {
         return false;
       }
       if (equippedItem != null) {
         return false;
       }
-      c9e4aa78d070cbd0912c4e2fff8ccca14[itemDef.EquipSlot] = item;
-      c3ce7bc27b05330616a1b42f5cc9ef8ae += item.CombatValue();
-      ccaed2a020e5916d2f4e349a808b11a03 += item.MovementPenalty();
-      c3283914d2f4f8c8803fa9828f5e9f8a7 += item.JobPenalty();
-      cf6bf9b410e91c22ae69da89b7782000a.Add(item);
+      m_EquipmentSlotItems[itemDef.EquipSlot] = item;
+      m_CombatValue += item.CombatValue();
+      m_MovementPenalty += item.MovementPenalty();
+      m_JobPenalty += item.JobPenalty();
+      m_EquippedItems.Add(item);
       return true;
     }
 
     public bool SheathItem() {
       Item item = null;
       // The sheath slot must exist and be empty; otherwise nothing is dropped from the hands.
-      if (!c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(EquipmentType.BothHands, out item)) {
+      if (!m_EquipmentSlotItems.TryGetValue(EquipmentType.BothHands, out item)) {
         return false;
       }
       if (item != null) {
@@ -408,11 +408,11 @@ namespace Game {
       }
       // Only the first dropped item is sheathed. Any other items dropped with it stay out of the
       // hands and are returned nowhere.
-      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.BothHands] = list[0];
-      c3ce7bc27b05330616a1b42f5cc9ef8ae += list[0].CombatValue();
-      ccaed2a020e5916d2f4e349a808b11a03 += list[0].MovementPenalty();
-      c3283914d2f4f8c8803fa9828f5e9f8a7 += list[0].JobPenalty();
-      cf6bf9b410e91c22ae69da89b7782000a.Add(list[0]);
+      m_EquipmentSlotItems[EquipmentType.BothHands] = list[0];
+      m_CombatValue += list[0].CombatValue();
+      m_MovementPenalty += list[0].MovementPenalty();
+      m_JobPenalty += list[0].JobPenalty();
+      m_EquippedItems.Add(list[0]);
       return true;
     }
 
@@ -429,7 +429,7 @@ namespace Game {
       bool flag = Remove(list[0]);
       // The slot is cleared by hand after Remove, so the sheath reads empty even when Remove
       // fails, and PickupItem then puts the item back in the hands.
-      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.BothHands] = null;
+      m_EquipmentSlotItems[EquipmentType.BothHands] = null;
       return PickupItem(list[0]);
     }
   }

@@ -24,14 +24,14 @@ namespace Game
             // Removal from the carried collection is what decides success; the combat, movement
             // and job totals are only adjusted when the item was actually present, so a second
             // Remove of the same item leaves the totals unchanged.
-            bool success = this.cf6bf9b410e91c22ae69da89b7782000a.Remove(item);
+            bool success = this.m_EquippedItems.Remove(item);
             if (success)
             {
                 // These three subtractions must mirror whatever was added when the item was
                 // carried, or the running totals drift with every equip and unequip cycle.
-                this.c3ce7bc27b05330616a1b42f5cc9ef8ae -= item.CombatValue();
-                this.ccaed2a020e5916d2f4e349a808b11a03 -= item.MovementPenalty();
-                this.c3283914d2f4f8c8803fa9828f5e9f8a7 -= item.JobPenalty();
+                this.m_CombatValue -= item.CombatValue();
+                this.m_MovementPenalty -= item.MovementPenalty();
+                this.m_JobPenalty -= item.JobPenalty();
                 return (A.ConstantPool.GetInt32(93316) != 0);
             }
             else
@@ -48,20 +48,20 @@ namespace Game
         {
             // An item that is not carried cannot be equipped, so the lookup below is skipped for
             // it.
-            if (!this.cf6bf9b410e91c22ae69da89b7782000a.Contains(item))
+            if (!this.m_EquippedItems.Contains(item))
             {
                 return (A.ConstantPool.GetInt32(93324) != 0);
             }
             ItemDef d = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             // Slots with no body sections mapped to them are held in a separate item-slot table,
             // so they take a different unequip path.
-            if (!this.c84902ae9715059a75c9a709d767b4cc8.ContainsKey(d.EquipSlot))
+            if (!this.m_EquipmentSlots.ContainsKey(d.EquipSlot))
             {
                 return this.UnequipFromItemSlot(item);
             }
             // A slot can map to several body sections; only the section holding this exact item is
             // cleared.
-            List<BodySection> list = this.c84902ae9715059a75c9a709d767b4cc8[d.EquipSlot];
+            List<BodySection> list = this.m_EquipmentSlots[d.EquipSlot];
             foreach (BodySection section in list)
             {
                 if (section.EquippedItem == item)
@@ -81,14 +81,14 @@ namespace Game
         /// </summary>
         private bool UnequipFromItemSlot(Item item)
         {
-            if (!this.cf6bf9b410e91c22ae69da89b7782000a.Contains(item))
+            if (!this.m_EquippedItems.Contains(item))
             {
                 return (A.ConstantPool.GetInt32(93336) != 0);
             }
             ItemDef d = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             Item candidate = null;
             // A slot missing from the table means nothing was ever placed there.
-            if (!this.c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(d.EquipSlot, out candidate))
+            if (!this.m_EquipmentSlotItems.TryGetValue(d.EquipSlot, out candidate))
             {
                 return (A.ConstantPool.GetInt32(93340) != 0);
             }
@@ -100,7 +100,7 @@ namespace Game
             bool r2 = this.Remove(candidate);
             // The entry is set to null rather than deleted, so the slot key stays present and
             // later TryGetValue calls find it empty.
-            this.c9e4aa78d070cbd0912c4e2fff8ccca14[d.EquipSlot] = null;
+            this.m_EquipmentSlotItems[d.EquipSlot] = null;
             return (A.ConstantPool.GetInt32(93348) != 0);
         }
         /// <summary>
@@ -142,12 +142,12 @@ namespace Game
         {
             // Slots without body sections fall back to the item-slot table; the two stores are
             // never both consulted for one slot.
-            if (!this.c84902ae9715059a75c9a709d767b4cc8.ContainsKey(equipType))
+            if (!this.m_EquipmentSlots.ContainsKey(equipType))
             {
                 this.UnequipFromItemSlot(ref items, equipType);
                 return;
             }
-            List<BodySection> list = this.c84902ae9715059a75c9a709d767b4cc8[equipType];
+            List<BodySection> list = this.m_EquipmentSlots[equipType];
             foreach (BodySection section in list)
             {
                 // When checkStatus is set, sections whose status carries the tested flag keep
@@ -172,7 +172,7 @@ namespace Game
         private void UnequipFromItemSlot(ref List<Item> items, EquipmentType equipType)
         {
             Item item = null;
-            if (!this.c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(equipType, out item))
+            if (!this.m_EquipmentSlotItems.TryGetValue(equipType, out item))
             {
                 return;
             }
@@ -183,7 +183,7 @@ namespace Game
             // The item is added to the output even though Remove's result is ignored.
             bool success = this.Remove(item);
             items.Add(item);
-            this.c9e4aa78d070cbd0912c4e2fff8ccca14[equipType] = null;
+            this.m_EquipmentSlotItems[equipType] = null;
         }
         /// <summary>
         /// Returns true if the character has at least one empty equipment slot.
@@ -196,9 +196,9 @@ namespace Game
             // are not checked, so an empty slot there does not count.
             for (et = (EquipmentType)A.ConstantPool.GetInt32(93416); (int)et <= A.ConstantPool.GetInt32(93428); et = (EquipmentType)((int)et + A.ConstantPool.GetInt32(93424)))
             {
-                if (this.c84902ae9715059a75c9a709d767b4cc8.ContainsKey(et))
+                if (this.m_EquipmentSlots.ContainsKey(et))
                 {
-                    List<BodySection> list = this.c84902ae9715059a75c9a709d767b4cc8[et];
+                    List<BodySection> list = this.m_EquipmentSlots[et];
                     foreach (BodySection section in list)
                     {
                         // One free section in any mapped slot is enough to answer true.
@@ -218,21 +218,21 @@ namespace Game
         public bool CanBeFarmed()
         {
             // An empty regrow-timer list means the race has no farmable products.
-            if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count == 0)
+            if (this.m_ProductionLevels.Count == 0)
             {
                 return (A.ConstantPool.GetInt32(93436) != 0);
             }
-            BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.c301fac00bbd803970730a371afadaf50.RaceDef.BodyID);
+            BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.m_Character.RaceDef.BodyID);
             // Timer index i lines up with entry i of the body definition's FarmedItems; both lists
             // must stay in the same order and length.
-            for (int i = (A.ConstantPool.GetInt32(93440)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.ConstantPool.GetInt32(93452)))
+            for (int i = (A.ConstantPool.GetInt32(93440)); i < this.m_ProductionLevels.Count; i += (A.ConstantPool.GetInt32(93452)))
             {
                 // A timer at or below the threshold means that product has regrown.
-                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.ConstantPool.GetSingle(93444))
+                if (this.m_ProductionLevels[i] <= A.ConstantPool.GetSingle(93444))
                 {
                     // A product is only available if the creature's gender is listed for it, so a
                     // ready timer alone is not enough.
-                    if (def.FarmedItems[i].Genders.Contains(this.c301fac00bbd803970730a371afadaf50.History.Gender))
+                    if (def.FarmedItems[i].Genders.Contains(this.m_Character.History.Gender))
                     {
                         return (A.ConstantPool.GetInt32(93448) != 0);
                     }
@@ -248,22 +248,22 @@ namespace Game
         {
             // Unlike CanBeFarmed, this does not check gender, so callers are expected to have
             // checked CanBeFarmed first.
-            BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.c301fac00bbd803970730a371afadaf50.RaceDef.BodyID);
-            for (int i = (A.ConstantPool.GetInt32(93460)); i < this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count; i += (A.ConstantPool.GetInt32(93480)))
+            BodyDef def = GnomanEmpire.Instance.GameDefs.BodyDef(this.m_Character.RaceDef.BodyID);
+            for (int i = (A.ConstantPool.GetInt32(93460)); i < this.m_ProductionLevels.Count; i += (A.ConstantPool.GetInt32(93480)))
             {
-                if (this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] <= A.ConstantPool.GetSingle(93464))
+                if (this.m_ProductionLevels[i] <= A.ConstantPool.GetSingle(93464))
                 {
                     FarmedAnimalItemDef itemDef = def.FarmedItems[i];
                     // The timer is reset before items are created, so a product is harvested once
                     // per regrow period; the random range is scaled by a fixed factor into timer
                     // units.
-                    this.c12bf0ab4a94bf7ee26bdde253cf8bb2b[i] = GnomanEmpire.Instance.RandomInRange(itemDef.RegrowRateMin, itemDef.RegrowRateMax) * A.ConstantPool.GetSingle(93468);
+                    this.m_ProductionLevels[i] = GnomanEmpire.Instance.RandomInRange(itemDef.RegrowRateMin, itemDef.RegrowRateMax) * A.ConstantPool.GetSingle(93468);
                     // Quantity of zero or less produces no items but still resets the timer.
                     for (int j = (A.ConstantPool.GetInt32(93472)); j < itemDef.Quantity; j += (A.ConstantPool.GetInt32(93476)))
                     {
                         // New items appear at the creature's current position and are only added
                         // to the caller's list, not placed anywhere else here.
-                        Item skeleton = new Item(this.c301fac00bbd803970730a371afadaf50.Position, itemDef.ItemID, itemDef.MaterialID);
+                        Item skeleton = new Item(this.m_Character.Position, itemDef.ItemID, itemDef.MaterialID);
                         farmedItems.Add(skeleton);
                     }
                 }
@@ -278,7 +278,7 @@ namespace Game
         {
             // Only a body with the breeding flag set and of the required gender can impregnate; a
             // null mate is rejected here.
-            if ((mate == null) || (!this.c03802696d8faae44e7719d5122fa5f8d || ((int)this.c301fac00bbd803970730a371afadaf50.History.Gender != A.ConstantPool.GetInt32(93484))))
+            if ((mate == null) || (!this.m_ReadyToMate || ((int)this.m_Character.History.Gender != A.ConstantPool.GetInt32(93484))))
             {
                 return (A.ConstantPool.GetInt32(93488) != 0);
             }
@@ -292,10 +292,10 @@ namespace Game
                     {
                         // The gestation timer is set on the mate, scaled from the race's min and
                         // max gestation time; the race used is this body's, not the mate's.
-                        mate.Body.ce0713b9a150d71be2238dd015badef00 = A.ConstantPool.GetSingle(93496) * GnomanEmpire.Instance.RandomInRange(this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMin, this.c301fac00bbd803970730a371afadaf50.RaceDef.GestationTimeMax);
+                        mate.Body.m_PregnancyStage = A.ConstantPool.GetSingle(93496) * GnomanEmpire.Instance.RandomInRange(this.m_Character.RaceDef.GestationTimeMin, this.m_Character.RaceDef.GestationTimeMax);
                         // The breeding flag is consumed so this body cannot impregnate again until
                         // something resets it.
-                        this.c03802696d8faae44e7719d5122fa5f8d = (A.ConstantPool.GetInt32(93500) != 0);
+                        this.m_ReadyToMate = (A.ConstantPool.GetInt32(93500) != 0);
                         return (A.ConstantPool.GetInt32(93504) != 0);
                     }
                 }
@@ -307,7 +307,7 @@ namespace Game
             Faction neutralFaction = GnomanEmpire.Instance.World.AIDirector.NeutralFaction;
             // The newborn joins the neutral faction with this body's race class, at the mother's
             // position.
-            Character newborn = neutralFaction.SpawnMember(this.c301fac00bbd803970730a371afadaf50.Position, this.c301fac00bbd803970730a371afadaf50.RaceClassDef, (BehaviorType)A.ConstantPool.GetInt32(93512));
+            Character newborn = neutralFaction.SpawnMember(this.m_Character.Position, this.m_Character.RaceClassDef, (BehaviorType)A.ConstantPool.GetInt32(93512));
             string childName = newborn.Name();
             // The first letter of the name picks between two notification formats; an empty name
             // would throw here.
@@ -319,7 +319,7 @@ namespace Game
             {
                 childName = string.Format(A.StringPool.GetString(58021), childName);
             }
-            GnomanEmpire.Instance.World.NotificationManager.AddNotification(childName, this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93520) != 0);
+            GnomanEmpire.Instance.World.NotificationManager.AddNotification(childName, this.m_Character.Position, A.ConstantPool.GetInt32(93520) != 0);
         }
         /// <summary>
         /// Gets the overall combat value of the character.
@@ -327,25 +327,25 @@ namespace Game
         /// <returns>The overall combat value of the character.</returns>
         public float CombatValue()
         {
-            return this.c3ce7bc27b05330616a1b42f5cc9ef8ae;
+            return this.m_CombatValue;
         }
         public float MovementPenalty()
         {
             // Converts the accumulated penalty into a multiplier by subtracting a scaled penalty
             // from a fixed base.
-            return (float)(A.ConstantPool.GetSingle(93524) - this.ccaed2a020e5916d2f4e349a808b11a03 * A.ConstantPool.GetSingle(93528));
+            return (float)(A.ConstantPool.GetSingle(93524) - this.m_MovementPenalty * A.ConstantPool.GetSingle(93528));
         }
         public float JobPenalty()
         {
             // Same conversion as MovementPenalty, applied to the accumulated job penalty.
-            return (float)(A.ConstantPool.GetSingle(93532) - this.c3283914d2f4f8c8803fa9828f5e9f8a7 * A.ConstantPool.GetSingle(93536));
+            return (float)(A.ConstantPool.GetSingle(93532) - this.m_JobPenalty * A.ConstantPool.GetSingle(93536));
         }
         /// <summary>
         /// Checks if the body needs a bandage
         /// </summary>
         public bool NeedsBandage()
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -363,7 +363,7 @@ namespace Game
         /// </summary>
         public bool NeedsCast()
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -383,7 +383,7 @@ namespace Game
         {
             // Returns the first section needing a limb in list order; InstallArtificialLimb only
             // ever targets that section.
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -401,7 +401,7 @@ namespace Game
         /// </summary>
         public Item NeedsArtificialLimbRemoved()
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -422,7 +422,7 @@ namespace Game
         /// <param name="item">The artificial limb.</param>
         public void SetArtificialLimbToBeRemoved(Item item)
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -467,13 +467,13 @@ namespace Game
         {
             // When the limb is attached to another item rather than to this character, the call
             // moves up to that parent item, so the top-level prosthetic is removed.
-            if ((limb.Parent != this.c301fac00bbd803970730a371afadaf50) && (limb.Parent != null))
+            if ((limb.Parent != this.m_Character) && (limb.Parent != null))
             {
                 this.UninstallArtificialLimb(limb.Parent as Item);
             }
             else
             {
-                using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+                using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -483,7 +483,7 @@ namespace Game
                             Item part = section.RemoveArtificialPart();
                             // The limb is placed at the character's position and then released
                             // from ownership.
-                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93564) != 0);
+                            limb.MoveTo(this.m_Character.Position, A.ConstantPool.GetInt32(93564) != 0);
                             limb.Abandon();
                             return;
                         }
@@ -499,13 +499,13 @@ namespace Game
         {
             // Same parent walk as UninstallArtificialLimb; the difference is that the limb is
             // deconstructed instead of abandoned.
-            if ((limb.Parent != this.c301fac00bbd803970730a371afadaf50) && (limb.Parent != null))
+            if ((limb.Parent != this.m_Character) && (limb.Parent != null))
             {
                 this.RemoveArtificialLimb(limb.Parent as Item);
             }
             else
             {
-                using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+                using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -513,7 +513,7 @@ namespace Game
                         if (section.BodyPart.ProstheticPart == limb)
                         {
                             Item part = section.RemoveArtificialPart();
-                            limb.MoveTo(this.c301fac00bbd803970730a371afadaf50.Position, A.ConstantPool.GetInt32(93568) != 0);
+                            limb.MoveTo(this.m_Character.Position, A.ConstantPool.GetInt32(93568) != 0);
                             limb.Deconstruct();
                             return;
                         }
@@ -528,7 +528,7 @@ namespace Game
         public List<Item> RemoveArtificialLimbs()
         {
             List<Item> limbs = new List<Item>();
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -550,7 +550,7 @@ namespace Game
         public void UseBandage(Item item)
         {
             // Only one section is bandaged per call, even if several need one.
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -566,10 +566,10 @@ namespace Game
             bool p = this.DropItem(item);
             // The value is recomputed after treatment, and when it falls to or below the threshold
             // the related field is reset to a fixed value.
-            this.ca1e33315182933f3194afd5d29fb631e = this.c9276a8dfc9afcff98f1711b72ba04838();
-            if (this.ca1e33315182933f3194afd5d29fb631e <= A.ConstantPool.GetSingle(93572))
+            this.m_BleedingLevel = this.TotalBloodLoss();
+            if (this.m_BleedingLevel <= A.ConstantPool.GetSingle(93572))
             {
-                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.ConstantPool.GetSingle(93576);
+                this.m_BloodLevel = A.ConstantPool.GetSingle(93576);
             }
         }
         /// <summary>
@@ -577,7 +577,7 @@ namespace Game
         /// </summary>
         public void RepairDestroyedBodySection()
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -595,10 +595,10 @@ namespace Game
                     break;
                 }
             }
-            this.ca1e33315182933f3194afd5d29fb631e = this.c9276a8dfc9afcff98f1711b72ba04838();
-            if (this.ca1e33315182933f3194afd5d29fb631e <= A.ConstantPool.GetSingle(93580))
+            this.m_BleedingLevel = this.TotalBloodLoss();
+            if (this.m_BleedingLevel <= A.ConstantPool.GetSingle(93580))
             {
-                this.cd65dc5c565821905fa71a3b3d2eebdf1 = A.ConstantPool.GetSingle(93584);
+                this.m_BloodLevel = A.ConstantPool.GetSingle(93584);
             }
         }
         /// <summary>
@@ -606,7 +606,7 @@ namespace Game
         /// </summary>
         public void RepairEquipment()
         {
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -659,7 +659,7 @@ namespace Game
             }
             // Ailments are only reported when none of the needs above apply; the order of the
             // checks sets display priority.
-            if (this.cbb5566a5c8f321bc77c9e5950a623939.Count > (A.ConstantPool.GetInt32(93588)))
+            if (this.m_StatusEffects.Count > (A.ConstantPool.GetInt32(93588)))
             {
                 return A.StringPool.GetString(58048);
             }
@@ -673,18 +673,18 @@ namespace Game
         {
             // Keys are copied to a list so they can be indexed; display order follows the
             // dictionary's key order.
-            List<HealthStatusAilment> ailments = Enumerable.ToList<HealthStatusAilment>((IEnumerable<HealthStatusAilment>)this.cbb5566a5c8f321bc77c9e5950a623939.Keys);
+            List<HealthStatusAilment> ailments = Enumerable.ToList<HealthStatusAilment>((IEnumerable<HealthStatusAilment>)this.m_StatusEffects.Keys);
             if (ailments.Count == 0)
             {
                 return null;
             }
             string str = "";
             // Creatures without a unique name get a prefix before their name.
-            if (!this.c301fac00bbd803970730a371afadaf50.HasUniqueName())
+            if (!this.m_Character.HasUniqueName())
             {
                 str = A.StringPool.GetString(10863);
             }
-            str = (str + this.c301fac00bbd803970730a371afadaf50.Name());
+            str = (str + this.m_Character.Name());
             StringBuilder sb = new StringBuilder();
             // The first ailment goes into the format string; the loop adds the rest with
             // separators.
@@ -726,7 +726,7 @@ namespace Game
                 case HealthStatusAilment.Faint:
                 {
                     // Automatons get a different wording for the Faint ailment.
-                    if (this.c301fac00bbd803970730a371afadaf50 is Automaton)
+                    if (this.m_Character is Automaton)
                     {
                         return A.StringPool.GetString(57519);
                     }

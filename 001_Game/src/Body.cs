@@ -16,17 +16,17 @@ namespace Game
         {
             // A missing owner is written as ID 0. After loading, the owner is looked up again by
             // ID and is left null when no entity matches.
-            if (this.c301fac00bbd803970730a371afadaf50 == null)
+            if (this.m_Character == null)
             {
                 writer.Write(0u);
             }
             else
             {
-                writer.Write(this.c301fac00bbd803970730a371afadaf50.ID);
+                writer.Write(this.m_Character.ID);
             }
             // No count is written before the sections. The reader must already know how many
             // sections to read.
-            using (List<BodySection>.Enumerator enumerator = this.cac03aa90f53610a0cd237416d260765e.GetEnumerator())
+            using (List<BodySection>.Enumerator enumerator = this.m_BodySections.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -34,19 +34,19 @@ namespace Game
                     p.Serialize(writer);
                 }
             }
-            writer.Write(this.cb5f8004d9dc9455cd7edfba04e1a0a03);
-            writer.Write(this.c59de42c118eb08eff9dd89437ce92805.R);
-            writer.Write(this.c59de42c118eb08eff9dd89437ce92805.G);
-            writer.Write(this.c59de42c118eb08eff9dd89437ce92805.B);
-            writer.Write(this.c59de42c118eb08eff9dd89437ce92805.A);
-            writer.Write(this.c6657c78afd3f1465b93e490e3a7fde12.R);
-            writer.Write(this.c6657c78afd3f1465b93e490e3a7fde12.G);
-            writer.Write(this.c6657c78afd3f1465b93e490e3a7fde12.B);
-            writer.Write(this.c6657c78afd3f1465b93e490e3a7fde12.A);
-            writer.Write(this.c4b7ea14c2cbadfcc4716664ae380a6b2);
-            writer.Write(this.cbb5566a5c8f321bc77c9e5950a623939.Count);
+            writer.Write(this.m_RaceVisualIndex);
+            writer.Write(this.m_SkinColor.R);
+            writer.Write(this.m_SkinColor.G);
+            writer.Write(this.m_SkinColor.B);
+            writer.Write(this.m_SkinColor.A);
+            writer.Write(this.m_HairColor.R);
+            writer.Write(this.m_HairColor.G);
+            writer.Write(this.m_HairColor.B);
+            writer.Write(this.m_HairColor.A);
+            writer.Write(this.m_IsDead);
+            writer.Write(this.m_StatusEffects.Count);
             // Only the values are written here, not the keys. Each value writes its own data.
-            using (Dictionary<HealthStatusAilment, HealthStatusEffect>.Enumerator enumerator2 = this.cbb5566a5c8f321bc77c9e5950a623939.GetEnumerator())
+            using (Dictionary<HealthStatusAilment, HealthStatusEffect>.Enumerator enumerator2 = this.m_StatusEffects.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
@@ -56,31 +56,31 @@ namespace Game
             }
             // These scalars are read back in this same sequence, so their order is part of the
             // format.
-            writer.Write(this.cd65dc5c565821905fa71a3b3d2eebdf1);
-            writer.Write(this.ca1e33315182933f3194afd5d29fb631e);
-            writer.Write(this.c8fa8913513d94f207ace9bf2e86cf7ed);
-            writer.Write(this.ce6cfcaee05c6d4eebdce1b0a5f816eb0);
-            writer.Write(this.cf12cf88e21e433dfc8f09ec081008f22);
-            writer.Write(this.c032306fef4e639b62234bf8f8a40355b);
-            writer.Write(this.c6b8412cc4f785b0d02586a742ff973cf);
-            writer.Write(this.c1ecf13ebd96b261d0f50c1a3d4bf7135);
-            writer.Write(this.c2119c176216712e1226d3594c733cc9f);
-            writer.Write(this.c5c4d09efe023a3670f257a110c58173e.Count);
+            writer.Write(this.m_BloodLevel);
+            writer.Write(this.m_BleedingLevel);
+            writer.Write(this.m_OxygenLevel);
+            writer.Write(this.m_IsSleeping);
+            writer.Write(this.m_RestLevel);
+            writer.Write(this.m_DigestionLevel);
+            writer.Write(this.m_AwakeLevelFatigued);
+            writer.Write(this.m_HungerLevel);
+            writer.Write(this.m_ThirstLevel);
+            writer.Write(this.m_BodyFunctions.Count);
             // Each entry is written as its key cast to int, then its value. The count written
             // above tells the reader how many pairs follow.
-            foreach (KeyValuePair<BodyFunction, int> keyValuePair2 in this.c5c4d09efe023a3670f257a110c58173e)
+            foreach (KeyValuePair<BodyFunction, int> keyValuePair2 in this.m_BodyFunctions)
             {
                 writer.Write((int)keyValuePair2.Key);
                 writer.Write(keyValuePair2.Value);
             }
-            writer.Write(this.ce5a32c7e2235917691fb15c69d500cfb.Count);
-            foreach (KeyValuePair<BodyFunction, int> keyValuePair3 in this.ce5a32c7e2235917691fb15c69d500cfb)
+            writer.Write(this.m_BodyFunctionsModifiers.Count);
+            foreach (KeyValuePair<BodyFunction, int> keyValuePair3 in this.m_BodyFunctionsModifiers)
             {
                 writer.Write((int)keyValuePair3.Key);
                 writer.Write(keyValuePair3.Value);
             }
-            writer.Write(this.c38323ffa44de75c66e0ba7a6169fb583.Count);
-            using (Dictionary<BodyFunction, bool>.Enumerator enumerator3 = this.c38323ffa44de75c66e0ba7a6169fb583.GetEnumerator())
+            writer.Write(this.m_BodyFunctionAlerts.Count);
+            using (Dictionary<BodyFunction, bool>.Enumerator enumerator3 = this.m_BodyFunctionAlerts.GetEnumerator())
             {
                 while (enumerator3.MoveNext())
                 {
@@ -89,8 +89,8 @@ namespace Game
                     writer.Write(keyValuePair4.Value);
                 }
             }
-            writer.Write(this.cc7eca5a3b59334de1e362b1851013eac.Count);
-            using (Dictionary<BodyFunction, bool>.Enumerator enumerator4 = this.cc7eca5a3b59334de1e362b1851013eac.GetEnumerator())
+            writer.Write(this.m_BodyFunctionCritical.Count);
+            using (Dictionary<BodyFunction, bool>.Enumerator enumerator4 = this.m_BodyFunctionCritical.GetEnumerator())
             {
                 while (enumerator4.MoveNext())
                 {
@@ -101,8 +101,8 @@ namespace Game
             }
             // Carried items are stored by entity ID only. OnSerializationComplete turns the IDs
             // back into items once every entity is loaded.
-            writer.Write(this.cfe739722d5bbf163ea6dc5df1b69accc.Count);
-            using (List<Item>.Enumerator enumerator5 = this.cfe739722d5bbf163ea6dc5df1b69accc.GetEnumerator())
+            writer.Write(this.m_HeldItems.Count);
+            using (List<Item>.Enumerator enumerator5 = this.m_HeldItems.GetEnumerator())
             {
                 while (enumerator5.MoveNext())
                 {
@@ -112,8 +112,8 @@ namespace Game
             }
             // Weapons are written in full rather than by ID, because each weapon has its own
             // state.
-            writer.Write(this.ca771428ebdf1bae39bffcf00e3a20e30.Count);
-            using (List<Weapon>.Enumerator enumerator6 = this.ca771428ebdf1bae39bffcf00e3a20e30.GetEnumerator())
+            writer.Write(this.m_HeldWeapons.Count);
+            using (List<Weapon>.Enumerator enumerator6 = this.m_HeldWeapons.GetEnumerator())
             {
                 while (enumerator6.MoveNext())
                 {
@@ -121,8 +121,8 @@ namespace Game
                     weapon.Serialize(writer);
                 }
             }
-            writer.Write(this.cf6bf9b410e91c22ae69da89b7782000a.Count);
-            using (List<Item>.Enumerator enumerator7 = this.cf6bf9b410e91c22ae69da89b7782000a.GetEnumerator())
+            writer.Write(this.m_EquippedItems.Count);
+            using (List<Item>.Enumerator enumerator7 = this.m_EquippedItems.GetEnumerator())
             {
                 while (enumerator7.MoveNext())
                 {
@@ -130,8 +130,8 @@ namespace Game
                     writer.Write(equip.ID);
                 }
             }
-            writer.Write(this.cc9f324d66b0eba67cc9683004c83fdbe.Count);
-            using (List<Item>.Enumerator enumerator8 = this.cc9f324d66b0eba67cc9683004c83fdbe.GetEnumerator())
+            writer.Write(this.m_ItemsToDrop.Count);
+            using (List<Item>.Enumerator enumerator8 = this.m_ItemsToDrop.GetEnumerator())
             {
                 while (enumerator8.MoveNext())
                 {
@@ -139,8 +139,8 @@ namespace Game
                     writer.Write(piercing.ID);
                 }
             }
-            writer.Write(this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.Count);
-            using (List<float>.Enumerator enumerator9 = this.c12bf0ab4a94bf7ee26bdde253cf8bb2b.GetEnumerator())
+            writer.Write(this.m_ProductionLevels.Count);
+            using (List<float>.Enumerator enumerator9 = this.m_ProductionLevels.GetEnumerator())
             {
                 while (enumerator9.MoveNext())
                 {
@@ -148,14 +148,14 @@ namespace Game
                     writer.Write(num1);
                 }
             }
-            writer.Write(this.ce0713b9a150d71be2238dd015badef00);
-            writer.Write(this.c03802696d8faae44e7719d5122fa5f8d);
-            writer.Write(this.c3ce7bc27b05330616a1b42f5cc9ef8ae);
-            writer.Write(this.cfde58deb0f3c590efe227d33a377770f);
-            writer.Write(this.cb41b1408a1981b62b0133b210b18fc46);
+            writer.Write(this.m_PregnancyStage);
+            writer.Write(this.m_ReadyToMate);
+            writer.Write(this.m_CombatValue);
+            writer.Write(this.m_DodgeRecovery);
+            writer.Write(this.m_PickupRecovery);
             // No count is written for the equipment slots. The reader must know the slot count
             // from elsewhere. An empty slot is written as ID 0.
-            using (Dictionary<EquipmentType, Item>.Enumerator enumerator10 = this.c9e4aa78d070cbd0912c4e2fff8ccca14.GetEnumerator())
+            using (Dictionary<EquipmentType, Item>.Enumerator enumerator10 = this.m_EquipmentSlotItems.GetEnumerator())
             {
                 while (enumerator10.MoveNext())
                 {
@@ -171,8 +171,8 @@ namespace Game
                     }
                 }
             }
-            writer.Write(this.c4a5fbe10c34637e68e6786c8239146f2);
-            writer.Write(this.c53f966b011099ec8d1bb2ee65d1b2631);
+            writer.Write(this.m_LookingForFood);
+            writer.Write(this.m_LookingForDrink);
         }
 
         /// <summary>
@@ -182,21 +182,21 @@ namespace Game
         public void OnSerializationComplete()
         {
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-            this.c301fac00bbd803970730a371afadaf50 = (entityManager.Entity(this.c6cdafc6cbbcfc11739052dcbf04a9e23) as Character);
+            this.m_Character = (entityManager.Entity(this.m_LoadIndex) as Character);
             // An ID that does not resolve to an Item is skipped without notice. The item list can
             // therefore come back shorter than the list that was saved.
-            foreach (uint num1 in this.c259855250b280c24ae7ae3083037fe20)
+            foreach (uint num1 in this.m_HeldItemIDs)
             {
                 GameEntity gameEntity = entityManager.Entity(num1);
                 Item item = gameEntity as Item;
                 if (item != null)
                 {
-                    this.cfe739722d5bbf163ea6dc5df1b69accc.Add(item);
+                    this.m_HeldItems.Add(item);
                 }
             }
             // The temporary ID list is no longer needed once the items are resolved.
-            this.c259855250b280c24ae7ae3083037fe20 = null;
-            foreach (uint num2 in this.cd30886bb36536796ae4010d7ad5be034)
+            this.m_HeldItemIDs = null;
+            foreach (uint num2 in this.m_EquippedItemIDs)
             {
                 GameEntity gameEntity2 = entityManager.Entity(num2);
                 Item item2 = gameEntity2 as Item;
@@ -204,29 +204,29 @@ namespace Game
                 {
                     // Worn items add their movement and job penalties to running totals. The
                     // totals only come out right if they start from the values that were loaded.
-                    this.ccaed2a020e5916d2f4e349a808b11a03 += item2.MovementPenalty();
-                    this.c3283914d2f4f8c8803fa9828f5e9f8a7 += item2.JobPenalty();
-                    this.cf6bf9b410e91c22ae69da89b7782000a.Add(item2);
+                    this.m_MovementPenalty += item2.MovementPenalty();
+                    this.m_JobPenalty += item2.JobPenalty();
+                    this.m_EquippedItems.Add(item2);
                 }
             }
-            this.cd30886bb36536796ae4010d7ad5be034 = null;
-            foreach (uint num3 in this.c1a6f31739e4e12105cc72125cb0be3e7)
+            this.m_EquippedItemIDs = null;
+            foreach (uint num3 in this.m_ItemsToDropIDs)
             {
                 GameEntity gameEntity3 = entityManager.Entity(num3);
                 Item item3 = gameEntity3 as Item;
                 if (item3 != null)
                 {
-                    this.cc9f324d66b0eba67cc9683004c83fdbe.Add(item3);
+                    this.m_ItemsToDrop.Add(item3);
                 }
             }
-            this.c1a6f31739e4e12105cc72125cb0be3e7 = null;
+            this.m_ItemsToDropIDs = null;
             // Body sections and weapons finish their own linking before the weapon list is
             // filtered below, because the filter reads each weapon's Item.
-            foreach (BodySection p in this.cac03aa90f53610a0cd237416d260765e)
+            foreach (BodySection p in this.m_BodySections)
             {
                 p.OnSerializationComplete();
             }
-            using (List<Weapon>.Enumerator enumerator6 = this.ca771428ebdf1bae39bffcf00e3a20e30.GetEnumerator())
+            using (List<Weapon>.Enumerator enumerator6 = this.m_HeldWeapons.GetEnumerator())
             {
                 while (enumerator6.MoveNext())
                     enumerator6.Current.OnSerializationComplete();
@@ -235,12 +235,12 @@ namespace Game
             // a RemoveAt the index is not advanced, because the next weapon has shifted into that
             // slot.
             int num5 = 0;
-            while (num5 < this.ca771428ebdf1bae39bffcf00e3a20e30.Count)
+            while (num5 < this.m_HeldWeapons.Count)
             {
-                if (this.ca771428ebdf1bae39bffcf00e3a20e30[num5].Item == null)
+                if (this.m_HeldWeapons[num5].Item == null)
                 {
                     bool flag = false;
-                    AttackDef[] attackMoves = this.ca771428ebdf1bae39bffcf00e3a20e30[num5].AttackMoves;
+                    AttackDef[] attackMoves = this.m_HeldWeapons[num5].AttackMoves;
                     for (int index = 0; index < attackMoves.Length; ++index)
                     {
                         AttackDef attackDef = attackMoves[index];
@@ -252,7 +252,7 @@ namespace Game
                     }
                     if (flag)
                     {
-                        this.ca771428ebdf1bae39bffcf00e3a20e30.RemoveAt(num5);
+                        this.m_HeldWeapons.RemoveAt(num5);
                         continue;
                     }
                 }
@@ -260,16 +260,16 @@ namespace Game
             }
             // Each saved slot is set from its ID. If the ID no longer resolves to an Item, the
             // slot stays present but holds null.
-            using (List<KeyValuePair<EquipmentType, uint>>.Enumerator enumerator7 = this.c61ca93bbcf1c742021bdffa1a9b396ee.GetEnumerator())
+            using (List<KeyValuePair<EquipmentType, uint>>.Enumerator enumerator7 = this.m_EquippedItemLoaded.GetEnumerator())
             {
                 while (enumerator7.MoveNext())
                 {
                     KeyValuePair<EquipmentType, uint> current = enumerator7.Current;
                     GameEntity gameEntity4 = entityManager.Entity(current.Value);
-                    this.c9e4aa78d070cbd0912c4e2fff8ccca14[current.Key] = (gameEntity4 as Item);
+                    this.m_EquipmentSlotItems[current.Key] = (gameEntity4 as Item);
                 }
             }
-            this.c61ca93bbcf1c742021bdffa1a9b396ee = null;
+            this.m_EquippedItemLoaded = null;
         }
 
         /// <summary>
@@ -278,8 +278,8 @@ namespace Game
         /// </summary>
         public void OnDelete()
         {
-            this.c301fac00bbd803970730a371afadaf50 = null;
-            foreach (BodySection p in this.cac03aa90f53610a0cd237416d260765e)
+            this.m_Character = null;
+            foreach (BodySection p in this.m_BodySections)
             {
                 p.OnDelete();
             }
@@ -293,7 +293,7 @@ namespace Game
         {
             get
             {
-                return this.c1ecf13ebd96b261d0f50c1a3d4bf7135 < this.c301fac00bbd803970730a371afadaf50.RaceDef.HungerLevel;
+                return this.m_HungerLevel < this.m_Character.RaceDef.HungerLevel;
             }
         }
 
@@ -305,7 +305,7 @@ namespace Game
         {
             get
             {
-                return this.c1ecf13ebd96b261d0f50c1a3d4bf7135 < this.c301fac00bbd803970730a371afadaf50.RaceDef.StarvationLevel;
+                return this.m_HungerLevel < this.m_Character.RaceDef.StarvationLevel;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Game
         {
             get
             {
-                return this.c2119c176216712e1226d3594c733cc9f;
+                return this.m_ThirstLevel;
             }
         }
 
@@ -325,7 +325,7 @@ namespace Game
         {
             get
             {
-                return this.c2119c176216712e1226d3594c733cc9f < this.c301fac00bbd803970730a371afadaf50.RaceDef.ThirstLevel;
+                return this.m_ThirstLevel < this.m_Character.RaceDef.ThirstLevel;
             }
         }
 
@@ -333,7 +333,7 @@ namespace Game
         {
             get
             {
-                return this.c2119c176216712e1226d3594c733cc9f < this.c301fac00bbd803970730a371afadaf50.RaceDef.DyingOfThirstLevel;
+                return this.m_ThirstLevel < this.m_Character.RaceDef.DyingOfThirstLevel;
             }
         }
 
@@ -343,7 +343,7 @@ namespace Game
             {
                 // Breath is compared against a fixed threshold from the shared lookup table. The
                 // value is below it while the body suffocates.
-                return this.c7d03d3e816fa9b9881a407e01979b4f2 < A.ConstantPool.GetSingle(91788);
+                return this.m_OxygenLevel < A.ConstantPool.GetSingle(91788);
             }
         }
 
@@ -351,7 +351,7 @@ namespace Game
         {
             get
             {
-                return this.c7d03d3e816fa9b9881a407e01979b4f2;
+                return this.m_OxygenLevel;
             }
         }
 
@@ -361,7 +361,7 @@ namespace Game
             {
                 // The body counts as pregnant while this value stays above a threshold from the
                 // lookup table.
-                return this.ce0713b9a150d71be2238dd015badef00 > A.ConstantPool.GetSingle(91792);
+                return this.m_PregnancyStage > A.ConstantPool.GetSingle(91792);
             }
         }
 
@@ -369,11 +369,11 @@ namespace Game
         {
             get
             {
-                return this.c03802696d8faae44e7719d5122fa5f8d;
+                return this.m_ReadyToMate;
             }
             set
             {
-                this.c03802696d8faae44e7719d5122fa5f8d = value;
+                this.m_ReadyToMate = value;
             }
         }
 
@@ -384,7 +384,7 @@ namespace Game
                 // The comparison with the threshold becomes 1 or 0, and that result is checked
                 // against a second value from the lookup table. Dodging therefore depends on which
                 // side of the threshold the recovery value lies.
-                return (!(this.cfde58deb0f3c590efe227d33a377770f <= A.ConstantPool.GetSingle(91796)) ? 1 : 0) == A.ConstantPool.GetInt32(91800);
+                return (!(this.m_DodgeRecovery <= A.ConstantPool.GetSingle(91796)) ? 1 : 0) == A.ConstantPool.GetInt32(91800);
             }
         }
 
@@ -394,7 +394,7 @@ namespace Game
             {
                 // This uses the same pattern as CanDodge, but with its own recovery value and its
                 // own threshold pair.
-                return (!(this.cb41b1408a1981b62b0133b210b18fc46 <= A.ConstantPool.GetSingle(91804)) ? 1 : 0) == A.ConstantPool.GetInt32(91808);
+                return (!(this.m_PickupRecovery <= A.ConstantPool.GetSingle(91804)) ? 1 : 0) == A.ConstantPool.GetInt32(91808);
             }
         }
 
@@ -402,7 +402,7 @@ namespace Game
         {
             get
             {
-                return this.c4a5fbe10c34637e68e6786c8239146f2;
+                return this.m_LookingForFood;
             }
         }
 
@@ -410,7 +410,7 @@ namespace Game
         {
             get
             {
-                return this.c53f966b011099ec8d1bb2ee65d1b2631;
+                return this.m_LookingForDrink;
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Game
             BodyDef bodyDef = GnomanEmpire.Instance.GameDefs.BodyDef(this.m_Character.RaceDef.BodyID);
             foreach (EquipmentType slotDef in bodyDef.AdditionalEquipmentSlots)
             {
-                this.AddAdditionalEquipmentSlot(slotDef);
+                this.AddMissingEquipmentSlot(slotDef);
             }
             // The new section is not stored here. The section list and slot maps above must
             // already exist before this call.
@@ -192,7 +192,7 @@ namespace Game
             // a new body.
             foreach (EquipmentType slotDef in bodyDef.AdditionalEquipmentSlots)
             {
-                this.AddAdditionalEquipmentSlot(slotDef);
+                this.AddMissingEquipmentSlot(slotDef);
             }
             // The section list must exist before the main BodySection is built from the reader,
             // because that constructor receives this body.

@@ -548,7 +548,7 @@ namespace Game
                             mStatus |= BodyPartStatus.ARTERY;
                         }
                     }
-                    if(attack.StatusEffect == HealthStatusAilment.Zombie)
+                    if(attack.StatusEffect == WeaponStatusEffectType.ZombieVirus)
                     {
                         if(mProperties.HasFlag(BodyPartProperty.ZOMBIABLE))
                         {
@@ -557,7 +557,7 @@ namespace Game
                                 // Losing the part gives a smaller infection amount than the
                                 // partial-damage path (2 versus 4), and only when the attacker's
                                 // race carries the virus.
-                                mBodySection.Body.AddStatusAilment(HealthStatusAilment.Zombie, 2.0f, 0.0f, true);
+                                mBodySection.Body.AddStatusAilment(HealthStatusAilment.ZombieVirus, 2.0f, 0.0f, true);
                             }
                         }
                     }
@@ -621,13 +621,13 @@ namespace Game
                             mStatus |= BodyPartStatus.MAIMED;
                         }
                     }
-                    if(attack.StatusEffect == HealthStatusAilment.Zombie)
+                    if(attack.StatusEffect == WeaponStatusEffectType.ZombieVirus)
                     {
                         if(mProperties.HasFlag(BodyPartProperty.ZOMBIABLE))
                         {
                             if(mBodySection.Body.Character.RaceDef.ZombieVirusCarrier)
                             {
-                                mBodySection.Body.AddStatusAilment(HealthStatusAilment.Zombie, 4.0f, 0.0f, true);
+                                mBodySection.Body.AddStatusAilment(HealthStatusAilment.ZombieVirus, 4.0f, 0.0f, true);
                             }
                         }
                     }

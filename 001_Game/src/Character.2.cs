@@ -25,7 +25,7 @@ namespace Game
                 if ( profession.AllowedSkills.IsSkillAllowed( sk ) )
                 {
                     if ( sb.Length > 0 ) sb.Append( "\n" );
-                    sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(sk));
+                    sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,mHistory.SkillLevel(sk));
                 }
             }
             return sb.ToString();
@@ -38,11 +38,11 @@ namespace Game
             GameDefs gd = GnomanEmpire.Instance.GameDefs;
             // Combat skills are sorted from highest level to lowest. The sort is stable, so skills
             // with equal levels stay in their listed order.
-            var skills = from skill in gd.CharacterSettings.CombatSkills orderby ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel( skill ) descending select skill;
+            var skills = from skill in gd.CharacterSettings.CombatSkills orderby mHistory.SkillLevel( skill ) descending select skill;
             foreach ( String sk in skills )
             {
                 if ( sb.Length > 0 ) sb.Append( "\n" );
-                sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(sk) );
+                sb.AppendFormat("[Spr={0}]: {1}",gd.SkillDef(sk).Name,mHistory.SkillLevel(sk) );
                 // The skill is added before the count is checked, so a numSkills of 0 or less
                 // still gives one line.
                 if ( ++skillsAdded >= numSkills ) break;
@@ -66,12 +66,12 @@ namespace Game
                 if ( ( direction.X >= 0 ) &&
                     ( direction.Y <= 0 ) )
                 {
-                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipHorizontally;
+                    mFacing = SpriteEffects.FlipHorizontally;
                 }
                 else if ( ( direction.X <= 0 ) &&
                     ( direction.Y >= 0 ) )
                 {
-                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipVertically;
+                    mFacing = SpriteEffects.FlipVertically;
                 }
             }
             else
@@ -79,12 +79,12 @@ namespace Game
                 if ( ( direction.X >= 0 ) &&
                     ( direction.Y <= 0 ) )
                 {
-                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipVertically;
+                    mFacing = SpriteEffects.FlipVertically;
                 }
                 else if ( ( direction.X <= 0 ) &&
                     ( direction.Y >= 0 ) )
                 {
-                    cb2f69d23e838f2a7ffa475a15b1c722b = SpriteEffects.FlipHorizontally;
+                    mFacing = SpriteEffects.FlipHorizontally;
                 }
             }
 
@@ -96,22 +96,22 @@ namespace Game
             }
             // -Vector3.One means not falling. MoveTo only starts a fall from that state, so
             // calling it while already falling does not reset the fall or its accumulator.
-            if ( c55fc68db4bca070618f20f7c13e37530 == -Vector3.One )
+            if ( mFallTarget == -Vector3.One )
             {
                 //we're in the air if there's nothing to walk on and there's no floor
                 if ( !map.IsWalkable( position ) )
                 {
                     if ( !Cell().HasFloor() )
                     {
-                        c55fc68db4bca070618f20f7c13e37530 = Position;
-                        cc8679aab67d545304370250b17fbe057.ClearPath();
+                        mFallTarget = Position;
+                        mPathfinder.ClearPath();
                         c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0f;
                     }
                 }
             }
             if ( stopPathing )
             {
-                cc8679aab67d545304370250b17fbe057.ClearPath();
+                mPathfinder.ClearPath();
                 c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
             }
             // The character has to leave the old cell before Position changes. Cell() looks up the
@@ -132,7 +132,7 @@ namespace Game
             Vector2 pos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords( Position );
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 
-            var defaultSprite = c862fe7208c380c5a693ab2c7f660b7bd.BodyDef().BaseSprite;
+            var defaultSprite = mBody.BodyDef().BaseSprite;
 
             // An empty BaseSprite means the body is drawn as a single race sprite tinted by skin
             // colour.
@@ -141,32 +141,32 @@ namespace Game
                 float color = Cell().LightLevel;
 
                 // Body tiles are drawn from highest Z to lowest.
-                foreach ( BodySectionTiles tiles in c862fe7208c380c5a693ab2c7f660b7bd.GetTiles().OrderByDescending( i => i.Position.Z ) )
+                foreach ( BodySectionTiles tiles in mBody.GetTiles().OrderByDescending( i => i.Position.Z ) )
                 {
-                    tiles.Draw( spriteBatch, pos, color, cb2f69d23e838f2a7ffa475a15b1c722b, 0 );
+                    tiles.Draw( spriteBatch, pos, color, mFacing, 0 );
                 }
 
             }
             else
             {
-                entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef( c862fe7208c380c5a693ab2c7f660b7bd.GetRaceVisual().SpriteID ), pos, Darken( c862fe7208c380c5a693ab2c7f660b7bd.SkinColor, Cell().LightLevel ), cb2f69d23e838f2a7ffa475a15b1c722b );
+                entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef( mBody.GetRaceVisual().SpriteID ), pos, Darken( mBody.SkinColor, Cell().LightLevel ), mFacing );
             }
 
-            foreach (Item item in c862fe7208c380c5a693ab2c7f660b7bd.HeldItems)
+            foreach (Item item in mBody.HeldItems)
             {
                 ItemDef itemDef = gameDefs.ItemDef( item.ItemID );
 
                 // Items with no held sprites are drawn as ordinary items instead.
                 if ( itemDef.HeldSpriteIDs.Length == 0 )
                 {
-                    item.Draw( spriteBatch, position, cb2f69d23e838f2a7ffa475a15b1c722b );
+                    item.Draw( spriteBatch, position, mFacing );
                     continue;
                 }
                 
                 Color materialColor = gameDefs.MaterialDef( item.MaterialID ).ConvertColor( Cell().LightLevel );
                 Color invalidColor = Darken( SpriteDef.NoTintColor, Cell().LightLevel );
 
-                List<Item> equippedItems = c862fe7208c380c5a693ab2c7f660b7bd.HeldItemsInSlot( EquipmentType.Right );
+                List<Item> equippedItems = mBody.HeldItemsInSlot( EquipmentType.Right );
 
                 string offsetPackage = "";
 
@@ -193,16 +193,16 @@ namespace Game
                         laborColor = gameDefs.MaterialDef( item.History.MaterialAtIndex( desc.MaterialIndex ) ).ConvertColor( Cell().LightLevel );
                     }
 
-                    entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef(desc.SpriteID+offsetPackage), pos, laborColor, cb2f69d23e838f2a7ffa475a15b1c722b);
+                    entityManager.DrawObjectIsoTile( spriteBatch, gameDefs.SpriteDef(desc.SpriteID+offsetPackage), pos, laborColor, mFacing);
                 }
             }
 
-            if ( FactionID == Faction.PlayerFactionID || c862fe7208c380c5a693ab2c7f660b7bd.IsSleeping )
+            if ( FactionID == Faction.PlayerFactionID || mBody.IsSleeping )
             {
                 // Only player-faction or sleeping characters are queued for status icons. They are
                 // drawn later by DrawStatusIcons, so the icons sit on top of all tiles drawn this
                 // frame.
-                ce8b2f26017d369f2d39328cf2b6f1bdb.Add( this );
+                mNeutralCombatList.Add( this );
             }
 
             base.Draw( spriteBatch, position );
@@ -212,13 +212,13 @@ namespace Game
         {
             Camera camera = GnomanEmpire.Instance.Camera;
             Map map = GnomanEmpire.Instance.Map;
-            foreach ( Character ch in ce8b2f26017d369f2d39328cf2b6f1bdb )
+            foreach ( Character ch in mNeutralCombatList )
             {
                 ch.DrawOverlaySprite( spriteBatch, camera.MapIndexToScreenCoords(ch.Position) );
             }
             // The list is built again on every Draw pass, so it is cleared after the icons are
             // drawn. Otherwise characters would pile up in it and get icons drawn more than once.
-            ce8b2f26017d369f2d39328cf2b6f1bdb.Clear();
+            mNeutralCombatList.Clear();
         }
         private void DrawOverlaySprite( SpriteBatch drawBatch, Vector2 drawPos )
         {
@@ -228,24 +228,24 @@ namespace Game
 
             String drawSpriteID = "";
             //- Do work override if we have a target
-            if ( cbaa81aa4ae745df3a828cf2b1f636eab != null && ( !ShouldRunFromTarget() || WithinTargetRange() ) )
+            if ( mCurrentTarget != null && ( !ShouldRunFromTarget() || WithinTargetRange() ) )
             {
                 drawSpriteID = csettings.CombatSprite;
             }
 
             //-- Default to sleeping if we're sleeping
-            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsSleeping )
+            else if ( mBody.IsSleeping )
             {
                 drawSpriteID = csettings.SleepingSprite;
             }
 
             //-- Overrride sleeping sprite for these conditions
-            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsDyingOfThirst )
+            else if ( mBody.IsDyingOfThirst )
             {
                 entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                 drawSpriteID = csettings.DyingOfThirstSprite;
             }
-            else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsStarving )
+            else if ( mBody.IsStarving )
             {
                 entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                 drawSpriteID = csettings.StarvingSprite;
@@ -253,21 +253,21 @@ namespace Game
             else //the order here is really, really important
             {
                 //-- In order of highest priority to lowest
-                if ( c862fe7208c380c5a693ab2c7f660b7bd.IsThirsty && c26a53ec4d14e32354f0b6e7859e331a0 != null
-                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Thirst ) > 0 )
+                if ( mBody.IsThirsty && mGoalEntity != null
+                    && mGoalEntity.EffectAmount( ItemEffectType.Thirst ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.ThirstySprite;
                 }
-                else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsHungry && c26a53ec4d14e32354f0b6e7859e331a0 != null
-                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Hunger ) > 0 )
+                else if ( mBody.IsHungry && mGoalEntity != null
+                    && mGoalEntity.EffectAmount( ItemEffectType.Hunger ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.HungrySprite;
                 }
                 //-- Need to leave this one lowest because sleeping otherwise overrides effects
-                else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsTired && c26a53ec4d14e32354f0b6e7859e331a0 != null
-                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Sleep ) > 0 )
+                else if ( mBody.IsTired && mGoalEntity != null
+                    && mGoalEntity.EffectAmount( ItemEffectType.Sleep ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.TiredSprite;
@@ -297,7 +297,7 @@ namespace Game
         public override void Update( float dt )
         {
             // Dead characters are not updated at all.
-            if ( c862fe7208c380c5a693ab2c7f660b7bd.IsDead )
+            if ( mBody.IsDead )
             {
                 return;
             }
@@ -314,7 +314,7 @@ namespace Game
                 return;
             }
 
-            ceecf95ae0b0bf87fd2850644af3f3633.Update( dt );
+            mMind.Update( dt );
 
             CheckSurroundings();
             HandleInteractionTarget( dt );
@@ -328,9 +328,9 @@ namespace Game
                     SoundCallToArms();
                 }
             }
-            if ( cc968392b497b87b3c25fd596df70904a != null )
+            if ( mBehavior != null )
             {
-                Game.BehaviorTree.TaskResult result = cc968392b497b87b3c25fd596df70904a.Execute( this, dt );
+                Game.BehaviorTree.TaskResult result = mBehavior.Execute( this, dt );
             }
             // Executing the behaviour tree can take the character off the map, so the rest of the
             // update is skipped.
@@ -347,7 +347,7 @@ namespace Game
             }
 
             //-- Pathing
-            if ( c55fc68db4bca070618f20f7c13e37530 != -Vector3.One )
+            if ( mFallTarget != -Vector3.One )
             {
                 c78d575e1c9ed1f6ef7290e0d8dc6d857 += GameConstants.Fact4 * dt;
                 // Each pass of this loop drops the character by GameConstants.Fact2 in Z and takes
@@ -372,22 +372,22 @@ namespace Game
             {
                 if ( !Cell().HasFloor() )
                 {
-                    c55fc68db4bca070618f20f7c13e37530 = Position;
-                    cc8679aab67d545304370250b17fbe057.ClearPath();
+                    mFallTarget = Position;
+                    mPathfinder.ClearPath();
                     c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
                 }
             }
 
-            if ( cc8679aab67d545304370250b17fbe057.Pathing )
+            if ( mPathfinder.Pathing )
             {
-                float moveSpeed = c862fe7208c380c5a693ab2c7f660b7bd.MoveSpeed() * MoveModifier();
+                float moveSpeed = mBody.MoveSpeed() * MoveModifier();
                 //If our mover is dependent on the movee, don't move faster than the target
-                if ( c24374358b128544d29691bcd3a78a0be != null && c24374358b128544d29691bcd3a78a0be.RequiredCharacter != null &&
-                    ( Position - c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Position ).LengthSquared() <= 2 )
+                if ( mActiveJob != null && mActiveJob.RequiredCharacter != null &&
+                    ( Position - mActiveJob.RequiredCharacter.Position ).LengthSquared() <= 2 )
                 {
                     // Moving a required character that is dead or has no body makes no sense, so
                     // the job is dropped.
-                    if ( c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body == null || c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body.IsDead )
+                    if ( mActiveJob.RequiredCharacter.Body == null || mActiveJob.RequiredCharacter.Body.IsDead )
                     {
                         CancelJob();
                     }
@@ -395,7 +395,7 @@ namespace Game
                     {
                         // The speed is capped by the slower of the two, so the pair stays together
                         // while the other character is being led.
-                        moveSpeed = Math.Min( moveSpeed, c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Body.MoveSpeed() );
+                        moveSpeed = Math.Min( moveSpeed, mActiveJob.RequiredCharacter.Body.MoveSpeed() );
                     }
                 }
 
@@ -404,14 +404,14 @@ namespace Game
                 // step. For example, a speed of 2.5 at dt 0.5 adds 1.25, so one step is taken and
                 // 0.25 carries to the next frame. TeleportCharacters keeps stepping until the path
                 // ends, whatever the accumulator holds.
-                while ( cc8679aab67d545304370250b17fbe057.Pathing && ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f || TeleportCharacters ) )
+                while ( mPathfinder.Pathing && ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f || TeleportCharacters ) )
                 {
                     c78d575e1c9ed1f6ef7290e0d8dc6d857 -= 1;
-                    Vector3 next = cc8679aab67d545304370250b17fbe057.NextPos();
+                    Vector3 next = mPathfinder.NextPos();
                     MapCell nextCell = GnomanEmpire.Instance.Map.GetCell( next );
                     // A cell that is not walkable may still be entered when it is the proposed
                     // cell of this character's own job.
-                    if ( map.IsWalkable( next ) || c24374358b128544d29691bcd3a78a0be != null && nextCell.ProposedJob == c24374358b128544d29691bcd3a78a0be )
+                    if ( map.IsWalkable( next ) || mActiveJob != null && nextCell.ProposedJob == mActiveJob )
                     {
                         Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction( FactionID );
                         // Hostile characters stop at a door instead of walking through it. The
@@ -424,43 +424,43 @@ namespace Game
                         }
                         if ( ShouldStopRunning() )
                         {
-                            cc8679aab67d545304370250b17fbe057.ClearPath();
+                            mPathfinder.ClearPath();
                             c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
                             break;
                         }
-                        if ( cc8679aab67d545304370250b17fbe057.Pathing )
+                        if ( mPathfinder.Pathing )
                         {
                             // A required character standing within squared distance 2 (next to
                             // this one, diagonals included) is moved into the cell being left, so
                             // it trails one step behind. This must happen before this character
                             // moves.
-                            if ( c24374358b128544d29691bcd3a78a0be != null && c24374358b128544d29691bcd3a78a0be.RequiredCharacter != null && ( Position - c24374358b128544d29691bcd3a78a0be.RequiredCharacter.Position ).LengthSquared() <= 2 )
-                                c24374358b128544d29691bcd3a78a0be.RequiredCharacter.MoveTo( Position, true );
+                            if ( mActiveJob != null && mActiveJob.RequiredCharacter != null && ( Position - mActiveJob.RequiredCharacter.Position ).LengthSquared() <= 2 )
+                                mActiveJob.RequiredCharacter.MoveTo( Position, true );
                             MoveTo( next, true );
                             // When StepPath returns false the path is used up, so the path and the
                             // leftover progress are cleared together.
-                            if ( !cc8679aab67d545304370250b17fbe057.StepPath() )
+                            if ( !mPathfinder.StepPath() )
                             {
                                 c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
-                                cc8679aab67d545304370250b17fbe057.ClearPath();
+                                mPathfinder.ClearPath();
                             }
                         }
                     }
                     else
                     {
-                        if ( c24374358b128544d29691bcd3a78a0be != null )
+                        if ( mActiveJob != null )
                         {
                             // The path is blocked, so the job gets a chance to find a new path. If
                             // that fails, the job is cancelled and the loop goes on with Pathing
                             // as the job left it.
-                            if ( c24374358b128544d29691bcd3a78a0be.PathTo( this ) == false )
+                            if ( mActiveJob.PathTo( this ) == false )
                             {
                                 CancelJob();
                                 c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
                                 continue;
                             }
                         }
-                        cc8679aab67d545304370250b17fbe057.ClearPath();
+                        mPathfinder.ClearPath();
                     }
                 }
             }
@@ -485,43 +485,43 @@ namespace Game
             }
 
             HistoryManager historyManager = GnomanEmpire.Instance.Fortress.HistoryManager;
-            historyManager.AddHistory( ID, ceae31ea2f6f0cc01e34430f965ac0409 );
+            historyManager.AddHistory( ID, mHistory );
         }
 
         public override void OnDelete()
         {
             StopGathering();
-            cbaa81aa4ae745df3a828cf2b1f636eab = null;
-            c980483b0ea45c8bb60e3df31ae14147a = null;
+            mCurrentTarget = null;
+            mCurrentTargetHistory = null;
             StopProducingItems();
             LeaveSquad();
             LeavePasture();
             // SetOwner(null) is expected to remove the entry from this list. The loop always reads
             // index 0 and ends only when the list is empty.
-            while ( c99b5e261c5b87cf8f869868eba73b17f.Count > 0 )
+            while ( mBedrooms.Count > 0 )
             {
-                c99b5e261c5b87cf8f869868eba73b17f[0].SetOwner( null );
+                mBedrooms[0].SetOwner( null );
             }
             // Same pattern as above: SetWorker(null) has to shrink this list, or the loop never
             // ends.
-            while ( c315cd8ed80b90d167cf9b3768032d635.Count > 0 )
+            while ( mSelectedWorkshops.Count > 0 )
             {
-                c315cd8ed80b90d167cf9b3768032d635[0].SetWorker( null );
+                mSelectedWorkshops[0].SetWorker( null );
             }
-            if ( c24374358b128544d29691bcd3a78a0be != null )
+            if ( mActiveJob != null )
             {
                 CancelJob();
             }
             // Items are dropped into the world before the body is deleted and set to null, because
             // DropItems needs the body to still exist.
-            foreach ( Item item in c862fe7208c380c5a693ab2c7f660b7bd.DropItems() )
+            foreach ( Item item in mBody.DropItems() )
             {
                 AddItem( item );
             }
-            c862fe7208c380c5a693ab2c7f660b7bd.OnDelete();
-            c862fe7208c380c5a693ab2c7f660b7bd = null;
-            ceecf95ae0b0bf87fd2850644af3f3633.OnDelete();
-            ceecf95ae0b0bf87fd2850644af3f3633 = null;
+            mBody.OnDelete();
+            mBody = null;
+            mMind.OnDelete();
+            mMind = null;
 
             // The character is taken off the update list and out of its cell last, after the
             // cleanup calls that may still use its Position.

@@ -22,7 +22,7 @@ namespace Game
             // entries in StatusEffects. Recoveries are found by comparing this copy with the
             // dictionary afterwards.
             List<HealthStatusAilment> preUpdateAilments = new List<HealthStatusAilment>();
-            foreach (HealthStatusAilment ailment in this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects.Keys)
+            foreach (HealthStatusAilment ailment in this.mBody.StatusEffects.Keys)
             {
                 preUpdateAilments.Add(ailment);
             }
@@ -36,59 +36,59 @@ namespace Game
             log.Append(Name());
             // The death checks below are separate ifs, not else-ifs. A character short of both
             // blood and food gets one notification for each cause.
-            if (this.c862fe7208c380c5a693ab2c7f660b7bd.Update(elapsed))
+            if (this.mBody.Update(elapsed))
             {
                 // Killed
                 NotificationManager notify = GnomanEmpire.Instance.World.NotificationManager;
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.BloodLevel < A.ConstantPool.GetSingle(9756))
+                if (this.mBody.BloodLevel < A.ConstantPool.GetSingle(9756))
                 {
                     string text = string.Format(A.StringPool.GetString(10872), log.ToString());
                     notify.AddNotification(text, Position, false);
                     // The log is looked up lazily: first the last log for this character, then a
                     // new combat log. That log is tied to the current target's History when there
                     // is a target, otherwise to null.
-                    if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                    if (this.mCombatLog == null)
                     {
-                        this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.ceae31ea2f6f0cc01e34430f965ac0409);
-                        if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                        this.mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.mHistory);
+                        if (this.mCombatLog == null)
                         {
-                            this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.ceae31ea2f6f0cc01e34430f965ac0409, cbaa81aa4ae745df3a828cf2b1f636eab == null ? null : cbaa81aa4ae745df3a828cf2b1f636eab.History);
+                            this.mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.mHistory, mCurrentTarget == null ? null : mCurrentTarget.History);
                         }
                     }
                     // Only a blood-loss death is sure to have a log at this point. The hunger,
                     // thirst and lung deaths below write to the log only when a target and a log
                     // both already exist.
-                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
-                    if (this.c980483b0ea45c8bb60e3df31ae14147a != null)
+                    this.mCombatLog.Add(new CombatMessage(CombatMessageType.Death, text));
+                    if (this.mCurrentTargetHistory != null)
                     {
-                        this.c980483b0ea45c8bb60e3df31ae14147a.Killed(this); 
+                        this.mCurrentTargetHistory.Killed(this); 
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.HungerLevel < A.ConstantPool.GetSingle(9768))
+                if (this.mBody.HungerLevel < A.ConstantPool.GetSingle(9768))
                 {
                     string text = string.Format(A.StringPool.GetString(10917), log.ToString());
                     notify.AddNotification(text, Position, false);
-                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    if (this.mCurrentTarget != null && this.mCombatLog != null)
                     {
-                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                        this.mCombatLog.Add(new CombatMessage(CombatMessageType.Death, text));
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.ThirstLevel < A.ConstantPool.GetSingle(9780))
+                if (this.mBody.ThirstLevel < A.ConstantPool.GetSingle(9780))
                 {
                     string text = string.Format(A.StringPool.GetString(10968), log.ToString());
                     notify.AddNotification(text, Position, false);
-                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    if (this.mCurrentTarget != null && this.mCombatLog != null)
                     {
-                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                        this.mCombatLog.Add(new CombatMessage(CombatMessageType.Death, text));
                     }
                 }
-                if (this.c862fe7208c380c5a693ab2c7f660b7bd.LungCapacity < A.ConstantPool.GetSingle(9792))
+                if (this.mBody.LungCapacity < A.ConstantPool.GetSingle(9792))
                 {
                     string text = string.Format(A.StringPool.GetString(11015), log.ToString());
                     notify.AddNotification(text, Position, false);
-                    if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.c31bd9999f0b6d740c3f01cde3601cecf != null)
+                    if (this.mCurrentTarget != null && this.mCombatLog != null)
                     {
-                        this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Died, text));
+                        this.mCombatLog.Add(new CombatMessage(CombatMessageType.Death, text));
                     }
                 }
                 // Killed() runs only after all the notifications, so the messages are built while
@@ -101,18 +101,18 @@ namespace Game
             {
                 // A log is fetched only if the character had an ailment before the update. Without
                 // one, the loop below has nothing to report, so no log is needed.
-                if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                if (this.mCombatLog == null)
                 {
                     if (preUpdateAilments.Count > 0)
                     {
-                        this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.ceae31ea2f6f0cc01e34430f965ac0409);
-                        if (this.c31bd9999f0b6d740c3f01cde3601cecf == null)
+                        this.mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetLastlog(this.mHistory);
+                        if (this.mCombatLog == null)
                         {
-                            this.c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.ceae31ea2f6f0cc01e34430f965ac0409, cbaa81aa4ae745df3a828cf2b1f636eab == null ? null : cbaa81aa4ae745df3a828cf2b1f636eab.History);
+                            this.mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(this.mHistory, mCurrentTarget == null ? null : mCurrentTarget.History);
                         }
                     }
                 }
-                Dictionary<HealthStatusAilment, HealthStatusEffect> Ailments = this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects;
+                Dictionary<HealthStatusAilment, HealthStatusEffect> Ailments = this.mBody.StatusEffects;
                 // An ailment present before the update but gone now counts as a recovery and gets
                 // one message. Ailments that are still active, or newly gained, are not logged
                 // here.
@@ -123,36 +123,36 @@ namespace Game
                         switch (ailment)
                         {
                             case HealthStatusAilment.Unconcious:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Unconcious, string.Format(A.StringPool.GetString(11048), log.ToString())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11048), log.ToString())));
                                 break;
                             case HealthStatusAilment.Dazed:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dazed, string.Format(A.StringPool.GetString(11099), log.ToString())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11099), log.ToString())));
                                 break;
                             case HealthStatusAilment.Faint:
                                 // Automatons and living creatures use different recovery text for
                                 // the same Faint ailment.
                                 if (this is Automaton)
                                 {
-                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.StringPool.GetString(11146), log.ToString())));
+                                    this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11146), log.ToString())));
                                 }
                                 else
                                 {
-                                    this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Faint, string.Format(A.StringPool.GetString(11193), log.ToString())));
+                                    this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11193), log.ToString())));
                                 }
                                 break;
                             case HealthStatusAilment.Winded:
                                 // This is the only recovery message that takes a second format
                                 // argument: the possessive pronoun from History.
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Winded, string.Format(A.StringPool.GetString(11240), log.ToString(), History.PossessivePronoun())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11240), log.ToString(), History.PossessivePronoun())));
                                 break;
                             case HealthStatusAilment.Dizzy:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Dizzy, string.Format(A.StringPool.GetString(11287), log.ToString())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11287), log.ToString())));
                                 break;
                             case HealthStatusAilment.FallenOver:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.FallenOver, string.Format(A.StringPool.GetString(11334), log.ToString())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11334), log.ToString())));
                                 break;
                             case HealthStatusAilment.Blind:
-                                this.c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Blind, string.Format(A.StringPool.GetString(11359), log.ToString())));
+                                this.mCombatLog.Add(new CombatMessage(CombatMessageType.Status, string.Format(A.StringPool.GetString(11359), log.ToString())));
                                 break;
                         }
                     }
@@ -166,7 +166,7 @@ namespace Game
         /// </summary>
         private void UpdateJob(float elapsed)
         {
-            if (this.c24374358b128544d29691bcd3a78a0be != null)
+            if (this.mActiveJob != null)
             {
                 if (ProgressJob(elapsed))
                 {
@@ -180,12 +180,12 @@ namespace Game
         /// </summary>
         public void SetBehavior(BehaviorType type)
         {
-            ca01bd7f79096e54a17357c7856beb0d1 = type;
-            cc968392b497b87b3c25fd596df70904a = null;
-            switch (ca01bd7f79096e54a17357c7856beb0d1)
+            mBehaviorType = type;
+            mBehavior = null;
+            switch (mBehaviorType)
             {
                 case BehaviorType.PlayerCharacter:
-                    cc968392b497b87b3c25fd596df70904a = new PlayerCharacterBehavior();
+                    mBehavior = new PlayerCharacterBehavior();
                     break;
                 case BehaviorType.Default:
                     // For Default, livestock takes priority over the Merchant type check. A
@@ -193,47 +193,47 @@ namespace Game
                     RaceDef def = GnomanEmpire.Instance.GameDefs.RaceDef(RaceID);
                     if (def.Livestock)
                     {
-                        cc968392b497b87b3c25fd596df70904a = new LivestockBehavior();
+                        mBehavior = new LivestockBehavior();
                     }
                     else if (this is Merchant)
                     {
-                        cc968392b497b87b3c25fd596df70904a = new MerchantBehavior();
+                        mBehavior = new MerchantBehavior();
                     }
                     else
-                    cc968392b497b87b3c25fd596df70904a = new CharacterBehavior();
+                    mBehavior = new CharacterBehavior();
                     break;
                 case BehaviorType.ComputerNeutralAnimal:
-                    cc968392b497b87b3c25fd596df70904a = new WildAnimalBehavior();
+                    mBehavior = new WildAnimalBehavior();
                     break;
                 case BehaviorType.CreepyCrawlyNeutral:
-                    cc968392b497b87b3c25fd596df70904a = new BeetleBehavior();
+                    mBehavior = new BeetleBehavior();
                     break;
                 case BehaviorType.Mantscout:
-                    cc968392b497b87b3c25fd596df70904a = new MantScoutBehavior();
+                    mBehavior = new MantScoutBehavior();
                     break;
                 case BehaviorType.Termanoobtani:
-                    cc968392b497b87b3c25fd596df70904a = new MantWorkerBehavior();
+                    mBehavior = new MantWorkerBehavior();
                     break;
                 case BehaviorType.Ambassador:
-                    cc968392b497b87b3c25fd596df70904a = new AmbassadorBehavior();
+                    mBehavior = new AmbassadorBehavior();
                     break;
                 case BehaviorType.Gobraider:
-                    cc968392b497b87b3c25fd596df70904a = new GoblinRaiderBehavior();
+                    mBehavior = new GoblinRaiderBehavior();
                     break;
                 case BehaviorType.Gobsoldier:
-                    cc968392b497b87b3c25fd596df70904a = new GoblinSoldierBehavior();
+                    mBehavior = new GoblinSoldierBehavior();
                     break;
                 case BehaviorType.Goblinmachinegunner:
-                    cc968392b497b87b3c25fd596df70904a = new GoblinTunnelerBehavior();
+                    mBehavior = new GoblinTunnelerBehavior();
                     break;
                 case BehaviorType.Automaton:
-                    cc968392b497b87b3c25fd596df70904a = new AutomatonBehavior();
+                    mBehavior = new AutomatonBehavior();
                     break;
             }
         }
         public bool CanReach(Vector3 position, bool adjacent)
         {
-            return cc8679aab67d545304370250b17fbe057.CanReach(Position, position, adjacent);
+            return mPathfinder.CanReach(Position, position, adjacent);
         }
         /// <summary>
         /// A path that would take the character from a safe cell into a cell that suffocates or has
@@ -242,13 +242,13 @@ namespace Game
         /// </summary>
         public bool PathTo(Vector3 position, bool adjacent)
         {
-            if (cc8679aab67d545304370250b17fbe057.FindNavPath(Position, position, adjacent))
+            if (mPathfinder.FindNavPath(Position, position, adjacent))
             {
                 MapCell myCell = GnomanEmpire.Instance.Map.GetCell(Position);
-                MapCell targetCell = GnomanEmpire.Instance.Map.GetCell(cc8679aab67d545304370250b17fbe057.EndPosition);
+                MapCell targetCell = GnomanEmpire.Instance.Map.GetCell(mPathfinder.EndPosition);
                 if (!myCell.WillSuffocate() && !myCell.HasLava() && (targetCell.WillSuffocate() || targetCell.HasLava()))
                 {
-                    cc8679aab67d545304370250b17fbe057.ClearPath();
+                    mPathfinder.ClearPath();
                     return false;
                 }
                 return true;
@@ -257,11 +257,11 @@ namespace Game
         }
         public bool FindDryLand()
         {
-            return cc8679aab67d545304370250b17fbe057.FindDryLand(Position);
+            return mPathfinder.FindDryLand(Position);
         }
         public bool ShouldRunFromTarget()
         {
-            return ShouldRunFromTarget(this.cbaa81aa4ae745df3a828cf2b1f636eab);
+            return ShouldRunFromTarget(this.mCurrentTarget);
         }
         /// <summary>
         /// With no target, or a target without a body, this returns true only once the counter has
@@ -269,7 +269,7 @@ namespace Game
         /// </summary>
         public bool ShouldRunFromTarget(Character target)
         {
-            if (target == null || target.c862fe7208c380c5a693ab2c7f660b7bd == null)
+            if (target == null || target.mBody == null)
             {
                 return ca32c13dacedad703e3e4723bde8b4e99 > 10;
             }
@@ -277,7 +277,7 @@ namespace Game
             // A target counts only if it is the formation's attack target, the squad leader's
             // target, or within combat sight. The field check on this character bypasses the
             // distance test. Out-of-range targets are never fled from.
-            if (!this.cd485eec3e17d4bf76a9f64fc7a3088b9 && !IsAttackTargetMember(target) && target != GetSquadLeaderTarget() && (target.Position - Position).Length() > GetCombatSightRadius())
+            if (!this.mTrackEnemy && !IsAttackTargetMember(target) && target != GetSquadLeaderTarget() && (target.Position - Position).Length() > GetCombatSightRadius())
             {
                 return false;
             }
@@ -302,21 +302,21 @@ namespace Game
         /// </summary>
         private int GetCombatSightRadius()
         {
-            if (this.c025d95e557d6605e8d6fd531a16bb60e != null)
+            if (this.mSquad != null)
             {
-                if (this.c025d95e557d6605e8d6fd531a16bb60e.Formation != null)
+                if (this.mSquad.Formation != null)
                 {
-                    if (this.c025d95e557d6605e8d6fd531a16bb60e.Formation.AvoidEnemies)
+                    if (this.mSquad.Formation.AvoidEnemies)
                     {
                         return 1024;
                     }
                 }
             }
-            if (FactionID == Faction.PlayerFactionID && c025d95e557d6605e8d6fd531a16bb60e == null)
+            if (FactionID == Faction.PlayerFactionID && mSquad == null)
             {
                 return 12;
             }
-            return this.ceae31ea2f6f0cc01e34430f965ac0409.RaceDef.CombatSightRadius;
+            return this.mHistory.RaceDef.CombatSightRadius;
         }
         /// <summary>
         /// Despite the name, this returns true when the character should flee. Guard squad
@@ -329,26 +329,26 @@ namespace Game
             SquadPosition squadPosition = this.SquadPosition();
             if (squadPosition != null)
             {
-                if (squadPosition.Perk == SquadOrder.Guard)
+                if (squadPosition.Perk == SquadPositionPerk.Guard)
                 {
                     return false;
                 }
             }
             
-            return 2 * (this.CombatValue() + this.ceecf95ae0b0bf87fd2850644af3f3633.CombatValue()) < t.CombatValue();
+            return 2 * (this.CombatValue() + this.mMind.CombatValue()) < t.CombatValue();
         }
 
         private bool IsAttackTargetMember(Character t)
         {
-            if (c025d95e557d6605e8d6fd531a16bb60e == null)
+            if (mSquad == null)
             {
                 return false;
             }
-            if (c025d95e557d6605e8d6fd531a16bb60e.Formation == null)
+            if (mSquad.Formation == null)
             {
                 return false;
             }
-            return c025d95e557d6605e8d6fd531a16bb60e.IsAttackTarget(t);
+            return mSquad.IsAttackTarget(t);
         }
 
         private Character GetSquadLeaderTarget()
@@ -373,7 +373,7 @@ namespace Game
             // With no RaceClassDef, the base value defaults to 1, and the body's combat value is
             // added on top.
             float defValue = this.RaceClassDef == null ? 1f : this.RaceClassDef.BaseCombatValue;
-            float bodyValue = this.c862fe7208c380c5a693ab2c7f660b7bd.CombatValue();
+            float bodyValue = this.mBody.CombatValue();
             return  defValue + bodyValue;
         }
 
@@ -384,7 +384,7 @@ namespace Game
         /// </summary>
         public bool RunAwayFromTarget()
         {
-            if (this.cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            if (this.mCurrentTarget == null)
             {
                 if (this.WithinTargetRange())
                 {
@@ -404,14 +404,14 @@ namespace Game
                 // outclasses this character.
                 if (this.ca32c13dacedad703e3e4723bde8b4e99 <= 10f)
                 {
-                    if (this.ShouldAttack(this.cbaa81aa4ae745df3a828cf2b1f636eab))
+                    if (this.ShouldAttack(this.mCurrentTarget))
                     {
-                        this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(30);
+                        this.mMind.AdjustHappiness(30);
                     }
                 }
                 this.ca32c13dacedad703e3e4723bde8b4e99 = 0f;
             }
-            if (c24374358b128544d29691bcd3a78a0be != null)
+            if (mActiveJob != null)
             {
                 CancelJob(null);
             }
@@ -433,7 +433,7 @@ namespace Game
             {
                 // With no target, the flee direction points away from the stored position field
                 // instead.
-                Vector3 source = ((cbaa81aa4ae745df3a828cf2b1f636eab != null) ? cbaa81aa4ae745df3a828cf2b1f636eab.Position : c8c2255e693ebe06f978a1ee365b61f8d);
+                Vector3 source = ((mCurrentTarget != null) ? mCurrentTarget.Position : mLastEnemyLocation);
                 Vector2 forward = new Vector2(Position.X - source.X, Position.Y - source.Y);
                 List<float> angles = new List<float>();
                 // Angle 0 is tried first, straight away from the threat. Then come the randomly
@@ -507,7 +507,7 @@ namespace Game
         /// </summary>
         public bool ShouldMoveToMaxRange()
         {
-            if (cbaa81aa4ae745df3a828cf2b1f636eab != null)
+            if (mCurrentTarget != null)
             {
                 SquadPosition squadPosition = this.SquadPosition();
                 if (squadPosition == null || !squadPosition.StayAtMaxRange)
@@ -516,9 +516,9 @@ namespace Game
                 }
                 else
                 {
-                    if (this.c025d95e557d6605e8d6fd531a16bb60e != null)
+                    if (this.mSquad != null)
                     {
-                        if (this.c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(cbaa81aa4ae745df3a828cf2b1f636eab))
+                        if (this.mSquad.Members.Contains(mCurrentTarget))
                         {
                             return true;
                         }
@@ -526,8 +526,8 @@ namespace Game
                     // Distance here is squared, but it is compared with MaxRange - 1, which is not
                     // squared. For example, a MaxRange of 5 is met from a squared distance of 4,
                     // which is two cells away.
-                    float Distance = (Position - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
-                    float MaxRange = this.c862fe7208c380c5a693ab2c7f660b7bd.MaxRange();
+                    float Distance = (Position - mCurrentTarget.Position).LengthSquared();
+                    float MaxRange = this.mBody.MaxRange();
                     if (Distance >= (MaxRange - 1f))
                     {
                         return true;

@@ -32,7 +32,7 @@ namespace Game
             
             // Direction pointing away from the target in the XY plane only; height differences are
             // ignored.
-            Vector2 pathVec = new Vector2((float)(Position.X - cbaa81aa4ae745df3a828cf2b1f636eab.Position.X), (float)(Position.Y - cbaa81aa4ae745df3a828cf2b1f636eab.Position.Y));
+            Vector2 pathVec = new Vector2((float)(Position.X - mCurrentTarget.Position.X), (float)(Position.Y - mCurrentTarget.Position.Y));
             // Rotations are tried in list order. Angle 0 (straight away) always comes first. The
             // two side-steps come next in random order, then the two rear-leaning angles in random
             // order, so equal choices don't always favour the same side.
@@ -62,8 +62,8 @@ namespace Game
             Ramp ramp = Cell().Ramp;
             Map map = GnomanEmpire.Instance.Map;
             float distance;
-            float dist = (Position - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
-            float maxRange = c862fe7208c380c5a693ab2c7f660b7bd.MaxRange();
+            float dist = (Position - mCurrentTarget.Position).LengthSquared();
+            float maxRange = mBody.MaxRange();
             foreach (float radian in radians)
             {
                 Matrix rot = Matrix.CreateRotationZ(radian);
@@ -81,7 +81,7 @@ namespace Game
                     // Standing on a ramp, the candidate one level up is accepted if it is merely
                     // walkable; no ramp is needed there.
                     Vector3 trypos = Position + new Vector3(position, 1);
-                    distance = (trypos - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                    distance = (trypos - mCurrentTarget.Position).LengthSquared();
                     // The same distance rule is applied to every candidate, so a step toward the
                     // target or out of range is never chosen.
                     if (distance <= dist || distance > maxRange)
@@ -90,7 +90,7 @@ namespace Game
                     }
                     if(map.IsWalkable(trypos))
                     {
-                        if (IsTargetInLine(trypos, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                        if (IsTargetInLine(trypos, mCurrentTarget.Position))
                         {
                             // This returns whatever PathTo reports, so a failed path here ends the
                             // search instead of trying other angles.
@@ -102,7 +102,7 @@ namespace Game
                 // Checked for every angle, ramp or not. A failed distance test here skips the flat
                 // candidate for this angle as well.
                 Vector3 upPosition = Position + new Vector3(position, 1);
-                distance = (upPosition - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                distance = (upPosition - mCurrentTarget.Position).LengthSquared();
                 if (distance <= dist || distance > maxRange)
                 {
                     continue;
@@ -115,7 +115,7 @@ namespace Game
                     // Going up is only considered when the cell above holds a ramp.
                     if (cell.HasRamp())
                     {
-                        if (IsTargetInLine(upPosition, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                        if (IsTargetInLine(upPosition, mCurrentTarget.Position))
                         {
                             return PathTo(upPosition, false);
                         }
@@ -123,7 +123,7 @@ namespace Game
                 }
                 // Flat step on the same level, tried last for each angle.
                 Vector3 newPosition = Position + new Vector3(position, 0);
-                distance = (newPosition - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared();
+                distance = (newPosition - mCurrentTarget.Position).LengthSquared();
                 if (distance <= dist || distance > maxRange)
                 {
                     continue;
@@ -131,7 +131,7 @@ namespace Game
 
                 if (map.InBounds(newPosition))
                 {
-                    if (IsTargetInLine(newPosition, cbaa81aa4ae745df3a828cf2b1f636eab.Position))
+                    if (IsTargetInLine(newPosition, mCurrentTarget.Position))
                     {
                         // Only this flat candidate falls through to the next angle when PathTo
                         // fails.
@@ -151,7 +151,7 @@ namespace Game
         /// </summary>
         bool IsRetreatingToAid()
         {
-            if (!c862fe7208c380c5a693ab2c7f660b7bd.IsBleeding)
+            if (!mBody.IsBleeding)
             {
                 return false;
             }
@@ -161,7 +161,7 @@ namespace Game
                 return false;
             }
             //If we're currently doing the need job to fix ourself, don't retreat.
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Bleeding) == 0)
+            if (mGoalEntity == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Bleeding) == 0)
             {
                 return true;
             }
@@ -179,13 +179,13 @@ namespace Game
             {
                 return false;
             }
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == null)
+            if (mGoalEntity == null)
             {
                 return false;
             }
             StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
             UniformSettings uniformSettings = GnomanEmpire.Instance.GameDefs.UniformSettings;
-            Item item = c26a53ec4d14e32354f0b6e7859e331a0 as Item;
+            Item item = mGoalEntity as Item;
             if (item != null && (uniformSettings.IsArmor(item.ItemID) || uniformSettings.IsWeapon(item.ItemID)))
             {
                 return true;
@@ -204,11 +204,11 @@ namespace Game
             {
                 return false;
             }
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == null)
+            if (mGoalEntity == null)
             {
                 return false;
             }
-            Item item = c26a53ec4d14e32354f0b6e7859e331a0 as Item;
+            Item item = mGoalEntity as Item;
             if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID(item.ItemID) != ItemIDs.Invalid)
             {
                 return true;
@@ -218,16 +218,16 @@ namespace Game
 
         public bool AtEndPosition()
         {
-            return cc8679aab67d545304370250b17fbe057.AtEndPosition(Position);
+            return mPathfinder.AtEndPosition(Position);
         }
 
         public bool AtJobSite()
         {
-            if (c24374358b128544d29691bcd3a78a0be == null)
+            if (mActiveJob == null)
             {
                 return false;
             }
-            return c24374358b128544d29691bcd3a78a0be.AtSite(Position);
+            return mActiveJob.AtSite(Position);
         }
 
         /// <summary>
@@ -235,15 +235,15 @@ namespace Game
         /// </summary>
         public void AddPersonalQuarters(PersonalQuarters bedroom)
         {
-            if (!c99b5e261c5b87cf8f869868eba73b17f.Contains(bedroom))
+            if (!mBedrooms.Contains(bedroom))
             {
-                c99b5e261c5b87cf8f869868eba73b17f.Add(bedroom);
+                mBedrooms.Add(bedroom);
             }
         }
 
         public void RemovePersonalQuarters(PersonalQuarters bedroom)
         {
-            bool removed = c99b5e261c5b87cf8f869868eba73b17f.Remove(bedroom);
+            bool removed = mBedrooms.Remove(bedroom);
         }
 
         /// <summary>
@@ -251,9 +251,9 @@ namespace Game
         /// </summary>
         public void AddWorkshop(Workshop workshop)
         {
-            if (!c315cd8ed80b90d167cf9b3768032d635.Contains(workshop))
+            if (!mSelectedWorkshops.Contains(workshop))
             {
-                c315cd8ed80b90d167cf9b3768032d635.Add(workshop);
+                mSelectedWorkshops.Add(workshop);
             }
         }
 
@@ -261,9 +261,9 @@ namespace Game
         {
             // The current job is cancelled only when the workshop really was in the list and that
             // job belongs to it.
-            if (c315cd8ed80b90d167cf9b3768032d635.Remove(workshop))
+            if (mSelectedWorkshops.Remove(workshop))
             {
-                if (workshop.IsActiveJob(c24374358b128544d29691bcd3a78a0be))
+                if (workshop.IsActiveJob(mActiveJob))
                 {
                     CancelJob(null);
                 }
@@ -275,20 +275,20 @@ namespace Game
         /// </summary>
         public void AddPossession(Item item)
         {
-            if (!c291faca74fc3de0f3ba4afa7c82cf1c1.Contains(item))
+            if (!mPossessions.Contains(item))
             {
-                c291faca74fc3de0f3ba4afa7c82cf1c1.Add(item);
+                mPossessions.Add(item);
             }
         }
 
         public void RemovePossession(Item item)
         {
-            bool removed = c291faca74fc3de0f3ba4afa7c82cf1c1.Remove(item);
+            bool removed = mPossessions.Remove(item);
         }
 
         public bool HasItem(Item item)
         {
-            return c862fe7208c380c5a693ab2c7f660b7bd.HasItem(item);
+            return mBody.HasItem(item);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Game
         /// </summary>
         public bool PickupItem(Item item)
         {
-            if (!c862fe7208c380c5a693ab2c7f660b7bd.PickupItem(item))
+            if (!mBody.PickupItem(item))
             {
                 if (item.ClaimedBy == this)
                 {
@@ -311,7 +311,7 @@ namespace Game
 
         public bool PickupItem(Item item, EquipmentType equipType)
         {
-            if (!c862fe7208c380c5a693ab2c7f660b7bd.PickupItem(item, equipType))
+            if (!mBody.PickupItem(item, equipType))
             {
                 if (item.ClaimedBy == this)
                 {
@@ -340,9 +340,9 @@ namespace Game
             }
             // The item may be the one stored in this field; it is cleared so it is not still
             // treated as pending once picked up.
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == item)
+            if (mGoalEntity == item)
             {
-                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+                mGoalEntity = null;
             }
             item.Claim(this);
             item.Cell().RemoveObject(item);
@@ -360,7 +360,7 @@ namespace Game
         /// </summary>
         public bool DropItem(Item item)
         {
-            if (c862fe7208c380c5a693ab2c7f660b7bd.DropItem(item))
+            if (mBody.DropItem(item))
             {
                 DropCleanup(item);
                 return true;
@@ -370,7 +370,7 @@ namespace Game
 
         public bool DropItem(EquipmentType equipSlot)
         {
-            List<Item> dropped = c862fe7208c380c5a693ab2c7f660b7bd.DropItem(equipSlot);
+            List<Item> dropped = mBody.DropItem(equipSlot);
             foreach (Item item in dropped)
             {
                 DropCleanup(item);
@@ -435,9 +435,9 @@ namespace Game
                 }
             }
             
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == ammo)
+            if (mGoalEntity == ammo)
             {
-                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+                mGoalEntity = null;
             }
             ammo.Claim(this);
             ammo.Cell().RemoveObject(ammo);
@@ -453,7 +453,7 @@ namespace Game
         {
             // CanEquip is the only gate. Once it passes, the claim and reparenting below run
             // whatever Equip returns.
-            if (!c862fe7208c380c5a693ab2c7f660b7bd.CanEquip(item))
+            if (!mBody.CanEquip(item))
             {
                 return;
             }
@@ -465,10 +465,10 @@ namespace Game
                     parent.RemoveItem(item);
                 }
             }
-            bool equipped = c862fe7208c380c5a693ab2c7f660b7bd.Equip(item);
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == item)
+            bool equipped = mBody.Equip(item);
+            if (mGoalEntity == item)
             {
-                c26a53ec4d14e32354f0b6e7859e331a0 = null;
+                mGoalEntity = null;
             }
             item.Claim(this);
             item.Cell().RemoveObject(item);
@@ -484,16 +484,16 @@ namespace Game
         public void UnequipItem(Item item)
         {
             // Items not currently equipped are ignored, so nothing is dropped twice.
-            if (c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Contains(item))
+            if (mBody.EquippedItems.Contains(item))
             {
-                bool unequipped = c862fe7208c380c5a693ab2c7f660b7bd.Unequip(item);
+                bool unequipped = mBody.Unequip(item);
                 DropCleanup(item);
             }
         }
 
         public void UnequipItem(EquipmentType equipType)
         {
-            List<Item> unequipped = c862fe7208c380c5a693ab2c7f660b7bd.Unequip(equipType);
+            List<Item> unequipped = mBody.Unequip(equipType);
             foreach (Item item in unequipped)
             {
                 DropCleanup(item);
@@ -508,7 +508,7 @@ namespace Game
         {
             ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
             List<Item> unwantedTools = new List<Item>();
-            foreach (Item item in c862fe7208c380c5a693ab2c7f660b7bd.HeldItems)
+            foreach (Item item in mBody.HeldItems)
             {
                 if (itemSettings.IsTool(item.ItemID))
                 {                
@@ -522,7 +522,7 @@ namespace Game
                         bool found = false;
                         foreach (string skill in toolSkills)
                         {
-                            if (ceecf95ae0b0bf87fd2850644af3f3633.IsSkillAllowed(skill))
+                            if (mMind.IsSkillAllowed(skill))
                             {
                                 found = true;
                                 break;
@@ -545,7 +545,7 @@ namespace Game
 
         public void JoinSquad(Squad squad)
         {
-            c025d95e557d6605e8d6fd531a16bb60e = squad;
+            mSquad = squad;
         }
 
         /// <summary>
@@ -555,10 +555,10 @@ namespace Game
         /// </summary>
         public void LeaveSquad()
         {
-            if (c025d95e557d6605e8d6fd531a16bb60e != null)
+            if (mSquad != null)
             {
-                c025d95e557d6605e8d6fd531a16bb60e.LeavingSquad(this);
-                if (c24374358b128544d29691bcd3a78a0be is TrainOrder)
+                mSquad.LeavingSquad(this);
+                if (mActiveJob is TrainOrder)
                 {
                     CancelJob(null);
                 }
@@ -568,12 +568,12 @@ namespace Game
                 }
                 UpdateCharacterInfo();
             }
-            c025d95e557d6605e8d6fd531a16bb60e = null;
+            mSquad = null;
         }
 
         public void DropEverythingEquipped()
         {
-            List<Item> dropped = c862fe7208c380c5a693ab2c7f660b7bd.UnequipAllAttached();
+            List<Item> dropped = mBody.UnequipAllAttached();
             foreach (Item item in dropped)
             {
                 DropCleanup(item);
@@ -582,11 +582,11 @@ namespace Game
 
         public SquadPosition SquadPosition()
         {
-            if (c025d95e557d6605e8d6fd531a16bb60e == null)
+            if (mSquad == null)
             {
                 return null;
             }
-            return c025d95e557d6605e8d6fd531a16bb60e.Position(this);
+            return mSquad.Position(this);
         }
 
         /// <summary>
@@ -600,16 +600,16 @@ namespace Game
             {
                 pasture.PastureAnimal(this);
             }
-            cfb2882cb2b474669c5e92caf7c7d36bb = pasture;
+            mPasture = pasture;
         }
 
         public void LeavePasture()
         {
-            if (cfb2882cb2b474669c5e92caf7c7d36bb != null)
+            if (mPasture != null)
             {
-                cfb2882cb2b474669c5e92caf7c7d36bb.UnpastureAnimal(this);
+                mPasture.UnpastureAnimal(this);
             }
-            cfb2882cb2b474669c5e92caf7c7d36bb = null;
+            mPasture = null;
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Game
         {
             DropUnusableTools();
 
-            if (c26a53ec4d14e32354f0b6e7859e331a0 != null)
+            if (mGoalEntity != null)
             {
                 return true;
             }
@@ -631,7 +631,7 @@ namespace Game
             {
                 return false;
             }
-            if (ceecf95ae0b0bf87fd2850644af3f3633.IsUpset)
+            if (mMind.IsUpset)
             {
                 return false;
             }
@@ -644,7 +644,7 @@ namespace Game
                 return false;
             }
             
-            foreach (JobGroup jobGroup in ceecf95ae0b0bf87fd2850644af3f3633.Profession.JobGroupOrder)
+            foreach (JobGroup jobGroup in mMind.Profession.JobGroupOrder)
             {
                 if (FindJob(jobGroup))
                 {
@@ -742,7 +742,7 @@ namespace Game
             List<JobType> allowed = new List<JobType>();
             foreach (JobType jobType in jobTypes)
             {
-                if (ceecf95ae0b0bf87fd2850644af3f3633.AllowedToPerformJobType(jobType))
+                if (mMind.AllowedToPerformJobType(jobType))
                 {
                     allowed.Add(jobType);
                 }

@@ -53,7 +53,7 @@ namespace Game
 		private bool FindUsableEffectWithItem(ItemEffectType effect)
 		{
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			foreach (Item item in this.c291faca74fc3de0f3ba4afa7c82cf1c1)
+			foreach (Item item in this.mPossessions)
 			{
 				ItemDef itemDef = gameDefs.ItemDef(item.ItemID);
 				if (itemDef.HasEffect(effect) && this.TryToUseItem(item))
@@ -84,31 +84,31 @@ namespace Game
 		/// </summary>
 		private void ReleaseCurrentNeedGoal()
 		{
-			if (this.c26a53ec4d14e32354f0b6e7859e331a0 != null)
+			if (this.mGoalEntity != null)
 			{
-				Item item = this.c26a53ec4d14e32354f0b6e7859e331a0 as Item;
+				Item item = this.mGoalEntity as Item;
 				if (item != null && item.ClaimedBy == this)
 				{
 					item.Abandon();
-					this.c26a53ec4d14e32354f0b6e7859e331a0 = null;
+					this.mGoalEntity = null;
 					return;
 				}
-				Construction construction = this.c26a53ec4d14e32354f0b6e7859e331a0 as Construction;
+				Construction construction = this.mGoalEntity as Construction;
 				if (construction != null && construction.ClaimedBy == this)
 				{
 					construction.Abandon();
-					this.c26a53ec4d14e32354f0b6e7859e331a0 = null;
+					this.mGoalEntity = null;
 					return;
 				}
-				Character character = this.c26a53ec4d14e32354f0b6e7859e331a0 as Character;
+				Character character = this.mGoalEntity as Character;
 				if (character != null && character.ClaimedBy == this)
 				{
 					character.Abandon();
-					this.c26a53ec4d14e32354f0b6e7859e331a0 = null;
+					this.mGoalEntity = null;
 					return;
 				}
 			}
-			this.c26a53ec4d14e32354f0b6e7859e331a0 = null;
+			this.mGoalEntity = null;
 		}
 
 		protected bool TryToUseItem(Item item)
@@ -117,7 +117,7 @@ namespace Game
 			if (item != null && !item.Claimed && this.CanReach(item.Position, false))
 			{
 				this.ReleaseCurrentNeedGoal();
-				this.c26a53ec4d14e32354f0b6e7859e331a0 = item;
+				this.mGoalEntity = item;
 				item.Claim(this);
 				return true;
 			}
@@ -153,7 +153,7 @@ namespace Game
 					// The previous goal is released only after every check passes, so a failed
 					// attempt keeps the old goal.
 					this.ReleaseCurrentNeedGoal();
-					this.c26a53ec4d14e32354f0b6e7859e331a0 = construction;
+					this.mGoalEntity = construction;
 					return true;
 				}
 			}
@@ -222,32 +222,32 @@ namespace Game
 
 		public int SkillLevel(string id)
 		{
-			return this.ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(id);
+			return this.mHistory.SkillLevel(id);
 		}
 
 		public float SkillModifier(string id)
 		{
-			return this.ceae31ea2f6f0cc01e34430f965ac0409.SkillModifier(id);
+			return this.mHistory.SkillModifier(id);
 		}
 
 		public void IncreaseSkill(string id, float xp)
 		{
-			if (this.ceae31ea2f6f0cc01e34430f965ac0409.IncreaseSkill(id, xp))
+			if (this.mHistory.IncreaseSkill(id, xp))
 			{
 				// The mood bonus scales with the level after the increase, for example 5 × level 3
 				// = 15.
-				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(5f * (float)this.SkillLevel(id));
+				this.mMind.AdjustHappiness(5f * (float)this.SkillLevel(id));
 			}
 		}
 
 		private void TrainSquadSkill(string skillId, float xp, bool includeWeaponSkills = false)
 		{
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return;
 			}
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			Character[] members = this.c025d95e557d6605e8d6fd531a16bb60e.Members;
+			Character[] members = this.mSquad.Members;
 			for (int i = 0; i < members.Length; i++)
 			{
 				Character character = members[i];
@@ -272,46 +272,46 @@ namespace Game
 
 		public void SetSkillLevel(string id, int level)
 		{
-			this.ceae31ea2f6f0cc01e34430f965ac0409.SetSkillLevel(id, level);
+			this.mHistory.SetSkillLevel(id, level);
 		}
 
 		public float AttributeLevel(CharacterAttributeType attribute)
 		{
-			return this.ceae31ea2f6f0cc01e34430f965ac0409.AttributeLevel(attribute);
+			return this.mHistory.AttributeLevel(attribute);
 		}
 
 		public int RawAttributeLevel(CharacterAttributeType type)
 		{
-			return this.ceae31ea2f6f0cc01e34430f965ac0409.RawAttributeLevel(type);
+			return this.mHistory.RawAttributeLevel(type);
 		}
 
 		public int AttributeDeltaLevel(CharacterAttributeType type)
 		{
-			return this.ceae31ea2f6f0cc01e34430f965ac0409.AttributeDeltaLevel(type);
+			return this.mHistory.AttributeDeltaLevel(type);
 		}
 
 		public void IncreaseAttribute(CharacterAttributeType attribute, float xp)
 		{
-			if (this.ceae31ea2f6f0cc01e34430f965ac0409.IncreaseAttribute(attribute, xp))
+			if (this.mHistory.IncreaseAttribute(attribute, xp))
 			{
 				// This bonus uses the attribute's delta level rather than its raw level.
-				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(5f * (float)this.AttributeDeltaLevel(attribute));
+				this.mMind.AdjustHappiness(5f * (float)this.AttributeDeltaLevel(attribute));
 			}
 		}
 
 		private void TrainSquadAttribute(CharacterAttributeType attribute, float xp)
 		{
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return;
 			}
-			Character[] members = this.c025d95e557d6605e8d6fd531a16bb60e.Members;
+			Character[] members = this.mSquad.Members;
 			for (int i = 0; i < members.Length; i++)
 			{
 				Character character = members[i];
 				// The current combat target is skipped as well, so a sparring partner gains no
 				// attribute experience from its opponent.
-				if (character != null && character != this && character != this.cbaa81aa4ae745df3a828cf2b1f636eab && character.Job is TrainOrder)
+				if (character != null && character != this && character != this.mCurrentTarget && character.Job is TrainOrder)
 				{
 					character.IncreaseAttribute(attribute, xp);
 				}
@@ -320,20 +320,20 @@ namespace Game
 
 		public void SetAttributeLevel(CharacterAttributeType type, int level)
 		{
-			this.ceae31ea2f6f0cc01e34430f965ac0409.SetAttributeLevel(type, level);
+			this.mHistory.SetAttributeLevel(type, level);
 		}
 
 		public bool IsHealthy()
 		{
 			// Any status effect at all, not only a harmful one, makes the character count as
 			// unhealthy.
-			return !this.c862fe7208c380c5a693ab2c7f660b7bd.IsDead && this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects.Count == 0 && !this.c862fe7208c380c5a693ab2c7f660b7bd.IsBleeding;
+			return !this.mBody.IsDead && this.mBody.StatusEffects.Count == 0 && !this.mBody.IsBleeding;
 		}
 
 		public int CastLightRadius()
 		{
 			float num = (float)this.RaceDef.CastLightRadius;
-			foreach (Item item in this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems)
+			foreach (Item item in this.mBody.HeldItems)
 			{
 				// The effect amount is truncated to a whole number before comparing, so a held
 				// light of 3.9 counts as 3; only an item brighter than the best so far is doubled
@@ -342,7 +342,7 @@ namespace Game
 				if (num2 > num)
 				{
 					SquadPosition squadPosition = this.SquadPosition();
-					if (squadPosition != null && squadPosition.Perk == SquadPerk.Torchbearer)
+					if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Scout)
 					{
 						num2 *= 2f;
 					}
@@ -360,7 +360,7 @@ namespace Game
 			int num = this.CastLightRadius();
 			if (num > 0)
 			{
-				bool isHuge = this.c862fe7208c380c5a693ab2c7f660b7bd.StatusEffects.ContainsKey(HealthStatusAilment.Werebeast);
+				bool isHuge = this.mBody.StatusEffects.ContainsKey(HealthStatusAilment.Werebeast);
 				// A Werebeast status replaces the computed radius with 512, but only when the
 				// computed radius is above zero.
 				this.CastLight(isHuge ? 512 : num);
@@ -370,51 +370,51 @@ namespace Game
 			Character character2 = this.cfc651c094bb6c2425df93b35259c1d69();
 			// A candidate from the second lookup replaces the first only if it is not a squad mate
 			// and can be targeted; squad mates are left to the training path below.
-			if (character2 != null && (this.c025d95e557d6605e8d6fd531a16bb60e == null || !this.c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(character2)) && this.CanTarget(character2))
+			if (character2 != null && (this.mSquad == null || !this.mSquad.Members.Contains(character2)) && this.CanTarget(character2))
 			{
 				character = character2;
 			}
 			if (character != null)
 			{
-				this.c8c2255e693ebe06f978a1ee365b61f8d = character.Position;
+				this.mLastEnemyLocation = character.Position;
 				// Switching to a new target is skipped when the current target is alive and holds
 				// the LarkStalking perk, so such a target stays engaged until it dies.
-				if (this.cbaa81aa4ae745df3a828cf2b1f636eab != character)
+				if (this.mCurrentTarget != character)
 				{
-					if (this.cbaa81aa4ae745df3a828cf2b1f636eab == null || this.cbaa81aa4ae745df3a828cf2b1f636eab.Body == null || this.cbaa81aa4ae745df3a828cf2b1f636eab.Body.IsDead)
+					if (this.mCurrentTarget == null || this.mCurrentTarget.Body == null || this.mCurrentTarget.Body.IsDead)
 					{
 						this.EnterCombat(character);
 					}
 					else
 					{
-						SquadPosition squadPosition2 = (this.cbaa81aa4ae745df3a828cf2b1f636eab == null) ? null : this.cbaa81aa4ae745df3a828cf2b1f636eab.SquadPosition();
-						if (squadPosition2 == null || squadPosition2.Perk != SquadPerk.LarkStalking)
+						SquadPosition squadPosition2 = (this.mCurrentTarget == null) ? null : this.mCurrentTarget.SquadPosition();
+						if (squadPosition2 == null || squadPosition2.Perk != SquadPositionPerk.Sneaky)
 						{
 							this.EnterCombat(character);
 						}
 					}
 				}
 			}
-			else if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null)
+			else if (this.mCurrentTarget != null)
 			{
-				if (this.cbaa81aa4ae745df3a828cf2b1f636eab.Body == null || this.cbaa81aa4ae745df3a828cf2b1f636eab.Body.IsDead)
+				if (this.mCurrentTarget.Body == null || this.mCurrentTarget.Body.IsDead)
 				{
-					this.cd485eec3e17d4bf76a9f64fc7a3088b9 = true;
+					this.mTrackEnemy = true;
 				}
-				else if (!this.ShouldRunFromTarget() && this.ShouldPursueTarget(this.cbaa81aa4ae745df3a828cf2b1f636eab))
+				else if (!this.ShouldRunFromTarget() && this.ShouldPursueTarget(this.mCurrentTarget))
 				{
-					this.cd485eec3e17d4bf76a9f64fc7a3088b9 = true;
-					this.c8c2255e693ebe06f978a1ee365b61f8d = this.cbaa81aa4ae745df3a828cf2b1f636eab.Position;
+					this.mTrackEnemy = true;
+					this.mLastEnemyLocation = this.mCurrentTarget.Position;
 				}
 				// With no new target, combat is kept only while the current target is a member of
 				// this character's squad and the squad is stationed at a TrainingStation; in every
 				// other case the character leaves combat, even after choosing to pursue above.
-				if (this.c025d95e557d6605e8d6fd531a16bb60e == null || !this.c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(this.cbaa81aa4ae745df3a828cf2b1f636eab) || this.c025d95e557d6605e8d6fd531a16bb60e.Station == null || !(this.c025d95e557d6605e8d6fd531a16bb60e.Station is TrainingStation))
+				if (this.mSquad == null || !this.mSquad.Members.Contains(this.mCurrentTarget) || this.mSquad.Station == null || !(this.mSquad.Station is TrainingStation))
 				{
 					this.LeaveCombat();
 				}
 			}
-			else if (this.c025d95e557d6605e8d6fd531a16bb60e == null || !this.c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(this.cbaa81aa4ae745df3a828cf2b1f636eab))
+			else if (this.mSquad == null || !this.mSquad.Members.Contains(this.mCurrentTarget))
 			{
 				this.LeaveCombat();
 			}
@@ -456,7 +456,7 @@ namespace Game
 		{
 			// A target that cannot be reached still counts when the line check between the two
 			// positions passes and a held weapon covers the squared distance.
-			return this.CanReach(target.Position, false) || (this.cfc5c18e61ad7f78a9510d09937848f31(this.Position, target.Position) && this.c862fe7208c380c5a693ab2c7f660b7bd.HasWeaponInRange((this.Position - target.Position).LengthSquared()));
+			return this.CanReach(target.Position, false) || (this.cfc5c18e61ad7f78a9510d09937848f31(this.Position, target.Position) && this.mBody.HasWeaponInRange((this.Position - target.Position).LengthSquared()));
 		}
 	}
 }

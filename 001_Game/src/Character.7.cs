@@ -62,7 +62,7 @@ namespace Game
                                 // A marksman never gives up a marked target for an unmarked one,
                                 // and switches from an unmarked target to a marked one whatever
                                 // the distance. Otherwise the closer candidate wins.
-                                if (sp != null && sp.Perk == SquadRole.Marksman)
+                                if (sp != null && sp.Perk == SquadPositionPerk.Marksgnome)
                                 {
                                     if (closestTarget.Body.StatusEffects.ContainsKey(HealthStatusAilment.MarksmanTarget) &&
                                         !c.Value.Body.StatusEffects.ContainsKey(HealthStatusAilment.MarksmanTarget))
@@ -92,7 +92,7 @@ namespace Game
 
                                     // A target counts if it can be reached, or if a weapon can
                                     // already hit it from here, even when no path exists.
-                                    if (CanReach(c.Value.Position, true) || c862fe7208c380c5a693ab2c7f660b7bd.HasWeaponInRange((Position - c.Value.Position).LengthSquared()))
+                                    if (CanReach(c.Value.Position, true) || mBody.HasWeaponInRange((Position - c.Value.Position).LengthSquared()))
                                         closestTarget = c.Value;
                                 }
                             }
@@ -119,7 +119,7 @@ namespace Game
                 return;
             }
 
-            if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            if (mCurrentTarget == null)
             {
                 return;
             }
@@ -143,7 +143,7 @@ namespace Game
 
                             SquadPosition sp2 = c.Value.CurrentTarget == null ? null : c.Value.CurrentTarget.SquadPosition();
 
-                            if (sp2 != null && sp2.Perk == SquadRole.Summoner)
+                            if (sp2 != null && sp2.Perk == SquadPositionPerk.Taunt)
                                 continue;
 
                             float distance = Vector3.DistanceSquared(c.Value.Position, Position);
@@ -167,7 +167,7 @@ namespace Game
                                         // it never succeeds.
                                         if(mRand.NextDouble() > summon_proficiency_desire)
                                         {
-                                            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+                                            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
 
                                             StringBuilder createString = new StringBuilder();
 
@@ -181,7 +181,7 @@ namespace Game
 
                                             createString.AppendFormat(" {0}.", c.Value.Name());
 
-                                            c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Targeted, createString.ToString()));
+                                            mCombatLog.Add(new CombatMessage(CombatMessageType.Status, createString.ToString()));
 
                                             c.Value.EnterCombat(this);
                                         }
@@ -215,7 +215,7 @@ namespace Game
 
             SquadPosition sp = this.SquadPosition();
 
-            if (sp != null && sp.Perk == SquadRole.Marksman)
+            if (sp != null && sp.Perk == SquadPositionPerk.Marksgnome)
             {
                 // A maximum range above short.MaxValue, or any equipped item whose material type
                 // is Blade, counts as a non-projectile marksman.
@@ -409,11 +409,11 @@ namespace Game
 
 			if (FactionID == Faction.PlayerFactionID)
 			{
-				if (!ce1d4dc83d4531873319b27b41610fa32.ContainsKey(cell))
+				if (!mAttachedMapCells.ContainsKey(cell))
 				{
 					float visibility = CalculateVisibility(position, CastLightRadius());
 
-					ce1d4dc83d4531873319b27b41610fa32.Add(cell, visibility);
+					mAttachedMapCells.Add(cell, visibility);
 					cell.Visibility += visibility;
 				}
 
@@ -427,20 +427,20 @@ namespace Game
 		/// </summary>
 		private void removeRoomVisibility()
 		{
-			foreach (KeyValuePair<MapCell, float> visibility in ce1d4dc83d4531873319b27b41610fa32)
+			foreach (KeyValuePair<MapCell, float> visibility in mAttachedMapCells)
 			{
 				visibility.Key.Visibility -= visibility.Value;
 			}
 
-			ce1d4dc83d4531873319b27b41610fa32.Clear();
+			mAttachedMapCells.Clear();
 		}
 
 		public bool WithinTargetRange()
 		{
-			if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+			if (mCurrentTarget == null)
 				return false;
 
-			bool result = c862fe7208c380c5a693ab2c7f660b7bd.HasWeaponInRange((Position - cbaa81aa4ae745df3a828cf2b1f636eab.Position).LengthSquared());
+			bool result = mBody.HasWeaponInRange((Position - mCurrentTarget.Position).LengthSquared());
 
 			return result;
 		}
@@ -456,14 +456,14 @@ namespace Game
 
 			// Only weapons able to reach the current squared distance are returned. With none,
 			// there is no attack, no log and no skill gain.
-			List<Weapon> weapons = c862fe7208c380c5a693ab2c7f660b7bd.Weapons(squareDistToTarget);
+			List<Weapon> weapons = mBody.Weapons(squareDistToTarget);
 
 			if (weapons.Count == 0)
 			{
 				return;
 			}
 
-            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
             
             // One weapon is chosen at random to attack. Every other weapon in range is delayed by
             // the base attack delay, so they cannot fire in the same tick.
@@ -481,7 +481,7 @@ namespace Game
 
             // Being upset multiplies perception-based power by 1.5 before the skill modifier is
             // applied.
-            if (ceecf95ae0b0bf87fd2850644af3f3633.IsUpset)
+            if (mMind.IsUpset)
                 attributePower *= 1.5f;
 
             float skillPower = AttributeLevel(CharacterAttributeType.Agility);
@@ -575,7 +575,7 @@ namespace Game
                     combatLogString.Append(hitLocations[i]);
                 }
 
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.TraumaMessage, combatLogString.ToString()));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
 
                 combatLogString.Clear();
             }
@@ -583,7 +583,7 @@ namespace Game
             {
                 combatLogString.Append(", but missed.");
 
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.TraumaMessage, combatLogString.ToString()));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
 
                 combatLogString.Clear();
             }
@@ -592,7 +592,7 @@ namespace Game
             // message in the log.
             if (!playerConstruction.IsValid())
             {
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.TraumaMessage, String.Format("{0} is now just a worthless pile of materials.", playerConstruction.Name())));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, String.Format("{0} is now just a worthless pile of materials.", playerConstruction.Name())));
             }
         }
 

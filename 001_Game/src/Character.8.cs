@@ -13,7 +13,7 @@ namespace Game
         /// </summary>
         private void DropCarriedItems(Character character)
         {
-            if (character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count > 0)
+            if (character.mBody.ItemsToDrop.Count > 0)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 if (!character.HasUniqueName())
@@ -21,18 +21,18 @@ namespace Game
                     StringBuilder stringBuilder2 = stringBuilder.Append("The ");
                 }
                 StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} ", character.Name());
-                if (character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].HasUniqueName())
+                if (character.mBody.ItemsToDrop[0].HasUniqueName())
                 {
-                    StringBuilder stringBuilder4 = stringBuilder.Append(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].Name());
+                    StringBuilder stringBuilder4 = stringBuilder.Append(character.mBody.ItemsToDrop[0].Name());
                 }
                 else
                 {
-                    StringBuilder stringBuilder5 = stringBuilder.AppendFormat("{0}", character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0].Name());
+                    StringBuilder stringBuilder5 = stringBuilder.AppendFormat("{0}", character.mBody.ItemsToDrop[0].Name());
                 }
-                bool flag = character.DropItem(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[0]);
-                for (int i = 0; i < character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count; i++)
+                bool flag = character.DropItem(character.mBody.ItemsToDrop[0]);
+                for (int i = 0; i < character.mBody.ItemsToDrop.Count; i++)
                 {
-                    if (i < character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop.Count - 2)
+                    if (i < character.mBody.ItemsToDrop.Count - 2)
                     {
                         StringBuilder stringBuilder6 = stringBuilder.Append(", ");
                     }
@@ -40,14 +40,14 @@ namespace Game
                     {
                         StringBuilder stringBuilder7 = stringBuilder.Append(" and ");
                     }
-                    if (!character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i].HasUniqueName())
+                    if (!character.mBody.ItemsToDrop[i].HasUniqueName())
                     {
                         StringBuilder stringBuilder8 = stringBuilder.Append("the ");
                     }
-                    StringBuilder stringBuilder9 = stringBuilder.Append(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i].Name());
-                    bool flag2 = character.DropItem(character.c862fe7208c380c5a693ab2c7f660b7bd.ItemsToDrop[i]);
+                    StringBuilder stringBuilder9 = stringBuilder.Append(character.mBody.ItemsToDrop[i].Name());
+                    bool flag2 = character.DropItem(character.mBody.ItemsToDrop[i]);
                 }
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.DropItem, stringBuilder.ToString()));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Status, stringBuilder.ToString()));
                 StringBuilder stringBuilder10 = stringBuilder.Clear();
                 // One sound per batch, played at this character's position rather than the
                 // dropper's.
@@ -89,32 +89,32 @@ namespace Game
                 StringBuilder stringBuilder2 = stringBuilder.Append("The ");
             }
             StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} falls into the lava!", Name());
-            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
-            c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+            BodySection bodySection = mBody.RandomSection(null);
+            mBody.Damage(attack, bodySection, ref list, ref list2);
             List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
             // Fetch the log again here because the stored log may belong to an earlier fight. Only
             // this creature's id is passed, since lava has no opposing party.
-            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
             foreach (CombatMessage item in collection)
             {
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                mCombatLog.Add(item);
             }
-            if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            if (mCurrentTarget == null)
             {
-                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
             }
             StringBuilder stringBuilder4 = stringBuilder.Clear();
             // Shed items before the death check, so they are dropped whether or not the burn
             // kills.
             DropCarriedItems(this);
-            if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+            if (mBody.IsDead)
             {
                 if (!HasUniqueName())
                 {
                     StringBuilder stringBuilder5 = stringBuilder.Append("The ");
                 }
                 StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
                 BodyPartItem entry = Killed();
             }
@@ -129,7 +129,7 @@ namespace Game
         {
             MapCell mapCell = Cell();
             float z = Position.Z;
-            int num = (int)(z - c55fc68db4bca070618f20f7c13e37530.Z);
+            int num = (int)(z - mFallTarget.Z);
             // Lethal fall. Anyone hit below still takes impact damage, but the faller is killed
             // without a damage roll.
             if (num > 7)
@@ -153,8 +153,8 @@ namespace Game
                 }
                 StringBuilder stringBuilder3 = stringBuilder.Append(Name());
                 string text = string.Format("{0} collapsed onto {1}!", stringBuilder.ToString(), History.PossessivePronoun());
-                c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.ActionResult, text));
+                mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Status, text));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(text, Position, true);
                 // Kills the faller directly, so no "is dead!" message follows; the collapse text
                 // above is the only report.
@@ -194,7 +194,7 @@ namespace Game
                 // Collect unsevered sections that have an unsevered moving-function neighbour,
                 // plus those neighbours. Landing damage then lands on legs and what joins them. A
                 // neighbour can be added more than once, which raises its odds in the random pick.
-                foreach (BodySection bodySection in c862fe7208c380c5a693ab2c7f660b7bd.BodySections)
+                foreach (BodySection bodySection in mBody.BodySections)
                 {
                     if ((bodySection.Status & BodySectionStatus.Severed) == 0)
                     {
@@ -219,27 +219,27 @@ namespace Game
                 StringBuilder stringBuilder6 = stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
                 // With nothing found, for example when every moving section is severed, fall back
                 // to the first body section. This assumes the body has at least one section.
-                BodySection bodySection3 = (list3.Count <= 0) ? c862fe7208c380c5a693ab2c7f660b7bd.BodySections[0] : list3[mRand.Next(list3.Count)];
-                c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection3, ref list, ref list2);
+                BodySection bodySection3 = (list3.Count <= 0) ? mBody.BodySections[0] : list3[mRand.Next(list3.Count)];
+                mBody.Damage(attack, bodySection3, ref list, ref list2);
                 List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder4.ToString(), list, list2);
-                c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+                mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 foreach (CombatMessage item in collection)
                 {
-                    c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                    mCombatLog.Add(item);
                 }
-                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                if (mCurrentTarget == null)
                 {
-                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
                 }
                 StringBuilder stringBuilder7 = stringBuilder4.Clear();
-                if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+                if (mBody.IsDead)
                 {
                     if (!HasUniqueName())
                     {
                         StringBuilder stringBuilder8 = stringBuilder4.Append("The ");
                     }
                     StringBuilder stringBuilder9 = stringBuilder4.AppendFormat("{0} is dead!", Name());
-                    c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder4.ToString()));
+                    mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder4.ToString()));
                     GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder4.ToString(), Position, true);
                     BodyPartItem entry2 = Killed();
                 }
@@ -257,7 +257,7 @@ namespace Game
             }
             // (-1,-1,-1) marks that no fall is in progress; the next fall must store a fresh
             // origin before landing.
-            c55fc68db4bca070618f20f7c13e37530 = -Vector3.One;
+            mFallTarget = -Vector3.One;
         }
 
         /// <summary>
@@ -286,8 +286,8 @@ namespace Game
             Attack attack = new Attack(weapon, attackDef, 50f, (float)fallHeight * 50f);
             List<string> list = new List<string>();
             List<string> list2 = new List<string>();
-            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
-            c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+            BodySection bodySection = mBody.RandomSection(null);
+            mBody.Damage(attack, bodySection, ref list, ref list2);
             StringBuilder stringBuilder = new StringBuilder();
             StringBuilder stringBuilder2 = stringBuilder.AppendFormat("{0} fell on ", weapon.Name);
             if (!HasUniqueName())
@@ -299,26 +299,26 @@ namespace Game
             Character character = entWeapon as Character;
             // When a character fell, the log is shared by both parties so the event appears in one
             // fight record.
-            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, (character == null) ? null : character.ceae31ea2f6f0cc01e34430f965ac0409);
+            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, (character == null) ? null : character.mHistory);
             foreach (CombatMessage item in collection)
             {
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                mCombatLog.Add(item);
             }
-            if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            if (mCurrentTarget == null)
             {
-                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
             }
             stringBuilder.Clear();
             // Items are shed before the death check, as in the lava case.
             DropCarriedItems(this);
-            if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+            if (mBody.IsDead)
             {
                 if (!HasUniqueName())
                 {
                     StringBuilder stringBuilder5 = stringBuilder.Append("The ");
                 }
                 StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
                 BodyPartItem entry = Killed();
             }
@@ -336,7 +336,7 @@ namespace Game
             {
                 return false;
             }
-            if (ca01bd7f79096e54a17357c7856beb0d1 == BehaviorType.Monstrous && GnomanEmpire.Instance.RandomInRange(0f, 1f) < 0.5f)
+            if (mBehaviorType == BehaviorType.Monstrous && GnomanEmpire.Instance.RandomInRange(0f, 1f) < 0.5f)
             {
                 return true;
             }
@@ -354,7 +354,7 @@ namespace Game
             Attack attack = new Attack(weapon, weapon.AttackMoves[mRand.Next(weapon.AttackMoves.Length)], 50f, trap.AttackSpeed());
             List<string> list = new List<string>();
             List<string> list2 = new List<string>();
-            BodySection bodySection = c862fe7208c380c5a693ab2c7f660b7bd.RandomSection(null);
+            BodySection bodySection = mBody.RandomSection(null);
             StringBuilder stringBuilder = new StringBuilder();
             if (!HasUniqueName())
             {
@@ -363,7 +363,7 @@ namespace Game
             // Produces text such as "The goblin stabs for the spear trap". The verb is pluralised
             // by appending "s".
             StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} {1}s for {2}", Name(), attack.AttackDef.Verb, weapon.Name);
-            c31bd9999f0b6d740c3f01cde3601cecf = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(ceae31ea2f6f0cc01e34430f965ac0409, null);
+            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
             // DefendAttack fills list with the defence details used in the message that follows.
             if (DefendAttack(trap.AttackSkill(), attack, bodySection, ref list))
             {
@@ -378,35 +378,35 @@ namespace Game
                     StringBuilder stringBuilder7 = stringBuilder.AppendFormat(" with {0}", list[0]);
                 }
                 StringBuilder stringBuilder8 = stringBuilder.Append(".");
-                c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.DefendSucceedMajor, stringBuilder.ToString()));
-                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Defended, stringBuilder.ToString()));
+                if (mCurrentTarget == null)
                 {
-                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
                 }
             }
             else
             {
-                c862fe7208c380c5a693ab2c7f660b7bd.Damage(attack, bodySection, ref list, ref list2);
+                mBody.Damage(attack, bodySection, ref list, ref list2);
                 List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
                 foreach (CombatMessage item in collection)
                 {
-                    c31bd9999f0b6d740c3f01cde3601cecf.Add(item);
+                    mCombatLog.Add(item);
                 }
                 // Clear only after the combat messages are built, because they read the prefix
                 // from this builder.
                 StringBuilder stringBuilder9 = stringBuilder.Clear();
-                if (cbaa81aa4ae745df3a828cf2b1f636eab == null)
+                if (mCurrentTarget == null)
                 {
-                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(ceae31ea2f6f0cc01e34430f965ac0409);
+                    GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
                 }
-                if (c862fe7208c380c5a693ab2c7f660b7bd.IsDead)
+                if (mBody.IsDead)
                 {
                     if (!HasUniqueName())
                     {
                         StringBuilder stringBuilder10 = stringBuilder.Append("The ");
                     }
                     StringBuilder stringBuilder11 = stringBuilder.AppendFormat("{0} is dead!", Name());
-                    c31bd9999f0b6d740c3f01cde3601cecf.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                    mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                     GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
                     BodyPartItem entry = Killed();
                 }

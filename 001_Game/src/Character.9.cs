@@ -41,12 +41,12 @@ namespace Game
 				faction.MemberLeftRegion(this);
 				LeaveCombat();
 				GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-				List<Item> list = c862fe7208c380c5a693ab2c7f660b7bd.DropItems();
+				List<Item> list = mBody.DropItems();
 				foreach (Item current in list)
 				{
 					current.Destroy();
 				}
-				list = c862fe7208c380c5a693ab2c7f660b7bd.UnequipAllAttached();
+				list = mBody.UnequipAllAttached();
 				foreach (Item current2 in list)
 				{
 					current2.Destroy();
@@ -78,21 +78,21 @@ namespace Game
 
 		public void EnterCombat(Character target)
 		{
-			this.cbaa81aa4ae745df3a828cf2b1f636eab = target;
+			this.mCurrentTarget = target;
 		}
 
 		public void LeaveCombat()
 		{
-			GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(this.ceae31ea2f6f0cc01e34430f965ac0409);
-			this.cbaa81aa4ae745df3a828cf2b1f636eab = null;
-			this.c862fe7208c380c5a693ab2c7f660b7bd.RepairEquipment();
+			GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(this.mHistory);
+			this.mCurrentTarget = null;
+			this.mBody.RepairEquipment();
 		}
 
 		public void Spotted()
 		{
 			// A defend target is raised on every call while in combat, but the notification below
 			// is raised only once, guarded by the flag.
-			if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && !ShouldRunFromTarget())
+			if (this.mCurrentTarget != null && !ShouldRunFromTarget())
 			{
 				GnomanEmpire.Instance.Fortress.Military.AddDefendTarget(this);
 			}
@@ -132,9 +132,9 @@ namespace Game
 
 		public void Sleep()
 		{
-			if (this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.NeedSleep) > 0f)
+			if (this.mGoalEntity.EffectAmount(ItemEffectType.NeedSleep) > 0f)
 			{
-				float addedLevel = this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.RestorationSleep);
+				float addedLevel = this.mGoalEntity.EffectAmount(ItemEffectType.RestorationSleep);
 				CurrentNeedGoal = null;
 				PersonalQuarters personalQuarters = Cell().Designation as PersonalQuarters;
 				if (personalQuarters != null && personalQuarters.Owner == this)
@@ -145,8 +145,8 @@ namespace Game
 				// worth 10000, 10000^0.25 = 10, so the level is 1 + 10/10 = 2. That gives 0.5 for
 				// the second Sleep argument and +6 happiness.
 				addedLevel = 1f + (float)Math.Pow((double)addedLevel, 0.25) / 10f;
-				this.c862fe7208c380c5a693ab2c7f660b7bd.Sleep(addedLevel, addedLevel * 0.25f);
-				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(addedLevel * 3f);
+				this.mBody.Sleep(addedLevel, addedLevel * 0.25f);
+				this.mMind.AdjustHappiness(addedLevel * 3f);
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace Game
 			{
 				stringBuilder.Append("The ");
 			}
-			if (this.c862fe7208c380c5a693ab2c7f660b7bd.ShouldPassOut)
+			if (this.mBody.ShouldPassOut)
 			{
 				stringBuilder.AppendFormat("{0} passed out from exhaustion.", Name());
 			}
@@ -167,30 +167,30 @@ namespace Game
 			}
 			GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
 			// The second sleep argument is never below 1.
-			float num = Math.Max(this.c862fe7208c380c5a693ab2c7f660b7bd.RestLevel + 1f, 1f);
-			this.c862fe7208c380c5a693ab2c7f660b7bd.Sleep(5f, num);
-			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1f);
+			float num = Math.Max(this.mBody.RestLevel + 1f, 1f);
+			this.mBody.Sleep(5f, num);
+			this.mMind.AdjustHappiness(-1f);
 		}
 
 		public void EatFood(Item item)
 		{
-			this.c862fe7208c380c5a693ab2c7f660b7bd.EatFood(item);
+			this.mBody.EatFood(item);
 			// Happiness rises with food quality only when the cell's embedded wall has a
 			// hunger-restoration effect. Otherwise eating costs 1.25 happiness.
 			if (Cell().HasEmbeddedWall())
 			{
 				if (Cell().EmbeddedWall.EffectAmount(ItemEffectType.RestorationHunger) > 0f)
 				{
-					this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.75f * ItemDef.ValueModifier(item.Quality));
+					this.mMind.AdjustHappiness(0.75f * ItemDef.ValueModifier(item.Quality));
 				}
 				else
 				{
-					this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1.25f);
+					this.mMind.AdjustHappiness(-1.25f);
 				}
 			}
 			else
 			{
-				this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(-1.25f);
+				this.mMind.AdjustHappiness(-1.25f);
 			}
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
 			// The item is destroyed before the remaining food is counted, so the eaten item does
@@ -205,8 +205,8 @@ namespace Game
 
 		public void DrinkItem(Item item)
 		{
-			this.c862fe7208c380c5a693ab2c7f660b7bd.DrinkItem(item);
-			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.5f * ItemDef.ValueModifier(item.Quality));
+			this.mBody.DrinkItem(item);
+			this.mMind.AdjustHappiness(0.5f * ItemDef.ValueModifier(item.Quality));
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
 			// As with food, the drunk item is destroyed before the remaining water is counted.
 			item.Destroy();
@@ -232,20 +232,20 @@ namespace Game
 
 		public void DrinkFromWell(Well well)
 		{
-			this.c862fe7208c380c5a693ab2c7f660b7bd.DrinkFromWell(well);
+			this.mBody.DrinkFromWell(well);
 		}
 
 		public void HealWound(Item item)
 		{
-			this.c862fe7208c380c5a693ab2c7f660b7bd.UseBandage(item);
-			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.1f);
+			this.mBody.UseBandage(item);
+			this.mMind.AdjustHappiness(0.1f);
 			item.Destroy();
 		}
 
 		public void HealDestroyedBodySection()
 		{
-			this.c862fe7208c380c5a693ab2c7f660b7bd.RepairDestroyedBodySection();
-			this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.25f);
+			this.mBody.RepairDestroyedBodySection();
+			this.mMind.AdjustHappiness(0.25f);
 		}
 
 		private float CalculateCombatBonuses(Weapon weapon, AttackDef attack)
@@ -265,16 +265,16 @@ namespace Game
 					if (weapon.Item != null)
 					{
 						ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(weapon.Item.ItemID);
-						if (itemDef.TwoHanded && this.c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Count == 0)
+						if (itemDef.TwoHanded && this.mBody.EquippedItems.Count == 0)
 						{
 							num += 0.1f;
 						}
 					}
 					break;
 				}
-				case SquadPositionPerk.Brawler:
+				case SquadPositionPerk.Swashbuckler:
 				{
-					if (this.c862fe7208c380c5a693ab2c7f660b7bd.EquippedItems.Count == 0 && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems.Count == 0)
+					if (this.mBody.EquippedItems.Count == 0 && this.mBody.HeldItems.Count == 0)
 					{
 						// This replaces the multiplier. Brawling skill 50 gives 1.5 when nothing
 						// is equipped or held.
@@ -282,13 +282,13 @@ namespace Game
 					}
 					break;
 				}
-				case SquadPositionPerk.Marksman:
+				case SquadPositionPerk.Marksgnome:
 				{
-					if (attack.IsRangedAttack() && this.cbaa81aa4ae745df3a828cf2b1f636eab != null)
+					if (attack.IsRangedAttack() && this.mCurrentTarget != null)
 					{
 						// LengthSquared is compared directly against 0.75 of the attack range's Y
 						// component.
-						float num2 = (this.cbaa81aa4ae745df3a828cf2b1f636eab.Position - this.Position).LengthSquared();
+						float num2 = (this.mCurrentTarget.Position - this.Position).LengthSquared();
 						float num3 = (float)((double)attack.AttackRange.Y * 0.75);
 						if (num2 > num3)
 						{
@@ -300,29 +300,29 @@ namespace Game
 					}
 					break;
 				}
-				case SquadPositionPerk.FightAsADeathSquad:
+				case SquadPositionPerk.FinishHim:
 				{
-					if (this.cbaa81aa4ae745df3a828cf2b1f636eab != null && this.cbaa81aa4ae745df3a828cf2b1f636eab.Body.StatusEffects.ContainsKey(HealthStatusAilment.Flanked))
+					if (this.mCurrentTarget != null && this.mCurrentTarget.Body.StatusEffects.ContainsKey(HealthStatusAilment.Flanked))
 					{
 						num += 0.05f;
 					}
 					break;
 				}
-				case SquadPositionPerk.Charge:
+				case SquadPositionPerk.Frenzy:
 				{
-					if (this.IsCharging() && this.cbaa81aa4ae745df3a828cf2b1f636eab.CurrentTarget != this)
+					if (this.IsCharging() && this.mCurrentTarget.CurrentTarget != this)
 					{
 						num += 0.15f;
 					}
 					break;
 				}
-				case SquadPositionPerk.ProtectAndServeOfLife:
+				case SquadPositionPerk.Guard:
 				{
 					// This needs exactly a partisan and a shield held, in either order, with the
 					// partisan as the attacking weapon.
-					if (weapon.Item?.ItemID == ItemID.Partisan.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems.Count == 2 && (this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[0].ItemID == ItemID.Partisan.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[1].ItemID == ItemID.Shield.ToString() || this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[0].ItemID == ItemID.Shield.ToString() && this.c862fe7208c380c5a693ab2c7f660b7bd.HeldItems[1].ItemID == ItemID.Partisan.ToString()))
+					if (weapon.Item?.ItemID == ItemID.Partisan.ToString() && this.mBody.HeldItems.Count == 2 && (this.mBody.HeldItems[0].ItemID == ItemID.Partisan.ToString() && this.mBody.HeldItems[1].ItemID == ItemID.Shield.ToString() || this.mBody.HeldItems[0].ItemID == ItemID.Shield.ToString() && this.mBody.HeldItems[1].ItemID == ItemID.Partisan.ToString()))
 					{
-						float num2 = (this.cbaa81aa4ae745df3a828cf2b1f636eab.Position - this.Position).LengthSquared();
+						float num2 = (this.mCurrentTarget.Position - this.Position).LengthSquared();
 						// A squared distance below 3 means the target is within about 1.73 tiles.
 						if (num2 < 3f)
 						{
@@ -334,15 +334,15 @@ namespace Game
 			}
 			// Perk bonuses are scaled by the commander bonus and then by one formation bonus,
 			// chosen by range.
-			num *= this.c025d95e557d6605e8d6fd531a16bb60e.CommanderDamageBonus(this);
+			num *= this.mSquad.CommanderDamageBonus(this);
 			// A maximum range above 2 counts as ranged for the formation bonus.
-			if (this.c862fe7208c380c5a693ab2c7f660b7bd.MaxRange() > 2f)
+			if (this.mBody.MaxRange() > 2f)
 			{
-				num *= this.c025d95e557d6605e8d6fd531a16bb60e.FormationRangedDamageBonus();
+				num *= this.mSquad.FormationRangedDamageBonus();
 			}
 			else
 			{
-				num *= this.c025d95e557d6605e8d6fd531a16bb60e.FormationMeleeDamageBonus();
+				num *= this.mSquad.FormationMeleeDamageBonus();
 			}
 			return num;
 		}
@@ -350,41 +350,41 @@ namespace Game
 		private float FormationMoveSpeedBonus()
 		{
 			// These bonuses are additive, so 0 is neutral when there is no squad.
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return 0f;
 			}
-			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationMoveSpeedBonus();
+			return this.mSquad.FormationMoveSpeedBonus();
 		}
 
 		private float FormationVisionBonus()
 		{
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return 0f;
 			}
-			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationVisionBonus();
+			return this.mSquad.FormationVisionBonus();
 		}
 
 		private float FormationBlockChanceBonus()
 		{
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return 0f;
 			}
-			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationBlockChanceBonus();
+			return this.mSquad.FormationBlockChanceBonus();
 		}
 
 		private float FormationBlockRateBonus()
 		{
-			if (this.c025d95e557d6605e8d6fd531a16bb60e == null)
+			if (this.mSquad == null)
 			{
 				return 0f;
 			}
-			return this.c025d95e557d6605e8d6fd531a16bb60e.FormationBlockRateBonus();
+			return this.mSquad.FormationBlockRateBonus();
 		}
 
-		private int HistorySkillLevel(string skillName) => ceae31ea2f6f0cc01e34430f965ac0409.SkillLevel(skillName);
+		private int HistorySkillLevel(string skillName) => mHistory.SkillLevel(skillName);
 
 		private static float GetBodySectionDrawOrder(BodySectionTiles bodySectionTile)
 		{

@@ -34,14 +34,14 @@ namespace Game
             {
                 // The checks run from cheapest to costliest, ending with a path search, so no path
                 // is computed for a job that a simpler test already rules out.
-                if (ceecf95ae0b0bf87fd2850644af3f3633.AllowedToPerformJob(job))
+                if (mMind.AllowedToPerformJob(job))
                 {
                     if (!job.IsSuspended())
                     {
                         // A job that needs a tool is kept if the tool is held by
-                        // c862fe7208c380c5a693ab2c7f660b7bd or if the stock manager reports it
+                        // mBody or if the stock manager reports it
                         // available from this position.
-                        if (!job.ToolRequired() || c862fe7208c380c5a693ab2c7f660b7bd.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(Position, job.ToolID))
+                        if (!job.ToolRequired() || mBody.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(Position, job.ToolID))
                         {
                             if (job.CanReach(this))
                             {
@@ -80,21 +80,21 @@ namespace Game
                     // Any job already held is cancelled through the job board before it is
                     // replaced. The path check comes first, so a forced job that cannot be reached
                     // leaves the held job untouched.
-                    if (c24374358b128544d29691bcd3a78a0be != null)
+                    if (mActiveJob != null)
                     {
                         CancelJob();
                     }
                     TakeJobImp(job);
                     // Unlike FindJob, this claims through the job itself and not through
                     // JobBoard.ClaimJob.
-                    c24374358b128544d29691bcd3a78a0be.Claim(this);
+                    mActiveJob.Claim(this);
                 }
             }
         }
 
         private void TakeJobImp(Job job)
         {
-            c24374358b128544d29691bcd3a78a0be = job;
+            mActiveJob = job;
         }
 
         /// <summary>
@@ -182,12 +182,12 @@ namespace Game
             // Guard, patrol and training lookups all need a squad reference and a station, and the
             // station must be of the matching kind, otherwise they return false without touching
             // the current job.
-            if (c025d95e557d6605e8d6fd531a16bb60e == null || c025d95e557d6605e8d6fd531a16bb60e.Station == null)
+            if (mSquad == null || mSquad.Station == null)
             {
                 return false;
             }
 
-            GuardStation guardStation = c025d95e557d6605e8d6fd531a16bb60e.Station as GuardStation;
+            GuardStation guardStation = mSquad.Station as GuardStation;
 
             if (guardStation == null)
             {
@@ -200,12 +200,12 @@ namespace Game
             {
                 if (defendOrder.PathTo(this))
                 {
-                    if (c24374358b128544d29691bcd3a78a0be != null)
+                    if (mActiveJob != null)
                     {
                         CancelJob();
                     }
                     TakeJobImp(defendOrder);
-                    c24374358b128544d29691bcd3a78a0be.Claim(this);
+                    mActiveJob.Claim(this);
                     return true;
                 }
             }
@@ -214,12 +214,12 @@ namespace Game
 
         public bool FindPatrolWaypoint()
         {
-            if (c025d95e557d6605e8d6fd531a16bb60e == null || c025d95e557d6605e8d6fd531a16bb60e.Station == null)
+            if (mSquad == null || mSquad.Station == null)
             {
                 return false;
             }
 
-            PatrolRoute patrolRoute = c025d95e557d6605e8d6fd531a16bb60e.Station as PatrolRoute;
+            PatrolRoute patrolRoute = mSquad.Station as PatrolRoute;
 
             if (patrolRoute == null)
             {
@@ -227,20 +227,20 @@ namespace Game
             }
 
             // The waypoint depends on this character's index within
-            // c025d95e557d6605e8d6fd531a16bb60e, so members of one route can be given different
+            // mSquad, so members of one route can be given different
             // waypoints.
-            DefendOrder defendOrder = patrolRoute.FindPatrolWaypoint(c025d95e557d6605e8d6fd531a16bb60e.PositionIndex(this));
+            DefendOrder defendOrder = patrolRoute.FindPatrolWaypoint(mSquad.PositionIndex(this));
 
             if (defendOrder != null)
             {
                 if (defendOrder.PathTo(this))
                 {
-                    if (c24374358b128544d29691bcd3a78a0be != null)
+                    if (mActiveJob != null)
                     {
                         CancelJob();
                     }
                     TakeJobImp(defendOrder);
-                    c24374358b128544d29691bcd3a78a0be.Claim(this);
+                    mActiveJob.Claim(this);
                     return true;
                 }
             }
@@ -249,12 +249,12 @@ namespace Game
 
         public bool FindTrainingPost()
         {
-            if (c025d95e557d6605e8d6fd531a16bb60e == null || c025d95e557d6605e8d6fd531a16bb60e.Station == null)
+            if (mSquad == null || mSquad.Station == null)
             {
                 return false;
             }
 
-            TrainingStation trainingStation = c025d95e557d6605e8d6fd531a16bb60e.Station as TrainingStation;
+            TrainingStation trainingStation = mSquad.Station as TrainingStation;
 
             if (trainingStation == null)
             {
@@ -267,12 +267,12 @@ namespace Game
             {
                 if (trainingPost.PathTo(this))
                 {
-                    if (c24374358b128544d29691bcd3a78a0be != null)
+                    if (mActiveJob != null)
                     {
                         CancelJob();
                     }
                     TakeJobImp(trainingPost);
-                    c24374358b128544d29691bcd3a78a0be.Claim(this);
+                    mActiveJob.Claim(this);
                     return true;
                 }
             }
@@ -283,12 +283,12 @@ namespace Game
         {
             // Target lookup needs a formation and not only a station. A target found here sends
             // the character straight into combat.
-            if (c025d95e557d6605e8d6fd531a16bb60e == null || c025d95e557d6605e8d6fd531a16bb60e.Formation == null)
+            if (mSquad == null || mSquad.Formation == null)
             {
                 return false;
             }
 
-            Character attackTarget = c025d95e557d6605e8d6fd531a16bb60e.FindAttackTarget(this);
+            Character attackTarget = mSquad.FindAttackTarget(this);
             if(attackTarget != null)
             {
                 EnterCombat(attackTarget);
@@ -302,24 +302,24 @@ namespace Game
         {
             // This acts only when the removed target is the one currently held, or when no target
             // is held.
-            if (cbaa81aa4ae745df3a828cf2b1f636eab == target || cbaa81aa4ae745df3a828cf2b1f636eab == null)
+            if (mCurrentTarget == target || mCurrentTarget == null)
             {
                 // Combat ends only if the held target is not a member of
-                // c025d95e557d6605e8d6fd531a16bb60e or there is none, so fighting a squad member's
+                // mSquad or there is none, so fighting a squad member's
                 // target is not broken off here.
-                if(c025d95e557d6605e8d6fd531a16bb60e == null || !c025d95e557d6605e8d6fd531a16bb60e.Members.Contains(cbaa81aa4ae745df3a828cf2b1f636eab))
+                if(mSquad == null || !mSquad.Members.Contains(mCurrentTarget))
                 {
                     LeaveCombat();
                 }
-                cbaa81aa4ae745df3a828cf2b1f636eab = null;
-                cd485eec3e17d4bf76a9f64fc7a3088b9 = false;
+                mCurrentTarget = null;
+                mTrackEnemy = false;
 
                 // The path is dropped only when it was heading for the position stored in
-                // c8c2255e693ebe06f978a1ee365b61f8d. The pathfinding cooldown is then reset so a
+                // mLastEnemyLocation. The pathfinding cooldown is then reset so a
                 // new search does not start at once.
-                if(DesiredPosition == c8c2255e693ebe06f978a1ee365b61f8d)
+                if(DesiredPosition == mLastEnemyLocation)
                 {
-                    cc8679aab67d545304370250b17fbe057.ClearPath();
+                    mPathfinder.ClearPath();
                     c78d575e1c9ed1f6ef7290e0d8dc6d857 = Pathfinder.PATHFIND_COOLDOWN;
                 }
             }
@@ -328,7 +328,7 @@ namespace Game
         // -- Drops the components claimed for the current job, unless they are to be kept
         private void MaintainComponents(bool keepComponents)
         {
-            if (c24374358b128544d29691bcd3a78a0be == null)
+            if (mActiveJob == null)
             {
                 return;
             }
@@ -337,22 +337,22 @@ namespace Game
             {
                 // Each claimed component is dropped whatever DropItem returns, then the list is
                 // cleared.
-                foreach (Item component in c24374358b128544d29691bcd3a78a0be.ClaimedComponents)
+                foreach (Item component in mActiveJob.ClaimedComponents)
                 {
                     bool dropped = DropItem(component);
                 }
-                c24374358b128544d29691bcd3a78a0be.ClearClaimedComponents();
+                mActiveJob.ClearClaimedComponents();
             }
         }
 
         public void Claim(Character owner)
         {
-            cf03d86dacb56c850699741a20b8eb8d7 = owner;
+            mClaimedBy = owner;
         }
 
         public void Abandon()
         {
-            cf03d86dacb56c850699741a20b8eb8d7 = null;
+            mClaimedBy = null;
         }
 
         // --Called when the gnome cannot locate a component he needs to complete his current task. Cancels the assigned job.
@@ -367,9 +367,9 @@ namespace Game
             // The modifiers multiply, so each scales the others. For example, a 0.5 happiness
             // modifier and a 0.8 exhaustion modifier with the rest at 1 give 0.4 of dt toward
             // progress.
-            float multiplier = ceecf95ae0b0bf87fd2850644af3f3633.HappinessModifier() * c862fe7208c380c5a693ab2c7f660b7bd.ExhaustionModifier() * c862fe7208c380c5a693ab2c7f660b7bd.StarvationModifier() * c862fe7208c380c5a693ab2c7f660b7bd.JobPenalty();
+            float multiplier = mMind.HappinessModifier() * mBody.ExhaustionModifier() * mBody.StarvationModifier() * mBody.JobPenalty();
             // This expects a job to be held and dereferences it without a null check.
-            return c24374358b128544d29691bcd3a78a0be.Progress(this, multiplier * dt);
+            return mActiveJob.Progress(this, multiplier * dt);
         }
 
         // -- Finishes the gnome's current task. Assumes the character has a job assigned.
@@ -378,7 +378,7 @@ namespace Game
             // The board is told first, then components are dropped while the job is still held,
             // and only then is the job released. Releasing first would make MaintainComponents
             // return early.
-            GnomanEmpire.Instance.Fortress.JobBoard.CompleteJob(c24374358b128544d29691bcd3a78a0be, this);
+            GnomanEmpire.Instance.Fortress.JobBoard.CompleteJob(mActiveJob, this);
             MaintainComponents(false);
             TakeJobImp(null);
         }
@@ -388,7 +388,7 @@ namespace Game
         public void CancelJob(string reason = null)
         {
             // This only tells the board. Forgetting the job locally happens in JobIsCanceling.
-            GnomanEmpire.Instance.Fortress.JobBoard.CancelJob(c24374358b128544d29691bcd3a78a0be);
+            GnomanEmpire.Instance.Fortress.JobBoard.CancelJob(mActiveJob);
             if (reason != null)
             {
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} {1}", Name(), reason));
@@ -398,19 +398,19 @@ namespace Game
         // -- Forgets the current job, clearing the path if it led there.
         public void JobIsCanceling()
         {
-            if (c24374358b128544d29691bcd3a78a0be == null)
+            if (mActiveJob == null)
             {
                 return;
             }
 
             // The path is cleared only if it leads to the job site, its component position or the
             // next component, so a path set for another reason survives cancellation.
-            if (DesiredPosition == c24374358b128544d29691bcd3a78a0be.Position
-                || DesiredPosition == c24374358b128544d29691bcd3a78a0be.ComponentPosition
-                || (c24374358b128544d29691bcd3a78a0be.NextComponent() != null && DesiredPosition == c24374358b128544d29691bcd3a78a0be.NextComponent().Position)
+            if (DesiredPosition == mActiveJob.Position
+                || DesiredPosition == mActiveJob.ComponentPosition
+                || (mActiveJob.NextComponent() != null && DesiredPosition == mActiveJob.NextComponent().Position)
                 )
             {
-                cc8679aab67d545304370250b17fbe057.ClearPath();
+                mPathfinder.ClearPath();
             }
 
             // Components are dropped before the job reference is cleared, for the same reason as
@@ -424,14 +424,14 @@ namespace Game
         {
             // This removes the held job from the board entirely, then releases the owner recorded
             // by Claim if there is one.
-            if (c24374358b128544d29691bcd3a78a0be != null)
+            if (mActiveJob != null)
             {
-                GnomanEmpire.Instance.Fortress.JobBoard.RemoveJob(c24374358b128544d29691bcd3a78a0be);
+                GnomanEmpire.Instance.Fortress.JobBoard.RemoveJob(mActiveJob);
             }
 
-            if (cf03d86dacb56c850699741a20b8eb8d7 != null)
+            if (mClaimedBy != null)
             {
-                cf03d86dacb56c850699741a20b8eb8d7.Abandon();
+                mClaimedBy.Abandon();
             }
         }
 
@@ -612,7 +612,7 @@ namespace Game
             ConstructionDef constructionDef;
 
             bool foundPath = false;
-            foreach (PersonalQuarters personalRoom in c99b5e261c5b87cf8f869868eba73b17f)
+            foreach (PersonalQuarters personalRoom in mBedrooms)
             {
                 foreach (Construction construction in personalRoom.Furniture)
                 {

@@ -11,7 +11,7 @@ namespace Game
         public GuardStation(int level) : base(level)
         {
             //has to be after base
-            mType = MilitaryStationType.Guard;
+            mType = MilitaryStationType.GuardArea;
             mColor = new Color(230, 149, 105, 72);
         }
 
@@ -21,7 +21,7 @@ namespace Game
             // saves rely on the base reader.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 25)
             {
-                mType = MilitaryStationType.Guard;
+                mType = MilitaryStationType.GuardArea;
             }
         }
 

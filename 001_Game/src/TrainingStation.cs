@@ -17,7 +17,7 @@ namespace Game
         public TrainingStation(Int32 level, TrainingGrounds trainingGrounds)
             : base(level)
         {
-            mType = MilitaryStationType.Training;
+            mType = MilitaryStationType.TrainingStation;
 
             mTrainingGrounds = trainingGrounds;
 

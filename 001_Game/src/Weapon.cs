@@ -339,7 +339,7 @@ namespace Game
                 var num = attackMove.AttackRange.Y;
                 // The range perk stretches only the upper bound by 10%, and only when it is
                 // positive. The test compares distanceSquared with both bounds directly.
-                if (squadPosition != null && squadPosition.Perk == SquadPerkType.IncreaseRange && num > 0)
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
                     num *= 1.1f;
                 if (attackMove.AttackRange.X <= distanceSquared && num >= distanceSquared && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
                     return true;
@@ -358,7 +358,7 @@ namespace Game
             foreach (var attackMove in weaponDef.AttackMoves)
             {
                 var val2 = attackMove.AttackRange.Y;
-                if (squadPosition != null && squadPosition.Perk == SquadPerkType.IncreaseRange && val2 > 0)
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && val2 > 0)
                     val2 *= 1.1f;
                 if (val2 > val1 && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
                     val1 = val2;
@@ -377,7 +377,7 @@ namespace Game
             foreach (var attackMove in weaponDef.AttackMoves)
             {
                 var num = attackMove.AttackRange.Y;
-                if (squadPosition != null && squadPosition.Perk == SquadPerkType.IncreaseRange && num > 0)
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
                     num *= 1.1f;
                 if (attackMove.AttackRange.X <= distanceSquared && num >= distanceSquared && (character.SkillLevel(weaponDef.Skill) >= attackMove.MinimumSkillLevel && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this))))
                     attackDefList.Add(attackMove);
@@ -398,7 +398,7 @@ namespace Game
                 if (targetedAttackMove.TargetedMaterials.Contains(materialProperty.Type))
                 {
                     var num = targetedAttackMove.AttackDef.AttackRange.Y;
-                    if (squadPosition != null && squadPosition.Perk == SquadPerkType.IncreaseRange && num > 0)
+                    if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
                         num *= 1.1f;
                     if (targetedAttackMove.AttackDef.AttackRange.X <= distanceSquared && num >= distanceSquared && (!targetedAttackMove.AttackDef.RequiresAmmo || character.Body.HasAmmo(this)) && character.SkillLevel(weaponDef.Skill) >= targetedAttackMove.AttackDef.MinimumSkillLevel)
                         attackDefList.Add(targetedAttackMove.AttackDef);

@@ -340,7 +340,7 @@ namespace Game.Behaviors
                             pickupMessage.AppendFormat("drops {0}", pickupItem.Name());
                         else
                             pickupMessage.AppendFormat("picks up {0}.", pickupItem.Name());
-                        allCombatMessages.Add(new CombatMessage(CombatMessageType.Friendly, pickupMessage.ToString()));
+                        allCombatMessages.Add(new CombatMessage(CombatMessageType.Status, pickupMessage.ToString()));
 
                         // Pickup item
                         bool pickup = c.PickupItem(pickupItem);
