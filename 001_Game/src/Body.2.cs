@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using GameLibrary.Random;
 using GameLibrary;
-using GameLibrary.Combat;
 #endregion
 
 namespace Game
@@ -36,7 +34,7 @@ namespace Game
             m_BloodLevel -= m_BleedingLevel * m_Character.RaceDef.BloodLossRate * dt;
             // The death threshold is drawn fresh each frame from the 1.8 to 1.4 range, so the
             // exact point of death from blood loss varies between frames.
-            if ( (float)m_BloodLevel < GameLibrary.Random.SimpleRand.GetFloatRange( 1.8f, 1.4f ) )
+            if ( (float)m_BloodLevel < GnomanEmpire.Instance.RandomInRange( 1.8f, 1.4f ) )
             {
                 m_IsDead = true;
                 return m_IsIncapacitated;
@@ -44,7 +42,7 @@ namespace Game
 
             // Only bleeding above a randomly drawn threshold in the 6 to 4 range lowers happiness
             // and leaves blood on the ground.
-            if ( m_BleedingLevel > GameLibrary.Random.SimpleRand.GetFloatRange( 6.0f, 4.0f ) )
+            if ( m_BleedingLevel > GnomanEmpire.Instance.RandomInRange( 6.0f, 4.0f ) )
             {
                 m_Character.Mind.AdjustHappiness( -0.5f * dt );
                 // Heavier bleeding empties the timer faster, so blood is spawned more often.
@@ -63,7 +61,7 @@ namespace Game
             {
                 // Resting restores fatigue in proportion to the race's rest time measured against
                 // the game's day length, so a longer TimePerDay speeds recovery.
-                m_RestLevel += 3.0f / ( 30f * m_Character.RaceDef.RestTime / GnomanEmpire.Instance.GameDefs.GameSettings.TimePerDay ) * dt;
+                m_RestLevel += 3.0f / ( 30f * m_Character.RaceDef.RestTime / Region.FullDayLength ) * dt;
             }
             else if ( m_Character.RaceDef.ExhaustionTime > 0.0f )
                 m_RestLevel -= 1.0f / ( 30f * m_Character.RaceDef.ExhaustionTime ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Stamina );
@@ -145,7 +143,7 @@ namespace Game
             {
                 m_TimeTillHealthCheck -= dt;
                 if ( m_TimeTillHealthCheck <= 0.0f )
-                    HealthCheck();
+                    ChangeBloodLossAlert( HealthStatusAilment.BloodLoss );
             }
 
             // Each active ailment cuts regeneration by 30 percent; with two ailments and Health
@@ -257,7 +255,7 @@ namespace Game
         public void AddSection(BodySection section)
         {
             m_BodySections.Add(section);
-            AddBodyPart(section);
+            AddEquipmentSlot(section);
         }
 
         /// <summary>
@@ -296,7 +294,7 @@ namespace Game
             if ( bodyPart.Function == BodyFunction.Gripping )
             {
                 if ( AbilityLevel( BodyFunction.Gripping ) > 0.0f )
-                    ClearHealthStatusAilment( HealthStatusAilment.DroppedItem );
+                    RemoveStatusAilment( HealthStatusAilment.DroppedItem );
             }
         }
         
@@ -452,6 +450,63 @@ namespace Game
         public List<Weapon> Weapons()
         {
             return GetListOfWeapons( true );
+        }
+
+        /// <summary>
+        /// Held weapons first, then the natural ones when asked for.
+        /// </summary>
+        private List<Weapon> GetListOfWeapons( bool includeNatural )
+        {
+            List<Weapon> weapons = new List<Weapon>( m_HeldWeapons );
+            if ( includeNatural )
+                weapons.AddRange( m_NaturalWeapons );
+            return weapons;
+        }
+
+        public List<Weapon> Weapons( float distanceSquared )
+        {
+            return Weapons().FindAll( weapon => weapon.WithinRange( distanceSquared, m_Character ) );
+        }
+
+        public bool HasWeaponInRange( float distanceSquared )
+        {
+            return Weapons().Exists( weapon => weapon.WithinRange( distanceSquared, m_Character ) );
+        }
+
+        public float MaxRange()
+        {
+            float maxRange = 0.0f;
+            foreach ( Weapon weapon in Weapons() )
+                maxRange = Math.Max( maxRange, weapon.MaxRange( m_Character ) );
+            return maxRange;
+        }
+
+        public bool HasAmmo( Weapon weapon )
+        {
+            return ConsumeAmmo( weapon.WeaponDef.AmmoItemID, false ) != null;
+        }
+
+        /// <summary>
+        /// Finds a round of the given ammo in the equipped ammo containers and, when remove is set,
+        /// takes it out of its container. Returns null when none is carried.
+        /// </summary>
+        public Item ConsumeAmmo( string ammoItemID, bool remove )
+        {
+            ItemSettings settings = GnomanEmpire.Instance.GameDefs.ItemSettings;
+            foreach ( Item accessory in EquippedItemsInSlot( EquipmentType.Accessory ) )
+            {
+                StorageContainer container = accessory as StorageContainer;
+                if ( container == null || !settings.IsAmmoContainer( accessory.ItemID ) )
+                    continue;
+                Item ammo = container.ContainedResources.Find( item => item.ItemID == ammoItemID );
+                if ( ammo != null )
+                {
+                    if ( remove )
+                        container.RemoveItem( ammo );
+                    return ammo;
+                }
+            }
+            return null;
         }
     }
 }

@@ -274,6 +274,22 @@ namespace Game
         }
 
         /// <summary>
+        /// Keeps the blood-loss ailment in step with the bleeding: set to the bleeding level while
+        /// the body bleeds, cleared once it stops.
+        /// </summary>
+        private void ChangeBloodLossAlert(HealthStatusAilment ailment)
+        {
+            if (m_BleedingLevel > 0.0f)
+            {
+                m_StatusEffects[ailment] = new HealthStatusEffect(ailment, m_BleedingLevel, 0.0f);
+            }
+            else
+            {
+                RemoveStatusAilment(ailment);
+            }
+        }
+
+        /// <summary>
         /// Sums per-section bleed rates and keeps the squirt sound tied to whether any bleeding
         /// exists. It creates the sound once when bleeding starts and clears it when bleeding
         /// stops, so repeated calls do not stack sounds.
@@ -452,7 +468,7 @@ namespace Game
             {
                 return false;
             }
-            return FreeCarry(EquipmentSlots[equipType]);
+            return AnyCanCarry(EquipmentSlots[equipType]);
         }
 
         /// <summary>

@@ -64,6 +64,22 @@ namespace Game
         private bool m_WasGoueledOut;
         private bool m_WasLynched;
 
+        private bool m_ReadyToMate;
+        private float m_CombatValue;
+        private float m_MovementPenalty;
+        private float m_JobPenalty;
+        private float m_DodgeRecovery;
+        private float m_PickupRecovery;
+        private bool m_LookingForFood;
+        private bool m_LookingForDrink;
+        private bool m_IsIncapacitated;
+        private float m_BleedTime;
+        private float m_SleepRate;
+        private float m_TimeTillHealthCheck;
+        private float mHealthRegainTimer;
+        private float mStaminaRegainTimer;
+        private List<float> m_InfectionTimers = new List<float>();
+
         private SFXEvent m_BreathingSfx;
 
         public Body(Character character)
@@ -72,8 +88,8 @@ namespace Game
             this.m_NaturalWeapons = new List<Weapon>();
             this.m_BodyFunctions = new Dictionary<BodyFunction, int>();
             this.m_BodyFunctionsModifiers = new Dictionary<BodyFunction, int>();
-            this.EmptyBodyFunctionDictionary(ref this.m_BodyFunctions);
-            this.EmptyBodyFunctionDictionary(ref this.m_BodyFunctionsModifiers);
+            this.ResetBodyFunctions(ref this.m_BodyFunctions);
+            this.ResetBodyFunctions(ref this.m_BodyFunctionsModifiers);
             this.m_BodySections = new List<BodySection>();
             this.m_EquipmentSlots = new Dictionary<EquipmentType, List<BodySection>>();
             this.m_EquipmentSlotItems = new Dictionary<EquipmentType, Item>();
@@ -121,7 +137,7 @@ namespace Game
 
             this.m_BloodLevel = 5.0f;
             this.m_BleedingLevel = 0.0f;
-            this.m_OxygenLevel = 0.0f;
+            this.m_OxygenLevel = 1.0f;
             this.m_IsSleeping = false;
             this.m_RestLevel = 17.0f;
             this.m_ThirstLevel = 2.0f;
@@ -163,8 +179,8 @@ namespace Game
             this.m_BodyFunctions = body.m_BodyFunctions;
             // Only the modifiers get a fresh dictionary here.
             this.m_BodyFunctionsModifiers = new Dictionary<BodyFunction, int>();
-            this.EmptyBodyFunctionDictionary(ref this.m_BodyFunctions);
-            this.EmptyBodyFunctionDictionary(ref this.m_BodyFunctionsModifiers);
+            this.ResetBodyFunctions(ref this.m_BodyFunctions);
+            this.ResetBodyFunctions(ref this.m_BodyFunctionsModifiers);
             this.m_BodySections = new List<BodySection>();
             this.m_EquipmentSlots = new Dictionary<EquipmentType, List<BodySection>>();
             this.m_EquipmentSlotItems = new Dictionary<EquipmentType, Item>();
@@ -218,10 +234,10 @@ namespace Game
             this.m_OxygenLevel = reader.ReadSingle();
             this.m_IsSleeping = reader.ReadBoolean();
             this.m_RestLevel = reader.ReadSingle();
-            this.m_ThirstLevel = reader.ReadSingle();
+            this.m_DigestionLevel = reader.ReadSingle();
             this.m_AwakeLevelFatigued = reader.ReadSingle();
             this.m_HungerLevel = reader.ReadSingle();
-            this.m_DigestionLevel = reader.ReadSingle();
+            this.m_ThirstLevel = reader.ReadSingle();
 
             count = reader.ReadInt32();
             // The enum keys are cast from raw ints with no range check. A duplicate key in the
@@ -286,16 +302,14 @@ namespace Game
                 this.m_ProductionLevels.Add(reader.ReadSingle());
             }
             this.m_PregnancyStage = reader.ReadSingle();
-            this.m_WasEaten = reader.ReadBoolean();
-            // Energy, temperature and metabolism are restored from the file. Drain and body heat
-            // are not read, so they keep their default of zero.
-            this.m_EnergyLevel = reader.ReadSingle();
-            this.m_Temperature = reader.ReadSingle();
-            this.m_MetabolismRate = reader.ReadSingle();
+            this.m_ReadyToMate = reader.ReadBoolean();
+            this.m_CombatValue = reader.ReadSingle();
+            this.m_DodgeRecovery = reader.ReadSingle();
+            this.m_PickupRecovery = reader.ReadSingle();
             this.m_EquippedItemLoaded = new List<KeyValuePair<EquipmentType, uint>>();
             // Equipped-slot entries exist only from save version 5 on, and only when this body
-            // definition adds extra slots. Version 80 and later store two entries, earlier ones
-            // store one. Changing these gates shifts every read after them.
+            // definition adds extra slots. Version 80 and later store one entry per extra slot,
+            // earlier ones store one. Changing these gates shifts every read after them.
             if (GnomanEmpire.Instance.LoadingSaveVersion >= 5U)
             {
                 if (this.m_EquipmentSlotItems.Count > 0)
@@ -303,7 +317,7 @@ namespace Game
                     int num = 1;
                     if (GnomanEmpire.Instance.LoadingSaveVersion >= 80U)
                     {
-                        num = 2;
+                        num = this.m_EquipmentSlotItems.Count;
                     }
                     for (int i = 0; i < num; i++)
                     {
@@ -325,12 +339,12 @@ namespace Game
             // from consuming the next record's bytes.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 38U)
             {
-                this.m_WasGoueledOut = false;
-                this.m_WasLynched = false;
+                this.m_LookingForFood = false;
+                this.m_LookingForDrink = false;
                 return;
             }
-            this.m_WasGoueledOut = reader.ReadBoolean();
-            this.m_WasLynched = reader.ReadBoolean();
+            this.m_LookingForFood = reader.ReadBoolean();
+            this.m_LookingForDrink = reader.ReadBoolean();
         }
 
         public Character Character { get { return this.m_Character; } }
@@ -392,5 +406,51 @@ namespace Game
         public bool ShouldPassOut { get { return (double)this.m_RestLevel <= (double)this.m_Character.RaceDef.PassOutLevel; } }
 
         public float HungerLevel { get { return this.m_HungerLevel; } }
+
+        public BodyDef BodyDef() { return GnomanEmpire.Instance.GameDefs.BodyDef(this.m_Character.RaceDef.BodyID); }
+
+        public RaceVisual GetRaceVisual() { return this.m_Character.RaceDef.RaceVisuals[this.m_RaceVisualIndex]; }
+
+        public void SetCharacter(Character character) { this.m_Character = character; }
+
+        /// <summary>
+        /// The section already built for this definition, which a right-side twin mirrors.
+        /// </summary>
+        public BodySection FindRightSection(string sectionName)
+        {
+            return this.m_BodySections.Find(section => section.Name.EndsWith(sectionName));
+        }
+
+        public void GetBodyPartsWithFuction(BodyFunction bodyFunction, ref List<BodyPart> bodyParts)
+        {
+            foreach (BodySection section in this.m_BodySections)
+            {
+                section.BodyPart.GetBodyPartsWithFuction(bodyFunction, ref bodyParts);
+            }
+        }
+
+        /// <summary>
+        /// Marks missing every section whose namesake is missing or severed in the other body.
+        /// </summary>
+        public void MatchMissingSections(Body other)
+        {
+            foreach (BodySection section in other.m_BodySections)
+            {
+                if ((section.Status & (BodySectionStatus.Missing | BodySectionStatus.Severed)) == 0)
+                {
+                    continue;
+                }
+                BodySection match = this.m_BodySections.Find(s => s.Name == section.Name);
+                if (match != null)
+                {
+                    match.SetMissing();
+                }
+            }
+        }
+
+        public void MatchDecorations(Body other)
+        {
+            this.m_HairColor = other.m_HairColor;
+        }
     }
 }

@@ -292,13 +292,13 @@ namespace Game
 			// An absent item is written as a sentinel ID that OnSerializationComplete checks for
 			// to restore null.
 			if (this.mEquippedItem == null) {
-				writer.Write ((uint)ConstantPool.Numbers.GetInt (68640));
+				writer.Write ((uint)A.ConstantPool.GetInt32(68640));
 			} else {
 				writer.Write (this.mEquippedItem.ID);
 			}
 			
 			if (this.mHeldItem == null) {
-				writer.Write ((UInt32)ConstantPool.Numbers.GetInt (68644));
+				writer.Write ((UInt32)A.ConstantPool.GetInt32(68644));
 			} else {
 				writer.Write (this.mHeldItem.ID);
 			}
@@ -336,13 +336,13 @@ namespace Game
 		/// </summary>
 		public void OnSerializationComplete()
 		{
-			if (this.mHeldItemID != (uint)ConstantPool.Numbers.GetInt (68664)) {
+			if (this.mHeldItemID != (uint)A.ConstantPool.GetInt32(68664)) {
 				this.mHeldItem = GnomanEmpire.Instance.EntityManager.Entity (this.mHeldItemID) as Item;
 			} else {
 				this.mHeldItem = null;
 			}
 			
-			if (this.mEquippedItemID != (uint)ConstantPool.Numbers.GetInt (68668)) {
+			if (this.mEquippedItemID != (uint)A.ConstantPool.GetInt32(68668)) {
 				this.mEquippedItem = GnomanEmpire.Instance.EntityManager.Entity (this.mEquippedItemID) as Item;
 			} else {
 				this.mEquippedItem = null;
@@ -889,10 +889,10 @@ namespace Game
 		/// </summary>
 		public int CountSections()
 		{
-			int count = ConstantPool.Numbers.GetInt (68932);
+			int count = A.ConstantPool.GetInt32(68932);
 			foreach (BodySection current in this.mConnectsTo)
 			{
-				if (!current.Status.HasFlag ((BodySectionStatus)ConstantPool.Numbers.GetInt (68936))) {
+				if (!current.Status.HasFlag ((BodySectionStatus)A.ConstantPool.GetInt32(68936))) {
 					count += current.CountSections ();
 				}
 			}
@@ -964,7 +964,7 @@ namespace Game
                 this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69024)) ||
                 this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69028)))
 			{
-				this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69032);
+				this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69032);
 			}
 			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69036)) ||
                 this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69040)))
@@ -980,12 +980,12 @@ namespace Game
 
 		public void RepairDestroyedBodySection()
 		{
-			this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69048);
+			this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69048);
 			if(this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69052)) ||
                 this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69056)) ||
                 this.mStatus.HasFlag((BodySectionStatus)A.ConstantPool.GetInt32(69060)))
 			{
-				this.mStatus &= (BodySectionStatus)ConstantPool.Numbers.GetInt (69064);
+				this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69064);
 			}
 
             this.mBloodLossRate = A.ConstantPool.GetSingle(69068);
@@ -1043,7 +1043,7 @@ namespace Game
 						
 						tiles.Add (partTile);
 						
-						if (def.EquippedDetailSpriteID != ConstantPool.Strings.GetString (10836))
+						if (def.EquippedDetailSpriteID != A.StringPool.GetString(10836))
 						{
                             BodySectionTiles detailTile = new BodySectionTiles(def.EquippedDetailSpriteID, SpriteDef.NoTintColor, this.mName.Contains("Right"));
 							detailTile.DrawOrder = this.mSectionTile.DrawOrder;
