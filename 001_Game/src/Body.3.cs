@@ -500,5 +500,25 @@ namespace Game
             }
             return CanCarry();
         }
-    }
+    
+        /// <summary>
+        /// Applies an attack to one section: the section and its parts take the damage, the
+        /// bleeding is summed again, and every ailment the hit brought on is described.
+        /// </summary>
+        public void Damage(Attack attack, BodySection section, ref List<string> hitEffects, ref List<string> statusEffects)
+        {
+            List<HealthStatusAilment> before = new List<HealthStatusAilment>(m_StatusEffects.Keys);
+            section.Damage(attack, ref hitEffects);
+            m_BleedingLevel = TotalBloodLoss();
+            ChangeBloodLossAlert(HealthStatusAilment.BloodLoss);
+            foreach (HealthStatusAilment ailment in m_StatusEffects.Keys)
+            {
+                string description = before.Contains(ailment) ? null : AilmentDescription(ailment);
+                if (description != null)
+                {
+                    statusEffects.Add(description);
+                }
+            }
+        }
+}
 }

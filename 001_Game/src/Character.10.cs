@@ -2,7 +2,6 @@ namespace Game
 {
     using Game.Behaviors;
     using GameLibrary;
-    using GameLibrary.XML;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

@@ -105,14 +105,14 @@ namespace Game
                     {
                         mFallTarget = Position;
                         mPathfinder.ClearPath();
-                        c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0f;
+                        mMoveProgress = 0f;
                     }
                 }
             }
             if ( stopPathing )
             {
                 mPathfinder.ClearPath();
-                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                mMoveProgress = 0;
             }
             // The character has to leave the old cell before Position changes. Cell() looks up the
             // cell from Position, so doing this in another order would leave the character listed
@@ -340,22 +340,22 @@ namespace Game
             }
 
 
-            ca32c13dacedad703e3e4723bde8b4e99 -= dt;
-            if ( c8f26b3c3cc9f1eaf0a1691929721dab7 > 0 )
+            mNoTargetTime += dt;
+            if ( mActionDelay > 0 )
             {
-                c8f26b3c3cc9f1eaf0a1691929721dab7 -= dt;
+                mActionDelay -= dt;
             }
 
             //-- Pathing
             if ( mFallTarget != -Vector3.One )
             {
-                c78d575e1c9ed1f6ef7290e0d8dc6d857 += GameConstants.Fact4 * dt;
+                mMoveProgress += GameConstants.Fact4 * dt;
                 // Each pass of this loop drops the character by GameConstants.Fact2 in Z and takes
                 // GameConstants.Fact4 back off the accumulator. Falling stops at the first cell
                 // that is walkable or has a floor, so one frame can fall several cells.
-                while ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f / ( (float)GameConstants.PathingFPS ) )
+                while ( mMoveProgress > 1.0f / ( (float)GameConstants.PathingFPS ) )
                 {
-                    c78d575e1c9ed1f6ef7290e0d8dc6d857 -= GameConstants.Fact4;
+                    mMoveProgress -= GameConstants.Fact4;
                     MoveTo( new Vector3( Position.X, Position.Y, Position.Z - GameConstants.Fact2 ), true );
 
                     if ( map.IsWalkable( Position ) || Cell().HasFloor() )
@@ -374,7 +374,7 @@ namespace Game
                 {
                     mFallTarget = Position;
                     mPathfinder.ClearPath();
-                    c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                    mMoveProgress = 0;
                 }
             }
 
@@ -399,14 +399,14 @@ namespace Game
                     }
                 }
 
-                c78d575e1c9ed1f6ef7290e0d8dc6d857 += moveSpeed * dt;
+                mMoveProgress += moveSpeed * dt;
                 // The accumulator gains moveSpeed * dt each frame, and each whole unit is one path
                 // step. For example, a speed of 2.5 at dt 0.5 adds 1.25, so one step is taken and
                 // 0.25 carries to the next frame. TeleportCharacters keeps stepping until the path
                 // ends, whatever the accumulator holds.
-                while ( mPathfinder.Pathing && ( c78d575e1c9ed1f6ef7290e0d8dc6d857 > 1.0f || TeleportCharacters ) )
+                while ( mPathfinder.Pathing && ( mMoveProgress > 1.0f || TeleportCharacters ) )
                 {
-                    c78d575e1c9ed1f6ef7290e0d8dc6d857 -= 1;
+                    mMoveProgress -= 1;
                     Vector3 next = mPathfinder.NextPos();
                     MapCell nextCell = GnomanEmpire.Instance.Map.GetCell( next );
                     // A cell that is not walkable may still be entered when it is the proposed
@@ -418,14 +418,14 @@ namespace Game
                         // accumulator is zeroed, so no more steps are taken this frame.
                         if ( faction != null && faction.IsHostile( Faction.PlayerFactionID ) && nextCell.EmbeddedWall is Door )
                         {
-                            c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                            mMoveProgress = 0;
                             HandleDoor( nextCell.EmbeddedWall as Door );
                             break;
                         }
                         if ( ShouldStopRunning() )
                         {
                             mPathfinder.ClearPath();
-                            c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                            mMoveProgress = 0;
                             break;
                         }
                         if ( mPathfinder.Pathing )
@@ -441,7 +441,7 @@ namespace Game
                             // leftover progress are cleared together.
                             if ( !mPathfinder.StepPath() )
                             {
-                                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                                mMoveProgress = 0;
                                 mPathfinder.ClearPath();
                             }
                         }
@@ -456,7 +456,7 @@ namespace Game
                             if ( mActiveJob.PathTo( this ) == false )
                             {
                                 CancelJob();
-                                c78d575e1c9ed1f6ef7290e0d8dc6d857 = 0;
+                                mMoveProgress = 0;
                                 continue;
                             }
                         }

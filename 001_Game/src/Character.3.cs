@@ -5,7 +5,6 @@ using System.Text;
 using Game.Behaviors;
 using GameLibrary;
 using Microsoft.Xna.Framework;
-using GameLibrary.Dependencies.Sound;
 using Math = System.Math;
 namespace Game
 {
@@ -271,7 +270,7 @@ namespace Game
         {
             if (target == null || target.mBody == null)
             {
-                return ca32c13dacedad703e3e4723bde8b4e99 > 10;
+                return mNoTargetTime > 10;
             }
             Military military = GnomanEmpire.Instance.Fortress.Military;
             // A target counts only if it is the formation's attack target, the squad leader's
@@ -392,7 +391,7 @@ namespace Game
                 }
                 // With no target and the counter at 10 or less, this returns before cancelling the
                 // job or moving.
-                if (this.ca32c13dacedad703e3e4723bde8b4e99 <= 10f)
+                if (this.mNoTargetTime <= 10f)
                 {
                     return true;
                 }
@@ -402,14 +401,14 @@ namespace Game
                 // When a target exists, the counter is reset after the check. The happiness change
                 // applies only when the counter was still 10 or less and the target clearly
                 // outclasses this character.
-                if (this.ca32c13dacedad703e3e4723bde8b4e99 <= 10f)
+                if (this.mNoTargetTime <= 10f)
                 {
                     if (this.ShouldAttack(this.mCurrentTarget))
                     {
                         this.mMind.AdjustHappiness(30);
                     }
                 }
-                this.ca32c13dacedad703e3e4723bde8b4e99 = 0f;
+                this.mNoTargetTime = 0f;
             }
             if (mActiveJob != null)
             {

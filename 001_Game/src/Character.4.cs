@@ -169,6 +169,15 @@ namespace Game
         }
 
         /// <summary>
+        /// True when the squad position asks to retreat when bleeding and the body bleeds.
+        /// </summary>
+        public bool IsRetreatingToRefill()
+        {
+            SquadPosition squadPos = SquadPosition();
+            return squadPos != null && squadPos.RetreatWhenBleeding && mBody.IsBleeding;
+        }
+
+        /// <summary>
         /// True when the squad position asks to retreat to equip and the item held in this field is
         /// armour or a weapon. A non-Item value never counts.
         /// </summary>
@@ -627,7 +636,7 @@ namespace Game
             {
                 return true;
             }
-            if (ca32c13dacedad703e3e4723bde8b4e99 > 2 /*seconds*/)
+            if (mNoTargetTime > 2 /*seconds*/)
             {
                 return false;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameLibrary;
-using GameLibrary.Combat;
 using GenericToolbox;
 
 namespace Game

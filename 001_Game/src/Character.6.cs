@@ -33,7 +33,7 @@ namespace Game
 			// Rooms are tried in ascending order of the value computed for each room, and the
 			// first piece of furniture that passes every check is claimed.
 			foreach (CommunityRoom communityRoom in from r in list
-			orderby this.c0f1c87f54d713aeca4d0f67ea663f244(r)
+			orderby this.GetDistance(r)
 			select r)
 			{
 				foreach (Construction construction in communityRoom.Furniture)
@@ -350,13 +350,13 @@ namespace Game
 				}
 			}
 			// Example: radius 4 with a multiplier of 0.6 gives Math.Round(2.4), which is 2.
-			return (int)Math.Round((double)(num * this.c4ab6b464f2c7093fa111542d20b14bc5()));
+			return (int)Math.Round((double)(num * this.FormationVisionBonus()));
 		}
 
 		public void CheckSurroundings()
 		{
 			Map map = GnomanEmpire.Instance.Map;
-			this.c1e7829ad9aac8758d2dca658243e3ede();
+			this.removeRoomVisibility();
 			int num = this.CastLightRadius();
 			if (num > 0)
 			{
@@ -366,8 +366,8 @@ namespace Game
 				this.CastLight(isHuge ? 512 : num);
 			}
 			SquadPosition squadPosition = this.SquadPosition();
-			Character character = this.c292eeab59ee399cfacb819f743baabf2();
-			Character character2 = this.cfc651c094bb6c2425df93b35259c1d69();
+			Character character = this.checkForHostileCharacters();
+			Character character2 = this.GetSquadLeaderTarget();
 			// A candidate from the second lookup replaces the first only if it is not a squad mate
 			// and can be targeted; squad mates are left to the training path below.
 			if (character2 != null && (this.mSquad == null || !this.mSquad.Members.Contains(character2)) && this.CanTarget(character2))
@@ -426,7 +426,7 @@ namespace Game
 			{
 				return false;
 			}
-			if (this.ca1c229e267765a8452de2a2bb56b9179() || this.IsRetreatingToEquip() || this.IsRetreatingToRefillAmmo())
+			if (this.IsRetreatingToRefill() || this.IsRetreatingToEquip() || this.IsRetreatingToRefillAmmo())
 			{
 				return false;
 			}
@@ -456,7 +456,7 @@ namespace Game
 		{
 			// A target that cannot be reached still counts when the line check between the two
 			// positions passes and a held weapon covers the squared distance.
-			return this.CanReach(target.Position, false) || (this.cfc5c18e61ad7f78a9510d09937848f31(this.Position, target.Position) && this.mBody.HasWeaponInRange((this.Position - target.Position).LengthSquared()));
+			return this.CanReach(target.Position, false) || (this.HasLOSTo(this.Position, target.Position) && this.mBody.HasWeaponInRange((this.Position - target.Position).LengthSquared()));
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using GameLibrary;
-using GameLibrary.Dialogue;
 
 namespace Game
 {
@@ -597,5 +596,13 @@ namespace Game
         }
 
         #endregion
-    }
+    
+        /// <summary>
+        /// The article put before a name that is not unique.
+        /// </summary>
+        private string PronounSubject()
+        {
+            return "The ";
+        }
+}
 }

@@ -66,17 +66,17 @@ namespace Game
             {
                 // Setting the countdown to zero when the creature is off lava makes it burn on the
                 // very first update after it steps into lava, not one second later.
-                c874e9a41f0ac7b27c47ef75ff8b12e84 = 0f;
+                mLavaTimer = 0f;
                 return;
             }
-            c874e9a41f0ac7b27c47ef75ff8b12e84 -= elapsed;
-            if (c874e9a41f0ac7b27c47ef75ff8b12e84 > 0f)
+            mLavaTimer -= elapsed;
+            if (mLavaTimer > 0f)
             {
                 return;
             }
             // Rearm for one second before dealing damage, so the next burn waits a full second
             // even if this one kills.
-            c874e9a41f0ac7b27c47ef75ff8b12e84 = 1f;
+            mLavaTimer = 1f;
             Weapon weapon = new Weapon(GameLibrary.NaturalWeaponDef.LavaWeapon);
             weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.LavaMaterialID;
             // Damage grows with lava depth. For example, a liquid amount of 3 gives 3 * 50 = 150.
@@ -91,7 +91,7 @@ namespace Game
             StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} falls into the lava!", Name());
             BodySection bodySection = mBody.RandomSection(null);
             mBody.Damage(attack, bodySection, ref list, ref list2);
-            List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
             // Fetch the log again here because the stored log may belong to an earlier fight. Only
             // this creature's id is passed, since lava has no opposing party.
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
@@ -221,7 +221,7 @@ namespace Game
                 // to the first body section. This assumes the body has at least one section.
                 BodySection bodySection3 = (list3.Count <= 0) ? mBody.BodySections[0] : list3[mRand.Next(list3.Count)];
                 mBody.Damage(attack, bodySection3, ref list, ref list2);
-                List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder4.ToString(), list, list2);
+                List<CombatMessage> collection = CombatMessages(stringBuilder4.ToString(), list, list2);
                 mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 foreach (CombatMessage item in collection)
                 {
@@ -295,7 +295,7 @@ namespace Game
                 StringBuilder stringBuilder3 = stringBuilder.Append("the ");
             }
             StringBuilder stringBuilder4 = stringBuilder.AppendFormat("{0}!", Name());
-            List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
             Character character = entWeapon as Character;
             // When a character fell, the log is shared by both parties so the event appears in one
             // fight record.
@@ -387,7 +387,7 @@ namespace Game
             else
             {
                 mBody.Damage(attack, bodySection, ref list, ref list2);
-                List<CombatMessage> collection = c81e33f7d34914a5b9f4ad6a9aef60884(stringBuilder.ToString(), list, list2);
+                List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
                 foreach (CombatMessage item in collection)
                 {
                     mCombatLog.Add(item);
@@ -412,5 +412,57 @@ namespace Game
                 }
             }
         }
-    }
+    
+        /// <summary>
+        /// Tries each weapon free to defend whose moves cover the attack's type; the chance grows
+        /// with this character's skill against the attacker's. A successful defence is described
+        /// in attackString.
+        /// </summary>
+        protected virtual bool DefendAttack(float attackerWeaponSkill, Attack attack, BodySection sectionHit, ref List<string> attackString)
+        {
+            foreach (Weapon weapon in mBody.Weapons())
+            {
+                if (!weapon.CanDefend())
+                {
+                    continue;
+                }
+                float defendSkill = SkillLevel(weapon.WeaponDef.Skill);
+                foreach (GameLibrary.DefendDef defendDef in weapon.DefendMoves)
+                {
+                    if (Array.IndexOf(defendDef.DefendTypes, attack.AttackDef.AttackType) < 0)
+                    {
+                        continue;
+                    }
+                    if (mRand.NextDouble() * (defendSkill + attackerWeaponSkill + 1f) < defendSkill)
+                    {
+                        weapon.Defend(defendDef);
+                        attackString.Add(string.Format("{0} with {1} {2}", defendDef.Verb, History.PossessivePronoun(), weapon.Name));
+                        return true;
+                    }
+                    break;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// One hit line holding the opening text and every hit location, then one status line
+        /// per status effect.
+        /// </summary>
+        private List<CombatMessage> CombatMessages(string text, List<string> hitEffects, List<string> statusEffects)
+        {
+            List<CombatMessage> messages = new List<CombatMessage>();
+            StringBuilder stringBuilder = new StringBuilder(text);
+            foreach (string hitEffect in hitEffects)
+            {
+                stringBuilder.Append(" ").Append(hitEffect);
+            }
+            messages.Add(new CombatMessage(CombatMessageType.Hit, stringBuilder.ToString()));
+            foreach (string statusEffect in statusEffects)
+            {
+                messages.Add(new CombatMessage(CombatMessageType.Status, statusEffect));
+            }
+            return messages;
+        }
+}
 }

@@ -96,11 +96,11 @@ namespace Game
 			{
 				GnomanEmpire.Instance.Fortress.Military.AddDefendTarget(this);
 			}
-			if (this.c3016f4f5bd2b5317b23cc900a4afa624)
+			if (this.mCombatAnnounced)
 			{
 				return;
 			}
-			this.c3016f4f5bd2b5317b23cc900a4afa624 = true;
+			this.mCombatAnnounced = true;
 			StringBuilder stringBuilder = new StringBuilder();
 			string text = Name();
 			if (!HasUniqueName())
@@ -417,5 +417,18 @@ namespace Game
 		}
 
 		private int GetSkillLevel(string skillName) => SkillLevel(skillName);
-	}
+	
+		/// <summary>
+		/// The formation's speed factor; a character outside a squad moves at its own pace.
+		/// </summary>
+		private float MoveModifier()
+		{
+			return (this.mSquad == null) ? 1f : this.mSquad.FormationMoveSpeedBonus();
+		}
+
+		private bool IsCharging()
+		{
+			return this.mTrackEnemy && this.mCurrentTarget != null && this.mPathfinder.Pathing;
+		}
+}
 }

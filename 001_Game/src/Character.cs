@@ -7,18 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Game.BehaviorTree;
 using GameLibrary;
-using GameLibrary.Extensions;
-using Game.Combat;
-using Game.Spatial.Pathfinding;
 using Game.GUI;
-using Game.Serialization;
-using Game.GeneralFramework;
-using Game.ResourceFramework;
-using GameLibrary.Model;
-using GameLibrary.Jobs;
-using GameLibrary.Generators;
-using GameLibrary.Item;
-using GameLibrary.History;
 namespace Game{
 	public partial class Character : GameEntity{
 		#region Members
@@ -58,6 +47,11 @@ namespace Game{
 		protected Random mRand;
 		private SpriteEffects mFacing;
 		private List<Workshop> mSelectedWorkshops;
+		private float mMoveProgress;
+		private float mNoTargetTime;
+		private float mActionDelay;
+		private float mLavaTimer;
+		private bool mCombatAnnounced;
 		public static bool DrawCharacterPaths = false;
 		public static bool TeleportCharacters = false;
 		#endregion
@@ -410,7 +404,7 @@ namespace Game{
 			// Any goal already held is released before the new one is stored. Assigning null
 			// releases the goal without setting a new one.
 			set{
-				this.ReleaseNeedGoal();
+				this.ReleaseCurrentNeedGoal();
 				this.mGoalEntity = value;
 			}
 		}

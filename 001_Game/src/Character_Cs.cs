@@ -320,7 +320,7 @@ namespace Game
                 if(DesiredPosition == mLastEnemyLocation)
                 {
                     mPathfinder.ClearPath();
-                    c78d575e1c9ed1f6ef7290e0d8dc6d857 = Pathfinder.PATHFIND_COOLDOWN;
+                    mMoveProgress = Pathfinder.PATHFIND_COOLDOWN;
                 }
             }
         }

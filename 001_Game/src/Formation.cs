@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 
-using Forms = System.Windows.Forms;
 
 using GUI = Game.GUI;
 using GUIC = Game.GUI.Controls;

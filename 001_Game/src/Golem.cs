@@ -4,7 +4,6 @@ using System.Linq;
 
 using Game.Behaviors;
 using GameLibrary;
-using GameLibrary.AI;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

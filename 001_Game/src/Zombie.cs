@@ -46,7 +46,7 @@ namespace Game
         #region GameEntity Implementation
         public override int TypeID()
         {
-            return GameLibrary.Nouns.Zombie;
+            return (int)EntityType.Zombie;
         }
         #endregion
 
