@@ -355,6 +355,18 @@ namespace Game
 		}
 
 		/// <summary>
+		/// The formation's position at a slot; null without a formation or for the sentinel index.
+		/// </summary>
+		public SquadPosition Position(uint index)
+		{
+			if (this._formation == null || index >= this._formation.Positions.Length)
+			{
+				return null;
+			}
+			return this._formation.Positions[index];
+		}
+
+		/// <summary>
 		/// Returns a sentinel index for a null or unknown member; Position then receives that
 		/// sentinel.
 		/// </summary>

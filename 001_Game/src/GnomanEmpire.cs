@@ -1185,6 +1185,8 @@ namespace Game
 			return weight;
 		}
 
+		public static double MappedNormalDistribution( double min, double max, double mean, double deviation ) { return MappedNormalDistribution( (float)min, (float)max, (float)mean, (float)deviation ); }
+
 		#endregion Call Me Lazy!
 
 		/// <summary>
