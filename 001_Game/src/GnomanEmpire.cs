@@ -1187,6 +1187,8 @@ namespace Game
 			return weight;
 		}
 
+		public static double MappedNormalDistribution( double min, double max, double mean, double deviation ) { return MappedNormalDistribution( (float)min, (float)max, (float)mean, (float)deviation ); }
+
 		#endregion Call Me Lazy!
 
 		/// <summary>
