@@ -322,8 +322,8 @@ namespace Game
 
             // Process vanilla file 
             String vanillaXnb = "Defs\\sprites";
-            // Vanilla sprites get an empty mod path, so their SpritePath becomes "\\" followed by
-            // the stored path.
+            // Vanilla sprites get an empty mod path, so their SpritePath stays the stored path,
+            // relative to the working directory.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
                 var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
@@ -395,7 +395,8 @@ namespace Game
                 // The def is copied before its path is rewritten, so the parsed or content-loaded
                 // source keeps its relative path.
                 SpriteDef spriteDefCopy = GameLibrary.SpriteDef.Copy(spriteDef);
-                spriteDefCopy.SpritePath = $"{modPath}\\{spriteDefCopy.SpritePath}";
+                if (modPath != "")
+                    spriteDefCopy.SpritePath = $"{modPath}\\{spriteDefCopy.SpritePath}";
                 // For workshop mods any forward slash in the stored path becomes a backslash, so
                 // e.g. "M/img/a.png" is stored as "M\\img\\a.png".
                 if (steamWorkshopItemID != 0UL)

@@ -251,11 +251,13 @@ namespace Game
 		{
 			// Create a new SpriteBatch, which can be used to draw textures.
 			_spriteBatch = new SpriteBatch( GraphicsDevice );
-			_basicEffect = Content.Load<Effect>( "Textures\\EntityEffect" );
+			// Stand-in for the Textures\EntityEffect shader: the effect compiler does not run on this
+			// system, so no effect is set and SpriteBatch draws the world with MonoGame's own sprite effect.
+			_basicEffect = null;
 			
 			_entityManager = new GameEntityManager();
 
-			_gameDefs.ReadDefs( false );
+			_gameDefs.ReadDefs();
 
 			_audioManager.LoadContent();
 			_settings.ApplyAudioChanges();
@@ -349,7 +351,7 @@ namespace Game
 					ClearGameState();
 
 					_gameDefs.ModFolder = "";
-					_gameDefs.ReadDefs( false );
+					_gameDefs.ReadDefs();
 
 					_gameState = GameState.MainMenu;
 					_guiManager.CreateMainMenu();
@@ -576,7 +578,7 @@ namespace Game
 			ClearGameState();
 			_gameDefs.ModFolder = worldOptions.ModFolder;
 			_gameDefs.SteamWorkshopItemID = worldOptions.WorkshopItemID;
-			_gameDefs.ReadDefs( false );
+			_gameDefs.ReadDefs();
 
 			_gameState = GameState.Loading;
 
