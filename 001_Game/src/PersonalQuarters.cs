@@ -18,7 +18,7 @@ namespace Game
 
         #region Constructors
 
-        public PersonalQuarters(int level) : base(RoomType.Personal, level)
+        public PersonalQuarters(int level) : base(RoomType.PersonalQuarters, level)
         {
             mOwner = null;
         }
