@@ -25,8 +25,8 @@ namespace Game
 
         protected override bool ShouldDraw()
         {
-            GameSettings settings = GnomanEmpire.Instance.Settings;
-            return mMouseHovered || (mRoomType == RoomType.DiningRoom ? settings.ShowDiningRoom : settings.ShowDormitory);
+            return mMouseHovered || (mRoomType == RoomType.DiningRoom
+                ? GnomanEmpire.Instance.Settings.ShowDiningRoom : GnomanEmpire.Instance.Settings.ShowDormitory);
         }
 
         public override void ShowUI()

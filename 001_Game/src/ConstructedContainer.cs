@@ -1,6 +1,4 @@
-using Game.Serializers;
 using GameLibrary;
-using GameLibrary.Factory;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +34,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return BasicTypeIDs.CONSTRUCTED_CONTAINER_TYPEID;
+            return (int)GameEntityType.ConstructedContainer;
         }
 
         public override void Deconstruct()

@@ -10,6 +10,7 @@ namespace Game
 {
     public partial class GameEntity
     {
+        public const uint INVALID = 0;
         uint m_id;
         bool m_markForDelete;
         Vector3 m_position;

@@ -388,7 +388,7 @@ namespace Game
     /// </summary>
     public void FixClaimedItems()
     {
-      if (this.mClaimedBy == null || this.mClaimedBy.CurrentNeedGoal == this || (this.mClaimedBy.HasItem(this) || this.mClaimedBy.Body.EquippedItems.Contains((Item) this)) || this.Parent != null && this.mClaimedBy.Body.EquippedItems.Contains(this.Parent as Item) || (this.mClaimedBy.Job != null && this.mClaimedBy.Job.ClaimedComponents.Contains((GameEntity) this)))
+      if (this.mClaimedBy == null || this.mClaimedBy.CurrentNeedGoal == this || (this.mClaimedBy.HasItem(this) || this.mClaimedBy.Body.EquippedItems.Contains((Item) this)) || this.Parent != null && this.mClaimedBy.Body.EquippedItems.Contains(this.Parent as Item) || (this.mClaimedBy.Job != null && this.mClaimedBy.Job.ClaimedComponents.Contains(this)))
         return;
       this.Abandon();
     }

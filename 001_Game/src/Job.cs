@@ -71,7 +71,7 @@ namespace Game
 			mNextComponent = 0;
 			
 			//required tool
-			mRequiredTool = setting == null ? Item.ANYTOOL : setting.RequiredToolItemID;
+			mRequiredTool = setting == null ? ItemDef.ITEMID_NONE : setting.RequiredToolItemID;
 			mRequiredCharacter = null;
 			
 			mWorkShopJob = null;
@@ -117,7 +117,7 @@ namespace Game
 			mNextComponent = 0;
 			
 			//required tool
-			mRequiredTool = setting == null ? Item.ANYTOOL : setting.RequiredToolItemID;
+			mRequiredTool = setting == null ? ItemDef.ITEMID_NONE : setting.RequiredToolItemID;
 			mRequiredCharacter = null;
 			
 			mWorkShopJob = null;
@@ -210,14 +210,14 @@ namespace Game
 				uint workshopJobWorkshopID = reader.ReadUInt32();
 				// The queue index is written only when a workshop id is, so INVALID_ID alone marks
 				// "no workshop job" and no index follows it.
-				if ( workshopJobWorkshopID != Entity.INVALID_ID )
+				if ( workshopJobWorkshopID != GameEntity.INVALID )
 				{
 					int workshopJobJob = reader.ReadInt32();
 					
 					Workshop w = GnomanEmpire.Instance.EntityManager.Entity( workshopJobWorkshopID ) as Workshop;
 					// The saved index comes from IndexOf, which gives -1 when the job has left the
 					// queue; only indices inside the current queue are restored.
-					if ( workshopJobJob > (int)JobPriority.Invalid &&
+					if ( workshopJobJob > -1 &&
 						workshopJobJob < w.JobQueue.Count )
 					{
 						mWorkShopJob = w.JobQueue[ workshopJobJob ];
@@ -378,7 +378,7 @@ namespace Game
 			writer.Write( mRequiredSkillLevel );
 			
 			if ( mClaimedBy == null )
-				writer.Write( Entity.INVALID_ID );
+				writer.Write( GameEntity.INVALID );
 			else
 				writer.Write( mClaimedBy.ID );
 			
@@ -394,7 +394,7 @@ namespace Game
 			
 			writer.Write( mRequiredTool );
 			if ( mRequiredCharacter == null )
-				writer.Write( Entity.INVALID_ID );
+				writer.Write( GameEntity.INVALID );
 			else
 				writer.Write( mRequiredCharacter.ID );
 
@@ -411,11 +411,11 @@ namespace Game
 			}
 			else
 			{
-				writer.Write( Entity.INVALID_ID );
+				writer.Write( GameEntity.INVALID );
 			}
 			
 			if ( mWheelbarrow == null )
-				writer.Write( Entity.INVALID_ID );
+				writer.Write( GameEntity.INVALID );
 			else
 				writer.Write( mWheelbarrow.ID );
 		}
@@ -473,7 +473,7 @@ namespace Game
 					continue;
 				
 				//if so, find the closest entity of that type that is free
-				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, Item.ANYMATERIAL, ItemQuality.Invalid,
+				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, MaterialProperty.MATERIALID_NONE, ItemQuality.Invalid,
 					true, false, true ) as StorageContainer;
 				
 				if ( mWheelbarrow != null )
@@ -772,7 +772,7 @@ namespace Game
 
 		public virtual bool ToolRequired()
 		{
-			return ( mRequiredTool != Item.ANYTOOL );
+			return ( mRequiredTool != ItemDef.ITEMID_NONE );
 		}
 		
 		public virtual Item FindTool()
@@ -780,7 +780,7 @@ namespace Game
 			if ( !ToolRequired() )
 				return null;
 			
-			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, Item.ANYMATERIAL, 
+			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, 
 				ItemQuality.Invalid, true, false, false );
 		}
 		
@@ -943,7 +943,7 @@ namespace Game
 
 		public virtual void ShowUI()
 		{
-			GUIManager manager = GnomanEmpire.Instance.GuiManager;
+			GuiManager manager = GnomanEmpire.Instance.GuiManager;
 			manager.HUD.ShowWindow(
 				new ViewJobUI( manager.Manager, this ),
 				false

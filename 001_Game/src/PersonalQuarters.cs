@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using GUI = Game.GUI;
-using Forms = System.Windows.Forms;
 #endregion
 
 namespace Game
@@ -58,7 +57,7 @@ namespace Game
             // Drawn while hovered, while the player is choosing a room to pick up, or when the
             // setting to show personal quarters is on.
             return mMouseHovered ||
-                GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == TileSelectionManager.Job.PickupRoom ||
+                GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == GameLibrary.JobType.CreatePersonalQuarters ||
                 GnomanEmpire.Instance.Settings.ShowPersonalQuarters;
         }
 

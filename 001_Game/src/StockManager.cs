@@ -502,7 +502,7 @@ namespace Game
                     ItemsByQuality items = ItemsByQuality( itemID );
                     if( items != null )
                     {
-                        foodDrinkCount += items.QuantityInStock( ItemQuality.UNFINE, Map.ANY );
+                        foodDrinkCount += items.QuantityInStock( ItemQuality.UNFINE, MaterialProperty.MATERIALID_NONE );
                     }
                 }
             }
@@ -819,7 +819,7 @@ namespace Game
                         continue;
 
                     // container item needs to be findable
-                    string materialID = Map.ANY;
+                    string materialID = MaterialProperty.MATERIALID_NONE;
                     if( stockJobs.Count > 0 )
                     {
                         // Once a batch has started, only items the chosen container accepts may
@@ -862,7 +862,7 @@ namespace Game
                                 StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                 // The first transport container that is reachable and accepts this
                                 // item is picked; its item def supplies the capacity.
-                                if( IsItemAvailable( character.Position, storageID, Map.ANY ) && itemStorage.AllowedItems.IsItemAllowed( itemID ) )
+                                if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) && itemStorage.AllowedItems.IsItemAllowed( itemID ) )
                                 {
                                     storage = itemStorage;
                                     itemDef = gameDefs.ItemDef( storageID );
@@ -1011,7 +1011,7 @@ namespace Game
                                     StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                     if( itemStorage.AllowedItems.IsItemAllowed( itemID ) )
                                     {
-                                        if( IsItemAvailable( character.Position, storageID, Map.ANY ) )
+                                        if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) )
                                         {
                                             storage = itemStorage;
                                             itemDef = gameDefs.ItemDef( storageID );
@@ -1076,7 +1076,7 @@ namespace Game
                     GnomanEmpire.Instance.Fortress.JobBoard.RemoveJob( item );
                     continue;
                 }
-                if( !character.CanReach( item.Position ) )
+                if( !character.CanReach( item.Position, false ) )
                     continue;
 
                 foreach( var entity in cell.Objects )
@@ -1148,7 +1148,7 @@ namespace Game
                                     StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                     if( itemStorage.AllowedItems.IsItemAllowed( obj.ItemID ) )
                                     {
-                                        if( IsItemAvailable( character.Position, storageID, Map.ANY ) )
+                                        if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) )
                                         {
                                             storage = itemStorage;
                                             itemDef = gameDefs.ItemDef( storageID );
@@ -1317,7 +1317,7 @@ namespace Game
                 if( rItem.Claimed )
                     continue;
 
-                if( !character.CanReach( rItem.Position ) )
+                if( !character.CanReach( rItem.Position, false ) )
                     continue;
 
                 if( !con.Contains( rItem ) )
@@ -1497,9 +1497,9 @@ namespace Game
                 theContainer.ReserveSlot( item );
             }
 
-            uint theeContainerGuid = (theContainer == null) ? Map.NO_GUID : theContainer.ID;
+            uint theeContainerGuid = (theContainer == null) ? GameEntity.INVALID : theContainer.ID;
             StockItemJob job = new StockItemJob( openSpot, item, new StockItemJobData( item.ID, theeContainerGuid ) );
-            if( character.CanReach( item.Position ) )
+            if( character.CanReach( item.Position, false ) )
             {
                 if( job.PathTo( character ) )
                 {
@@ -1525,9 +1525,8 @@ namespace Game
 
 
         /// <summary>
-        /// Searches unstocked items of itemID in allowed materials (Map.ANY means all), nearest to
-        /// a random point of the pile first. The default "MATERIALID_NONE" only matches an exactly
-        /// equal material key.
+        /// Searches unstocked items of itemID in allowed materials (MaterialProperty.MATERIALID_NONE,
+        /// the default, means all), nearest to a random point of the pile first.
         /// </summary>
         StockItemJob findStockItemJob( Character character, Stockpile pile, string itemID, string materialID = "MATERIALID_NONE" )
         {
@@ -1551,7 +1550,7 @@ namespace Game
             {
                 if( pile.IsMaterialAllowed(itemID, matItem.Key) )
                 {
-                    if( materialID == Map.ANY || materialID == matItem.Key )
+                    if( materialID == MaterialProperty.MATERIALID_NONE || materialID == matItem.Key )
                     {
                         theContainer = null;
                         // first empty spot for item
@@ -1612,9 +1611,9 @@ namespace Game
                     theContainer.ReserveSlot( theItem );
                 }
                 
-                uint theeContainerGuid = (theContainer == null) ? Map.NO_GUID : theContainer.ID;
+                uint theeContainerGuid = (theContainer == null) ? GameEntity.INVALID : theContainer.ID;
                 StockItemJob job = new StockItemJob( openPos, theItem, new StockItemJobData( theItem.ID, theeContainerGuid ) );
-                if( character.CanReach( theItem.Position ) )
+                if( character.CanReach( theItem.Position, false ) )
                 {
                     if( job.PathTo( character ) )
                     {

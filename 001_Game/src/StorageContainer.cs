@@ -152,7 +152,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)(TypeIDs.Resource);
+            return (int)(GameEntityType.StorageContainer);
         }
 
         public override string Name()
@@ -253,6 +253,26 @@ namespace Game
             return itemDef.EffectAmount(ItemEffectType.Storage_Container) > (mContainedResources.Count);
         }
         
+        /// <summary>
+        /// The container's storage def decides which items go in; a def that requires the same
+        /// contents takes only the item and material already inside.
+        /// </summary>
+        protected virtual bool IsAllowed(string materialID, string itemID)
+        {
+            ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
+            StorageDef storage = GnomanEmpire.Instance.GameDefs.StorageDef(itemSettings.ItemIDToStorageID(ItemID));
+            if (storage == null || !storage.AllowedItems.IsItemAllowed(itemID))
+                return false;
+            if (storage.RequireSame && mContainedResources.Count > 0)
+                return mContainedResources[0].ItemID == itemID && mContainedResources[0].MaterialID == materialID;
+            return true;
+        }
+
+        protected virtual bool IsAllowed(Item item)
+        {
+            return IsAllowed(item.MaterialID, item.ItemID);
+        }
+
         public virtual bool CanContain(string materialID, string itemID)
         {
             if (!HasOpenSlot())

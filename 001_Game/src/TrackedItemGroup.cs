@@ -170,8 +170,8 @@ namespace Game
 							}
 							continue;
 						}
-						// Kinds with no material set are counted under Material.NONE alone.
-						this.itemCount.Value += itemsByQuality.QuantityInStock(ItemQuality.Average, Material.NONE.ToString());
+						// Kinds with no material set are counted under MATERIALID_NONE alone.
+						this.itemCount.Value += itemsByQuality.QuantityInStock(ItemQuality.Average, MaterialProperty.MATERIALID_NONE);
 					}
 				}
 			}

@@ -3,7 +3,7 @@ using System.IO;
 namespace Game
 {
     /// <summary>
-    /// The trap a reset job is for. Saved as the trap's entity ID; a trap gone from the save loads
+    /// The trap a reset job is for. Saved as the trap's entity ID (0 for none); a trap gone from the save loads
     /// as null, and JobBoard drops such jobs.
     /// </summary>
     public sealed class TrapJobData : JobData
@@ -24,7 +24,7 @@ namespace Game
 
         public override void Serialize(BinaryWriter writer)
         {
-            writer.Write(mTrap == null ? GameEntity.INVALID : mTrap.ID);
+            writer.Write(mTrap == null ? 0u : mTrap.ID);
         }
     }
 }

@@ -1,0 +1,17 @@
+namespace Game
+{
+    /// <summary>
+    /// Fixed values of the ordered (grouped) job search.
+    /// </summary>
+    public static class JobConstants
+    {
+        /// <summary>Map levels between one world level and the one below it.</summary>
+        public const int Z_LEVELS_PER_WORLD_LEVEL = 1;
+
+        /// <summary>The lowest job priority; any active job ranks at least this high.</summary>
+        public const uint GOAL_MANAGER_MINIMUM_PRIORITY = 0;
+
+        /// <summary>The least quality a tool may have (ItemQuality.Poor).</summary>
+        public const int MIN_QUALITY_TOOL = 0;
+    }
+}
