@@ -220,8 +220,8 @@ namespace Game
                         manager.SpawnEntityImmediate(construction);
                     }
 
-                    character.IncreaseAttribute(CharacterAttributeType.Intelligence, GameConstants.JOB_INTELLIGENCE_PER_UNIT_DIFFICULTY * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Constitution, GameConstants.JOB_CONSTITUTION_PER_UNIT_DIFFICULTY * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Intelligence, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Constitution, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                     IncreaseSkills(character);
 

@@ -72,8 +72,8 @@ namespace Game
 
                 GnomanEmpire.Instance.EntityManager.SpawnEntity(new Game.Well(this.Position, JobData.ConstructionID, components));
 
-                character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Mechanic, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Mechanic, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                 IncreaseSkills(character);
             }

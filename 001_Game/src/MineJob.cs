@@ -15,7 +15,7 @@ namespace Game
         /// Create a new mining job
         /// </summary>
         public MineJob(Vector3 position)
-            : base(JobType.Mine, position, false, JOB_AVERAGE_AMT, JOB_AVERAGE_TIME)
+            : base(JobType.Mine, position, false, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME)
         {
             // Difficulty scales with the strength of the wall material, plus the strength of any
             // embedded mineral, so a vein cell takes longer than plain rock of the same type.
@@ -62,7 +62,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, ItemDefNames.Pickaxe, ItemQuality.Ordinary, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Ordinary, true, true);
         }
 
         public override void Complete(Character character)
@@ -73,7 +73,7 @@ namespace Game
             // A null character still clears the wall; only the training is skipped.
             if (character != null)
             {
-                character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Strength, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 IncreaseSkills(character);
             }
         }

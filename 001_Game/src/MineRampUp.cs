@@ -16,7 +16,7 @@ namespace Game
         /// Create a new mining job
         /// </summary>
         public MineRampUp(Vector3 position)
-            : base(JobType.MineRampUp, position, false, JOB_AVERAGE_AMT, JOB_AVERAGE_TIME)
+            : base(JobType.MineRampUp, position, false, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME)
         {
             mAttributeUsed = CharacterAttributeType.Strength;
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
@@ -44,7 +44,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, ItemDefNames.Pickaxe, ItemQuality.Ordinary, true, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Ordinary, true, true, true);
         }
         public override void Complete(Character character)
         {
@@ -68,7 +68,7 @@ namespace Game
             items.Add(removedItem);
 
             // The cell below is cleared so the ramp leads down into open space.
-            Vector3 underPosition = new Vector3(Position.X, Position.Y, Position.Z - Ramp.RAMP_DIFF_Z);
+            Vector3 underPosition = new Vector3(Position.X, Position.Y, Position.Z - JobConstants.Z_LEVELS_PER_WORLD_LEVEL);
             MapCell underCell = GnomanEmpire.Instance.Map.GetCell(underPosition);
             if (underCell != null)
             {
@@ -106,7 +106,7 @@ namespace Game
             entityManager.SpawnEntityImmediate(new Ramp(Position, rampID, items));
 
             // Like the stairs job, character is used here without a null check.
-            character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Strength, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
             IncreaseSkills(character);
         }
     }

@@ -16,7 +16,7 @@ namespace Game
         /// Create a new mining job
         /// </summary>
         public MineStairsUp(Vector3 position, BuildConstructionJobData data)
-            : base(JobType.MineStairsUp, position, false, JOB_AVERAGE_AMT, JOB_AVERAGE_TIME, data, false)
+            : base(JobType.MineStairsUp, position, false, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME, data, false)
         {
             mAttributeUsed = CharacterAttributeType.Strength;
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
@@ -68,7 +68,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, ItemDefNames.Pickaxe, ItemQuality.Ordinary, true, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Ordinary, true, true, true);
         }
 
         public override void Complete(Character character)
@@ -92,7 +92,7 @@ namespace Game
             items.Add(removedItem);
 
             // The cell below is cleared so the stairs lead down into open space.
-            Vector3 underPosition = new Vector3(Position.X, Position.Y, Position.Z - Stairs.STAIR_DIFF_Z);
+            Vector3 underPosition = new Vector3(Position.X, Position.Y, Position.Z - JobConstants.Z_LEVELS_PER_WORLD_LEVEL);
             MapCell underCell = GnomanEmpire.Instance.Map.GetCell(underPosition);
             if (underCell != null)
             {
@@ -149,7 +149,7 @@ namespace Game
             entityManager.SpawnEntityImmediate(down);
 
             // Unlike MineJob, character is used here without a null check.
-            character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Strength, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
             IncreaseSkills(character);
         }
 
