@@ -1025,6 +1025,49 @@ namespace Game.GUI
         }
 
         /// <summary>
+        /// Whether the tool in hand may put a job or designation on this cell: mining needs a
+        /// natural wall, digging a natural floor, designating open walkable ground, removing a
+        /// designation or cancelling a job needs one there; other jobs need a cell with no job.
+        /// </summary>
+        private bool IsValidJobCell(Vector3 pos)
+        {
+            Map map = GnomanEmpire.Instance.Map;
+            MapCell cell = map.GetCell(pos);
+            if (cell == null)
+                return false;
+            switch (m_MouseAction) {
+                case GameLibrary.JobType.Mine:
+                case GameLibrary.JobType.MineStairsUp:
+                case GameLibrary.JobType.MineRampUp:
+                    return cell.HasNaturalWall() && cell.ProposedJob == null;
+                case GameLibrary.JobType.DigHole:
+                case GameLibrary.JobType.DigRampDown:
+                case GameLibrary.JobType.DigStairsDown:
+                case GameLibrary.JobType.RemoveFloor:
+                    return !cell.HasWall() && cell.HasNaturalFloor() && !cell.HasDesignation() && cell.ProposedJob == null;
+                case GameLibrary.JobType.RemoveDesignation:
+                    return cell.HasDesignation();
+                case GameLibrary.JobType.CancelJob:
+                case GameLibrary.JobType.Deconstruct:
+                    return true;
+            }
+            if (m_StoredJobData == null && GnomanEmpire.Instance.GameDefs.JobSettings.GetJobSetting(m_MouseAction) == null)
+                return map.IsWalkable(pos) && !cell.HasWall() && !cell.HasDesignation();
+            return cell.ProposedJob == null;
+        }
+
+        /// <summary>
+        /// The cursor sprites of the tool in hand, from its job setting; none when it has none.
+        /// </summary>
+        private GameLibrary.SpriteDesc[] GetSpritesForJob()
+        {
+            JobSetting js = GnomanEmpire.Instance.GameDefs.JobSettings.GetJobSetting(m_MouseAction);
+            if (js == null || js.Sprites == null)
+                return new GameLibrary.SpriteDesc[0];
+            return js.Sprites;
+        }
+
+        /// <summary>
         /// Dark grey marks a valid job cell and light red an invalid one.
         /// </summary>
         private Color GetCellHighlightColor(Vector3 cell)
