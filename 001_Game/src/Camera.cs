@@ -178,7 +178,7 @@ namespace Game
 
             Map map = GnomanEmpire.Instance.Map;
 
-            if (inputManager.IsPressed(MouseButtons.LeftButton))
+            if (inputManager.IsPressed(MouseButtons.Left))
             {
                 // A left click only writes the mouse position and the picked isometric index to
                 // the console; it does not move the camera.
@@ -218,7 +218,7 @@ namespace Game
                     this.followTarget = null;
                 }
             }
-            else if (!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus && (inputManager.IsDown(MouseButtons.MiddleButton) || inputManager.IsDown(MouseButtons.RightButton)))
+            else if (!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus && (inputManager.IsDown(MouseButtons.Middle) || inputManager.IsDown(MouseButtons.Right)))
             {
                 // The mouse delta is divided by zoom so the map stays under the cursor while
                 // dragging. It is subtracted because the view moves opposite to the drag.

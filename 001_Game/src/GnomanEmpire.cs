@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Security;
-using System.Security.Permissions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -10,7 +8,6 @@ using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -58,6 +55,7 @@ namespace Game
 		private uint				_savedLoadingVersion;
 
 		SteamManager					_steam;
+		Configuration					_configuration = new Configuration();
 		static GnomanEmpire _instance;
 
 		/// <summary>
@@ -67,12 +65,14 @@ namespace Game
 		/// </summary>
 		private GnomanEmpire()
 		{
+			_instance               = this;
 			_currentWorld           = "";
 
 			_steam                  = new SteamManager();
 			bool steamInit          = _steam.Init();
 
 			_graphics               = new GraphicsDeviceManager( this );
+			_settings               = new GameSettings();
 			_audioManager           = new AudioManager();
 			_isGraphicsDeviceValid	= true;
 
@@ -193,6 +193,11 @@ namespace Game
 			get { return _steam; }
 		}
 
+		public Configuration Configuration
+		{
+			get { return _configuration; }
+		}
+
 		/// <summary>
 		/// Lazily creates the single game object on first access. There is no locking, so the first
 		/// access is expected from one thread before any background job starts.
@@ -217,7 +222,6 @@ namespace Game
 		/// </summary>
 		protected override void Initialize()
 		{
-			_settings = new GameSettings();
 			_settings.ApplyDisplayChanges();
 
 			_inputManager           = new InputManager();
@@ -237,7 +241,7 @@ namespace Game
 			base.Initialize();
 		}
 
-		protected override void OnExiting( Object sender, EventArgs args )
+		protected override void OnExiting( Object sender, ExitingEventArgs args )
 		{
 			base.OnExiting( sender, args );
 			_steam.Shutdown();
@@ -753,11 +757,9 @@ namespace Game
 				}
 			}
 
-			// This checks only the AppDomain code-access permission set, not the file system ACLs.
-			PermissionSet permSet = new PermissionSet( System.Security.Permissions.PermissionState.None );
-			FileIOPermission writePermission = new FileIOPermission( FileIOPermissionAccess.Write, path );
-			IPermission @permission = permSet.AddPermission( writePermission );
-		    return permSet.IsSubsetOf( AppDomain.CurrentDomain.PermissionSet );
+			// .NET has no code-access security, so an existing directory is always writable as far
+			// as the runtime is concerned; file system ACLs are not checked.
+			return true;
 		}
 
 		/// <summary>

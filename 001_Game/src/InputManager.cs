@@ -189,10 +189,10 @@ namespace Game
         /// </summary>
         public void AssignAction(KeyboardActions action, Keys key)
         {
-            if (action == KeyboardActions.Forward ||
-                action == KeyboardActions.Backwards ||
-                action == KeyboardActions.SlideLeft ||
-                action == KeyboardActions.SlideRight ||
+            if (action == KeyboardActions.Pan_Up ||
+                action == KeyboardActions.Pan_Down ||
+                action == KeyboardActions.Pan_Left ||
+                action == KeyboardActions.Pan_Right ||
                 action == KeyboardActions.TurnLeft ||
                 action == KeyboardActions.TurnRight)
             {

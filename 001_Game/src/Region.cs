@@ -410,9 +410,9 @@ namespace Game
                 return;
             InputManager input = GnomanEmpire.Instance.InputManager;
             // The loop walks a contiguous run of the enum, so new tool actions must lie between
-            // ToolMine and LevelDown. Only the first fired action in a frame is handled.
+            // ToolMine and Scroll_Up. Only the first fired action in a frame is handled.
             for (KeyboardActions action = KeyboardActions.ToolMine; 
-                        action <= KeyboardActions.LevelDown; 
+                        action <= KeyboardActions.Scroll_Up; 
                         action = action + 1)
             {
                 if (input.IsActionFired(action))

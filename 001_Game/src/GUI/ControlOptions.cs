@@ -180,41 +180,41 @@ namespace Game.GUI
 		{
 			switch (action)
 			{
-			case KeyboardActions.QuickSave:
+			case KeyboardActions.SAVE:
 				return A.StringPool.GetString(8649);
-			case KeyboardActions.Pause:
+			case KeyboardActions.KEY_PauseGame:
 				return A.StringPool.GetString(36428);
-			case KeyboardActions.RotateObject:
+			case KeyboardActions.RotateSelection:
 				return A.StringPool.GetString(36453);
-			case KeyboardActions.ShortWalls:
+			case KeyboardActions.ToggleHalfWalls:
 				return A.StringPool.GetString(36476);
-			case KeyboardActions.HiddenCells:
+			case KeyboardActions.ToggleOpaqueHiddenBlocks:
 				return A.StringPool.GetString(36499);
-			case KeyboardActions.ShowAxles:
+			case KeyboardActions.ToggleAxles:
 				return A.StringPool.GetString(36524);
-			case KeyboardActions.ShowDarkness:
+			case KeyboardActions.ToggleWorldLighting:
 				return A.StringPool.GetString(36545);
-			case KeyboardActions.PanCameraUp:
+			case KeyboardActions.Pan_Up:
 				return A.StringPool.GetString(36572);
-			case KeyboardActions.PanCameraLeft:
+			case KeyboardActions.Pan_Left:
 				return A.StringPool.GetString(36585);
-			case KeyboardActions.PanCameraDown:
+			case KeyboardActions.Pan_Down:
 				return A.StringPool.GetString(36602);
-			case KeyboardActions.PanCameraRight:
+			case KeyboardActions.Pan_Right:
 				return A.StringPool.GetString(36619);
-			case KeyboardActions.DecreaseDepth:
+			case KeyboardActions.Scroll_Down:
 				return A.StringPool.GetString(36638);
-			case KeyboardActions.IncreaseDepth:
+			case KeyboardActions.Scroll_Up:
 				return A.StringPool.GetString(36667);
-			case KeyboardActions.RotateCameraLeft:
+			case KeyboardActions.Rotate_Counter_Clockwise:
 				return A.StringPool.GetString(36696);
-			case KeyboardActions.RotateCameraRight:
+			case KeyboardActions.Rotate_Clockwise:
 				return A.StringPool.GetString(36719);
-			case KeyboardActions.ZoomIn:
+			case KeyboardActions.Zoom_In:
 				return A.StringPool.GetString(36744);
-			case KeyboardActions.ZoomOut:
+			case KeyboardActions.Zoom_Out:
 				return A.StringPool.GetString(36759);
-			case KeyboardActions.ActionButton1:
+			case KeyboardActions.BuildMenu:
 				return A.StringPool.GetString(36776);
 			case KeyboardActions.ActionButton2:
 				return A.StringPool.GetString(36807);
@@ -234,111 +234,111 @@ namespace Game.GUI
 				return A.StringPool.GetString(37024);
 			case KeyboardActions.ActionButton10:
 				return A.StringPool.GetString(37055);
-			case KeyboardActions.RecallBookmark1:
+			case KeyboardActions.BookmarkRecall1:
 				return A.StringPool.GetString(37088);
-			case KeyboardActions.RecallBookmark2:
+			case KeyboardActions.BookmarkRecall2:
 				return A.StringPool.GetString(37109);
-			case KeyboardActions.RecallBookmark3:
+			case KeyboardActions.BookmarkRecall3:
 				return A.StringPool.GetString(37130);
-			case KeyboardActions.RecallBookmark4:
+			case KeyboardActions.BookmarkRecall4:
 				return A.StringPool.GetString(37151);
-			case KeyboardActions.RecallBookmark5:
+			case KeyboardActions.BookmarkRecall5:
 				return A.StringPool.GetString(37172);
-			case KeyboardActions.RecallBookmark6:
+			case KeyboardActions.BookmarkRecall6:
 				return A.StringPool.GetString(37193);
-			case KeyboardActions.RecallBookmark7:
+			case KeyboardActions.BookmarkRecall7:
 				return A.StringPool.GetString(37214);
-			case KeyboardActions.RecallBookmark8:
+			case KeyboardActions.BookmarkRecall8:
 				return A.StringPool.GetString(37235);
-			case KeyboardActions.SetBookmark1:
+			case KeyboardActions.BookmarkSet1:
 				return A.StringPool.GetString(37256);
-			case KeyboardActions.SetBookmark2:
+			case KeyboardActions.BookmarkSet2:
 				return A.StringPool.GetString(37285);
-			case KeyboardActions.SetBookmark3:
+			case KeyboardActions.BookmarkSet3:
 				return A.StringPool.GetString(37314);
-			case KeyboardActions.SetBookmark4:
+			case KeyboardActions.BookmarkSet4:
 				return A.StringPool.GetString(37343);
-			case KeyboardActions.SetBookmark5:
+			case KeyboardActions.BookmarkSet5:
 				return A.StringPool.GetString(37372);
-			case KeyboardActions.SetBookmark6:
+			case KeyboardActions.BookmarkSet6:
 				return A.StringPool.GetString(37401);
-			case KeyboardActions.SetBookmark7:
+			case KeyboardActions.BookmarkSet7:
 				return A.StringPool.GetString(37430);
-			case KeyboardActions.SetBookmark8:
+			case KeyboardActions.BookmarkSet8:
 				return A.StringPool.GetString(37459);
-			case KeyboardActions.MineWall:
+			case KeyboardActions.ToolMine:
 				return A.StringPool.GetString(25393);
-			case KeyboardActions.MineStairsUp:
+			case KeyboardActions.ToolMineStairsUp:
 				return A.StringPool.GetString(25412);
-			case KeyboardActions.MineRampUp:
+			case KeyboardActions.ToolMineRampUp:
 				return A.StringPool.GetString(25441);
-			case KeyboardActions.DigHole:
+			case KeyboardActions.ToolDigFloor:
 				return A.StringPool.GetString(25466);
-			case KeyboardActions.DigStairsDown:
+			case KeyboardActions.ToolDigStairs:
 				return A.StringPool.GetString(25510);
-			case KeyboardActions.DigRampDown:
+			case KeyboardActions.ToolDigRamp:
 				return A.StringPool.GetString(25483);
-			case KeyboardActions.RemoveFloor:
+			case KeyboardActions.ToolRemoveFloor:
 				return A.StringPool.GetString(25541);
-			case KeyboardActions.RemoveRamp:
+			case KeyboardActions.ToolFlattenWall:
 				return A.StringPool.GetString(30216);
-			case KeyboardActions.ReplaceWall:
+			case KeyboardActions.ToolReplaceWall:
 				return A.StringPool.GetString(26437);
-			case KeyboardActions.ReplaceFloor:
+			case KeyboardActions.ToolReplaceFloor:
 				return A.StringPool.GetString(26462);
-			case KeyboardActions.PlantTree:
+			case KeyboardActions.ToolPlantTree:
 				return A.StringPool.GetString(26202);
-			case KeyboardActions.FellTree:
+			case KeyboardActions.ToolFellTree:
 				return A.StringPool.GetString(26156);
-			case KeyboardActions.CutClipping:
+			case KeyboardActions.ToolTakeClipping:
 				return A.StringPool.GetString(37488);
-			case KeyboardActions.Forage:
+			case KeyboardActions.ToolForage:
 				return A.StringPool.GetString(26367);
-			case KeyboardActions.BuildWorkshop:
+			case KeyboardActions.ToolBuildWorkshops:
 				return A.StringPool.GetString(25896);
-			case KeyboardActions.BuildMechanism:
+			case KeyboardActions.ToolBuildMechanisms:
 				return A.StringPool.GetString(26406);
-			case KeyboardActions.BuildFurniture:
+			case KeyboardActions.ToolBuildFurniture:
 				return A.StringPool.GetString(37513);
-			case KeyboardActions.BuildContainers:
+			case KeyboardActions.ToolBuildContainers:
 				return A.StringPool.GetString(37544);
-			case KeyboardActions.BuildWall:
+			case KeyboardActions.ToolBuildWall:
 				return A.StringPool.GetString(25591);
-			case KeyboardActions.BuildFloor:
+			case KeyboardActions.ToolBuildFloor:
 				return A.StringPool.GetString(25612);
-			case KeyboardActions.BuildStairsUp:
+			case KeyboardActions.ToolBuildStairsUp:
 				return A.StringPool.GetString(25635);
-			case KeyboardActions.BuildStairsDown:
+			case KeyboardActions.ToolBuildStairsDown:
 				return A.StringPool.GetString(25666);
-			case KeyboardActions.BuildRampUp:
+			case KeyboardActions.ToolBuildRampUp:
 				return A.StringPool.GetString(37571);
-			case KeyboardActions.BuildRampDown:
+			case KeyboardActions.ToolBuildRampDown:
 				return A.StringPool.GetString(37598);
-			case KeyboardActions.DesignateStockpile:
+			case KeyboardActions.ToolMakeStockpile:
 				return A.StringPool.GetString(30600);
-			case KeyboardActions.DesignateFarm:
+			case KeyboardActions.ToolMakeFarm:
 				return A.StringPool.GetString(30262);
-			case KeyboardActions.DesignatePasture:
+			case KeyboardActions.ToolMakePasture:
 				return A.StringPool.GetString(30304);
-			case KeyboardActions.DesignatePersonalQuarters:
+			case KeyboardActions.ToolMakeBedroom:
 				return A.StringPool.GetString(30628);
-			case KeyboardActions.DesignateDorm:
+			case KeyboardActions.ToolMakeDormitory:
 				return A.StringPool.GetString(30663);
-			case KeyboardActions.DesignateDiningRoom:
+			case KeyboardActions.ToolMakeDiningRoom:
 				return A.StringPool.GetString(30682);
-			case KeyboardActions.DesignateHospital:
+			case KeyboardActions.ToolMakeHospital:
 				return A.StringPool.GetString(30705);
-			case KeyboardActions.DesignateGuardArea:
+			case KeyboardActions.ToolSquadStation:
 				return A.StringPool.GetString(30722);
-			case KeyboardActions.DesignateRoute:
+			case KeyboardActions.ToolPatrolRoute:
 				return A.StringPool.GetString(30743);
-			case KeyboardActions.CleanFloor:
+			case KeyboardActions.ToolClear:
 				return A.StringPool.GetString(26686);
-			case KeyboardActions.Deconstruct:
+			case KeyboardActions.ToolDeconstruct:
 				return A.StringPool.GetString(25801);
-			case KeyboardActions.RemoveDesignation:
+			case KeyboardActions.ToolRemoveDesignation:
 				return A.StringPool.GetString(30768);
-			case KeyboardActions.CancelJob:
+			case KeyboardActions.ToolCancelJob:
 				return A.StringPool.GetString(30805);
 			default:
 				return "";

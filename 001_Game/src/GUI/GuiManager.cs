@@ -42,7 +42,7 @@ namespace Game.GUI
 		{
 			GnomanEmpire gnomanEmpire = GnomanEmpire.Instance;
 
-			manager = new Manager(gnomanEmpire, gnomanEmpire.Graphics, GnomanEmpire.Instance.Configuration.GetValue( "SKN_FILE" ));
+			manager = new Manager(gnomanEmpire, gnomanEmpire.Graphics, GnomanEmpire.Instance.Configuration.GetString( "SKN_FILE" ));
 			manager.SkinDirectory = "data/skins";
 			manager.AutoCreateRenderTarget = ( GnomanEmpire.Instance.Configuration.GetValue( "CREATE_RENDER_TARGET" ) != 0 );
 
@@ -179,7 +179,7 @@ namespace Game.GUI
 			// Builds a new manager but does not initialize it, rebuild the root window or set a
 			// render target. Initialize must run again before the manager is used. The root window
 			// and the DeviceReset subscription from the previous Initialize remain in place.
-			manager = new Manager( gnomanEmpire, gnomanEmpire.Graphics, GnomanEmpire.Instance.Configuration.GetValue( "SKN_FILE" ) );
+			manager = new Manager( gnomanEmpire, gnomanEmpire.Graphics, GnomanEmpire.Instance.Configuration.GetString( "SKN_FILE" ) );
 			manager.SkinDirectory = "data/skins";
 			manager.AutoCreateRenderTarget = ( GnomanEmpire.Instance.Configuration.GetValue( "CREATE_RENDER_TARGET" ) != 0 );
 
