@@ -42,6 +42,16 @@ namespace Game
         private int desiredZoomIdx = 4;
         
         /// <summary>
+        /// Zoom bounds over which AudioManager fades sound effects, and the quietest share kept.
+        /// </summary>
+        public const float ZOOM_NEAR_INITIAL = 0.7f;
+        public const float ZOOM_NEAR_FINAL = 0.2f;
+        public const float ZOOM_FAR_INITIAL = 3.0f;
+        public const float ZOOM_FAR_FINAL = 5.0f;
+        public const float MIN_SFX_VOLUME_NEAR = 0.25f;
+        public const float MIN_SFX_VOLUME_FAR = 0.25f;
+
+        /// <summary>
         /// Zoom levels.
         /// </summary>
         private float[] zoomLvls =

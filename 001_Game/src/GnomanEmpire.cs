@@ -54,6 +54,35 @@ namespace Game
 		/// </summary>
 		private uint				_savedLoadingVersion;
 
+		/// <summary>
+		/// The local mod folders, beside the working directory, where the new-game mod picker
+		/// also lists them; the workshop menu reads sSaveFolderPath/mlSaveFolderName/CUSTOM_PATH.
+		/// </summary>
+		public const string sSaveFolderPath = ".";
+		public const string mlSaveFolderName = "ModFolders";
+		public const string CUSTOM_PATH = "";
+		/// <summary>
+		/// Subfolder of the save folder for exported military set-ups: the save folder itself.
+		/// </summary>
+		public const string MODS_SUBFOLDER = "";
+
+		/// <summary>
+		/// Save versions at which a part of the save format changed. Saves are stamped with
+		/// GameSaveHeader.CurrentVersion, which is at or above every one of them.
+		/// </summary>
+		public enum SaveVersion : uint
+		{
+			FIXED_AXLE_ORIENTATION = 100,
+		}
+		public const uint Numeric_Materials = 66;
+		public const uint Full_MaterialID = 76;
+		public const uint New_RND_MaterialIDs = 78;
+		public const uint WalkableCrops = 80;
+		public const uint SquadsV2_SaveVersion = 86;
+		public const uint Squads_1_1_SaveVersion = 87;
+		public const uint Squads_1_2_SaveVersion = 88;
+		public const uint Squads_2_3_1_SaveVersion = 95;
+
 		SteamManager					_steam;
 		Configuration					_configuration = new Configuration();
 		static GnomanEmpire _instance;

@@ -57,7 +57,11 @@ namespace Game.Common
             }
         }
 
-        public static uint CurrentVersion = 64;
+        /// <summary>
+        /// Every serializer writes its newest format, so a save is stamped with the highest
+        /// version any reader tests (Profession reads its job-group order from 70114 on).
+        /// </summary>
+        public static uint CurrentVersion = 70114;
 
         /// <summary>
         /// Always writes every field, so the result only reads back correctly when SaveFileVersion

@@ -8,6 +8,11 @@ namespace Game.Common
     /// </summary>
     public sealed class SteamWorkshopItem
     {
+        /// <summary>
+        /// File in a mod folder that holds the folder's published Workshop item ID.
+        /// </summary>
+        public const string ITEM_ID_FILE_NAME = "WorkshopItemID.txt";
+
         PublishedFileId_t _ID;
         UGCUpdateHandle_t _UpdateHandle;
 

@@ -1049,7 +1049,7 @@ namespace Game.GUI
         /// </summary>
         private void buttonPreview_Click(object sender, EventArgs e)
         {
-            GnomanEmpire.Instance.PreviewMap( options, false, true );
+            GnomanEmpire.Instance.PreviewMap( options, false, 1 );
             GnomanEmpire.Instance.GuiManager.MenuStack.PushWindow(new Game.GUI.PreviewGameWindow(GnomanEmpire.Instance.GuiManager.Manager, options));
         }
 

@@ -300,7 +300,7 @@ namespace Game.GUI
         public void SaveGame()
         {
             ToggleSaveMenu();
-            this.mSaveTask = GnomanEmpire.Instance.SaveGame(makeBackups: true);
+            this.mSaveTask = GnomanEmpire.Instance.SaveGame();
         }
 
         public void GameOver()

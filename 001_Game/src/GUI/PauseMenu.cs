@@ -183,9 +183,10 @@ namespace Game.GUI
 			}
 			l_SavingMenu = new SavingMenu(GnomanEmpire.Instance.GuiManager.Manager);
 			GnomanEmpire.Instance.GuiManager.HUD.PushWindow(l_SavingMenu);
-			// The true argument pairs with the return-to-menu path; the switch itself happens in
-			// Update after the task completes.
-			m_SaveTask = GnomanEmpire.Instance.SaveGame(true);
+			// The game is saved in place and the switch to the main menu happens in Update after
+			// the task completes.
+			m_ReturnToMenu = true;
+			m_SaveTask = GnomanEmpire.Instance.SaveGame(false);
 		}
 	}
 }
