@@ -41,6 +41,16 @@ namespace Game
         private int desiredZoomIdx = 4;
         
         /// <summary>
+        /// Zoom bounds over which AudioManager fades sound effects, and the quietest share kept.
+        /// </summary>
+        public const float ZOOM_NEAR_INITIAL = 0.7f;
+        public const float ZOOM_NEAR_FINAL = 0.2f;
+        public const float ZOOM_FAR_INITIAL = 3.0f;
+        public const float ZOOM_FAR_FINAL = 5.0f;
+        public const float MIN_SFX_VOLUME_NEAR = 0.25f;
+        public const float MIN_SFX_VOLUME_FAR = 0.25f;
+
+        /// <summary>
         /// Zoom levels.
         /// </summary>
         private float[] zoomLvls =
@@ -177,7 +187,7 @@ namespace Game
 
             Map map = GnomanEmpire.Instance.Map;
 
-            if (inputManager.IsPressed(MouseButtons.LeftButton))
+            if (inputManager.IsPressed(MouseButtons.Left))
             {
                 // A left click only writes the mouse position and the picked isometric index to
                 // the console; it does not move the camera.
@@ -217,7 +227,7 @@ namespace Game
                     this.followTarget = null;
                 }
             }
-            else if (!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus && (inputManager.IsDown(MouseButtons.MiddleButton) || inputManager.IsDown(MouseButtons.RightButton)))
+            else if (!GnomanEmpire.Instance.Region.TileSelectionManager.HasFocus && (inputManager.IsDown(MouseButtons.Middle) || inputManager.IsDown(MouseButtons.Right)))
             {
                 // The mouse delta is divided by zoom so the map stays under the cursor while
                 // dragging. It is subtracted because the view moves opposite to the drag.

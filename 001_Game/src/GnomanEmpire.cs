@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Security;
-using System.Security.Permissions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -10,7 +8,6 @@ using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -59,7 +56,37 @@ namespace Game
 		/// </summary>
 		private uint				_savedLoadingVersion;
 
+		/// <summary>
+		/// The local mod folders, beside the working directory, where the new-game mod picker
+		/// also lists them; the workshop menu reads sSaveFolderPath/mlSaveFolderName/CUSTOM_PATH.
+		/// </summary>
+		public const string sSaveFolderPath = ".";
+		public const string mlSaveFolderName = "ModFolders";
+		public const string CUSTOM_PATH = "";
+		/// <summary>
+		/// Subfolder of the save folder for exported military set-ups: the save folder itself.
+		/// </summary>
+		public const string MODS_SUBFOLDER = "";
+
+		/// <summary>
+		/// Save versions at which a part of the save format changed. Saves are stamped with
+		/// GameSaveHeader.CurrentVersion, which is at or above every one of them.
+		/// </summary>
+		public enum SaveVersion : uint
+		{
+			FIXED_AXLE_ORIENTATION = 100,
+		}
+		public const uint Numeric_Materials = 66;
+		public const uint Full_MaterialID = 76;
+		public const uint New_RND_MaterialIDs = 78;
+		public const uint WalkableCrops = 80;
+		public const uint SquadsV2_SaveVersion = 86;
+		public const uint Squads_1_1_SaveVersion = 87;
+		public const uint Squads_1_2_SaveVersion = 88;
+		public const uint Squads_2_3_1_SaveVersion = 95;
+
 		SteamManager					_steam;
+		Configuration					_configuration = new Configuration();
 		static GnomanEmpire _instance;
 
 		/// <summary>
@@ -69,12 +96,14 @@ namespace Game
 		/// </summary>
 		private GnomanEmpire()
 		{
+			_instance               = this;
 			_currentWorld           = "";
 
 			_steam                  = new SteamManager();
 			bool steamInit          = _steam.Init();
 
 			_graphics               = new GraphicsDeviceManager( this );
+			_settings               = new GameSettings();
 			_audioManager           = new AudioManager();
 			_isGraphicsDeviceValid	= true;
 
@@ -195,6 +224,11 @@ namespace Game
 			get { return _steam; }
 		}
 
+		public Configuration Configuration
+		{
+			get { return _configuration; }
+		}
+
 		/// <summary>
 		/// Lazily creates the single game object on first access. There is no locking, so the first
 		/// access is expected from one thread before any background job starts.
@@ -219,7 +253,6 @@ namespace Game
 		/// </summary>
 		protected override void Initialize()
 		{
-			_settings = new GameSettings();
 			_settings.ApplyDisplayChanges();
 
 			_inputManager           = new InputManager();
@@ -239,7 +272,7 @@ namespace Game
 			base.Initialize();
 		}
 
-		protected override void OnExiting( Object sender, EventArgs args )
+		protected override void OnExiting( Object sender, ExitingEventArgs args )
 		{
 			base.OnExiting( sender, args );
 			_steam.Shutdown();
@@ -757,11 +790,9 @@ namespace Game
 				}
 			}
 
-			// This checks only the AppDomain code-access permission set, not the file system ACLs.
-			PermissionSet permSet = new PermissionSet( System.Security.Permissions.PermissionState.None );
-			FileIOPermission writePermission = new FileIOPermission( FileIOPermissionAccess.Write, path );
-			IPermission @permission = permSet.AddPermission( writePermission );
-		    return permSet.IsSubsetOf( AppDomain.CurrentDomain.PermissionSet );
+			// .NET has no code-access security, so an existing directory is always writable as far
+			// as the runtime is concerned; file system ACLs are not checked.
+			return true;
 		}
 
 		/// <summary>

@@ -301,7 +301,7 @@ namespace Game.GUI
         public void SaveGame()
         {
             ToggleSaveMenu();
-            this.mSaveTask = GnomanEmpire.Instance.SaveGame(makeBackups: true);
+            this.mSaveTask = GnomanEmpire.Instance.SaveGame();
         }
 
         public void GameOver()
