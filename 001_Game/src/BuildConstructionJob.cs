@@ -56,7 +56,7 @@ namespace Game
     {
         #region Constructor
         public BuildConstructionJob(Vector3 position, BuildConstructionJobData data)
-            : base(JobType.ConstructionWork, position, false, 1f, 0, data, true)
+            : base(JobType.BuildConstruction, position, false, 1f, 0, data, true)
         {
             // Reads the data passed to the base constructor, so the base must store it before this
             // line runs.

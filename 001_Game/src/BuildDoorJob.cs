@@ -17,7 +17,7 @@ namespace Game
         string mDoorConstructionID;
 
         public BuildDoorJob(Vector3 position, string constructionID)
-            : base(JobType.BuildDoor, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildDoorID).Time, (byte)0)
+            : base(JobType.BuildDoor, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildDoor).Time, (byte)0)
         {
 			mAttributeUsed = CharacterAttributeType.None;
 

@@ -15,14 +15,9 @@ namespace Game
         {
             var allowedTypes = GetAllowedJobTypes(new JobType[]
             {
-                JobType.GatherFood,
-                JobType.GatherGrubs,
-                JobType.GatherCreatureFood,
-                JobType.GatherWeeds,
                 JobType.Forage,
                 JobType.Mine,
-                JobType.Dig,
-                JobType.Channel
+                JobType.DigHole,
             });
 
             // With no allowed type there is nothing to match, so the job board is not scanned at
@@ -82,10 +77,8 @@ namespace Game
         {
             var allowedTypes = GetAllowedJobTypes(new JobType[]
             {
-                JobType.CutTree,
-                JobType.RemoveStump,
-                JobType.Fish,
-                JobType.Hunt
+                JobType.FellTree,
+                JobType.ButcherLiveAnimal
             });
 
             if (allowedTypes.Count == 0)
@@ -99,22 +92,16 @@ namespace Game
         {
             var allowedTypes = GetAllowedJobTypes(new JobType[]
             {
-                JobType.Build,
-                JobType.BuildFort,
-                JobType.BuildManufacture,
+                JobType.BuildConstruction,
                 JobType.BuildWall,
+                JobType.BuildWorkshop,
                 JobType.BuildFloor,
                 JobType.BuildDoor,
-                JobType.BuildStairs,
-                JobType.BuildRamp,
-                JobType.BuildWorkshop,
+                JobType.BuildStairsUp,
+                JobType.BuildRampUp,
                 JobType.BuildMechanism,
-                JobType.BuildTrap,
-                JobType.BuildBridge,
-                JobType.BuildWindow,
                 JobType.BuildContainer,
                 JobType.BuildFurniture,
-                JobType.BuildPipe
             });
 
             if (allowedTypes.Count == 0)
@@ -168,7 +155,7 @@ namespace Game
         {
             // Either permission is enough to look for an automaton job. When none is found, the
             // search falls through to the other types below.
-            if (this.mMind.AllowedToPerformJobType(JobType.BuildHaul) || this.mMind.AllowedToPerformJobType(JobType.StockManipulation))
+            if (this.mMind.AllowedToPerformJobType(JobType.StockItem) || this.mMind.AllowedToPerformJobType(JobType.StockMultiple))
             {
                 var job = FindAutomatonJob(this);
 
@@ -185,13 +172,12 @@ namespace Game
             var allowedTypes = GetAllowedJobTypes(new JobType[]
             {
                 JobType.Deconstruct,
-                JobType.Repair,
-                JobType.Reload,
+                JobType.RepairAutomaton,
+                JobType.RefuelAutomaton,
                 JobType.Refuel,
-                JobType.Salvage,
-                JobType.Demolish,
-                JobType.Operate,
-                JobType.Patrol
+                JobType.DisassembleAutomaton,
+                JobType.TurnCrank,
+                JobType.CreatePatrolRoute
             });
 
             if (allowedTypes.Count == 0)
@@ -205,7 +191,7 @@ namespace Game
 
             // The checks run in a fixed order: heal, feed, install limb, remove limb. A pending
             // heal job always wins over feeding.
-            if (this.mMind.AllowedToPerformJobType(JobType.HealPatient))
+            if (this.mMind.AllowedToPerformJobType(JobType.HealPatientJob))
             {
                 var job = GnomanEmpire.Instance.Fortress.RoomManager.FindHealPatientJob(this);
 
@@ -217,7 +203,7 @@ namespace Game
                 }
             }
 
-            if (this.mMind.AllowedToPerformJobType(JobType.FeedPatient))
+            if (this.mMind.AllowedToPerformJobType(JobType.FeedPatientJob))
             {
                 var job = GnomanEmpire.Instance.Fortress.RoomManager.FindFeedPatientJob(this);
 
@@ -304,7 +290,7 @@ namespace Game
 
             // The same pattern applies here. The first allowed kind that yields a job ends the
             // search.
-            if (mMind.AllowedToPerformJobType(JobType.TendAnimal))
+            if (mMind.AllowedToPerformJobType(JobType.PastureAnimal))
             {
                 var job = pastureManager.FindPastureAnimalJob(this);
 
@@ -328,7 +314,7 @@ namespace Game
                 }
             }
 
-            if (mMind.AllowedToPerformJobType(JobType.TendFarmableAnimal))
+            if (mMind.AllowedToPerformJobType(JobType.FarmAnimal))
             {
                 var job = pastureManager.FindFarmableAnimalJob(this);
 
@@ -384,7 +370,7 @@ namespace Game
             if (this.mLastSeek > MindConstants.MinSeekWorkDelay)
                 return true;
 
-            if (mMind.AllowedToPerformJobType(JobType.Haul) || mMind.AllowedToPerformJobType(JobType.Cook) || mMind.AllowedToPerformJobType(JobType.Clean) || mMind.AllowedToPerformJobType(JobType.Milk) || mMind.AllowedToPerformJobType(JobType.Pacify))
+            if (mMind.AllowedToPerformJobType(JobType.StockItem) || mMind.AllowedToPerformJobType(JobType.CraftItem) || mMind.AllowedToPerformJobType(JobType.CleanFloor) || mMind.AllowedToPerformJobType(JobType.FarmAnimal))
             {
                 var currentMap = GnomanEmpire.Instance.Map;
                 var stockManager = GnomanEmpire.Instance.Fortress.StockManager;

@@ -11,7 +11,7 @@ namespace Game
         {
             // PermittedJobTypes may remove AlarmRepair, and an empty result means this worker may
             // not repair alarms at all.
-            List<JobType> jobTypes = PermittedJobTypes(new JobType[] { JobType.AlarmRepair });
+            List<JobType> jobTypes = PermittedJobTypes(new JobType[] { JobType.SoundAlarm });
 
             if (jobTypes.Count == 0)
             {

@@ -15,7 +15,7 @@ namespace Game
         private Job mChildJob;
 
         public ClearTileJob(Vector3 position)
-            : base(JobType.ClearTile, position, false, 1f, 0)
+            : base(JobType.CleanFloor, position, false, 1f, 0)
         {
         }
 
@@ -34,7 +34,7 @@ namespace Game
                 case JobType.StockMultiple:
                     mChildJob = new StockMultiple(reader);
                     break;
-                case JobType.StockPile:
+                case JobType.StockResourcePile:
                     mChildJob = new StockResourcePileJob(reader);
                     break;
                 default:

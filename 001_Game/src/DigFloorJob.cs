@@ -11,7 +11,7 @@ namespace Game
     /// </summary>
     public sealed class DigFloorJob : OrderedJob
     {
-        public DigFloorJob(Vector3 position) : base(JobType.DigFloor, position, true, 10f, 0, null, true)
+        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, 10f, 0, null, true)
         {
             this.mAttributeUsed = CharacterAttributeType.None;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;

@@ -142,9 +142,9 @@ namespace Game
         {
             // Characters allowed none of the three farm job types return early, before any
             // sorting.
-            if (!character.Mind.AllowedToPerformJobType(JobType.Till) &&
-                !character.Mind.AllowedToPerformJobType(JobType.Harvest) &&
-                !character.Mind.AllowedToPerformJobType(JobType.Plant))
+            if (!character.Mind.AllowedToPerformJobType(JobType.TillSoil) &&
+                !character.Mind.AllowedToPerformJobType(JobType.Forage) &&
+                !character.Mind.AllowedToPerformJobType(JobType.PlantSeed))
             {
                 return null;
             }
@@ -189,7 +189,7 @@ namespace Game
             Vector3 position = farm.UntilledSpot();
 
             // A spot of -Vector3.One means the farm has nothing left to till.
-            if (position != -Vector3.One && character.Mind.AllowedToPerformJobType(JobType.Till))
+            if (position != -Vector3.One && character.Mind.AllowedToPerformJobType(JobType.TillSoil))
             {
                 TillSoilJob job = new TillSoilJob(position);
 
@@ -212,7 +212,7 @@ namespace Game
             // Farms with no seed material chosen never produce planting jobs.
             if (position != -Vector3.One && farm.SeedMaterialID != GameConstants.MaterialNone)
             {
-                if (character.Mind.AllowedToPerformJobType(JobType.Plant))
+                if (character.Mind.AllowedToPerformJobType(JobType.PlantSeed))
                 {
                     StockManager stockMgr = GnomanEmpire.Instance.Fortress.StockManager;
 
@@ -247,7 +247,7 @@ namespace Game
 
             if (position != -Vector3.One)
             {
-                if (character.Mind.AllowedToPerformJobType(JobType.Harvest))
+                if (character.Mind.AllowedToPerformJobType(JobType.Forage))
                 {
                     ForageJob job = new ForageJob(position);
 

@@ -13,7 +13,7 @@ namespace Game
     public sealed class FlattenJob : Job
     {
         public FlattenJob(Vector3 position) :
-            base(JobType.Use_Tool, position, true, JobPriority.Medium, 25)
+            base(JobType.RemoveRamp, position, true, JobPriority.Medium, 25)
         {
             mAttributeUsed = CharacterAttributeType.Mining;
 

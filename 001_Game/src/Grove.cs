@@ -202,7 +202,7 @@ namespace Game
 
 		protected override bool ShouldDraw()
 		{
-			return this.mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.DesignateGrove || GnomanEmpire.Instance.Settings.ShowFarms;
+			return this.mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.CreateGrove || GnomanEmpire.Instance.Settings.ShowFarms;
 		}
 
 		public override void Draw(SpriteBatch spriteBatch, Vector3 pos, float visibility)

@@ -198,8 +198,8 @@ namespace Game
         {
             // An early exit skips sorting the groves when the character may do none of the four
             // jobs.
-            if (!character.Mind.AllowedToPerformJobType(JobType.PlantTrees) &&
-                !character.Mind.AllowedToPerformJobType(JobType.TakeClipping) &&
+            if (!character.Mind.AllowedToPerformJobType(JobType.PlantTree) &&
+                !character.Mind.AllowedToPerformJobType(JobType.CutClipping) &&
                 !character.Mind.AllowedToPerformJobType(JobType.Forage) &&
                 !character.Mind.AllowedToPerformJobType(JobType.FellTree))
             {
@@ -218,7 +218,7 @@ namespace Game
             // felling beats a farther grove's planting.
             foreach (Grove grove in sortedGroves)
             {
-                if (character.Mind.AllowedToPerformJobType(JobType.PlantTrees))
+                if (character.Mind.AllowedToPerformJobType(JobType.PlantTree))
                 {
                     job = this.TryToGetPlantSpot(grove, character);
 
@@ -228,7 +228,7 @@ namespace Game
                     }
                 }
 
-                if (character.Mind.AllowedToPerformJobType(JobType.TakeClipping))
+                if (character.Mind.AllowedToPerformJobType(JobType.CutClipping))
                 {
                     job = this.TryToGetClipSpot(grove, character);
 

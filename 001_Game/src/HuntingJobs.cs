@@ -39,7 +39,7 @@ namespace Game
         protected Vector3 mComponentPosition;
 
         public ButcherJob( Vector3 position, Vector3 componentPosition, BodyPartItem bodyPartItem, float difficulty, int requiredSkill, ButcherJobData data )
-            : base( JobType.ButcherBodyPart, position, ( position == Vector3.Zero ), difficulty, requiredSkill, data, false )
+            : base( JobType.Butcher, position, ( position == Vector3.Zero ), difficulty, requiredSkill, data, false )
         {
             mAttributeUsed = CharacterAttributeType.Strength;
             mComponentPosition = componentPosition;
@@ -257,7 +257,7 @@ namespace Game
     public sealed class PastureAnimalJob : Job
     {
         public PastureAnimalJob( Vector3 position, Character animal, float difficulty, int requiredSkill )
-            : base( JobType.FarmAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
+            : base( JobType.PastureAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
         {
             mAttributeUsed = CharacterAttributeType.Dexterity;
             this.mRequiredCharacter = animal;
@@ -320,7 +320,7 @@ namespace Game
     public sealed class FarmAnimalJob : Job
     {
         public FarmAnimalJob( Vector3 position, Character animal, float difficulty, int requiredSkill )
-            : base( JobType.FarmAnimalProducts, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
+            : base( JobType.FarmAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
         {
             mAttributeUsed = CharacterAttributeType.Dexterity;
             this.mRequiredCharacter = animal;

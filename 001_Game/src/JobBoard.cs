@@ -410,12 +410,12 @@ namespace Game
 		/// </summary>
 		public void AddGroupJobs(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.NONE, List<JobComponent> components = null)
 		{
-			if (jobType == JobType.Mining || jobType == JobType.Flattening)
+			if (jobType == JobType.Mine || jobType == JobType.RemoveRamp)
 			{
 				this.AddGroupedMiningJob(rect, z, jobType);
 				return;
 			}
-			if (jobType == JobType.BuildFloor || jobType == JobType.DigFloor)
+			if (jobType == JobType.BuildFloor || jobType == JobType.DigHole)
 			{
 				this.AddBuildOrderedGroupJob(rect, z, jobType, constructionID, orientation, components);
 			}

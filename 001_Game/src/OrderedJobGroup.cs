@@ -105,7 +105,7 @@ namespace Game
             // Otherwise the position is skipped without any notice.
             switch(m_JobType)
             {
-            case JobType.DIG_FLOOR:
+            case JobType.DigHole:
             {
                 var cellBelow = zoneMap.GetCell((int)position.Z - JobConstants.Z_LEVELS_PER_WORLD_LEVEL, (int)position.Y, (int)position.X);
                 // A floor can be dug where there is natural floor or a ramp top, or over an empty
@@ -114,7 +114,7 @@ namespace Game
                     m_VisibleJobs.Add(new DigFloorJob(position));
             }
             break;
-            case JobType.DIG_FLOOR_DOWN:
+            case JobType.RemoveFloor:
             {
                 if(cell.HasWall() || !cell.HasNaturalFloor() || cell.HasDesignation())
                     break;
@@ -122,7 +122,7 @@ namespace Game
                 m_VisibleJobs.Add(new RemoveFloorJob(position));
             }
             break;
-            case JobType.BUILD_WALL:
+            case JobType.BuildWall:
             {
                 // A wall needs at least one component, so a null or empty list produces no job.
                 if(!cell.HasWall() && cell.HasFloor() && !cell.HasRamp() && !cell.HasDesignation() && zoneMap.IsWalkable(position) && components != null && components.Count > 0)
@@ -134,7 +134,7 @@ namespace Game
                 }
             }
             break;
-            case JobType.BUILD_WALL_FLOOR:
+            case JobType.BuildWallFloor:
             {
                 // Air cells bypass every other check, including the designation check.
                 if(cell.IsAir() || (!cell.HasWall() && cell.HasFloor() && !cell.HasRamp() && !cell.HasDesignation() && zoneMap.IsWalkable(position)))

@@ -202,7 +202,7 @@ namespace Game
 
         protected override bool ShouldDraw()
         {
-            return mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.PasturePosts || GnomanEmpire.Instance.Settings.ShowPastures;
+            return mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.CreatePasture || GnomanEmpire.Instance.Settings.ShowPastures;
         }
 
         public override void Draw(SpriteBatch spriteBatch, Vector3 pos, float visibility)

@@ -58,7 +58,7 @@ namespace Game
         /// <param name="position">The position near where the tribute is gathered</param>
         /// <param name="data">job startup data</param>
         public SendTributeJob(Vector3 position, SendTributeJobData data)
-            : base(GameLibrary.JobType.SendMerchant, position, false, 0.5f, 3, data, false)
+            : base(GameLibrary.JobType.SendTribute, position, false, 0.5f, 3, data, false)
         {
             mEnvoy = null;
             mLocationPosition = Position;

@@ -16,7 +16,7 @@ namespace Game
         private bool mAlarmStatus;
         #region Constructors
         public SoundAlarm(Vector3 position, bool alarmStatus)
-            : base(JobType.EngageLockdown, position, false, 1f, 0)
+            : base(JobType.SoundAlarm, position, false, 1f, 0)
         {
             mAttributeUsed = CharacterAttributeType.Constitution;
             mAlarmStatus = alarmStatus;

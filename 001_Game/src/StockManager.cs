@@ -1054,7 +1054,7 @@ namespace Game
 
             // ToList makes a snapshot, so RemoveJob below does not break this enumeration. The
             // foreach cast assumes every CLEAR_TILE_JOB is a ClearTileJob.
-            List<Job> clearJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where( j => j.Type == JobType.CLEAR_TILE_JOB ).OrderBy( j => Map.DistanceSquaredWithBias( character.Position, j.Position ) ).ToList();
+            List<Job> clearJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where( j => j.Type == JobType.CleanFloor ).OrderBy( j => Map.DistanceSquaredWithBias( character.Position, j.Position ) ).ToList();
             foreach( ClearTileJob item in clearJobs )
             {
                 // An unclaimed child job is dropped so the tile can be given a fresh haul.

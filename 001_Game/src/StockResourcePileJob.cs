@@ -22,7 +22,7 @@ namespace Game
         /// already hold their claims.
         /// </summary>
         public StockResourcePileJob(Vector3 position, List<StockResourceJob> itemJobs)
-            : base(JobType.StockPile, position, false, 1f, 0, null, false)
+            : base(JobType.StockResourcePile, position, false, 1f, 0, null, false)
         {
             mItemJobs = itemJobs;
             foreach (var item in mItemJobs)

@@ -10,7 +10,7 @@ namespace Game
 		/// <summary>
 		/// Half the difficulty weighting of felling; the agility reward is still 0.5 * mDifficulty.
 		/// </summary>
-		public TakeClippingJob(Vector3 position) : base(JobType.TakeClippings, position, true, 0.25f, 3)
+		public TakeClippingJob(Vector3 position) : base(JobType.CutClipping, position, true, 0.25f, 3)
 		{
 			mAttributeUsed = CharacterAttributeType.Agility;
 			mSFX = new SFXEvent("clippings-off-1new", mPosition);

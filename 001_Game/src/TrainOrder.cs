@@ -14,7 +14,7 @@ namespace Game
     public sealed class TrainOrder : Job
     {
         public TrainOrder(Vector3 pos, TrainingGrounds trainingGrounds)
-            : base(JobType.Train, pos, false, JobPrecedence.Medium, ProgressType.Gradual, new TrainJobData(trainingGrounds), false)
+            : base(JobType.TrainOrder, pos, false, JobPrecedence.Medium, ProgressType.Gradual, new TrainJobData(trainingGrounds), false)
         {
             
         }

@@ -234,7 +234,12 @@ namespace GameLibrary
 		RepairAutomaton,
 		DisassembleAutomaton,
 		RebuildAutomaton,
-		SpawnWater
+		SpawnWater,
+		BuildWallArea,
+		CreateTherapyRoom,
+		PlaceNormal,
+		PlaceOnTop,
+		PlaceOnWall
 	}
 
 	/// <summary>

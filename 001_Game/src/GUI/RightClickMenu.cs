@@ -170,7 +170,7 @@ namespace Game.GUI
             JobType type = item.Action.Type;
             switch (type)
             {
-                case JobType.Build_Workshop:
+                case JobType.BuildWorkshop:
                     return GenerateBuilding(item.Action.ID);
 
                 case JobType.PlaceNormal:
@@ -178,7 +178,7 @@ namespace Game.GUI
                 case JobType.PlaceOnWall:
                     return GenerateConstruction(item.Action);
 
-                case JobType.WorkAtWorkshop:
+                case JobType.BuildMechanism:
                     return GenerateMechanism(item.Action.ID);
 
                 default:
@@ -204,7 +204,7 @@ namespace Game.GUI
                 case JobType.MineRampUp:
                     return HUD.OnMineRampUp;
 
-                case JobType.DigFloor:
+                case JobType.DigHole:
                     return HUD.OnDigFloor;
 
                 case JobType.DigStairsDown:
@@ -216,28 +216,28 @@ namespace Game.GUI
                 case JobType.RemoveFloor:
                     return HUD.OnRemoveFloor;
 
-                case JobType.Flatten:
+                case JobType.RemoveRamp:
                     return HUD.OnFlatten;
 
-                case JobType.Build_Wall_Replace:
+                case JobType.ReplaceWall:
                     return HUD.OnReplaceWall;
 
-                case JobType.Build_Floor_Replace:
+                case JobType.ReplaceFloor:
                     return HUD.OnReplaceFloor;
 
-                case JobType.Build_Floor_FillHole:
+                case JobType.FillHole:
                     return HUD.OnFillHole;
 
-                case JobType.Farm:
+                case JobType.CreateFarm:
                     return HUD.OnFarm;
 
-                case JobType.Farm_Underground:
+                case JobType.CreateUndergroundFarm:
                     return HUD.OnUndergroundFarm;
 
-                case JobType.Pasture:
+                case JobType.CreatePasture:
                     return HUD.OnPasture;
 
-                case JobType.Grove:
+                case JobType.CreateGrove:
                     return HUD.OnGrove;
 
                 case JobType.PlantTree:
@@ -246,64 +246,64 @@ namespace Game.GUI
                 case JobType.FellTree:
                     return HUD.OnFellTree;
 
-                case JobType.TakeClipping:
+                case JobType.CutClipping:
                     return HUD.OnTakeClipping;
 
                 case JobType.Forage:
                     return HUD.OnForage;
                     
-                case JobType.Build_Door:
+                case JobType.BuildDoor:
                     return HUD.OnBuild_Door;
 
-                case JobType.Build_Wall:
+                case JobType.BuildWall:
                     return HUD.OnBuild_Wall;
 
-                case JobType.Build_Floor:
+                case JobType.BuildFloor:
                     return HUD.OnBuild_Floor;
 
-                case JobType.Build_StairsUp:
+                case JobType.BuildStairsUp:
                     return HUD.OnBuild_StairsUp;
 
-                case JobType.Build_StairsDown:
+                case JobType.BuildStairsDown:
                     return HUD.OnBuild_StairsDown;
 
-                case JobType.Build_InclineUp:
+                case JobType.BuildInclineUp:
                     return HUD.OnBuild_InclineUp;
 
-                case JobType.Build_InclineDown:
+                case JobType.BuildInclineDown:
                     return HUD.OnBuild_InclineDown;
 
-                case JobType.Build_RampUp:
+                case JobType.BuildRampUp:
                     return HUD.OnBuild_RampUp;
 
-                case JobType.Build_RampDown:
+                case JobType.BuildRampDown:
                     return HUD.OnBuild_RampDown;
 
-                case JobType.Build_Scaffolding:
+                case JobType.BuildScaffolding:
                     return HUD.OnBuild_Scaffolding;
 
-                case JobType.Build_Stockpile:
+                case JobType.CreateStockpile:
                     return HUD.OnStockpile;
 
-                case JobType.Build_Bedroom:
+                case JobType.CreatePersonalQuarters:
                     return HUD.OnBedroom;
 
-                case JobType.Build_Dormitory:
+                case JobType.CreateDormitory:
                     return HUD.OnDormitory;
 
-                case JobType.Build_DiningRoom:
+                case JobType.CreateDiningRoom:
                     return HUD.OnDiningRoom;
 
-                case JobType.Build_Hospital:
+                case JobType.CreateHospital:
                     return HUD.OnHospital;
 
-                case JobType.Build_SquadStation:
+                case JobType.CreateGuardArea:
                     return HUD.OnSquadStation;
 
-                case JobType.Build_PatrolRoute:
+                case JobType.CreatePatrolRoute:
                     return HUD.OnPatrolRoute;
 
-                case JobType.Build_Clear:
+                case JobType.CleanFloor:
                     return HUD.OnClearTile;
 
                 case JobType.Deconstruct:
@@ -315,7 +315,7 @@ namespace Game.GUI
                 case JobType.CancelJob:
                     return HUD.OnCancelJob;
 
-                case JobType.Build_Well:
+                case JobType.BuildWell:
                     return HUD.OnBuild_Well;
 
                 default:
@@ -358,15 +358,15 @@ namespace Game.GUI
                 // settings.
                 if (action.Type == JobType.PlaceNormal)
                 {
-                    manager.SetMouseAction(JobType.PlaceNormal, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
                 }
                 else if (action.Type == JobType.PlaceOnWall)
                 {
-                    manager.SetMouseAction(JobType.PlaceOnWall, new BuildConstructionJobData(conId, CameraOrientation.South), false, false, false);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.South), false, false, false);
                 }
                 else
                 {
-                    manager.SetMouseAction(JobType.PlaceOnTop, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
                 }
             };
 
@@ -393,7 +393,7 @@ namespace Game.GUI
             item.Click += (object sender, EventArgs e) =>
             {
                 TileSelectionManager manager = GnomanEmpire.Instance.Region.TileSelectionManager;
-                manager.SetMouseAction(JobType.PlaceNormal, new BuildWorkshopJobData((string)item.Tag, CameraOrientation.North), false, false, false);
+                manager.SetMouseAction(JobType.BuildWorkshop, new BuildWorkshopJobData((string)item.Tag, CameraOrientation.North), false, false, false);
             };
 
             return item;
@@ -431,7 +431,7 @@ namespace Game.GUI
             {
                 TileSelectionManager manager = GnomanEmpire.Instance.Region.TileSelectionManager;
                 // Mechanisms are placed with the WorkAtWorkshop job type, always facing North.
-                manager.SetMouseAction(JobType.WorkAtWorkshop, new BuildMechanismJobData((string)item.Tag, CameraOrientation.North), false, false, false);
+                manager.SetMouseAction(JobType.BuildMechanism, new BuildMechanismJobData((string)item.Tag, CameraOrientation.North), false, false, false);
             };
 
             return item;

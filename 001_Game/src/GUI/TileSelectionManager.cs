@@ -21,7 +21,7 @@ namespace Game.GUI
             m_GroundSelect = false;
             m_AlwaysShowTile = false;
             m_StoredOrientation = default(GameLibrary.CameraOrientation);
-            m_MouseAction = GameLibrary.JobType.None;
+            m_MouseAction = GameLibrary.JobType.Invalid;
             m_StoredSubtype = "";
 
             m_ListClickedCells = new List<Vector3>();
@@ -83,7 +83,7 @@ namespace Game.GUI
         /// </summary>
         public bool HasFocus {
             get {
-                if (m_MouseAction == GameLibrary.JobType.None) {
+                if (m_MouseAction == GameLibrary.JobType.Invalid) {
                     // If we aren't even using the select tool, no we don't.
                     return false;
                 }
@@ -117,7 +117,7 @@ namespace Game.GUI
 
             // With no tool armed, a click that moves no more than 3 pixels opens the tile view. A
             // larger move counts as camera dragging.
-            if (m_MouseAction == GameLibrary.JobType.None) {
+            if (m_MouseAction == GameLibrary.JobType.Invalid) {
                 if (input.IsPressed(MouseButtons.Left)) {
                     // Store this position
                     m_MouseDownPos = input.MousePosition;
@@ -303,7 +303,7 @@ namespace Game.GUI
             m_ShowRotatedJob = false;
             m_SnapToGround = false;
             m_GroundSelect = false;
-            m_MouseAction = GameLibrary.JobType.None;
+            m_MouseAction = GameLibrary.JobType.Invalid;
             m_ListClickedCells.Clear();
             m_StoredSubtype = "";
             m_ListMaterials = null;
@@ -358,7 +358,7 @@ namespace Game.GUI
             m_Coords.Visible = false;
 
             // Don't draw selections if we don't want them for this job...
-            if (!m_AlwaysShowTile && m_MouseAction == GameLibrary.JobType.None) {
+            if (!m_AlwaysShowTile && m_MouseAction == GameLibrary.JobType.Invalid) {
                 return;
             }
 
@@ -378,7 +378,7 @@ namespace Game.GUI
             // With no action (AlwaysShowTile) the preview follows the ground under the cursor.
             // Otherwise it sits on the anchor cell, which SelectGameMapCell refreshes every frame
             // until a selection starts.
-            Vector3 mousePos = m_MouseAction == GameLibrary.JobType.None ?
+            Vector3 mousePos = m_MouseAction == GameLibrary.JobType.Invalid ?
                                             GnomanEmpire.Instance.Camera.PickCellToGround(true, true) :
                                 new Vector3(m_MouseDownCell.X, m_MouseDownCell.Y, m_MouseDownCell.Z);
 
@@ -454,7 +454,7 @@ namespace Game.GUI
                 #endregion
 
                 // Patrol route cells picked so far
-                if (m_MouseAction == GameLibrary.JobType.Patrol) {
+                if (m_MouseAction == GameLibrary.JobType.CreatePatrolRoute) {
 
                     foreach (var directionSprite in downarrow) {
 
@@ -571,7 +571,7 @@ namespace Game.GUI
                     return;
                 }
 
-                if (m_MouseAction == GameLibrary.JobType.DigFloor) {
+                if (m_MouseAction == GameLibrary.JobType.DigHole) {
                     DrawChangeZSelectionMiddle(spriteBatch, mousePos);
                     foreach (GameLibrary.SpriteDesc mapSprite in downarrow) {
                         entityManager.DrawObjectIsoTile(spriteBatch,
@@ -634,14 +634,14 @@ namespace Game.GUI
                             }
                             break;
                         }
-                        case GameLibrary.JobType.PlantCrop:
+                        case GameLibrary.JobType.CreateFarm:
                         {
                             if (cellSelected.Designation is Farm) {
                                 tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                             }
                             break;
                         }
-                        case GameLibrary.JobType.PlantUndergroundCrop:
+                        case GameLibrary.JobType.CreateUndergroundFarm:
                         {
                             if (cellSelected.Designation is Farm) {
                                 tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
@@ -662,14 +662,14 @@ namespace Game.GUI
                             }
                             break;
                         }
-                        case GameLibrary.JobType.CreateApartment:
+                        case GameLibrary.JobType.CreatePersonalQuarters:
                         {
                             if (cellSelected.Designation is PersonalQuarters) {
                                 tileColor = new Color(0.6f, 0.3f, 0.8f, 0.5f);
                             }
                             break;
                         }
-                        case GameLibrary.JobType.CreateApothecary: {
+                        case GameLibrary.JobType.CreateHospital: {
                             if (cellSelected.Designation is CommunityRoom) {
                                 CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
                                 if (thisRoom.RoomType == RoomType.Apothecary) {
@@ -678,7 +678,7 @@ namespace Game.GUI
                             }
                             break;
                         }
-                        case GameLibrary.JobType.CreateRefectory: {
+                        case GameLibrary.JobType.CreateDiningRoom: {
                                 if (cellSelected.Designation is CommunityRoom) {
                                     CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
                                     if (thisRoom.RoomType == RoomType.Refectory) {
@@ -696,7 +696,7 @@ namespace Game.GUI
                                 }
                                 break;
                             }
-                        case GameLibrary.JobType.CreateGuardStation: {
+                        case GameLibrary.JobType.CreateGuardArea: {
                             if (cellSelected.Designation is GuardStation) {
                                 tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                             }
@@ -767,7 +767,7 @@ namespace Game.GUI
 
             #region Farm Section
 
-            else if (m_MouseAction == GameLibrary.JobType.PlantCrop) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateFarm) {
                 var setFarmsConnected = GnomanEmpire.Instance.Fortress.FarmManager.ConnectedFarms(
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
@@ -786,7 +786,7 @@ namespace Game.GUI
                     }
                 }
 
-            } else if (m_MouseAction == GameLibrary.JobType.PlantUndergroundCrop) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateUndergroundFarm) {
                 var setFarmsConnected = GnomanEmpire.Instance.Fortress.FarmManager.ConnectedFarms(
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
@@ -842,7 +842,7 @@ namespace Game.GUI
             #endregion
             #region Personal Quarters
 
-            else if (m_MouseAction == GameLibrary.JobType.CreateApartment) {
+            else if (m_MouseAction == GameLibrary.JobType.CreatePersonalQuarters) {
                 var lstApartmentRoomsConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
                                                         RoomType.PersonalQuarters,
                                                         new Rectangle((int)m_BottomCorner.X,
@@ -859,7 +859,7 @@ namespace Game.GUI
 
             #endregion
             #region Apothecary Room
-            else if (m_MouseAction == GameLibrary.JobType.CreateApothecary) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateHospital) {
                 var lstApothecaryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
                                                         RoomType.Apothecary,
                                                         new Rectangle((int)m_BottomCorner.X,
@@ -876,7 +876,7 @@ namespace Game.GUI
 
             #endregion
             #region Refectory Room
-            else if (m_MouseAction == GameLibrary.JobType.CreateRefectory) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
                 var lstRefectoryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
                                                         RoomType.Refectory,
                                                         new Rectangle((int)m_BottomCorner.X,
@@ -911,7 +911,7 @@ namespace Game.GUI
             #endregion
             #region Guard Station
 
-            else if (m_MouseAction == GameLibrary.JobType.CreateGuardStation) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateGuardArea) {
                 var lstGuardStationsConnected = GnomanEmpire.Instance.Fortress.Military.ConnectedGuardStations(
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
@@ -1134,7 +1134,7 @@ namespace Game.GUI
             }
 
             // Farms
-            else if (m_MouseAction == GameLibrary.JobType.PlantCrop) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateFarm) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1143,7 +1143,7 @@ namespace Game.GUI
                 GnomanEmpire.Instance.Fortress.FarmManager.CreateFarm(r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
-            } else if (m_MouseAction == GameLibrary.JobType.PlantUndergroundCrop) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateUndergroundFarm) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1173,7 +1173,7 @@ namespace Game.GUI
                 CloseDownAndStoreJobs();
 
             // Rooms
-            } else if (m_MouseAction == GameLibrary.JobType.CreateApartment) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreatePersonalQuarters) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1182,7 +1182,7 @@ namespace Game.GUI
                 GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.PersonalQuarters, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
-            } else if (m_MouseAction == GameLibrary.JobType.CreateApothecary) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateHospital) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1191,7 +1191,7 @@ namespace Game.GUI
                 GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Apothecary, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
-            } else if (m_MouseAction == GameLibrary.JobType.CreateRefectory) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1210,7 +1210,7 @@ namespace Game.GUI
                 CloseDownAndStoreJobs();
 
             // Create Guard Station
-            } else if (m_MouseAction == GameLibrary.JobType.CreateGuardStation) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateGuardArea) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1220,7 +1220,7 @@ namespace Game.GUI
                 CloseDownAndStoreJobs();
 
             // Patrol route
-            } else if (m_MouseAction == GameLibrary.JobType.Patrol) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreatePatrolRoute) {
 
                 // Clicking a cell that is already in the route closes it. The route is handed over
                 // and the list cleared, so a patrol needs at least one earlier click. Cells that
@@ -1276,8 +1276,8 @@ namespace Game.GUI
 
             // Area jobs handled by the job board as a group
             } else if (m_MouseAction == GameLibrary.JobType.BuildWallArea ||
-                       m_MouseAction == GameLibrary.JobType.MineArea ||
-                       m_MouseAction == GameLibrary.JobType.DigArea) {
+                       m_MouseAction == GameLibrary.JobType.Mine ||
+                       m_MouseAction == GameLibrary.JobType.DigHole) {
 
                 Rectangle selection = new Rectangle((int)m_BottomCorner.X, 
                                                     (int)m_BottomCorner.Y, 
@@ -1448,7 +1448,7 @@ namespace Game.GUI
                     break;
                 }
                 
-                case GameLibrary.JobType.DigFloor:
+                case GameLibrary.JobType.DigHole:
                 {
                     GnomanEmpire.Instance.Fortress.JobBoard.AddJob(new DigFloorJob(vec));
                     break;
@@ -1480,7 +1480,7 @@ namespace Game.GUI
                     break;
                 }
 
-                case GameLibrary.JobType.Flatten:
+                case GameLibrary.JobType.RemoveRamp:
                 {
                     GnomanEmpire.Instance.Fortress.JobBoard.AddJob(new FlattenJob(vec));
                     break;
@@ -1492,7 +1492,7 @@ namespace Game.GUI
                     break;
                 }
 
-                case GameLibrary.JobType.TakeClipping: {
+                case GameLibrary.JobType.CutClipping: {
                     GnomanEmpire.Instance.Fortress.JobBoard.AddJob(new TakeClippingJob(vec));
                     break;
                 }
@@ -1571,7 +1571,6 @@ namespace Game.GUI
                 }
                 
                 case GameLibrary.JobType.BuildStairsDown:
-                case GameLibrary.JobType.BuildFloorStairsDown:
                 {
                     if (components != null &&
                         components.Count > 0) {
@@ -1753,12 +1752,12 @@ namespace Game.GUI
                         break;
                     }
 
-            case GameLibrary.JobType.Attack: {
+            case GameLibrary.JobType.AttackOrder: {
                 GnomanEmpire.Instance.Fortress.JobBoard.AddJob(new AttackOrder(vec));
                 break;
                     }
 
-                case GameLibrary.JobType.ClearTile: {
+                case GameLibrary.JobType.CleanFloor: {
                         GnomanEmpire.Instance.Fortress.JobBoard.AddJob(new ClearTileJob(vec));
                         break;
                     }
