@@ -66,12 +66,12 @@ namespace Game
                 mFatigue += 3.0f / ( 30f * CurrentCharacter.RaceDef.RestTime / GnomanEmpire.Instance.GameDefs.GameSettings.TimePerDay ) * dt;
             }
             else if ( CurrentCharacter.RaceDef.ExhaustionTime > 0.0f )
-                mFatigue -= 1.0f / ( 30f * CurrentCharacter.RaceDef.ExhaustionTime ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Stamina );
+                mFatigue -= 1.0f / ( 30f * CurrentCharacter.RaceDef.ExhaustionTime ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Fitness );
 
             // A race with a HungerRate of zero or below never gets hungry, and the starvation
             // check below then cannot trigger through this path.
             if (CurrentCharacter.RaceDef.HungerRate > 0.0f)
-                mHungerLevel -= 1.0f / (30f * CurrentCharacter.RaceDef.HungerRate) * dt / CurrentCharacter.AttributeLevel(CharacterAttributeType.Stamina);
+                mHungerLevel -= 1.0f / (30f * CurrentCharacter.RaceDef.HungerRate) * dt / CurrentCharacter.AttributeLevel(CharacterAttributeType.Fitness);
             
             // Hunger below zero kills outright; IsStarving only costs happiness before that point.
             if ( mHungerLevel < 0.0f )
@@ -85,7 +85,7 @@ namespace Game
 
             // Same rule as hunger: a ThirstRate of zero or below disables thirst.
             if ( CurrentCharacter.RaceDef.ThirstRate > 0.0f )
-                mThirstLevel -= 1.0f / ( 30 * CurrentCharacter.RaceDef.ThirstRate ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Stamina );
+                mThirstLevel -= 1.0f / ( 30 * CurrentCharacter.RaceDef.ThirstRate ) * dt / CurrentCharacter.AttributeLevel( CharacterAttributeType.Fitness );
             
             if ( mThirstLevel < 0.0f )
             {
@@ -150,7 +150,7 @@ namespace Game
 
             // Each active ailment cuts regeneration by 30 percent; with two ailments and Health
             // 1.0 the rate is 0.49. Sepsis stops regeneration entirely.
-            float regainMod = CurrentCharacter.AttributeLevel(CharacterAttributeType.Health);
+            float regainMod = CurrentCharacter.AttributeLevel(CharacterAttributeType.Fitness);
             foreach ( HealthStatusAilment key in mHealthStatusEffects.Keys )
             {
                 if ( key == HealthStatusAilment.Sepsis )
@@ -340,7 +340,7 @@ namespace Game
                         ItemDef weaponDef = GnomanEmpire.Instance.GameDefs.ItemDef( bodyPart.BodySection.HeldItem.ItemID );
                         // Damage drops the held item only on a failed roll; higher weapon skill
                         // and Strength make keeping it more likely.
-                        if ( random.NextDouble() > ( 0.4f + CurrentCharacter.SkillModifier( weaponDef.WeaponDef.Skill ) ) * CurrentCharacter.AttributeLevel( CharacterAttributeType.Strength ) )
+                        if ( random.NextDouble() > ( 0.4f + CurrentCharacter.SkillModifier( weaponDef.WeaponDef.Skill ) ) * CurrentCharacter.AttributeLevel( CharacterAttributeType.Fitness ) )
                             mItemsToDrop.Add( bodyPart.BodySection.HeldItem );
                     }
                 }
@@ -381,7 +381,7 @@ namespace Game
             if ( mIncapacitated )
                 return 0.0f;
 
-            float speed = CurrentCharacter.RaceDef.MoveSpeed * ExhaustionModifier() * CurrentCharacter.AttributeLevel(CharacterAttributeType.Stamina);
+            float speed = CurrentCharacter.RaceDef.MoveSpeed * ExhaustionModifier() * CurrentCharacter.AttributeLevel(CharacterAttributeType.Fitness);
             if ( mHealthStatusEffects.ContainsKey( HealthStatusAilment.Stunned ) )
                 speed *= 0.25f;
             speed *= MovementPenalty();

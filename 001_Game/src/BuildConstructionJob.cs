@@ -63,7 +63,7 @@ namespace Game
             ConstructionDef def =  GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionData().ConstructionID);
             mAdjacent = def.BuildAdjacent;
             mAdjacentComponents = mAdjacent;
-            this.mAttributeUsed = CharacterAttributeType.Intelligence;
+            this.mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 
         /// <summary>
@@ -220,8 +220,8 @@ namespace Game
                         manager.SpawnEntityImmediate(construction);
                     }
 
-                    character.IncreaseAttribute(CharacterAttributeType.Intelligence, GameConstants.JOB_INTELLIGENCE_PER_UNIT_DIFFICULTY * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Constitution, GameConstants.JOB_CONSTITUTION_PER_UNIT_DIFFICULTY * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, GameConstants.JOB_INTELLIGENCE_PER_UNIT_DIFFICULTY * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Fitness, GameConstants.JOB_CONSTITUTION_PER_UNIT_DIFFICULTY * mDifficulty);
 
                     IncreaseSkills(character);
 

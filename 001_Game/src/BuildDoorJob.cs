@@ -19,7 +19,7 @@ namespace Game
         public BuildDoorJob(Vector3 position, string constructionID)
             : base(JobType.BuildDoor, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildDoor).Time, (byte)0)
         {
-			mAttributeUsed = CharacterAttributeType.None;
+			mAttributeUsed = CharacterAttributeType.Count;
 
             mDoorConstructionID = constructionID;
         }
@@ -104,8 +104,8 @@ namespace Game
                     GnomanEmpire.Instance.EntityManager.SpawnEntity(new Game.Door(this.Position, mDoorConstructionID, components));
 
                     // Both rewards scale with difficulty; with a difficulty of 0 they add nothing.
-                    character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Mechanic, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
 
                     IncreaseSkills(character);
                 }

@@ -17,7 +17,7 @@ namespace Game
                                                                                                      false, PriorityFinder.getPriorityForJobType( JobType.BuildFloor ), 0x1, data, setInCell)
         {
             mAdjacentComponents = true;
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
         }
 
 
@@ -88,7 +88,7 @@ namespace Game
                     }
 
                     map.AddFloor(Position);
-                    character.IncreaseAttribute(CharacterAttributeType.Strength, 0.66f * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.66f * mDifficulty);
                     IncreaseSkills(character);
 
                     // Position is truncated to whole cell indices, so the cell above lines up with

@@ -23,7 +23,7 @@ namespace Game
 			{
 				this.mAdjacentComponents = true;
 			}
-			this.mAttributeUsed = CharacterAttributeType.Dexterity;
+			this.mAttributeUsed = CharacterAttributeType.Nimbleness;
 		}
 		/// <summary>
 		/// Load order must match Serialize: the base job fields first, then the mechanism job data.
@@ -164,7 +164,7 @@ namespace Game
 				mechanism.Orientation = buildMechanismJobData.Orientation;
 				GnomanEmpire.Instance.EntityManager.SpawnEntity(mechanism);
 				// Dexterity gain scales with the job difficulty, which the constructor sets to 3.
-				character.IncreaseAttribute(CharacterAttributeType.Dexterity, 1 * this.mDifficulty);
+				character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 1 * this.mDifficulty);
 				this.IncreaseSkills(character);
 				ConstructionDef constructionDef = gameDefs.ConstructionDef(mechanismDef.ConstructionID);
 				// Durable or adjacent-built mechanisms fill the cell, so every other object and

@@ -23,7 +23,7 @@ namespace Game
         {
             // Components are not required to sit next to the job cell.
             mAdjacentComponents = false;
-            mAttributeUsed = CharacterAttributeType.None;
+            mAttributeUsed = CharacterAttributeType.Count;
         }
 
         public BuildRampDownJob(BinaryReader reader)

@@ -18,10 +18,10 @@ namespace Game
    public sealed class BuildRampUpJob : Job
    {
       public BuildRampUpJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildRampUp, position, true, CharacterAttributeType.Cleverness, 20, data)
+         :base(JobType.BuildRampUp, position, true, CharacterAttributeType.Curiosity, 20, data)
       {
          // Overrides the Cleverness attribute passed to the base constructor.
-         mAttributeUsed = CharacterAttributeType.Strength;
+         mAttributeUsed = CharacterAttributeType.Fitness;
       }
 
       public BuildRampUpJob(BinaryReader reader)

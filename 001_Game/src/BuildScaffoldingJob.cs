@@ -19,9 +19,9 @@ namespace Game
    public sealed class BuildScaffoldingJob : Job
    {
       public BuildScaffoldingJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true)
-         :base(JobType.BuildScaffolding, position, true, CharacterAttributeType.Cleverness, 10, data, setInCell)
+         :base(JobType.BuildScaffolding, position, true, CharacterAttributeType.Curiosity, 10, data, setInCell)
       {
-         mAttributeUsed = CharacterAttributeType.Dexterity;
+         mAttributeUsed = CharacterAttributeType.Nimbleness;
       }
 
       public BuildScaffoldingJob(BinaryReader reader)
@@ -110,8 +110,8 @@ namespace Game
             s.Orientation = GetConstructionJobData().Orientation;
             em.SpawnEntityImmediate(s);
             // Difficulty is 10 here, so Cleverness rises by 50 and Agility by 20.
-            character.IncreaseAttribute(CharacterAttributeType.Cleverness, 5f * mDifficulty);
-            character.IncreaseAttribute(CharacterAttributeType.Agility, 2f * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Curiosity, 5f * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 2f * mDifficulty);
             IncreaseSkills(character);
             if (cell.EmbeddedFloor is Grass || cell.EmbeddedFloor is FarmPlot)
             {

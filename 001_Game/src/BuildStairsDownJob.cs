@@ -20,10 +20,10 @@ namespace Game
    public sealed class BuildStairsDownJob : Job
    {
       public BuildStairsDownJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildStairsDown, position, true, CharacterAttributeType.Cleverness, 20, data)
+         :base(JobType.BuildStairsDown, position, true, CharacterAttributeType.Curiosity, 20, data)
       {
          mAdjacentComponents = true;
-      	mAttributeUsed = CharacterAttributeType.Strength;
+      	mAttributeUsed = CharacterAttributeType.Fitness;
          // Reserves the cell one level up; any job already proposed there is removed first. A null
          // cell here would throw.
          MapCell cell = GnomanEmpire.Instance.Map.GetCell((int)mPosition.Z + 1, (int)mPosition.Y, (int)mPosition.X);
@@ -92,8 +92,8 @@ namespace Game
                   em.SpawnEntityImmediate(s);
                   // Training scales with difficulty: with difficulty 20, Cleverness rises by 100
                   // and Agility by 40.
-                  character.IncreaseAttribute(CharacterAttributeType.Cleverness, 5f * mDifficulty);
-                  character.IncreaseAttribute(CharacterAttributeType.Agility, 2f * mDifficulty);
+                  character.IncreaseAttribute(CharacterAttributeType.Curiosity, 5f * mDifficulty);
+                  character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 2f * mDifficulty);
                   IncreaseSkills(character);
                   // Grass and farm plots on the upper floor are removed to make way for the
                   // stairs.

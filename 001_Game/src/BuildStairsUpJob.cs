@@ -17,7 +17,7 @@ namespace Game
         public BuildStairsUpJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true) :
             base(JobType.BuildStairsUp, position, false, PriorityFinder.getPriorityForJobType(JobType.BuildStairsUp), 0x1, data, setInCell)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
         }
 
         public BuildStairsUpJob( BinaryReader reader ) : base( reader )
@@ -101,8 +101,8 @@ namespace Game
                 entityManager.SpawnEntityImmediate(stairs);
                 // Stairs train intelligence as well as strength, each by 0.66 times the
                 // difficulty; difficulty 3 gives 1.98 to each.
-                character.IncreaseAttribute(CharacterAttributeType.Strength, 0.66f * mDifficulty); 
-                character.IncreaseAttribute(CharacterAttributeType.Intelligence, 0.66f * mDifficulty); 
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.66f * mDifficulty); 
+                character.IncreaseAttribute(CharacterAttributeType.Curiosity, 0.66f * mDifficulty); 
                 IncreaseSkills(character);
 
                 // Grass and farm plots cannot remain under stairs, so they are deleted.

@@ -41,7 +41,7 @@ namespace Game
         public BuildWallFloorJob(Vector3 position, BuildConstructionJobData data):
             base(JobType.BuildWallFloor, position, false, PriorityFinder.getPriorityForJobType(JobType.BuildFloor), 0x1, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             mAdjacentComponents = true;
             // The inner job is built now, so Priority, Draw and the other pass-through members
             // rely on it existing.

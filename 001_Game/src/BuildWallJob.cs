@@ -19,7 +19,7 @@ namespace Game
         public BuildWallJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true)
             : base(JobType.BuildWall, position, true, 1.0f, 1, (JobData)data, setInCell)
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
             // Components are fetched to a neighbouring tile, since the target tile becomes solid
             // once the job completes.
             mAdjacentComponents = true;
@@ -140,7 +140,7 @@ namespace Game
                     }
 
                     // XP for dwarf who completed the job
-                    character.IncreaseAttribute(CharacterAttributeType.Dexterity, CompletionSkillGrowth * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, CompletionSkillGrowth * mDifficulty);
 
                     // Increase skill for dwarf who completed the job
                     IncreaseSkills(character);

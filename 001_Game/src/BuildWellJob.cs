@@ -18,7 +18,7 @@ namespace Game
         public BuildWellJob(Microsoft.Xna.Framework.Vector3 position, BuildConstructionJobData data)
             : base(JobType.BuildWell, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWell).Time, (byte)0, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.None;
+            mAttributeUsed = CharacterAttributeType.Count;
             mAdjacentComponents = false;
         }
 
@@ -72,8 +72,8 @@ namespace Game
 
                 GnomanEmpire.Instance.EntityManager.SpawnEntity(new Game.Well(this.Position, JobData.ConstructionID, components));
 
-                character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Mechanic, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Nimbleness, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Curiosity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
 
                 IncreaseSkills(character);
             }

@@ -76,7 +76,7 @@ namespace Game
         public BuildWorkshopJob(Microsoft.Xna.Framework.Vector3 position, BuildWorkshopJobData data)
             : base(JobType.BuildWorkshop, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshop).Time, (byte)0, (JobData)data, false)
         {
-            mAttributeUsed = CharacterAttributeType.None;
+            mAttributeUsed = CharacterAttributeType.Count;
 
             WorkshopDef def = GnomanEmpire.Instance.GameDefs.WorkshopDef(this.JobData.WorkshopID);
             // The footprint is the definition's bounds rotated to the chosen orientation. Both the
@@ -220,8 +220,8 @@ namespace Game
 				    workshop.Orientation = this.JobData.Orientation;
                     GnomanEmpire.Instance.EntityManager.SpawnEntity(workshop);
 
-                    character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Mechanic, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, AttributeDef.JobAttributeIncreaseAmount * mDifficulty);
 
                     IncreaseSkills(character);
                 }

@@ -477,14 +477,14 @@ namespace Game
                 }
             }
 
-            float attributePower = AttributeLevel(CharacterAttributeType.Perception);
+            float attributePower = AttributeLevel(CharacterAttributeType.Focus);
 
             // Being upset multiplies perception-based power by 1.5 before the skill modifier is
             // applied.
             if (ceecf95ae0b0bf87fd2850644af3f3633.IsUpset)
                 attributePower *= 1.5f;
 
-            float skillPower = AttributeLevel(CharacterAttributeType.Agility);
+            float skillPower = AttributeLevel(CharacterAttributeType.Nimbleness);
 
             AttackDef preferredAttack = weapon.RandomAttackInRange(squareDistToTarget, mRand, this);
 
@@ -508,7 +508,7 @@ namespace Game
 				ammunition = Body.ConsumeAmmo(weapon.WeaponDef.AmmoItemID, true);
             }
 
-            IncreaseAttribute(CharacterAttributeType.Agility, 0.003253f * skillLevelIncrease);
+            IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.003253f * skillLevelIncrease);
 
             // All of the outputs from the attack are rolled into a stringbuilder for log wrangling
             StringBuilder combatLogString = new StringBuilder();
@@ -550,7 +550,7 @@ namespace Game
 
             combatLogString.AppendFormat(" at {0}.", playerConstruction.Name());
 
-            IncreaseAttribute(CharacterAttributeType.Perception, 0.003253f * skillLevelIncrease);
+            IncreaseAttribute(CharacterAttributeType.Focus, 0.003253f * skillLevelIncrease);
 
             IncreaseSkill(weapon.WeaponDef.Skill, 0.092509f * skillLevelIncrease);
 

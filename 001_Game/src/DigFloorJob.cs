@@ -13,7 +13,7 @@ namespace Game
     {
         public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, 10f, 0, null, true)
         {
-            this.mAttributeUsed = CharacterAttributeType.None;
+            this.mAttributeUsed = CharacterAttributeType.Count;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(base.Position);

@@ -14,11 +14,11 @@ namespace Game
     public sealed class DigRampDownJob : Job
     {
         public DigRampDownJob(Vector3 position) :
-            base(JobType.DigRampDown, position, false, 0.75f, CharacterAttributeType.Strength)
+            base(JobType.DigRampDown, position, false, 0.75f, CharacterAttributeType.Fitness)
         {
             // Overrides the attribute the base constructor was given, so Dexterity, not Strength,
             // is the attribute used; Strength is still trained on completion.
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
 
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
@@ -174,7 +174,7 @@ namespace Game
                 {
                     return;
                 }
-                character.IncreaseAttribute(CharacterAttributeType.Strength, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

@@ -13,9 +13,9 @@ namespace Game
     public sealed class DigStairsDown : Job
     {
         public DigStairsDown(Vector3 position, BuildConstructionJobData data) :
-            base(JobType.DigStairsDown, position, false, 0.75f, CharacterAttributeType.Strength, data, false)
+            base(JobType.DigStairsDown, position, false, 0.75f, CharacterAttributeType.Fitness, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
 
             // The cell one level up is reserved for these stairs; any job already proposed there
             // is removed first so a cell holds only one proposal.
@@ -176,7 +176,7 @@ namespace Game
 
                 // Character is used here without a null check, so this job requires a worker to
                 // complete it.
-                character.IncreaseAttribute(CharacterAttributeType.Strength, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

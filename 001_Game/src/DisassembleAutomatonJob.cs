@@ -22,7 +22,7 @@ namespace Game
             : base(JobType.DisassembleAutomaton, position, false, 1f, 0, null, true)
         {
             mAutomaton = automaton;
-            mAttributeUsed = CharacterAttributeType.Intelligence;
+            mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace Game
             {
                 mAutomaton.Disassemble();
 
-                character.IncreaseAttribute(CharacterAttributeType.Wisdom, GameConstants.JOB_WISDOM_PER_UNIT_DIFFICULTY * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Strength, GameConstants.JOB_STRENGTH_PER_UNIT_DIFFICULTY * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Focus, GameConstants.JOB_WISDOM_PER_UNIT_DIFFICULTY * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, GameConstants.JOB_STRENGTH_PER_UNIT_DIFFICULTY * mDifficulty);
 
                 IncreaseSkills(character);
             }

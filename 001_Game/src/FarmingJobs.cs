@@ -66,7 +66,7 @@ namespace Game
 
                 // spawn the sapling and add it to the entity manager
                 GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate( new Sapling( this.Position, materialID ));
-                character.IncreaseAttribute( CharacterAttributeType.CommunalSpirit, 0.25f * mDifficulty );
+                character.IncreaseAttribute( CharacterAttributeType.Charm, 0.25f * mDifficulty );
                 this.IncreaseSkills( character );
             }
         }
@@ -106,7 +106,7 @@ namespace Game
         public TillSoilJob( Vector3 position )
             : base( JobType.TillSoil, position, false, 0.1f, 0 )
         {
-            mAttributeUsed = CharacterAttributeType.Patience;
+            mAttributeUsed = CharacterAttributeType.Focus;
             mSFX = new SFXEvent( "TillSoil", mPosition );
         }
 
@@ -141,7 +141,7 @@ namespace Game
             }
 
             GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate( new TilledSoil( Position) );
-            character.IncreaseAttribute( CharacterAttributeType.Patience, 0.1f * mDifficulty );
+            character.IncreaseAttribute( CharacterAttributeType.Focus, 0.1f * mDifficulty );
             this.IncreaseSkills( character );
         }
     }
@@ -188,7 +188,7 @@ namespace Game
                         // Only the first claimed item is planted and removed. Any further
                         // components stay claimed.
                         farmPlot.PlantSeed(tempList[0]);
-                        character.IncreaseAttribute(CharacterAttributeType.Dexterity, 0.10f * mDifficulty);
+                        character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.10f * mDifficulty);
                         this.IncreaseSkills(character);
 
                         Fortress fortress = GnomanEmpire.Instance.Fortress;
@@ -256,7 +256,7 @@ namespace Game
             }
             
             GnomanEmpire.Instance.AudioManager.FireSFXEvent3D("ForageSFX", mPosition);
-            character.IncreaseAttribute( CharacterAttributeType.CommunalSpirit, 0.50f * mDifficulty );
+            character.IncreaseAttribute( CharacterAttributeType.Charm, 0.50f * mDifficulty );
             this.IncreaseSkills( character );
         }
     }

@@ -19,7 +19,7 @@ namespace Game
             : base(JobType.FeedPatientJob, position, false, 1.0f, SkillType.Anatomy)
         {
             // Intelligence scales the progress rate in Progress, together with the Anatomy skill.
-            mAttributeUsed = CharacterAttributeType.Intelligence;
+            mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 
         /// <summary>
@@ -111,8 +111,8 @@ namespace Game
                     item.Destroy();
                 }
                 // Experience grows with job difficulty: 10 × mDifficulty for each attribute.
-                character.IncreaseAttribute(CharacterAttributeType.Dexterity, 10 * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Intelligence, 10 * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 10 * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Curiosity, 10 * mDifficulty);
                 IncreaseSkills(character);
             }
         }

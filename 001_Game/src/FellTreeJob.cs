@@ -12,7 +12,7 @@ namespace Game
 		/// </summary>
 		public FellTreeJob(Vector3 position) : base(JobType.FellTree, position, true, 0.5f, 3)
 		{
-			mAttributeUsed = CharacterAttributeType.Strength;
+			mAttributeUsed = CharacterAttributeType.Fitness;
 			mSFX = new SFXEvent("axe-cut-1new", mPosition);
 		}
 
@@ -61,7 +61,7 @@ namespace Game
 				entityManager.DeleteEntityImmediate(tree);
 				// Rewards agility even though the job's attribute is strength; nothing is awarded
 				// if the tree has gone.
-				character.IncreaseAttribute(CharacterAttributeType.Agility, 0.5f * mDifficulty);
+				character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.5f * mDifficulty);
 				IncreaseSkills(character);
 			}
 		}

@@ -20,7 +20,7 @@ namespace Game
             : base(JobType.FillHole, position, true, 1.0f, 1, (JobData)data, true)
         {
             mAdjacentComponents = true;
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
 
             // Reserve the construction spot with the job it will have when we're done with it
             MapCell cell = GnomanEmpire.Instance.Map.GetCell((int)mPosition.Z + 1, (int)mPosition.Y, (int)mPosition.X);
@@ -150,7 +150,7 @@ namespace Game
                                             }
 
                                             // XP for dwarf who completed the job
-                                            character.IncreaseAttribute(CharacterAttributeType.Dexterity, CompletionSkillGrowth * mDifficulty);
+                                            character.IncreaseAttribute(CharacterAttributeType.Nimbleness, CompletionSkillGrowth * mDifficulty);
 
                                             // Increase skill for dwarf who completed the job
                                             IncreaseSkills(character);

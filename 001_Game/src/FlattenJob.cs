@@ -15,7 +15,7 @@ namespace Game
         public FlattenJob(Vector3 position) :
             base(JobType.RemoveRamp, position, true, JobPriority.Medium, 25)
         {
-            mAttributeUsed = CharacterAttributeType.Mining;
+            mAttributeUsed = CharacterAttributeType.Fitness;
 
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
@@ -71,7 +71,7 @@ namespace Game
             
 
             // Experience is 25 per difficulty point, so difficulty 3 gives 75.
-            character.IncreaseAttribute(CharacterAttributeType.ConstructionExp, 25 * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Fitness, 25 * mDifficulty);
             this.IncreaseSkills(character);
         }
     }

@@ -41,7 +41,7 @@ namespace Game
         public ButcherJob( Vector3 position, Vector3 componentPosition, BodyPartItem bodyPartItem, float difficulty, int requiredSkill, ButcherJobData data )
             : base( JobType.Butcher, position, ( position == Vector3.Zero ), difficulty, requiredSkill, data, false )
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             mComponentPosition = componentPosition;
             this.RequiredComponents.Add( new JobComponent(bodyPartItem.ItemID, bodyPartItem.MaterialID) );
             this.SetNextComponent( bodyPartItem );
@@ -156,8 +156,8 @@ namespace Game
                     GnomanEmpire.Instance.Fortress.RemoveItem(bodyPart);
                     GnomanEmpire.Instance.EntityManager.DeleteEntity(bodyPart);
 
-                    character.IncreaseAttribute( CharacterAttributeType.Dexterity, 0.50f * mDifficulty );
-                    character.IncreaseAttribute( CharacterAttributeType.Strength, 0.50f * mDifficulty );
+                    character.IncreaseAttribute( CharacterAttributeType.Nimbleness, 0.50f * mDifficulty );
+                    character.IncreaseAttribute( CharacterAttributeType.Fitness, 0.50f * mDifficulty );
                     this.IncreaseSkills( character );
                     // The shop is told last, after the part is gone and the skills are granted.
                     butcherShop.JobComplete(this);
@@ -171,7 +171,7 @@ namespace Game
         public ButcherLiveAnimalJob( Vector3 position, Character animal, float difficulty, int requiredSkill, ButcherJobData data )
             : base( JobType.ButcherLiveAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill, data, false )
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             this.mRequiredCharacter = animal;
         }
 
@@ -243,7 +243,7 @@ namespace Game
 
             // A live kill trains strength at 1.25 times the difficulty, the highest rate in these
             // jobs. A difficulty of 2 gives 2.5.
-            character.IncreaseAttribute( CharacterAttributeType.Strength, 1.25f * mDifficulty );
+            character.IncreaseAttribute( CharacterAttributeType.Fitness, 1.25f * mDifficulty );
 
             this.IncreaseSkills( character );
 
@@ -259,7 +259,7 @@ namespace Game
         public PastureAnimalJob( Vector3 position, Character animal, float difficulty, int requiredSkill )
             : base( JobType.PastureAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
             this.mRequiredCharacter = animal;
         }
 
@@ -312,7 +312,7 @@ namespace Game
             this.mRequiredCharacter.MoveTo( this.Position );
             this.mRequiredCharacter.JoinPasture( pasture );
 
-            character.IncreaseAttribute( CharacterAttributeType.Dexterity, 0.3f * mDifficulty );
+            character.IncreaseAttribute( CharacterAttributeType.Nimbleness, 0.3f * mDifficulty );
             this.IncreaseSkills( character );
         }
     }
@@ -322,7 +322,7 @@ namespace Game
         public FarmAnimalJob( Vector3 position, Character animal, float difficulty, int requiredSkill )
             : base( JobType.FarmAnimal, position, ( position == Vector3.Zero ), difficulty, requiredSkill )
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
             this.mRequiredCharacter = animal;
         }
 
@@ -394,9 +394,9 @@ namespace Game
                 GnomanEmpire.Instance.Fortress.CreateItem( product );
             }
 
-            character.IncreaseAttribute( CharacterAttributeType.Dexterity, 0.15f * mDifficulty );
+            character.IncreaseAttribute( CharacterAttributeType.Nimbleness, 0.15f * mDifficulty );
 
-            character.IncreaseAttribute(CharacterAttributeType.CommunalSpirit, 0.15f * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Charm, 0.15f * mDifficulty);
 
             this.IncreaseSkills( character );
         }
@@ -480,7 +480,7 @@ namespace Game
                     trough.AddItem( item );
                 }
 
-                character.IncreaseAttribute( CharacterAttributeType.Patience, 0.5f * mDifficulty );
+                character.IncreaseAttribute( CharacterAttributeType.Focus, 0.5f * mDifficulty );
                 this.IncreaseSkills( character );
             }
         }

@@ -17,7 +17,7 @@ namespace Game
         public InstallLimbJob(Vector3 position, Item item)
             : base(JobType.InstallLimb, position, false, 1.0f, SkillType.Anatomy)
         {
-            mAttributeUsed = CharacterAttributeType.Intelligence;
+            mAttributeUsed = CharacterAttributeType.Curiosity;
             // The given limb is the only required component, and it is set as the next component
             // to fetch.
             RequiredComponents.Add(new JobComponent(item.ItemID, item.MaterialID));
@@ -138,8 +138,8 @@ namespace Game
                     mClaimedComponents.RemoveAt(0);
                 }
                 c.ClaimedBy.CurrentNeedGoal = null;
-                character.IncreaseAttribute(CharacterAttributeType.Dexterity, 10 * mDifficulty); 
-                character.IncreaseAttribute(CharacterAttributeType.Intelligence, 10 * mDifficulty); 
+                character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 10 * mDifficulty); 
+                character.IncreaseAttribute(CharacterAttributeType.Curiosity, 10 * mDifficulty); 
                 IncreaseSkills(character);
             }
         }

@@ -59,7 +59,7 @@ namespace Game
 			mProgression = 0;
 			mSkillUsed = setting != null ? setting.SkillID : jobSettings.DefaultJobSkillID;
 			mRequiredSkillLevel = requiredSkillLevel;
-			mAttributeUsed = CharacterAttributeType.Endurance;
+			mAttributeUsed = CharacterAttributeType.Fitness;
 			
 			//optional data
 			mData = null;
@@ -105,7 +105,7 @@ namespace Game
 			mProgression = 0;
 			mSkillUsed = setting != null ? setting.SkillID : jobSettings.DefaultJobSkillID;
 			mRequiredSkillLevel = requiredSkillLevel;
-			mAttributeUsed = CharacterAttributeType.Endurance;
+			mAttributeUsed = CharacterAttributeType.Fitness;
 			
 			//optional data
 			mData = data;

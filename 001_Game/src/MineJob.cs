@@ -33,7 +33,7 @@ namespace Game
             // strength gain in Complete zero.
             mDifficulty *= strength;
 
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
 
             if (defs.MaterialDef(cell.Wall).Type == MaterialType.Metal)
                 mSFX = new SFXEvent("chop_heavy", mPosition);
@@ -73,7 +73,7 @@ namespace Game
             // A null character still clears the wall; only the training is skipped.
             if (character != null)
             {
-                character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 IncreaseSkills(character);
             }
         }

@@ -18,7 +18,7 @@ namespace Game
         public MineRampUp(Vector3 position)
             : base(JobType.MineRampUp, position, false, JOB_AVERAGE_AMT, JOB_AVERAGE_TIME)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(Position);
@@ -106,7 +106,7 @@ namespace Game
             entityManager.SpawnEntityImmediate(new Ramp(Position, rampID, items));
 
             // Like the stairs job, character is used here without a null check.
-            character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Fitness, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
             IncreaseSkills(character);
         }
     }

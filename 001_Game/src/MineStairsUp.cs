@@ -18,7 +18,7 @@ namespace Game
         public MineStairsUp(Vector3 position, BuildConstructionJobData data)
             : base(JobType.MineStairsUp, position, false, JOB_AVERAGE_AMT, JOB_AVERAGE_TIME, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(Position);
@@ -149,7 +149,7 @@ namespace Game
             entityManager.SpawnEntityImmediate(down);
 
             // Unlike MineJob, character is used here without a null check.
-            character.IncreaseAttribute(CharacterAttributeType.Strength, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Fitness, GameDefs.JOB_ATTRIBUTE_INCREASE * mDifficulty);
             IncreaseSkills(character);
         }
 

@@ -10,9 +10,9 @@ namespace Game
     public sealed class RemoveFloorJob : OrderedJob
     {
         public RemoveFloorJob(Vector3 position) :
-            base(JobType.RemoveFloor, position, false, 0.75f, CharacterAttributeType.Strength, null, true)
+            base(JobType.RemoveFloor, position, false, 0.75f, CharacterAttributeType.Fitness, null, true)
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
 
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
@@ -140,7 +140,7 @@ namespace Game
                             }
                             GnomanEmpire.Instance.Fortress.AddItem(floorItem);
                         }
-                        character.IncreaseAttribute(CharacterAttributeType.Strength, 0.001f * mDifficulty);
+                        character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
                         this.IncreaseSkills(character);
 
                         // Neighbouring cells are updated because the missing floor changes what is

@@ -17,7 +17,7 @@ namespace Game
         public RemoveLimbJob(Vector3 position)
             : base(JobType.RemoveLimb, position, false, 1.0f, SkillType.Anatomy)
         {
-            mAttributeUsed = CharacterAttributeType.Intelligence;
+            mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace Game
                 c.ClaimedBy.Body.UninstallArtificialLimb(limb);
             }
             c.ClaimedBy.CurrentNeedGoal = null;
-            character.IncreaseAttribute(CharacterAttributeType.Dexterity, 10 * mDifficulty); 
-            character.IncreaseAttribute(CharacterAttributeType.Intelligence, 10 * mDifficulty); 
+            character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 10 * mDifficulty); 
+            character.IncreaseAttribute(CharacterAttributeType.Curiosity, 10 * mDifficulty); 
             IncreaseSkills(character);
         }
     }

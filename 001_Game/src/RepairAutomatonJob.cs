@@ -24,7 +24,7 @@ namespace Game
             : base(JobType.RepairAutomaton, position, false, 1.0f, SkillType.ArmorSmithing, null, true)
         {
             mAutomaton = automaton;
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
         }
 
         /// <summary>
@@ -112,8 +112,8 @@ namespace Game
                         mAutomaton.HealWound(item);
                     }
                     mAutomaton.CurrentNeedGoal = null;
-                    character.IncreaseAttribute(CharacterAttributeType.Dexterity, 10 * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Intelligence, 10 * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 10 * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, 10 * mDifficulty);
                     IncreaseSkills(character);
                 }
             }

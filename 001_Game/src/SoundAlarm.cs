@@ -18,7 +18,7 @@ namespace Game
         public SoundAlarm(Vector3 position, bool alarmStatus)
             : base(JobType.SoundAlarm, position, false, 1f, 0)
         {
-            mAttributeUsed = CharacterAttributeType.Constitution;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             mAlarmStatus = alarmStatus;
         }
 

@@ -12,7 +12,7 @@ namespace Game
 		/// </summary>
 		public TakeClippingJob(Vector3 position) : base(JobType.CutClipping, position, true, 0.25f, 3)
 		{
-			mAttributeUsed = CharacterAttributeType.Agility;
+			mAttributeUsed = CharacterAttributeType.Nimbleness;
 			mSFX = new SFXEvent("clippings-off-1new", mPosition);
 		}
 
@@ -63,7 +63,7 @@ namespace Game
 				}
 			}
 			// Attributes and skills rise even if the cell held neither a tree nor a sapling.
-			character.IncreaseAttribute(CharacterAttributeType.Agility, 0.5f * mDifficulty);
+			character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.5f * mDifficulty);
 			IncreaseSkills(character);
 		}
 	}

@@ -44,9 +44,9 @@ namespace Game.GUI
       leftPanel.CanFocus = false;
 
       offset = 0;
-      // Walks the enum range Strength..Wisdom inclusive, so every attribute meant to be listed
+      // Walks the enum range Fitness..Charm inclusive, so every attribute meant to be listed
       // must lie between those two members in declaration order.
-      for( attrib = CharacterAttributeType.Strength; attrib <= CharacterAttributeType.Wisdom; ++attrib )
+      for( attrib = CharacterAttributeType.Fitness; attrib <= CharacterAttributeType.Charm; ++attrib )
       {
         Label item;
 
