@@ -226,7 +226,7 @@ namespace Game
 
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
-			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Material.None, ItemQuality.BelowAverage, true, false, false);
+			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Material.None, ItemQuality.Poor, true, false, false);
 			if (TryToUseItem(fuel))
 				return;
 		}

@@ -11,7 +11,7 @@ namespace Game
             this.mGender = gender;
             this.mItemID = Item.NO_ITEM;
             this.mMaterialID = Map.NO_MATERIAL;
-            this.mQuality = GameLibrary.ItemQuality.Unknown;
+            this.mQuality = GameLibrary.ItemQuality.Any;
             this.mQuantity = quantity;
             this.mFixedValue = fixedValue;
         }
@@ -106,7 +106,7 @@ namespace Game
             // as Normal. The stream must not be advanced here.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 11)
             {
-                this.mQuality = GameLibrary.ItemQuality.Normal;
+                this.mQuality = GameLibrary.ItemQuality.Average;
             }
             else
             {
@@ -244,13 +244,13 @@ namespace Game
         {
             switch (this.mQuality)
             {
-            case GameLibrary.ItemQuality.Normal:
+            case GameLibrary.ItemQuality.Average:
                 return "Normal ";
-            case GameLibrary.ItemQuality.Good:
+            case GameLibrary.ItemQuality.Fine:
                 return "Good ";
-            case GameLibrary.ItemQuality.Master:
+            case GameLibrary.ItemQuality.Masterful:
                 return "Master ";
-            case GameLibrary.ItemQuality.Grand:
+            case GameLibrary.ItemQuality.Superior:
                 return "Grand ";
             case GameLibrary.ItemQuality.Legendary:
                 return "Legendary ";

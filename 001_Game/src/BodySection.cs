@@ -630,15 +630,13 @@ namespace Game
 
             switch (this.mEquippedItem.Quality)
             {
-                case ItemQuality.Worst:
-                    return A.ConstantPool.GetSingle(68800);
                 case ItemQuality.Poor:
                     return A.ConstantPool.GetSingle(68804);
-                case ItemQuality.Good:
+                case ItemQuality.Fine:
                     return A.ConstantPool.GetSingle(68808);
-                case ItemQuality.Excellent:
+                case ItemQuality.Superior:
                     return A.ConstantPool.GetSingle(68812);
-                case ItemQuality.Best:
+                case ItemQuality.Legendary:
                     return A.ConstantPool.GetSingle(68816);
                 default:
                     return A.ConstantPool.GetSingle(68820);

@@ -153,7 +153,7 @@ namespace Game
                                     Item repairCandidate = stockManager.FindClosestItem(character.Position,
                                                                                       automaton.RaceDef.HealingItemID,
                                                                                       automaton.Body.BodySections[0].MaterialID,
-                                                                                      ItemQuality.Standard, false, false,
+                                                                                      ItemQuality.Average, false, false,
                                                                                       false);
                                     if(repairCandidate != null)
                                     {

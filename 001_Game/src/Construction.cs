@@ -161,7 +161,7 @@ namespace Game
           return mComponents[0].Quality;
         }
 
-        return GameLibrary.ItemQuality.NORMAL;
+        return GameLibrary.ItemQuality.Average;
       }
     }
 
@@ -668,21 +668,19 @@ namespace Game
     }
 
     /// <summary>
-    /// Quality scales the damage a construction can sustain. NORMAL and any unlisted quality give
+    /// Quality scales the damage a construction can sustain. Average and any unlisted quality give
     /// 1.
     /// </summary>
     protected float EquipmentQualityModifier()
     {
       switch (Quality) {
-        case GameLibrary.ItemQuality.BROKEN:
-          return .4f;
-        case GameLibrary.ItemQuality.POOR:
+        case GameLibrary.ItemQuality.Poor:
           return .8f;
-        case GameLibrary.ItemQuality.QUALITY:
+        case GameLibrary.ItemQuality.Fine:
           return 1.5f;
-        case GameLibrary.ItemQuality.MASTERFUL:
+        case GameLibrary.ItemQuality.Masterful:
           return 2f;
-        case GameLibrary.ItemQuality.EPIC:
+        case GameLibrary.ItemQuality.Legendary:
           return 3f;
       }
       return 1f;

@@ -226,7 +226,7 @@ namespace Game
                             double num4 = GnomanEmpire.MappedNormalDistribution(3.0, 10.0, mean, Math.Max(mean - 1f, 9f - mean) / 2.3265f);
                             int num5 = (int) MathHelper.Clamp((float) num4, (float) 1f, (float) 9f);
                             item2.Quality = (ItemQuality) num5;
-                            if (item2.Quality == ItemQuality.Excellent)
+                            if (item2.Quality == ItemQuality.Superior)
                             {
                                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} has crafted a {1} {2}!", character.Name(), ItemDef.CraftedText(item2.Quality), item2.GenericName()), true);
                             }

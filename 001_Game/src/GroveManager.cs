@@ -384,7 +384,7 @@ namespace Game
                     // The seed is checked for availability before pathing, so no path search is
                     // spent when no seed can be had.
                     if (GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position,
-                        plant.SeedItemID, grove.ClippingMaterialID, ItemQuality.Standard, true))
+                        plant.SeedItemID, grove.ClippingMaterialID, ItemQuality.Average, true))
                     {
                         PlantTreeJob plantSpotJob = new PlantTreeJob(spot);
                         if (plantSpotJob.PathTo(character))
@@ -484,7 +484,7 @@ namespace Game
                     if (!character.Body.HasItem(fellTreeJob.ToolID))
                     {
                         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position,
-                            fellTreeJob.ToolID, MaterialConstants.MaterialID_Null, ItemQuality.Standard, true))
+                            fellTreeJob.ToolID, MaterialConstants.MaterialID_Null, ItemQuality.Average, true))
                         {
                             // The job is cleared before being dropped so its claim on the spot is
                             // released.

@@ -86,7 +86,7 @@ namespace Game
 			this.mID = 0u;
 			this.mItemID = id;
 			this.mMaterialID = materialID;
-			this.mQuality = ItemQuality.None;
+			this.mQuality = ItemQuality.Any;
 			this.mComponents = new List<Item>();
 			this.mName = name;
 			this.mCrafterHistory = null;
@@ -99,7 +99,7 @@ namespace Game
 			this.mID = 0u;
 			this.mItemID = id;
 			this.mMaterialID = components[0].MaterialID;
-			this.mQuality = ItemQuality.None;
+			this.mQuality = ItemQuality.Any;
 			this.mComponents = components;
 			this.mName = name;
 			this.mCrafterHistory = null;
@@ -154,7 +154,7 @@ namespace Game
 			{
 				if (this.mItemID == ((GameLibrary.ItemID)41).ToString())
 				{
-					this.mQuality = ItemQuality.None;
+					this.mQuality = ItemQuality.Any;
 				}
 			}
 			this.mName = reader.ReadString();
@@ -434,7 +434,7 @@ namespace Game
 				{
 					text = "A " + text;
 				}
-				GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} {1}", text, ItemDef.CraftedText(ItemQuality.Masterpiece)), false);
+				GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} {1}", text, ItemDef.CraftedText(ItemQuality.Legendary)), false);
 				StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 				Item item = this.Item();
 				// As with the core conversion, quality is changed while the item is out of stock
@@ -443,11 +443,11 @@ namespace Game
 				{
 					Fortress fortress = GnomanEmpire.Instance.Fortress;
 					fortress.RemoveItem(item);
-					this.Quality = ItemQuality.Masterpiece;
+					this.Quality = ItemQuality.Legendary;
 					fortress.AddItem(item);
 					return;
 				}
-				this.Quality = ItemQuality.Masterpiece;
+				this.Quality = ItemQuality.Legendary;
 			}
 		}
 
@@ -458,7 +458,7 @@ namespace Game
 		private void ApplyQuality(ItemQuality value)
 		{
 			this.mQuality = value;
-			if (this.mQuality != ItemQuality.Masterpiece)
+			if (this.mQuality != ItemQuality.Legendary)
 			{
 				return;
 			}

@@ -83,7 +83,7 @@ namespace Game
         {
             // None acts as a wildcard over every quality bucket; materialID may also be
             // ItemMaterial.NONE to count everything.
-            if (quality == ItemQuality.None)
+            if (quality == ItemQuality.Any)
             {
                 int sum = 0;
                 foreach (var itemsOfQ in items)
@@ -109,7 +109,7 @@ namespace Game
         public ItemsByMaterial ItemsOfQuality(ItemQuality itemQuality, bool atLeastQuality = true)
         {
             // None returns every item regardless of atLeastQuality.
-            if (itemQuality == ItemQuality.None)
+            if (itemQuality == ItemQuality.Any)
                 return AllItems();
 
             if (atLeastQuality)
@@ -134,8 +134,8 @@ namespace Game
         {
             // None is raised to Damaged, which assumes Damaged is the lowest real quality in the
             // enum order.
-            if (itemQuality == ItemQuality.None)
-                itemQuality = ItemQuality.Damaged;
+            if (itemQuality == ItemQuality.Any)
+                itemQuality = ItemQuality.Poor;
 
             ItemsByMaterial itemsByMaterial = new ItemsByMaterial();
             foreach (var item in items)
@@ -171,7 +171,7 @@ namespace Game
         public ItemsByMaterial AllItems()
         {
             // to all materials we are saying the bare minimum for quality is ItemQuality.None, that bring us all the Items.
-            return ItemsOfQualityOrHigher(ItemQuality.None);
+            return ItemsOfQualityOrHigher(ItemQuality.Any);
         }
     }
 }

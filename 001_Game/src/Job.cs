@@ -473,7 +473,7 @@ namespace Game
 					continue;
 				
 				//if so, find the closest entity of that type that is free
-				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, Item.ANYMATERIAL, ItemQuality.Invalid,
+				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, Item.ANYMATERIAL, ItemQuality.Any,
 					true, false, true ) as StorageContainer;
 				
 				if ( mWheelbarrow != null )
@@ -781,7 +781,7 @@ namespace Game
 				return null;
 			
 			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, Item.ANYMATERIAL, 
-				ItemQuality.Invalid, true, false, false );
+				ItemQuality.Any, true, false, false );
 		}
 		
 		public virtual bool CanReach( Character character )

@@ -322,8 +322,8 @@ namespace Game
                         // items through the plain item generator. Both are made as Artifact, then
                         // given the good's own quality.
                         Item newItem = ( itemDef.HasEffect( ItemEffectType.Container ) )
-                            ? director.GenerateStorageContainer( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Artifact )
-                            : director.GenerateItem( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Artifact );
+                            ? director.GenerateStorageContainer( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Legendary )
+                            : director.GenerateItem( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Legendary );
                         newItem.Quality = good.Quality;
                         GnomanEmpire.Instance.Fortress.CreateItem( newItem );
                     }

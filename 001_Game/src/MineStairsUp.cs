@@ -68,7 +68,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, ItemDefNames.Pickaxe, ItemQuality.Ordinary, true, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, ItemDefNames.Pickaxe, ItemQuality.Average, true, true, true);
         }
 
         public override void Complete(Character character)

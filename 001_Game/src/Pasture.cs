@@ -430,7 +430,7 @@ namespace Game
                 // trough must have room, no job yet, and stock of its food available.
                 if (trough.FoodItemID != Tags.O_DirtSlab && !trough.IsFull() && !trough.HasJob &&
                     stockMan.IsItemAvailable(trough.Position, trough.FoodItemID, trough.FoodMaterial, 
-                                             ItemQuality.Normal, false))
+                                             ItemQuality.Average, false))
                 {
                     return trough;
                 }

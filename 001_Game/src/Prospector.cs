@@ -320,7 +320,7 @@ namespace Game
                                                     new CraftItemJobData(this.ID, item));
 
             // Loop through the quality levels until we find quality that has enough components.
-            ItemQuality qualityAchieved = job.AtMostQuality ? ItemQuality.Blessed : job.Quality;
+            ItemQuality qualityAchieved = job.AtMostQuality ? ItemQuality.Legendary : job.Quality;
 
             // Determine if the stock holds the first component at any allowed quality.
             bool completed = false;

@@ -706,7 +706,7 @@ namespace Game
         }
 
 
-        private Item GetArtificialLimbItem(Vector3 position, string materialTypeId, ItemQuality minQuality = ItemQuality.Shoddy,
+        private Item GetArtificialLimbItem(Vector3 position, string materialTypeId, ItemQuality minQuality = ItemQuality.Poor,
             bool remoteStockpiles = true, bool finishedGoods = true)
         {
             StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;

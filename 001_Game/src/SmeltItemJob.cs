@@ -133,7 +133,7 @@ namespace Game
                     {
                         // Tries qualities from the lowest upward and takes the first hit, so the
                         // lowest-quality match up to the limit is used.
-                        for (ItemQuality q = ItemQuality.BadQuality; q <= CraftData.Quality; ++q)
+                        for (ItemQuality q = ItemQuality.Poor; q <= CraftData.Quality; ++q)
                         {
                             item = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(
                                 mClaimedBy.Position,
@@ -168,7 +168,7 @@ namespace Game
                         mClaimedBy.Position,
                         component.ItemID,
                         component.MaterialID,
-                        ItemQuality.AverageQuality,
+                        ItemQuality.Average,
                         true,
                         true,
                         true);

@@ -157,7 +157,7 @@ namespace Game
 					// With AtMostQuality, stock is summed from Shoddy up to the target; e.g.
 					// target Fine counts Shoddy through Fine. Otherwise only the exact quality
 					// counts.
-					for (var quality = (workshopJob.AtMostQuality ? ItemQuality.Shoddy : workshopJob.Quality); quality <= workshopJob.Quality; quality += 1)
+					for (var quality = (workshopJob.AtMostQuality ? ItemQuality.Poor : workshopJob.Quality); quality <= workshopJob.Quality; quality += 1)
 					{
 						quantityInStock += stockManager.QuantityInStock(workshopJob.CraftableItem.ItemID, material, quality);
 					}
@@ -333,7 +333,7 @@ namespace Game
 					continue;
 				}
 				//we've found a matching craftable item
-				var smeltJob = new WorkshopJob(this, craftableItem, new List<string>() { item.MaterialID, Item.ConversionMaterialNone }, ItemQuality.Shoddy, true);
+				var smeltJob = new WorkshopJob(this, craftableItem, new List<string>() { item.MaterialID, Item.ConversionMaterialNone }, ItemQuality.Poor, true);
 				SelectAndCreateJob(smeltJob);
 				// Only the first matching recipe is tried; the result is whatever
 				// SelectAndCreateJob left in selectedJob.
@@ -388,7 +388,7 @@ namespace Game
 
 			var stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 			selectedJob = new SmeltItemJob(CraftPos(), ComponentsPos(), craftableItem.Difficulty, craftableItem.SkillUsed, craftableItem.RequiredSkillLevel, new SmeltItemJobData(ID, craftableItem, workshopJob.Quality, workshopJob.AtMostQuality));
-			var minQuality = workshopJob.AtMostQuality ? ItemQuality.Shoddy : workshopJob.Quality;
+			var minQuality = workshopJob.AtMostQuality ? ItemQuality.Poor : workshopJob.Quality;
 			var availableQuality = false;
 			for (var quality = minQuality; quality <= workshopJob.Quality; quality += 1)
 			{
@@ -416,7 +416,7 @@ namespace Game
 
 			for (var i = 1; i < craftableItem.Components.Length; i += 1)
 			{
-				if (stockManager.AreItemsAvailable(CraftPos(), craftableItem.Components[i].ItemID, craftableItem.Components[i].Quantity, materialIDs[i], ItemQuality.Shoddy))
+				if (stockManager.AreItemsAvailable(CraftPos(), craftableItem.Components[i].ItemID, craftableItem.Components[i].Quantity, materialIDs[i], ItemQuality.Poor))
 				{
 					for (var j = 0; j < (int)craftableItem.Components[i].Quantity; j += 1)
 					{
@@ -454,7 +454,7 @@ namespace Game
 				{
 					if (data.AtMostQuality)
 					{
-						for(var quality = ItemQuality.Shoddy; quality <= data.Quality; quality += 1)
+						for(var quality = ItemQuality.Poor; quality <= data.Quality; quality += 1)
 						{
 							if(stockManager.IsItemAvailable(CraftPos(), component.ItemID, component.MaterialID, quality))
 							{
@@ -468,7 +468,7 @@ namespace Game
 						return true;
 					}
 				}
-				else if (stockManager.IsItemAvailable(CraftPos(), component.ItemID, component.MaterialID, ItemQuality.Shoddy))
+				else if (stockManager.IsItemAvailable(CraftPos(), component.ItemID, component.MaterialID, ItemQuality.Poor))
 				{
 					return true;
 				}

@@ -502,7 +502,7 @@ namespace Game
                     ItemsByQuality items = ItemsByQuality( itemID );
                     if( items != null )
                     {
-                        foodDrinkCount += items.QuantityInStock( ItemQuality.UNFINE, Map.ANY );
+                        foodDrinkCount += items.QuantityInStock( ItemQuality.Poor, Map.ANY );
                     }
                 }
             }
@@ -1646,7 +1646,7 @@ namespace Game
         /// <summary>
         /// Returns an empty list, never null, when the type or quality has no entries.
         /// </summary>
-        public List<Item> FindClosestItems( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false, bool unstocked = false )
+        public List<Item> FindClosestItems( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false, bool unstocked = false )
         {
             List<Item> found = new List<Item>();
 
@@ -1676,7 +1676,7 @@ namespace Game
             return items.FindClosestItems( pos, quantity, materialID, prioritizeQuality, prioritizeValue );
         }
 
-        public Item FindClosestItem( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false )
+        public Item FindClosestItem( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false )
         {
             List<Item> found = FindClosestItems( pos, itemID, 1, materialID, itemQuality, atLeastQuality, prioritizeQuality, prioritizeValue );
             if( found.Count > 0 )
@@ -1722,7 +1722,7 @@ namespace Game
 
 
         // needed for checking if we can find enough containers nearby
-        public bool AreItemsAvailable( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true )
+        public bool AreItemsAvailable( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true )
         {
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( pos );
@@ -1746,7 +1746,7 @@ namespace Game
             }
             return mats.AreItemsAvailable( pos, quantity, materialID );
         }
-        public bool IsItemAvailable( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true )
+        public bool IsItemAvailable( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true )
         {
             return AreItemsAvailable( pos, itemID, 1, materialID, itemQuality, atLeastQuality );
         }

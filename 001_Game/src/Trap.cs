@@ -138,13 +138,12 @@ namespace Game
         public float AttackSpeed()
         {
             var trapDef = GnomanEmpire.Instance.GameDefs.TrapDefFromMechanismID(MechanismID);
-            // Lower values come with better quality, from 1.05 times the base for Crude down to
+            // Lower values come with better quality, from the base for Poor down to
             // 0.80 for Legendary; unknown qualities use the base value.
             switch (Quality)
             {
-                case ItemQuality.Crude: return trapDef.AttackSpeed * 1.05f;
                 case ItemQuality.Poor: return trapDef.AttackSpeed;
-                case ItemQuality.Worn: return trapDef.AttackSpeed * 0.95f;
+                case ItemQuality.Average: return trapDef.AttackSpeed * 0.95f;
                 case ItemQuality.Fine: return trapDef.AttackSpeed * 0.90f;
                 case ItemQuality.Superior: return trapDef.AttackSpeed * 0.85f;
                 case ItemQuality.Legendary: return trapDef.AttackSpeed * 0.80f;
@@ -162,9 +161,8 @@ namespace Game
             float baseSkill = matDef.Strength * trapDef.WeaponDef.VelocityModifier;
             switch (Quality)
             {
-                case ItemQuality.Crude: return 1.05f * baseSkill;
                 case ItemQuality.Poor: return 1.10f * baseSkill;
-                case ItemQuality.Worn: return 1.15f * baseSkill;
+                case ItemQuality.Average: return 1.15f * baseSkill;
                 case ItemQuality.Fine: return 1.20f * baseSkill;
                 case ItemQuality.Superior: return 1.25f * baseSkill;
                 case ItemQuality.Legendary: return 1.30f * baseSkill;

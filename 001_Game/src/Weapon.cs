@@ -274,13 +274,13 @@ namespace Game
             {
                 case ItemQuality.Poor:
                     return 0.9f;
-                case ItemQuality.Fair:
+                case ItemQuality.Average:
                     return 1.05f;
                 case ItemQuality.Fine:
                     return 1.2f;
                 case ItemQuality.Superior:
                     return 1.35f;
-                case ItemQuality.Masterwork:
+                case ItemQuality.Masterful:
                     return 1.5f;
                 default:
                     return 1f;

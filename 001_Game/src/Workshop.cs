@@ -353,7 +353,7 @@ namespace Game {
         /// Appends to the end of the queue, so the new order has the lowest priority and starts
         /// only after earlier orders fail to start.
         /// </summary>
-        public void CraftItem( CraftableItem craftableItem, List<string> materialIDs, ItemQuality quality = ItemQuality.Count, bool atMostQuality = true ) {
+        public void CraftItem( CraftableItem craftableItem, List<string> materialIDs, ItemQuality quality = ItemQuality.Legendary, bool atMostQuality = true ) {
             mJobQueue.Add( new WorkshopJob( this, craftableItem, materialIDs, quality, atMostQuality ) );
         }
 
@@ -390,7 +390,7 @@ namespace Game {
                 }
             }
 
-            WorkshopJob workshopJob = new WorkshopJob(this, craftableItem, materialIDs, ItemQuality.Normal, true);
+            WorkshopJob workshopJob = new WorkshopJob(this, craftableItem, materialIDs, ItemQuality.Average, true);
 
             // Delete current job if it is not the same as the new job
             if ( mCurrentJobIndex != -1 ) {
@@ -573,7 +573,7 @@ namespace Game {
             mCurrentJob = new CraftItemJob( CraftPos(), ComponentsPos(), CraftableItem.Difficulty,
                 CraftableItem.SkillUsed, CraftableItem.RequiredSkillLevel, new CraftItemJobData( ID, CraftableItem ) );
             for( int i = 0; i < CraftableItem.Components.Length; ++i ) {
-                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                     // still need materials!
                     mCurrentJob.RemoveJob();
                     mCurrentJob = null;
@@ -610,7 +610,7 @@ namespace Game {
             mCurrentJob = new RebuildAutomatonJob( CraftPos(), ComponentsPos(), Core, CraftableItem.Difficulty,
                 CraftableItem.SkillUsed, CraftableItem.RequiredSkillLevel, new CraftItemJobData( ID, CraftableItem ) );
             for( int i = 0; i < CraftableItem.Components.Length; ++i ) {
-                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                     // still need materials!
                     mCurrentJob.RemoveJob();
                     mCurrentJob = null;
@@ -643,7 +643,7 @@ namespace Game {
 
                 for ( int i = 0; i < job.CraftableItem.Components.Length; ++i )
                 {
-                    if( stockManager.AreItemsAvailable( CraftPos(), job.CraftableItem.Components[i].ItemID, job.CraftableItem.Components[i].Quantity, job.MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                    if( stockManager.AreItemsAvailable( CraftPos(), job.CraftableItem.Components[i].ItemID, job.CraftableItem.Components[i].Quantity, job.MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                         // still need materials!
                         WorkshopJob newJob = GnomanEmpire.Instance.Fortress.GenerateWorkshopJob( CraftPos(), job.CraftableItem.Components[i].ItemID, job.MaterialIDs[i] );
                         if( newJob == null ) {
@@ -706,7 +706,7 @@ namespace Game {
                     ++quantityRequired;
                     ++i;
                 }
-                if ( stockManager.AreItemsAvailable( mCurrentJob.Position, current.ItemID, quantityRequired, current.MaterialID, ItemQuality.Normal, true ) == false )
+                if ( stockManager.AreItemsAvailable( mCurrentJob.Position, current.ItemID, quantityRequired, current.MaterialID, ItemQuality.Average, true ) == false )
                     return false;
             }
             return true;

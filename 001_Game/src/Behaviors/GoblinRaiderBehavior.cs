@@ -96,7 +96,7 @@ namespace Game.Behaviors
 					character.Position, 
 					itemID, 
 					new ItemFilter(), 
-					ItemQuality.None,
+					ItemQuality.Any,
 					false,
 					false,
 					false);

@@ -81,7 +81,7 @@ namespace Game.GUI
             if (equipSlot.mAtLeastQuality)
                 qualityBox.ItemIndex = (int)equipSlot.mQuality;
             else
-                qualityBox.ItemIndex = (int)ItemQuality.NumItemQualities - (int)equipSlot.mQuality + (int)ItemQuality.Legendary;
+                qualityBox.ItemIndex = (int)ItemQuality.Any - (int)equipSlot.mQuality + (int)ItemQuality.Legendary;
 
             string materialID = equipSlot.mMaterialID;
             // With no item chosen there is nothing to match in the material list, so the material
@@ -297,25 +297,25 @@ namespace Game.GUI
         {
             qualityBox.Items.Clear();
             qualityBox.Items.Add(Strings.AnyMaterialItemName);
-            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Terrible] +
+            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Poor] +
                 " " + Strings.AndAbove);
             qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Poor] +
                 " " + Strings.AndAbove);
             qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Average] +
                 " " + Strings.AndAbove);
-            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Imperfect] +
+            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Fine] +
                 " " + Strings.AndAbove);
-            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Interesting] +
+            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Superior] +
                 " " + Strings.AndAbove);
             qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Fine] +
                 " " + Strings.AndBelow);
             qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Superior] +
                 " " + Strings.AndBelow);
-            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Marvelous] +
+            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Masterful] +
                 " " + Strings.AndBelow);
             qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Legendary] +
                 " " + Strings.AndBelow);
-            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Exact]);
+            qualityBox.Items.Add(Strings.MaterialQualityDescriptions[(int)ItemQuality.Any]);
             qualityBox.ItemIndex = 0;
         }
 
@@ -353,12 +353,12 @@ namespace Game.GUI
             // An index below Exact's value is taken as "at least" and stored as the index cast to
             // ItemQuality; from Exact's value upward the index is mirrored as NumItemQualities
             // minus the index.
-            bool atLeast = qualityBox.ItemIndex < (int)ItemQuality.Exact;
+            bool atLeast = qualityBox.ItemIndex < (int)ItemQuality.Any;
             uniform.EquipmentSlots[CurrEquipSlotIndex].mAtLeastQuality = atLeast;
             if (atLeast)
                 uniform.EquipmentSlots[CurrEquipSlotIndex].mQuality = (ItemQuality)qualityBox.ItemIndex;
             else
-                uniform.EquipmentSlots[CurrEquipSlotIndex].mQuality = (ItemQuality)((int)ItemQuality.NumItemQualities - qualityBox.ItemIndex);
+                uniform.EquipmentSlots[CurrEquipSlotIndex].mQuality = (ItemQuality)((int)ItemQuality.Any - qualityBox.ItemIndex);
         }
     }
 }

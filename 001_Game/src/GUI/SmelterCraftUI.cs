@@ -606,13 +606,13 @@ namespace Game.GUI
         {
             switch (quality)
             {
-                case ItemQuality.Terrible:
+                case ItemQuality.Poor:
                     return A.StringPool.GetString(33928);
-                case ItemQuality.Great:
+                case ItemQuality.Fine:
                     return A.StringPool.GetString(33939);
-                case ItemQuality.Incredible:
+                case ItemQuality.Superior:
                     return A.StringPool.GetString(33950);
-                case ItemQuality.Masterwork:
+                case ItemQuality.Masterful:
                     return A.StringPool.GetString(33969);
                 case ItemQuality.Legendary:
                     return A.StringPool.GetString(33990);
