@@ -402,7 +402,7 @@ namespace Game
 
         private void AddEquipmentSlot(BodySection section)
         {
-            if (section.EquipType == EquipmentType.Invalid)
+            if (section.EquipType == EquipmentType.None)
             {
                 return;
             }
@@ -411,7 +411,7 @@ namespace Game
 
         private void AddMissingEquipmentSlot(EquipmentType equipType)
         {
-            if (equipType == EquipmentType.Invalid)
+            if (equipType == EquipmentType.None)
             {
                 return;
             }
@@ -460,9 +460,9 @@ namespace Game
         /// </summary>
         public bool CanCarry()
         {
-            if (!CanCarry(EquipmentType.BothArms))
+            if (!CanCarry(EquipmentType.LeftHand))
             {
-                return CanCarry(EquipmentType.Arms);
+                return CanCarry(EquipmentType.RightHand);
             }
             return true;
         }
@@ -476,9 +476,9 @@ namespace Game
             ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             if (itemDef.TwoHanded)
             {
-                if (CanCarry(EquipmentType.BothArms))
+                if (CanCarry(EquipmentType.LeftHand))
                 {
-                    return CanCarry(EquipmentType.Arms);
+                    return CanCarry(EquipmentType.RightHand);
                 }
                 return false;
             }

@@ -310,7 +310,7 @@ namespace Game {
 
     public bool CanEquip(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(itemDef.EquipSlot)) {
@@ -327,7 +327,7 @@ namespace Game {
 
     private bool CanEquipInOtherSlot(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       Item equippedItem = null;
@@ -341,7 +341,7 @@ namespace Game {
 
     public bool Equip(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       if (!c84902ae9715059a75c9a709d767b4cc8.ContainsKey(itemDef.EquipSlot)) {
@@ -365,7 +365,7 @@ namespace Game {
 
     private bool EquipInOtherSlot(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       Item equippedItem = null;
@@ -386,7 +386,7 @@ namespace Game {
     public bool SheathItem() {
       Item item = null;
       // The sheath slot must exist and be empty; otherwise nothing is dropped from the hands.
-      if (!c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(EquipmentType.BothHands, out item)) {
+      if (!c9e4aa78d070cbd0912c4e2fff8ccca14.TryGetValue(EquipmentType.Belt, out item)) {
         return false;
       }
       if (item != null) {
@@ -408,7 +408,7 @@ namespace Game {
       }
       // Only the first dropped item is sheathed. Any other items dropped with it stay out of the
       // hands and are returned nowhere.
-      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.BothHands] = list[0];
+      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.Belt] = list[0];
       c3ce7bc27b05330616a1b42f5cc9ef8ae += list[0].CombatValue();
       ccaed2a020e5916d2f4e349a808b11a03 += list[0].MovementPenalty();
       c3283914d2f4f8c8803fa9828f5e9f8a7 += list[0].JobPenalty();
@@ -417,7 +417,7 @@ namespace Game {
     }
 
     public bool DrawItem() {
-      List<Item> list = EquippedItemsInSlot(EquipmentType.BothHands);
+      List<Item> list = EquippedItemsInSlot(EquipmentType.Belt);
       if (list.Count == 0) {
         return false;
       }
@@ -429,7 +429,7 @@ namespace Game {
       bool flag = Remove(list[0]);
       // The slot is cleared by hand after Remove, so the sheath reads empty even when Remove
       // fails, and PickupItem then puts the item back in the hands.
-      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.BothHands] = null;
+      c9e4aa78d070cbd0912c4e2fff8ccca14[EquipmentType.Belt] = null;
       return PickupItem(list[0]);
     }
   }

@@ -166,7 +166,7 @@ namespace Game
                 Color materialColor = gameDefs.MaterialDef( item.MaterialID ).ConvertColor( Cell().LightLevel );
                 Color invalidColor = Darken( SpriteDef.NoTintColor, Cell().LightLevel );
 
-                List<Item> equippedItems = c862fe7208c380c5a693ab2c7f660b7bd.HeldItemsInSlot( EquipmentType.Right );
+                List<Item> equippedItems = c862fe7208c380c5a693ab2c7f660b7bd.HeldItemsInSlot( EquipmentType.RightHand );
 
                 string offsetPackage = "";
 

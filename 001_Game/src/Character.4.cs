@@ -417,7 +417,7 @@ namespace Game
             }
 
             ItemSettings settings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-            List<Item> accessories = Body.EquippedItemsInSlot(EquipmentType.Accessory);
+            List<Item> accessories = Body.EquippedItemsInSlot(EquipmentType.Back);
             foreach (Item accessory in accessories)
             {
                 if (settings.IsAmmoContainer(accessory.ItemID))

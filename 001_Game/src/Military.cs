@@ -334,10 +334,10 @@ namespace Game
                 Uniform uniform = new Uniform(inputUniform.Name);
                 uniform.AddEquipmentSlot(EquipmentType.Head, inputUniform.HeadItemID, "?");
                 uniform.AddEquipmentSlot(EquipmentType.Body, inputUniform.BodyItemID, "?");
-                uniform.AddEquipmentSlot(EquipmentType.LeftArm, inputUniform.ArmItemID, "?");
-                uniform.AddEquipmentSlot(EquipmentType.Legs, inputUniform.LegItemID, "?");
-                uniform.AddEquipmentSlot(EquipmentType.Hands, inputUniform.GloveItemID, "?");
-                uniform.AddEquipmentSlot(EquipmentType.Feet, inputUniform.FootItemID, "?");
+                uniform.AddEquipmentSlot(EquipmentType.Arm, inputUniform.ArmItemID, "?");
+                uniform.AddEquipmentSlot(EquipmentType.Leg, inputUniform.LegItemID, "?");
+                uniform.AddEquipmentSlot(EquipmentType.Glove, inputUniform.GloveItemID, "?");
+                uniform.AddEquipmentSlot(EquipmentType.Foot, inputUniform.FootItemID, "?");
                 uniform.AddEquipmentSlot(EquipmentType.LeftHand, inputUniform.LeftHandItemID, "?");
                 uniform.AddEquipmentSlot(EquipmentType.RightHand, inputUniform.RightHandItemID, "?");
 

@@ -121,7 +121,7 @@ namespace Game
                     //   match to by the squad members
                     //   highest weapon skill and then 
                     //   look for each in the order
-                    if ((int)slotIndex == (int)EquipmentType.PrimaryHand || (int)slotIndex == (int)EquipmentType.SecondaryHand)
+                    if ((int)slotIndex == (int)EquipmentType.RightHand || (int)slotIndex == (int)EquipmentType.LeftHand)
                     {
                         UniformSettings settings = GnomanEmpire.Instance.GameDefs.UniformSettings;
                         // "Item:WeaponT1" draws from the one-handed groups, and every other ID in
@@ -405,7 +405,7 @@ namespace Game
                     }
                 }
 
-                if ((int)slotIndex == (int)EquipmentType.PrimaryHand || (int)slotIndex == (int)EquipmentType.SecondaryHand)
+                if ((int)slotIndex == (int)EquipmentType.RightHand || (int)slotIndex == (int)EquipmentType.LeftHand)
                 {
                     List<List<String>> weapons = slot.mItemID == "Item:WeaponT1" ? settings.Any1HWeapon : settings.Any2HWeapon;
                     foreach (List<String> subItems in weapons)
@@ -546,7 +546,7 @@ namespace Game
                     }
                 }
 
-                if ((int)slotIndex == (int)EquipmentType.PrimaryHand || (int)slotIndex == (int)EquipmentType.SecondaryHand)
+                if ((int)slotIndex == (int)EquipmentType.RightHand || (int)slotIndex == (int)EquipmentType.LeftHand)
                 {
                     List<List<String>> weapons = slot.mItemID == "Item:WeaponT1" ? settings.Any1HWeapon : settings.Any2HWeapon;
                     foreach (List<String> subItems in weapons)

@@ -235,7 +235,7 @@ namespace Game
             var claimedBy = item.ClaimedBy;
             if (claimedBy == null)
                 return 0;
-            var list = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Quiver);
+            var list = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Back);
             if (list.Count == 0)
                 return 0;
             var storageContainer = list[0] as StorageContainer;

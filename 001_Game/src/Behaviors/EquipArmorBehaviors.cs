@@ -35,9 +35,9 @@ namespace Game.Behaviors
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
                 GameDefs def = GnomanEmpire.Instance.GameDefs;
 
-                // Walks every slot from ToolbeltFront to ToolbeltBack inclusive, which relies on
+                // Walks every slot from LeftHand to RightHand inclusive, which relies on
                 // those enum values lying next to each other.
-                for (EquipmentType slot = EquipmentType.ToolbeltFront; slot <= EquipmentType.ToolbeltBack; ++slot)
+                for (EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot)
                 {
                     List<Item> items = c.Body.HeldItemsInSlot(slot);
                     foreach (Item item in items)
@@ -131,9 +131,9 @@ namespace Game.Behaviors
                         uniform = c.Mind.Profession.Uniform;
                     }
 
-                    // Visits slots from Head to Footwear in enum order, so lower slots are filled
+                    // Visits slots from Head to Foot in enum order, so lower slots are filled
                     // first and only one item is claimed per pass.
-                    for (EquipmentType slot = EquipmentType.Head; slot <= EquipmentType.Footwear; ++slot)
+                    for (EquipmentType slot = EquipmentType.Head; slot <= EquipmentType.Foot; ++slot)
                     {
                         Item item = uniform.FindItem(c, slot);
                         if (item != null)

@@ -91,10 +91,10 @@ namespace Game.Behaviors
             UniformSettings uniformSettings = GnomanEmpire.Instance.GameDefs.UniformSettings;
 
             // Check all the slots that hold items (hands and quivers) and drop off wrong ones.
-			for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.RIGHT_QUIVER; ++slot )
+			for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
             {
 				// The uniform is never null here: when the squad position has none, the profession
-				// uniform is used. The range RIGHT_HAND..RIGHT_QUIVER relies on the held slots
+				// uniform is used. The range LeftHand..RightHand relies on the held slots
 				// being contiguous in the enum.
 				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
 
@@ -138,7 +138,7 @@ namespace Game.Behaviors
             }
 
             // Now, the same for equipped slots...
-            for( EquipmentType slot = EquipmentType.HEAD; slot <= EquipmentType.FEET; ++slot )
+            for( EquipmentType slot = EquipmentType.Head; slot <= EquipmentType.Foot; ++slot )
 			{
                 string targetItemID = uniform.EquipmentSlots[slot].mItemID;
                 string targetMaterialID = uniform.EquipmentSlots[slot].mMaterialID;
@@ -173,7 +173,7 @@ namespace Game.Behaviors
 
             // Now, unequip extra ammo containers
 
-            List<Item> equippedItems = character.Body.EquippedItemsInSlot( EquipmentType.BACK );
+            List<Item> equippedItems = character.Body.EquippedItemsInSlot( EquipmentType.Back );
 
             foreach( Item item in equippedItems )
             {
@@ -181,7 +181,7 @@ namespace Game.Behaviors
                 // among its valid containers.
                 bool unneeded = true;
 
-				for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.RIGHT_QUIVER; ++slot )
+				for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
                 {
                     bool found = false;
 
@@ -235,9 +235,7 @@ namespace Game.Behaviors
 			if( uniform == null )
 				uniform = character.Mind.Profession.Uniform;
 
-			// This loop stops at LEFT_QUIVER, but DropOverEquippedItems and RequiresAmmo run
-			// through RIGHT_QUIVER, so the last held slot is never searched or filled here.
-			for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.LEFT_QUIVER; ++slot )
+			for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
             {
 				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
 
@@ -301,7 +299,7 @@ namespace Game.Behaviors
 			if( uniform == null )
 				uniform = character.Mind.Profession.Uniform;
 
-			for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.LEFT_QUIVER; ++slot )
+			for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
             {
 				if( character.Body.IsHandMissing( slot ) )
 					continue;
@@ -372,7 +370,7 @@ namespace Game.Behaviors
 
 			bool pickedUpItem = false;
 
-            for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.LEFT_QUIVER; ++slot )
+            for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
             {
 				string targetItemID = uniform.EquipmentSlots[slot].mItemID;
 				string targetMaterialID = uniform.EquipmentSlots[slot].mMaterialID;
@@ -436,7 +434,7 @@ namespace Game.Behaviors
 		{
 			// If we are already wearing a container then we're good
 
-			List<Item> backItems = character.Body.EquippedItemsInSlot( EquipmentType.BACK );
+			List<Item> backItems = character.Body.EquippedItemsInSlot( EquipmentType.Back );
 
 			// Any item already on the back counts as satisfied, even one unrelated to the held
 			// weapon's ammo.
@@ -445,7 +443,7 @@ namespace Game.Behaviors
 
 			ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
 
-			for( EquipmentType slot = EquipmentType.RIGHT_HAND; slot <= EquipmentType.RIGHT_QUIVER; ++slot )
+			for( EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot )
             {
                 List<Item> heldItems = character.Body.HeldItemsInSlot( slot );
 

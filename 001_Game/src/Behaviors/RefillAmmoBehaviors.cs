@@ -15,7 +15,7 @@ namespace Game.Behaviors
             AddNode(new Condition<Character>((c, dt) => 
             {
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.ToolbeltAmmo);
+                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.Back);
                 foreach (Item item in ammoBeltItems)
                 {
                     if (itemSettings.IsAmmoContainer(item.ItemID))
@@ -70,7 +70,7 @@ namespace Game.Behaviors
                 }
 
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.ToolbeltAmmo);
+                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.Back);
                 foreach (Item item in ammoBeltItems)
                 {
                     if (itemSettings.IsAmmoContainer(item.ItemID))
@@ -99,7 +99,7 @@ namespace Game.Behaviors
             AddNode(new Condition<Character>((c, dt) =>
             {
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.ToolbeltAmmo);
+                List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.Back);
                 foreach (Item item in ammoBeltItems)
                 {
                     if (itemSettings.IsAmmoContainer(item.ItemID))
@@ -148,7 +148,7 @@ namespace Game.Behaviors
                     Item neededItem = c.CurrentNeedGoal as Item;
                     if (neededItem != null)
                     {
-                        for (EquipmentType slot = EquipmentType.ToolbeltFront; slot <= EquipmentType.ToolbeltBack; ++slot)
+                        for (EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot)
                         {
                             List<Item> equippedItems = c.Body.HeldItemsInSlot(slot);
                             foreach (Item equippedItem in equippedItems)
@@ -177,7 +177,7 @@ namespace Game.Behaviors
                     //First thing we have to do is check our ammo bag, 
                     //and make sure if we have something in there that  
                     //we use the same material.
-                    List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.ToolbeltAmmo);
+                    List<Item> ammoBeltItems = c.Body.EquippedItemsInSlot(GameLibrary.EquipmentType.Back);
                     foreach (Item item in ammoBeltItems)
                     {
                         if (itemSettings.IsAmmoContainer(item.ItemID))
@@ -199,7 +199,7 @@ namespace Game.Behaviors
                         uniform = c.Mind.Profession.Uniform;
                     }
 
-                    for (EquipmentType slot = EquipmentType.ToolbeltFront; slot <= EquipmentType.ToolbeltBack; ++slot)
+                    for (EquipmentType slot = EquipmentType.LeftHand; slot <= EquipmentType.RightHand; ++slot)
                     {
                         List<Item> equippedItems = c.Body.HeldItemsInSlot(slot);
                         foreach (Item item in equippedItems)

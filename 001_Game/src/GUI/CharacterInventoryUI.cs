@@ -52,7 +52,7 @@ namespace Game.GUI
             label5 = Label("Weapons", label2);
             Add(label5);
 
-            panel2      = PanelWrap(Slot(EquipmentType.Weapon, 0, 0, 0), null);
+            panel2      = PanelWrap(Slot(EquipmentType.RightHand, 0, 0, 0), null);
             panel2.Left = x;
             panel2.Top  = label5.Top;
             Add(panel2);
@@ -60,7 +60,7 @@ namespace Game.GUI
             label6 = Label("Shields", label5);
             Add(label6);
 
-            panel3 = PanelWrap(Slot(EquipmentType.Shield, 0, 0, 0), null);
+            panel3 = PanelWrap(Slot(EquipmentType.LeftHand, 0, 0, 0), null);
             panel3.Left = x;
             panel3.Top = label6.Top;
             Add(panel3);
@@ -70,7 +70,7 @@ namespace Game.GUI
             label7 = Label("Helmet", label6);
             Add(label7);
 
-            panel4 = PanelWrap(Slot(EquipmentType.Helmet, 0, 0, 0), Slot(EquipmentType.Helmet, 0, 0, 1));
+            panel4 = PanelWrap(Slot(EquipmentType.Head, 0, 0, 0), Slot(EquipmentType.Head, 0, 0, 1));
             panel4.Left = x;
             panel4.Top = label7.Top;
             Add(panel4);
@@ -78,7 +78,7 @@ namespace Game.GUI
             label8 = Label("Glasses", label7);
             Add(label8);
 
-            panel5      = PanelWrap(Slot(EquipmentType.Glasses, 0, 0, 0), Slot(EquipmentType.Glasses, 0, 0, 1));
+            panel5      = PanelWrap(Slot(EquipmentType.Head, 0, 0, 0), Slot(EquipmentType.Head, 0, 0, 1));
             panel5.Left = x;
             panel5.Top  = label8.Top;
             Add(panel5);
@@ -86,7 +86,7 @@ namespace Game.GUI
             label9 = Label("Mask", label8);
             Add(label9);
 
-            panel6      = PanelWrap(Slot(EquipmentType.Mask, 0, 0, 0), Slot(EquipmentType.Mask, 0, 0, 1));
+            panel6      = PanelWrap(Slot(EquipmentType.Head, 0, 0, 0), Slot(EquipmentType.Head, 0, 0, 1));
             panel6.Left = x;
             panel6.Top  = label9.Top;
             Add(panel6);
@@ -94,7 +94,7 @@ namespace Game.GUI
             label10      = Label("Outerwear", label9);
             Add(label10);
 
-            panel7      = PanelWrap(Slot(EquipmentType.Cloak, 0, 0, 0), Slot(EquipmentType.Cloak, 0, 0, 1));
+            panel7      = PanelWrap(Slot(EquipmentType.Back, 0, 0, 0), Slot(EquipmentType.Back, 0, 0, 1));
             panel7.Left = x;
             panel7.Top  = label10.Top;
             Add(panel7);
@@ -102,7 +102,7 @@ namespace Game.GUI
             label11      = Label("Torso", label10);
             Add(label11);
 
-            panel8      = PanelWrap(Slot2(EquipmentType.Cuirass, 0, 0), null);
+            panel8      = PanelWrap(Slot2(EquipmentType.Body, 0, 0), null);
             panel8.Left = x;
             panel8.Top  = label11.Top;
             Add(panel8);

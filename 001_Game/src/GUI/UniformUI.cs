@@ -71,14 +71,14 @@ namespace Game.GUI
             // its EquipmentSlot value, so Undefined has to stay after every real slot.
             _slots = new EquipmentSlotUI[(int)EquipmentSlot.Undefined];
             
-            _slots[(int)EquipmentSlot.Head] = new EquipmentSlotUI(panel, Strings.UI.Head, GameLibrary.EquipmentType.Helmet);
-            _slots[(int)EquipmentSlot.Cloak] = new EquipmentSlotUI(panel, Strings.UI.Cloak, GameLibrary.EquipmentType.Cloak);
-            _slots[(int)EquipmentSlot.Body] = new EquipmentSlotUI(panel, Strings.UI.Body, GameLibrary.EquipmentType.BodyArmour);
-            _slots[(int)EquipmentSlot.OffHand] = new EquipmentSlotUI(panel, Strings.UI.OffHand, GameLibrary.EquipmentType.Shield);
-            _slots[(int)EquipmentSlot.MainHand] = new EquipmentSlotUI(panel, Strings.UI.MainHand, GameLibrary.EquipmentType.Weapon);
-            _slots[(int)EquipmentSlot.Hands] = new EquipmentSlotUI(panel, Strings.UI.Hands, GameLibrary.EquipmentType.Gauntlet);
-            _slots[(int)EquipmentSlot.Feet] = new EquipmentSlotUI(panel, Strings.UI.Feet, GameLibrary.EquipmentType.Boot);
-            _slots[(int)EquipmentSlot.Legs] = new EquipmentSlotUI(panel, Strings.UI.Legs, GameLibrary.EquipmentType.LegArmour);
+            _slots[(int)EquipmentSlot.Head] = new EquipmentSlotUI(panel, Strings.UI.Head, GameLibrary.EquipmentType.Head);
+            _slots[(int)EquipmentSlot.Cloak] = new EquipmentSlotUI(panel, Strings.UI.Cloak, GameLibrary.EquipmentType.Back);
+            _slots[(int)EquipmentSlot.Body] = new EquipmentSlotUI(panel, Strings.UI.Body, GameLibrary.EquipmentType.Body);
+            _slots[(int)EquipmentSlot.OffHand] = new EquipmentSlotUI(panel, Strings.UI.OffHand, GameLibrary.EquipmentType.LeftHand);
+            _slots[(int)EquipmentSlot.MainHand] = new EquipmentSlotUI(panel, Strings.UI.MainHand, GameLibrary.EquipmentType.RightHand);
+            _slots[(int)EquipmentSlot.Hands] = new EquipmentSlotUI(panel, Strings.UI.Hands, GameLibrary.EquipmentType.Glove);
+            _slots[(int)EquipmentSlot.Feet] = new EquipmentSlotUI(panel, Strings.UI.Feet, GameLibrary.EquipmentType.Foot);
+            _slots[(int)EquipmentSlot.Legs] = new EquipmentSlotUI(panel, Strings.UI.Legs, GameLibrary.EquipmentType.Leg);
 
             weaponBox = _slots[(int)EquipmentSlot.MainHand].ItemBox;
             shieldBox = _slots[(int)EquipmentSlot.OffHand].ItemBox;

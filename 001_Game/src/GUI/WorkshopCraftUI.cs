@@ -143,7 +143,7 @@ namespace Game.GUI
                         int numberOfJobsBeforeAdding = mWorkshop.JobQueue.Count;
                         List<string> mats = mIngredientsPanel.ComponentMaterials();
                         mWorkshop.CraftItem(mIngredientsPanel.ItemToCraft, mats,
-                            ItemQuality.Well_Crafted,
+                            ItemQuality.Fine,
                             false);
 
                         string jobName;
