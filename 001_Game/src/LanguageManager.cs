@@ -142,7 +142,7 @@ namespace Game {
                 string token = PartOfSpeechValue(rule.SpeechParts[i], pLanguage, pGender, name);
                 // CommonNounSingular capitalises its noun itself, so skipping it here leaves any
                 // leading "the" in lower case.
-                if (rule.SpeechParts[i] != PartOfSpeech.Article && rule.SpeechParts[i] != PartOfSpeech.Preposition && rule.SpeechParts[i] != PartOfSpeech.CommonNounSingular) {
+                if (rule.SpeechParts[i] != PartOfSpeech.The && rule.SpeechParts[i] != PartOfSpeech.Of && rule.SpeechParts[i] != PartOfSpeech.The_Noun) {
                     token = UppercaseFirst(token);
                 }
                 words.AppendFormat(" {0}", token);
@@ -154,45 +154,45 @@ namespace Game {
 
         string PartOfSpeechValue(PartOfSpeech part, Language pLanguage, GenderType pGender = GenderType.Male, string name = null) {
             switch (part) {
-                case PartOfSpeech.Article:
+                case PartOfSpeech.The:
                     return "the";
-                case PartOfSpeech.Preposition:
+                case PartOfSpeech.Of:
                     return "of";
-                case PartOfSpeech.LingenEthnic:
+                case PartOfSpeech.Land:
                     return "земли";
-                case PartOfSpeech.LingenNounPlural:
+                case PartOfSpeech.Kingdom:
                     return "королевство";
-                case PartOfSpeech.PersonName:
+                case PartOfSpeech.ProperNoun:
                     return RandomPersonName(pLanguage, pGender);
-                case PartOfSpeech.Name:
+                case PartOfSpeech.GenericNoun:
                     // Faction and squad names pass a null name, and Append then adds nothing.
                     return name;
-                case PartOfSpeech.NounSingular:
+                case PartOfSpeech.Noun_Singular:
                     return RandomNounSingular();
-                case PartOfSpeech.NounPlural:
+                case PartOfSpeech.Noun_Plural:
                     return RandomNounPlural();
-                case PartOfSpeech.NounSingularorPlural:
+                case PartOfSpeech.Noun:
                     return RandomNounSingularorPlural();
-                case PartOfSpeech.CommonNounSingular:
+                case PartOfSpeech.The_Noun:
                     // Puts "the" before the noun three times in four, for example "the Swords".
                     if (mRND.NextDouble() < 0.75) {
                         return "the " + UppercaseFirst(RandomNounSingularorPlural());
                     }
                     return UppercaseFirst(RandomNounSingularorPlural());
-                case PartOfSpeech.ActionNounSingular:
+                case PartOfSpeech.ActionNoun_Singular:
                     return RandomActionNounSingular();
-                case PartOfSpeech.ActionNounPlural:
+                case PartOfSpeech.ActionNoun_Plural:
                     return RandomActionNounPlural();
-                case PartOfSpeech.ActionNounSingularorPlural:
+                case PartOfSpeech.ActionNoun:
                     return RandomActionNounSingularorPlural();
-                case PartOfSpeech.NounPossesive_Singular:
+                case PartOfSpeech.Compound_Noun_Singular:
                     // The possessive forms join two words with no space or apostrophe.
                     return RandomNounSingular() + RandomNounSingular();
-                case PartOfSpeech.NounPossesive_SingularPlural:
+                case PartOfSpeech.Compound_Noun_Plural:
                     return RandomNounSingular() + RandomNounPlural();
-                case PartOfSpeech.NounPossesive_Actioner_Singular:
+                case PartOfSpeech.Compound_ActionNoun_Singular:
                     return RandomNounSingular() + RandomActionNounSingular();
-                case PartOfSpeech.NounPossesive_Actioner_Plural:
+                case PartOfSpeech.Compound_ActionNoun_Plural:
                     return RandomNounSingular() + RandomActionNounPlural();
                 case PartOfSpeech.Adjective:
                     return RandomAdjective();
@@ -202,11 +202,11 @@ namespace Game {
                     return RandomVerb().SimplePresent;
                 case PartOfSpeech.Verb_SimplePast:
                     return RandomVerb().SimplePast;
-                case PartOfSpeech.Verb_PastPartiple:
+                case PartOfSpeech.Verb_PastParticiple:
                     return RandomVerb().PastParticiple;
                 case PartOfSpeech.Verb_PresentParticiple:
                     return RandomVerb().PresentParticiple;
-                case PartOfSpeech.Verb_PresentParticiple_Noun:
+                case PartOfSpeech.Compound_Verb_PresentParticiple:
                     return RandomVerb().PresentParticiple + RandomNounSingular();
                 default:
                     // An unhandled part adds an empty token, which still adds a space to the name.

@@ -320,13 +320,13 @@ namespace Game
 					return " _";
 				case PartOfSpeech.Placeholder:
 					return "_";
-				case PartOfSpeech.PlaceName:
+				case PartOfSpeech.ProperNoun:
 					return RandomPersonName(languageID, gender);
-				case PartOfSpeech.ReplaceName:
+				case PartOfSpeech.GenericNoun:
 					return nameString;
-				case PartOfSpeech.NounSingular:
+				case PartOfSpeech.Noun_Singular:
 					return NounName();
-				case PartOfSpeech.NounPlural:
+				case PartOfSpeech.Noun_Plural:
 					return NounPluralName();
 				case PartOfSpeech.Noun:
 					return NounSinglePluralName();
@@ -337,34 +337,34 @@ namespace Game
 						return UppercaseFirst(NounSinglePluralName());
 					else
 						return "Called a " + UppercaseFirst(NounSinglePluralName());
-				case PartOfSpeech.ActionNounSingular:
+				case PartOfSpeech.ActionNoun_Singular:
 					return ActionNounName();
-				case PartOfSpeech.ActionNounPlural:
+				case PartOfSpeech.ActionNoun_Plural:
 					return ActionNounPluralName();
 				case PartOfSpeech.ActionNoun:
 					return ActionNounSinglePluralName();
-				case PartOfSpeech.CompoundNoun:
+				case PartOfSpeech.Compound_Noun_Singular:
 					// Two draws are made, so both halves can be the same noun.
 					return NounName() + NounName();
-				case PartOfSpeech.CompoundNounPlural:
+				case PartOfSpeech.Compound_Noun_Plural:
 					return NounName() + NounPluralName();
-				case PartOfSpeech.CompoundActionNoun:
+				case PartOfSpeech.Compound_ActionNoun_Singular:
 					return NounName() + ActionNounName();
-				case PartOfSpeech.CompoundActionNounPlural:
+				case PartOfSpeech.Compound_ActionNoun_Plural:
 					return NounName() + ActionNounPluralName();
 				case PartOfSpeech.Adjective:
 					return AdjectiveName();
 				case PartOfSpeech.Verb:
 					return RandomVerbDef().Verb;
-				case PartOfSpeech.VerbSimplePresent:
+				case PartOfSpeech.Verb_SimplePresent:
 					return RandomVerbDef().SimplePresent;
-				case PartOfSpeech.VerbSimplePast:
+				case PartOfSpeech.Verb_SimplePast:
 					return RandomVerbDef().SimplePast;
-				case PartOfSpeech.VerbPastParticiple:
+				case PartOfSpeech.Verb_PastParticiple:
 					return RandomVerbDef().PastParticiple;
-				case PartOfSpeech.VerbPresentParticiple:
+				case PartOfSpeech.Verb_PresentParticiple:
 					return RandomVerbDef().PresentParticiple;
-				case PartOfSpeech.VerbPresentParticipleNoun:
+				case PartOfSpeech.Compound_Verb_PresentParticiple:
 					return RandomVerbDef().PresentParticiple + NounName();
 				default:
 					return "";
