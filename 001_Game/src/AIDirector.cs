@@ -75,33 +75,33 @@ namespace Game
 					// rest of the stream.
 					switch (factionType)
 					{
-						case GameLibrary.FactionType.WaterDwellers:
+						case GameLibrary.FactionType.Beetle:
 						{
 							BeetleFaction beetleFaction = new BeetleFaction(reader, this);
 							this.mFactions.Add(beetleFaction.ID, beetleFaction);
 							break;
 						}
-						case GameLibrary.FactionType.Mantids:
+						case GameLibrary.FactionType.Mant:
 						{
 							MantFaction mantFaction = new MantFaction(reader, this);
 							this.mFactions.Add(mantFaction.ID, mantFaction);
 							break;
 						}
-						case GameLibrary.FactionType.Wildlife:
+						case GameLibrary.FactionType.Wild:
 						{
 							WildFaction wildFaction = new WildFaction(reader, this);
 							this.mFactions.Add(wildFaction.ID, wildFaction);
 							break;
 						}
-						case GameLibrary.FactionType.Zombies:
+						case GameLibrary.FactionType.Undead:
 						{
 							UndeadFaction undeadFaction = new UndeadFaction(reader, this);
 							this.mFactions.Add(undeadFaction.ID, undeadFaction);
 							break;
 						}
-						case GameLibrary.FactionType.PlayerKingdom:
-						case GameLibrary.FactionType.AIKingdom:
-						case GameLibrary.FactionType.Bandits:
+						case GameLibrary.FactionType.PlayerCiv:
+						case GameLibrary.FactionType.FriendlyCiv:
+						case GameLibrary.FactionType.EnemySmall:
 						case GameLibrary.FactionType.Orcs:
 						case GameLibrary.FactionType.Neutral:
 						{
@@ -109,7 +109,7 @@ namespace Game
 							this.mFactions.Add(faction2.ID, faction2);
 							break;
 						}
-						case GameLibrary.FactionType.Goblins:
+						case GameLibrary.FactionType.EnemyCiv:
 						{
 							GoblinFaction goblinFaction = new GoblinFaction(reader, this);
 							this.mFactions.Add(goblinFaction.ID, goblinFaction);
@@ -152,7 +152,7 @@ namespace Game
 						// The loop breaks right after Remove because changing a Dictionary while
 						// enumerating it makes the next MoveNext throw. Because of this, at most
 						// one Unknown faction is dropped per load.
-						if (current.Value.FactionDef.Type == GameLibrary.FactionType.Unknown)
+						if (current.Value.FactionDef.Type == GameLibrary.FactionType.Count)
 						{
 							bool flag = this.mFactions.Remove(current.Key);
 							break;
@@ -537,7 +537,7 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current = enumerator.Current;
-					if (current.Value.FactionDef.Type == GameLibrary.FactionType.PlayerKingdom)
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv)
 					{
 						num += 20;
 					}
@@ -581,7 +581,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.AIKingdom)
+					if (value.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
 						list.Add(value);
 					}
@@ -606,7 +606,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Goblins || value.Type == GameLibrary.FactionType.Orcs)
+					if (value.Type == GameLibrary.FactionType.EnemyCiv || value.Type == GameLibrary.FactionType.Orcs)
 					{
 						list.Add(value);
 					}
@@ -621,7 +621,7 @@ namespace Game
 				while (enumerator2.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					if (current2.Value.FactionDef.Type == GameLibrary.FactionType.PlayerKingdom || current2.Value.FactionDef.Type == GameLibrary.FactionType.AIKingdom)
+					if (current2.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv || current2.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
 						num += 35f;
 					}
@@ -654,7 +654,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.WaterDwellers)
+					if (value.Type == GameLibrary.FactionType.Beetle)
 					{
 						list.Add(value);
 					}
@@ -685,7 +685,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Mantids)
+					if (value.Type == GameLibrary.FactionType.Mant)
 					{
 						list.Add(value);
 					}
@@ -718,7 +718,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Zombies)
+					if (value.Type == GameLibrary.FactionType.Undead)
 					{
 						list.Add(value);
 					}
@@ -795,7 +795,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Bandits)
+					if (value.Type == GameLibrary.FactionType.EnemySmall)
 					{
 						list.Add(value);
 					}
@@ -837,7 +837,7 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current = enumerator.Current;
-					if (current.Value.FactionDef.Type == GameLibrary.FactionType.AIKingdom)
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
 						num += 25f;
 					}
@@ -878,7 +878,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Wildlife)
+					if (value.Type == GameLibrary.FactionType.Wild)
 					{
 						list.Add(value);
 					}
@@ -911,7 +911,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Zombies)
+					if (value.Type == GameLibrary.FactionType.Undead)
 					{
 						list.Add(value);
 					}
@@ -942,7 +942,7 @@ namespace Game
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
 					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.GoblinLoyalists)
+					if (value.Type == GameLibrary.FactionType.Subteranean)
 					{
 						list.Add(value);
 					}
@@ -973,7 +973,7 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current = enumerator.Current;
-					if (current.Value.FactionDef.Type == GameLibrary.FactionType.Zombies)
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.Undead)
 					{
 						// Assumes every Zombies-type faction is an UndeadFaction. A plain Faction
 						// of that type would make undeadFaction null and throw.

@@ -123,7 +123,7 @@ namespace Game
                     // Goblin indices from saves before 16 are remapped first. The beetle and
                     // subterranean remaps only apply to saves before 14, and only for non-goblin
                     // factions.
-                    if (GnomanEmpire.Instance.LoadingSaveVersion < 16u && faction.FactionDef.Type == GameLibrary.FactionType.Goblin)
+                    if (GnomanEmpire.Instance.LoadingSaveVersion < 16u && faction.FactionDef.Type == GameLibrary.FactionType.EnemyCiv)
                     {
                         Faction.ConvertGoblinIndices(ref num, ref num2);
                     }
@@ -133,7 +133,7 @@ namespace Game
                         {
                             Faction.ConvertBeetleIndices(ref num, ref num2);
                         }
-                        else if (faction.FactionDef.Type == GameLibrary.FactionType.Subterranean)
+                        else if (faction.FactionDef.Type == GameLibrary.FactionType.Subteranean)
                         {
                             Faction.ConvertSubteraneanIndices(ref num, ref num2);
                         }

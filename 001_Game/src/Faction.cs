@@ -42,7 +42,7 @@ namespace Game
             mDistance = distance;
             // A merchant faction is ready from the start, with a spawn timer of zero. Update
             // returns early for merchants, though, so the timer never counts down there.
-            if (mFactionDef.Type == FactionType.Merchant)
+            if (mFactionDef.Type == FactionType.FriendlyCiv)
             {
                 mNextSpawnTime = 0.0f;
                 mReadyToSpawn = true;
@@ -127,7 +127,7 @@ namespace Game
             {
                 mPopulationCap = reader.ReadUInt32();
             }
-            if (mFactionDef.Type == FactionType.Merchant)
+            if (mFactionDef.Type == FactionType.FriendlyCiv)
             {
                 if (GnomanEmpire.Instance.LoadingSaveVersion < 11)
                     mReadyToSpawn = true;
@@ -135,7 +135,7 @@ namespace Game
             // Saves before version 35 had no stored spawn time worth keeping for merchants, so a
             // random one between 3 and 12 is drawn.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 35)
-                if (mFactionDef.Type == FactionType.Merchant)
+                if (mFactionDef.Type == FactionType.FriendlyCiv)
                     mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(3f, 12f);
 
             if (GnomanEmpire.Instance.LoadingSaveVersion >= 35)
@@ -196,7 +196,7 @@ namespace Game
             {
                 // Saves before version 35 have no distance, so merchants get a random one between
                 // 6 and 24. Other factions keep the default 0.
-                if (mFactionDef.Type == FactionType.Merchant)
+                if (mFactionDef.Type == FactionType.FriendlyCiv)
                     mDistance = GnomanEmpire.Instance.RandomInRange(6.0f, 24.0f);
                 mEnvoys = new List<Envoy>();
                 mPlayerEnvoy = null;
@@ -248,11 +248,11 @@ namespace Game
 
             // Kingdoms saved before version 46, and merchants saved before version 48, had no
             // stored goods, so fresh goods are generated.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 46 && mFactionDef.Type == FactionType.Kingdom)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 46 && mFactionDef.Type == FactionType.FriendlyCiv)
             {
                 GenerateGoods();
             }
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 48 && mFactionDef.Type == FactionType.Merchant)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 48 && mFactionDef.Type == FactionType.FriendlyCiv)
             {
                 GenerateGoods();
             }
@@ -343,7 +343,7 @@ namespace Game
         /// </summary>
         public virtual void Update(float dt)
         {
-            if (mFactionDef.Type == FactionType.Merchant)
+            if (mFactionDef.Type == FactionType.FriendlyCiv)
                 return;
             float totalTime = GnomanEmpire.Instance.Region.TotalTime();
             // The index advances only when the current envoy stays in the list, because RemoveAt
@@ -386,11 +386,11 @@ namespace Game
             {
                 if (mNextSpawnTime < 0.0f)
                 {
-                    if (mFactionDef.Type == FactionType.NaturalEnemy)
+                    if (mFactionDef.Type == FactionType.Subteranean)
                         UndergroundSpawn();
-                    else if (mFactionDef.Type == FactionType.Player)
+                    else if (mFactionDef.Type == FactionType.PlayerCiv)
                         NeutralSpawn();
-                    else if (mFactionDef.Type == FactionType.Merchant)
+                    else if (mFactionDef.Type == FactionType.FriendlyCiv)
                     {
                         if (mAmbassador != null)
                         {
@@ -813,9 +813,9 @@ namespace Game
             {
                 switch (factionNumber.Value.FactionDef.Type)
                 {
-                    case FactionType.Player:
+                    case FactionType.PlayerCiv:
                     case FactionType.Neutral:
-                    case FactionType.Merchant:
+                    case FactionType.FriendlyCiv:
                         continue;
                 }
                 if (aiDirector.PlayerFaction.IsHostile(factionNumber.Key))
@@ -1105,12 +1105,12 @@ namespace Game
             FactionType type = mFactionDef.Type;
             switch (type)
             {
-                case FactionType.Player:
+                case FactionType.PlayerCiv:
                     GnomanEmpire.Instance.World.AIDirector.PlayerFaction.SetFactionRelation(mID, 100.0f);
                     SetFactionRelation(PlayerFactionID, 100.0f);
                     break;
-                case FactionType.NaturalEnemy:
-                case FactionType.Enemy:
+                case FactionType.Subteranean:
+                case FactionType.EnemyCiv:
                     GnomanEmpire.Instance.World.AIDirector.PlayerFaction.SetFactionRelation(mID, -100.0f);
                     SetFactionRelation(PlayerFactionID, -100.0f);
                     break;
@@ -1124,7 +1124,7 @@ namespace Game
         /// </summary>
         protected virtual float SpawnStrength()
         {
-            if (mFactionDef.Type == FactionType.Player)
+            if (mFactionDef.Type == FactionType.PlayerCiv)
                 return PlayerSpawnStrength();
             if (mFactionDef.Type == FactionType.Neutral)
             {
@@ -1277,7 +1277,7 @@ namespace Game
                 return;
             float strength = SpawnStrength();
 
-            if (mFactionDef.Type == FactionType.NaturalEnemy || mFactionDef.Type == FactionType.Enemy)
+            if (mFactionDef.Type == FactionType.Subteranean || mFactionDef.Type == FactionType.EnemyCiv)
             {
                 if (mMembers.Count == 0)
                 {
@@ -1315,7 +1315,7 @@ namespace Game
                         squadDef.Classes.Count)], BehaviorType.Trespasser);
             }
             // Only non-Enemy hostile factions set their members moving toward the player here.
-            if (mFactionDef.Type != FactionType.Enemy)
+            if (mFactionDef.Type != FactionType.EnemyCiv)
                 if (IsHostile(PlayerFactionID))
                 {
                     bool collectionsToMake = AttackPlayer();
@@ -1765,7 +1765,7 @@ namespace Game
                     break;
                 }
             }
-            if (mFactionDef.Type == FactionType.NaturalEnemy || FactionDef.Type == FactionType.Enemy)
+            if (mFactionDef.Type == FactionType.Subteranean || FactionDef.Type == FactionType.EnemyCiv)
             {
                 if (mMembers.Count == 0)
                 {
@@ -1851,12 +1851,12 @@ namespace Game
 
         public bool IsHostile(uint factionID)
         {
-            if (mFactionDef.Type == FactionType.NaturalEnemy)
+            if (mFactionDef.Type == FactionType.Subteranean)
                 return true;
             if (mID == factionID)
                 return false;
             Faction otherFaction = GnomanEmpire.Instance.World.AIDirector.Faction(factionID);
-            if (otherFaction.mFactionDef.Type == FactionType.Enemy)
+            if (otherFaction.mFactionDef.Type == FactionType.EnemyCiv)
                 return true;
             // Natural enemies are hostile to everyone, even themselves. Otherwise an Enemy-type
             // faction, or a relation below 30, counts as hostile. The AIDirector must hold the
@@ -1868,10 +1868,7 @@ namespace Game
         {
             switch (mFactionDef.Type)
             {
-                case FactionType.Kingdom:
-                case FactionType.Empire:
-                case FactionType.HolyLand:
-                case FactionType.DwarvenHive:
+                case FactionType.FriendlyCiv:
                     return true;
             }
             return false;
@@ -1929,7 +1926,7 @@ namespace Game
         /// </summary>
         protected virtual void OnDayChanged()
         {
-            if (mFactionDef.Type == FactionType.Enemy)
+            if (mFactionDef.Type == FactionType.EnemyCiv)
             {
                 if (GnomanEmpire.Instance.World.GameMode != GameMode.InGame)
                     mReadyToSpawn = false;
@@ -1942,11 +1939,11 @@ namespace Game
 
         protected virtual void OnDayStart()
         {
-            if (mFactionDef.Type == FactionType.Merchant)
+            if (mFactionDef.Type == FactionType.FriendlyCiv)
                 return;
             // The player faction gets new immigrants on the first day of each season, except on
             // day 1.
-            if (mFactionDef.Type == FactionType.Player)
+            if (mFactionDef.Type == FactionType.PlayerCiv)
                 if (GnomanEmpire.Instance.Region.DayOfSeason() == 1)
                     if (GnomanEmpire.Instance.Region.Day > 1)
                     {

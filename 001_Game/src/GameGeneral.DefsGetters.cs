@@ -285,7 +285,7 @@ namespace Game
             foreach (KeyValuePair<string, FactionDef> item in factionDefs)
             {
                 FactionDef value = item.Value;
-                if (value.Type == FactionType.Player)
+                if (value.Type == FactionType.PlayerCiv)
                     result.Add(value);
             }
 

@@ -163,13 +163,13 @@ public sealed class Mind
 
 			GameLibrary.FactionType factionType = GnomanEmpire.Instance.World.AIDirector.Faction(mCharacter.FactionID).FactionDef.Type;
 
-			if (factionType == GameLibrary.FactionType.Bug_Swarms ||
-						factionType == GameLibrary.FactionType.Night_Creatures ||
-						factionType == GameLibrary.FactionType.Vampire_Lairs ||
-						factionType == GameLibrary.FactionType.Werewolf_Nests ||
-						factionType == GameLibrary.FactionType.Bandit_Camps ||
-						factionType == GameLibrary.FactionType.Orc_Camps ||
-						factionType == GameLibrary.FactionType.Soulless_Fortress
+			if (factionType == GameLibrary.FactionType.Beetle ||
+						factionType == GameLibrary.FactionType.Undead ||
+						factionType == GameLibrary.FactionType.Undead ||
+						factionType == GameLibrary.FactionType.Wild ||
+						factionType == GameLibrary.FactionType.EnemySmall ||
+						factionType == GameLibrary.FactionType.Orcs ||
+						factionType == GameLibrary.FactionType.Undead
 					        )
 					return GameConfigUtils.BEST_ENEMY_COMBAT;
 

@@ -614,6 +614,7 @@ namespace GameLibrary
         Mant,
         Beetle,
         Undead,
+        Orcs,
 
         Count
     }

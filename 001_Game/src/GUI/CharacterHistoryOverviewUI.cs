@@ -61,7 +61,7 @@ namespace Game.GUI
             {
                 // Realm members get a clickable button instead of a plain label, so the player can
                 // open the realm's own details.
-                if ( characterFaction.FactionDef.Type == FactionType.Realm )
+                if ( characterFaction.FactionDef.Type == FactionType.FriendlyCiv )
                 {
                     SpriteFont font = Skin.Layers[0].Text.Font.Resource;
                     // wanna view the realm?
@@ -95,7 +95,7 @@ namespace Game.GUI
                 }
 
                 // distinguished bit telling you when he joined.
-                if ( characterFaction.FactionDef.Type == FactionType.Realm)
+                if ( characterFaction.FactionDef.Type == FactionType.FriendlyCiv)
                 {
                 Label joinDateLbl = CreateNewLine(
                     "Joined the army in " + Region.DayString(_history.JoinDate),
