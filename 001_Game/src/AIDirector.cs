@@ -1448,7 +1448,7 @@ namespace Game
 				StorageContainer storageContainer = this.GenerateStorageContainer(gridPoint, itemID, containerGenSettings.MaterialID, GameLibrary.ItemQuality.Average);
 				// Capacity is reset for each container. Each contents entry subtracts its count,
 				// and a later -1 entry fills only what is left.
-				int num = (int)itemDef.EffectAmount(GameLibrary.ItemEffectType.StorageCapacity);
+				int num = (int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage);
 				using (List<GameLibrary.NewGameSettings.ItemSettings>.Enumerator enumerator = containerGenSettings.Contents.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -1511,7 +1511,7 @@ namespace Game
 			GameLibrary.ItemDef itemDef = gameDefs.ItemDef(gameDefs.ItemSettings.ItemIDToPileID(itemID));
 			// -1 fills the pile to its item type's maximum capacity. The first item passed to the
 			// constructor is counted on top of this.
-			int num = (pileGenSettings.Quantity == -1) ? ((int)itemDef.EffectAmount(GameLibrary.ItemEffectType.MaxPileCapacity)) : pileGenSettings.Quantity;
+			int num = (pileGenSettings.Quantity == -1) ? ((int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage)) : pileGenSettings.Quantity;
 			for (int i = 0; i < num; i++)
 			{
 				// Later items reuse the first item's material, so the whole pile shares one

@@ -254,13 +254,13 @@ namespace Game
             {
                 //-- In order of highest priority to lowest
                 if ( c862fe7208c380c5a693ab2c7f660b7bd.IsThirsty && c26a53ec4d14e32354f0b6e7859e331a0 != null
-                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Thirst ) > 0 )
+                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Drink ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.ThirstySprite;
                 }
                 else if ( c862fe7208c380c5a693ab2c7f660b7bd.IsHungry && c26a53ec4d14e32354f0b6e7859e331a0 != null
-                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Hunger ) > 0 )
+                    && c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount( ItemEffectType.Food ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.HungrySprite;

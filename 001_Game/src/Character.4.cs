@@ -161,7 +161,7 @@ namespace Game
                 return false;
             }
             //If we're currently doing the need job to fix ourself, don't retreat.
-            if (c26a53ec4d14e32354f0b6e7859e331a0 == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Bleeding) == 0)
+            if (c26a53ec4d14e32354f0b6e7859e331a0 == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Heal) == 0)
             {
                 return true;
             }

@@ -174,7 +174,7 @@ namespace Game
 			foreach (Vector3 vector in array)
 			{
 				MapCell cell = GnomanEmpire.Instance.Map.GetCell(vector + foodConstruction.Position);
-				if (cell != null && cell.HasEmbeddedWall() && cell.EmbeddedWall.EffectAmount(ItemEffectType.Sitting) > 0f)
+				if (cell != null && cell.HasEmbeddedWall() && cell.EmbeddedWall.EffectAmount(ItemEffectType.Sit) > 0f)
 				{
 					return true;
 				}
@@ -338,7 +338,7 @@ namespace Game
 				// The effect amount is truncated to a whole number before comparing, so a held
 				// light of 3.9 counts as 3; only an item brighter than the best so far is doubled
 				// for a Torchbearer.
-				float num2 = (int)item.EffectAmount(ItemEffectType.CastLight);
+				float num2 = (int)item.EffectAmount(ItemEffectType.LightSource);
 				if (num2 > num)
 				{
 					SquadPosition squadPosition = this.SquadPosition();

@@ -132,9 +132,9 @@ namespace Game
 
 		public void Sleep()
 		{
-			if (this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.NeedSleep) > 0f)
+			if (this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.Sleep) > 0f)
 			{
-				float addedLevel = this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.RestorationSleep);
+				float addedLevel = this.c26a53ec4d14e32354f0b6e7859e331a0.EffectAmount(ItemEffectType.Sleep);
 				CurrentNeedGoal = null;
 				PersonalQuarters personalQuarters = Cell().Designation as PersonalQuarters;
 				if (personalQuarters != null && personalQuarters.Owner == this)
@@ -179,7 +179,7 @@ namespace Game
 			// hunger-restoration effect. Otherwise eating costs 1.25 happiness.
 			if (Cell().HasEmbeddedWall())
 			{
-				if (Cell().EmbeddedWall.EffectAmount(ItemEffectType.RestorationHunger) > 0f)
+				if (Cell().EmbeddedWall.EffectAmount(ItemEffectType.Food) > 0f)
 				{
 					this.ceecf95ae0b0bf87fd2850644af3f3633.AdjustHappiness(0.75f * ItemDef.ValueModifier(item.Quality));
 				}
@@ -196,7 +196,7 @@ namespace Game
 			// The item is destroyed before the remaining food is counted, so the eaten item does
 			// not suppress the warning.
 			item.Destroy();
-			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.NeedHunger);
+			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.Food);
 			if (entities.Count == 0)
 			{
 				GnomanEmpire.Instance.World.NotificationManager.AddNotification("No more food.", true);
@@ -210,7 +210,7 @@ namespace Game
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
 			// As with food, the drunk item is destroyed before the remaining water is counted.
 			item.Destroy();
-			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.NeedThirst);
+			List<GameEntity> entities = fortress.GetEntities(ItemEffectType.Drink);
 			if (entities.Count == 0)
 			{
 				GnomanEmpire.Instance.World.NotificationManager.AddNotification("No more water.", true);
@@ -220,11 +220,11 @@ namespace Game
 		public void ConsumeItem(Item item)
 		{
 			// Items with both effects are treated as food only.
-			if (item.HasEffect(ItemEffectType.NeedHunger))
+			if (item.HasEffect(ItemEffectType.Food))
 			{
 				EatFood(item);
 			}
-			else if (item.HasEffect(ItemEffectType.NeedThirst))
+			else if (item.HasEffect(ItemEffectType.Drink))
 			{
 				DrinkItem(item);
 			}

@@ -485,7 +485,7 @@ namespace Game
             // lowest first. For example, distance 10 with charge 5 scores 50 and loses to distance
             // 40 with charge 1, which scores 40. Other types take the most charge first and break
             // ties by distance.
-            var things = (type == ItemEffectType.FULFILL_NEEDS || type == ItemEffectType.REST) ?
+            var things = (type == ItemEffectType.Food || type == ItemEffectType.Sleep) ?
                                 from thing in entities
                                 orderby Map.DistanceSquaredWithBias(Position, thing.Position) * thing.ChargeRemaining() ascending
                                 select thing :
@@ -540,7 +540,7 @@ namespace Game
                     }
 
                     // For BATHE a construction that cannot be reached is passed over.
-                    if (type == ItemEffectType.BATHE && !GoTo(construction))
+                    if (type == ItemEffectType.Bathe && !GoTo(construction))
                     {
                         continue;
                     }
@@ -595,9 +595,9 @@ namespace Game
                 chairs.RemoveAt(index);
 
                 constructionDef = gameDefs.ConstructionDef(chair.ConstructionID);
-                if (constructionDef.HasEffect(ItemEffectType.SIT))
+                if (constructionDef.HasEffect(ItemEffectType.Sit))
                 {
-                    if (TryToUseConstruction(chair, ItemEffectType.SIT))
+                    if (TryToUseConstruction(chair, ItemEffectType.Sit))
                     {
                         return true;
                     }
@@ -621,7 +621,7 @@ namespace Game
                     {
                         // For SLEEP a bed that cannot be reached is skipped. For other types no
                         // reachability check is made here.
-                        if (type == ItemEffectType.SLEEP && !GoTo(construction))
+                        if (type == ItemEffectType.Sleep && !GoTo(construction))
                         {
                             continue;
                         }
@@ -656,7 +656,7 @@ namespace Game
                         constructionDef = gameDefs.ConstructionDef(construction.ConstructionID);
                         if (constructionDef.HasEffect(type))
                         {
-                            if (type == ItemEffectType.SLEEP && !GoTo(construction))
+                            if (type == ItemEffectType.Sleep && !GoTo(construction))
                             {
                                 continue;
                             }

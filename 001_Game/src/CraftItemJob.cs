@@ -199,7 +199,7 @@ namespace Game
                     for (int i = 0; i < data.CraftableItem.Quantity; i++)
                     {
                         Item item2;
-                        if (def.HasEffect(ItemEffectType.Container))
+                        if (def.HasEffect(ItemEffectType.Storage))
                         {
                             item2 = new StorageContainer(workshop.NewItemPos(), data.CraftableItem.ItemID, components);
                             item2.CrafterHistory = character.History;

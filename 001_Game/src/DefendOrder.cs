@@ -212,7 +212,7 @@ namespace Game
             {
                 // The format only uses {0} and {1}, so the third argument never shows up in the
                 // text, e.g. "Oak Logs (4)".
-                result.AppendFormat(" {0} ({1})", pileItemDef.Name, mContainedResources.Count, (int)pileItemDef.EffectAmount(ItemEffectType.Posessed));
+                result.AppendFormat(" {0} ({1})", pileItemDef.Name, mContainedResources.Count, (int)pileItemDef.EffectAmount(ItemEffectType.Storage));
             }
 
             return result.ToString();

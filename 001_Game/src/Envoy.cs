@@ -251,8 +251,8 @@ namespace Game
                 return;
             // Each item adds its metal plus mineral quality; collecting the same item twice counts
             // it twice.
-            mItemValues += item.EffectAmount(GameLibrary.ItemEffectType.MetalQuality) + 
-                           item.EffectAmount(GameLibrary.ItemEffectType.MineralQuality);
+            mItemValues += item.EffectAmount(GameLibrary.ItemEffectType.Art) + 
+                           item.EffectAmount(GameLibrary.ItemEffectType.Art);
         }
 
         public bool FinishedRaiding()

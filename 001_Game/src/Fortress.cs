@@ -715,7 +715,7 @@ namespace Game
 		public void UpdateLightSources(Vector3 pos)
 		{
 			List<GameEntity> gameEntities;
-			if (this.entitiesByEffect.TryGetValue(ItemEffectType.LIGHT_SOURCE, out gameEntities))
+			if (this.entitiesByEffect.TryGetValue(ItemEffectType.LightSource, out gameEntities))
 			{
 				foreach (GameEntity gameEntity in gameEntities)
 				{

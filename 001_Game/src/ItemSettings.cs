@@ -158,11 +158,11 @@ namespace Game
 			this.drinks = new HashSet<string>();
 			foreach (KeyValuePair<string, ItemDef> current in GnomanEmpire.Instance.GameDefs.ItemDefs)
 			{
-				if (current.Value.HasEffect(ItemEffectType.Eatable))
+				if (current.Value.HasEffect(ItemEffectType.Food))
 				{
 					this.food.Add(current.Key);
 				}
-				if (current.Value.HasEffect(ItemEffectType.Drinkable))
+				if (current.Value.HasEffect(ItemEffectType.Drink))
 				{
 					this.drinks.Add(current.Key);
 				}

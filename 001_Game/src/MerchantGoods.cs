@@ -321,7 +321,7 @@ namespace Game
                         // Containers are made through the storage container generator and other
                         // items through the plain item generator. Both are made as Artifact, then
                         // given the good's own quality.
-                        Item newItem = ( itemDef.HasEffect( ItemEffectType.Container ) )
+                        Item newItem = ( itemDef.HasEffect( ItemEffectType.Storage ) )
                             ? director.GenerateStorageContainer( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Legendary )
                             : director.GenerateItem( newItemPos, good.ItemID, good.MaterialID, ItemQuality.Legendary );
                         newItem.Quality = good.Quality;

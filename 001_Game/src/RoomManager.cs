@@ -353,7 +353,7 @@ namespace Game
                     {
                         foreach (Construction furniture in room.Furniture)
                         {
-                            if (furniture.EffectAmount(ItemEffectType.BedFactor) > 0)
+                            if (furniture.EffectAmount(ItemEffectType.Sleep) > 0)
                             {
                                 if (false == furniture.Claimed)
                                 {
@@ -499,19 +499,19 @@ namespace Game
                                                 // need that matches.
                                                 if (furniture.ClaimedBy.Body.IsDyingOfThirst)
                                                 {
-                                                    food = GetFoodItem(character, ItemEffectType.FeedPatientDyingThirst);
+                                                    food = GetFoodItem(character, ItemEffectType.Drink);
                                                 }
                                                 else if (furniture.ClaimedBy.Body.IsStarving)
                                                 {
-                                                    food = GetFoodItem(character, ItemEffectType.FeedPatientStarving);
+                                                    food = GetFoodItem(character, ItemEffectType.Food);
                                                 }
                                                 else if (furniture.ClaimedBy.Body.IsThirsty)
                                                 {
-                                                    food = GetFoodItem(character, ItemEffectType.FeedPatientThirsty);
+                                                    food = GetFoodItem(character, ItemEffectType.Drink);
                                                 }
                                                 else if (furniture.ClaimedBy.Body.IsHungry)
                                                 {
-                                                    food = GetFoodItem(character, ItemEffectType.FeedPatientHungry);
+                                                    food = GetFoodItem(character, ItemEffectType.Food);
                                                 }
                                                 if (null != food)
                                                 {

@@ -601,7 +601,7 @@ namespace Game
             }
 
             // Adds one per item regardless of quantity; RemoveItem subtracts the same amount.
-            if( item.HasEffect( ItemEffectType.FoodCount ) || item.HasEffect( ItemEffectType.DrinkCount ) )
+            if( item.HasEffect( ItemEffectType.Food ) || item.HasEffect( ItemEffectType.Drink ) )
             {
                 foodDrinkCount += 1;
             }
@@ -643,7 +643,7 @@ namespace Game
                     kvp.RemoveItem( item );
                 }
 
-                if( item.HasEffect( ItemEffectType.FoodCount ) || item.HasEffect( ItemEffectType.DrinkCount ) )
+                if( item.HasEffect( ItemEffectType.Food ) || item.HasEffect( ItemEffectType.Drink ) )
                 {
                     // Clamped at zero so a mismatch from an older save cannot drive the count
                     // negative.
@@ -889,7 +889,7 @@ namespace Game
                         {
                             // Batch full, e.g. capacity 4 with 4 jobs claimed: return the
                             // multi-haul at once.
-                            if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                             {
                                 return findStockMultiple( stockJobs );
                             }
@@ -1028,7 +1028,7 @@ namespace Game
                                 return true;
                             if( itemDef != null )
                             {
-                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                                     return true;
                             }
 
@@ -1167,7 +1167,7 @@ namespace Game
                             stockJobs.Add( job2 );
                             if( itemDef != null )
                             {
-                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                                 {
                                     StockMultiple multi = findStockMultiple( stockJobs );
                                     item.ChildJob = multi;
@@ -1328,7 +1328,7 @@ namespace Game
                         {
                             // Uses >=, so the first item is already counted: capacity 5 with 4
                             // held stops before a fifth is added.
-                            if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                                 break;
                             
                             con.Add( rItem );
@@ -1356,7 +1356,7 @@ namespace Game
 
                             itemCountSoFar += con.Count;
                             con.Clear();
-                            if( itemCountSoFar >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( itemCountSoFar >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                             {
                                 // -Vector3.One marks "no leftover job"; the last check below
                                 // relies on it.
@@ -1373,7 +1373,7 @@ namespace Game
                     }
                     else
                     {
-                        if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                        if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                             break;
                         con.Add( rItem );
                     }

@@ -168,11 +168,11 @@ namespace Game
             {
                 if (mContainedResources.Count > 0)
                 {
-                    return string.Format("{0} [{1} ({2}/{3})]", base.Name(), mContainedResources[0].Name(), mContainedResources.Count, itemDef.EffectAmount(ItemEffectType.Storage_Container));
+                    return string.Format("{0} [{1} ({2}/{3})]", base.Name(), mContainedResources[0].Name(), mContainedResources.Count, itemDef.EffectAmount(ItemEffectType.Storage));
                 }
             }
 
-            return string.Format("{0} [({1}/{2})]", base.Name(), mContainedResources.Count, itemDef.EffectAmount(ItemEffectType.Storage_Container));
+            return string.Format("{0} [({1}/{2})]", base.Name(), mContainedResources.Count, itemDef.EffectAmount(ItemEffectType.Storage));
         }
 
         public override void ShowDetailsUI()
@@ -234,13 +234,13 @@ namespace Game
         public virtual int OpenSlots()
         {
             GameLibrary.ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(ItemID);
-            return (int)itemDef.EffectAmount(ItemEffectType.Storage_Container) - (mReservedSlots + mContainedResources.Count);
+            return (int)itemDef.EffectAmount(ItemEffectType.Storage) - (mReservedSlots + mContainedResources.Count);
         }
 
         public virtual bool HasOpenSlot()
         {
             GameLibrary.ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(ItemID);
-            return itemDef.EffectAmount(ItemEffectType.Storage_Container) > (mReservedSlots + mContainedResources.Count);
+            return itemDef.EffectAmount(ItemEffectType.Storage) > (mReservedSlots + mContainedResources.Count);
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace Game
         public virtual bool HasOpenRealSlot()
         {
             GameLibrary.ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(ItemID);
-            return itemDef.EffectAmount(ItemEffectType.Storage_Container) > (mContainedResources.Count);
+            return itemDef.EffectAmount(ItemEffectType.Storage) > (mContainedResources.Count);
         }
         
         public virtual bool CanContain(string materialID, string itemID)
@@ -287,7 +287,7 @@ namespace Game
         {
             mReservedSlots += 1;
             GameLibrary.ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(ItemID);
-            int max = (int)itemDef.EffectAmount(ItemEffectType.Storage_Container);
+            int max = (int)itemDef.EffectAmount(ItemEffectType.Storage);
             // Reservations are clamped so reserved plus held never exceeds capacity; with capacity
             // 5 and 3 held, a third reservation is cut back to 2.
             if (mReservedSlots + mContainedResources.Count > max)

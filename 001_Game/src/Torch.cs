@@ -81,7 +81,7 @@ namespace Game
 			var data = GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionID);
 			// FuelPerSecond serves here as the light radius; a change is handled only if it lies
 			// within it, e.g. radius 5 covers squared distances up to 25.
-			var range = (int)data.EffectAmount(ItemEffectType.FuelPerSecond);
+			var range = (int)data.EffectAmount(ItemEffectType.LightSource);
 
 			var dist = (pos - Position).LengthSquared();
 
@@ -98,7 +98,7 @@ namespace Game
 			var data = GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionID);
 			// FuelCapacity is the cast distance, which may differ from the FuelPerSecond radius
 			// used for strength and change checks.
-			CastLight((int)data.EffectAmount(ItemEffectType.FuelCapacity));
+			CastLight((int)data.EffectAmount(ItemEffectType.LightSource));
 		} // end of CalculateLight()
 
 		protected override void VisibleCell(MapCell cell, Vector3 position)
@@ -113,7 +113,7 @@ namespace Game
 			{
 				// Get torch effects
 				var data = GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionID);
-				var light = CalculateVisibility(position, (int)data.EffectAmount(ItemEffectType.FuelPerSecond));
+				var light = CalculateVisibility(position, (int)data.EffectAmount(ItemEffectType.LightSource));
 				mCellsLit.Add(cell, light);
 				cell.Visibility += light;
 			}

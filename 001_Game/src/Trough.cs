@@ -144,7 +144,7 @@ namespace Game
         public override string Name()
         {
             ConstructionDef cDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionID);
-            return String.Format("{0}: {1}/{2}", base.Name(), m_containedResources.Count, cDef.EffectAmount(ItemEffectType.FoodHolderCapcity));
+            return String.Format("{0}: {1}/{2}", base.Name(), m_containedResources.Count, cDef.EffectAmount(ItemEffectType.Storage));
         }
         #endregion
 
@@ -162,7 +162,7 @@ namespace Game
             ConstructionDef cDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionID);
             // Uses >= so that a trough holding more than its capacity, for example after a
             // definition change, still counts as full.
-            return m_containedResources.Count >= cDef.EffectAmount(ItemEffectType.FoodHolderCapcity);
+            return m_containedResources.Count >= cDef.EffectAmount(ItemEffectType.Storage);
         }
 
         public void SetFoodSource(string itemID, string materialID)

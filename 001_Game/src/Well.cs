@@ -51,7 +51,7 @@ namespace Game
             // A well is a water source only while a qualifying water cell lies above it. Otherwise
             // it reports 0, so it is not offered for drinking. Other effect types pass through
             // unchanged.
-            if (effectType == ItemEffectType.WaterSource)
+            if (effectType == ItemEffectType.Drink)
             {
                 MapCell firstWaterCell = GetFirstWaterCell();
                 if (firstWaterCell != null &&

@@ -650,6 +650,8 @@ namespace GameLibrary
         Surface, // offers a noteworthy flat surface, not just an ordinary walkable floor.
         Art,
         Scary,
-        LightSource
+        LightSource,
+        Bathe,
+        SkillImprovedByPercent
     }
 }

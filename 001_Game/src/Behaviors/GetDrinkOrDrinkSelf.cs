@@ -66,7 +66,7 @@ namespace Game.Behaviors
         
         private TaskResult HasDrinkGoal(Character character, float dt)
         {
-            if (character.CurrentNeedGoal != null && character.EntityHasEffect(character.CurrentNeedGoal, GameLibrary.ItemEffectType.Hydrate))
+            if (character.CurrentNeedGoal != null && character.EntityHasEffect(character.CurrentNeedGoal, GameLibrary.ItemEffectType.Drink))
             {
                 // An existing drink goal takes priority over any job, so the job is cancelled.
                 if (character.Job != null)
@@ -82,7 +82,7 @@ namespace Game.Behaviors
         
         private TaskResult FindNewDrink(Character character, float dt)
         {
-            if (character.FindEntity(GameLibrary.ItemEffectType.Hydrate))
+            if (character.FindEntity(GameLibrary.ItemEffectType.Drink))
             {
                 // Marks the body as looking for a drink, which keeps SatisfyDyingOfThirst passing
                 // on later ticks.

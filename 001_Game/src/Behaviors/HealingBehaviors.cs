@@ -140,7 +140,7 @@ namespace Game.Behaviors
 		/// </summary>
 		private TaskResult This_HasGoalAndNeedsBandages(Character character, float deltaTime)
 		{
-			if(character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.BandageHeal))
+			if(character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.Heal))
 			{
 				return TaskResult.Failure;
 			}
@@ -156,7 +156,7 @@ namespace Game.Behaviors
 		private TaskResult This_FindBandages(Character character, float deltaTime)
 		{
 			// Check for nearby bandages
-			if(character.FindEntity(ItemEffectType.BandageHeal))
+			if(character.FindEntity(ItemEffectType.Heal))
 			{
 				// Running when a bandage was found, so the selector stops here this tick.
 				return TaskResult.Running;

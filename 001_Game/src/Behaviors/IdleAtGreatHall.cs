@@ -74,7 +74,7 @@ namespace Game.Behaviors
             var cell = character.Cell();
             if (cell.EmbeddedWall != null)
             {
-                if (cell.EmbeddedWall.EffectAmount(ItemEffectType.CharacterWearyPercent) > 0f)
+                if (cell.EmbeddedWall.EffectAmount(ItemEffectType.Sit) > 0f)
                 {
                     // Standing in a cell whose embedded wall has a weariness effect makes the wait
                     // last 32 times longer.
@@ -133,7 +133,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult HaveChair(Character c, float dt)
         {
-            if (c.CurrentNeedGoal != null && c.EntityHasEffect(c.CurrentNeedGoal, ItemEffectType.RestComfort))
+            if (c.CurrentNeedGoal != null && c.EntityHasEffect(c.CurrentNeedGoal, ItemEffectType.Sit))
             {
                 return BehaviorTree.TaskResult.Success;
             }

@@ -33,11 +33,11 @@ namespace Game.Behaviors
                 {
                     ConstructionDef def = GnomanEmpire.Instance.GameDefs.ConstructionDef(construction.ConstructionID);
 
-                    if (def.HasEffect(ItemEffectType.HospitalBed))
+                    if (def.HasEffect(ItemEffectType.Heal))
                     {
                         // An effect amount above 1 marks the claimed bed as already occupied, so
                         // any job is cancelled and the selector stops here.
-                        if (construction.EffectAmount(ItemEffectType.HospitalBed) > 1f)
+                        if (construction.EffectAmount(ItemEffectType.Heal) > 1f)
                         {
                             if (c.Job != null)
                             {

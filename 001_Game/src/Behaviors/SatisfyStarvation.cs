@@ -334,7 +334,7 @@ namespace Game.Behaviors
         {
             // A goal that already has a consume-orientation effect is a chair found earlier, so it
             // is reused instead of searching again.
-            if (entity.CurrentNeedGoal != null && entity.EntityHasEffect(entity.CurrentNeedGoal, GameLibrary.ItemEffectType.ConsumeOrientation))
+            if (entity.CurrentNeedGoal != null && entity.EntityHasEffect(entity.CurrentNeedGoal, GameLibrary.ItemEffectType.Food))
             {
                 if (entity.Job != null)
                 {
@@ -347,7 +347,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult LookForChairAction(Character entity, float dt)
         {
-            if (entity.FindEntity(GameLibrary.ItemEffectType.ConsumeOrientation))
+            if (entity.FindEntity(GameLibrary.ItemEffectType.Food))
             {
                 return BehaviorTree.TaskResult.End;
             }

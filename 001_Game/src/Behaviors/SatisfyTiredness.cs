@@ -41,7 +41,7 @@ namespace Game.Behaviors
             {
                 // Only proceeds when the current need goal is a bed; any job is then cancelled so
                 // the settler can go to it.
-                if (character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.BED))
+                if (character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.Sleep))
                 {
                     return TaskResult.FAIL;
                 }
@@ -62,7 +62,7 @@ namespace Game.Behaviors
                     return TaskResult.FAIL;
                 }
 
-                return !character.FindEntity(ItemEffectType.BED) ? TaskResult.FAIL : TaskResult.SUCCESS;
+                return !character.FindEntity(ItemEffectType.Sleep) ? TaskResult.FAIL : TaskResult.SUCCESS;
             }));
         }
     }
