@@ -279,7 +279,7 @@ namespace Game
 			List<BodyPart> allIntegratedParts = new List<BodyPart>();
 			// The core's BodyIndex indexes this list of integrated parts, so an empty list means
 			// there is nothing to salvage.
-			Body.GetBodyPartsWithFuction(BodyFunction.Integrated, ref allIntegratedParts);
+			Body.GetBodyPartsWithFuction(BodyFunction.InternalOrgan, ref allIntegratedParts);
 
 			if (allIntegratedParts.Count == 0)
 				return null;

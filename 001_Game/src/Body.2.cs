@@ -97,7 +97,7 @@ namespace Game
                 CurrentCharacter.Mind.AdjustHappiness( -0.7f * dt );
 
             // Only bodies with at least one breathing part can suffocate.
-            if ( mFunctionTotals[ BodyFunction.Breathing ] > 0 )
+            if ( mFunctionTotals[ BodyFunction.Breathe ] > 0 )
             {
                 if ( CurrentCharacter.Cell().WillSuffocate() )
                 {
@@ -293,9 +293,9 @@ namespace Game
 
             // Regaining any working grip clears the dropped-item ailment.
             mFunctionWorking[ bodyPart.Function ] += 1;
-            if ( bodyPart.Function == BodyFunction.Gripping )
+            if ( bodyPart.Function == BodyFunction.Grip )
             {
-                if ( AbilityLevel( BodyFunction.Gripping ) > 0.0f )
+                if ( AbilityLevel( BodyFunction.Grip ) > 0.0f )
                     ClearHealthStatusAilment( HealthStatusAilment.DroppedItem );
             }
         }
@@ -306,7 +306,7 @@ namespace Game
                 return;
 
             // Losing a gripping part always queues its held item to drop, once only.
-            if (bodyPart.Function == BodyFunction.Gripping)
+            if (bodyPart.Function == BodyFunction.Grip)
             {
                 if (bodyPart.BodySection.HeldItem != null)
                 {
@@ -331,7 +331,7 @@ namespace Game
                 return;
 
 
-            if ( bodyPart.Function == BodyFunction.Gripping )
+            if ( bodyPart.Function == BodyFunction.Grip )
             {
                 if ( bodyPart.BodySection.HeldItem != null )
                 {
@@ -367,7 +367,7 @@ namespace Game
             // counts as unable.
             if ( mFunctionTotals[ bodyFunction ] == 0 )
             {
-                if ( bodyFunction == BodyFunction.Gripping )
+                if ( bodyFunction == BodyFunction.Grip )
                     return 0.0f;
                 else
                     return 1.0f;
@@ -428,10 +428,10 @@ namespace Game
             switch ( bodyFunction )
             {
                 case BodyFunction.Circulation:
-                case BodyFunction.RespiratoryExchange:
-                case BodyFunction.Standing:
-                case BodyFunction.Gripping:
-                case BodyFunction.Orientation:
+                case BodyFunction.Breathe:
+                case BodyFunction.Stand:
+                case BodyFunction.Grip:
+                case BodyFunction.Thought:
                     mIncapacitated = true;
                     break;
                 default:

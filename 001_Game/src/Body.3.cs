@@ -28,8 +28,8 @@ namespace Game
             {
                 switch (deathDetail)
                 {
-                    case BodyFunction.Bleeding:
-                        if (DeathDetailLevels[BodyFunction.Bleeding] > 4)
+                    case BodyFunction.Circulation:
+                        if (DeathDetailLevels[BodyFunction.Circulation] > 4)
                         {
                             reasons.Add("blood loss");
                             // The random amount is in [0.5, 1.0) and the recovery rate in [0.1,
@@ -37,8 +37,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.BloodLoss, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.BrainDamage:
-                        if (DeathDetailLevels[BodyFunction.BrainDamage] > 4)
+                    case BodyFunction.Thought:
+                        if (DeathDetailLevels[BodyFunction.Thought] > 4)
                         {
                             // The cast to object makes the type test run against the runtime type
                             // of CharacterDef.
@@ -53,8 +53,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.BrainDamage, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.BodyPartDestroyed:
-                        if (DeathDetailLevels[BodyFunction.BodyPartDestroyed] == 0)
+                    case BodyFunction.Structure:
+                        if (DeathDetailLevels[BodyFunction.Structure] == 0)
                         {
                             reasons.Add("destroyed vital body parts");
                         }
@@ -64,7 +64,7 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.ExistingDamage, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.VitalPartMissing:
+                    case BodyFunction.InternalOrgan:
                         reasons.Add("destroyed vital body parts");
                         break;
                     case BodyFunction.Aging:
@@ -80,8 +80,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.Old, (float)Rand.NextDouble() * 0.5f + 0.5f, (float)Rand.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.SleepForever:
-                        if (AbilityLevel(BodyFunction.Sleepy) <= 0.0f)
+                    case BodyFunction.Sleep:
+                        if (AbilityLevel(BodyFunction.Sleep) <= 0.0f)
                         {
                             string reason = "";
                             // The pronoun is prefixed only when something is already in the list;
@@ -95,8 +95,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.SleepDisorder, 0.5f, 0.1f, true);
                         }
                         break;
-                    case BodyFunction.SocialDeficiency:
-                        if (AbilityLevel(BodyFunction.SocialDeficiency) <= 0.0f)
+                    case BodyFunction.Social:
+                        if (AbilityLevel(BodyFunction.Social) <= 0.0f)
                         {
                             string reason = "";
                             if (reasons.Count > 0)
@@ -226,13 +226,13 @@ namespace Game
                     }
                     break;
                 case SquadPositionPerk.MeleeMageStrikes:
-                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
+                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grip))
                     {
                         return 0.25f;
                     }
                     break;
                 case SquadPositionPerk.RangerStrikes:
-                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
+                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grip))
                     {
                         return 0.25f;
                     }

@@ -316,7 +316,7 @@ namespace Game
             }
             // The blood-loss alert is refreshed only while the body has some consciousness level
             // above zero.
-            bool flag = this.AbilityLevel(BodyFunction.Consciousness) > 0;
+            bool flag = this.AbilityLevel(BodyFunction.Thought) > 0;
             if (flag)
             {
                 this.ChangeBloodLossAlert(HealthStatusAilment.BloodLoss);

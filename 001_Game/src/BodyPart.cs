@@ -442,16 +442,16 @@ namespace Game
         /// </summary>
         private void ContainedPartLost(BodyPart part)
         {
-            if (part.mFunction != BodyFunction.Support && part.mFunction != BodyFunction.Motor)
+            if (part.mFunction != BodyFunction.Structure && part.mFunction != BodyFunction.Motor)
             {
                 return;
             }
             switch (mFunction)
             {
-                case BodyFunction.Grasp:
+                case BodyFunction.Grip:
                 case BodyFunction.Stand:
-                case BodyFunction.Walk:
-                case BodyFunction.Fly:
+                case BodyFunction.Motor:
+                case BodyFunction.Wing:
                     LoseFunction();
                     if (mContainedBy != null)
                     {
@@ -466,7 +466,7 @@ namespace Game
         /// </summary>
         public void DependantPartLost(BodyPart bodyPart)
         {
-            if (mFunction == BodyFunction.See || mFunction == BodyFunction.Smell || mFunction == BodyFunction.Hear)
+            if (mFunction == BodyFunction.Sight)
             {
                 LoseFunction();
             }
@@ -477,7 +477,7 @@ namespace Game
         }
         public void DependantPartDamaged(BodyPart bodyPart)
         {
-            if (mFunction == BodyFunction.See || mFunction == BodyFunction.Smell || mFunction == BodyFunction.Hear)
+            if (mFunction == BodyFunction.Sight)
             {
                 DamageFunctionCharacter();
             }

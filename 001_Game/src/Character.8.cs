@@ -200,7 +200,7 @@ namespace Game
                     {
                         foreach (BodySection bodySection2 in bodySection.ConnectsTo)
                         {
-                            if ((bodySection2.Status & BodySectionStatus.Severed) == 0 && bodySection2.HasFunction(GameLibrary.BodyFunction.Moving))
+                            if ((bodySection2.Status & BodySectionStatus.Severed) == 0 && bodySection2.HasFunction(GameLibrary.BodyFunction.Motor))
                             {
                                 list3.Add(bodySection2);
                                 if (!list3.Contains(bodySection))

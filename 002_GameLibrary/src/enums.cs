@@ -85,6 +85,10 @@ namespace GameLibrary
         Grip,
         Stand,
         Wing,
+        Aging,
+        Sleep,
+        Social,
+        Acid,
         Count
     }
 

@@ -335,7 +335,7 @@ namespace Game.Behaviors
 					if( itemDef.TwoHanded == true )
 						minimumSkill = GameConstants.BODYFUNCTIONLEVEL_NATURAL;
 
-					if( character.Body.AbilityLevel( BodyFunction.WeaponHandling ) >= minimumSkill )
+					if( character.Body.AbilityLevel( BodyFunction.Grip ) >= minimumSkill )
 					{
 						// We found an item we can equip
 						character.CurrentNeedGoal = item;

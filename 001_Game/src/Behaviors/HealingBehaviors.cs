@@ -64,7 +64,7 @@ namespace Game.Behaviors
 		{
 			// Passes only while the body keeps some practical-craft ability, so one unable to work
 			// with hands falls back to GetBandaged.
-			if(character.Body.AbilityLevel(BodyFunction.DoCraftsPracticallyAndSkillfully) > 0)
+			if(character.Body.AbilityLevel(BodyFunction.Grip) > 0)
 			{
 				return TaskResult.Success;
 			}

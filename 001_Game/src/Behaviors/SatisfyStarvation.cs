@@ -79,7 +79,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult Condition(Character character, float dt)
         {
-            if (character.Body.AbilityLevel(GameLibrary.BodyFunction.Consumption) > 0)
+            if (character.Body.AbilityLevel(GameLibrary.BodyFunction.Throat) > 0)
             {
                 return BehaviorTree.TaskResult.Continue;
             }
