@@ -33,7 +33,7 @@ namespace Game
                         // Y, so it is turned to WestNorth to match.
                         if (Math.Abs((Position - mConnections[0].Position).Y) == 1)
                         {
-                            Orientation = CameraOrientation.WestNorth;
+                            Orientation = CameraOrientation.FrontLeft;
                         }
                     }
                 }

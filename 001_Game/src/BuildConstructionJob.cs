@@ -16,7 +16,7 @@ namespace Game
         private string mConstructionID;
         private CameraOrientation mOrientation;
 
-        public BuildConstructionJobData(string constructionID, CameraOrientation orientation = CameraOrientation.North)
+        public BuildConstructionJobData(string constructionID, CameraOrientation orientation = CameraOrientation.FrontLeft)
         {
             mConstructionID = constructionID;
             mOrientation = orientation;

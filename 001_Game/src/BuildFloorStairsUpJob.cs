@@ -82,7 +82,7 @@ namespace Game
          {
             // The floor is built with a fixed orientation; the stairs orientation from mData
             // applies only to the later stage.
-            mJob = new BuildFloorJob(mPosition, new BuildConstructionJobData(GetMatchingFloor(), CameraOrientation.NorthWest), true);
+            mJob = new BuildFloorJob(mPosition, new BuildConstructionJobData(GetMatchingFloor(), CameraOrientation.FrontLeft), true);
             // Components are shared by reference with the inner job so gathering counts toward it.
             foreach (var c in mRequiredComponents)
             {

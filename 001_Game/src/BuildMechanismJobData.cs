@@ -26,7 +26,7 @@ namespace Game
         /// <summary>
         /// Instantiates a new instance of this type
         /// </summary>
-        public BuildMechanismJobData(string mechanismID, CameraOrientation orientation = CameraOrientation.NorthWest)
+        public BuildMechanismJobData(string mechanismID, CameraOrientation orientation = CameraOrientation.FrontLeft)
         {
             mMechanismID = mechanismID;
             mOrientation = orientation;

@@ -77,7 +77,7 @@ namespace Game
             {
                 // Air gets a floor first, using the floor that matches the wall's construction, so
                 // the wall has something to rest on.
-                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.skolemFloorConstructionTypeOfWallConstructionTypeErrr(), CameraOrientation.NotRotated));
+                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.skolemFloorConstructionTypeOfWallConstructionTypeErrr(), CameraOrientation.FrontLeft));
                 foreach (JobComponent comp in this.mRequiredComponents)
                 {
                     this.job.RequiredComponents.Add(comp);

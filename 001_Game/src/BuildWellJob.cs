@@ -29,7 +29,7 @@ namespace Game
             // construction ID facing 0 degrees is used and nothing more is read.
             if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AttributeDef.WellAndStoneWellConstructionIDSaveVersion)
             {
-                mData = new BuildConstructionJobData(new ConstructionID().ToString(), CameraOrientation.Degrees0);
+                mData = new BuildConstructionJobData(new ConstructionID().ToString(), CameraOrientation.FrontLeft);
             }
             else
             {

@@ -18,7 +18,7 @@ namespace Game
         private string mWorkshopID;
 		private CameraOrientation mOrientation;
 
-        public BuildWorkshopJobData(string workshopID, CameraOrientation orientation = CameraOrientation.Degrees0)
+        public BuildWorkshopJobData(string workshopID, CameraOrientation orientation = CameraOrientation.FrontLeft)
         {
             mWorkshopID = workshopID;
 			mOrientation = orientation;
@@ -262,7 +262,7 @@ namespace Game
                     foreach (WorkshopTilePart tilePart in tile.TileParts)
                     {
                         string spriteID = tilePart.SpriteID;
-                        if (tilePart.Orientation != CameraOrientation.Degrees0)
+                        if (tilePart.Orientation != CameraOrientation.FrontLeft)
                         {
 							// Tile orientation is added to the workshop orientation; the camera
 							// picks the sprite suffix for the combined value, which may be past

@@ -67,7 +67,7 @@ namespace Game
         /// <summary>
         /// The current orientation of the camera.
         /// </summary>
-        private CameraOrientation orientation = CameraOrientation.North;
+        private CameraOrientation orientation = CameraOrientation.FrontLeft;
 
         /// <summary>
         /// An entity being followed by the camera.
@@ -571,11 +571,11 @@ namespace Game
             // Rotations add the map height or width so the rotated index stays non-negative.
             switch (this.orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector2(-pos.Y + map.mMapHeight, pos.X);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector2(-pos.X + map.mMapWidth, -pos.Y + map.mMapHeight);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector2(pos.Y, -pos.X + map.mMapWidth);
             }
 
@@ -591,14 +591,14 @@ namespace Game
         {
             Map map = GnomanEmpire.Instance.Map;
 
-            // The cases mirror RotateMapCoords with the West and East formulas swapped.
+            // The cases mirror RotateMapCoords with the FrontRight and BackLeft formulas swapped.
             switch (this.orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector2(pos.Y, -pos.X + map.mMapWidth);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector2(-pos.X + map.mMapWidth, -pos.Y + map.mMapHeight);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector2(-pos.Y + map.mMapHeight, pos.X);
             }
 
@@ -622,11 +622,11 @@ namespace Game
             // rather than positions.
             switch (orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector2(pos.Y, -pos.X);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector2(-pos.X, -pos.Y);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector2(-pos.Y, pos.X);
             }
 
@@ -638,11 +638,11 @@ namespace Game
             // The Vector3 overloads rotate only X and Y and leave Z unchanged.
             switch (orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector3(-pos.Y, pos.X, pos.Z);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector3(-pos.X, -pos.Y, pos.Z);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector3(pos.Y, -pos.X, pos.Z);
             }
 
@@ -652,11 +652,11 @@ namespace Game
         {
             switch (orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector2(-pos.Y, pos.X);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector2(-pos.X, -pos.Y);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector2(pos.Y, -pos.X);
             }
 
@@ -677,11 +677,11 @@ namespace Game
         {
             switch (orientation)
             {
-                case CameraOrientation.West:
+                case CameraOrientation.FrontRight:
                     return new Vector3(pos.Y, -pos.X, pos.Z);
-                case CameraOrientation.Sourth:
+                case CameraOrientation.BackRight:
                     return new Vector3(-pos.X, -pos.Y, pos.Z);
-                case CameraOrientation.East:
+                case CameraOrientation.BackLeft:
                     return new Vector3(-pos.Y, pos.X, pos.Z);
             }
 
@@ -878,7 +878,7 @@ namespace Game
             if (clockwise)
             {
                 // Orientation values cycle through 0 to 3. The counter-clockwise branch wraps
-                // North to East, so North is 0 and East is 3.
+                // FrontLeft to BackLeft, so FrontLeft is 0 and BackLeft is 3.
                 this.orientation = (CameraOrientation)((((int)this.orientation) + 1) % 4);
                 // The offset between the ground cell and the centre index is turned a quarter so
                 // the same ground cell stays centred after rotating. This MoveTo keeps any follow
@@ -887,8 +887,8 @@ namespace Game
             }
             else
             {
-                this.orientation = this.orientation == CameraOrientation.North ? 
-                    CameraOrientation.East : (CameraOrientation)(this.orientation - 1);
+                this.orientation = this.orientation == CameraOrientation.FrontLeft ? 
+                    CameraOrientation.BackLeft : (CameraOrientation)(this.orientation - 1);
                 MoveTo(pos + new Vector2(diff.Y, -diff.X)); 
             }
         }

@@ -50,7 +50,7 @@ namespace Game
       mOwner = null;
       mOwnerID = GameEntity.INVALID;
 
-      mOrientation = CameraOrientation.NORTHEAST;
+      mOrientation = CameraOrientation.FrontLeft;
 
       mClaimedBy = null;
 

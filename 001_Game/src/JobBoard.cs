@@ -408,7 +408,7 @@ namespace Game
 		/// Only mining, flattening, floor building and floor digging are grouped; any other type is
 		/// ignored.
 		/// </summary>
-		public void AddGroupJobs(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.NONE, List<JobComponent> components = null)
+		public void AddGroupJobs(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.FrontLeft, List<JobComponent> components = null)
 		{
 			if (jobType == JobType.Mine || jobType == JobType.RemoveRamp)
 			{
@@ -423,7 +423,7 @@ namespace Game
 
 		private void AddGroupedMiningJob(Rectangle rect, int z, JobType jobType)
 		{
-			this.mGroupedMiningJobs.Add(new OrderedJobGroup(rect, z, jobType, "CONSTRUCTIONID_NONE", CameraOrientation.NONE, null));
+			this.mGroupedMiningJobs.Add(new OrderedJobGroup(rect, z, jobType, "CONSTRUCTIONID_NONE", CameraOrientation.FrontLeft, null));
 		}
 
 		private void AddBuildOrderedGroupJob(Rectangle rect, int z, JobType jobType, string constructionID, CameraOrientation orientation, List<JobComponent> components )

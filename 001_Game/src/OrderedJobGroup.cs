@@ -22,7 +22,7 @@ namespace Game
 
         #endregion
 
-        public OrderedJobGroup(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.SOUTHEAST, List<JobComponent> components = null)
+        public OrderedJobGroup(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.FrontLeft, List<JobComponent> components = null)
         {
             m_VisibleJobs = new List<OrderedJob>();
             m_ActiveJobs = new List<OrderedJob>();

@@ -42,7 +42,7 @@ namespace Game {
             mCurrentJobIndex = -1;
             mCurrentJob = null;
             mMouseHovered = false;
-            mOrientation = CameraOrientation.East;
+            mOrientation = CameraOrientation.BackLeft;
             mPriority = 0;
             mSuspended = false;
             mAccepGeneratedJobs = false;
@@ -836,20 +836,20 @@ namespace Game {
             // Inverse of the workshop's rotation, used to turn definition-space offsets into map
             // offsets. This relies on SE being the highest orientation value below Count, so the
             // difference never goes negative.
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             Vector3 stockPosition = new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.StockPosition, invRotation ), 0 );
             return Position + stockPosition;
         }
 
         public Vector3 CraftPos() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID );
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             return Position + new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.CraftPosition, invRotation ), 0 );
         }
 
         public Vector3 ComponentsPos() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID );
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             return Position + new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.ComponentsPosition, invRotation ), 0 );
         }
 

@@ -358,15 +358,15 @@ namespace Game.GUI
                 // settings.
                 if (action.Type == JobType.PlaceNormal)
                 {
-                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.FrontLeft), false, conDef2.Rotates, conDef2.RequiresFloor);
                 }
                 else if (action.Type == JobType.PlaceOnWall)
                 {
-                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.South), false, false, false);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.BackRight), false, false, false);
                 }
                 else
                 {
-                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.North), false, conDef2.Rotates, conDef2.RequiresFloor);
+                    manager.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData(conId, CameraOrientation.FrontLeft), false, conDef2.Rotates, conDef2.RequiresFloor);
                 }
             };
 
@@ -393,7 +393,7 @@ namespace Game.GUI
             item.Click += (object sender, EventArgs e) =>
             {
                 TileSelectionManager manager = GnomanEmpire.Instance.Region.TileSelectionManager;
-                manager.SetMouseAction(JobType.BuildWorkshop, new BuildWorkshopJobData((string)item.Tag, CameraOrientation.North), false, false, false);
+                manager.SetMouseAction(JobType.BuildWorkshop, new BuildWorkshopJobData((string)item.Tag, CameraOrientation.FrontLeft), false, false, false);
             };
 
             return item;
@@ -431,7 +431,7 @@ namespace Game.GUI
             {
                 TileSelectionManager manager = GnomanEmpire.Instance.Region.TileSelectionManager;
                 // Mechanisms are placed with the WorkAtWorkshop job type, always facing North.
-                manager.SetMouseAction(JobType.BuildMechanism, new BuildMechanismJobData((string)item.Tag, CameraOrientation.North), false, false, false);
+                manager.SetMouseAction(JobType.BuildMechanism, new BuildMechanismJobData((string)item.Tag, CameraOrientation.FrontLeft), false, false, false);
             };
 
             return item;
