@@ -22,7 +22,7 @@ namespace Game
         public AvailableGood(string itemID, string materialID, GameLibrary.ItemQuality quality, int quantity, uint fixedValue = 0)
         {
             this.mRaceID = AIDirector.MALE_RACE_ID;
-            this.mGender = GameLibrary.GenderType.Unknown;
+            this.mGender = GameLibrary.GenderType.Neuter;
             this.mItemID = itemID;
             this.mMaterialID = materialID;
             this.mQuality = quality;

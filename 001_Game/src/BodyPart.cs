@@ -169,7 +169,7 @@ namespace Game
                 // as new undamaged parts.
                 if (GnomanEmpire.Instance.LoadingSaveVersion < 0xC0D00006)
                 {
-                    if (parentPartID == BodyPartType.Neck.ToString() || parentPartID == BodyPartType.Head.ToString())
+                    if (parentPartID == BodyPartType.GnomeNeck.ToString() || parentPartID == BodyPartType.GnomeHead.ToString())
                     {
                         if (containedPart.Name == "Teeth")
                         {
@@ -533,17 +533,17 @@ namespace Game
                     {
                         mStatus |= BodyPartStatus.BROKEN;
                     }
-                    if(dmgType == DamageType.Chop)
+                    if(dmgType == DamageType.Slash)
                     {
                         mStatus |= BodyPartStatus.MAIMED;
                     }
-                    if (dmgType == DamageType.Pierce || dmgType == DamageType.Chop)
+                    if (dmgType == DamageType.Pierce || dmgType == DamageType.Slash)
                     {
-                        if (mProperties.HasFlag(BodyPartProperty.BLEEDS))
+                        if (mProperties.HasFlag(BodyPartProperty.HasBlood))
                         {
                             mStatus |= BodyPartStatus.BLEEDING;
                         }
-                        if (mProperties.HasFlag(BodyPartProperty.ARTERY))
+                        if (mProperties.HasFlag(BodyPartProperty.HasArtery))
                         {
                             mStatus |= BodyPartStatus.ARTERY;
                         }
@@ -563,7 +563,7 @@ namespace Game
                     }
                     BodyPart containBody = GetHitBodyPart();
                     bool clawRipped = false;
-                    if (dmgType == DamageType.Chop && containBody != null)
+                    if (dmgType == DamageType.Slash && containBody != null)
                     {
                         // A chopped claw becomes a new one-off chop attack on the part it was
                         // picked to hit. For now that attack has 0 for the two trailing
@@ -581,8 +581,8 @@ namespace Game
                             weaponDef.Point = 0.25f;
                             AttackDef attackDef = new AttackDef();
                             attackDef.Verb = "Claw at";
-                            attackDef.AttackType = AttackType.Claw;
-                            attackDef.DamageTypes = new DamageType[] {DamageType.Chop};
+                            attackDef.AttackType = AttackType.HandToHand;
+                            attackDef.DamageTypes = new DamageType[] {DamageType.Slash};
                             weaponDef.AttackMoves = new AttackDef[] { attackDef };
                             claw.WeaponDef = weaponDef;
 
@@ -610,9 +610,9 @@ namespace Game
                 {
                     // Below capacity, blunt or chop damage breaks or maims only parts whose
                     // definition allows it.
-                    if(dmgType == DamageType.Blunt || dmgType == DamageType.Chop)
+                    if(dmgType == DamageType.Blunt || dmgType == DamageType.Slash)
                     {
-                        if(mProperties.HasFlag(BodyPartProperty.BREAKS))
+                        if(mProperties.HasFlag(BodyPartProperty.Splinters))
                         {
                             mStatus |= BodyPartStatus.BROKEN;
                         }
@@ -670,7 +670,7 @@ namespace Game
         /// </summary>
         public void DamageFunctionThroughArmor(float damage)
         {
-            DamageProperty dmgProperty = mMaterial.DamageProperties[(int)DamageType.Ballistic];
+            DamageProperty dmgProperty = mMaterial.DamageProperties[(int)DamageType.Pierce];
             float maxAllowableDamange = mMaterial.Sustains * mBodyPart.Thickness;
 
             if ((mSusceptibleDamage) >= maxAllowableDamange)
@@ -906,7 +906,7 @@ namespace Game
             {
                 return true;
             }
-            if (DamageLevel(DamageType.Blunt) > 0 || DamageLevel(DamageType.Pierce) > 0 || DamageLevel(DamageType.Chop) > 0)
+            if (DamageLevel(DamageType.Blunt) > 0 || DamageLevel(DamageType.Pierce) > 0 || DamageLevel(DamageType.Slash) > 0)
             {
                 return true;
             }

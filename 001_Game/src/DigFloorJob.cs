@@ -17,7 +17,7 @@ namespace Game
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(base.Position);
-            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Tile)
+            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Stone)
             {
                 this.mSFX = new SFXEvent("MineTile", this.mPosition);
             }
@@ -32,7 +32,7 @@ namespace Game
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(base.Position);
-            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Tile)
+            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Stone)
             {
                 this.mSFX = new SFXEvent("MineTile", this.mPosition);
             }

@@ -26,7 +26,7 @@ namespace Game
 
             // The dig sound follows the floor's material: rock gives "DigRock", anything else
             // "DigCavern".
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }
@@ -46,7 +46,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }

@@ -30,7 +30,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell2 = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell2.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell2.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }
@@ -54,7 +54,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }

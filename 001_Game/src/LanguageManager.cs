@@ -102,19 +102,19 @@ namespace Game {
         public string RandomItemName(Language language, ItemID item) {
             NameRules nameRule = mNameRules[2];
             SpeechRule rule = nameRule.Rules[GnomanEmpire.Instance.Rand.Next(nameRule.Rules.Count)];
-            return GrammarEngineAPI(rule, language, GenderType.Neutral, Item.GroupName(item));
+            return GrammarEngineAPI(rule, language, GenderType.Neuter, Item.GroupName(item));
         }
 
         public string RandomSquadName(Language language) {
             NameRules nameRule = mNameRules[3];
             SpeechRule rule = nameRule.Rules[GnomanEmpire.Instance.Rand.Next(nameRule.Rules.Count)];
-            return GrammarEngineAPI(rule, language, GenderType.Neutral, null);
+            return GrammarEngineAPI(rule, language, GenderType.Neuter, null);
         }
 
         public string RandomFactionName(Language language) {
             NameRules nameRule = mNameRules[0];
             SpeechRule rule = nameRule.Rules[GnomanEmpire.Instance.Rand.Next(nameRule.Rules.Count)];
-            return GrammarEngineAPI(rule, language, GenderType.Neutral, null);
+            return GrammarEngineAPI(rule, language, GenderType.Neuter, null);
         }
 
         /// <summary>

@@ -267,14 +267,14 @@ namespace Game
 		{
 			var rule = m_rules.Squad;
 			var speechRule = rule.Rules[m_rng.Next(rule.Rules.Count)];
-			return RandomName(speechRule, languageID, GenderType.Masculine);
+			return RandomName(speechRule, languageID, GenderType.Male);
 		}
 
 		public string RandomFactionName(string languageID)
 		{
 			var rule = m_rules.Faction;
 			var speechRule = rule.Rules[m_rng.Next(rule.Rules.Count)];
-			return RandomName(speechRule, languageID, GenderType.Feminine);
+			return RandomName(speechRule, languageID, GenderType.Female);
 		}
 
 		/// <summary>

@@ -18,7 +18,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }
@@ -34,7 +34,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }

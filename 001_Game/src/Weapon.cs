@@ -54,7 +54,7 @@ namespace Game
         {
             name = character.HasUniqueName() ? character.Name() : string.Format(A.StringPool.GetString(49950), character.Name());
             size = character.RaceDef.Size;
-            materialID = character.Body.BodySections[(int)BodyPartType.Torso].MaterialID;
+            materialID = character.Body.BodySections[(int)BodyPartType.GnomeUpperBody].MaterialID;
             weaponDef = NaturalWeaponDef.GroundWeapon.WeaponDef;
             item = null;
 
@@ -181,7 +181,7 @@ namespace Game
                 item.ItemID == ItemID.Slingshot.ToString())
             {
                 weaponDef.DefendMoves[0].DefendTypes =
-                    new AttackType[] { AttackType.Slash, AttackType.Blunt, AttackType.Pierce };
+                    new AttackType[] { AttackType.Swing, AttackType.Swing, AttackType.Thrust };
             }
             // Runs after the slingshot patch, so for saves before version 99 that patched
             // definition is replaced by the item's current one.

@@ -181,10 +181,10 @@ namespace Game.GUI
                 {
                     switch(bodyItem.Type)
                     {
-                        case GameLibrary.HelpBodyItemType.TEXT:
+                        case GameLibrary.HelpBodyItemType.Text:
                             MultilineLabel bodyText = CreateMultilineLabel(bodyItem.Body, ref textTop);
                             break;
-                        case GameLibrary.HelpBodyItemType.IMAGE:
+                        case GameLibrary.HelpBodyItemType.Image:
                             ImageBox img = CreateImage(bodyItem.Body, ref textTop);
                             break;
                     }
