@@ -226,7 +226,7 @@ namespace Game
 
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
-			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Material.None, ItemQuality.BelowAverage, true, false, false);
+			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Material.None, ItemQuality.Poor, true, false, false);
 			if (TryToUseItem(fuel))
 				return;
 		}
@@ -279,7 +279,7 @@ namespace Game
 			List<BodyPart> allIntegratedParts = new List<BodyPart>();
 			// The core's BodyIndex indexes this list of integrated parts, so an empty list means
 			// there is nothing to salvage.
-			Body.GetBodyPartsWithFuction(BodyFunction.Integrated, ref allIntegratedParts);
+			Body.GetBodyPartsWithFuction(BodyFunction.InternalOrgan, ref allIntegratedParts);
 
 			if (allIntegratedParts.Count == 0)
 				return null;

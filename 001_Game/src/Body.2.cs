@@ -304,7 +304,7 @@ namespace Game
                 return;
 
             // Losing a gripping part always queues its held item to drop, once only.
-            if (bodyPart.Function == BodyFunction.Gripping)
+            if (bodyPart.Function == BodyFunction.Grip)
             {
                 if (bodyPart.BodySection.HeldItem != null)
                 {
@@ -329,7 +329,7 @@ namespace Game
                 return;
 
 
-            if ( bodyPart.Function == BodyFunction.Gripping )
+            if ( bodyPart.Function == BodyFunction.Grip )
             {
                 if ( bodyPart.BodySection.HeldItem != null )
                 {
@@ -365,7 +365,7 @@ namespace Game
             // counts as unable.
             if ( m_BodyFunctions[ bodyFunction ] == 0 )
             {
-                if ( bodyFunction == BodyFunction.Gripping )
+                if ( bodyFunction == BodyFunction.Grip )
                     return 0.0f;
                 else
                     return 1.0f;

@@ -64,7 +64,7 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.ExistingDamage, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.VitalPartMissing:
+                    case BodyFunction.InternalOrgan:
                         reasons.Add("destroyed vital body parts");
                         break;
                     case BodyFunction.Aging:
@@ -80,8 +80,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.Old, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.SleepForever:
-                        if (AbilityLevel(BodyFunction.Sleepy) <= 0.0f)
+                    case BodyFunction.Sleep:
+                        if (AbilityLevel(BodyFunction.Sleep) <= 0.0f)
                         {
                             string reason = "";
                             // The pronoun is prefixed only when something is already in the list;
@@ -95,8 +95,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.SleepDisorder, 0.5f, 0.1f, true);
                         }
                         break;
-                    case BodyFunction.SocialDeficiency:
-                        if (AbilityLevel(BodyFunction.SocialDeficiency) <= 0.0f)
+                    case BodyFunction.Social:
+                        if (AbilityLevel(BodyFunction.Social) <= 0.0f)
                         {
                             string reason = "";
                             if (reasons.Count > 0)
@@ -418,7 +418,7 @@ namespace Game
 
         private void AddEquipmentSlot(BodySection section)
         {
-            if (section.EquipType == EquipmentType.Invalid)
+            if (section.EquipType == EquipmentType.None)
             {
                 return;
             }
@@ -427,7 +427,7 @@ namespace Game
 
         private void AddMissingEquipmentSlot(EquipmentType equipType)
         {
-            if (equipType == EquipmentType.Invalid)
+            if (equipType == EquipmentType.None)
             {
                 return;
             }
@@ -476,9 +476,9 @@ namespace Game
         /// </summary>
         public bool CanCarry()
         {
-            if (!CanCarry(EquipmentType.BothArms))
+            if (!CanCarry(EquipmentType.LeftHand))
             {
-                return CanCarry(EquipmentType.Arms);
+                return CanCarry(EquipmentType.RightHand);
             }
             return true;
         }
@@ -492,9 +492,9 @@ namespace Game
             ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
             if (itemDef.TwoHanded)
             {
-                if (CanCarry(EquipmentType.BothArms))
+                if (CanCarry(EquipmentType.LeftHand))
                 {
-                    return CanCarry(EquipmentType.Arms);
+                    return CanCarry(EquipmentType.RightHand);
                 }
                 return false;
             }

@@ -310,7 +310,7 @@ namespace Game {
 
     public bool CanEquip(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       if (!m_EquipmentSlots.ContainsKey(itemDef.EquipSlot)) {
@@ -327,7 +327,7 @@ namespace Game {
 
     private bool CanEquipInOtherSlot(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       Item equippedItem = null;
@@ -341,7 +341,7 @@ namespace Game {
 
     public bool Equip(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       if (!m_EquipmentSlots.ContainsKey(itemDef.EquipSlot)) {
@@ -365,7 +365,7 @@ namespace Game {
 
     private bool EquipInOtherSlot(Item item) {
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(item.ItemID);
-      if (itemDef.EquipSlot == EquipmentType.Unequippable) {
+      if (itemDef.EquipSlot == EquipmentType.None) {
         return false;
       }
       Item equippedItem = null;
@@ -417,7 +417,7 @@ namespace Game {
     }
 
     public bool DrawItem() {
-      List<Item> list = EquippedItemsInSlot(EquipmentType.BothHands);
+      List<Item> list = EquippedItemsInSlot(EquipmentType.Belt);
       if (list.Count == 0) {
         return false;
       }

@@ -16,7 +16,7 @@ namespace Game
         private string mConstructionID;
         private CameraOrientation mOrientation;
 
-        public BuildConstructionJobData(string constructionID, CameraOrientation orientation = CameraOrientation.North)
+        public BuildConstructionJobData(string constructionID, CameraOrientation orientation = CameraOrientation.FrontLeft)
         {
             mConstructionID = constructionID;
             mOrientation = orientation;
@@ -56,14 +56,14 @@ namespace Game
     {
         #region Constructor
         public BuildConstructionJob(Vector3 position, BuildConstructionJobData data)
-            : base(JobType.ConstructionWork, position, false, 1f, 0, data, true)
+            : base(JobType.BuildConstruction, position, false, 1f, 0, data, true)
         {
             // Reads the data passed to the base constructor, so the base must store it before this
             // line runs.
             ConstructionDef def =  GnomanEmpire.Instance.GameDefs.ConstructionDef(ConstructionData().ConstructionID);
             mAdjacent = def.BuildAdjacent;
             mAdjacentComponents = mAdjacent;
-            this.mAttributeUsed = CharacterAttributeType.Intelligence;
+            this.mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 
         /// <summary>

@@ -25,10 +25,10 @@ namespace Game
       Job mJob;
 
       public BuildFloorStairsUpJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildFloorStairsUp, position, true, CharacterAttributeType.Cleverness, 20, data)
+         :base(JobType.BuildFloorStairsUp, position, true, CharacterAttributeType.Curiosity, 20, data)
       {
          // Overrides the Cleverness attribute passed to the base constructor.
-         mAttributeUsed = CharacterAttributeType.Strength;
+         mAttributeUsed = CharacterAttributeType.Fitness;
          mAdjacentComponents = true;
          // Picks the stage from the cell as it is now; a null cell leaves mJob unset.
          SetJobs();
@@ -82,7 +82,7 @@ namespace Game
          {
             // The floor is built with a fixed orientation; the stairs orientation from mData
             // applies only to the later stage.
-            mJob = new BuildFloorJob(mPosition, new BuildConstructionJobData(GetMatchingFloor(), CameraOrientation.NorthWest), true);
+            mJob = new BuildFloorJob(mPosition, new BuildConstructionJobData(GetMatchingFloor(), CameraOrientation.FrontLeft), true);
             // Components are shared by reference with the inner job so gathering counts toward it.
             foreach (var c in mRequiredComponents)
             {

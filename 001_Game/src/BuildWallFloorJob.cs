@@ -41,7 +41,7 @@ namespace Game
         public BuildWallFloorJob(Vector3 position, BuildConstructionJobData data):
             base(JobType.BuildWallFloor, position, false, PriorityFinder.getPriorityForJobType(JobType.BuildFloor), 0x1, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             mAdjacentComponents = true;
             // The inner job is built now, so Priority, Draw and the other pass-through members
             // rely on it existing.
@@ -77,7 +77,7 @@ namespace Game
             {
                 // Air gets a floor first, using the floor that matches the wall's construction, so
                 // the wall has something to rest on.
-                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.skolemFloorConstructionTypeOfWallConstructionTypeErrr(), CameraOrientation.NotRotated));
+                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.skolemFloorConstructionTypeOfWallConstructionTypeErrr(), CameraOrientation.FrontLeft));
                 foreach (JobComponent comp in this.mRequiredComponents)
                 {
                     this.job.RequiredComponents.Add(comp);

@@ -19,7 +19,7 @@ namespace Game
         public BuildWallJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true)
             : base(JobType.BuildWall, position, true, 1.0f, 1, (JobData)data, setInCell)
         {
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
             // Components are fetched to a neighbouring tile, since the target tile becomes solid
             // once the job completes.
             mAdjacentComponents = true;

@@ -16,9 +16,9 @@ namespace Game
     public sealed class BuildWellJob : Job
     {
         public BuildWellJob(Microsoft.Xna.Framework.Vector3 position, BuildConstructionJobData data)
-            : base(JobType.BuildWell, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWellID).Time, (byte)0, data, false)
+            : base(JobType.BuildWell, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWell).Time, (byte)0, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.None;
+            mAttributeUsed = CharacterAttributeType.Count;
             mAdjacentComponents = false;
         }
 
@@ -29,7 +29,7 @@ namespace Game
             // construction ID facing 0 degrees is used and nothing more is read.
             if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AttributeDef.WellAndStoneWellConstructionIDSaveVersion)
             {
-                mData = new BuildConstructionJobData(new ConstructionID().ToString(), CameraOrientation.Degrees0);
+                mData = new BuildConstructionJobData(new ConstructionID().ToString(), CameraOrientation.FrontLeft);
             }
             else
             {

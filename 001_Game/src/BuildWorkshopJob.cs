@@ -18,7 +18,7 @@ namespace Game
         private string mWorkshopID;
 		private CameraOrientation mOrientation;
 
-        public BuildWorkshopJobData(string workshopID, CameraOrientation orientation = CameraOrientation.Degrees0)
+        public BuildWorkshopJobData(string workshopID, CameraOrientation orientation = CameraOrientation.FrontLeft)
         {
             mWorkshopID = workshopID;
 			mOrientation = orientation;
@@ -74,9 +74,9 @@ namespace Game
     public sealed class BuildWorkshopJob : Job
     {
         public BuildWorkshopJob(Microsoft.Xna.Framework.Vector3 position, BuildWorkshopJobData data)
-            : base(JobType.BuildWorkshop, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshopID).Time, (byte)0, (JobData)data, false)
+            : base(JobType.BuildWorkshop, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshop).Time, (byte)0, (JobData)data, false)
         {
-            mAttributeUsed = CharacterAttributeType.None;
+            mAttributeUsed = CharacterAttributeType.Count;
 
             WorkshopDef def = GnomanEmpire.Instance.GameDefs.WorkshopDef(this.JobData.WorkshopID);
             // The footprint is the definition's bounds rotated to the chosen orientation. Both the
@@ -262,7 +262,7 @@ namespace Game
                     foreach (WorkshopTilePart tilePart in tile.TileParts)
                     {
                         string spriteID = tilePart.SpriteID;
-                        if (tilePart.Orientation != CameraOrientation.Degrees0)
+                        if (tilePart.Orientation != CameraOrientation.FrontLeft)
                         {
 							// Tile orientation is added to the workshop orientation; the camera
 							// picks the sprite suffix for the combined value, which may be past

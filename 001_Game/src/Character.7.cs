@@ -476,14 +476,14 @@ namespace Game
                 }
             }
 
-            float attributePower = AttributeLevel(CharacterAttributeType.Perception);
+            float attributePower = AttributeLevel(CharacterAttributeType.Focus);
 
             // Being upset multiplies perception-based power by 1.5 before the skill modifier is
             // applied.
             if (mMind.IsUpset)
                 attributePower *= 1.5f;
 
-            float skillPower = AttributeLevel(CharacterAttributeType.Agility);
+            float skillPower = AttributeLevel(CharacterAttributeType.Nimbleness);
 
             AttackDef preferredAttack = weapon.RandomAttackInRange(squareDistToTarget, mRand, this);
 
@@ -507,7 +507,7 @@ namespace Game
 				ammunition = Body.ConsumeAmmo(weapon.WeaponDef.AmmoItemID, true);
             }
 
-            IncreaseAttribute(CharacterAttributeType.Agility, 0.003253f * skillLevelIncrease);
+            IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.003253f * skillLevelIncrease);
 
             // All of the outputs from the attack are rolled into a stringbuilder for log wrangling
             StringBuilder combatLogString = new StringBuilder();
@@ -549,7 +549,7 @@ namespace Game
 
             combatLogString.AppendFormat(" at {0}.", playerConstruction.Name());
 
-            IncreaseAttribute(CharacterAttributeType.Perception, 0.003253f * skillLevelIncrease);
+            IncreaseAttribute(CharacterAttributeType.Focus, 0.003253f * skillLevelIncrease);
 
             IncreaseSkill(weapon.WeaponDef.Skill, 0.092509f * skillLevelIncrease);
 

@@ -11,13 +11,13 @@ namespace Game
     /// </summary>
     public sealed class DigFloorJob : OrderedJob
     {
-        public DigFloorJob(Vector3 position) : base(JobType.DigFloor, position, true, 10f, 0, null, true)
+        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, 10f, 0, null, true)
         {
-            this.mAttributeUsed = CharacterAttributeType.None;
+            this.mAttributeUsed = CharacterAttributeType.Count;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(base.Position);
-            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Tile)
+            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Stone)
             {
                 this.mSFX = new SFXEvent("MineTile", this.mPosition);
             }
@@ -32,7 +32,7 @@ namespace Game
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(base.Position);
-            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Tile)
+            if (gameDefs.MaterialDef(cell.Floor).Type == MaterialType.Stone)
             {
                 this.mSFX = new SFXEvent("MineTile", this.mPosition);
             }

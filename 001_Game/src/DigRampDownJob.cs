@@ -14,11 +14,11 @@ namespace Game
     public sealed class DigRampDownJob : Job
     {
         public DigRampDownJob(Vector3 position) :
-            base(JobType.DigRampDown, position, false, 0.75f, CharacterAttributeType.Strength)
+            base(JobType.DigRampDown, position, false, 0.75f, CharacterAttributeType.Fitness)
         {
             // Overrides the attribute the base constructor was given, so Dexterity, not Strength,
             // is the attribute used; Strength is still trained on completion.
-            mAttributeUsed = CharacterAttributeType.Dexterity;
+            mAttributeUsed = CharacterAttributeType.Nimbleness;
 
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
@@ -26,7 +26,7 @@ namespace Game
 
             // The dig sound follows the floor's material: rock gives "DigRock", anything else
             // "DigCavern".
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }
@@ -46,7 +46,7 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
-            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Rock)
+            if (gameDefs.MaterialDef(mapCell.Floor).Type == MaterialType.Stone)
             {
                 mSFX = new SFXEvent("DigRock", mPosition);
             }
@@ -174,7 +174,7 @@ namespace Game
                 {
                     return;
                 }
-                character.IncreaseAttribute(CharacterAttributeType.Strength, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

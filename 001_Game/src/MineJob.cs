@@ -33,7 +33,7 @@ namespace Game
             // strength gain in Complete zero.
             mDifficulty *= strength;
 
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
 
             if (defs.MaterialDef(cell.Wall).Type == MaterialType.Metal)
                 mSFX = new SFXEvent("chop_heavy", mPosition);

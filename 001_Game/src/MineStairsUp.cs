@@ -18,7 +18,7 @@ namespace Game
         public MineStairsUp(Vector3 position, BuildConstructionJobData data)
             : base(JobType.MineStairsUp, position, false, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME, data, false)
         {
-            mAttributeUsed = CharacterAttributeType.Strength;
+            mAttributeUsed = CharacterAttributeType.Fitness;
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell(Position);

@@ -202,7 +202,7 @@ namespace Game
 
         protected override bool ShouldDraw()
         {
-            return mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.PasturePosts || GnomanEmpire.Instance.Settings.ShowPastures;
+            return mMouseHovered || GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.CreatePasture || GnomanEmpire.Instance.Settings.ShowPastures;
         }
 
         public override void Draw(SpriteBatch spriteBatch, Vector3 pos, float visibility)
@@ -430,7 +430,7 @@ namespace Game
                 // trough must have room, no job yet, and stock of its food available.
                 if (trough.FoodItemID != Tags.O_DirtSlab && !trough.IsFull() && !trough.HasJob &&
                     stockMan.IsItemAvailable(trough.Position, trough.FoodItemID, trough.FoodMaterial, 
-                                             ItemQuality.Normal, false))
+                                             ItemQuality.Average, false))
                 {
                     return trough;
                 }

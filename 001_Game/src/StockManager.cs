@@ -601,7 +601,7 @@ namespace Game
             }
 
             // Adds one per item regardless of quantity; RemoveItem subtracts the same amount.
-            if( item.HasEffect( ItemEffectType.FoodCount ) || item.HasEffect( ItemEffectType.DrinkCount ) )
+            if( item.HasEffect( ItemEffectType.Food ) || item.HasEffect( ItemEffectType.Drink ) )
             {
                 foodDrinkCount += 1;
             }
@@ -643,7 +643,7 @@ namespace Game
                     kvp.RemoveItem( item );
                 }
 
-                if( item.HasEffect( ItemEffectType.FoodCount ) || item.HasEffect( ItemEffectType.DrinkCount ) )
+                if( item.HasEffect( ItemEffectType.Food ) || item.HasEffect( ItemEffectType.Drink ) )
                 {
                     // Clamped at zero so a mismatch from an older save cannot drive the count
                     // negative.
@@ -889,7 +889,7 @@ namespace Game
                         {
                             // Batch full, e.g. capacity 4 with 4 jobs claimed: return the
                             // multi-haul at once.
-                            if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                             {
                                 return findStockMultiple( stockJobs );
                             }
@@ -1028,7 +1028,7 @@ namespace Game
                                 return true;
                             if( itemDef != null )
                             {
-                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                                     return true;
                             }
 
@@ -1054,7 +1054,7 @@ namespace Game
 
             // ToList makes a snapshot, so RemoveJob below does not break this enumeration. The
             // foreach cast assumes every CLEAR_TILE_JOB is a ClearTileJob.
-            List<Job> clearJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where( j => j.Type == JobType.CLEAR_TILE_JOB ).OrderBy( j => Map.DistanceSquaredWithBias( character.Position, j.Position ) ).ToList();
+            List<Job> clearJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where( j => j.Type == JobType.CleanFloor ).OrderBy( j => Map.DistanceSquaredWithBias( character.Position, j.Position ) ).ToList();
             foreach( ClearTileJob item in clearJobs )
             {
                 // An unclaimed child job is dropped so the tile can be given a fresh haul.
@@ -1167,7 +1167,7 @@ namespace Game
                             stockJobs.Add( job2 );
                             if( itemDef != null )
                             {
-                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                                if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                                 {
                                     StockMultiple multi = findStockMultiple( stockJobs );
                                     item.ChildJob = multi;
@@ -1328,7 +1328,7 @@ namespace Game
                         {
                             // Uses >=, so the first item is already counted: capacity 5 with 4
                             // held stops before a fifth is added.
-                            if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                                 break;
                             
                             con.Add( rItem );
@@ -1356,7 +1356,7 @@ namespace Game
 
                             itemCountSoFar += con.Count;
                             con.Clear();
-                            if( itemCountSoFar >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                            if( itemCountSoFar >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                             {
                                 // -Vector3.One marks "no leftover job"; the last check below
                                 // relies on it.
@@ -1373,7 +1373,7 @@ namespace Game
                     }
                     else
                     {
-                        if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.StorageCapacity ) )
+                        if( itemCountSoFar + con.Count >= theItemDef.EffectAmount( ItemEffectType.Storage ) )
                             break;
                         con.Add( rItem );
                     }
@@ -1645,7 +1645,7 @@ namespace Game
         /// <summary>
         /// Returns an empty list, never null, when the type or quality has no entries.
         /// </summary>
-        public List<Item> FindClosestItems( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false, bool unstocked = false )
+        public List<Item> FindClosestItems( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false, bool unstocked = false )
         {
             List<Item> found = new List<Item>();
 
@@ -1675,7 +1675,7 @@ namespace Game
             return items.FindClosestItems( pos, quantity, materialID, prioritizeQuality, prioritizeValue );
         }
 
-        public Item FindClosestItem( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false )
+        public Item FindClosestItem( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true, bool prioritizeQuality = false, bool prioritizeValue = false )
         {
             List<Item> found = FindClosestItems( pos, itemID, 1, materialID, itemQuality, atLeastQuality, prioritizeQuality, prioritizeValue );
             if( found.Count > 0 )
@@ -1721,7 +1721,7 @@ namespace Game
 
 
         // needed for checking if we can find enough containers nearby
-        public bool AreItemsAvailable( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true )
+        public bool AreItemsAvailable( Vector3 pos, string itemID, uint quantity, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true )
         {
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( pos );
@@ -1745,7 +1745,7 @@ namespace Game
             }
             return mats.AreItemsAvailable( pos, quantity, materialID );
         }
-        public bool IsItemAvailable( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.ANY, bool atLeastQuality = true )
+        public bool IsItemAvailable( Vector3 pos, string itemID, string materialID, ItemQuality itemQuality = ItemQuality.Any, bool atLeastQuality = true )
         {
             return AreItemsAvailable( pos, itemID, 1, materialID, itemQuality, atLeastQuality );
         }

@@ -54,7 +54,7 @@ namespace Game
         {
             name = character.HasUniqueName() ? character.Name() : string.Format(A.StringPool.GetString(49950), character.Name());
             size = character.RaceDef.Size;
-            materialID = character.Body.BodySections[(int)BodyPartType.Torso].MaterialID;
+            materialID = character.Body.BodySections[(int)BodyPartType.GnomeUpperBody].MaterialID;
             weaponDef = NaturalWeaponDef.GroundWeapon.WeaponDef;
             item = null;
 
@@ -181,7 +181,7 @@ namespace Game
                 item.ItemID == ItemID.Slingshot.ToString())
             {
                 weaponDef.DefendMoves[0].DefendTypes =
-                    new AttackType[] { AttackType.Slash, AttackType.Blunt, AttackType.Pierce };
+                    new AttackType[] { AttackType.Swing, AttackType.Swing, AttackType.Thrust };
             }
             // Runs after the slingshot patch, so for saves before version 99 that patched
             // definition is replaced by the item's current one.
@@ -235,7 +235,7 @@ namespace Game
             var claimedBy = item.ClaimedBy;
             if (claimedBy == null)
                 return 0;
-            var list = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Quiver);
+            var list = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Back);
             if (list.Count == 0)
                 return 0;
             var storageContainer = list[0] as StorageContainer;
@@ -274,13 +274,13 @@ namespace Game
             {
                 case ItemQuality.Poor:
                     return 0.9f;
-                case ItemQuality.Fair:
+                case ItemQuality.Average:
                     return 1.05f;
                 case ItemQuality.Fine:
                     return 1.2f;
                 case ItemQuality.Superior:
                     return 1.35f;
-                case ItemQuality.Masterwork:
+                case ItemQuality.Masterful:
                     return 1.5f;
                 default:
                     return 1f;

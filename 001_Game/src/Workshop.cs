@@ -42,7 +42,7 @@ namespace Game {
             mCurrentJobIndex = -1;
             mCurrentJob = null;
             mMouseHovered = false;
-            mOrientation = CameraOrientation.East;
+            mOrientation = CameraOrientation.BackLeft;
             mPriority = 0;
             mSuspended = false;
             mAccepGeneratedJobs = false;
@@ -353,7 +353,7 @@ namespace Game {
         /// Appends to the end of the queue, so the new order has the lowest priority and starts
         /// only after earlier orders fail to start.
         /// </summary>
-        public void CraftItem( CraftableItem craftableItem, List<string> materialIDs, ItemQuality quality = ItemQuality.Count, bool atMostQuality = true ) {
+        public void CraftItem( CraftableItem craftableItem, List<string> materialIDs, ItemQuality quality = ItemQuality.Legendary, bool atMostQuality = true ) {
             mJobQueue.Add( new WorkshopJob( this, craftableItem, materialIDs, quality, atMostQuality ) );
         }
 
@@ -390,7 +390,7 @@ namespace Game {
                 }
             }
 
-            WorkshopJob workshopJob = new WorkshopJob(this, craftableItem, materialIDs, ItemQuality.Normal, true);
+            WorkshopJob workshopJob = new WorkshopJob(this, craftableItem, materialIDs, ItemQuality.Average, true);
 
             // Delete current job if it is not the same as the new job
             if ( mCurrentJobIndex != -1 ) {
@@ -573,7 +573,7 @@ namespace Game {
             mCurrentJob = new CraftItemJob( CraftPos(), ComponentsPos(), CraftableItem.Difficulty,
                 CraftableItem.SkillUsed, CraftableItem.RequiredSkillLevel, new CraftItemJobData( ID, CraftableItem ) );
             for( int i = 0; i < CraftableItem.Components.Length; ++i ) {
-                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                     // still need materials!
                     mCurrentJob.RemoveJob();
                     mCurrentJob = null;
@@ -610,7 +610,7 @@ namespace Game {
             mCurrentJob = new RebuildAutomatonJob( CraftPos(), ComponentsPos(), Core, CraftableItem.Difficulty,
                 CraftableItem.SkillUsed, CraftableItem.RequiredSkillLevel, new CraftItemJobData( ID, CraftableItem ) );
             for( int i = 0; i < CraftableItem.Components.Length; ++i ) {
-                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                if( stockManager.AreItemsAvailable( CraftPos(), CraftableItem.Components[i].ItemID, CraftableItem.Components[i].Quantity, MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                     // still need materials!
                     mCurrentJob.RemoveJob();
                     mCurrentJob = null;
@@ -643,7 +643,7 @@ namespace Game {
 
                 for ( int i = 0; i < job.CraftableItem.Components.Length; ++i )
                 {
-                    if( stockManager.AreItemsAvailable( CraftPos(), job.CraftableItem.Components[i].ItemID, job.CraftableItem.Components[i].Quantity, job.MaterialIDs[i], ItemQuality.Normal, true ) == false ) {
+                    if( stockManager.AreItemsAvailable( CraftPos(), job.CraftableItem.Components[i].ItemID, job.CraftableItem.Components[i].Quantity, job.MaterialIDs[i], ItemQuality.Average, true ) == false ) {
                         // still need materials!
                         WorkshopJob newJob = GnomanEmpire.Instance.Fortress.GenerateWorkshopJob( CraftPos(), job.CraftableItem.Components[i].ItemID, job.MaterialIDs[i] );
                         if( newJob == null ) {
@@ -706,7 +706,7 @@ namespace Game {
                     ++quantityRequired;
                     ++i;
                 }
-                if ( stockManager.AreItemsAvailable( mCurrentJob.Position, current.ItemID, quantityRequired, current.MaterialID, ItemQuality.Normal, true ) == false )
+                if ( stockManager.AreItemsAvailable( mCurrentJob.Position, current.ItemID, quantityRequired, current.MaterialID, ItemQuality.Average, true ) == false )
                     return false;
             }
             return true;
@@ -836,20 +836,20 @@ namespace Game {
             // Inverse of the workshop's rotation, used to turn definition-space offsets into map
             // offsets. This relies on SE being the highest orientation value below Count, so the
             // difference never goes negative.
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             Vector3 stockPosition = new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.StockPosition, invRotation ), 0 );
             return Position + stockPosition;
         }
 
         public Vector3 CraftPos() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID );
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             return Position + new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.CraftPosition, invRotation ), 0 );
         }
 
         public Vector3 ComponentsPos() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID );
-            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.SE - (int)mOrientation) % (int)CameraOrientation.Count );
+            CameraOrientation invRotation = (CameraOrientation)( ((int)CameraOrientation.Count - (int)mOrientation) % (int)CameraOrientation.Count );
             return Position + new Vector3( GnomanEmpire.Instance.Camera.RotateMapVector( workshopDef.ComponentsPosition, invRotation ), 0 );
         }
 

@@ -85,6 +85,10 @@ namespace GameLibrary
         Grip,
         Stand,
         Wing,
+        Aging,
+        Sleep,
+        Social,
+        Acid,
         Count
     }
 
@@ -614,6 +618,7 @@ namespace GameLibrary
         Mant,
         Beetle,
         Undead,
+        Orcs,
 
         Count
     }
@@ -649,6 +654,8 @@ namespace GameLibrary
         Surface, // offers a noteworthy flat surface, not just an ordinary walkable floor.
         Art,
         Scary,
-        LightSource
+        LightSource,
+        Bathe,
+        SkillImprovedByPercent
     }
 }

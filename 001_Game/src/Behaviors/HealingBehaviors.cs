@@ -64,7 +64,7 @@ namespace Game.Behaviors
 		{
 			// Passes only while the body keeps some practical-craft ability, so one unable to work
 			// with hands falls back to GetBandaged.
-			if(character.Body.AbilityLevel(BodyFunction.DoCraftsPracticallyAndSkillfully) > 0)
+			if(character.Body.AbilityLevel(BodyFunction.Grip) > 0)
 			{
 				return TaskResult.Success;
 			}
@@ -101,7 +101,7 @@ namespace Game.Behaviors
 				string itemID = GnomanEmpire.Instance.GameDefs.ItemSettings.BodyPartToItemID(section.BodyPartID);
 				// A missing limb counts only if a replacement item is in stock, or an install job
 				// is already proposed at the current goal.
-				if(stockManager.IsItemAvailable(character.Position, itemID, false, ItemQuality.Standard, false))
+				if(stockManager.IsItemAvailable(character.Position, itemID, false, ItemQuality.Average, false))
 				{
 					return TaskResult.Success;
 				}
@@ -140,7 +140,7 @@ namespace Game.Behaviors
 		/// </summary>
 		private TaskResult This_HasGoalAndNeedsBandages(Character character, float deltaTime)
 		{
-			if(character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.BandageHeal))
+			if(character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.Heal))
 			{
 				return TaskResult.Failure;
 			}
@@ -156,7 +156,7 @@ namespace Game.Behaviors
 		private TaskResult This_FindBandages(Character character, float deltaTime)
 		{
 			// Check for nearby bandages
-			if(character.FindEntity(ItemEffectType.BandageHeal))
+			if(character.FindEntity(ItemEffectType.Heal))
 			{
 				// Running when a bandage was found, so the selector stops here this tick.
 				return TaskResult.Running;
