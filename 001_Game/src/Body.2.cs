@@ -64,12 +64,12 @@ namespace Game
                 m_RestLevel += 3.0f / ( 30f * m_Character.RaceDef.RestTime / Region.FullDayLength ) * dt;
             }
             else if ( m_Character.RaceDef.ExhaustionTime > 0.0f )
-                m_RestLevel -= 1.0f / ( 30f * m_Character.RaceDef.ExhaustionTime ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Stamina );
+                m_RestLevel -= 1.0f / ( 30f * m_Character.RaceDef.ExhaustionTime ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Fitness );
 
             // A race with a HungerRate of zero or below never gets hungry, and the starvation
             // check below then cannot trigger through this path.
             if (m_Character.RaceDef.HungerRate > 0.0f)
-                m_HungerLevel -= 1.0f / (30f * m_Character.RaceDef.HungerRate) * dt / m_Character.AttributeLevel(CharacterAttributeType.Stamina);
+                m_HungerLevel -= 1.0f / (30f * m_Character.RaceDef.HungerRate) * dt / m_Character.AttributeLevel(CharacterAttributeType.Fitness);
             
             // Hunger below zero kills outright; IsStarving only costs happiness before that point.
             if ( m_HungerLevel < 0.0f )
@@ -83,7 +83,7 @@ namespace Game
 
             // Same rule as hunger: a ThirstRate of zero or below disables thirst.
             if ( m_Character.RaceDef.ThirstRate > 0.0f )
-                m_ThirstLevel -= 1.0f / ( 30 * m_Character.RaceDef.ThirstRate ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Stamina );
+                m_ThirstLevel -= 1.0f / ( 30 * m_Character.RaceDef.ThirstRate ) * dt / m_Character.AttributeLevel( CharacterAttributeType.Fitness );
             
             if ( m_ThirstLevel < 0.0f )
             {
@@ -95,7 +95,7 @@ namespace Game
                 m_Character.Mind.AdjustHappiness( -0.7f * dt );
 
             // Only bodies with at least one breathing part can suffocate.
-            if ( m_BodyFunctions[ BodyFunction.Breathing ] > 0 )
+            if ( m_BodyFunctions[ BodyFunction.Breathe ] > 0 )
             {
                 if ( m_Character.Cell().WillSuffocate() )
                 {
@@ -148,7 +148,7 @@ namespace Game
 
             // Each active ailment cuts regeneration by 30 percent; with two ailments and Health
             // 1.0 the rate is 0.49. Sepsis stops regeneration entirely.
-            float regainMod = m_Character.AttributeLevel(CharacterAttributeType.Health);
+            float regainMod = m_Character.AttributeLevel(CharacterAttributeType.Fitness);
             foreach ( HealthStatusAilment key in m_StatusEffects.Keys )
             {
                 if ( key == HealthStatusAilment.Sepsis )
@@ -291,9 +291,9 @@ namespace Game
 
             // Regaining any working grip clears the dropped-item ailment.
             m_BodyFunctionsModifiers[ bodyPart.Function ] += 1;
-            if ( bodyPart.Function == BodyFunction.Gripping )
+            if ( bodyPart.Function == BodyFunction.Grip )
             {
-                if ( AbilityLevel( BodyFunction.Gripping ) > 0.0f )
+                if ( AbilityLevel( BodyFunction.Grip ) > 0.0f )
                     RemoveStatusAilment( HealthStatusAilment.DroppedItem );
             }
         }
@@ -338,7 +338,7 @@ namespace Game
                         ItemDef weaponDef = GnomanEmpire.Instance.GameDefs.ItemDef( bodyPart.BodySection.HeldItem.ItemID );
                         // Damage drops the held item only on a failed roll; higher weapon skill
                         // and Strength make keeping it more likely.
-                        if ( m_Random.NextDouble() > ( 0.4f + m_Character.SkillModifier( weaponDef.WeaponDef.Skill ) ) * m_Character.AttributeLevel( CharacterAttributeType.Strength ) )
+                        if ( m_Random.NextDouble() > ( 0.4f + m_Character.SkillModifier( weaponDef.WeaponDef.Skill ) ) * m_Character.AttributeLevel( CharacterAttributeType.Fitness ) )
                             m_ItemsToDrop.Add( bodyPart.BodySection.HeldItem );
                     }
                 }
@@ -379,7 +379,7 @@ namespace Game
             if ( m_IsIncapacitated )
                 return 0.0f;
 
-            float speed = m_Character.RaceDef.MoveSpeed * ExhaustionModifier() * m_Character.AttributeLevel(CharacterAttributeType.Stamina);
+            float speed = m_Character.RaceDef.MoveSpeed * ExhaustionModifier() * m_Character.AttributeLevel(CharacterAttributeType.Fitness);
             if ( m_StatusEffects.ContainsKey( HealthStatusAilment.Stunned ) )
                 speed *= 0.25f;
             speed *= MovementPenalty();
@@ -426,10 +426,10 @@ namespace Game
             switch ( bodyFunction )
             {
                 case BodyFunction.Circulation:
-                case BodyFunction.RespiratoryExchange:
-                case BodyFunction.Standing:
-                case BodyFunction.Gripping:
-                case BodyFunction.Orientation:
+                case BodyFunction.Breathe:
+                case BodyFunction.Stand:
+                case BodyFunction.Grip:
+                case BodyFunction.Thought:
                     m_IsIncapacitated = true;
                     break;
                 default:
@@ -493,7 +493,7 @@ namespace Game
         public Item ConsumeAmmo( string ammoItemID, bool remove )
         {
             ItemSettings settings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-            foreach ( Item accessory in EquippedItemsInSlot( EquipmentType.Accessory ) )
+            foreach ( Item accessory in EquippedItemsInSlot( EquipmentType.Back ) )
             {
                 StorageContainer container = accessory as StorageContainer;
                 if ( container == null || !settings.IsAmmoContainer( accessory.ItemID ) )

@@ -28,8 +28,8 @@ namespace Game
             {
                 switch (deathDetail)
                 {
-                    case BodyFunction.Bleeding:
-                        if (m_BodyFunctionsModifiers[BodyFunction.Bleeding] > 4)
+                    case BodyFunction.Circulation:
+                        if (m_BodyFunctionsModifiers[BodyFunction.Circulation] > 4)
                         {
                             reasons.Add("blood loss");
                             // The random amount is in [0.5, 1.0) and the recovery rate in [0.1,
@@ -37,8 +37,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.BloodLoss, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.BrainDamage:
-                        if (m_BodyFunctionsModifiers[BodyFunction.BrainDamage] > 4)
+                    case BodyFunction.Thought:
+                        if (m_BodyFunctionsModifiers[BodyFunction.Thought] > 4)
                         {
                             // The cast to object makes the type test run against the runtime type
                             // of CharacterDef.
@@ -53,8 +53,8 @@ namespace Game
                             AddStatusAilment(HealthStatusAilment.BrainDamage, (float)m_Random.NextDouble() * 0.5f + 0.5f, (float)m_Random.NextDouble() * 0.1f + 0.1f, true);
                         }
                         break;
-                    case BodyFunction.BodyPartDestroyed:
-                        if (m_BodyFunctionsModifiers[BodyFunction.BodyPartDestroyed] == 0)
+                    case BodyFunction.Structure:
+                        if (m_BodyFunctionsModifiers[BodyFunction.Structure] == 0)
                         {
                             reasons.Add("destroyed vital body parts");
                         }
@@ -226,13 +226,13 @@ namespace Game
                     }
                     break;
                 case SquadPositionPerk.Disarm:
-                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
+                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grip))
                     {
                         return 0.25f;
                     }
                     break;
                 case SquadPositionPerk.Cripple:
-                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grasp))
+                    if (section.HasFunction(BodyFunction.Acid) || section.DirectlyConnectsToFunction(BodyFunction.Grip))
                     {
                         return 0.25f;
                     }

@@ -386,7 +386,7 @@ namespace Game {
     public bool SheathItem() {
       Item item = null;
       // The sheath slot must exist and be empty; otherwise nothing is dropped from the hands.
-      if (!m_EquipmentSlotItems.TryGetValue(EquipmentType.BothHands, out item)) {
+      if (!m_EquipmentSlotItems.TryGetValue(EquipmentType.Belt, out item)) {
         return false;
       }
       if (item != null) {
@@ -408,7 +408,7 @@ namespace Game {
       }
       // Only the first dropped item is sheathed. Any other items dropped with it stay out of the
       // hands and are returned nowhere.
-      m_EquipmentSlotItems[EquipmentType.BothHands] = list[0];
+      m_EquipmentSlotItems[EquipmentType.Belt] = list[0];
       m_CombatValue += list[0].CombatValue();
       m_MovementPenalty += list[0].MovementPenalty();
       m_JobPenalty += list[0].JobPenalty();
@@ -429,7 +429,7 @@ namespace Game {
       bool flag = Remove(list[0]);
       // The slot is cleared by hand after Remove, so the sheath reads empty even when Remove
       // fails, and PickupItem then puts the item back in the hands.
-      m_EquipmentSlotItems[EquipmentType.BothHands] = null;
+      m_EquipmentSlotItems[EquipmentType.Belt] = null;
       return PickupItem(list[0]);
     }
   }

@@ -220,8 +220,8 @@ namespace Game
                         manager.SpawnEntityImmediate(construction);
                     }
 
-                    character.IncreaseAttribute(CharacterAttributeType.Intelligence, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Constitution, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                     IncreaseSkills(character);
 

@@ -104,8 +104,8 @@ namespace Game
                     GnomanEmpire.Instance.EntityManager.SpawnEntity(new Game.Door(this.Position, mDoorConstructionID, components));
 
                     // Both rewards scale with difficulty; with a difficulty of 0 they add nothing.
-                    character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Mechanic, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                     IncreaseSkills(character);
                 }

@@ -140,7 +140,7 @@ namespace Game
                     }
 
                     // XP for dwarf who completed the job
-                    character.IncreaseAttribute(CharacterAttributeType.Dexterity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                     // Increase skill for dwarf who completed the job
                     IncreaseSkills(character);

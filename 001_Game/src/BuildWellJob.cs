@@ -72,8 +72,8 @@ namespace Game
 
                 GnomanEmpire.Instance.EntityManager.SpawnEntity(new Game.Well(this.Position, JobData.ConstructionID, components));
 
-                character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Mechanic, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Nimbleness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Curiosity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                 IncreaseSkills(character);
             }

@@ -220,8 +220,8 @@ namespace Game
 				    workshop.Orientation = this.JobData.Orientation;
                     GnomanEmpire.Instance.EntityManager.SpawnEntity(workshop);
 
-                    character.IncreaseAttribute(CharacterAttributeType.ManualDexterity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
-                    character.IncreaseAttribute(CharacterAttributeType.Mechanic, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Nimbleness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                    character.IncreaseAttribute(CharacterAttributeType.Curiosity, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
 
                     IncreaseSkills(character);
                 }

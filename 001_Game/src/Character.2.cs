@@ -166,7 +166,7 @@ namespace Game
                 Color materialColor = gameDefs.MaterialDef( item.MaterialID ).ConvertColor( Cell().LightLevel );
                 Color invalidColor = Darken( SpriteDef.NoTintColor, Cell().LightLevel );
 
-                List<Item> equippedItems = mBody.HeldItemsInSlot( EquipmentType.Right );
+                List<Item> equippedItems = mBody.HeldItemsInSlot( EquipmentType.RightHand );
 
                 string offsetPackage = "";
 
@@ -254,13 +254,13 @@ namespace Game
             {
                 //-- In order of highest priority to lowest
                 if ( mBody.IsThirsty && mGoalEntity != null
-                    && mGoalEntity.EffectAmount( ItemEffectType.Thirst ) > 0 )
+                    && mGoalEntity.EffectAmount( ItemEffectType.Drink ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.ThirstySprite;
                 }
                 else if ( mBody.IsHungry && mGoalEntity != null
-                    && mGoalEntity.EffectAmount( ItemEffectType.Hunger ) > 0 )
+                    && mGoalEntity.EffectAmount( ItemEffectType.Food ) > 0 )
                 {
                     entityManager.DrawObjectIsoTile( drawBatch, gameDefs.SpriteDef(csettings.ThoughtBubbleSprite), drawPos, Darken( SpriteDef.NoTintColor, Cell().LightLevel ), SpriteEffects.None );
                     drawSpriteID = csettings.HungrySprite;

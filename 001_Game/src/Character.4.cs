@@ -161,7 +161,7 @@ namespace Game
                 return false;
             }
             //If we're currently doing the need job to fix ourself, don't retreat.
-            if (mGoalEntity == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Bleeding) == 0)
+            if (mGoalEntity == null || CurrentNeedGoal.EffectAmount(ItemEffectType.Heal) == 0)
             {
                 return true;
             }

@@ -132,9 +132,9 @@ namespace Game
 
 		public void Sleep()
 		{
-			if (this.mGoalEntity.EffectAmount(ItemEffectType.NeedSleep) > 0f)
+			if (this.mGoalEntity.EffectAmount(ItemEffectType.Sleep) > 0f)
 			{
-				float addedLevel = this.mGoalEntity.EffectAmount(ItemEffectType.RestorationSleep);
+				float addedLevel = this.mGoalEntity.EffectAmount(ItemEffectType.Sleep);
 				CurrentNeedGoal = null;
 				PersonalQuarters personalQuarters = Cell().Designation as PersonalQuarters;
 				if (personalQuarters != null && personalQuarters.Owner == this)

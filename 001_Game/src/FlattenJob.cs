@@ -13,7 +13,7 @@ namespace Game
     public sealed class FlattenJob : Job
     {
         public FlattenJob(Vector3 position) :
-            base(JobType.Use_Tool, position, true, JobConstants.JOB_AVERAGE_AMT, 25)
+            base(JobType.RemoveRamp, position, true, JobConstants.JOB_AVERAGE_AMT, 25)
         {
             mAttributeUsed = CharacterAttributeType.Fitness;
 

@@ -83,7 +83,7 @@ namespace Game
         {
             // None acts as a wildcard over every quality bucket; materialID may also be
             // MaterialProperty.MATERIALID_NONE to count everything.
-            if (quality == ItemQuality.None)
+            if (quality == ItemQuality.Any)
             {
                 int sum = 0;
                 foreach (var itemsOfQ in items)

@@ -473,7 +473,7 @@ namespace Game
 					continue;
 				
 				//if so, find the closest entity of that type that is free
-				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, MaterialProperty.MATERIALID_NONE, ItemQuality.Invalid,
+				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, MaterialProperty.MATERIALID_NONE, ItemQuality.Any,
 					true, false, true ) as StorageContainer;
 				
 				if ( mWheelbarrow != null )
@@ -781,7 +781,7 @@ namespace Game
 				return null;
 			
 			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, 
-				ItemQuality.Invalid, true, false, false );
+				ItemQuality.Any, true, false, false );
 		}
 		
 		public virtual bool CanReach( Character character )

@@ -62,7 +62,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Ordinary, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Average, true, true);
         }
 
         public override void Complete(Character character)
@@ -73,7 +73,7 @@ namespace Game
             // A null character still clears the wall; only the training is skipped.
             if (character != null)
             {
-                character.IncreaseAttribute(CharacterAttributeType.Strength, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 IncreaseSkills(character);
             }
         }

@@ -68,7 +68,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Ordinary, true, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Average, true, true, true);
         }
 
         public override void Complete(Character character)
@@ -149,7 +149,7 @@ namespace Game
             entityManager.SpawnEntityImmediate(down);
 
             // Unlike MineJob, character is used here without a null check.
-            character.IncreaseAttribute(CharacterAttributeType.Strength, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
+            character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
             IncreaseSkills(character);
         }
 

@@ -118,7 +118,7 @@ namespace Game
         {
             foreach (Construction construction in mFurniture)
             {
-                if (construction.EffectAmount(ItemEffectType.BedFactor) > 0)
+                if (construction.EffectAmount(ItemEffectType.Sleep) > 0)
                     return true;
             }
             return false;

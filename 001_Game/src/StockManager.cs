@@ -502,7 +502,7 @@ namespace Game
                     ItemsByQuality items = ItemsByQuality( itemID );
                     if( items != null )
                     {
-                        foodDrinkCount += items.QuantityInStock( ItemQuality.UNFINE, MaterialProperty.MATERIALID_NONE );
+                        foodDrinkCount += items.QuantityInStock( ItemQuality.Poor, MaterialProperty.MATERIALID_NONE );
                     }
                 }
             }

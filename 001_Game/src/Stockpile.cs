@@ -370,7 +370,7 @@ namespace Game
                 if (container == null)
                     potential += 1;
                 else
-                    potential += (int)GnomanEmpire.Instance.GameDefs.ItemDef(container.ItemID).EffectAmount(ItemEffectType.Storage_Container);
+                    potential += (int)GnomanEmpire.Instance.GameDefs.ItemDef(container.ItemID).EffectAmount(ItemEffectType.Storage);
             }
             return potential;
         }

@@ -62,7 +62,7 @@ namespace Game.Behaviors
                     return TaskResult.Failure;
                 }
 
-                return !character.FindEntity(ItemEffectType.BED) ? TaskResult.Failure : TaskResult.Success;
+                return !character.FindEntity(ItemEffectType.Sleep) ? TaskResult.Failure : TaskResult.Success;
             }));
         }
     }
