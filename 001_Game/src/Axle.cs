@@ -47,7 +47,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return EntityTypeIDs.Axle;
+            return (int)GameEntityType.Axle;
         }
 
         /// <summary>

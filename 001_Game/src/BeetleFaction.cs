@@ -19,13 +19,13 @@ namespace Game
             mReadyToSpawn = true;
             // StartingTime scales the first spawn delay. The block below replaces it with the
             // repeat range once the world is past MinDayForRepeatSpawn.
-            mNextSpawnTime = StartingTime
+            mNextSpawnTime = FactionDef.StartingTime
                            * GnomanEmpire.Instance.RandomInRange(
                                 FactionDef.InitialSpawnTime.Min,
                                FactionDef.InitialSpawnTime.Max);
 
             if (GnomanEmpire.Instance.Region.Day > FactionDef.MinDayForRepeatSpawn)
-                mNextSpawnTime = SecondsBeforeStartAttacking
+                mNextSpawnTime = FactionDef.SecondsBeforeStartAttacking
                                * GnomanEmpire.Instance.RandomInRange(
                                 FactionDef.RepeatSpawnTime.Min,
                                 FactionDef.RepeatSpawnTime.Max);
@@ -42,11 +42,11 @@ namespace Game
 
             // Saves older than this version get their timer recomputed on load. The repeat delay
             // is shortened by the current day and scaled by SecondsBeforeStartAttacking.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < Serializer.Version_0_9_14_3)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 14 /* 0.9.14.3 */)
             {
                 if (GnomanEmpire.Instance.Region.Day < (uint)FactionDef.MinDayForRepeatSpawn)
-                    mNextSpawnTime =   SecondsBeforeStartAttacking
-                                     * (   StartingTime
+                    mNextSpawnTime =   FactionDef.SecondsBeforeStartAttacking
+                                     * (   FactionDef.StartingTime
                                          * GnomanEmpire.Instance.RandomInRange(
                                              FactionDef.RepeatSpawnTime.Min,
                                              FactionDef.RepeatSpawnTime.Max)
@@ -74,7 +74,7 @@ namespace Game
             // timer once the last member dies.
             if (Members.Count == 0 && mReadyToSpawn)
             {
-                if (mNextSpawnTime < SecondsBeforeStartAttacking)
+                if (mNextSpawnTime < FactionDef.SecondsBeforeStartAttacking)
                 {
                     // always attack if alone
 

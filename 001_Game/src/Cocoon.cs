@@ -45,7 +45,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return EntityTypeIDs.Cocoon;
+            return (int)GameEntityType.Cocoon;
         }
 
         public override void Update(float dt)

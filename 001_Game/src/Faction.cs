@@ -183,7 +183,7 @@ namespace Game
                 else
                 {
                     mAmbassador = null;
-                    mAmbassadorID = DataArchivist.InvalidID;
+                    mAmbassadorID = GameEntity.INVALID;
                 }
                 // Each goods block is preceded by a presence flag. When the flag is false the
                 // goods stay null until GenerateGoods runs.
@@ -200,9 +200,9 @@ namespace Game
                     mDistance = GnomanEmpire.Instance.RandomInRange(6.0f, 24.0f);
                 mEnvoys = new List<Envoy>();
                 mPlayerEnvoy = null;
-                mPlayerEnvoyID = DataArchivist.InvalidID;
+                mPlayerEnvoyID = GameEntity.INVALID;
                 mAmbassador = null;
-                mAmbassadorID = DataArchivist.InvalidID;
+                mAmbassadorID = GameEntity.INVALID;
             }
         }
         #endregion
@@ -241,9 +241,9 @@ namespace Game
             var historyManager = GnomanEmpire.Instance.Region.Fortress.HistoryManager;
             foreach (uint ID in mDeceasedMemberIDs)
                 mDeceasedMembers.Add(ID, historyManager.History(ID));
-            if (mPlayerEnvoyID != DataArchivist.InvalidID)
+            if (mPlayerEnvoyID != GameEntity.INVALID)
                 mPlayerEnvoy = GnomanEmpire.Instance.EntityManager.Entity(mPlayerEnvoyID) as Character;
-            if (mAmbassadorID != DataArchivist.InvalidID)
+            if (mAmbassadorID != GameEntity.INVALID)
                 mAmbassador = GnomanEmpire.Instance.EntityManager.Entity(mAmbassadorID) as Ambassador;
 
             // Kingdoms saved before version 46, and merchants saved before version 48, had no
@@ -299,14 +299,14 @@ namespace Game
                 writer.Write((UInt32)envoy.Type);
                 envoy.Serialize(writer);
             }
-            // A missing reference is written as DataArchivist.InvalidID, so loading can tell the
+            // A missing reference is written as GameEntity.INVALID, so loading can tell the
             // envoy or ambassador was absent.
             if (mPlayerEnvoy == null)
-                writer.Write(DataArchivist.InvalidID);
+                writer.Write(GameEntity.INVALID);
             else
                 writer.Write(mPlayerEnvoy.ID);
             if (mAmbassador == null)
-                writer.Write(DataArchivist.InvalidID);
+                writer.Write(GameEntity.INVALID);
             else
                 writer.Write(mAmbassador.ID);
             if (mPlayerGoods == null)

@@ -34,7 +34,7 @@ namespace Game
             // Saves older than SavingType_5800 stored an extra boolean here. It is read and
             // discarded so the rest of the stream stays aligned, and the faction is always left
             // ready to spawn.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < (UInt32) SavingType.SavingTypeCount.SavingType_5800)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 5800u)
             {
                 Boolean spawn = reader.ReadBoolean();
             }
@@ -47,7 +47,7 @@ namespace Game
             // Saves older than SavingType_5700 loaded within the first five days get a fresh
             // first-spawn time. The elapsed day count is subtracted, e.g. day 3 gives roughly
             // 609..651 minus 3.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < (UInt32)SavingType.SavingTypeCount.SavingType_5700)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 5700u)
             {
                 if (GnomanEmpire.Instance.Region.Day < 5)
                 {

@@ -580,6 +580,43 @@ namespace GameLibrary
 		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(FlattenContent = true, CollectionItemName = "Squad")]
 		public System.Collections.Generic.List<GameLibrary.SquadDef> Squads;
 		
+		// Spawn timing and strength of factions that attack on a timer (beetles); optional for the rest.
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float StartingTime;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float SecondsBeforeStartAttacking;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float MinDayForRepeatSpawn;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float WealthModifier;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float WealthModifierDivisor;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float PopulationModifier;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float BaseStrength;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float PopulationSpawnBase;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public float PopulationSpawnScale;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public GameLibrary.FloatRange InitialSpawnTime;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public GameLibrary.FloatRange RepeatSpawnTime;
+		
+		[Microsoft.Xna.Framework.Content.ContentSerializerAttribute(Optional = true)]
+		public GameLibrary.FloatRange PopulationSpawnRange;
+		
 		#endregion
 		#region Constructors
 
@@ -632,6 +669,66 @@ namespace GameLibrary
 					case "Squad":
 					{
 						v_FactionDef.Squads.Add( SquadDef.ParseXML( v_xmlNode ) );
+						break;
+					}
+					case "StartingTime":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.StartingTime );
+						break;
+					}
+					case "SecondsBeforeStartAttacking":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.SecondsBeforeStartAttacking );
+						break;
+					}
+					case "MinDayForRepeatSpawn":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.MinDayForRepeatSpawn );
+						break;
+					}
+					case "WealthModifier":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.WealthModifier );
+						break;
+					}
+					case "WealthModifierDivisor":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.WealthModifierDivisor );
+						break;
+					}
+					case "PopulationModifier":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationModifier );
+						break;
+					}
+					case "BaseStrength":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.BaseStrength );
+						break;
+					}
+					case "PopulationSpawnBase":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationSpawnBase );
+						break;
+					}
+					case "PopulationSpawnScale":
+					{
+						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationSpawnScale );
+						break;
+					}
+					case "InitialSpawnTime":
+					{
+						v_FactionDef.InitialSpawnTime = FloatRange.ParseXML( v_xmlNode );
+						break;
+					}
+					case "RepeatSpawnTime":
+					{
+						v_FactionDef.RepeatSpawnTime = FloatRange.ParseXML( v_xmlNode );
+						break;
+					}
+					case "PopulationSpawnRange":
+					{
+						v_FactionDef.PopulationSpawnRange = FloatRange.ParseXML( v_xmlNode );
 						break;
 					}
 				}

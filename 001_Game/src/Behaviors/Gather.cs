@@ -71,7 +71,7 @@ namespace Game.Behaviors
 		{
 			// Distance is compared squared to avoid a square root; within range the leading step
 			// succeeds, otherwise pathing continues.
-			if ((character.Position - character.Job.RequiredCharacter.Position).LengthSquared() <= Globals.CLOSE_ENOUGH_SQUARED)
+			if ((character.Position - character.Job.RequiredCharacter.Position).LengthSquared() <= 2)
 			{
 				return TaskResult.Success;
 			}

@@ -332,7 +332,7 @@ namespace Game.Behaviors
 			    	if(tunnel == null)
 			    		return TaskResult.Failure;
 			    	// Anything other than a complete path counts as failure.
-			    	if(c.PathTo(tunnel.Position) != PathFind.Result.Complete)
+			    	if(!c.PathTo(tunnel.Position))
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    }));
@@ -377,7 +377,7 @@ namespace Game.Behaviors
 			    	var tunnel = faction.TunnelEntrance.LinkedTunnel;
 			    	if(tunnel == null)
 			    		return TaskResult.Failure;
-			    	if(c.PathTo(tunnel.Position) != PathFind.Result.Complete)
+			    	if(!c.PathTo(tunnel.Position))
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    }));

@@ -95,7 +95,7 @@ namespace Game.Behaviors
 				Item good = manager.FindClosestItem(
 					character.Position, 
 					itemID, 
-					new ItemFilter(), 
+					MaterialProperty.MATERIALID_NONE, 
 					ItemQuality.None,
 					false,
 					false,

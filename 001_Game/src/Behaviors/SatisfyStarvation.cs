@@ -361,6 +361,7 @@ namespace Game.Behaviors
         /// One timer per node instance, so characters sharing this tree instance would share the
         /// countdown.
         /// </summary>
+        private const float FOOD_WAIT_TIMER_MAX = 2f;
         private float foodWaitTime = FOOD_WAIT_TIMER_MAX;
 
         public EatAtTable()
