@@ -49,7 +49,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return EntityTypeID.AlarmBell;
+			return (int)GameEntityType.AlarmBell;
 		}
 
 		public override void ShowDetailsUI()

@@ -118,7 +118,7 @@ namespace Game
 
 		public override Int32 TypeID()
 		{
-			return (Int32)EntType.Automaton;
+			return (Int32)GameEntityType.Automaton;
 		}
 
 		/// <summary>

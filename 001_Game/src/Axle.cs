@@ -56,7 +56,7 @@ namespace Game
         /// </summary>
         public override void OnSpawn()
         {
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.OnSpawn();
             }
@@ -90,7 +90,7 @@ namespace Game
         {
             // Must mirror OnSpawn: in-wall axles clear the cell's Axle slot rather than the
             // embedded slots the base class manages.
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.PrepareForDeletion(cleanUp);
             }
@@ -109,7 +109,7 @@ namespace Game
             // during spawn.
             GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList(this);
 
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.OnDelete();
             }

@@ -81,14 +81,14 @@ namespace Game {
             
             // Older saves stored job flags and job board indexes here. They must be read to keep
             // the stream aligned, even though the jobs are rebuilt afterwards.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GlobalVariables.SaveVersion_0_9_16) {
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 16 /* 0.9.16 */) {
                 hasDeadAnimalJob = reader.ReadBoolean();
                 deadAnimalJobIndex = reader.ReadInt32();
                 hasLiveAnimalJob = reader.ReadBoolean();
                 liveAnimalJobIndex = reader.ReadInt32();
             }
             // Saves older than 0.9.17 have no auto flags, so both features start switched off.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GlobalVariables.SaveVersion_0_9_17) {
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 17 /* 0.9.17 */) {
                 automaticallyButcheringLivestock = false;
                 automaticallyButcheringCorpses = false;
             } else {
@@ -123,7 +123,7 @@ namespace Game {
 
             // The index points into the job board as it is after loading, so this relies on the
             // board being restored in the same order.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GlobalVariables.SaveVersion_0_9_16) {
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 16 /* 0.9.16 */) {
                 if (hasDeadAnimalJob) {
                     JobBoard jb = GnomanEmpire.Instance.Fortress.JobBoard;
                     jb.RemoveJob(jb.Jobs[deadAnimalJobIndex]);

@@ -34,7 +34,7 @@ namespace Game
         }
         public override int TypeID()
         {
-            return 807;
+            return (int)GameEntityType.Door;
         }
         /// <summary>
         /// The door joins neighbouring rooms only once it exists in the world, after the base spawn

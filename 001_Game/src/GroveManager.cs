@@ -5,7 +5,6 @@ namespace Game
     using System.IO;
     using System.Linq;
     using GameLibrary;
-    using GameLibrary.Dependencies.TaskSystem;
     using Microsoft.Xna.Framework;
 
     /// <summary>
@@ -378,7 +377,7 @@ namespace Game
             {
                 // A grove without a clipping material has nothing to plant, so it never gives a
                 // planting job.
-                if (grove.ClippingMaterialID != MaterialConstants.MaterialID_Null)
+                if (grove.ClippingMaterialID != MaterialProperty.MATERIALID_NONE)
                 {
                     PlantDef plant = GnomanEmpire.Instance.GameDefs.PlantDefFromMaterial(grove.ClippingMaterialID);
                     // The seed is checked for availability before pathing, so no path search is
@@ -484,7 +483,7 @@ namespace Game
                     if (!character.Body.HasItem(fellTreeJob.ToolID))
                     {
                         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position,
-                            fellTreeJob.ToolID, MaterialConstants.MaterialID_Null, ItemQuality.Standard, true))
+                            fellTreeJob.ToolID, MaterialProperty.MATERIALID_NONE, ItemQuality.Standard, true))
                         {
                             // The job is cleared before being dropped so its claim on the spot is
                             // released.

@@ -21,7 +21,7 @@ namespace Game
             // A faction created after day 5 waits far longer, 20 to 28 weeks of ticks.
             if ((float)GnomanEmpire.Instance.Region.Day > 5.0f)
             {
-                mNextSpawnTime = (Fortress.kTicksPerWeek * GnomanEmpire.Instance.RandomInRange(20.0f, 28.0f));
+                mNextSpawnTime = ((Region.FullDayLength * 7) * GnomanEmpire.Instance.RandomInRange(20.0f, 28.0f));
             }
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
             // A higher AttackRate shrinks the travel distance, so envoys arrive sooner. With
@@ -69,7 +69,7 @@ namespace Game
                 // A scout party is created whenever the next spawn time is under one week of
                 // ticks. Creating the party resets mNextSpawnTime to a small value, so this check
                 // usually fires again on later updates while mReadyToSpawn stays true.
-                if (mNextSpawnTime < Fortress.kTicksPerDay * 7)
+                if (mNextSpawnTime < Region.FullDayLength * 7)
                 {
                     CreateScoutParty(0.0f);
                 }
@@ -154,7 +154,7 @@ namespace Game
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
             count = GnomanEmpire.Instance.RandomInRange(count * 0.9f, count * 1.1f) * difficulty.EnemyStrength * difficulty.AttackSize;
             // The next raid is due in about six days of ticks (±10%), divided by AttackRate.
-            mNextSpawnTime = (float)(Fortress.kTicksPerDay * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
+            mNextSpawnTime = (float)(Region.FullDayLength * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
 
             // The count is truncated toward zero, not rounded, and the loop below runs that many
             // times.
@@ -237,7 +237,7 @@ namespace Game
             Int32 wealth = GnomanEmpire.Instance.Fortress.StockManager.FoodDrinkCount;
             // The result is 60% of the food and drink count spread over one week of ticks. The
             // strength argument does not enter the result.
-            return wealth * 0.6f / Fortress.kTicksPerWeek;
+            return wealth * 0.6f / (Region.FullDayLength * 7);
         }
 
         public override Boolean StealingItem(Character character)

@@ -29,7 +29,7 @@ namespace Game
         /// <summary>
         /// Holds the merchant's entity ID between the serialization constructor and
         /// OnSerializationComplete, because the merchant entity may not exist yet while loading.
-        /// InvalidID means there was no merchant.
+        /// GameEntity.INVALID means there was no merchant.
         /// </summary>
         uint mSerializedMerchant;
         #endregion
@@ -99,12 +99,12 @@ namespace Game
             GameEntityManager gem = GnomanEmpire.Instance.EntityManager;
             // The entity lookup happens only here, after every entity is loaded. The "as" cast
             // leaves mMerchant null if the ID no longer names a Merchant.
-            if (InvalidID != mSerializedMerchant)
+            if (GameEntity.INVALID != mSerializedMerchant)
             {
                 mMerchant = gem.Entity(mSerializedMerchant) as Merchant;
             }
             // Resets the cache so a second completion call cannot resolve the merchant again.
-            mSerializedMerchant = InvalidID;
+            mSerializedMerchant = GameEntity.INVALID;
 
             //
             // Resolve any referenced goods.
@@ -120,11 +120,11 @@ namespace Game
         {
             base.Serialize(writer);
 
-            // A null merchant is written as InvalidID, which OnSerializationComplete skips on
+            // A null merchant is written as GameEntity.INVALID, which OnSerializationComplete skips on
             // load.
             if (null == mMerchant)
             {
-                writer.Write(InvalidID);
+                writer.Write(GameEntity.INVALID);
             }
             else
             {
@@ -143,7 +143,7 @@ namespace Game
         /// <returns>Type ID</returns>
         public override int TypeID()
         {
-            return (int)(EntityTypeID.MarketStall);
+            return (int)((int)GameEntityType.MarketStall);
         }
         #endregion
 

@@ -200,7 +200,7 @@ namespace Game
                 // The job's position is looked up on the open list first. If it is not there, its
                 // in-progress index is written with the flag false.
                 int openIndex = GnomanEmpire.Instance.Fortress.JobBoard.OpenIndex(mMechanismJob);
-                if (GameEntity.InvalidID == openIndex)
+                if (GameEntity.INVALID == openIndex)
                 {
                     writer.Write(false);
                     openIndex = GnomanEmpire.Instance.Fortress.JobBoard.InProgressIndex(mMechanismJob);
@@ -226,7 +226,7 @@ namespace Game
         /// <returns>Type ID</returns>
         public override int TypeID()
         {
-            return (int)(EntityTypeID.Mechanism);
+            return (int)((int)GameEntityType.Mechanism);
         }
 
         /// <summary>

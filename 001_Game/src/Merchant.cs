@@ -46,7 +46,7 @@ namespace Game
             m_CampPosition = position;
             m_MerchantLeaving = false;
             m_MarketStall = null;
-            m_MarketStallID = GameConstants.INVALID_ENTITY_ID;
+            m_MarketStallID = GameEntity.INVALID;
 
             //We're just going to use the class trade properties
             m_TradeGoods = new MerchantGoods(raceClass.TradeGoods, raceClass.TradeModifiers);
@@ -75,7 +75,7 @@ namespace Game
             base.OnSerializationComplete();
 
             //Load in the market stall if possible
-            if (m_MarketStallID != GameConstants.INVALID_ENTITY_ID)
+            if (m_MarketStallID != GameEntity.INVALID)
             {
                 // The stall is resolved by id only after every entity has loaded. If the entity is
                 // missing or not a MarketStall, the reference stays null.
@@ -117,7 +117,7 @@ namespace Game
 
             //Save the market stall ID, or invalid if there is none
             if (m_MarketStall == null)
-                writer.Write(GameConstants.INVALID_ENTITY_ID);
+                writer.Write(GameEntity.INVALID);
             else 
                 writer.Write(m_MarketStall.ID);
 
@@ -130,7 +130,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GameConstants.MERCHANT_ID;
+            return (int)GameEntityType.Merchant;
         }
 
         //Whether the merchant is ready to leave

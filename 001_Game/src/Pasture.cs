@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GameLibrary;
 using Game.GUI;
-using Game.WorldMapGen;
 
 namespace Game
 {
@@ -41,7 +40,7 @@ namespace Game
         {
             // The read order here must match Serialize field for field. Older saves stored the
             // species as an integer that is converted to the current string ID.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V76_ItemMaterialOverhaul)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 76 /* ItemMaterialOverhaul */)
             {
                 mAnimalID = AIDirector.ConvertRaceID(reader.ReadInt32());
             }
@@ -74,19 +73,19 @@ namespace Game
 
             // Saves older than V99 have no food field at all, so nothing is read and the default
             // food is used. Later branches convert the material IDs that each older format stored.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V99_Drink_Feed)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 99 /* Drink_Feed */)
             {
                 mFoodID = Tags.O_BlackGrubs;
             }
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V76_ItemMaterialOverhaul)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < 76 /* ItemMaterialOverhaul */)
             {
                 mFoodID = Map.ConvertMaterialID(reader.ReadInt32());
             }
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V78_GenericizedStockPiles)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < 78 /* GenericizedStockPiles */)
             {
                 mFoodID = Map.ConvertMaterialID_Pre76(reader.ReadString());
             }
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V93_PastureFoodChange)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < 93 /* PastureFoodChange */)
             {
                 mFoodID = Map.ConvertMaterialID_Pre78(reader.ReadString());
             }
@@ -167,7 +166,7 @@ namespace Game
 
             // Saves from before V104 could hold gender limits or animal counts above what the area
             // now fits. Both are clamped down to MaxCapacity.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.V104_PastureRefit)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 104 /* PastureRefit */)
             {
                 int size = MaxCapacity();
                 if (mMaxMales > size)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using GameLibrary;
-using GameLibrary.Pathfinding;
 using Microsoft.Xna.Framework;
 
 namespace Game
@@ -70,7 +69,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GWOTypeID.Prospector;
+            return (int)GameEntityType.Prospector;
         }
 
         public override void ShowBuildMenu()
@@ -148,7 +147,7 @@ namespace Game
                     // The stock count is keyed by the first material unless the item converts to
                     // another material.
                     string matId = job.MaterialIDs[0];
-                    if (job.CraftableItem.ConversionMaterial != Materials.None)
+                    if (job.CraftableItem.ConversionMaterial != MaterialProperty.MATERIALID_NONE)
                     {
                         matId = job.CraftableItem.ConversionMaterial;
                     }
@@ -468,7 +467,7 @@ namespace Game
             List<WeightedMaterial> weightedMaterials;
             if (false == GnomanEmpire.Instance.GameDefs.ProspectorSettings.WeightedMaterialIDsByMaterialType.TryGetValue(materialType, out weightedMaterials))
             {
-                return Materials.None;
+                return MaterialProperty.MATERIALID_NONE;
             }
 
             float weightSum = 0.0f;
@@ -492,7 +491,7 @@ namespace Game
 
             // Reached for an empty list, or all-zero weights where randVal and every partial sum
             // are 0.
-            return Materials.None;
+            return MaterialProperty.MATERIALID_NONE;
         }
 
         #endregion

@@ -52,7 +52,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return EntityTypeID.Pump;
+			return (int)GameEntityType.Pump;
 		}
 
 		#endregion

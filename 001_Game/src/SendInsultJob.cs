@@ -27,7 +27,7 @@ namespace Game
         /// Constructor
         /// </summary>
         public SendInsultJob(Vector3 position, SendInsultJobData data) :
-            base(JobType.SendInsult, position, false, 1.0f, SkillType.Accounting, data, false)
+            base(JobType.SendInsult, position, false, 1.0f, CharacterSkillType.Accounting, data, false)
         {
             mEnvoy = null;
             mEnvoyLocation = Position;

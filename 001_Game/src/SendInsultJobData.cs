@@ -1,9 +1,5 @@
 using System.IO;
 using Microsoft.Xna.Framework;
-using GameLibrary.Serialization;
-using Game.Util;
-using GameLibrary.Util;
-using GameLibrary.Random;
 using Game.GUI;
 
 namespace Game

@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using GameLibrary.Serialization;
-using Game.Util;
-using GameLibrary.Util;
-using GameLibrary.Random;
 using Game.GUI;
 
 namespace Game

@@ -74,7 +74,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return (int)GameEntityTypes.Smelter;
+			return (int)(int)GameEntityType.Smelter;
 		}
 
 		#region User Interface

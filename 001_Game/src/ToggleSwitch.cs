@@ -37,7 +37,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return (int)EntityType.ToggleSwitchID;
+			return (int)GameEntityType.ToggleSwitch;
 		}
 
 		public override void Draw(SpriteBatch spriteBatch, Vector3 position)
@@ -56,8 +56,8 @@ namespace Game
 			Camera camera = GnomanEmpire.Instance.Camera;
 
 			SpriteDesc[] sprites = mConstructionDef.StateSprites[mEngaged
-				? TileImp.EngagedTag
-				: TileImp.DisengagedTag];
+				? "Engaged"
+				: "Disengaged"];
 
 			foreach (SpriteDesc desc in sprites)
 			{

@@ -120,7 +120,7 @@ namespace Game
         #region GameEntity Implementation
         public override int TypeID()
         {
-            return GameLibrary.Nouns.Trough;
+            return (int)GameEntityType.Trough;
         }
         #endregion
 

@@ -5,7 +5,6 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using GameLibrary;
@@ -58,7 +57,7 @@ namespace Game {
         public Workshop(System.IO.BinaryReader reader, GameEntityManager entMan)
             : base(reader, entMan) {
             // specifically check save version because WorkshopID is now stored as a string instead of an Int
-            if( GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.v0_9_18 )
+            if( GnomanEmpire.Instance.LoadingSaveVersion < 18 /* 0.9.18 */ )
             {
                 // Older saves stored the workshop ID as an integer enum value; it is converted to
                 // the enum name so both paths yield the same string key.
@@ -89,15 +88,15 @@ namespace Game {
             mOrientation = (CameraOrientation)reader.ReadInt32();
             mPriority = reader.ReadInt32();
             mSuspended = reader.ReadBoolean();
-            if( GnomanEmpire.Instance.LoadingSaveVersion >= SaveVersion.v0_9_18 )
+            if( GnomanEmpire.Instance.LoadingSaveVersion >= 18 /* 0.9.18 */ )
                 mAccepGeneratedJobs = reader.ReadBoolean();
             else
                 mAccepGeneratedJobs = false;
             // Saves older than this version leave the owner ID at its default of zero, so the
             // later lookup finds no worker.
-            if( GnomanEmpire.Instance.LoadingSaveVersion >= SaveVersion.v0_9_16 )
+            if( GnomanEmpire.Instance.LoadingSaveVersion >= 16 /* 0.9.16 */ )
                 mCharacterWorkshopOwnerID = reader.ReadUInt32();
-            if( GnomanEmpire.Instance.LoadingSaveVersion >= SaveVersion.v0_9_17 ) {
+            if( GnomanEmpire.Instance.LoadingSaveVersion >= 17 /* 0.9.17 */ ) {
                 count = reader.ReadInt32();
                 mRebuildAutomotonJobQueue = new List<RebuildAutomotonWorkshopJob>( count );
                 for( int i = 0; i < count; ++i ) {
@@ -186,7 +185,7 @@ namespace Game {
                     deconstructOnFinish = true;
                     continue;
                 }
-                if( GnomanEmpire.Instance.LoadingSaveVersion < GameLibrary.SaveVersion.v0_9_2 )
+                if( GnomanEmpire.Instance.LoadingSaveVersion < 2 /* 0.9.2 */ )
                     item.Parent = this;
                 mComponents.Add( item );
             }
@@ -200,7 +199,7 @@ namespace Game {
             mCurrentJob = cell.ProposedJob as CraftItemJob;
 
             // Ensure no drafts (texting) jobs
-            if( GnomanEmpire.Instance.LoadingSaveVersion < SaveVersion.v0_9_2 ) {
+            if( GnomanEmpire.Instance.LoadingSaveVersion < 2 /* 0.9.2 */ ) {
                 // Saves older than this version may hold queued or active jobs for items DraftJob
                 // rejects; they are dropped so they never start.
                 RemoveDraftJobs();
@@ -334,7 +333,7 @@ namespace Game {
         }
 
         public override int TypeID() {
-            return (int)GameEntityTypeID.WORKSHOP_ID;
+            return (int)(int)GameEntityType.Workshop;
         }
 
         public override string Name() {
