@@ -25,7 +25,7 @@ namespace Game
             // repaired here, after connections are restored.
             if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GnomanEmpire.SaveVersion.FIXED_AXLE_ORIENTATION)
             {
-                if (mMechanismID == MechanismID.Axle.ToString())
+                if (mMechanismID == GameLibrary.MechanismID.Axle.ToString())
                 {
                     if (mConnections.Count > 0)
                     {

@@ -222,7 +222,7 @@ namespace Game
 		}
 		public override void ShowUI()
 		{
-			HUD hUD = GnomanEmpire.Instance.GuiManager.HUD;
+			InGameHUD hUD = GnomanEmpire.Instance.GuiManager.HUD;
 			hUD.ShowWindow(new ViewBuildJobUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
 		}
 		private BuildMechanismJobData BuildMechanismJobData

@@ -16,7 +16,7 @@ namespace Game
     public sealed class BuildWellJob : Job
     {
         public BuildWellJob(Microsoft.Xna.Framework.Vector3 position, BuildConstructionJobData data)
-            : base(JobType.BuildWell, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWellID).Time, (byte)0, data, false)
+            : base(JobType.BuildWell, position, false, 1f, (byte)0, data, false)
         {
             mAttributeUsed = CharacterAttributeType.None;
             mAdjacentComponents = false;

@@ -10,7 +10,7 @@ namespace Game
 		uint coreID;
 
 		public RebuildAutomotonWorkshopJob( Workshop workshop, CraftableItem craftableItem, List<string> materialIDs, AutomatonCore core )
-			: base( workshop, craftableItem, materialIDs, ItemQuality.Legendary )
+			: base( workshop, craftableItem, materialIDs, ItemQuality.Legendary, true )
 		{
 			this.Core = core;
 			// Ties the core to this workshop until the job completes or is removed.

@@ -27,7 +27,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GameConstants.WeaponRackTypeID.ConstantValue;
+            return (int)GameEntityType.Well;
         }
 
         public override void OnSpawn()
@@ -42,7 +42,7 @@ namespace Game
 
         public override void ShowDetailsUI()
         {
-            GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.ViewWellUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
+            GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new GUI.ViewWellUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
         }
 
         public override float EffectAmount(GameLibrary.ItemEffectType effectType)
