@@ -25,7 +25,7 @@ namespace Game
             // repaired here, after connections are restored.
             if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GnomanEmpire.SaveVersion.FIXED_AXLE_ORIENTATION)
             {
-                if (mMechanismID == MechanismID.Axle.ToString())
+                if (mMechanismID == GameLibrary.MechanismID.Axle.ToString())
                 {
                     if (mConnections.Count > 0)
                     {
@@ -47,7 +47,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return EntityTypeIDs.Axle;
+            return (int)GameEntityType.Axle;
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Game
         /// </summary>
         public override void OnSpawn()
         {
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.OnSpawn();
             }
@@ -90,7 +90,7 @@ namespace Game
         {
             // Must mirror OnSpawn: in-wall axles clear the cell's Axle slot rather than the
             // embedded slots the base class manages.
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.PrepareForDeletion(cleanUp);
             }
@@ -109,7 +109,7 @@ namespace Game
             // during spawn.
             GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList(this);
 
-            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismBuildsIn.InWall)
+            if (GnomanEmpire.Instance.GameDefs.MechanismDef(mMechanismID).BuildsIn != MechanismDef.BuildSlot.Wall)
             {
                 base.OnDelete();
             }
