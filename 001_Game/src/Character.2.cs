@@ -341,6 +341,7 @@ namespace Game
 
 
             mNoTargetTime += dt;
+            mLastSeek -= dt;
             if ( mActionDelay > 0 )
             {
                 mActionDelay -= dt;

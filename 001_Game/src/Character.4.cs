@@ -671,69 +671,69 @@ namespace Game
             switch (jobGroup)
             {
                 case JobGroup.Mining:
-                    if (FindMiningJob())
+                    if (SeekGather())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Agriculture:
-                    if (FindAgricultureJob())
+                    if (SeekOutdoorWork())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Build:
-                    if (FindConstructionJob())
+                    if (SeekConstruction())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Mechanic:
-                    if (FindMechanicJob())
+                    if (SeekAutomatonMentalJob())
                     {
                         return true;
                     }
                     break;
 
                 case JobGroup.Hospital:
-                    if (FindMedicalJob())
+                    if (SeekHealing())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Workshop:
-                    if (FindWorkshopJob())
+                    if (SeekWorkshop())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Farm:
-                    if (FindFarmJob())
+                    if (SeekFarm())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Grove:
-                    if (FindGroveJob())
+                    if (SeekGrove())
                     {
                         return true;
                     }
                     break;
 
                 case JobGroup.Pasture:
-                    if (FindPastureJob())
+                    if (SeekFarmAnimal())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Tinker:
-                    if (FindTinkererJob())
+                    if (SeekTinkering())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Hauling:
-                    if (FindHaulingJob())
+                    if (CheckForWork())
                     {
                         return true;
                     }
@@ -746,7 +746,7 @@ namespace Game
         /// Keeps only the job types this character may perform, in their input order. An empty
         /// input gives an empty list.
         /// </summary>
-        List<JobType> JobTypesForJobGroup(JobType[] jobTypes)
+        List<JobType> GetAllowedJobTypes(JobType[] jobTypes)
         {
             List<JobType> allowed = new List<JobType>();
             foreach (JobType jobType in jobTypes)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameLibrary;
-using GenericToolbox;
 
 namespace Game
 {
@@ -49,8 +48,7 @@ namespace Game
                     if (!job.IsSuspended() &&
                         (!job.ToolRequired() ||
                          this.mBody.HasItem(job.ToolID) ||
-                         GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(this.Position, job.ToolID,
-                             StockManager.StockPileItem.StockPileType.Tools)))
+                         GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(this.Position, job.ToolID, Map.ANY)))
                     {
                         if (job.CanReach(this))
                         {
@@ -65,7 +63,7 @@ namespace Game
                                         // AssignJob comes only after a successful claim, so a
                                         // failed claim leaves the worker without a job.
                                         AssignJob(job);
-                                        SetActivity(true);
+                                        MaintainComponents(false);
                                         return true;
                                     }
                                 }
@@ -91,7 +89,7 @@ namespace Game
                 return false;
 
             // SeekMatchingJob does the search, so distance and claim rules come from it.
-            return SeekMatchingJob(j => allowedTypes.Contains(j.Type));
+            return FindJob(j => allowedTypes.Contains(j.Type));
         }
 
         bool SeekConstruction()
@@ -138,8 +136,7 @@ namespace Game
                     if (!job.IsSuspended() &&
                         (!job.ToolRequired() ||
                          this.mBody.HasItem(job.ToolID) ||
-                         GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(this.Position, job.ToolID,
-                             StockManager.StockPileItem.StockPileType.Tools)))
+                         GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(this.Position, job.ToolID, Map.ANY)))
                     {
 
                         if (job.CanReach(this))
@@ -151,7 +148,7 @@ namespace Game
                                     if (GnomanEmpire.Instance.Fortress.JobBoard.ClaimJob(job, this))
                                     {
                                         AssignJob(job);
-                                        SetActivity(true);
+                                        MaintainComponents(false);
                                         return true;
                                     }
                                 }
@@ -196,7 +193,7 @@ namespace Game
             if (allowedTypes.Count == 0)
                 return false;
 
-            return SeekMatchingJob(j => allowedTypes.Contains(j.Type));
+            return FindJob(j => allowedTypes.Contains(j.Type));
         }
 
         bool SeekHealing()
@@ -379,7 +376,7 @@ namespace Game
         {
             // A positive result here returns true without running any search, so callers read true
             // as "not due yet" as well as "found a job". mLastSeek is only reset below, when a
-            // search finds nothing.
+            // search finds nothing, and counts down each update.
             if (this.mLastSeek > MindConstants.MinSeekWorkDelay)
                 return true;
 

@@ -487,7 +487,7 @@ namespace Game
 
             AttackDef preferredAttack = weapon.RandomAttackInRange(squareDistToTarget, mRand, this);
 
-            attributePower *= attackSkillModifier(weapon, preferredAttack);
+            attributePower *= CalculateCombatBonuses(weapon, preferredAttack);
 
             Attack attack = new Attack(weapon, preferredAttack, attributePower, skillPower);
 

@@ -49,6 +49,7 @@ namespace Game{
 		private List<Workshop> mSelectedWorkshops;
 		private float mMoveProgress;
 		private float mNoTargetTime;
+		private float mLastSeek;
 		private float mActionDelay;
 		private float mLavaTimer;
 		private bool mCombatAnnounced;

@@ -9,9 +9,9 @@ namespace Game
     {
         public bool FindAlarmJob()
         {
-            // PermittedJobTypes may remove AlarmRepair, and an empty result means this worker may
+            // GetAllowedJobTypes may remove AlarmRepair, and an empty result means this worker may
             // not repair alarms at all.
-            List<JobType> jobTypes = PermittedJobTypes(new JobType[] { JobType.AlarmRepair });
+            List<JobType> jobTypes = GetAllowedJobTypes(new JobType[] { JobType.AlarmRepair });
 
             if (jobTypes.Count == 0)
             {
@@ -22,12 +22,12 @@ namespace Game
 
         private bool FindJob(Func<Job, bool> pred)
         {
-            // Candidates must pass both the caller's filter and AllowedToPerform, and are tried in
-            // ascending SearchValue order, so the lowest-scoring job that survives every check
+            // Candidates must pass both the caller's filter and AllowedToPerformJobType, and are tried
+            // nearest first, so the nearest job that survives every check
             // below wins.
             var jobs = from job in GnomanEmpire.Instance.Fortress.JobBoard.Jobs 
-                       where pred(job) && AllowedToPerform(job)
-                       orderby this.SearchValue(job) ascending
+                       where pred(job) && mMind.AllowedToPerformJobType(job.Type)
+                       orderby this.GetJobDistance(job) ascending
                        select job;
 
             foreach (Job job in jobs)
@@ -41,7 +41,7 @@ namespace Game
                         // A job that needs a tool is kept if the tool is held by
                         // mBody or if the stock manager reports it
                         // available from this position.
-                        if (!job.ToolRequired() || mBody.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(Position, job.ToolID))
+                        if (!job.ToolRequired() || mBody.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(Position, job.ToolID, Map.ANY))
                         {
                             if (job.CanReach(this))
                             {
@@ -55,7 +55,7 @@ namespace Game
                                         // candidate.
                                         if (GnomanEmpire.Instance.Fortress.JobBoard.ClaimJob(job, this))
                                         {
-                                            TakeJobImp(job);
+                                            AssignJob(job);
                                             // Passing false drops any components still claimed for
                                             // the job just taken and clears its claimed list.
                                             MaintainComponents(false);
@@ -84,7 +84,7 @@ namespace Game
                     {
                         CancelJob();
                     }
-                    TakeJobImp(job);
+                    AssignJob(job);
                     // Unlike FindJob, this claims through the job itself and not through
                     // JobBoard.ClaimJob.
                     mActiveJob.Claim(this);
@@ -92,14 +92,14 @@ namespace Game
             }
         }
 
-        private void TakeJobImp(Job job)
+        private void AssignJob(Job job)
         {
             mActiveJob = job;
         }
 
         /// <summary>
         /// Only workshops that are actively crafting and whose navigation neighbour is exactly the
-        /// given character's position are considered, ordered by ValueOf. Returns null when no
+        /// given character's position are considered, ordered by distance. Returns null when no
         /// automaton waiting there needs service.
         /// </summary>
         protected Job FindAutomatonJob(Character character)
@@ -109,7 +109,7 @@ namespace Game
 
             var workshops = from workshop in GnomanEmpire.Instance.Fortress.Workshops
                             where workshop.ActiveCrafting && GnomanEmpire.Instance.Map.StructureNavGraph.GetNeighbor(workshop.Position) == character.Position
-                            orderby this.ValueOf(workshop) ascending
+                            orderby this.GetEntityDistance(workshop) ascending
                             select workshop;
 
             foreach (Workshop workshop in workshops)
@@ -204,7 +204,7 @@ namespace Game
                     {
                         CancelJob();
                     }
-                    TakeJobImp(defendOrder);
+                    AssignJob(defendOrder);
                     mActiveJob.Claim(this);
                     return true;
                 }
@@ -239,7 +239,7 @@ namespace Game
                     {
                         CancelJob();
                     }
-                    TakeJobImp(defendOrder);
+                    AssignJob(defendOrder);
                     mActiveJob.Claim(this);
                     return true;
                 }
@@ -271,7 +271,7 @@ namespace Game
                     {
                         CancelJob();
                     }
-                    TakeJobImp(trainingPost);
+                    AssignJob(trainingPost);
                     mActiveJob.Claim(this);
                     return true;
                 }
@@ -380,7 +380,7 @@ namespace Game
             // return early.
             GnomanEmpire.Instance.Fortress.JobBoard.CompleteJob(mActiveJob, this);
             MaintainComponents(false);
-            TakeJobImp(null);
+            AssignJob(null);
         }
 
 
@@ -416,7 +416,7 @@ namespace Game
             // Components are dropped before the job reference is cleared, for the same reason as
             // in CompleteJob.
             MaintainComponents(false);
-            TakeJobImp(null);
+            AssignJob(null);
         }
 
         // -- Kills the job. Not just canceling it.
@@ -445,7 +445,7 @@ namespace Game
                 return true;
             }
 
-            if (FindOwnedEntity(type))
+            if (FindUsableEffectWithItem(type))
             {
                 return true;
             }
@@ -455,7 +455,7 @@ namespace Game
                 return true;
             }
 
-            if (FindPreferredEntity(type))
+            if (FindUsableEffect(type))
             {
                 return true;
             }
@@ -540,12 +540,12 @@ namespace Game
                     }
 
                     // For BATHE a construction that cannot be reached is passed over.
-                    if (type == ItemEffectType.BATHE && !GoTo(construction))
+                    if (type == ItemEffectType.BATHE && !CanReach(construction.Position, false))
                     {
                         continue;
                     }
 
-                    if (TryToUseConstruction(construction, type))
+                    if (UseConstruction(construction, type))
                     {
                         return true;
                     }
@@ -597,7 +597,7 @@ namespace Game
                 constructionDef = gameDefs.ConstructionDef(chair.ConstructionID);
                 if (constructionDef.HasEffect(ItemEffectType.SIT))
                 {
-                    if (TryToUseConstruction(chair, ItemEffectType.SIT))
+                    if (UseConstruction(chair, ItemEffectType.SIT))
                     {
                         return true;
                     }
@@ -621,7 +621,7 @@ namespace Game
                     {
                         // For SLEEP a bed that cannot be reached is skipped. For other types no
                         // reachability check is made here.
-                        if (type == ItemEffectType.SLEEP && !GoTo(construction))
+                        if (type == ItemEffectType.SLEEP && !CanReach(construction.Position, false))
                         {
                             continue;
                         }
@@ -629,7 +629,7 @@ namespace Game
                         // the check above, this returns true even if no bed could be used, so
                         // FindEntity does not look further.
                         foundPath = true;
-                        if (TryToUseConstruction(construction, type))
+                        if (UseConstruction(construction, type))
                         {
                             return true;
                         }
@@ -656,11 +656,11 @@ namespace Game
                         constructionDef = gameDefs.ConstructionDef(construction.ConstructionID);
                         if (constructionDef.HasEffect(type))
                         {
-                            if (type == ItemEffectType.SLEEP && !GoTo(construction))
+                            if (type == ItemEffectType.SLEEP && !CanReach(construction.Position, false))
                             {
                                 continue;
                             }
-                            if (TryToUseConstruction(construction, type))
+                            if (UseConstruction(construction, type))
                             {
                                 personalRoom.SetOwner(this);
                                 return true;

@@ -158,6 +158,8 @@ namespace Game {
             get { return mCharacterWorkshopOwner; }
         }
 
+        public bool ActiveCrafting { get { return mCurrentJob != null; } }
+
         public bool HasAssignedWorker {
             get { return !( mCharacterWorkshopOwner == null ); }
         }
