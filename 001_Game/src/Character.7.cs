@@ -217,7 +217,7 @@ namespace Game
             if (sp != null && sp.Perk == SquadPositionPerk.Marksgnome)
             {
                 // A maximum range above short.MaxValue, or any equipped item whose material type
-                // is Blade, counts as a non-projectile marksman.
+                // is Metal (a blade), counts as a non-projectile marksman.
                 if(Body.MaxRange() > short.MaxValue)
                 {
                     return true;
@@ -229,7 +229,7 @@ namespace Game
 
                     GameLibrary.MaterialProperty MP = GD.MaterialDef(MaterialID);
 
-                    if (MP.Type == ItemType.Blade)
+                    if (MP.Type == MaterialType.Metal)
                     {
                         return true;
                     }
@@ -595,8 +595,147 @@ namespace Game
             }
         }
 
+        /// <summary>
+        /// One attack on the current target, made like the attack on a construction: one ready
+        /// weapon in range is picked at random and the others wait the base attack delay. The
+        /// target may defend with its own weapons; otherwise a random section of its body takes
+        /// the hit. The outcome goes to the combat log.
+        /// </summary>
+        public void AttackTarget(float dt)
+        {
+            Character target = mCurrentTarget;
+
+            if (target == null || target.Body.IsDead)
+                return;
+
+            float squareDistToTarget = (Position - target.Position).LengthSquared();
+
+            // Weapons still cooling down from their last move cannot strike this tick.
+            List<Weapon> weapons = mBody.Weapons(squareDistToTarget).FindAll(w => w.CanAttack());
+
+            if (weapons.Count == 0)
+                return;
+
+            mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, target.History);
+
+            Weapon weapon = weapons[mRand.Next(weapons.Count)];
+
+            foreach (Weapon w in weapons)
+            {
+                if (w != weapon)
+                    w.DelayAttack(RaceDef.BaseAttackDelay);
+            }
+
+            float attributePower = AttributeLevel(CharacterAttributeType.Focus);
+
+            if (mMind.IsUpset)
+                attributePower *= 1.5f;
+
+            float skillPower = AttributeLevel(CharacterAttributeType.Nimbleness);
+
+            AttackDef preferredAttack = weapon.RandomAttackInRange(squareDistToTarget, mRand, this);
+
+            attributePower *= CalculateCombatBonuses(weapon, preferredAttack);
+
+            Attack attack = new Attack(weapon, preferredAttack, attributePower, skillPower);
+
+            float skillLevelIncrease = preferredAttack.AttackTime / 10.0f;
+
+            weapon.Attack(attack.AttackDef);
+
+            Item ammunition = null;
+
+            if (attack.AttackDef.RequiresAmmo)
+                ammunition = Body.ConsumeAmmo(weapon.WeaponDef.AmmoItemID, true);
+
+            IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.003253f * skillLevelIncrease);
+            IncreaseAttribute(CharacterAttributeType.Focus, 0.003253f * skillLevelIncrease);
+            IncreaseSkill(weapon.WeaponDef.Skill, 0.092509f * skillLevelIncrease);
+
+            GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(attack.AttackDef.SFXEventName, Position);
+
+            StringBuilder combatLogString = new StringBuilder();
+
+            if (!HasUniqueName())
+                combatLogString.Append(PronounSubject());
+
+            combatLogString.AppendFormat(LanguageSettings.Perform, Name(), attack.AttackDef.Verb);
+
+            string and = LanguageSettings.And;
+
+            if (ammunition != null)
+            {
+                string ammoName = ammunition.Name();
+
+                combatLogString.AppendFormat(" {0} {1}", (LanguageSettings.IsLowerCaseVowel(ammoName[0]) ? "an" : "a"), ammoName);
+
+                and = ", ";
+            }
+
+            if (weapon.Name != "")
+            {
+                if (weapon.Item != null && weapon.Item.HasUniqueName())
+                    combatLogString.AppendFormat("{0} with {1},", and, weapon.Name);
+                else
+                    combatLogString.AppendFormat("{0} with {1} {2},", and, History.PossessivePronoun(), weapon.Name);
+            }
+
+            combatLogString.AppendFormat(" at {0}{1}.", target.HasUniqueName() ? "" : target.PronounSubject().ToLower(), target.Name());
+
+            // Being attacked draws the target into the fight if it was not in one.
+            if (target.CurrentTarget == null)
+                target.EnterCombat(this);
+
+            BodySection section = target.Body.RandomSection(this);
+
+            List<string> defence = new List<string>();
+
+            if (target.DefendAttack(SkillLevel(weapon.WeaponDef.Skill), attack, section, ref defence))
+            {
+                combatLogString.AppendFormat(" {0} {1}.", target.Name(), defence[0]);
+
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Defended, combatLogString.ToString()));
+
+                return;
+            }
+
+            List<string> hitEffects = new List<string>();
+            List<string> statusEffects = new List<string>();
+
+            target.Body.Damage(attack, section, ref hitEffects, ref statusEffects);
+
+            if (hitEffects.Count == 0)
+                combatLogString.Append(" Hit their ").Append(section.Name).Append(".");
+
+            foreach (CombatMessage message in CombatMessages(combatLogString.ToString(), hitEffects, statusEffects))
+                mCombatLog.Add(message);
+        }
+
         #endregion
     
+        /// <summary>
+        /// The share of the squared sight radius within which hostiles are looked for: the whole
+        /// of it, widened by the squad's formation vision the way the cast light is.
+        /// </summary>
+        private float sightRadiusDesire()
+        {
+            return mSquad == null ? 1f : Math.Max(1f, FormationVisionBonus());
+        }
+
+        /// <summary>
+        /// Squared range within which hostiles are pulled into this character's fight: the
+        /// race's combat sight radius.
+        /// </summary>
+        private float maxSummoningRange
+        {
+            get { return RaceDef.CombatSightRadius * RaceDef.CombatSightRadius; }
+        }
+
+        /// <summary>
+        /// The chance that a pull fails.
+        /// </summary>
+        private const float summon_proficiency_desire = 0.5f;
+
         /// <summary>
         /// The article put before a name that is not unique.
         /// </summary>
