@@ -252,6 +252,17 @@ namespace Game
             return m_IsIncapacitated;
         }
     
+        /// <summary>
+        /// The tiles of every section still attached, gathered from the main section down.
+        /// </summary>
+        public List<BodySectionTiles> GetTiles()
+        {
+            List<BodySectionTiles> tiles = new List<BodySectionTiles>();
+            if (m_BodySections.Count > 0)
+                m_BodySections[0].GetTiles(ref tiles);
+            return tiles;
+        }
+
         public void AddSection(BodySection section)
         {
             m_BodySections.Add(section);

@@ -60,8 +60,8 @@ namespace Game
             // Which flip means which facing depends on the camera orientation. North and South use
             // one mapping, East and West swap it. A move with both deltas zero matches the first
             // test.
-            if ( ( GnomanEmpire.Instance.Camera.Orientation == WorldOrientation.North )
-                || ( GnomanEmpire.Instance.Camera.Orientation == WorldOrientation.South ) )
+            if ( ( GnomanEmpire.Instance.Camera.Orientation == CameraOrientation.North )
+                || ( GnomanEmpire.Instance.Camera.Orientation == CameraOrientation.South ) )
             {
                 if ( ( direction.X >= 0 ) &&
                     ( direction.Y <= 0 ) )
@@ -140,8 +140,8 @@ namespace Game
             {
                 float color = Cell().LightLevel;
 
-                // Body tiles are drawn from highest Z to lowest.
-                foreach ( BodySectionTiles tiles in mBody.GetTiles().OrderByDescending( i => i.Position.Z ) )
+                // Body tiles are drawn in ascending draw order, so higher orders land on top.
+                foreach ( BodySectionTiles tiles in mBody.GetTiles().OrderBy( GetBodySectionDrawOrder ) )
                 {
                     tiles.Draw( spriteBatch, pos, color, mFacing, 0 );
                 }
@@ -361,7 +361,7 @@ namespace Game
 
                     if ( map.IsWalkable( Position ) || Cell().HasFloor() )
                     {
-                        StopFalling();
+                        LandFromFall();
                         return;
                     }
                 }
@@ -517,7 +517,7 @@ namespace Game
             // DropItems needs the body to still exist.
             foreach ( Item item in mBody.DropItems() )
             {
-                AddItem( item );
+                DropCleanup( item );
             }
             mBody.OnDelete();
             mBody = null;

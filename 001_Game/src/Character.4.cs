@@ -90,7 +90,7 @@ namespace Game
                     }
                     if(map.IsWalkable(trypos))
                     {
-                        if (IsTargetInLine(trypos, mCurrentTarget.Position))
+                        if (HasLOSTo(trypos, mCurrentTarget.Position))
                         {
                             // This returns whatever PathTo reports, so a failed path here ends the
                             // search instead of trying other angles.
@@ -115,7 +115,7 @@ namespace Game
                     // Going up is only considered when the cell above holds a ramp.
                     if (cell.HasRamp())
                     {
-                        if (IsTargetInLine(upPosition, mCurrentTarget.Position))
+                        if (HasLOSTo(upPosition, mCurrentTarget.Position))
                         {
                             return PathTo(upPosition, false);
                         }
@@ -131,7 +131,7 @@ namespace Game
 
                 if (map.InBounds(newPosition))
                 {
-                    if (IsTargetInLine(newPosition, mCurrentTarget.Position))
+                    if (HasLOSTo(newPosition, mCurrentTarget.Position))
                     {
                         // Only this flat candidate falls through to the next angle when PathTo
                         // fails.
@@ -218,7 +218,7 @@ namespace Game
                 return false;
             }
             Item item = mGoalEntity as Item;
-            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID(item.ItemID) != ItemIDs.Invalid)
+            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID.ContainsKey(item.ItemID))
             {
                 return true;
             }
