@@ -90,7 +90,7 @@ namespace Game
                     }
                     if(map.IsWalkable(trypos))
                     {
-                        if (IsTargetInLine(trypos, mCurrentTarget.Position))
+                        if (HasLOSTo(trypos, mCurrentTarget.Position))
                         {
                             // This returns whatever PathTo reports, so a failed path here ends the
                             // search instead of trying other angles.
@@ -115,7 +115,7 @@ namespace Game
                     // Going up is only considered when the cell above holds a ramp.
                     if (cell.HasRamp())
                     {
-                        if (IsTargetInLine(upPosition, mCurrentTarget.Position))
+                        if (HasLOSTo(upPosition, mCurrentTarget.Position))
                         {
                             return PathTo(upPosition, false);
                         }
@@ -131,7 +131,7 @@ namespace Game
 
                 if (map.InBounds(newPosition))
                 {
-                    if (IsTargetInLine(newPosition, mCurrentTarget.Position))
+                    if (HasLOSTo(newPosition, mCurrentTarget.Position))
                     {
                         // Only this flat candidate falls through to the next angle when PathTo
                         // fails.
@@ -218,7 +218,7 @@ namespace Game
                 return false;
             }
             Item item = mGoalEntity as Item;
-            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID(item.ItemID) != ItemIDs.Invalid)
+            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID.ContainsKey(item.ItemID))
             {
                 return true;
             }
@@ -671,69 +671,69 @@ namespace Game
             switch (jobGroup)
             {
                 case JobGroup.Mining:
-                    if (FindMiningJob())
+                    if (SeekGather())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Agriculture:
-                    if (FindAgricultureJob())
+                    if (SeekOutdoorWork())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Build:
-                    if (FindConstructionJob())
+                    if (SeekConstruction())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Mechanic:
-                    if (FindMechanicJob())
+                    if (SeekAutomatonMentalJob())
                     {
                         return true;
                     }
                     break;
 
                 case JobGroup.Hospital:
-                    if (FindMedicalJob())
+                    if (SeekHealing())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Workshop:
-                    if (FindWorkshopJob())
+                    if (SeekWorkshop())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Farm:
-                    if (FindFarmJob())
+                    if (SeekFarm())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Grove:
-                    if (FindGroveJob())
+                    if (SeekGrove())
                     {
                         return true;
                     }
                     break;
 
                 case JobGroup.Pasture:
-                    if (FindPastureJob())
+                    if (SeekFarmAnimal())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Tinker:
-                    if (FindTinkererJob())
+                    if (SeekTinkering())
                     {
                         return true;
                     }
                     break;
                 case JobGroup.Hauling:
-                    if (FindHaulingJob())
+                    if (CheckForWork())
                     {
                         return true;
                     }
@@ -746,7 +746,7 @@ namespace Game
         /// Keeps only the job types this character may perform, in their input order. An empty
         /// input gives an empty list.
         /// </summary>
-        List<JobType> JobTypesForJobGroup(JobType[] jobTypes)
+        List<JobType> GetAllowedJobTypes(JobType[] jobTypes)
         {
             List<JobType> allowed = new List<JobType>();
             foreach (JobType jobType in jobTypes)

@@ -157,6 +157,8 @@ namespace Game {
             get { return mCharacterWorkshopOwner; }
         }
 
+        public bool ActiveCrafting { get { return mCurrentJob != null; } }
+
         public bool HasAssignedWorker {
             get { return !( mCharacterWorkshopOwner == null ); }
         }
