@@ -152,7 +152,7 @@ namespace Game.GUI
             // Out order is total plots, plots in season, empty plots, then plots awaiting harvest,
             // matching the labels below.
             this.m_farm.CountPlots(out num, out num2, out num3, out value);
-            Game.GUI.Controls.LoweredPanel stats = new LoweredPanel(this.Manager);
+            LoweredPanel stats = new LoweredPanel(this.Manager);
             {
                 stats.Init();
                 stats.Left = this.m_seedType.Left;
