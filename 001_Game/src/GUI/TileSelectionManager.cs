@@ -47,6 +47,12 @@ namespace Game.GUI
         GameLibrary.JobType m_MouseAction;
         JobData m_StoredJobData;
         string m_StoredSubtype;
+
+        /// <summary>
+        /// Set by the build chooser to the construction the player picked.
+        /// </summary>
+        public string StoredSubtype { set { m_StoredSubtype = value; } }
+
         List<string> m_ListMaterials;
         MapCell m_CellUnderMouse;
         List<Vector3> m_ListClickedCells;
