@@ -8,6 +8,9 @@ namespace Game.GUI
     /// </summary>
     public sealed class AudioOptions : TabbedWindowPanel
     {
+        // Extra gap between the groups of controls.
+        private const int SPACE_MED = 8;
+
         public AudioOptions(Manager manager)
             : base(manager)
         {

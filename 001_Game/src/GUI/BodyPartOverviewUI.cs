@@ -1,9 +1,7 @@
 using GameLibrary;
-using GameLibrary.Dependencies.Physics;
 using Game.GUI.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Game.Util;
 
 namespace Game.GUI
 {

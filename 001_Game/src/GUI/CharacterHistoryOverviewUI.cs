@@ -15,6 +15,10 @@ namespace Game.GUI
 
         CharacterHistory _history;
 
+        // Where the first line starts.
+        private const int LEFT = 4;
+        private const int TOP = 4;
+
         #endregion Fields 
 
         #region Constructors (1) 

@@ -17,6 +17,13 @@ namespace Game.GUI
         private Button _DismissButton;
         private Button _DisassembleButton;
 
+        // Label column: its offset inside the panel and the margins CreateLabel gives each label.
+        private const int AttachedLabelLeft = 4;
+        private const int AttachedLabelTop = 4;
+        private static readonly Margins AttachedLabelMargins = new Margins(0, 1, 1, 0);
+
+        private int ParentWidth { get { return ClientWidth; } }
+
         public CharacterOverviewUI(Controls.Manager manager, Character character)
             : base(manager)
         {

@@ -1,7 +1,6 @@
 #region Using Statements
 using System.Collections.Generic;
 using GameLibrary;
-using Random = GameLibrary.Random;
 
 using Game.GUI.Controls;
 #endregion
@@ -195,7 +194,7 @@ namespace Game.GUI
                 menuItemIDs.Add(GameDefs.ItemIDWeaponGroupHeader);
                 foreach (string weapon in uniformSettings.AllWeapons)
                 {
-                    itemBox.Items.Add(GameLibrary.Item.GroupName(weapon));
+                    itemBox.Items.Add(Item.GroupName(weapon));
                     menuItemIDs.Add(weapon);
                 }
             }

@@ -1,7 +1,6 @@
 #region Using Statements
 
 using Game.GUI.Controls;
-using Game.GUI.Dialogs;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

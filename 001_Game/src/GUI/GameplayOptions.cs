@@ -1,5 +1,3 @@
-using GameManager;
-using SettingsManager;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

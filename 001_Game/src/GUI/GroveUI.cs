@@ -1,6 +1,4 @@
 using Game.GUI.Controls;
-using Game.Logic.ItemActions;
-using Game.Logic;
 
 namespace Game.GUI
 {

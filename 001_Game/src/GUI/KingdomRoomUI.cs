@@ -1,4 +1,3 @@
-using Game.Events;
 using Game.GUI;
 using Game.GUI.Controls;
 using System;

@@ -4,7 +4,7 @@ namespace Game.GUI
     using Game.GUI.Controls;
     using System;
     using System.IO;
-    using Microsoft.Xna.Framework;
+    using Vector2 = Microsoft.Xna.Framework.Vector2;
 
     public sealed class ImportProfessionDialog : TabbedWindowPanel
     {

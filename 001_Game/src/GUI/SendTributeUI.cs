@@ -3,11 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using GameLibrary;
-using GameLibrary.Dependencies.Physics;
-using GameLibrary.Util;
-using GameLibrary.Util.Inventory;
-using GameEvent;
-using Game.Util;
 
 namespace Game.GUI
 {

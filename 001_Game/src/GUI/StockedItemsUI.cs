@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameLibrary;
-using GameLibrary.Simulation;
 using Game.GUI;
 using Game.GUI.Controls;
 using EventArgs = Game.GUI.Controls.EventArgs;

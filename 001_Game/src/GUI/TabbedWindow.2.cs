@@ -5,8 +5,6 @@ using GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Game.GUI.Controls;
-using Game.GUI.Forms;
-using Game.GUI.Win;
 
 namespace Game.GUI
 {

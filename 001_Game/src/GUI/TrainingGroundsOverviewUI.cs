@@ -16,6 +16,7 @@ namespace Game.GUI
     {
         TrainingGrounds m_trainingGrounds;
         TrainingGroundsUI m_TrainingGroundsWindow;
+        const int kStandardControlWidth = 150;
 
         public TrainingGroundsOverviewUI(Controls.Manager manager,  TrainingGrounds trainingGrounds, TrainingGroundsUI window) 
             :   base(manager)

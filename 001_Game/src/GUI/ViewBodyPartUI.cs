@@ -1,6 +1,4 @@
-using GameLibrary.Dependencies.Physics;
 using Game.GUI.Controls;
-using Game.Util;
 
 namespace Game.GUI
 {

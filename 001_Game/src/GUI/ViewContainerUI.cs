@@ -1,9 +1,6 @@
 using System;
 using Game.GUI.Controls;
 using EventArgs = Game.GUI.Controls.EventArgs;
-using Game.GUI.Tooltips;
-using Game.GUI.Input;
-using Game.GUI.Windows;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

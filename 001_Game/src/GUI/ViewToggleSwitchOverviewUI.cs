@@ -19,6 +19,9 @@ namespace Game.GUI
         private Controls.Label       m_systemEngagedLabel;
         private Controls.Label       m_systemReversedLabel;
 
+        private const int kPanelWidth = 200;
+        private const float kEmptyPower = 0f;
+
         public ViewToggleSwitchOverviewUI(Controls.Manager manager, ToggleSwitch mechanism) 
             :   base(manager)
         {

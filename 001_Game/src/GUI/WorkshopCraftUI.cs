@@ -6,7 +6,6 @@ using GameLibrary;
 using Game.GUI.Controls;
 using System.Xml.Serialization;
 using Game.GUI;
-using Game.GUI.Textures;
 using Microsoft.Xna.Framework.Graphics;
 using EventHandler = Game.GUI.Controls.EventHandler;
 
