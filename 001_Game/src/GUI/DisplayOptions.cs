@@ -286,7 +286,7 @@ namespace Game.GUI
 
                 // The camera is refreshed after the apply call so that it picks up the new screen
                 // size.
-                GnomanEmpire.Instance.Camera.Update(null);
+                GnomanEmpire.Instance.Camera.Update(0.0f);
             });
             this.Add(cancel);
         }

@@ -11,6 +11,11 @@ namespace Game.GUI
         #region Variables
 
         /// <summary>
+        /// Key of the "every workshop" entry in the kingdom workshop list; no workshop ID equals it.
+        /// </summary>
+        public const string ALL = "ALL";
+
+        /// <summary>
         /// These statics hold the last size and position for the whole session, so every new
         /// KingdomUI reopens where the previous one was.
         /// </summary>

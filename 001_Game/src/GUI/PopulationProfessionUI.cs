@@ -317,6 +317,36 @@ namespace Game.GUI
 			return tree;
 		}
 		/// <summary>
+		/// One labour skill's check box, kept at the skill's LaborSkills index so the profession
+		/// handler can load it; a change allows or forbids the skill for the current profession.
+		/// </summary>
+		CheckBox createProfessionSkillCheckBox( string skill )
+		{
+			CheckBox checkBox = new CheckBox( this.Manager );
+			checkBox.Init();
+			checkBox.Margins = new Margins( 1 );
+			checkBox.Text = GnomanEmpire.Instance.GameDefs.SkillDef( skill ).Name;
+			checkBox.Width = this.Width - this.ClientMargins.Horizontal;
+			checkBox.Enabled = false;
+			checkBox.CheckedChanged += ( s, e ) =>
+			{
+				if ( this.currentProfession == null )
+				{
+					return;
+				}
+				if ( checkBox.Checked )
+				{
+					this.currentProfession.AllowedSkills.AddSkill( skill );
+				}
+				else
+				{
+					this.currentProfession.AllowedSkills.RemoveSkill( skill );
+				}
+			};
+			this.professionSkillWorkerTypeCheckBoxes[ GnomanEmpire.Instance.GameDefs.CharacterSettings.LaborSkills.IndexOf( skill ) ] = checkBox;
+			return checkBox;
+		}
+		/// <summary>
 		/// Maps the current profession's uniform to a combo index: 0 defaults, 1 none, 2 onward a
 		/// military uniform; -1 when there is no profession.
 		/// </summary>

@@ -15,7 +15,7 @@ namespace Game.GUI
         this.Width = 250;
       this.Resizable = false;
       this.Center();
-      this.AddPage ("Overview", (Control) new ViewBuildJobOverviewUI(manager, job));
+      this.AddPage ("Overview", new ViewBuildJobOverviewUI(manager, job));
     }
   }
 }
