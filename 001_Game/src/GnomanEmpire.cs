@@ -112,6 +112,17 @@ namespace Game
 			set { _camera = value; }
 		}
 
+		public GameState State
+		{
+			get { return _gameState; }
+			set { _gameState = value; }
+		}
+
+		public Task BackgroundJob
+		{
+			get { return _backgroundJob; }
+		}
+
 		public World World
 		{
 			get { return _world; }

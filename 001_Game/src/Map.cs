@@ -140,6 +140,7 @@ namespace Game
         public TileSet TileSet
         {
             get { return mTileSet; }
+            set { mTileSet = value; }
         }
 
         public int MapWidth
@@ -179,6 +180,7 @@ namespace Game
         public MaterialProperty[] TerrainProperties
         {
             get { return mTerrainProperties; }
+            set { mTerrainProperties = value; }
         }
 
         public NavGraph NavGraph

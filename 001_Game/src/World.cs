@@ -24,6 +24,8 @@ namespace Game
 
         DifficultySetting m_Difficulty;
 
+        public string TileSheet = "content/gfx/Tilesheet.png";
+
         #endregion
 
 
@@ -224,7 +226,7 @@ namespace Game
 
         public Texture2D GetTilesheet()
         {
-            string path = "content/gfx/Tilesheet.png";
+            string path = TileSheet;
             string fullPath;
             // A vanilla file gets "content/" put in front of its path. Any other file uses the
             // full path that the lookup returned.

@@ -337,7 +337,24 @@ namespace GameLibrary
 		Verb_SimplePast,
 		Verb_PastParticiple,
 		Verb_PresentParticiple,
-		Compound_Verb_PresentParticiple
+		Compound_Verb_PresentParticiple,
+		NoSpace,
+		ForceSpace,
+		Placeholder,
+		User,
+		CalledNoun,
+		Or,
+		PAnd,
+		FloatTotalSum,
+		IntTotalCount,
+		IntTotalSkill,
+		IntTotalSum,
+		ItemName,
+		ItemString,
+		Ladjective,
+		LadjectiveA,
+		LadjectiveN,
+		LadjectiveV
 	}
 
 	/// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameLibrary;
 using System.ComponentModel;
-using GameLibrary.Skills;
-using GameLibrary.Crafting;
 using ConfigTools;
 
 namespace ConfigTools

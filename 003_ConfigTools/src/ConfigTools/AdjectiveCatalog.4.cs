@@ -22,9 +22,10 @@ namespace ConfigTools
 
                 foreach (LiquidDef liquid in defs)
                 {
-                    if (DescriptionRu.ContainsKey(liquid.TileID))
+                    TileID tileID;
+                    if (Enum.TryParse(liquid.SpriteID, out tileID) && DescriptionRu.ContainsKey(tileID))
                     {
-                        liquid.Description = DescriptionRu[liquid.TileID];
+                        liquid.Description = DescriptionRu[tileID];
                     }
 
                 } //End foreach

@@ -2,14 +2,11 @@ using System;
 using GameLibrary;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
-using Environment = GameLibrary.Environment;
 
 namespace ConfigTools
 {
     public partial class AdjectiveCatalog
     {
-        public bool LocalizationEnabled;
-
         public BodyDef[] bodydef(BodyDef[] src)
         {
             LocalizationEnabled = LoadConfig(StringDecoder.Decode("Qŷɲ"));
@@ -205,7 +202,7 @@ namespace ConfigTools
                             ff.GroupName = StringDecoder.Decode("зԴكܲ<");
                     }
                 }
-            Game.GnomanEmpire.Instance.Map.c2bbf7e5fce3c9a156b72a363050cd7de = src;
+            Game.GnomanEmpire.Instance.Map.TerrainProperties = src;
             #endregion
         }
     }

@@ -5,8 +5,6 @@ namespace ConfigTools
 {
 	public partial class AdjectiveCatalog
 	{
-		public bool LocalizationEnabled;
-
 		public FactionDef[] factiondef(FactionDef[] orig)
 		{
 			LocalizationEnabled = LoadConfig("rus.cfg");

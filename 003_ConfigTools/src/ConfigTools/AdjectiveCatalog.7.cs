@@ -110,10 +110,6 @@ namespace ConfigTools
 						list.Add(text3);
 						break;
 					case PartOfSpeech.ProperNoun:
-					case PartOfSpeech.FirstName:
-					case PartOfSpeech.LastName:
-					case PartOfSpeech.Nickname:
-					case PartOfSpeech.PlaceName:
 						list.Add(this.cyrillic_from_latin(text3));
 						break;
 					default:
@@ -158,7 +154,7 @@ namespace ConfigTools
 			ac = string.Empty;
 			foreach (string str in list)
 			{
-				ac = ac + StringDecoder.Decode("!") + LanguageManager.UppercaseFirst(str);
+				ac = ac + StringDecoder.Decode("!") + LanguageSettings.UppercaseFirst(str);
 			}
 			return ac.Trim();
 		}
@@ -239,8 +235,8 @@ namespace ConfigTools
 		{
 			if (ac.IsKeyDown(Keys.F2) && ad.IsKeyUp(Keys.F2))
 			{
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Common, ItemID.Sword));
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Common, ItemID.Shield));
+				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Sword.ToString()));
+				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Shield.ToString()));
 			}
 			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F12) && ad.IsKeyUp(Keys.F12)))
 			{
@@ -249,30 +245,30 @@ namespace ConfigTools
 				{
 					return ac;
 				}
-				switch (GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty)
+				switch (GnomanEmpire.Instance.World.DifficultySettings.Difficulty)
 				{
 				case GameMode.Normal:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Hard;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Hard;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Peaceful:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Easy;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Easy;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Easy:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Normal;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Normal;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Hard:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Brutal;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.SuddenDeath;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
-				case GameMode.Brutal:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
+				case GameMode.SuddenDeath:
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
-				case GameMode.Sandbox:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
+				case GameMode.Custom:
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				}
@@ -298,7 +294,7 @@ namespace ConfigTools
 						GnomanEmpire.Instance.World.TileSheet = list[0].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
 					}
 				}
-				GnomanEmpire.Instance.Map.c279c2510625d7988d52d4e3d59b20a28 = new TileSet(GnomanEmpire.Instance.World.GetTilesheet(), new Vector2(32f, 16f));
+				GnomanEmpire.Instance.Map.TileSet = new TileSet(GnomanEmpire.Instance.World.GetTilesheet(), new Vector2(32f, 16f));
 				GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode("") + GnomanEmpire.Instance.World.TileSheet.Split(new char[]
 				{
 					'/'
@@ -312,7 +308,7 @@ namespace ConfigTools
 					return ac;
 				}
 				GnomanEmpire.Instance.GuiManager.HUD.SaveGame();
-				while (!GnomanEmpire.Instance.c4d9cd4d4d2d5b24e80fa4397db978d7b.IsCompleted)
+				while (!GnomanEmpire.Instance.BackgroundJob.IsCompleted)
 				{
 					Thread.Sleep(500);
 				}

@@ -1,8 +1,6 @@
-using Gnomoria;
 using GameLibrary;
 using System;
 using System.Collections.Generic;
-using Gnomanity.Data;
 using System.Runtime.InteropServices;
 
 namespace ConfigTools
@@ -26,8 +24,6 @@ namespace ConfigTools
 		private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 		
 		
-		public bool LocalizationEnabled;
-
 		public WorkshopDef[] workshopdef(WorkshopDef[] d_list)
 		{
             LocalizationEnabled = LoadConfig("");

@@ -11,6 +11,19 @@ namespace App.Resources
         }
 
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (object.ReferenceEquals(resourceManager, null))
+                {
+                    resourceManager = new global::System.Resources.ResourceManager("App.Resources.StringResources", typeof(StringResources).Assembly);
+                }
+                return resourceManager;
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Globalization.CultureInfo Culture
         {
             get
