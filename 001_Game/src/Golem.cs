@@ -238,9 +238,9 @@ namespace Game
             // Older saves kept no parts, so part items are generated from the golem material:
             // inanite bones for these two metals, metal bars otherwise.
             if (material == Material.BlackSteel.ToString() || material == Material.RoseGold.ToString())
-                golemPartID = ItemID.InaniteSkeletonBone.ToString();
+                golemPartID = ItemID.Bone.ToString();
             else
-                golemPartID = ItemID.MetalBar.ToString();
+                golemPartID = ItemID.Bar.ToString();
 
             AIDirector ai = GnomanEmpire.Instance.World.AIDirector;
             GameEntityManager em = GnomanEmpire.Instance.EntityManager;
