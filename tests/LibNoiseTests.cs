@@ -36,5 +36,14 @@ namespace Tests
             Assert.Equal(3, select.GetValue(0, 0, 0.75));
             Assert.Equal(3, select.GetValue(5, 5, 3));
         }
+
+        [Fact]
+        public void SelectWithMaximumNotAboveMinimumIsOpenAbove()
+        {
+            Gradient depth = new Gradient(new Microsoft.Xna.Framework.Vector3(0, 0, 0), new Microsoft.Xna.Framework.Vector3(0, 0, 4));
+            Select select = new Select(0.5, 0.1, 0, new Const(7), new Const(3), depth);
+            Assert.Equal(7, select.GetValue(0, 0, 0));
+            Assert.Equal(3, select.GetValue(0, 0, 3));
+        }
     }
 }

@@ -108,7 +108,7 @@ namespace Game
             AutomatonSettings automatonSettings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
             var workshops = from workshop in GnomanEmpire.Instance.Fortress.Workshops
-                            where workshop.ActiveCrafting && GnomanEmpire.Instance.Map.StructureNavGraph.GetNeighbor(workshop.Position) == character.Position
+                            where workshop.ActiveCrafting && GnomanEmpire.Instance.Map.NavGraph.GetNeighbor(workshop.Position) == character.Position
                             orderby this.ValueOf(workshop) ascending
                             select workshop;
 
@@ -487,10 +487,10 @@ namespace Game
             // ties by distance.
             var things = (type == ItemEffectType.FULFILL_NEEDS || type == ItemEffectType.REST) ?
                                 from thing in entities
-                                orderby Map.DistanceSquaredWithBias(Position, thing.Position) * thing.ChargeRemaining() ascending
+                                orderby Map.DistanceSquaredWithBias(Position, thing.Position) * thing.EffectAmount(type) ascending
                                 select thing :
                                 from thing in entities
-                                orderby thing.ChargeRemaining() descending, Map.DistanceSquaredWithBias(Position, thing.Position) ascending
+                                orderby thing.EffectAmount(type) descending, Map.DistanceSquaredWithBias(Position, thing.Position) ascending
                                 select thing;
 
             foreach (GameEntity thing in things)

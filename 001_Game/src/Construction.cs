@@ -292,7 +292,7 @@ namespace Game
 
     public override int TypeID()
     {
-      return GameEntity.CONSTRUCTION_TYPE_ID;
+      return (int)GameEntityType.Construction;
     }
 
     #endregion Serialization

@@ -46,7 +46,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)GameEntity.Type.FloodGate;
+            return (int)GameEntityType.FloodGate;
         }
 
         public override void OnDelete()

@@ -10,6 +10,15 @@ namespace Game
 {
 	public sealed class Fortress
 	{
+		public const float kTicksPerDay = Region.FullDayLength;
+		public const float kTicksPerWeek = kTicksPerDay * 7;
+		public const string BuildWallName = "Build Wall";
+		public const string BuildWallFormattedName = "Build {0}";
+		public const string BuildWallActionName = "Build a Wall";
+		public const string BuildWallFormattedActionName = "Build a {0}";
+		public const string FillHoleName = "Fill Hole";
+		public const string FillHoleFormattedName = "Fill Hole with {0}";
+
 		private JobBoard jobBoard;
 
 		private List<Profession> professions;

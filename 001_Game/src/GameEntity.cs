@@ -14,6 +14,8 @@ namespace Game
         /// The id of an entity the manager has not spawned; the manager's ids start at 1.
         /// </summary>
         public const uint INVALID = 0;
+        /// <summary>The index a list gives for an entry it does not hold.</summary>
+        public const int InvalidID = -1;
 
         uint m_id;
         bool m_markForDelete;

@@ -90,7 +90,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)EntityType.Golem;
+            return (int)GameEntityType.Golem;
         }
 
         #endregion //serialization

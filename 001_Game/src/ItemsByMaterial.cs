@@ -101,7 +101,7 @@ namespace Game
         {
             List<Item> itemlist = new List<Item>();
             //Find every item in the stocks
-            if (materialID == ItemMaterial.NONE)
+            if (materialID == Map.ANY)
             {
                 List<List<Item>> lists = new List<List<Item>>();
                 foreach (var entry in items)
@@ -240,7 +240,7 @@ namespace Game
         ///</summary>
         public int QuantityInStock(string materialID)
         {
-            if (materialID == ItemMaterial.NONE)
+            if (materialID == Map.ANY)
             {
                 int sum = 0;
                 foreach (var itemlist in items)
@@ -278,7 +278,7 @@ namespace Game
             List<Item> itemList = new List<Item>();
 
             //Find every item in the stocks
-            if (materialID == ItemMaterial.NONE)
+            if (materialID == Map.ANY)
             {
                 // Each material is checked alone; enough items spread across several materials
                 // still gives false.

@@ -77,12 +77,12 @@ namespace Game
         /// This function counts all the items that fulfil the criteria of quality and material. (altough you can give materialID=none to get all materials)
         /// </summary>
         /// <param name="quality"></param>
-        /// <param name="materialID">pass ItemMaterial.NONE to get all materials</param>
+        /// <param name="materialID">pass Map.ANY to get all materials</param>
         /// <returns></returns>
         public int QuantityInStock(ItemQuality quality, string materialID)
         {
             // None acts as a wildcard over every quality bucket; materialID may also be
-            // ItemMaterial.NONE to count everything.
+            // Map.ANY to count everything.
             if (quality == ItemQuality.None)
             {
                 int sum = 0;

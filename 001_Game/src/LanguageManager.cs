@@ -95,7 +95,7 @@ namespace Game {
             NameRules nameRule = mNameRules[1];
             // Next(Count) throws when a rule set is empty.
             SpeechRule rule = nameRule.Rules[GnomanEmpire.Instance.Rand.Next(nameRule.Rules.Count)];
-            RaceDef raceDef = GnomanEmpire.Instance.EntityManager.RaceDef(race);
+            RaceDef raceDef = GnomanEmpire.Instance.GameDefs.RaceDef(race);
             return GrammarEngineAPI(rule, language, gender, raceDef.Name);
         }
 

@@ -14,6 +14,18 @@ namespace Game
 {
     public sealed partial class Map
     {
+        /// <summary>Material argument that asks for a guess (AIDirector.GuessMaterial).</summary>
+        public const string NO_MATERIAL = "MATERIALID_NONE";
+        /// <summary>Material filter that takes every material.</summary>
+        public const string ANY = "Any";
+        /// <summary>Stone as a food material of a trough accepts every material.</summary>
+        public const string MatStone = "Stone";
+        /// <summary>Seed material of a farm with no seed chosen.</summary>
+        public const string kDefaultFloor = "";
+        public const uint NO_GUID = GameEntity.INVALID;
+        /// <summary>First save version that holds the smelter's auto-smelt flag.</summary>
+        public const uint SERIALIZATION_MILESTONE_1_3_STARTING_AT_BUG = 4250;
+
         /// <summary>
         /// Tile set whose texture every cell, border and hidden-cell sprite in this class is drawn
         /// from.

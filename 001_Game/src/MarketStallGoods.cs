@@ -240,7 +240,7 @@ namespace Game
                 (item.Parent as StorageContainer).RemoveItem(item);
             }
 
-            GnomanEmpire.Instance.EntityManager.DestroyEntity(item.ID);
+            GnomanEmpire.Instance.EntityManager.DeleteEntity(item);
 
             GnomanEmpire.Instance.Fortress.RemoveItem(item);
 
@@ -250,7 +250,7 @@ namespace Game
             {
                 foreach (var delItem in mTradingItems)
                 {
-                    GnomanEmpire.Instance.EntityManager.DestroyEntity(delItem.ID);
+                    GnomanEmpire.Instance.EntityManager.DeleteEntity(delItem);
                 }
 
                 mTrading = false;

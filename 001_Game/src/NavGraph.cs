@@ -640,6 +640,25 @@ namespace Game
         }
 
         /// <summary>
+        /// The walkable cell beside a structure at pos, from which it is used: the first of the
+        /// four side cells on its level that lies in a node; pos itself when none does.
+        /// </summary>
+        public Vector3 GetNeighbor(Vector3 pos)
+        {
+            Map map = GnomanEmpire.Instance.Map;
+            Vector3[] sides = { new Vector3(0, -1, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 0, 0) };
+            foreach (Vector3 side in sides)
+            {
+                MapCell cell = map.GetCell(pos + side);
+                if (cell != null && cell.NavGraphNode != null)
+                {
+                    return pos + side;
+                }
+            }
+            return pos;
+        }
+
+        /// <summary>
         /// Rebuilds the links of the node at pos and then redoes graph IDs. Old neighbours that are
         /// no longer linked each get a new ID, spread through everything they reach. Neighbours
         /// that share an ID are handled only once. The node itself then takes the ID of its first

@@ -7,6 +7,9 @@ namespace Game
 {
     public sealed class Ramp : Construction
     {
+        /// <summary>Levels between a ramp and the cell it leads to.</summary>
+        public const int RAMP_DIFF_Z = 1;
+
 		public Ramp( Vector3 position, String constructionID, List<Item> components ) : 
             base( position, constructionID, components )
         { }

@@ -186,7 +186,7 @@ namespace Game
 			if(position.Z < Position.Z)
 			{
 				// We want to display the sprite where the "handle" is
-				spriteIDs = mConstructionDef.StateSprites[(int)ConstructionState.POWERED];
+				spriteIDs = mConstructionDef.StateSprites[ConstructionState.POWERED];
 			}
 
 			foreach(SpriteDesc desc in spriteIDs)

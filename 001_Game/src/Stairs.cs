@@ -12,6 +12,9 @@ namespace Game
 	/// </summary>
 	public class Stairs : Construction
 	{
+		/// <summary>Levels between stairs and the cell they lead to.</summary>
+		public const int STAIR_DIFF_Z = 1;
+
 		public Stairs(Vector3 position, string constructionID, List<Item> components)
 			: base(position, constructionID, components)
 		{
@@ -148,7 +151,7 @@ namespace Game
 			if( position.Z < Position.Z )
 			{
 				// We want to display the sprite where the "handle" is
-				spriteIDs = mConstructionDef.StateSprites[(int)ConstructionState.POWERED];
+				spriteIDs = mConstructionDef.StateSprites[ConstructionState.POWERED];
 			}
 
 			foreach(SpriteDesc desc in spriteIDs)

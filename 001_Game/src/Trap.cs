@@ -68,7 +68,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)GameEntity.Type.Trap;
+            return (int)GameEntityType.Trap;
         }
 
         public override void Draw(SpriteBatch spriteBatch, Vector3 position)

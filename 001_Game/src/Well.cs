@@ -27,7 +27,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return GameConstants.WeaponRackTypeID.ConstantValue;
+            return (int)GameEntityType.Well;
         }
 
         public override void OnSpawn()

@@ -46,7 +46,7 @@ namespace Game
         #region GameEntity Implementation
         public override int TypeID()
         {
-            return (int)EntityType.Zombie;
+            return (int)GameEntityType.Zombie;
         }
         #endregion
 

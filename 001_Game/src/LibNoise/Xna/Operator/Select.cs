@@ -1,8 +1,8 @@
 namespace LibNoise.Xna.Operator
 {
     /// <summary>
-    /// Outputs the second source where the controller's value lies from Minimum to Maximum and
-    /// the first source elsewhere. A positive fall-off blends the two over that width on each
+    /// Outputs the second source where the controller's value lies from Minimum to Maximum (or
+    /// from Minimum up, when Maximum is not above it) and the first source elsewhere. A positive fall-off blends the two over that width on each
     /// side of a bound.
     /// </summary>
     public sealed class Select : ModuleBase
@@ -18,9 +18,12 @@ namespace LibNoise.Xna.Operator
             m_modules[1] = input2;
             m_modules[2] = controller;
             m_min = min;
-            m_max = max;
+            // A maximum at or below the minimum leaves the range open above: the second source is
+            // chosen wherever the controller is at or above the minimum. Map's layers are built
+            // that way (stone bands below a depth, air above the surface).
+            m_max = max <= min ? double.PositiveInfinity : max;
             // The fall-off is at most half the range, so the two blends never overlap.
-            m_fallOff = System.Math.Min(fallOff, (max - min) / 2.0);
+            m_fallOff = System.Math.Min(fallOff, (m_max - min) / 2.0);
         }
 
         public override double GetValue(double x, double y, double z)

@@ -1,0 +1,13 @@
+namespace Game
+{
+    /// <summary>
+    /// Names of the state sprite sets of a construction definition beside its plain sprites.
+    /// </summary>
+    public static class ConstructionState
+    {
+        /// <summary>Wall sprites drawn while the map shows half walls.</summary>
+        public const string HalfWalls = "HalfWalls";
+        /// <summary>Lower half of a two-level construction (stairs, scaffolding).</summary>
+        public const string POWERED = "Powered";
+    }
+}
