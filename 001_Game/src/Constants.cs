@@ -53,7 +53,7 @@ namespace Game
         public static class Material
         {
             /// <summary>Sprite material index drawn in the untinted colour on top of the material.</summary>
-            public const int ConstructionTopMaterialIndex = 1;
+            public const int ConstructionTopMaterialIndex = GameLibrary.SpriteDef.NoTintMaterialIndex;
         }
 
         public static class ConstructionState

@@ -13,6 +13,10 @@ namespace Game
 
         /// <summary>Saves older than this regenerate the goods of goblin traders on load.</summary>
         public const uint TRADERS_COMPLETE_SAVE_VERSION = 120;
+        /// <summary>First save version that holds the world's game mode.</summary>
+        public const uint GameModeSetVersion = 90;
+        /// <summary>First save version that holds the world's full difficulty settings.</summary>
+        public const uint DifficultySetVersion = 100;
         /// <summary>Days a trader stays in the kingdom before leaving.</summary>
         public const uint TRADER_STAY_DURATION = 3;
 

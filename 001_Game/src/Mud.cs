@@ -107,7 +107,7 @@ namespace Game
             {
                 Color darkenedColor = Darken(SpriteDef.NoTintColor, cell.LightLevel);
 
-                var stateSprites = mPlantedSeed.ItemDef.StateSprites[ItemDef.DefaultStateSpritesIndex];
+                var stateSprites = mPlantedSeed.ItemDef.StateSprites["growing"];
 
                 foreach (var stateSprite in stateSprites)
                     entMan.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(stateSprite.GetSpriteID(mPlantedSeed.MaterialID)), screenCoords, darkenedColor);

@@ -143,10 +143,10 @@ namespace Game
 
             // Saves older than the difficulty format store at most a game mode. Saves older than
             // the game-mode format store nothing, so Normal is assumed for them.
-            if(GnomanEmpire.Instance.LoadingSaveVersion < DifficultySetting.DifficultySetVersion)
+            if(GnomanEmpire.Instance.LoadingSaveVersion < GameConstants.DifficultySetVersion)
             {
                 GameMode gameMode;
-                if(GnomanEmpire.Instance.LoadingSaveVersion >= GameMode.GameModeSetVersion)
+                if(GnomanEmpire.Instance.LoadingSaveVersion >= GameConstants.GameModeSetVersion)
                     gameMode = (GameMode)reader.ReadInt32();
                 else
                     gameMode = GameMode.Normal;

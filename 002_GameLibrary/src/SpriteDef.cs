@@ -27,6 +27,11 @@ namespace GameLibrary {
         /// </summary>
         public static Vector4 NoTintVector = new Vector4( 255, 255, 255, 255 );
         public static Color NoTintColor = new Color( (int)NoTintVector.X, (int)NoTintVector.Y, (int)NoTintVector.Z, (int)NoTintVector.W );
+        /// <summary>
+        /// Sprite material index of a layer drawn untinted (-1 names the construction's own
+        /// material, 0 up its components).
+        /// </summary>
+        public const int NoTintMaterialIndex = -2;
 
         /// <summary>
         /// Makes a field-by-field copy, so changing the result leaves the source unchanged.
