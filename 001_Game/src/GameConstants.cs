@@ -5,11 +5,12 @@ namespace Game
     /// </summary>
     public static class GameConstants
     {
-        public const uint INVALID_ENTITY_ID = GameEntity.INVALID;
+        /// <summary>The id of an entity the manager has not spawned; the manager's ids start at 1.</summary>
+        public const uint INVALID_ENTITY_ID = 0;
         public const int MERCHANT_ID = (int)GameEntityType.Merchant;
         public const int TUNNELER_ID = (int)GameEntityType.Tunneler;
-        /// <summary>A farm whose seed material is the default floor plants nothing.</summary>
-        public const string MaterialNone = Map.kDefaultFloor;
+        /// <summary>Seed material of a farm with no seed chosen: it plants nothing.</summary>
+        public const string MaterialNone = "";
 
         /// <summary>Saves older than this regenerate the goods of goblin traders on load.</summary>
         public const uint TRADERS_COMPLETE_SAVE_VERSION = 120;

@@ -10,10 +10,7 @@ namespace Game
 {
     public partial class GameEntity
     {
-        /// <summary>
-        /// The id of an entity the manager has not spawned; the manager's ids start at 1.
-        /// </summary>
-        public const uint INVALID = 0;
+        public const uint INVALID = GameConstants.INVALID_ENTITY_ID;
         /// <summary>The index a list gives for an entry it does not hold.</summary>
         public const int InvalidID = -1;
 

@@ -20,9 +20,8 @@ namespace Game
         public const string ANY = "Any";
         /// <summary>Stone as a food material of a trough accepts every material.</summary>
         public const string MatStone = "Stone";
-        /// <summary>Seed material of a farm with no seed chosen.</summary>
-        public const string kDefaultFloor = "";
-        public const uint NO_GUID = GameEntity.INVALID;
+        public const string kDefaultFloor = GameConstants.MaterialNone;
+        public const uint NO_GUID = GameConstants.INVALID_ENTITY_ID;
         /// <summary>First save version that holds the smelter's auto-smelt flag.</summary>
         public const uint SERIALIZATION_MILESTONE_1_3_STARTING_AT_BUG = 4250;
 
