@@ -14,7 +14,7 @@ namespace Game
     public sealed class BuildFloorJob : Job
     {
         public BuildFloorJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true) : base(JobType.BuildFloor, position,
-                                                                                                     false, PriorityFinder.getPriorityForJobType( JobType.BuildFloor ), 0x1, data, setInCell)
+                                                                                                     false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildFloor).Time, 0x1, data, setInCell)
         {
             mAdjacentComponents = true;
             mAttributeUsed = CharacterAttributeType.Strength;

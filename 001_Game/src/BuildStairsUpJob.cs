@@ -15,7 +15,7 @@ namespace Game
     public sealed class BuildStairsUpJob : Job
     {
         public BuildStairsUpJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true) :
-            base(JobType.BuildStairsUp, position, false, PriorityFinder.getPriorityForJobType(JobType.BuildStairsUp), 0x1, data, setInCell)
+            base(JobType.BuildStairsUp, position, false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildStairsUp).Time, 0x1, data, setInCell)
         {
             mAttributeUsed = CharacterAttributeType.Strength;
         }

@@ -39,7 +39,7 @@ namespace Game
         }
 
         public BuildWallFloorJob(Vector3 position, BuildConstructionJobData data):
-            base(JobType.BuildWallFloor, position, false, PriorityFinder.getPriorityForJobType(JobType.BuildFloor), 0x1, data, false)
+            base(JobType.BuildWallFloor, position, false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildFloor).Time, 0x1, data, false)
         {
             mAttributeUsed = CharacterAttributeType.Strength;
             mAdjacentComponents = true;

@@ -45,6 +45,7 @@ namespace Game
         public BloodSettings BloodSettings { get => bloodSettings; }
         public TerrainSettings TerrainSettings { get => terrainSettings; }
         public JobSettings JobSettings { get => jobSettings; }
+        public JobSetting JobDef(JobType jobType) => jobSettings.GetJobSetting(jobType);
         public NewGameSettings NewGameSettings { get => newGameSettings; }
         public PlantSettings PlantSettings { get => plantSettings; }
         public LiquidSettings LiquidSettings { get => liquidSettings; }

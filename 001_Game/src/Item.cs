@@ -23,6 +23,13 @@ namespace Game
     protected bool mHasSpawned;
 
     /// <summary>
+    /// Save versions from which a raiding envoy stores whether it returns empty-handed, and then
+    /// the value of the items it collected.
+    /// </summary>
+    public const uint SaveVersionRaidEmptyHanded = 96;
+    public const uint SaveVersionRaidValue = 97;
+
+    /// <summary>
     /// The ItemDef is looked up from the history's item ID, so the history must be assigned first.
     /// </summary>
     public Item(Vector3 pos, string id, string materialID)

@@ -54,6 +54,15 @@ namespace GameLibrary
     /// </summary>
     public sealed class AttributeDef
     {
+        /// <summary>
+        /// Save versions from which the build jobs store their IDs as strings: the workshop ID
+        /// with the item IDs' switch to string keys (23), then the door's and the well's
+        /// construction IDs.
+        /// </summary>
+        public const uint WorkshopIDSaveVersion = 23;
+        public const uint DoorConstructionIDSaveVersion = 30;
+        public const uint WellAndStoneWellConstructionIDSaveVersion = 31;
+
         // Properties
         public CharacterAttributeType Attribute;
         public int Min;

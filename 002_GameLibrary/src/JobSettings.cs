@@ -69,6 +69,11 @@ namespace GameLibrary
         public Dictionary<String, SpriteDesc[]> StateSprites;
         [ContentSerializer(Optional = true, FlattenContent=true, CollectionItemName="ConstructionID")]
         public List<string> ConstructionIDs;
+        /// <summary>
+        /// Work a build job takes (its difficulty), read through GameDefs.JobDef.
+        /// </summary>
+        [ContentSerializer(Optional = true)]
+        public float Time = 1f;
 
         public JobSetting()
         {
@@ -126,6 +131,13 @@ namespace GameLibrary
 
                         case "ConstructionID":
                             jobSetting.ConstructionIDs.Add(childNode.InnerText);
+                            break;
+
+                        case "Time":
+                            float time;
+                            if (!float.TryParse(childNode.InnerText, out time))
+                                continue;
+                            jobSetting.Time = time;
                             break;
                     }
                 }
