@@ -7,9 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using GameLibrary;
-using GameLibrary.Dataflow;
 using Game.GUI;
-using SpriteSystem;
 
 namespace Game
 {

@@ -1,7 +1,6 @@
 namespace Game
 {
     using GameLibrary;
-    using GameLibrary.Random;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;

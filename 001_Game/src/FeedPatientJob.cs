@@ -16,7 +16,7 @@ namespace Game
         /// Constructor
         /// </summary>
         public FeedPatientJob(Vector3 position)
-            : base(JobType.FeedPatient, position, false, 1.0f, SkillType.Anatomy)
+            : base(JobType.FeedPatient, position, false, 1.0f, CharacterSkillType.Anatomy)
         {
             // Intelligence scales the progress rate in Progress, together with the Anatomy skill.
             mAttributeUsed = CharacterAttributeType.Intelligence;

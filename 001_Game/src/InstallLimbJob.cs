@@ -15,7 +15,7 @@ namespace Game
         /// Constructor
         /// </summary>
         public InstallLimbJob(Vector3 position, Item item)
-            : base(JobType.InstallLimb, position, false, 1.0f, SkillType.Anatomy)
+            : base(JobType.InstallLimb, position, false, 1.0f, CharacterSkillType.Anatomy)
         {
             mAttributeUsed = CharacterAttributeType.Intelligence;
             // The given limb is the only required component, and it is set as the next component

@@ -15,7 +15,7 @@ namespace Game
         /// Constructor
         /// </summary>
         public RemoveLimbJob(Vector3 position)
-            : base(JobType.RemoveLimb, position, false, 1.0f, SkillType.Anatomy)
+            : base(JobType.RemoveLimb, position, false, 1.0f, CharacterSkillType.Anatomy)
         {
             mAttributeUsed = CharacterAttributeType.Intelligence;
         }

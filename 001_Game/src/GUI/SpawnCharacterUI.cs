@@ -1,8 +1,6 @@
 namespace Game.GUI
 {
 	using GameLibrary;
-	using GameLibrary.Dependencies.Entity;
-	using GameLibrary.Dependencies.Physics;
 	using Game.GUI.Controls;
 	using Microsoft.Xna.Framework;
 	using System;
