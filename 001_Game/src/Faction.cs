@@ -1007,11 +1007,11 @@ namespace Game
             string itemID = "";
             if (material == Material.Iron.ToString() || material == Material.Steel.ToString())
             {
-                itemID = ItemID.MechHumanoid.ToString();
+                itemID = ItemID.Automaton.ToString();
             }
             else
             {
-                itemID = ItemID.IronBar.ToString();
+                itemID = ItemID.Bar.ToString();
             }
             AIDirector aiDirector = GnomanEmpire.Instance.World.AIDirector;
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;

@@ -170,7 +170,7 @@ namespace Game
             string sliver = Prospector.Prospect(material.Type);
 
             if (!coreSpawned)
-                if (sliver == ItemID.None.ToString())
+                if (sliver == MaterialProperty.MATERIALID_NONE)
                     chanceMax = 1;
 
             int chanceTotal = 0;
@@ -205,7 +205,7 @@ namespace Game
 
             if (!coreSpawned)
             {
-                if (sliver != ItemID.None.ToString())
+                if (sliver != MaterialProperty.MATERIALID_NONE)
                 {
                     ProspectorSettings ps = defs.ProspectorSettings;
                     fortress.CreateItem(new Item(Position, ps.MetalSliverItemID, sliver));
@@ -238,9 +238,9 @@ namespace Game
             // Older saves kept no parts, so part items are generated from the golem material:
             // inanite bones for these two metals, metal bars otherwise.
             if (material == Material.BlackSteel.ToString() || material == Material.RoseGold.ToString())
-                golemPartID = ItemID.InaniteSkeletonBone.ToString();
+                golemPartID = ItemID.Bone.ToString();
             else
-                golemPartID = ItemID.MetalBar.ToString();
+                golemPartID = ItemID.Bar.ToString();
 
             AIDirector ai = GnomanEmpire.Instance.World.AIDirector;
             GameEntityManager em = GnomanEmpire.Instance.EntityManager;

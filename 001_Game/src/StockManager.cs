@@ -513,15 +513,15 @@ namespace Game
         /// </summary>
         bool IsFoodOrDrink( string itemID )
         {
-            if( itemID == ((ItemID)ItemID.HERB).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.INSECT).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.VEGETABLE).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.MEAT).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.MEAT_RAW).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.FRUIT).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.ALE).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.WINE).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.FOOD).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Herb).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Insect).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Mushroom).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Fruit).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Beer).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Wine).ToString() ) return true;
+            if( itemID == ((ItemID)ItemID.Food).ToString() ) return true;
             return false;
         }
 

@@ -125,7 +125,7 @@ namespace Game
 
         public void FixWheelbarrow()
         {
-            if (ItemID != GameLibrary.ItemID.Jobs_Wheelbarrow.ToString())
+            if (ItemID != GameLibrary.ItemID.Wheelbarrow.ToString())
                 return;
             // A wheelbarrow stays as it is only while its claimer's current job uses this same
             // wheelbarrow; otherwise it is released and emptied.

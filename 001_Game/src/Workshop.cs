@@ -257,44 +257,44 @@ namespace Game {
                 return true;
             }
 
-            if( mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_TAlE.ToString() ) {
+            if( mWorkshopID == GameLibrary.WorkshopID.Tale.ToString() ) {
                 switch( id ) {
-                case ItemID.ITEM_KEYBOARD:
+                case ItemID.Keyboard:
                     return true;
                 default:
                     break;
                 }
-            } else if( mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_BROADCASTER.ToString() ) {
+            } else if( mWorkshopID == GameLibrary.WorkshopID.Broadcaster.ToString() ) {
                 switch( id ) {
-                case ItemID.ITEM_BROADCASTER_SIZE_1:
-                case ItemID.ITEM_BROADCASTER_SIZE_2:
-                case ItemID.ITEM_BROADCASTER_SIZE_3:
+                case ItemID.BroadcasterSize1:
+                case ItemID.BroadcasterSize2:
+                case ItemID.BroadcasterSize3:
                     return true;
                 default:
                     break;
                 }
-            } else if ( mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_AUTOMATON_RESURRECT.ToString() )
+            } else if ( mWorkshopID == GameLibrary.WorkshopID.AutomatonResurrect.ToString() )
             {
                 switch ( id )
                 {
-                case ItemID.ITEM_AUTOMATON_RESURRECT_MK1:
+                case ItemID.AutomatonResurrectMk1:
                     return true;
                 default:
                     break;
                 }
-            } else if( mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_MILITARY.ToString() ) {
+            } else if( mWorkshopID == GameLibrary.WorkshopID.Military.ToString() ) {
                 switch( id )
                 {
-                case ItemID.ITEM_MILITARY_WIP_1:
-                case ItemID.ITEM_COMPUTER_BEAM_CONTROLLER:
+                case ItemID.MilitaryWip1:
+                case ItemID.ComputerBeamController:
                     return true;
                 default:
                     break;
                 }
-            } else if ( mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_CONSTRUCTION.ToString() ||
-                mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_EDITOR.ToString() ||
-                mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_AUTOMATON_RESURRECT_BASIC.ToString() ||
-                mWorkshopID == GameLibrary.WorkshopID.WORKSHOP_AUTOMATON_RESURRECT_DELUXE.ToString() ) {
+            } else if ( mWorkshopID == GameLibrary.WorkshopID.Construction.ToString() ||
+                mWorkshopID == GameLibrary.WorkshopID.Editor.ToString() ||
+                mWorkshopID == GameLibrary.WorkshopID.AutomatonResurrectBasic.ToString() ||
+                mWorkshopID == GameLibrary.WorkshopID.AutomatonResurrectDeluxe.ToString() ) {
                 return true;
             }
 

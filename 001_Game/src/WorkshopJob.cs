@@ -112,7 +112,7 @@ namespace Game
                 // Saves older than 74 stored Make_Tans recipe positions from 3 upward three slots
                 // lower, so those are shifted up by 3 before the general remapping runs. Example:
                 // a stored 4 becomes 7.
-                if (this.WorkshopID == ((WorkshopID)GameLibrary.WorkshopID.Make_Tans).ToString() && craftableID >= 3)
+                if (this.WorkshopID == ((WorkshopID)GameLibrary.WorkshopID.Tannery).ToString() && craftableID >= 3)
                 {
                     craftableID += 3;
                 }
@@ -527,7 +527,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Instru:
+                case GameLibrary.WorkshopID.InstrumentMaker:
                     {
                         switch (index)
                         {
@@ -544,7 +544,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Instru:
+                case GameLibrary.WorkshopID.InstrumentMaker:
                     {
                         switch (index)
                         {
@@ -555,7 +555,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_MForge:
+                case GameLibrary.WorkshopID.Forge:
                     {
                         switch (index)
                         {
@@ -579,7 +579,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Clothing:
+                case GameLibrary.WorkshopID.Tailor:
                     {
                         switch (index)
                         {
@@ -626,7 +626,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Instru:
+                case GameLibrary.WorkshopID.InstrumentMaker:
                     {
                         switch (index)
                         {
@@ -636,7 +636,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_MForge:
+                case GameLibrary.WorkshopID.Forge:
                     {
                         switch (index)
                         {
@@ -656,7 +656,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Alchemy:
+                case GameLibrary.WorkshopID.Alchemist:
                     {
                         switch (index)
                         {
@@ -676,7 +676,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Grind_Para:
+                case GameLibrary.WorkshopID.Grinder:
                     {
                         switch (index)
                         {
@@ -694,7 +694,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Food:
+                case GameLibrary.WorkshopID.Kitchen:
                     {
                         switch (index)
                         {
@@ -721,7 +721,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_MForge:
+                case GameLibrary.WorkshopID.Forge:
                     {
                         switch (index)
                         {
@@ -743,7 +743,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_MForge:
+                case GameLibrary.WorkshopID.Forge:
                     {
                         switch (index)
                         {
@@ -762,7 +762,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Grind_Para:
+                case GameLibrary.WorkshopID.Grinder:
                     {
                         switch (index)
                         {
@@ -783,7 +783,7 @@ namespace Game
         {
             switch (workshopId)
             {
-                case GameLibrary.WorkshopID.Make_Tans:
+                case GameLibrary.WorkshopID.Tannery:
                     {
                         switch (index)
                         {
@@ -793,7 +793,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_Cloth:
+                case GameLibrary.WorkshopID.Loom:
                     {
                         switch (index)
                         {
@@ -808,7 +808,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_Glass:
+                case GameLibrary.WorkshopID.Furnace:
                     {
                         switch (index)
                         {
@@ -817,27 +817,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Lavasmith:
-                    {
-                        switch (index)
-                        {
-                            case 0: return 0;
-                            case 1: return 1;
-                            case 2: return 2;
-                            case 3: return 3;
-                            case 4: return 4;
-                        }
-                    }
-                    break;
-                case GameLibrary.WorkshopID.Mechanic:
-                    {
-                        switch (index)
-                        {
-                            case 0: return 0;
-                        }
-                    }
-                    break;
-                case GameLibrary.WorkshopID.Make_Stonecutting:
+                case GameLibrary.WorkshopID.Forge:
                     {
                         switch (index)
                         {
@@ -846,12 +826,18 @@ namespace Game
                             case 2: return 2;
                             case 3: return 3;
                             case 4: return 4;
-                            case 5: return 5;
-                            case 6: return 6;
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_Bags:
+                case GameLibrary.WorkshopID.MachineShop:
+                    {
+                        switch (index)
+                        {
+                            case 0: return 0;
+                        }
+                    }
+                    break;
+                case GameLibrary.WorkshopID.Stonecutter:
                     {
                         switch (index)
                         {
@@ -865,7 +851,21 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_Food:
+                case GameLibrary.WorkshopID.Leatherworker:
+                    {
+                        switch (index)
+                        {
+                            case 0: return 0;
+                            case 1: return 1;
+                            case 2: return 2;
+                            case 3: return 3;
+                            case 4: return 4;
+                            case 5: return 5;
+                            case 6: return 6;
+                        }
+                    }
+                    break;
+                case GameLibrary.WorkshopID.Kitchen:
                     {
                         switch (index)
                         {
@@ -878,7 +878,7 @@ namespace Game
                         }
                     }
                     break;
-                case GameLibrary.WorkshopID.Make_Clothing:
+                case GameLibrary.WorkshopID.Tailor:
                     {
                         switch (index)
                         {

@@ -570,6 +570,22 @@ namespace GameLibrary
 		Count,
 		Any,
 		Any2H,
+		// Item IDs the code names that no item definition has; they go after the match values so
+		// every saved number keeps its meaning.
+		Keyboard,
+		BroadcasterSize1,
+		BroadcasterSize2,
+		BroadcasterSize3,
+		AutomatonResurrectMk1,
+		MilitaryWip1,
+		ComputerBeamController,
+		CraftedBackpack,
+		MuleBackpack,
+		Partisan,
+		Slingshot,
+		Herb,
+		Insect,
+		Food,
 	}
 
 	/// <summary>

@@ -39,9 +39,21 @@ namespace GameLibrary
         Bonecarver = 27,
         Smelter = 28,
         Prospector = 29,
+        Tannery = 30,
+        InstrumentMaker = 31,
+        Alchemist = 32,
+        Grinder = 33,
+        Tale = 34,
+        Broadcaster = 35,
+        AutomatonResurrect = 36,
+        Military = 37,
+        Construction = 38,
+        Editor = 39,
+        AutomatonResurrectBasic = 40,
+        AutomatonResurrectDeluxe = 41,
 
         /// <summary>
-        /// Count takes the value 30, one past Prospector, so it sizes per-workshop arrays; new
+        /// Count takes the value 42, one past AutomatonResurrectDeluxe, so it sizes per-workshop arrays; new
         /// workshops must go above it.
         /// </summary>
         Count
