@@ -94,7 +94,7 @@ namespace Game
             
             // Only constructions flagged Free clear other characters out of the cell before
             // building.
-            if (!cw.Properties.HasFlag(ConstructionProperty.Free))
+            if (!cw.Properties.HasFlag(ConstructionProperty.BlocksMovement))
             {
                 return base.Progress(character, dt);
             }
@@ -228,7 +228,7 @@ namespace Game
                     // For Free constructions, every object in the cell except one at the
                     // construction's own position is removed or pushed to the worker's cell, and
                     // all but one character are moved out.
-                    if (cw.Properties.HasFlag(ConstructionProperty.Free) && character != null)
+                    if (cw.Properties.HasFlag(ConstructionProperty.BlocksMovement) && character != null)
                     {
                         while (cell.Objects.Count > 1)
                         {

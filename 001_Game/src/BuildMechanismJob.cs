@@ -47,7 +47,7 @@ namespace Game
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			MechanismDef mechanismDef = gameDefs.MechanismDef(buildMechanismJobData.MechanismID);
 			ConstructionDef constructionDef = gameDefs.ConstructionDef(mechanismDef.ConstructionID);
-			if (!constructionDef.Properties.HasFlag(ConstructionProperty.Workbench))
+			if (!constructionDef.Properties.HasFlag(ConstructionProperty.BlocksMovement))
 			{
 				return base.Progress(character, dt);
 			}
@@ -170,7 +170,7 @@ namespace Game
 				// Durable or adjacent-built mechanisms fill the cell, so every other object and
 				// character is pushed out. The loop keeps one object, presumably the new
 				// mechanism.
-				if (constructionDef.Properties.HasFlag(ConstructionProperty.Durable) || constructionDef.BuildAdjacent)
+				if (constructionDef.Properties.HasFlag(ConstructionProperty.BlocksMovement) || constructionDef.BuildAdjacent)
 				{
 					if (character != null)
 					{

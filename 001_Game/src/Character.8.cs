@@ -251,7 +251,7 @@ namespace Game
             {
                 Item item2 = GnomanEmpire.Instance.Map.RemoveWall(Position);
             }
-            else if (Cell().EmbeddedWall is Construction && (Cell().EmbeddedWall as Construction).Properties.HasFlag(GameLibrary.ConstructionProperty.Deconstructable))
+            else if (Cell().EmbeddedWall is Construction && (Cell().EmbeddedWall as Construction).Properties.HasFlag(GameLibrary.ConstructionProperty.BlocksMovement))
             {
                 (Cell().EmbeddedWall as Construction).Deconstruct();
             }

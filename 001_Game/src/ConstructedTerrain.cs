@@ -129,7 +129,7 @@ namespace Game
                 // During cleanup the nav graph is left alone; otherwise a pathable wall gives its
                 // tile back to pathfinding when it is removed.
                 if (!cleanUp) {
-                    if (mProperties.HasFlag(ConstructionProperty.Pathable)) {
+                    if (mProperties.HasFlag(ConstructionProperty.BlocksMovement)) {
                         GnomanEmpire.Instance.Map.NavGraph.AddTile(Position);
                     }
                 }
@@ -170,10 +170,10 @@ namespace Game
                         if (cell.EmbeddedWall != null || cell.Designation != null) {
                             Cell().SetInWall(null);
 
-                            if (mProperties.HasFlag(ConstructionProperty.Pathable)) {
+                            if (mProperties.HasFlag(ConstructionProperty.BlocksMovement)) {
                                 // The flag is cleared so that deleting the floor later does not
                                 // add the old tile to the graph again.
-                                mProperties.ClearFlag(ConstructionProperty.Pathable);
+                                mProperties.ClearFlag(ConstructionProperty.BlocksMovement);
                                 GnomanEmpire.Instance.Map.NavGraph.AddTile(Position);
                             }
 

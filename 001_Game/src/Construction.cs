@@ -443,7 +443,7 @@ namespace Game
 
       // Blocking constructions take their tile out of the path map. PrepareForDeletion puts it
       // back.
-      if (mProperties.HasFlag(ConstructionProperty.BLOCKS_MOVEMENT)) {
+      if (mProperties.HasFlag(ConstructionProperty.BlocksMovement)) {
         GnomanEmpire.Instance.Map.NavGraph.RemoveTile(Position);
       }
 
@@ -478,7 +478,7 @@ namespace Game
         cell.SetInWall(null);
         if (!cleanUp) {
           // Replace nav-graph blockage from this construction being built
-          if (mProperties.HasFlag(ConstructionProperty.BLOCKS_MOVEMENT)) {
+          if (mProperties.HasFlag(ConstructionProperty.BlocksMovement)) {
             GnomanEmpire.Instance.Map.NavGraph.AddTile(Position);
           }
         }

@@ -77,7 +77,7 @@ namespace Game
 
             // Unsupported gates, and tiles drawn from a level below the gate, show the "Working"
             // sprites instead of the floor sprites.
-            if (!mProperties.HasFlag(ConstructionProperty.Supported) || position.Z < Position.Z)
+            if (!mProperties.HasFlag(ConstructionProperty.Walkable) || position.Z < Position.Z)
             {
                 var constructionSpriteDescs = mConstructionDef.StateSprites["Working"];
                 foreach (var sprite in constructionSpriteDescs)
@@ -137,10 +137,10 @@ namespace Game
         {
             // Supported set means the gate is currently closed, so opening is skipped when already
             // open.
-            if (mProperties.HasFlag(ConstructionProperty.Supported))
+            if (mProperties.HasFlag(ConstructionProperty.Walkable))
             {
                 mProperties.ClearFlag(ConstructionProperty.Walkable);
-                mProperties.ClearFlag(ConstructionProperty.BlocksLight);
+                mProperties.ClearFlag(ConstructionProperty.BlocksVerticalLOS);
                 var map = GnomanEmpire.Instance.Map;
                 var belowPos = new Vector3( (int) Position.X, (int) Position.Y, (int) Position.Z - 1 );
                 var belowCell = map.GetCell(belowPos);
@@ -192,7 +192,7 @@ namespace Game
             if (!mProperties.HasFlag(ConstructionProperty.Walkable))
             {
                 mProperties.AddFlag(ConstructionProperty.Walkable);
-                mProperties.AddFlag(ConstructionProperty.BlocksLight);
+                mProperties.AddFlag(ConstructionProperty.BlocksVerticalLOS);
 
                 var map = GnomanEmpire.Instance.Map;
                 var belowPos = new Vector3( (int) Position.X, (int) Position.Y, (int) Position.Z - 1 );

@@ -650,7 +650,7 @@ namespace Game
                 Construction construction = this.embeddedWall as Construction;
                 // An embedded wall blocks walking unless it is a Construction flagged Passable.
                 // Embedded entities that are not Constructions always block.
-                if (construction != null && construction.Properties.HasFlag(ConstructionProperty.Passable))
+                if (construction != null && construction.Properties.HasFlag(ConstructionProperty.Walkable))
                 {
                     return false;
                 }
@@ -675,7 +675,7 @@ namespace Game
             {
                 Construction construction = this.embeddedWall as Construction;
                 // Hatches never block horizontal sight, even when flagged BlockLOS.
-                if (construction != null && construction.Properties.HasFlag(ConstructionProperty.BlockLOS) && !(construction is Hatch))
+                if (construction != null && construction.Properties.HasFlag(ConstructionProperty.BlocksLOS) && !(construction is Hatch))
                 {
                     return true;
                 }
@@ -714,7 +714,7 @@ namespace Game
                 Construction construction = this.embeddedFloor as Construction;
                 // This returns true exactly when the embedded floor is a Construction flagged
                 // Passable. Any other embedded floor lets sight through vertically.
-                return construction != null && construction.Properties.HasFlag(ConstructionProperty.Passable);
+                return construction != null && construction.Properties.HasFlag(ConstructionProperty.Walkable);
             }
             return false;
         }

@@ -553,6 +553,9 @@ namespace GameLibrary
         BlocksLOS = 0x00000002,
         BlocksVerticalLOS = 0x00000004,
         DestroyOnDemolish = 0x00000008,
+        Walkable = 0x00000010,
+        CanSitOn = 0x00000020,
+        TreatsWater = 0x00000040,
     }
 
 
