@@ -85,7 +85,7 @@ namespace Game
                     // and the attack happens only if strength beats that squad's value. Otherwise
                     // this tick does nothing and is retried on the next update.
                     List<SquadDef> squadDefList = FactionDef.Squads
-                                                    .Where((SquadDef s) => s.Type == SquadType.Monster)
+                                                    .Where((SquadDef s) => s.Type == SquadType.BeetleCocoon)
                                                     .OrderBy((SquadDef s) => s.BaseCombatValue)
                                                     .ToList();
                     foreach (SquadDef squadDef in squadDefList)
@@ -163,13 +163,13 @@ namespace Game
 
             // Monster squads become cocoons and Normal squads become active beetles, all at the
             // same spawn point.
-            List<RaceClassDef> raceClasses = GetSquadByType(squadStrength, SquadType.Monster);
+            List<RaceClassDef> raceClasses = GetSquadByType(squadStrength, SquadType.BeetleCocoon);
             foreach (RaceClassDef race in raceClasses)
             {
                 Cocoon cocoon = SpawnCocoon(spawnPos, race);
             }
 
-            raceClasses = GetSquadByType(squadStrength, SquadType.Normal);
+            raceClasses = GetSquadByType(squadStrength, SquadType.Attack);
             foreach (RaceClassDef race in raceClasses)
             {
                 Beetle beetle = SpawnBeetle(spawnPos, race);
@@ -242,7 +242,7 @@ namespace Game
                     {
                         // A non-Monster match only leaves the inner loop. Later squads are still
                         // searched, and if none is a Monster squad, the member spawns as a beetle.
-                        if (squadDef.Type != SquadType.Monster)
+                        if (squadDef.Type != SquadType.BeetleCocoon)
                             break;
 
                         // it's a cocoon that will hatch in a few days and come after us!
@@ -324,7 +324,7 @@ namespace Game
 
             // Hatching always uses a fixed strength of 3, independent of the colony's wealth, and
             // produces at most one beetle.
-            List<RaceClassDef> raceList = GetSquadByType(3, SquadType.Normal);
+            List<RaceClassDef> raceList = GetSquadByType(3, SquadType.Attack);
             if (raceList.Count > 0)
             {
                 Beetle beetle = SpawnBeetle(pos, raceList[random.Next(raceList.Count)]);

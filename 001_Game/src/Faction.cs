@@ -633,7 +633,7 @@ namespace Game
             SquadDef squadDef = null;
             float strength = PlayerSpawnStrength();
             var sortedSquads = mFactionDef.Squads;
-            var eligibleSquads = sortedSquads.Where(squad => squad.Type == SquadType.Naturalhostile);
+            var eligibleSquads = sortedSquads.Where(squad => squad.Type == SquadType.Attack);
             List<SquadDef> potentialSquads = eligibleSquads.OrderByDescending(delegate(SquadDef squad)
                 { return squad.BaseCombatValue; }).ToList();
 
@@ -886,7 +886,7 @@ namespace Game
         public Ambassador SpawnAmbassador(Envoy envoy)
         {
             SquadDef squadDef = null;
-            var eligibleSquads = mFactionDef.Squads.Where(squad => squad.Type == SquadType.Wealthy);
+            var eligibleSquads = mFactionDef.Squads.Where(squad => squad.Type == SquadType.Ambassador);
             List<SquadDef> potentialSquads = eligibleSquads.OrderByDescending(delegate(SquadDef squad)
                 { return squad.BaseCombatValue; }).ToList();
 
@@ -931,7 +931,7 @@ namespace Game
         public Character SpawnMerchant(MarketStall marketStall, Envoy envoy)
         {
             SquadDef squadDef = null;
-            var eligibleSquads = mFactionDef.Squads.Where(squad => squad.Type == SquadType.Simple);
+            var eligibleSquads = mFactionDef.Squads.Where(squad => squad.Type == SquadType.Merchant);
             List<SquadDef> potentialSquads = eligibleSquads.OrderByDescending(delegate(SquadDef squad)
                 { return squad.BaseCombatValue; }).ToList();
 
@@ -1576,7 +1576,7 @@ namespace Game
             float strength = ((difficultySetting.EnemyStrength * pos.Z - 1)
                 / 20.0f) * 4 + 1;
             // This is an enemy faction, select a squad
-            List<SquadDef> sortedSquads = mFactionDef.Squads.Where(s => s.Type == SquadType.Naturalhostile)
+            List<SquadDef> sortedSquads = mFactionDef.Squads.Where(s => s.Type == SquadType.Attack)
                 .OrderByDescending(squad => squad.BaseCombatValue).ToList();
             int squadNum = 0;
             while (strength > 0.0f)

@@ -88,7 +88,7 @@ namespace Game
             }
             // Squads are ordered by descending combat value, so the loop below picks the strongest
             // squad that has at least one race the difficulty allows.
-            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Scout orderby squad.BaseCombatValue descending select squad;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.MantScout orderby squad.BaseCombatValue descending select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             // If we couldn't find a scout group, we are done here
             if (validSquads.Count == 0)
@@ -163,7 +163,7 @@ namespace Game
             {
                 envoy.Return(mDistance);
             }
-            var raceClasseTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Raid orderby raceClass.BaseCombatValue descending select raceClass;
+            var raceClasseTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack orderby raceClass.BaseCombatValue descending select raceClass;
             List<SquadDef> validSquads = raceClasseTypes.ToList();
 
             // If we couldn't find a raiding group, we are done here
@@ -280,7 +280,7 @@ namespace Game
         protected void CreateScoutParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Scout select raceClass;
+            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.MantScout select raceClass;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {
@@ -305,7 +305,7 @@ namespace Game
         public void CreateFoodRaidParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Raid select raceClass;
+            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack select raceClass;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {

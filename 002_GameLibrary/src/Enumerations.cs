@@ -255,7 +255,8 @@ namespace GameLibrary
 		GoblinTunneler,
 		Automaton,
 		BeetleCocoon,
-		Golem
+		Golem,
+		Undesirable
 	}
 
 	/// <summary>
