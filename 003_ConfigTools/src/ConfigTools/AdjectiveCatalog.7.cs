@@ -235,8 +235,8 @@ namespace ConfigTools
 		{
 			if (ac.IsKeyDown(Keys.F2) && ad.IsKeyUp(Keys.F2))
 			{
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Common, ItemID.Sword));
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Common, ItemID.Shield));
+				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Gnome, ItemID.Sword));
+				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Gnome, ItemID.Shield));
 			}
 			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F12) && ad.IsKeyUp(Keys.F12)))
 			{
