@@ -230,7 +230,7 @@ namespace Game
                     if (m_HeldWeapons.Count == 0)
                     {
                         // Example: an Evasion skill of 30 gives a rate of 0.9 + 30/300 = 1.0.
-                        clothingRegainRate = 0.9f + ((m_Character.SkillLevel(CharacterSkillType.Evasion.ToString())) / 300);
+                        clothingRegainRate = 0.9f + ((m_Character.SkillLevel(CharacterSkillType.Dodge.ToString())) / 300);
                     }
                 }
             }

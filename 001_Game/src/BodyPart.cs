@@ -550,7 +550,7 @@ namespace Game
                     }
                     if(attack.StatusEffect == WeaponStatusEffectType.ZombieVirus)
                     {
-                        if(mProperties.HasFlag(BodyPartProperty.ZOMBIABLE))
+                        if(mProperties.HasFlag(BodyPartProperty.Zombiable))
                         {
                             if(mBodySection.Body.Character.RaceDef.ZombieVirusCarrier)
                             {
@@ -569,7 +569,7 @@ namespace Game
                         // picked to hit. For now that attack has 0 for the two trailing
                         // constructor arguments, and its damage entries come from the Weapon and
                         // AttackDef built here.
-                        if(mProperties.HasFlag(BodyPartProperty.CLAW))
+                        if(mProperties.HasFlag(BodyPartProperty.Claw))
                         {
                             hitEffects.Add(string.Format("The {0} is ripped off!", mName));
                             NaturalWeaponDef claw = new NaturalWeaponDef();
@@ -616,14 +616,14 @@ namespace Game
                         {
                             mStatus |= BodyPartStatus.BROKEN;
                         }
-                        if(mProperties.HasFlag(BodyPartProperty.MAIMS))
+                        if(mProperties.HasFlag(BodyPartProperty.Maims))
                         {
                             mStatus |= BodyPartStatus.MAIMED;
                         }
                     }
                     if(attack.StatusEffect == WeaponStatusEffectType.ZombieVirus)
                     {
-                        if(mProperties.HasFlag(BodyPartProperty.ZOMBIABLE))
+                        if(mProperties.HasFlag(BodyPartProperty.Zombiable))
                         {
                             if(mBodySection.Body.Character.RaceDef.ZombieVirusCarrier)
                             {

@@ -78,7 +78,7 @@ namespace Game
 			{
 				MapCell cell = map.GetCell(pos);
 				MaterialProperty wall = GnomanEmpire.Instance.GameDefs.MaterialDef(cell.Wall);
-				if (wall.Type != MaterialType.Embedded)
+				if (wall.Type != MaterialType.Stone)
 				{
 					return false;
 				}

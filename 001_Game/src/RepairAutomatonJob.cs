@@ -21,7 +21,7 @@ namespace Game
         /// Constructor
         /// </summary>
         public RepairAutomatonJob(Vector3 position, Automaton automaton)
-            : base(JobType.RepairAutomaton, position, false, 1.0f, CharacterSkillType.ArmorSmithing, null, true)
+            : base(JobType.RepairAutomaton, position, false, 1.0f, CharacterSkillType.ArmorCrafting, null, true)
         {
             mAutomaton = automaton;
             mAttributeUsed = CharacterAttributeType.Nimbleness;

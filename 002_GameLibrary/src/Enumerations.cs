@@ -124,6 +124,7 @@ namespace GameLibrary
 		Silica,
 		Ceramic,
 		Glass,
+		BlackSteel,
 		/// <summary>
 		/// Count follows the last real material, so its value equals the number of materials and
 		/// can size arrays or bound loops indexed by Material. New materials must go above it, or

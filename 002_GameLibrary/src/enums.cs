@@ -106,6 +106,9 @@ namespace GameLibrary
         HasBlood = 0x00000002,
         HasArtery = 0x00000004,
         Nauseates = 0x00000008,
+        Claw = 0x00000010,
+        Maims = 0x00000020,
+        Zombiable = 0x00000040,
     }
 
 
@@ -356,7 +359,15 @@ namespace GameLibrary
         Bonecarving,
         Prospecting,
 
-        Count
+        Count,
+
+        // Named by code that no skill def has (Accounting) or that clears skills later versions dropped;
+        // after Count so the counted skills and every saved number stay as they were.
+        Accounting,
+        WritingMetalwork,
+        WritingStoneworks,
+        WritingMasonry,
+        CleaningAndButchering
     }
 
 

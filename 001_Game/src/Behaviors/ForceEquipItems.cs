@@ -382,7 +382,7 @@ namespace Game.Behaviors
                    (targetItemID != Item.ITEMID_ANYRANGEDWEAPON) )
                     continue;
 
-                if( (targetMaterialID != Material.MATERIALID_ANY) && (targetMaterialID != itemNeedGoal.MaterialID) )
+                if( (targetMaterialID != MaterialProperty.MATERIALID_NONE) && (targetMaterialID != itemNeedGoal.MaterialID) )
                     continue;
 
                 // Drop existing items in the slot that are worse than the new one
