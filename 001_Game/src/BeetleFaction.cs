@@ -65,7 +65,7 @@ namespace Game
         /// </summary>
         public override void Update(float dt)
         {
-            if (GnomanEmpire.Instance.World.GameMode == GameMode.FortMode)
+            if (GnomanEmpire.Instance.World.GameMode == GameMode.Peaceful)
                 return;
 
             mNextSpawnTime -= dt;

@@ -16,13 +16,13 @@ namespace Game
 			switch (effect)
 			{
 			case ItemEffectType.Food:
-				if (!communityRooms.TryGetValue(RoomType.Dining, out list))
+				if (!communityRooms.TryGetValue(RoomType.Refectory, out list))
 				{
 					return false;
 				}
 				break;
 			case ItemEffectType.Drink:
-				if (!communityRooms.TryGetValue(RoomType.Tavern, out list))
+				if (!communityRooms.TryGetValue(RoomType.RecreationRoom, out list))
 				{
 					return false;
 				}

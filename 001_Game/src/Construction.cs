@@ -540,8 +540,8 @@ namespace Game
       int jVal = (int)Position.Y;
       int kVal = (int)Position.Z;
 
-      int first = (int)TileSet.TileSection.FIRST;
-      int last = (int)TileSet.TileSection.LAST;
+      int first = (int)TileSet.TileSection.AboveLeftCorner;
+      int last = (int)TileSet.TileSection.BelowRightInside;
       // Every tile section of the cell is told that the embedded wall is gone, so neighbouring
       // cells can update their state.
       for (int section = first; section <= last; ++section) {

@@ -1928,7 +1928,7 @@ namespace Game
         {
             if (mFactionDef.Type == FactionType.EnemyCiv)
             {
-                if (GnomanEmpire.Instance.World.GameMode != GameMode.InGame)
+                if (GnomanEmpire.Instance.World.GameMode == GameMode.Peaceful)
                     mReadyToSpawn = false;
             }
         }

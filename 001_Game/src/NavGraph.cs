@@ -1325,7 +1325,7 @@ namespace Game
             // Every link has ID 1. This only posts a message, and 1 is used anyway.
             if (id == 1)
             {
-                GnomanEmpire.Instance.GuiManager.AddMessage(@"FixThis:Found no real graph id", GUI.ConsoleWindow.Channel.SUPPORTED_BUGS);
+                GnomanEmpire.Instance.GuiManager.AddMessage(@"FixThis:Found no real graph id", GUI.ConsoleWindow.Channel.System);
             }
 
             node.NavGraphID = id;

@@ -313,7 +313,7 @@ namespace Game
             if (mReservedSlots + mContainedResources.Count > max)
             {
                 mReservedSlots = max-mContainedResources.Count;
-                GnomanEmpire.Instance.GuiManager.AddMessage("While stocking it, someone has claimed the last reservation on a stockpile storage.", ConsoleWindow.Channel.Jobs);
+                GnomanEmpire.Instance.GuiManager.AddMessage("While stocking it, someone has claimed the last reservation on a stockpile storage.", ConsoleWindow.Channel.General);
             }
         }
 
@@ -325,7 +325,7 @@ namespace Game
             if (mReservedSlots < 0)
             {
                 mReservedSlots=0;
-                GnomanEmpire.Instance.GuiManager.AddMessage("While stocking it, someone has claimed the last reservation on a stockpile storage.", ConsoleWindow.Channel.Jobs);
+                GnomanEmpire.Instance.GuiManager.AddMessage("While stocking it, someone has claimed the last reservation on a stockpile storage.", ConsoleWindow.Channel.General);
             }
         }
 

@@ -42,7 +42,7 @@ namespace Game
         }
         public override int TypeID()
         {
-            return GameEntityType.TILLED_SOIL;
+            return GameEntityType.TilledSoil;
         }
         public override string Name()
         {

@@ -260,14 +260,14 @@ namespace ConfigTools
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Hard:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Brutal;
+					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.SuddenDeath;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
-				case GameMode.Brutal:
+				case GameMode.SuddenDeath:
 					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
-				case GameMode.Sandbox:
+				case GameMode.Custom:
 					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
