@@ -186,7 +186,7 @@ namespace Game
 		public static Job CreateJob(BinaryReader reader)
 		{
 			JobType jobType = (JobType)reader.ReadInt32();
-			switch ((int)jobType)
+			switch ((int)jobType - 1)
 			{
 			case  0:
 				return new MineJob(reader);
