@@ -905,7 +905,7 @@ namespace Game {
                         // definition to pick which component's material colours this part.
                         String materialID = mComponents[constructionDef.ComponentIndex( tilePart.MaterialIndex )].MaterialID;
                         String tileId = tilePart.GetTileID( materialID );
-                        if( tilePart.Orientation != CameraOrientation.FrontLeft ) {
+                        if( tilePart.Orientation != CameraOrientation.None ) {
                             tileId = tileId + GnomanEmpire.Instance.Camera.RotationSpriteSuffix( ( (int)mOrientation + (int)tilePart.Orientation ) );
                         }
 

@@ -278,7 +278,9 @@ namespace GameLibrary
         FrontRight,
         BackRight,
         BackLeft,
-        Count
+        Count,
+        // A workshop tile part whose sprite does not turn with the workshop.
+        None
     }
 
 

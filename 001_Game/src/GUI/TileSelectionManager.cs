@@ -433,7 +433,7 @@ namespace Game.GUI
                             if (tilePart.Position == workshopTileOffset) {
                                 foreach (var wtBack in tilePart.TileParts) {
                                     string spriteWorkshop = wtBack.SpriteID;
-                                    if (wtBack.Orientation != WorkshopOrientation.None) {
+                                    if (wtBack.Orientation != CameraOrientation.None) {
                                         // The tile's own orientation adds to the placement
                                         // rotation to pick the sprite suffix.
                                         spriteWorkshop += camera.RotationSpriteSuffix((int)m_StoredOrientation + (int)wtBack.Orientation);
