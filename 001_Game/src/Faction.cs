@@ -508,7 +508,7 @@ namespace Game
                     }
                     ItemDef newItemDef = GnomanEmpire.Instance.GameDefs.ItemDef(itemID);
                     // Items that have an equipment slot are worn. Everything else is carried.
-                    if (newItemDef.EquipSlot != EquipmentSlot.None)
+                    if (newItemDef.EquipSlot != EquipmentType.None)
                         character.EquipItem(newItem);
                     else
                         character.PickupItem(newItem);

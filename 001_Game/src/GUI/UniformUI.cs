@@ -69,21 +69,21 @@ namespace Game.GUI
 
             // The array is sized by the Undefined value, and each slot is stored at the index of
             // its EquipmentSlot value, so Undefined has to stay after every real slot.
-            _slots = new EquipmentSlotUI[(int)EquipmentSlot.Undefined];
+            _slots = new EquipmentSlotUI[(int)EquipmentType.None];
             
-            _slots[(int)EquipmentSlot.Head] = new EquipmentSlotUI(panel, Strings.UI.Head, GameLibrary.EquipmentType.Head);
-            _slots[(int)EquipmentSlot.Cloak] = new EquipmentSlotUI(panel, Strings.UI.Cloak, GameLibrary.EquipmentType.Back);
-            _slots[(int)EquipmentSlot.Body] = new EquipmentSlotUI(panel, Strings.UI.Body, GameLibrary.EquipmentType.Body);
-            _slots[(int)EquipmentSlot.OffHand] = new EquipmentSlotUI(panel, Strings.UI.OffHand, GameLibrary.EquipmentType.LeftHand);
-            _slots[(int)EquipmentSlot.MainHand] = new EquipmentSlotUI(panel, Strings.UI.MainHand, GameLibrary.EquipmentType.RightHand);
-            _slots[(int)EquipmentSlot.Hands] = new EquipmentSlotUI(panel, Strings.UI.Hands, GameLibrary.EquipmentType.Glove);
-            _slots[(int)EquipmentSlot.Feet] = new EquipmentSlotUI(panel, Strings.UI.Feet, GameLibrary.EquipmentType.Foot);
-            _slots[(int)EquipmentSlot.Legs] = new EquipmentSlotUI(panel, Strings.UI.Legs, GameLibrary.EquipmentType.Leg);
+            _slots[(int)EquipmentType.Head] = new EquipmentSlotUI(panel, Strings.UI.Head, GameLibrary.EquipmentType.Head);
+            _slots[(int)EquipmentType.Back] = new EquipmentSlotUI(panel, Strings.UI.Cloak, GameLibrary.EquipmentType.Back);
+            _slots[(int)EquipmentType.Body] = new EquipmentSlotUI(panel, Strings.UI.Body, GameLibrary.EquipmentType.Body);
+            _slots[(int)EquipmentType.LeftHand] = new EquipmentSlotUI(panel, Strings.UI.OffHand, GameLibrary.EquipmentType.LeftHand);
+            _slots[(int)EquipmentType.RightHand] = new EquipmentSlotUI(panel, Strings.UI.MainHand, GameLibrary.EquipmentType.RightHand);
+            _slots[(int)EquipmentType.Glove] = new EquipmentSlotUI(panel, Strings.UI.Hands, GameLibrary.EquipmentType.Glove);
+            _slots[(int)EquipmentType.Foot] = new EquipmentSlotUI(panel, Strings.UI.Feet, GameLibrary.EquipmentType.Foot);
+            _slots[(int)EquipmentType.Leg] = new EquipmentSlotUI(panel, Strings.UI.Legs, GameLibrary.EquipmentType.Leg);
 
-            weaponBox = _slots[(int)EquipmentSlot.MainHand].ItemBox;
-            shieldBox = _slots[(int)EquipmentSlot.OffHand].ItemBox;
-            weaponMaterialBox = _slots[(int)EquipmentSlot.MainHand].MaterialBox;
-            shieldMaterialBox = _slots[(int)EquipmentSlot.OffHand].MaterialBox;
+            weaponBox = _slots[(int)EquipmentType.RightHand].ItemBox;
+            shieldBox = _slots[(int)EquipmentType.LeftHand].ItemBox;
+            weaponMaterialBox = _slots[(int)EquipmentType.RightHand].MaterialBox;
+            shieldMaterialBox = _slots[(int)EquipmentType.LeftHand].MaterialBox;
 
             uniformSettings = GnomanEmpire.Instance.GameDefs.UniformSettings;
             // The handlers are attached before uniform.ItemIndex is set below, so loading the
@@ -102,11 +102,11 @@ namespace Game.GUI
 
         public override void OnActivate()
         {
-            string weapon = _slots[(int)EquipmentSlot.MainHand].ItemID;
+            string weapon = _slots[(int)EquipmentType.RightHand].ItemID;
             if(GnomanEmpire.Instance.GameDefs.UniformSettings.Is2HWeapon(weapon))
             {
-                Controls.ComboBox weaponMat = _slots[(int)EquipmentSlot.MainHand].ItemBox;
-                Controls.ComboBox shieldMat = _slots[(int)EquipmentSlot.OffHand].ItemBox;
+                Controls.ComboBox weaponMat = _slots[(int)EquipmentType.RightHand].ItemBox;
+                Controls.ComboBox shieldMat = _slots[(int)EquipmentType.LeftHand].ItemBox;
 
                 // This lines up the main-hand item index with the off-hand before the off-hand
                 // boxes are locked.
@@ -116,7 +116,7 @@ namespace Game.GUI
                 }
 
                 shieldMat.Enabled = false;
-                _slots[(int)EquipmentSlot.OffHand].MaterialBox.Enabled = false;
+                _slots[(int)EquipmentType.LeftHand].MaterialBox.Enabled = false;
             }
         }
 
@@ -165,13 +165,13 @@ namespace Game.GUI
                 _slots[i].SelectOptions(box.ItemIndex, i);
             }
 
-            string weapon = _slots[(int)EquipmentSlot.MainHand].ItemID;
+            string weapon = _slots[(int)EquipmentType.RightHand].ItemID;
             if(GnomanEmpire.Instance.GameDefs.UniformSettings.Is2HWeapon(weapon))
             {
                 // This assigns the main-hand material index to itself;
                 // weaponMaterialBox_ItemIndexChanged copies the material to the off-hand if that
                 // assignment raises it.
-                _slots[(int)EquipmentSlot.MainHand].MaterialBox.ItemIndex = _slots[(int)EquipmentSlot.MainHand].MaterialBox.ItemIndex;
+                _slots[(int)EquipmentType.RightHand].MaterialBox.ItemIndex = _slots[(int)EquipmentType.RightHand].MaterialBox.ItemIndex;
             }
         }
 
@@ -225,7 +225,7 @@ namespace Game.GUI
                 return;
             }
 
-            string weapon = _slots[(int)EquipmentSlot.MainHand].ItemID;
+            string weapon = _slots[(int)EquipmentType.RightHand].ItemID;
             if(uniformSettings.Is2HWeapon(weapon))
             {
                 // Without this check, each assignment would raise the other box's handler again.
@@ -238,7 +238,7 @@ namespace Game.GUI
             else
             {
                 // This branch covers switching from a two-handed weapon to a one-handed one.
-                string shield = _slots[(int)EquipmentSlot.OffHand].ItemID;
+                string shield = _slots[(int)EquipmentType.LeftHand].ItemID;
                 if(uniformSettings.Is2HWeapon(shield))
                 {
                     // The weapon is no longer two-handed, but the off-hand still holds the
@@ -255,7 +255,7 @@ namespace Game.GUI
                 return;
             }
 
-            string shield = _slots[(int)EquipmentSlot.OffHand].ItemID;
+            string shield = _slots[(int)EquipmentType.LeftHand].ItemID;
             if(uniformSettings.Is2HWeapon(shield))
             {
                 // A disabled off-hand box means the weapon handler made this change, so the value
@@ -287,7 +287,7 @@ namespace Game.GUI
                 return;
             }
 
-            string shield = _slots[(int)EquipmentSlot.OffHand].ItemID;
+            string shield = _slots[(int)EquipmentType.LeftHand].ItemID;
             if(uniformSettings.Is2HWeapon(shield))
             {
                 if(shieldMaterialBox.ItemIndex != weaponMaterialBox.ItemIndex)
