@@ -170,7 +170,7 @@ namespace Game
             string sliver = Prospector.Prospect(material.Type);
 
             if (!coreSpawned)
-                if (sliver == ItemID.None.ToString())
+                if (sliver == MaterialProperty.MATERIALID_NONE)
                     chanceMax = 1;
 
             int chanceTotal = 0;
@@ -205,7 +205,7 @@ namespace Game
 
             if (!coreSpawned)
             {
-                if (sliver != ItemID.None.ToString())
+                if (sliver != MaterialProperty.MATERIALID_NONE)
                 {
                     ProspectorSettings ps = defs.ProspectorSettings;
                     fortress.CreateItem(new Item(Position, ps.MetalSliverItemID, sliver));

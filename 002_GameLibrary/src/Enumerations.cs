@@ -124,6 +124,7 @@ namespace GameLibrary
 		Silica,
 		Ceramic,
 		Glass,
+		BlackSteel,
 		/// <summary>
 		/// Count follows the last real material, so its value equals the number of materials and
 		/// can size arrays or bound loops indexed by Material. New materials must go above it, or
@@ -255,7 +256,8 @@ namespace GameLibrary
 		GoblinTunneler,
 		Automaton,
 		BeetleCocoon,
-		Golem
+		Golem,
+		Undesirable
 	}
 
 	/// <summary>
@@ -570,6 +572,22 @@ namespace GameLibrary
 		Count,
 		Any,
 		Any2H,
+		// Item IDs the code names that no item definition has; they go after the match values so
+		// every saved number keeps its meaning.
+		Keyboard,
+		BroadcasterSize1,
+		BroadcasterSize2,
+		BroadcasterSize3,
+		AutomatonResurrectMk1,
+		MilitaryWip1,
+		ComputerBeamController,
+		CraftedBackpack,
+		MuleBackpack,
+		Partisan,
+		Slingshot,
+		Herb,
+		Insect,
+		Food,
 	}
 
 	/// <summary>

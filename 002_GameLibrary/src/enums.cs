@@ -106,6 +106,9 @@ namespace GameLibrary
         HasBlood = 0x00000002,
         HasArtery = 0x00000004,
         Nauseates = 0x00000008,
+        Claw = 0x00000010,
+        Maims = 0x00000020,
+        Zombiable = 0x00000040,
     }
 
 
@@ -275,7 +278,9 @@ namespace GameLibrary
         FrontRight,
         BackRight,
         BackLeft,
-        Count
+        Count,
+        // A workshop tile part whose sprite does not turn with the workshop.
+        None
     }
 
 
@@ -356,7 +361,15 @@ namespace GameLibrary
         Bonecarving,
         Prospecting,
 
-        Count
+        Count,
+
+        // Named by code that no skill def has (Accounting) or that clears skills later versions dropped;
+        // after Count so the counted skills and every saved number stay as they were.
+        Accounting,
+        WritingMetalwork,
+        WritingStoneworks,
+        WritingMasonry,
+        CleaningAndButchering
     }
 
 
@@ -553,6 +566,9 @@ namespace GameLibrary
         BlocksLOS = 0x00000002,
         BlocksVerticalLOS = 0x00000004,
         DestroyOnDemolish = 0x00000008,
+        Walkable = 0x00000010,
+        CanSitOn = 0x00000020,
+        TreatsWater = 0x00000040,
     }
 
 
