@@ -12,6 +12,9 @@ namespace Game
 	/// </summary>
 	public sealed class AIDirector
 	{
+		/// <summary>Race of a trade good that is an item (goods of this race are not recruits).</summary>
+		public const string MALE_RACE_ID = nameof(GameLibrary.RaceID.Gnome);
+
 		private System.Collections.Generic.Dictionary<uint, Faction> mFactions;
 
 		/// <summary>

@@ -81,7 +81,7 @@ namespace Game
 
 		protected override string MaterialAtIndex(int index)
 		{
-			var allComponents = mComponents[MainComponentIndex].History.Components;
+			var allComponents = mComponents[0].History.Components;
 
 			if (index >= 0 && index < allComponents.Count)
 			{

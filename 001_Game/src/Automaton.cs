@@ -226,7 +226,7 @@ namespace Game
 
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
-			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Material.None, ItemQuality.Poor, true, false, false);
+			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, MaterialProperty.MATERIALID_NONE, ItemQuality.Poor, true, false, false);
 			if (TryToUseItem(fuel))
 				return;
 		}
@@ -242,7 +242,7 @@ namespace Game
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
 			RefuelAutomatonJob job = new RefuelAutomatonJob(Position, this);
-			job.RequiredComponents.Add(new JobComponent(settings.FuelItemID, Material.None));
+			job.RequiredComponents.Add(new JobComponent(settings.FuelItemID, MaterialProperty.MATERIALID_NONE));
 
 			GnomanEmpire.Instance.Fortress.JobBoard.AddJob(job);
 		}
@@ -277,8 +277,8 @@ namespace Game
 		public override BodyPartItem Killed()
 		{
 			List<BodyPart> allIntegratedParts = new List<BodyPart>();
-			// The core's BodyIndex indexes this list of integrated parts, so an empty list means
-			// there is nothing to salvage.
+			// The first integrated part is the core, so an empty list means there is nothing to
+			// salvage.
 			Body.GetBodyPartsWithFuction(BodyFunction.InternalOrgan, ref allIntegratedParts);
 
 			if (allIntegratedParts.Count == 0)
@@ -289,7 +289,7 @@ namespace Game
 			if (faction == null || faction.DeceasedMembers.ContainsKey(ID))
 				return null;
 
-			float damageAmount = allIntegratedParts[_Core.BodyIndex].DamageLevel(BodyDamageType.Disabled);
+			float damageAmount = allIntegratedParts[0].DamageLevel(DamageType.Blunt);
 
 			Fortress fort = GnomanEmpire.Instance.Fortress;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;

@@ -9,7 +9,7 @@ namespace Game
         {
             this.mRaceID = raceID;
             this.mGender = gender;
-            this.mItemID = Item.NO_ITEM;
+            this.mItemID = GameLibrary.ItemDef.ITEMID_NONE;
             this.mMaterialID = Map.NO_MATERIAL;
             this.mQuality = GameLibrary.ItemQuality.Any;
             this.mQuantity = quantity;
@@ -226,7 +226,7 @@ namespace Game
         }
         public bool IsItem()
         {
-            return this.mItemID != Item.NO_ITEM;
+            return this.mItemID != GameLibrary.ItemDef.ITEMID_NONE;
         }
         /// <summary>
         /// For items, the quality word comes first and already ends in a space, for example "Good "

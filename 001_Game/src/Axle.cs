@@ -158,7 +158,7 @@ namespace Game
             {
                 if (!Cell().HasFloor())
                 {
-                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(sprites[0].SpriteID + DesignMode.RootSpriteSuffix), screenPos, baseColor);
+                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(sprites[0].SpriteID + "Root"), screenPos, baseColor);
                 }
             }
 

@@ -104,7 +104,7 @@ namespace Game
         public void AnnounceNewBlueprints(string charName)
         {
             NotificationManager nMgr = GnomanEmpire.Instance.World.NotificationManager;
-            string beginning = charName + " invented " + (char)NotificationToken.ItemLink;
+            string beginning = charName + " invented ";
             //get all recently unlocked blueprints and let the player know
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             foreach (KeyValuePair<string, BlueprintDef> pair in gameDefs.BlueprintDefs)

@@ -70,6 +70,15 @@ namespace Game
                 GnomanEmpire.Instance.EntityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), screenCoords, color);
             }
         }
+        /// <summary>
+        /// The door stands open while a character is in its cell; a state the definition has no
+        /// sprites for draws nothing.
+        /// </summary>
+        private string GetCurrentState()
+        {
+            string state = Cell().Characters.Count > 0 ? "Open" : "Closed";
+            return mConstructionDef.StateSprites.ContainsKey(state) ? state : "";
+        }
         public override void Deconstruct()
         {
             // Leaving the rooms must mirror joining them in OnSpawn, or rooms keep a stale

@@ -110,8 +110,8 @@ namespace Game
 		protected override bool ShouldDraw()
 		{
 			if (mMouseHovered ||
-				GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == TileSelectionManager.JobTypes.FarmRemove ||
-				GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == TileSelectionManager.JobTypes.FarmArea ||
+				GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.RemoveDesignation ||
+				GnomanEmpire.Instance.Region.TileSelectionManager.NextJob == JobType.CreateFarm ||
 				GnomanEmpire.Instance.Settings.ShowFarms)
 				return true;
 

@@ -134,7 +134,7 @@ namespace Game
 			this.mClip = true;
 			this.mHarvest = true;
 			this.mFell = false;
-			this.mClippingMaterial = Item.NO_MATERIAL;
+			this.mClippingMaterial = MaterialProperty.MATERIALID_NONE;
 			this.mPriority = 3;
 			this.mSuspended = false;
 		}
@@ -252,7 +252,7 @@ namespace Game
 		{
 			// With no clipping material set, the plain grove name is used. Otherwise the name
 			// includes the material, looked up by its ID.
-			if (this.mClippingMaterial == Item.NO_MATERIAL)
+			if (this.mClippingMaterial == MaterialProperty.MATERIALID_NONE)
 			{
 				return Strings.Designations.Grove;
 			}

@@ -88,7 +88,7 @@ namespace Game
                 // Saves older than the trader-complete version get fresh rates, and any trade in
                 // progress is cancelled on both sides. This applies only to goblin factions.
                 Faction fact = GnomanEmpire.Instance.World.AIDirector.Faction(FactionID);
-                if (fact.FactionDef.SubType == (int)FactionDefSubTypes.GOBLIN)
+                if (fact is GoblinFaction)
                 {
                     m_TradeGoods.RegenerateRates(RaceClassDef.TradeModifiers);
                     m_TradeGoods.CancelTrade();

@@ -121,9 +121,9 @@ namespace Game
                     if ( amount <= 0 )
                         continue;
 
-                    // Goods whose ItemID is the adventurer name are recruits built from race and
-                    // gender; all others are item stacks.
-                    if ( good.ItemID == Character.AdventurerName )
+                    // Goods with no item ID are recruits built from race and gender; all others are
+                    // item stacks.
+                    if ( good.ItemID == ItemDef.ITEMID_NONE )
                         mAvailableGoods.Add( new AvailableGood( good.RaceID, good.Gender, amount, good.FixedValue ) );
                     else
                         mAvailableGoods.Add( new AvailableGood( good.ItemID, good.MaterialID, good.Quality, amount, good.FixedValue ) );

@@ -312,7 +312,7 @@ namespace Game
 
         public override void ShowUI()
         {
-            GUIManager guiManager = GnomanEmpire.Instance.GuiManager;
+            GuiManager guiManager = GnomanEmpire.Instance.GuiManager;
             guiManager.HUD.ShowWindow(new PastureUI(guiManager.Manager, this));
         }
 

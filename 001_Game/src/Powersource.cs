@@ -44,7 +44,7 @@ namespace Game
             {
                 // The windmill sound is created here and again after loading, because mSFX is not
                 // serialized.
-                mSFX = new SFXEvent(SFXLibrary.SkyBorn.mainEvent, Position);
+                mSFX = new SFXEvent("windmill", Position);
             }
         }
 
@@ -67,7 +67,7 @@ namespace Game
 
             if (GnomanEmpire.Instance.GameDefs.MechanismSettings.IsWindmill(MechanismID))
             {
-                mSFX = new SFXEvent(SFXLibrary.SkyBorn.mainEvent, Position);
+                mSFX = new SFXEvent("windmill", Position);
             }
         }
         #endregion

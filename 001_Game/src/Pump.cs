@@ -160,7 +160,7 @@ namespace Game
 				var spriteID = spriteDesc.GetSpriteID(MaterialID);
 				var materialID = mComponents[constructionDef.ComponentIndex(spriteDesc.MaterialIndex)].MaterialID;
 				var spriteColor = gameDefs.MaterialDef(materialID).ConvertColor(lightLevel);
-				entityMan.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteID), screenPosition, spriteDesc.MaterialIndex == SpriteDesc.MainMaterialIndex ? materialColor : spriteColor);
+				entityMan.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteID), screenPosition, spriteDesc.MaterialIndex == 0 ? materialColor : spriteColor);
 			}
 		}
 

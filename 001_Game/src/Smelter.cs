@@ -148,7 +148,7 @@ namespace Game
 				if (workshopJob.CraftTo > 0)
 				{
 					var material = workshopJob.MaterialIDs[0];
-					if (workshopJob.CraftableItem.ConversionMaterial != Item.ConversionMaterialNone)
+					if (workshopJob.CraftableItem.ConversionMaterial != CraftableItem.CONVERSIONMATERIAL_NONE)
 					{
 						material = workshopJob.CraftableItem.ConversionMaterial;
 					}
@@ -333,7 +333,7 @@ namespace Game
 					continue;
 				}
 				//we've found a matching craftable item
-				var smeltJob = new WorkshopJob(this, craftableItem, new List<string>() { item.MaterialID, Item.ConversionMaterialNone }, ItemQuality.Poor, true);
+				var smeltJob = new WorkshopJob(this, craftableItem, new List<string>() { item.MaterialID, CraftableItem.CONVERSIONMATERIAL_NONE }, ItemQuality.Poor, true);
 				SelectAndCreateJob(smeltJob);
 				// Only the first matching recipe is tried; the result is whatever
 				// SelectAndCreateJob left in selectedJob.

@@ -49,8 +49,7 @@ namespace Game
     {
         //Used from Job.Clone
         public TradeItemJob(Vector3 position, TradeItemJobData data)
-            : base(Job.JobType.TradeItem, position, false, MaterialRequirement.One, CharacterSkillType.Hauling,
-                  (int)JobPriority.Lowest, (JobData)data , true)
+            : base(JobType.TradeItem, position, false, 1f, 0, (JobData)data , true)
         { }
 
         //Load from stream

@@ -31,7 +31,7 @@ namespace Game
             m_containedResources = new List<Item>();
             // New troughs start with blue fish on stone, and stone acts as "any material" in
             // SetFoodSource and RefreshFoodSource.
-            m_foodItemID = Item.BlueFishID;
+            m_foodItemID = Tags.O_BlueFish;
             m_foodMaterialID = Map.MatStone;
         }
 
@@ -49,18 +49,18 @@ namespace Game
 
             // Saves older than IndexMovedVersion stored the food item as an int, which is
             // converted to a string ID.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GameSettings.Instance.IndexMovedVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 97)
                 m_foodItemID = Item.ConvertItemID(reader.ReadInt32(), false);
             else
                 m_foodItemID = reader.ReadString();
 
             // Material IDs went through several formats; each save version range is converted by
             // its matching routine before use.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GameSettings.Instance.MaterialIDVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 34)
                 m_foodMaterialID = Map.ConvertMaterialID(reader.ReadInt32());
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GameSettings.Instance.MaterialIDString_Pre76Version)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < 76)
                 m_foodMaterialID = Map.ConvertMaterialID_Pre76(reader.ReadString());
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GameSettings.Instance.MaterialIDString_Pre78Version)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < 78)
                 m_foodMaterialID = Map.ConvertMaterialID_Pre78(reader.ReadString());
             else
                 m_foodMaterialID = reader.ReadString();

@@ -9,8 +9,9 @@ namespace GameLibrary
     public sealed class CraftableItem
     {
         public string ItemID;
+        public const string CONVERSIONMATERIAL_NONE = "MATERIAL_NONE";
         [ContentSerializer(Optional = true)]
-        public string ConversionMaterial = "MATERIAL_NONE";
+        public string ConversionMaterial = CONVERSIONMATERIAL_NONE;
         [ContentSerializer(Optional = true)]
         public uint Quantity = 1;
         public string SkillUsed;
