@@ -617,7 +617,7 @@ namespace Game.GUI
 			// Below the desired raid value the offer is too small; up to twice that is marginal;
 			// twice or more is generous. With a desired value of 100, 150 is marginal and 200 is
 			// generous.
-			int num = GoblinFaction.DesiredRaidValue();
+			uint num = GoblinFaction.DesiredRaidValue();
 			if (offerValue < (float)num)
 			{
 				return Strings.DefunctGoblinLife;

@@ -4,7 +4,6 @@ using Game;
 using Game.GUI;
 using Game.GUI.Controls;
 using GameLibrary;
-using GameLibrary.Entity;
 
 namespace Game.GUI
 {

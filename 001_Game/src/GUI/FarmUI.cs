@@ -1,5 +1,4 @@
 using GameLibrary;
-using GameLibrary.Entity;
 using Game.GUI.Controls;
 using Game;
 

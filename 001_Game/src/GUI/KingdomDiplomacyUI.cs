@@ -33,13 +33,13 @@ namespace Game.GUI
 			{
 				Faction faction = kvpair.Value;
 				// Only holy and minor factions are listed; all other types are skipped.
-				if ( faction.FactionDef.Type != FactionDef.FactionType.Holy && 
-					faction.FactionDef.Type != FactionDef.FactionType.Minor )
+				if ( faction.FactionDef.Type != GameLibrary.FactionType.Holy && 
+					faction.FactionDef.Type != GameLibrary.FactionType.Minor )
 					continue;
 
 				// holy factions are left out on easy, when no race is allowed, and up to day 12000
-				if ( faction.FactionDef.Type == FactionDef.FactionType.Holy &&
-					(difficulty.Difficulty == DifficultySetting.DifficultyType.Easy ||
+				if ( faction.FactionDef.Type == GameLibrary.FactionType.Holy &&
+					(difficulty.Difficulty == GameMode.Easy ||
 					 faction.IsAnyRaceAllowed() == false ||
 					 GnomanEmpire.Instance.Region.Day <= 12000) )
 				{

@@ -55,7 +55,7 @@ namespace Game.GUI
             this.txtDifficulty.Width = A.ConstantPool.GetInt32(90488);
             // When DayChanged is set, the label gets a different width and the enum value is
             // appended in parentheses, for example "...(X)" where X is the enum's ToString.
-            if (GnomanEmpire.Instance.World.DifficultySettings.DayChanged != DifficultyChangedType.NotChanged)
+            if (GnomanEmpire.Instance.World.DifficultySettings.DayChanged != 0)
             {
                 this.txtDifficulty.Width = A.ConstantPool.GetInt32(90496);
                 this.txtDifficulty.Text = string.Format("{0}({1})", this.txtDifficulty.Text, GnomanEmpire.Instance.World.DifficultySettings.DayChanged);
@@ -69,7 +69,7 @@ namespace Game.GUI
             btnChangeDifficulty = null;
             // The change button exists only for Custom difficulty. For any other level the field
             // stays null.
-            if (GnomanEmpire.Instance.World.DifficultySettings.Difficulty == DifficultyLevel.Custom)
+            if (GnomanEmpire.Instance.World.DifficultySettings.Difficulty == GameMode.Custom)
             {
                 this.btnChangeDifficulty = new Button(this.Manager);
                 this.btnChangeDifficulty.Init();
@@ -281,7 +281,7 @@ namespace Game.GUI
             // Uses different width keys from SetupPanel, so the two widths can differ after the
             // first activation.
             this.txtDifficulty.Width = A.ConstantPool.GetInt32(90816);
-            if(GnomanEmpire.Instance.World.DifficultySettings.DayChanged != DifficultyChangedType.NotChanged)
+            if(GnomanEmpire.Instance.World.DifficultySettings.DayChanged != 0)
             {
                 this.txtDifficulty.Width = A.ConstantPool.GetInt32(90824);
                 this.txtDifficulty.Text = string.Format("{0}({1})", this.txtDifficulty.Text, GnomanEmpire.Instance.World.DifficultySettings.DayChanged);
@@ -289,7 +289,7 @@ namespace Game.GUI
             this.btnChangeDifficulty = null;
             // Same rule as in SetupPanel: a fresh button is created only while the difficulty is
             // Custom.
-            if (GnomanEmpire.Instance.World.DifficultySettings.Difficulty == DifficultyLevel.Custom)
+            if (GnomanEmpire.Instance.World.DifficultySettings.Difficulty == GameMode.Custom)
             {
                 this.btnChangeDifficulty = new Button(this.Manager);
                 this.btnChangeDifficulty.Init();

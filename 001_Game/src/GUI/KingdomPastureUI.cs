@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using GameLibrary;
 using Game.GUI;
 using Game.GUI.Controls;
 

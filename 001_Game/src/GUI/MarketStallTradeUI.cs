@@ -366,7 +366,7 @@ namespace Game.GUI
                     else
                     {
                         // The new row is built from requestAmount, not from the list entry.
-                        this.merchantGoods.AddGood(new AvailableGood(requestedGood, requestAmount), merchant.TradeGoods);
+                        this.merchantGoods.AddGood(new AvailableGood(requestedGood, requestAmount), merchant.TradeGoods, false);
                     }
                     label2.Text = string.Format("{0}'s Offer: {1}", merchant.Name(), merchant.OfferAmount);
                 };
@@ -406,7 +406,7 @@ namespace Game.GUI
                     }
                     else
                     {
-                        this.merchantOffer.AddGood(new AvailableGood(offeredGood, offerAmount), merchant.TradeGoods);
+                        this.merchantOffer.AddGood(new AvailableGood(offeredGood, offerAmount), merchant.TradeGoods, false);
                     }
                     label2.Text = string.Format("{0}'s Offer: {1}", merchant.Name(), merchant.OfferAmount);
                 };
@@ -459,7 +459,7 @@ namespace Game.GUI
                     // so their indexes stay aligned.
                     AvailableGood newGoodStack = new AvailableGood(removedGood, requestAmount);
                     this.availableGoods.Add(newGoodStack);
-                    this.traderGoods.AddGood(newGoodStack, merchant.TradeGoods);
+                    this.traderGoods.AddGood(newGoodStack, merchant.TradeGoods, false);
                 };
             traderRequestDeleteButton.Click += delegate
                 {
@@ -498,7 +498,7 @@ namespace Game.GUI
                     tradeButton.Enabled = tShop.CanTrade();
                     if (tIndex == -1)
                     {
-                        this.traderOffer.AddGood(new AvailableGood(good, requestAmount), merchant.TradeGoods);
+                        this.traderOffer.AddGood(new AvailableGood(good, requestAmount), merchant.TradeGoods, false);
                     }
                     else
                     {

@@ -1,4 +1,5 @@
 using System;
+using GameLibrary;
 using Game.GUI;
 using Game.GUI.Controls;
 

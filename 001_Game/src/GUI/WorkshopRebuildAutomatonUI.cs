@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using GameLibrary;
 using Game.GUI.Controls;
 
 namespace Game.GUI
