@@ -53,8 +53,8 @@ namespace Game.GUI
             this.txtDifficulty.Margins = new Margins(A.ConstantPool.GetInt32(90472), A.ConstantPool.GetInt32(90476), A.ConstantPool.GetInt32(90480), A.ConstantPool.GetInt32(90484));
             this.txtDifficulty.Text = string.Format(StringTable.GetString("summary.difficulty2"), GnomanEmpire.Instance.World.DifficultySettings.DifficultyString());            
             this.txtDifficulty.Width = A.ConstantPool.GetInt32(90488);
-            // When DayChanged is set, the label gets a different width and the enum value is
-            // appended in parentheses, for example "...(X)" where X is the enum's ToString.
+            // When DayChanged is set, the label gets a different width and the change day is
+            // appended in parentheses, for example "...(X)" where X is that day.
             if (GnomanEmpire.Instance.World.DifficultySettings.DayChanged != 0)
             {
                 this.txtDifficulty.Width = A.ConstantPool.GetInt32(90496);
