@@ -104,6 +104,7 @@ namespace Game
 						case GameLibrary.FactionType.EnemySmall:
 						case GameLibrary.FactionType.Orcs:
 						case GameLibrary.FactionType.Neutral:
+						case GameLibrary.FactionType.Subteranean:
 						{
 							Faction faction2 = new Faction(reader, this);
 							this.mFactions.Add(faction2.ID, faction2);

@@ -15,6 +15,9 @@ namespace Game
     /// </summary>
     public sealed class Ambassador : Character
     {
+        /// <summary>Seconds of met requirements that earn one unit of loyalty: one game day.</summary>
+        const float AmbassadorTokenTimeNeeded = Region.FullDayLength;
+
         private Microsoft.Xna.Framework.Vector3 mExitAt;
         private bool mLeaving;
         private bool mRequirementsMet;
@@ -56,7 +59,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return BasicTypeIDs.BASE_CHAR_TYPEID;
+            return (int)GameEntityType.Ambassador;
         }
 
         public override void Update( float dt )
@@ -67,11 +70,11 @@ namespace Game
             {
                 // Loyalty gains one unit per AmbassadorTokenTimeNeeded seconds of happiness, and
                 // is capped at AmbassadorTokenTimeNeeded.
-                mLoyalty = Math.Min( mLoyalty + dt / GameWorld.AmbassadorTokenTimeNeeded, GameWorld.AmbassadorTokenTimeNeeded );
+                mLoyalty = Math.Min( mLoyalty + dt / AmbassadorTokenTimeNeeded, AmbassadorTokenTimeNeeded );
             }
             else
             {
-                mLoyalty -= dt / GameWorld.AmbassadorTokenTimeNeeded;
+                mLoyalty -= dt / AmbassadorTokenTimeNeeded;
                 if (mLoyalty < 0.0f)
                 {
                     // Nothing here clears leaving, so the decision to go stands even if the

@@ -91,7 +91,7 @@ namespace Game
         }
         public override int TypeID()
         {
-            return 1100;
+            return (int)GameEntityType.Beetle;
         }
         /// <summary>
         /// Called once a frame.

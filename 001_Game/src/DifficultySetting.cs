@@ -213,6 +213,18 @@ namespace Game
             }
         }
 
+        // Wild animal spawning (WildFaction): seconds between spawns, the shorter first wait of a
+        // game joined after day one, and the strength curve
+        // max * ratio * wealth / (postScale + ratio * wealth) + min, rolled between the random bounds.
+        public float WildAnimalSpawnTime { get { return 60.0f; } }
+        public float MinimumWildAnimalSpawnTime { get { return 30.0f; } }
+        public float WildAnimalSpawnMax { get { return 10.0f; } }
+        public float WildAnimalSpawnRatio { get { return 0.01f; } }
+        public float WildAnimalSpawnMin { get { return 1.0f; } }
+        public float WildAnimalSpawnDamagePostScale { get { return 50.0f; } }
+        public float WildAnimalSpawnRandomMin { get { return 0.5f; } }
+        public float WildAnimalSpawnRandomMax { get { return 1.5f; } }
+
         public uint DayChanged
         {
             get
@@ -316,7 +328,7 @@ namespace Game
             metalDepth = 1;
             metalAmount = 1;
             enemyStrength = 1.0f;
-            attackRate = 0.0f;
+            attackRate = 1.0f;
             attackSize = 1.0f;
             bStrengthIncreasesOverTime = false;
             disallowGoblinTunneler = false;
@@ -351,7 +363,7 @@ namespace Game
             metalDepth = 0;
             metalAmount = 0;
             enemyStrength = 0.5f;
-            attackRate = 0.0f;
+            attackRate = 1.0f;
             attackSize = 1.0f;
             bStrengthIncreasesOverTime = false;
             disallowGoblinTunneler = false;
@@ -365,7 +377,7 @@ namespace Game
             metalDepth = 2;
             metalAmount = 2;
             enemyStrength = 1.5f;
-            attackRate = 0.0f;
+            attackRate = 1.0f;
             attackSize = 1.0f;
             bStrengthIncreasesOverTime = false;
             disallowGoblinTunneler = true;
@@ -379,7 +391,7 @@ namespace Game
             metalDepth = 2;
             metalAmount = 2;
             enemyStrength = 3.0f;
-            attackRate = 0.0f;
+            attackRate = 1.0f;
             attackSize = 3.0f;
             bStrengthIncreasesOverTime = false;
             disallowGoblinTunneler = true;

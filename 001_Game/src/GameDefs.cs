@@ -10,6 +10,11 @@ namespace Game
     /// </summary>
     public sealed partial class GameDefs
     {
+        /// <summary>
+        /// Liquid amount (a full cell is 1) above which a cell holds no air to breathe.
+        /// </summary>
+        public const float SUFFOCATION_THRESHOLD = 0.5f;
+
         public GameDefs()
         {
             this.itemSettings = new ItemSettings();

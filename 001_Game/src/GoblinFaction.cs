@@ -173,7 +173,7 @@ namespace Game
 
 		    var validSquads =
 		        from squad in values
-		        where SquadDef.Squad_type.goblin_raider == squad.Type
+		        where SquadType.GoblinRaider == squad.Type
 		        select squad;
 
 		    var combatGroups = (from goblin in validSquads
@@ -234,7 +234,7 @@ namespace Game
 
 		    var validSquads =
 		        from squad in values
-		        where SquadDef.Squad_type.goblin_tunneler == squad.Type
+		        where SquadType.GoblinTunneler == squad.Type
 		        select squad;
 
 		    var combatGroups = (from goblin in validSquads
@@ -379,7 +379,7 @@ namespace Game
 				DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
 				float num = envoy.Strength;
 
-				if (FactionDef.Type == SquadDef.Squad_type.goblin_raider || FactionDef.Type == SquadDef.Squad_type.goblin_tunneler )
+				if (envoy.Type == EnvoyType.Raid || envoy.Type == EnvoyType.TunnelRaid)
 				{
 					if (this.Members.Count == 0 && num > A.ConstantPool.GetSingle(80244))
 					{
@@ -398,7 +398,7 @@ namespace Game
 
 			    var validSquads =
 			        from squad in values
-			        where SquadDef.Squad_type.goblin_raider == squad.Type
+			        where SquadType.GoblinRaider == squad.Type
 			        orderby squad.BaseCombatValue descending
 			        select squad;
                 List<SquadDef> combatGroups = validSquads.ToList();
@@ -636,8 +636,8 @@ namespace Game
 
             var validSquads =
 			    from squad in values
-			    where SquadDef.Squad_type.goblin_raider == squad.Type ||
-			          SquadDef.Squad_type.goblin_tunneler == squad.Type
+			    where SquadType.GoblinRaider == squad.Type ||
+			          SquadType.GoblinTunneler == squad.Type
 			    select squad;
 
 		    var combatGroups = validSquads.ToList();

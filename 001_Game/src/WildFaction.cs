@@ -45,7 +45,7 @@ namespace Game
             // The timer counts down even in creative mode, so leaving creative mode can trigger a
             // spawn straight away.
             mNextSpawnTime -= dt;
-            if (GnomanEmpire.Instance.World.GameMode == GameWorldMode.Creative)
+            if (GnomanEmpire.Instance.World.GameMode == GameMode.Peaceful)
             {
                 return;
             }

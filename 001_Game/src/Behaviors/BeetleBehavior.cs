@@ -1,7 +1,6 @@
 namespace Game.Behaviors
 {
     using BehaviorTree;
-    using GameLibrary.Extensions;
     using Microsoft.Xna.Framework;
 
     /// <summary>

@@ -1,4 +1,5 @@
 using Game.BehaviorTree;
+using GameLibrary;
 
 namespace Game.Behaviors {
     /// <summary>

@@ -98,10 +98,10 @@ namespace Game.Behaviors
 				// being contiguous in the enum.
 				string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
 
-				if( targetItemID == Item.ITEMID_NONE )
+				if( targetItemID == ItemDef.ITEMID_NONE )
                     character.DropItem( slot );
 
-                else if( (targetItemID != Item.ITEMID_ANYWEAPON) && (targetItemID != Item.ITEMID_ANYRANGEDWEAPON) )
+                else if( (targetItemID != ItemDef.ITEMID_ANY) && (targetItemID != ItemDef.ITEMID_ANY2H) )
                 {
 					List<Item> existingItems = character.Body.HeldItemsInSlot( slot );
 
@@ -123,9 +123,9 @@ namespace Game.Behaviors
 					{
                         // Any-weapon slots reject two-handed weapons, and any-ranged-weapon slots
                         // reject everything that is not two-handed.
-                        if( (targetItemID == Item.ITEMID_ANYWEAPON) && (uniformSettings.Is2HWeapon(item.ItemID)) )
+                        if( (targetItemID == ItemDef.ITEMID_ANY) && (uniformSettings.Is2HWeapon(item.ItemID)) )
                             character.DropItem( item );
-                        if ((targetItemID == Item.ITEMID_ANYRANGEDWEAPON) && (!uniformSettings.Is2HWeapon(item.ItemID)))
+                        if ((targetItemID == ItemDef.ITEMID_ANY2H) && (!uniformSettings.Is2HWeapon(item.ItemID)))
                             character.DropItem( item );
 
                         if( !uniformSettings.IsWeapon( item.ItemID ) )
@@ -143,10 +143,10 @@ namespace Game.Behaviors
                 string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
                 string targetMaterialID = uniform.EquipmentSlots[(int)slot].mMaterialID;
 
-                if( targetItemID == Item.ITEMID_NONE )
+                if( targetItemID == ItemDef.ITEMID_NONE )
                     character.UnequipItem( slot );
 
-                else if( targetItemID != Item.ITEMID_ANYWEAPON )
+                else if( targetItemID != ItemDef.ITEMID_ANY )
                 {
                     List<Item> existingItems = character.Body.EquippedItemsInSlot( slot );
 
@@ -239,7 +239,7 @@ namespace Game.Behaviors
             {
 				string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
 
-				if( (targetItemID != Item.ITEMID_ANYWEAPON) && (targetItemID != Item.ITEMID_ANYRANGEDWEAPON) )
+				if( (targetItemID != ItemDef.ITEMID_ANY) && (targetItemID != ItemDef.ITEMID_ANY2H) )
 				{
 					List<Item> items = character.Body.HeldItemsInSlot( slot );
 
@@ -249,7 +249,7 @@ namespace Game.Behaviors
 							return TaskResult.Success;
 					}
 				}
-				else if( targetItemID != Item.ITEMID_NONE )
+				else if( targetItemID != ItemDef.ITEMID_NONE )
 				{
 					List<Item> items = character.Body.HeldItemsInSlot( slot );
 
@@ -378,8 +378,8 @@ namespace Game.Behaviors
                 // A slot takes the goal item if its uniform entry names that exact item or allows
                 // any weapon. Either way, the material must also match unless the slot accepts any
                 // material.
-                if( (itemNeedGoal.ItemID != targetItemID) && (targetItemID != Item.ITEMID_ANYWEAPON) &&
-                   (targetItemID != Item.ITEMID_ANYRANGEDWEAPON) )
+                if( (itemNeedGoal.ItemID != targetItemID) && (targetItemID != ItemDef.ITEMID_ANY) &&
+                   (targetItemID != ItemDef.ITEMID_ANY2H) )
                     continue;
 
                 if( (targetMaterialID != Material.MATERIALID_ANY) && (targetMaterialID != itemNeedGoal.MaterialID) )

@@ -1,5 +1,6 @@
 namespace Game.Behaviors
 {
+    using System.Linq;
     using BehaviorTree;
 
     public sealed partial class FreeHandsForItem : Selector<Character>
@@ -108,7 +109,7 @@ namespace Game.Behaviors
                 //Drop any held items
                 int index = 0;
 
-                while(c.Body.Holding.Count > 0)
+                while(c.Body.HeldItems.Count > 0)
                 {
 
 
@@ -119,17 +120,17 @@ namespace Game.Behaviors
                     if(index == 0)
                     {
                         //Look for the heaviest item
-                        heavyItem = c.Body.LargestMass;
+                        heavyItem = c.Body.HeldItems.OrderByDescending(held => GnomanEmpire.Instance.GameDefs.ItemDef(held.ItemID).WeaponSize).First();
                     }
                     else
                     {
-                        heavyItem = c.Body.Holding[0];
+                        heavyItem = c.Body.HeldItems[0];
                     }
                     
                     if(heavyItem != null)
                     {
                         //Try to find the food closer to that item
-                        closestFood =GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(c.Position,heavyItem.ItemID,MinimumDamageForItem(heavyItem.ItemID),MinimumQualityForItem(heavyItem.ItemID),false,false,true);
+                        closestFood =GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(c.Position,heavyItem.ItemID,heavyItem.MaterialID,heavyItem.Quality,false,false,true);
                         //Try to find it near the claimants current position as well
                         if(closestFood != null)
                         {
@@ -141,7 +142,7 @@ namespace Game.Behaviors
                             // items may still be held.
                             return TaskResult.Success;
                         }
-                        else if(heavyItem.CanPlace(c.Position) && c.Body.DropItem(heavyItem))
+                        else if(c.DropItem(heavyItem))
                         {
                         }
 
@@ -154,7 +155,7 @@ namespace Game.Behaviors
                 }
                         
                 // Success only when nothing is left in the hands.
-                if(c.Body.Holding.Count <= 0)
+                if(c.Body.HeldItems.Count <= 0)
                 {
                     return TaskResult.Success;
                 }
