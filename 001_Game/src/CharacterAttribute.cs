@@ -65,7 +65,7 @@ namespace Game
             m_fExperience += xp;
             // The cost grows linearly with levels gained since the start. With starting cost 100
             // and increase cost 50, two levels above the start need 200 XP.
-            float xpNeeded = GameSettings.Instance.AttributeLevelStartingExperience + (m_iAttributeLevel - m_iStartingAttributeLevel) * GameSettings.Instance.AttributeLevelIncreaseCost;
+            float xpNeeded = GameSettings.AttributeLevelStartingExperience + (m_iAttributeLevel - m_iStartingAttributeLevel) * GameSettings.AttributeLevelIncreaseCost;
             // At most one level is gained per call; leftover XP carries over and can pass the next
             // threshold on a later call.
             if (m_fExperience > xpNeeded)

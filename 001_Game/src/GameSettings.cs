@@ -31,6 +31,13 @@ namespace Game
 		public const uint STEAM_MAX_WORKSHOP_ITEMS = 1000;
 		public const uint STEAM_WORKSHOP_ITEM_FOLDERPATH_LENGTH = 1024;
 
+		/// <summary>
+		/// Experience a character attribute needs for its first level above the start, and what each
+		/// further level adds to that.
+		/// </summary>
+		public const float AttributeLevelStartingExperience = 100f;
+		public const float AttributeLevelIncreaseCost = 50f;
+
 		const string SettingsPrefix = "gnomanempire/settings/";
 		const string KeysPrefix = "gnomanempire/keys/";
 

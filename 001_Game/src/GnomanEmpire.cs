@@ -85,8 +85,16 @@ namespace Game
 		public const uint Squads_1_2_SaveVersion = 88;
 		public const uint Squads_2_3_1_SaveVersion = 95;
 
+		/// <summary>
+		/// Units of liquid the GUI shows for a full cell (a liquid amount of 1).
+		/// </summary>
+		public const int LiquidQuantityPerUnit = 100;
+
+		const string ResourcePrefix = "gnomanempire/resources/";
+
 		SteamManager					_steam;
 		Configuration					_configuration = new Configuration();
+		ScenarioManager					_scenarioManager = new ScenarioManager();
 		static GnomanEmpire _instance;
 
 		/// <summary>
@@ -227,6 +235,29 @@ namespace Game
 		public Configuration Configuration
 		{
 			get { return _configuration; }
+		}
+
+		public ScenarioManager ScenarioManager
+		{
+			get { return _scenarioManager; }
+		}
+
+		public GameState State
+		{
+			get { return _gameState; }
+		}
+
+		public GameMode GameMode
+		{
+			get { return _world.GameMode; }
+		}
+
+		/// <summary>
+		/// A GUI text or layout value by name, from the engine settings file.
+		/// </summary>
+		public string GetResource( string name )
+		{
+			return DefManager.Get<DefString>( ResourcePrefix + name ).Value;
 		}
 
 		/// <summary>

@@ -14,7 +14,7 @@ namespace Game
     /// </summary>
     public sealed class ReplaceWallJob : Job
     {
-        public ReplaceWallJob(Vector3 position, BuildConstructionJobData data) : base(JobType.BuildWall, position, true, GameSettings.Current.JobPriorityBuildWall, data.ConstructionID.GetHashCode(), data, false)
+        public ReplaceWallJob(Vector3 position, BuildConstructionJobData data) : base(JobType.BuildWall, position, true, 1.0f, data.ConstructionID.GetHashCode(), data, false)
         {
             this.mAttributeUsed = CharacterAttributeType.Fitness;
             this.mAdjacentComponents = false;

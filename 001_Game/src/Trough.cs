@@ -47,20 +47,20 @@ namespace Game
                 m_loadedContainedResources.Add(reader.ReadUInt32());
             }
 
-            // Saves older than IndexMovedVersion stored the food item as an int, which is
+            // Saves older than version 5 stored the food item as an int, which is
             // converted to a string ID.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GameSettings.Instance.IndexMovedVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 5u)
                 m_foodItemID = Item.ConvertItemID(reader.ReadInt32(), false);
             else
                 m_foodItemID = reader.ReadString();
 
             // Material IDs went through several formats; each save version range is converted by
             // its matching routine before use.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < GameSettings.Instance.MaterialIDVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Numeric_Materials)
                 m_foodMaterialID = Map.ConvertMaterialID(reader.ReadInt32());
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GameSettings.Instance.MaterialIDString_Pre76Version)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID)
                 m_foodMaterialID = Map.ConvertMaterialID_Pre76(reader.ReadString());
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)GameSettings.Instance.MaterialIDString_Pre78Version)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs)
                 m_foodMaterialID = Map.ConvertMaterialID_Pre78(reader.ReadString());
             else
                 m_foodMaterialID = reader.ReadString();

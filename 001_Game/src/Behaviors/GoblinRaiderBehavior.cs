@@ -205,7 +205,7 @@ namespace Game.Behaviors
 			Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(character.FactionID);
 			edgepoint = faction.EnvoyExitPos(character);
 
-			bool walk = GnomanEmpire.Instance.GameMode != GameModeType.Basic;
+			bool walk = GnomanEmpire.Instance.GameMode != GameMode.Peaceful;
 			// An exit that is unset, unwalkable or unreachable is replaced by the region entry
 			// position.
 			if (edgepoint == -Vector3.One ||

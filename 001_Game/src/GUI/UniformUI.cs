@@ -22,7 +22,7 @@ namespace Game.GUI
             uniform = new Controls.ComboBox(Manager);
             uniform.Init();
             // Retired games show the uniforms, but renaming is blocked.
-            uniform.ReadOnly = GnomanEmpire.Instance.State == Game.GameState.PlayingRetired;
+            uniform.ReadOnly = GnomanEmpire.Instance.State == GnomanEmpire.GameState.GameOver;
             uniform.Left = uniform.Margins.Left;
             uniform.Top = uniform.Margins.Top;
             uniform.Width = Constants.UI.Military.UniformName.Width;
