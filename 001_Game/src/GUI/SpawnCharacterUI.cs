@@ -21,7 +21,7 @@ namespace Game.GUI
 		private void InitControls()
 		{
 			this.Init();
-			this.Text = Strings.UI_Character_Spawn_Title;
+			this.Text = global::Game.Strings.UI_Character_Spawn_Title;
 			this.MinimumHeight = 256;
 			this.MinimumWidth = 256;
 			this.Width = 320;
@@ -44,7 +44,7 @@ namespace Game.GUI
 			label.Left = label.Margins.Left;
 			label.Top = label.Top;
 			label.Width = 75;
-			label.Text = Strings.UI_Character_Spawn_Faction;
+			label.Text = global::Game.Strings.UI_Character_Spawn_Faction;
 			raisedPanel.Add(label);
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			Dictionary<string, FactionDef> factionDefs = gameDefs.FactionDefs;
@@ -70,7 +70,7 @@ namespace Game.GUI
 			label2.Left = label2.Margins.Left;
 			label2.Top = label.Top + label.Height + label.Margins.Bottom + label2.Margins.Top;
 			label2.Width = 75;
-			label2.Text = Strings.UI_Character_Spawn_Class;
+			label2.Text = global::Game.Strings.UI_Character_Spawn_Class;
 			raisedPanel.Add(label2);
 			Controls.ComboBox classCombobox = new Controls.ComboBox(this.Manager);
 			classCombobox.Init();

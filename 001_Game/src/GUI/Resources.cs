@@ -1,0 +1,20 @@
+namespace Game.GUI
+{
+    /// <summary>
+    /// Text of the load game window, and the names of a mod's info file as it reads them.
+    /// </summary>
+    public static class Resources
+    {
+        public const string LoadGameWindowLoadGame = "Back";
+        public const string LoadGameWindowStartNew = "Load";
+        public const string LoadGameWindowDelete = "Delete";
+        public const string LoadGameWindowLastPlayed = "Last played: {0}";
+        public const string LoadGameWindowModFolder = "Mod: {0}";
+        public const string DateTimeFormat = "yyyy-MM-dd HH:mm";
+        /// <summary>A local mod's folder, under which the save names its mod.</summary>
+        public const string ModFolder = "ModFolders/";
+        /// <summary>The info file of a mod, as the new game window reads it.</summary>
+        public const string ExtensionSetting = "itemInfo.txt";
+        public const string AmpersandSetting = "/itemInfo.txt";
+    }
+}
