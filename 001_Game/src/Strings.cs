@@ -8,6 +8,10 @@ namespace Game
     public static class Strings
     {
         // New game and world set-up.
+        public const string NewGameWindowStartNewKingdom = "Start a new kingdom";
+        public const string NewGameWindowChangeKingdomName = "Random name";
+        public const string ButtonStart = "Start";
+        public const string ButtonAdvanced = "Advanced";
         public const string KingdomName = "Kingdom name";
         public const string Random = "Random";
         public const string World_size = "World size";
@@ -164,6 +168,7 @@ namespace Game
             { "WindowTitles/SaveGame", "Save Game" },
             { "Button/MainMenu", "Main Menu" },
             { "Button/QuitToMenu", "Quit to Menu" },
+            { "Button/OK", "OK" },
         };
 
         /// <summary>

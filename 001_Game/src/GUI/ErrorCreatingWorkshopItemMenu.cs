@@ -50,7 +50,7 @@ namespace Game.GUI
             closeButton.Top = label.Top + label.Height + label.Margins.Bottom + closeButton.Margins.Top;
             // Centres the button horizontally within the panel's client width of 260.
             closeButton.Left = dialogPanel.ClientWidth / 2 - closeButton.Width / 2;
-            closeButton.Text = LanguageManager.T("OK");
+            closeButton.Text = Strings.Get("Button", "OK");
             closeButton.Click += new EventHandler(InteractMenu_Close);
             dialogPanel.Add(closeButton);
 

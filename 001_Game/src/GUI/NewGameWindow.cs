@@ -34,7 +34,7 @@ namespace Game.GUI
 
             _WorldOptions = new CreateWorldOptions();
 
-            Label title = CreateLabel(Gnomoria.Text.NewGameWindowStartNewKingdom);
+            Label title = CreateLabel(Strings.NewGameWindowStartNewKingdom);
             title.Width = 220;
             _Panel.Add(title);
 
@@ -71,7 +71,7 @@ namespace Game.GUI
             // is 0, and with a 300 wide box it is 30.
             button.Left = _KnameBox.Left + (_KnameBox.Width - button.Width) / 2;
             button.Top = _Panel.Height;
-            button.Text = Gnomoria.Text.NewGameWindowChangeKingdomName;
+            button.Text = Strings.NewGameWindowChangeKingdomName;
 
             button.Click += new Controls.EventHandler(delegate(object sender, Controls.EventArgs e)
             {
@@ -85,7 +85,7 @@ namespace Game.GUI
             // and a 25 pixel gap are added here.
             _Panel.Height += button.Height + 25;
 
-            Label label = CreateLabel(Gnomoria.Text.NewGameWindowWorldSize);
+            Label label = CreateLabel(Strings.World_size);
             label.Width = 86;
             _Panel.Add(label);
 
@@ -136,7 +136,7 @@ namespace Game.GUI
 
             _Panel.Add(comboBox);
 
-            label = CreateLabel(Gnomoria.Text.Difficulty);
+            label = CreateLabel(Strings.Mode_setting);
             label.Width = 86;
             _Panel.Add(label);
 
@@ -145,9 +145,9 @@ namespace Game.GUI
             difficultyBox.Left = label.Left + label.Width + label.Margins.Right + difficultyBox.Margins.Left;
             difficultyBox.Width = _Panel.ClientWidth - difficultyBox.Left - difficultyBox.Margins.Right;
             difficultyBox.Top = label.Top;
-            difficultyBox.Items.AddRange(new string[] { Gnomoria.Text.ModeTypePeaceful, 
-                Gnomoria.Text.ModeTypeEasy, Gnomoria.Text.ModeTypeNormal, 
-                Gnomoria.Text.ModeTypeHard, Gnomoria.Text.ModeTypeSuddenDeath });
+            difficultyBox.Items.AddRange(new string[] { Strings.Peaceful, 
+                Strings.Easy, Strings.Normal, 
+                Strings.Hard, Strings.Sudden_death });
 
             difficultyBox.ItemIndexChanged += new Controls.EventHandler(delegate(object sender, Controls.EventArgs e)
             {
@@ -179,7 +179,7 @@ namespace Game.GUI
 
             // CreateButton adds its height plus 10 to the panel. This button sets the row top that
             // the Start and Advanced buttons copy.
-            button = CreateButton(Gnomoria.Text.Back);
+            button = CreateButton(Strings.Back);
             button.Width = 110;
             button.Left = button.Margins.Left;
             _Panel.Add(button);
@@ -197,7 +197,7 @@ namespace Game.GUI
             // Anchored to the right edge. Advanced is placed to its left, so Start's Left must be
             // set before button2's.
             startButton.Left = _Panel.ClientWidth - startButton.Width - startButton.Margins.Right;
-            startButton.Text = Gnomoria.Text.ButtonStart;
+            startButton.Text = Strings.ButtonStart;
 
             startButton.Click += new Controls.EventHandler(delegate(object sender, Controls.EventArgs e)
             {
@@ -217,7 +217,7 @@ namespace Game.GUI
             button2.Left = startButton.Left - startButton.Margins.Left - button2.Width;
             button2.Left = button2.Left - button2.Margins.Right;
             button2.Top = button.Top;
-            button2.Text = Gnomoria.Text.ButtonAdvanced;
+            button2.Text = Strings.ButtonAdvanced;
 
             button2.Click += new Controls.EventHandler(delegate(object sender, Controls.EventArgs e)
             {
@@ -265,7 +265,7 @@ namespace Game.GUI
                     case GameMode.SuddenDeath: difficultyBox.ItemIndex = 4; break;
                     // Custom has no list entry, so only the shown text changes and ItemIndex keeps
                     // its previous value.
-                    case GameMode.Custom: difficultyBox.Text = Gnomoria.Text.ModeTypeCustom; break;
+                    case GameMode.Custom: difficultyBox.Text = Strings.Custom; break;
                 }
             });
         }
