@@ -91,6 +91,7 @@ namespace Game
 		public const int LiquidQuantityPerUnit = 100;
 
 		const string ResourcePrefix = "gnomanempire/resources/";
+		const string TextPrefix = "gnomanempire/text/";
 
 		SteamManager					_steam;
 		Configuration					_configuration = new Configuration();
@@ -258,6 +259,15 @@ namespace Game
 		public string GetResource( string name )
 		{
 			return DefManager.Get<DefString>( ResourcePrefix + name ).Value;
+		}
+
+		/// <summary>
+		/// Interface text by name, from the engine settings file. The number is the text's entry in
+		/// the string pool, which the named entry stands in for.
+		/// </summary>
+		public string Localize( string name, string number )
+		{
+			return DefManager.Get<DefString>( TextPrefix + name ).Value;
 		}
 
 		/// <summary>

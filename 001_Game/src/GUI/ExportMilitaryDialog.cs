@@ -17,7 +17,7 @@ namespace Game.GUI
             label.Init();
             label.Top = label.Margins.Top;
             label.Left = label.Margins.Left;
-            label.Text = Game.Instance.Localize("ExportMilitaryDialog_FileName", "2616");
+            label.Text = GnomanEmpire.Instance.Localize("ExportMilitaryDialog_FileName", "2616");
             label.Width = ClientWidth - label.Margins.Horizontal;
             Add(label);
 
@@ -26,14 +26,14 @@ namespace Game.GUI
             textBox.Top = label.Top + label.Height;
             textBox.Left = textBox.Margins.Left;
             textBox.Width = ClientWidth - textBox.Left - textBox.Margins.Right;
-            textBox.Text = Game.Instance.Localize("ExportMilitaryDialog_DefaultFileName", "2615");
+            textBox.Text = GnomanEmpire.Instance.Localize("ExportMilitaryDialog_DefaultFileName", "2615");
             Add(textBox);
 
             var button = new Button(Manager);
             // The extra 56 pixels leave a gap between the text box and the button row.
             button.Top = textBox.Top + textBox.Height + textBox.Margins.Bottom + button.Margins.Top + 56;
             button.Left = button.Margins.Left;
-            button.Text = Game.Instance.Localize("ExportMilitaryDialog_Create", "2494");
+            button.Text = GnomanEmpire.Instance.Localize("ExportMilitaryDialog_Create", "2494");
             // The first click only strips invalid characters and shows the result; the export
             // happens on a later click whose text is already clean.
             button.Click += delegate {
@@ -56,7 +56,7 @@ namespace Game.GUI
             var button2 = new Button(Manager);
             button2.Top = button.Top;
             button2.Left = button.Left + button.Width + button.Margins.Right + button2.Margins.Left;
-            button2.Text = Game.Instance.Localize("Global_Cancel", "767");
+            button2.Text = GnomanEmpire.Instance.Localize("Global_Cancel", "767");
             button2.Click += delegate {
                 GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
             };

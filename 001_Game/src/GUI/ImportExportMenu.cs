@@ -36,7 +36,7 @@ namespace Game.GUI
             var button = new Button(Manager);
             button.Init();
             button.Width = 192;
-            button.Text = Game.Instance.Localize("ImportExportMenu_ImportExport", "2614");
+            button.Text = GnomanEmpire.Instance.Localize("ImportExportMenu_ImportExport", "2614");
             button.Click += delegate
             {
                 GnomanEmpire.Instance.GuiManager.MenuStack.PushWindow(new ImportExportProfessionDialog(Manager));
@@ -48,7 +48,7 @@ namespace Game.GUI
             // Each button stacks below the previous one, its top being the previous bottom plus
             // both margins.
             button2.Top = button.Top + button.Height + button.Margins.Bottom + button2.Margins.Top;
-            button2.Text = Game.Instance.Localize("ImportExportMenu_ImportExportMilitary", "2605");
+            button2.Text = GnomanEmpire.Instance.Localize("ImportExportMenu_ImportExportMilitary", "2605");
             button2.Click += delegate
             {
                 GnomanEmpire.Instance.GuiManager.MenuStack.PushWindow(new ImportExportMilitaryDialog(Manager));
@@ -58,7 +58,7 @@ namespace Game.GUI
             button3.Init();
             button3.Width = 192;
             button3.Top = button2.Top + button2.Height + button2.Margins.Bottom + button3.Margins.Top;
-            button3.Text = Game.Instance.Localize("Global_Cancel", "767");
+            button3.Text = GnomanEmpire.Instance.Localize("Global_Cancel", "767");
             button3.Click += delegate
             {
                 GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();

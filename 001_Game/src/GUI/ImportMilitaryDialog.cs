@@ -16,7 +16,7 @@ namespace Game.GUI
             label.Init();
             label.Top = label.Margins.Top;
             label.Left = label.Margins.Left;
-            label.Text = Game.Instance.Localize("ImportMilitaryDialog_Description", "2617");
+            label.Text = GnomanEmpire.Instance.Localize("ImportMilitaryDialog_Description", "2617");
             label.Width = ClientWidth - label.Margins.Horizontal;
             Add(label);
 
@@ -41,7 +41,7 @@ namespace Game.GUI
             button.Top = listBox.Top;
             button.Left = listBox.Left + listBox.Width + listBox.Margins.Right + button.Margins.Left;
             button.Width = ClientWidth - button.Left - button.Margins.Right;
-            button.Text = Game.Instance.Localize("ImportMilitaryDialog_Import", "2618");
+            button.Text = GnomanEmpire.Instance.Localize("ImportMilitaryDialog_Import", "2618");
             // Clicking with nothing selected imports nothing but still closes the dialog.
             button.Click += delegate {
                 if (listBox.ItemIndex >= 0)
@@ -60,7 +60,7 @@ namespace Game.GUI
             button2.Top = button.Top + button.Height + button.Margins.Bottom + button2.Margins.Top;
             button2.Left = button.Left;
             button2.Width = ClientWidth - button2.Left - button2.Margins.Right;
-            button2.Text = Game.Instance.Localize("Global_Cancel", "767");
+            button2.Text = GnomanEmpire.Instance.Localize("Global_Cancel", "767");
             button2.Click += delegate {
                 GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
             };
