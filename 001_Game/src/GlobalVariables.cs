@@ -1,19 +1,19 @@
 namespace Game
 {
     /// <summary>
-    /// Tuning values of the butcher shop's jobs, read by name through one shared instance.
+    /// Tuning values shared by the workshops' own jobs (the butcher's jobs), read by name.
     /// </summary>
     public sealed class GlobalVariables
     {
         public static readonly GlobalVariables Instance = new GlobalVariables();
 
-        /// <summary>Levels above the workshop at which its jobs stand (its own level).</summary>
+        /// <summary>Height of a workshop job above the workshop's level: jobs stand on the workshop's own level.</summary>
         public float workshopComponentZ = 0f;
-        /// <summary>Difficulty of a butcher job.</summary>
-        public float componentGatherSpeed = 1f;
-        /// <summary>Skill level a butcher job requires.</summary>
+        /// <summary>Difficulty of a butcher job, in the units of the other jobs' difficulties.</summary>
+        public float componentGatherSpeed = 0.5f;
+        /// <summary>Skill level a butcher job asks for.</summary>
         public int componentPrereqPriority = 0;
-        /// <summary>A foreign faction's animal may be butchered at or below this relation (0 is neutral).</summary>
+        /// <summary>Relation at or below which an animal's faction is no friend: neutral, as the butcher's craft list.</summary>
         public float AnimalNeutralFactionHostilityThreshold = 0f;
     }
 }
