@@ -177,7 +177,7 @@ namespace Game
             // the name.
             if (mCharacterHistory.HasUniqueName())
                 sb.Append(' ');
-            sb.AppendFormat(StringTable.BodyPartItemName, mTerrainName);
+            sb.AppendFormat(Localization.Get("BodyPartItemName"), mTerrainName);
             return sb.ToString();
         }
 
@@ -293,7 +293,7 @@ namespace Game
                     GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(mZombie);
                     mZombie.MoveTo(this.Position, true);
 
-                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(String.Format(StringTable.ItSHunger, mCharacterHistory.Name()), this.Position, true);
+                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(String.Format(Localization.Get("ItSHunger"), mCharacterHistory.Name()), this.Position, true);
                 }
                 // Items the zombie did not take are dropped before the body is deleted.
                 DropAllItems();

@@ -232,7 +232,7 @@ namespace Game
             faction.GenerateGoods();
             // Clearing PlayerEnvoy lets the faction take another envoy.
             faction.PlayerEnvoy = null;
-            GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format(GameLibrary.Strings.Notifications.MerchantsArrived.Value, 
+            GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format(Localization.Get("MerchantsArrived"), 
                 character.Name(), faction.Name), mEnvoyLocation, false);
             if (GnomanEmpire.Instance.Settings.PauseOnMerchants)
             {
@@ -257,18 +257,18 @@ namespace Game
         {
             if (mEnvoy == null)
             {
-                return GameLibrary.Strings.Names.ComposingInsult.Value;
+                return Localization.Get("ComposingInsult");
             }
             else
             {
                 switch (mEnvoy.State)
                 {
                     case EnvoyState.Departing:
-                        return GameLibrary.Strings.Names.PreparingToSendInsult.Value;
+                        return Localization.Get("PreparingToSendInsult");
                     case EnvoyState.OnLocation:
-                        return GameLibrary.Strings.Names.SendingInsult.Value;
+                        return Localization.Get("SendingInsult");
                     case EnvoyState.Returning:
-                        return GameLibrary.Strings.Names.ReturningFromSendingInsult.Value;
+                        return Localization.Get("ReturningFromSendingInsult");
                     default:
                         return base.JobActionName();
                 }

@@ -82,7 +82,7 @@ namespace Game.GUI
 					heName = Body.SectionName(BodySection.THE);
 				heName += character.Name();
 				Label lbl = CreateLabel(string.Format(
-					StringTable.StringDefs[155], heName),
+					A.StringPool.GetString(155), heName),
 				                               prev);
 
 				Add(lbl);

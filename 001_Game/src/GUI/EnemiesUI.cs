@@ -172,7 +172,7 @@ Manager
 m_refreshButton.Init();
 m_refreshButton.Text =
 
-UiTools.GetCultureString(
+Localization.Get(
 "ui_refresh"
 );
 
@@ -261,7 +261,7 @@ m_attacksTree.Margins.Right;
 
 m_attacksTree.Text =
 
-UiTools.GetCultureString(
+Localization.Get(
 "ui_enemies_autoattacks"
 );
 
@@ -448,7 +448,7 @@ m_creaturesComboBox.Margins.Right
 
 // make room for button.
 -
-UiTools.Instance.HUD().EntityListButtonSize;
+GuiData.EntityListButtonSize;
 
 // Auto-create of the trees.
 m_creaturesComboBox.ItemIndexChanged +=

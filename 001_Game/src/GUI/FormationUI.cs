@@ -44,7 +44,7 @@ namespace Game.GUI
 			base.Add(this.formations);
 			Button button = new Button(Manager);
 			button.Init();
-			button.Text = GUIMain.Labels.FormationAdd;
+			button.Text = Localization.Get("FormationAdd");
 			button.Left = this.formations.Left + this.formations.Width + this.formations.Margins.Right + button.Margins.Left;
 			button.Top = this.formations.Top;
 			button.Height = this.formations.Height;
@@ -66,7 +66,7 @@ namespace Game.GUI
 			base.Add(button);
 			Button button2 = new Button(Manager);
 			button2.Init();
-			button2.Text = GUIMain.Labels.FormationRemove;
+			button2.Text = Localization.Get("FormationRemove");
 			button2.Left = button.Left + button.Width + button.Margins.Right + button2.Margins.Left;
 			button2.Top = button.Top;
 			button2.Height = this.formations.Height;
@@ -95,7 +95,7 @@ namespace Game.GUI
 			label.Init();
 			label.Left = label.Margins.Left;
 			label.Top = this.formations.Top + this.formations.Height + this.formations.Margins.Bottom + label.Margins.Top;
-			label.Text = GUIMain.Labels.FormationPerk;
+			label.Text = Localization.Get("FormationPerk");
 			label.Width = 58;
 			base.Add(label);
 			ComboBox cb = new ComboBox(Manager);
@@ -134,7 +134,7 @@ namespace Game.GUI
 			label2.Init();
 			label2.Left = label2.Margins.Left;
 			label2.Top = label.Top + label.Height + label.Margins.Bottom + label2.Margins.Top;
-			label2.Text = GUIMain.Labels.FormationPositions;
+			label2.Text = Localization.Get("FormationPositions");
 			label2.Width = 94;
 			base.Add(label2);
 			this.positionSlots[0] = new PositionSlotUI(Manager);
@@ -160,8 +160,8 @@ namespace Game.GUI
 			checkBox.Left = checkBox.Margins.Left;
 			checkBox.Top = control.Top + control.Height + control.Margins.Bottom + checkBox.Margins.Top;
 			checkBox.Width = 178;
-			checkBox.Text = GUIMain.Labels.FormationAttack;
-			checkBox.ToolTip.Text = GUIMain.Labels.FormationAttackTooltip;
+			checkBox.Text = Localization.Get("FormationAttack");
+			checkBox.ToolTip.Text = Localization.Get("FormationAttackTooltip");
 			checkBox.Click += delegate
 			{
 				Formation formation = null;
@@ -180,8 +180,8 @@ namespace Game.GUI
 			checkBox2.Left = checkBox2.Margins.Left;
 			checkBox2.Top = checkBox.Top + checkBox.Height + checkBox.Margins.Bottom + checkBox2.Margins.Top;
 			checkBox2.Width = 178;
-			checkBox2.Text = GUIMain.Labels.FormationDefend;
-			checkBox2.ToolTip.Text = GUIMain.Labels.FormationDefendTooltip;
+			checkBox2.Text = Localization.Get("FormationDefend");
+			checkBox2.ToolTip.Text = Localization.Get("FormationDefendTooltip");
 			checkBox2.Click += delegate
 			{
 				Formation formation = null;
@@ -200,8 +200,8 @@ namespace Game.GUI
 			checkBox3.Left = checkBox3.Margins.Left;
 			checkBox3.Top = checkBox2.Top + checkBox2.Height + checkBox2.Margins.Bottom + checkBox3.Margins.Top;
 			checkBox3.Width = 178;
-			checkBox3.Text = GUIMain.Labels.FormationHunt;
-			checkBox3.ToolTip.Text = GUIMain.Labels.FormationHuntTooltip;
+			checkBox3.Text = Localization.Get("FormationHunt");
+			checkBox3.ToolTip.Text = Localization.Get("FormationHuntTooltip");
 			checkBox3.Click += delegate
 			{
 				Formation formation = null;

@@ -21,7 +21,7 @@ namespace Game.GUI
 		private ComboBox _foodMaterial;
 		/// <summary>
 		/// Runs parallel to _foodMaterial.Items. When a food item is set, entry 0 is
-		/// ItemDefs.Noitem for the "any material" row.
+		/// MaterialProperty.MATERIALID_NONE for the "any material" row.
 		/// </summary>
 		private List<string> _foodMaterials;
 		private PastureUI _window;
@@ -383,7 +383,7 @@ namespace Game.GUI
 			
 			// With no food item set, both lists stay empty and the material dropdown has nothing
 			// to pick.
-			if (_pasture.FoodItemID != ItemDefs.Noitem)
+			if (_pasture.FoodItemID != ItemDef.ITEMID_NONE)
 			{
 				var items = GnomanEmpire.Instance.Fortress.StockManager.ItemsByItemID(_pasture.FoodItemID);
 				int total = 0;
@@ -391,12 +391,12 @@ namespace Game.GUI
 				{
 					total += kvp.Value.Count;
 				}
-				// Row 0 means "any material" and is stored as Noitem. Its count is the total
+				// Row 0 means "any material" and is stored as MATERIALID_NONE. Its count is the total
 				// across all materials of this item. For example, 4 of one material and 6 of
 				// another show as 10.
-				_foodMaterials.Add(ItemDefs.Noitem); //Any		
+				_foodMaterials.Add(MaterialProperty.MATERIALID_NONE); //Any		
 				_foodMaterial.Items.Add(string.Format(LocalizationManager.GetString("PastureFoodMaterial1"), Item.GroupName(_pasture.FoodItemID), total));			
-				if (_pasture.FoodMaterial == ItemDefs.Noitem)
+				if (_pasture.FoodMaterial == MaterialProperty.MATERIALID_NONE)
 					_foodMaterial.ItemIndex = 0;
 				
 				if (items != null)

@@ -40,7 +40,7 @@ namespace Game.GUI
             Label txtSeed = new Label(this.Manager);
             txtSeed.Init();
             txtSeed.Margins = new Margins(A.ConstantPool.GetInt32(90452), A.ConstantPool.GetInt32(90456), A.ConstantPool.GetInt32(90460), A.ConstantPool.GetInt32(90464));
-            txtSeed.Text = string.Format(StringTable.GetString("summary.world_seed"), GnomanEmpire.Instance.Map.WorldSeed);
+            txtSeed.Text = string.Format(Localization.Get("summary.world_seed"), GnomanEmpire.Instance.Map.WorldSeed);
             txtSeed.Width = A.ConstantPool.GetInt32(90468);
             txtSeed.Left = txtSeed.Margins.Left;
             // Vertical stacking. With Top 4, Height 20, bottom margin 2 above and top margin 3
@@ -51,7 +51,7 @@ namespace Game.GUI
             this.txtDifficulty = new Label(this.Manager);
             this.txtDifficulty.Init();
             this.txtDifficulty.Margins = new Margins(A.ConstantPool.GetInt32(90472), A.ConstantPool.GetInt32(90476), A.ConstantPool.GetInt32(90480), A.ConstantPool.GetInt32(90484));
-            this.txtDifficulty.Text = string.Format(StringTable.GetString("summary.difficulty2"), GnomanEmpire.Instance.World.DifficultySettings.DifficultyString());            
+            this.txtDifficulty.Text = string.Format(Localization.Get("summary.difficulty2"), GnomanEmpire.Instance.World.DifficultySettings.DifficultyString());            
             this.txtDifficulty.Width = A.ConstantPool.GetInt32(90488);
             // When DayChanged is set, the label gets a different width and the enum value is
             // appended in parentheses, for example "...(X)" where X is the enum's ToString.
@@ -78,7 +78,7 @@ namespace Game.GUI
                 // Right-aligned against the client area and sharing the difficulty label's Top, so
                 // it sits on the same row at the far edge.
                 this.btnChangeDifficulty.Left = this.ClientWidth - this.btnChangeDifficulty.Width - btnChangeDifficulty.Margins.Right;
-                this.btnChangeDifficulty.Text = StringTable.GetString("summary.change_difficulty");
+                this.btnChangeDifficulty.Text = Localization.Get("summary.change_difficulty");
                 this.btnChangeDifficulty.Click += delegate(object sender, EventArgs e)
                 {
                     // Opens the difficulty editor through the HUD, passing true to ShowWindow. The
@@ -111,7 +111,7 @@ namespace Game.GUI
             lblPopulation.Margins = new Margins(A.ConstantPool.GetInt32(90524), A.ConstantPool.GetInt32(90528), A.ConstantPool.GetInt32(90532), A.ConstantPool.GetInt32(90536));
             // This caption formats the member count into the localized string. The next label also
             // shows the count on its own.
-            lblPopulation.Text = string.Format(StringTable.GetString("summary.poplation"), GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.Count);
+            lblPopulation.Text = string.Format(Localization.Get("summary.poplation"), GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.Count);
             lblPopulation.Width = A.ConstantPool.GetInt32(90540);
             lblPopulation.Left = lblPopulation.Margins.Left;
             lblPopulation.Top = lblPopulation.Margins.Top;
@@ -134,7 +134,7 @@ namespace Game.GUI
             Label lblWorkshops = new Label(this.Manager);
             lblWorkshops.Init();
             lblWorkshops.Margins = new Margins(A.ConstantPool.GetInt32(90564), A.ConstantPool.GetInt32(90568), A.ConstantPool.GetInt32(90572), A.ConstantPool.GetInt32(90576));
-            lblWorkshops.Text = StringTable.GetString("summary.workshops");
+            lblWorkshops.Text = Localization.Get("summary.workshops");
             lblWorkshops.Width = A.ConstantPool.GetInt32(90580);
             lblWorkshops.Left = lblWorkshops.Margins.Left;
             lblWorkshops.Top = lblPopulation.Top + lblPopulation.Height + lblPopulation.Margins.Bottom + lblWorkshops.Margins.Top;
@@ -153,7 +153,7 @@ namespace Game.GUI
             Label lblFarms = new Label(this.Manager);
             lblFarms.Init();
             lblFarms.Margins = new Margins(A.ConstantPool.GetInt32(90604), A.ConstantPool.GetInt32(90608), A.ConstantPool.GetInt32(90612), A.ConstantPool.GetInt32(90616));
-            lblFarms.Text = StringTable.GetString("summary.farms");
+            lblFarms.Text = Localization.Get("summary.farms");
             lblFarms.Width = A.ConstantPool.GetInt32(90620);
             lblFarms.Left = lblFarms.Margins.Left;
             lblFarms.Top = lblWorkshops.Top + lblWorkshops.Height + lblWorkshops.Margins.Bottom + lblFarms.Margins.Top;
@@ -172,7 +172,7 @@ namespace Game.GUI
             Label lblPastures = new Label(this.Manager);
             lblPastures.Init();
             lblPastures.Margins = new Margins(A.ConstantPool.GetInt32(90644), A.ConstantPool.GetInt32(90648), A.ConstantPool.GetInt32(90652), A.ConstantPool.GetInt32(90656));
-            lblPastures.Text = StringTable.GetString("summary.pastures");
+            lblPastures.Text = Localization.Get("summary.pastures");
             lblPastures.Width = A.ConstantPool.GetInt32(90660);
             lblPastures.Left = lblPastures.Margins.Left;
             lblPastures.Top = lblFarms.Top + lblFarms.Height + lblFarms.Margins.Bottom + lblPastures.Margins.Top;
@@ -207,7 +207,7 @@ namespace Game.GUI
             Label lblStock = new Label(this.Manager);
             lblStock.Init();
             lblStock.Margins = new Margins(A.ConstantPool.GetInt32(90696), A.ConstantPool.GetInt32(90700), A.ConstantPool.GetInt32(90704), A.ConstantPool.GetInt32(90708));
-            lblStock.Text = StringTable.GetString("summary.stock_wealth");
+            lblStock.Text = Localization.Get("summary.stock_wealth");
             lblStock.Width = A.ConstantPool.GetInt32(90712);
             lblStock.Left = lblStock.Margins.Left;
             lblStock.Top = lblStock.Margins.Top;
@@ -226,7 +226,7 @@ namespace Game.GUI
             Label lblConstruction = new Label(this.Manager);
             lblConstruction.Init();
             lblConstruction.Margins = new Margins(A.ConstantPool.GetInt32(90736), A.ConstantPool.GetInt32(90740), A.ConstantPool.GetInt32(90744), A.ConstantPool.GetInt32(90748));
-            lblConstruction.Text = StringTable.GetString("summary.construction_wealth");
+            lblConstruction.Text = Localization.Get("summary.construction_wealth");
             lblConstruction.Width = A.ConstantPool.GetInt32(90752);
             lblConstruction.Left = lblConstruction.Margins.Left;
             lblConstruction.Top = lblStock.Top + lblStock.Height + lblStock.Margins.Bottom + lblConstruction.Margins.Top;
@@ -244,7 +244,7 @@ namespace Game.GUI
             Label lblTotal = new Label(this.Manager);
             lblTotal.Init();
             lblTotal.Margins = new Margins(A.ConstantPool.GetInt32(90776), A.ConstantPool.GetInt32(90780), A.ConstantPool.GetInt32(90784), A.ConstantPool.GetInt32(90788));
-            lblTotal.Text = StringTable.GetString("summary.total_wealth");
+            lblTotal.Text = Localization.Get("summary.total_wealth");
             lblTotal.Width = A.ConstantPool.GetInt32(90792);
             lblTotal.Left = lblTotal.Margins.Left;
             lblTotal.Top = lblConstruction.Top + lblConstruction.Height + lblConstruction.Margins.Bottom + lblTotal.Margins.Top;
@@ -277,7 +277,7 @@ namespace Game.GUI
             this.btnChangeDifficulty = null;
 
             // Only Text and Width change here. Top and Left keep the values set in SetupPanel.
-            this.txtDifficulty.Text = string.Format(StringTable.GetString("summary.difficulty2"), GnomanEmpire.Instance.World.DifficultySettings.DifficultyString());
+            this.txtDifficulty.Text = string.Format(Localization.Get("summary.difficulty2"), GnomanEmpire.Instance.World.DifficultySettings.DifficultyString());
             // Uses different width keys from SetupPanel, so the two widths can differ after the
             // first activation.
             this.txtDifficulty.Width = A.ConstantPool.GetInt32(90816);
@@ -296,7 +296,7 @@ namespace Game.GUI
                 this.btnChangeDifficulty.Top = this.txtDifficulty.Top;
                 this.btnChangeDifficulty.Width = A.ConstantPool.GetInt32(90832);
                 this.btnChangeDifficulty.Left = this.ClientWidth - this.btnChangeDifficulty.Width - btnChangeDifficulty.Margins.Right;
-                this.btnChangeDifficulty.Text = StringTable.GetString("summary.change_difficulty");
+                this.btnChangeDifficulty.Text = Localization.Get("summary.change_difficulty");
                 this.btnChangeDifficulty.Click += delegate(object sender, EventArgs e)
                 {
                     GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new ChangeDifficultyWindow(GnomanEmpire.Instance.GuiManager.Manager), true);

@@ -33,7 +33,7 @@ namespace Game.GUI
             mQtyLabel.Left = 0;
             mQtyLabel.Top = 0;
 
-            mQtyLabel.Text = string.Format(StringTable.Gui.Hauling.ItemCount, good.mQuantity);
+            mQtyLabel.Text = string.Format(Localization.Get("Gui.Hauling.ItemCount"), good.mQuantity);
 
             Add(mQtyLabel);
 
@@ -82,7 +82,7 @@ namespace Game.GUI
                 rate = good.Value() * tradeGoods.BuyRate(good.ItemID);
             }
 
-            mStorageLabel.Text = string.Format(StringTable.Gui.Hauling.WagonCost, rate);
+            mStorageLabel.Text = string.Format(Localization.Get("Gui.Hauling.WagonCost"), rate);
 
             Add(mStorageLabel);
         }
@@ -99,7 +99,7 @@ namespace Game.GUI
 
         public void Quantity(int qty)
         {
-            mQtyLabel.Text = string.Format(StringTable.Gui.Hauling.ItemCount, qty);
+            mQtyLabel.Text = string.Format(Localization.Get("Gui.Hauling.ItemCount"), qty);
         }
 
         /// <summary>
