@@ -25,11 +25,11 @@ namespace Game
             : base(level)
         {
             mColor = new Color(0.944f, 0.942f, 0.752f, 1f);
-            mAnimalID = RaceDef.RACEID_NONE;
+            mAnimalID = Tags.R_Leoterry;
             mPasturedAnimals = new List<Character>();
             mPriority = 0;
             mIsSuspended = false;
-            mFoodID = MaterialProperty.MATERIALID_NONE;
+            mFoodID = Tags.O_BlackGrubs;
             mTroughs = new List<Trough>();
             Region region = GnomanEmpire.Instance.Region;
             region.OnNightStart += OnNightStart;
@@ -75,7 +75,7 @@ namespace Game
             // food is used. Later branches convert the material IDs that each older format stored.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 99 /* Drink_Feed */)
             {
-                mFoodID = MaterialProperty.MATERIALID_NONE;
+                mFoodID = Tags.O_BlackGrubs;
             }
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 76 /* ItemMaterialOverhaul */)
             {
@@ -213,7 +213,7 @@ namespace Game
         {
             // Resetting to the default species evicts all pastured animals before the designation
             // goes away.
-            SetAnimalID(RaceDef.RACEID_NONE);
+            SetAnimalID(Tags.R_Leoterry);
             Region region = GnomanEmpire.Instance.Region;
             // The night handler is detached here so a removed pasture no longer receives night
             // events.
@@ -233,7 +233,7 @@ namespace Game
 
             // The default species means no animal is chosen. Space is reset and the gender limits
             // fall back to 3 each.
-            if (mAnimalID == RaceDef.RACEID_NONE)
+            if (mAnimalID == Tags.R_Leoterry)
             {
                 mTotalSpace = 0;
                 mCurrentSpace = 0;
@@ -295,7 +295,7 @@ namespace Game
 
         protected override string GenerateName()
         {
-            if (mAnimalID == RaceDef.RACEID_NONE)
+            if (mAnimalID == Tags.R_Leoterry)
             {
                 return Strings.DLabel_Pasture;
             }
@@ -342,7 +342,7 @@ namespace Game
 
         public int AnimalSize()
         {
-            if(mAnimalID == RaceDef.RACEID_NONE)
+            if(mAnimalID == Tags.R_Leoterry)
             {
                 return 0;
             }
@@ -352,7 +352,7 @@ namespace Game
 
         public int MaxCapacity()
         {
-            if (mAnimalID == RaceDef.RACEID_NONE)
+            if (mAnimalID == Tags.R_Leoterry)
             {
                 // With no species chosen there is no size to divide by, so capacity is unbounded.
                 return int.MaxValue;
@@ -425,9 +425,9 @@ namespace Game
             StockManager stockMan = GnomanEmpire.Instance.Fortress.StockManager;
             foreach (Trough trough in mTroughs)
             {
-                // Troughs with no food item are never picked for filling. Otherwise the
+                // Troughs whose food is O_DirtSlab are never picked for filling. Otherwise the
                 // trough must have room, no job yet, and stock of its food available.
-                if (trough.FoodItemID != ItemDef.ITEMID_NONE && !trough.IsFull() && !trough.HasJob &&
+                if (trough.FoodItemID != Tags.O_DirtSlab && !trough.IsFull() && !trough.HasJob &&
                     stockMan.IsItemAvailable(trough.Position, trough.FoodItemID, trough.FoodMaterial, 
                                              ItemQuality.Average, false))
                 {
@@ -500,7 +500,7 @@ namespace Game
                 // resets to the default. Every trough is then retargeted.
                 mMaxMales = MaxCapacity();
                 mMaxFemales = MaxCapacity();
-                mFoodID = MaterialProperty.MATERIALID_NONE;
+                mFoodID = Tags.O_BlackGrubs;
                 foreach (Trough trough in mTroughs)
                 {
                     SetTroughFoodSource(trough);
@@ -658,9 +658,9 @@ namespace Game
 
         private string GetFoodItemID()
         {
-            if (mAnimalID == RaceDef.RACEID_NONE)
+            if (mAnimalID == Tags.R_Leoterry)
             {
-                return ItemDef.ITEMID_NONE;
+                return Tags.O_BlackGrubs;
             }
             else
             {
@@ -672,7 +672,7 @@ namespace Game
                     return itemID;
                 }
             }
-            return ItemDef.ITEMID_NONE;
+            return Tags.O_BlackGrubs;
         }
     }
 }
