@@ -173,7 +173,7 @@ namespace Game
                                             if (!HasUniqueName())
                                                 createString.Append(PronounSubject());
 
-                                            createString.AppendFormat(LanguageSettings.GrabSeek, Name());
+                                            createString.AppendFormat(Localization.Get("GrabSeek"), Name());
 
                                             if (!c.Value.HasUniqueName())
                                                 createString.Append(c.Value.PronounSubject());
@@ -515,11 +515,11 @@ namespace Game
             if (!HasUniqueName())
                 combatLogString.Append(PronounSubject());
 
-            combatLogString.AppendFormat(LanguageSettings.Perform, Name(), attack.AttackDef.Verb);
+            combatLogString.AppendFormat(Localization.Get("Perform"), Name(), attack.AttackDef.Verb);
 
             GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(attack.AttackDef.SFXEventName, Position);
 
-			string and = LanguageSettings.And;
+			string and = Localization.Get("And");
 
 			if (ammunition != null)
 			{
@@ -659,9 +659,9 @@ namespace Game
             if (!HasUniqueName())
                 combatLogString.Append(PronounSubject());
 
-            combatLogString.AppendFormat(LanguageSettings.Perform, Name(), attack.AttackDef.Verb);
+            combatLogString.AppendFormat(Localization.Get("Perform"), Name(), attack.AttackDef.Verb);
 
-            string and = LanguageSettings.And;
+            string and = Localization.Get("And");
 
             if (ammunition != null)
             {

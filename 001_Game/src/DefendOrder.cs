@@ -73,7 +73,7 @@ namespace Game
         }
         protected override string GenerateName()
         {
-            return Program.GetLocalized("GuardStationLevel" + mLevel + "Name");
+            return Localization.Get("GuardStationLevel" + mLevel + "Name");
         }
 
         public DefendOrder FindGuardPost()

@@ -203,7 +203,7 @@ namespace Game
 		{
 			if (File.Exists(path))
 			{
-				log.AppendLine(string.Format(LanguageControl.Get("Mod", 13), (object) path));
+				log.AppendLine(string.Format(A.StringPool.GetString(13), (object) path));
 				this.AddDefsCommon(GameLibrary.TerrainSettings.ParseXML(path));
 			}
 		}

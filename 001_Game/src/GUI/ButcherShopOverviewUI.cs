@@ -34,7 +34,7 @@ namespace Game.GUI
 
             var labelWorking = new Controls.Label(manager);
             labelWorking.Init();
-            labelWorking.Text = Language.GUIOverview_Gnoman_Working;
+            labelWorking.Text = Localization.Get("GUIOverview_Gnoman_Working");
 
             labelWorking.Left = labelWorking.Margins.Left;
             labelWorking.Top = labelWorking.Margins.Top;
@@ -110,7 +110,7 @@ namespace Game.GUI
             labelPriority.Left = numPriority.Left + numPriority.Width + numPriority.Margins.Right + labelPriority.Margins.Left;
             labelPriority.Top = numPriority.Top;
             labelPriority.Width = Constants.JobPriorityLabelWidth - labelPriority.Left;
-            labelPriority.Text = Language.Priority;
+            labelPriority.Text = Localization.Get("Priority");
             Add(labelPriority);
 
             var suspended = new Controls.CheckBox(Manager);
@@ -118,7 +118,7 @@ namespace Game.GUI
             suspended.Left = suspended.Margins.Left;
             suspended.Top = numPriority.Top + numPriority.Height + numPriority.Margins.Bottom + suspended.Margins.Top;
             suspended.Width = Constants.SmallLabelTabWidth;
-            suspended.Text = Language.GUIOverview_Workshop4;
+            suspended.Text = Localization.Get("GUIOverview_Workshop4");
             suspended.Checked = mWorkshop.Suspended;
             suspended.CheckedChanged += (object src, Controls.EventArgs e) => {
                 this.mWorkshop.Suspended = suspended.Checked;
@@ -130,7 +130,7 @@ namespace Game.GUI
             autoButcherLivestock.Left = autoButcherLivestock.Margins.Left;
             autoButcherLivestock.Top = suspended.Top + suspended.Height + suspended.Margins.Bottom + autoButcherLivestock.Margins.Top;
             autoButcherLivestock.Width = Constants.SmallLabelTabWidth;
-            autoButcherLivestock.Text = Language.ButcherShopOverviewUI_5;
+            autoButcherLivestock.Text = Localization.Get("ButcherShopOverviewUI_5");
             autoButcherLivestock.Checked = mWorkshop.AutoButcherLivestock;
             autoButcherLivestock.CheckedChanged += (object src, Controls.EventArgs e) => {
                 this.mWorkshop.AutoButcherLivestock = autoButcherLivestock.Checked;
@@ -142,7 +142,7 @@ namespace Game.GUI
             autoButcherCorpses.Left = autoButcherCorpses.Margins.Left;
             autoButcherCorpses.Top = autoButcherLivestock.Top + autoButcherLivestock.Height + autoButcherLivestock.Margins.Bottom + autoButcherCorpses.Margins.Top;
             autoButcherCorpses.Width = Constants.SmallLabelTabWidth;
-            autoButcherCorpses.Text = Language.ButcherShopOverviewUI_6;
+            autoButcherCorpses.Text = Localization.Get("ButcherShopOverviewUI_6");
             autoButcherCorpses.Checked = mWorkshop.AutoButcherCorpses;
             autoButcherCorpses.CheckedChanged += (object src, Controls.EventArgs e) => {
                 this.mWorkshop.AutoButcherCorpses = autoButcherCorpses.Checked;
@@ -155,7 +155,7 @@ namespace Game.GUI
             // Twice the checkbox height leaves an empty row before the efficiency line.
             labelEfficiency.Top = autoButcherCorpses.Top + autoButcherCorpses.Height * 2 + autoButcherCorpses.Margins.Bottom + labelEfficiency.Margins.Top;
             labelEfficiency.Width = Constants.SmallLabelTabWidth;
-            labelEfficiency.Text = String.Format(Language.GUIOverview_Workshop9, mWorkshop.Efficiency());
+            labelEfficiency.Text = String.Format(Localization.Get("GUIOverview_Workshop9"), mWorkshop.Efficiency());
 
             Add(labelEfficiency);
 
@@ -170,7 +170,7 @@ namespace Game.GUI
             labelSpaceLeft.Left = labelSpaceLeft.Margins.Left;
             labelSpaceLeft.Top = labelEfficiency.Top + labelEfficiency.Height + labelEfficiency.Margins.Bottom + labelSpaceLeft.Margins.Top;
             labelSpaceLeft.Width = Constants.SmallLabelTabWidth;
-            labelSpaceLeft.Text = String.Format(Language.MeatCellsLeft, butcheryItemLeft, def.MaxCapacity);
+            labelSpaceLeft.Text = String.Format(Localization.Get("MeatCellsLeft"), butcheryItemLeft, def.MaxCapacity);
 
             Add(labelSpaceLeft);
         }
@@ -182,7 +182,7 @@ namespace Game.GUI
         private void AddWorkersToDropdown()
         {
             comboWorker.Items.Clear();
-            comboWorker.Items.Add(Language.WorkerCombo_SelectNoGnoman);
+            comboWorker.Items.Add(Localization.Get("WorkerCombo_SelectNoGnoman"));
 
             var kingdom = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 
@@ -196,7 +196,7 @@ namespace Game.GUI
                 }
                 else
                 {
-                    comboWorker.Items.Add(String.Format(Language.GUIOverview_Workshop2, c.Value.Name(), c.Value.Bedrooms.Count));
+                    comboWorker.Items.Add(String.Format(Localization.Get("GUIOverview_Workshop2"), c.Value.Name(), c.Value.Bedrooms.Count));
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace Game.GUI
                 }
                 else
                 {
-                    comboWorker.Items[adder] = String.Format(Language.GUIOverview_Workshop2, c.Value.Name(), c.Value.Bedrooms.Count);
+                    comboWorker.Items[adder] = String.Format(Localization.Get("GUIOverview_Workshop2"), c.Value.Name(), c.Value.Bedrooms.Count);
                 }
                 adder += Constants.SizeOfSelectGnomeEntry;
             }

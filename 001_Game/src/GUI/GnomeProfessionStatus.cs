@@ -143,7 +143,7 @@ namespace Game.GUI
             }
             Label label = new Label(Manager);
             label.Init();
-            label.Text = this.gnome.Body.IsSleeping ? "Sleeping".t() : "Idle".t();
+            label.Text = this.gnome.Body.IsSleeping ? Localization.Get("label_idle_sleeping") : Localization.Get("label_idle");
             label.Alignment = Alignment.Middle_Left;
             label.Top = 0;
             label.Height = 32;
@@ -206,7 +206,7 @@ namespace Game.GUI
             }
             else
             {
-                string text = this.gnome.Body.IsSleeping ? "Sleeping".t() : "Idle".t();
+                string text = this.gnome.Body.IsSleeping ? Localization.Get("label_idle_sleeping") : Localization.Get("label_idle");
                 if (this.status is Button)
                     recreate = true;
                 else if (this.status.Text != text)

@@ -157,7 +157,7 @@ namespace Game.GUI
 		{
 			switch (str)
 			{
-				case DataTranslator.ITEM_MACRO:
+				case GameLibrary.ItemDef.AN_ITEM_NAME:
 					string itemName = item.GenericName();
 					var quality = GameLibrary.ItemDef.CraftedText(item.Quality);
 					if (quality != null)
@@ -172,7 +172,7 @@ namespace Game.GUI
 
 					return itemName;
 
-				case DataTranslator.ITEM_NAME_MACRO:
+				case GameLibrary.ItemDef.ITEM_NAME:
 					return item.Name();
 
 				default:

@@ -16,7 +16,7 @@ namespace Game.GUI
             this.Height = 0x3be;
             // Always false, so the window keeps the fixed size set above.
             this.Resizable = 0 != 0;
-            this.AddPage(Language.Overview, new TinkerBenchOverviewUI(manager, workshop));
+            this.AddPage(Localization.Get("Overview"), new TinkerBenchOverviewUI(manager, workshop));
             // Centered last, once width and height are final.
             this.Center();
         }
