@@ -11,7 +11,7 @@ namespace Game
     public sealed class AttackOrder : Job
     {
         public AttackOrder(Vector3 pos)
-            : base(JobType.AttackOrder, pos, false, JobPrecedence.Medium, ProgressType.Gradual, null, false)
+            : base(JobType.AttackOrder, pos, false, 1f, 0, null, false)
         {
         }
 

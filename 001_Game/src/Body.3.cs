@@ -362,8 +362,8 @@ namespace Game
 
         public void EatFromTrough(Trough trough)
         {
-            // The fallback id is used for the diet lookup when the trough holds no resources.
-            string str = GnomanEmpire.Instance.GameDefs.FallbackItemDef;
+            // No item id is used for the diet lookup when the trough holds no resources.
+            string str = ItemDef.ITEMID_NONE;
             if (trough.ContainedResources.Count > 0)
             {
                 str = trough.ContainedResources[0].ItemID;

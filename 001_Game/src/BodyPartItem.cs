@@ -86,6 +86,43 @@ namespace Game
 
         }
 
+        /// <summary>
+        /// The corpse of a character (no section) or a limb it lost (the section and everything
+        /// hanging from it). It keeps the character's history, the tiles it was drawn with and the
+        /// items it wore; a corpse carrying the zombie virus rises as a zombie when its countdown
+        /// runs out.
+        /// </summary>
+        public BodyPartItem(Vector3 position, Character character, BodySection section, string itemID)
+            : base(position, itemID, (section ?? character.Body.BodySections[0]).MaterialID)
+        {
+            mCharacterHistory = character.History;
+            mCharacterHistoryID = mCharacterHistory.CharacterID;
+            mTerrainName = section == null ? GnomanEmpire.Instance.GameDefs.ItemDef(itemID).Name : section.Name;
+            mHarvestedItems = GenerateItemList(character, section);
+            mButcherShop = null;
+            mCountdown = kCountdown;
+
+            // Tiles are taken before the items are unequipped, while the sections still hold them.
+            mCharacterSections = new List<BodySectionTiles>();
+            mItemOrSectionTiles = new List<BodyPartEquipmentTile>();
+            if (section == null)
+            {
+                mCharacterSections = character.Body.GetTiles();
+                character.Body.BodySections[0].GetCorpseTiles(ref mItemOrSectionTiles);
+            }
+            else
+                section.GetTiles(ref mCharacterSections, true);
+            mAlphaLevelOccluded = 0f;
+            mSpriteEffects = character.Facing;
+            mBloodOffset = Vector2.Zero;
+
+            foreach (Item item in section == null ? character.Body.UnequipAllAttached() : section.UnequipAllAttached())
+                AddItem(item);
+
+            if (section == null && character.Body.StatusEffects.ContainsKey(HealthStatusAilment.ZombieVirus))
+                mZombie = GnomanEmpire.Instance.World.AIDirector.SpawnZombie(character);
+        }
+
         public CharacterHistory CharacterHistory { get { return mCharacterHistory; } }
         public List<Item> HarvestedItems { get { return mHarvestedItems; } }
 
@@ -161,7 +198,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return (int)EntityTypeID.BodyPartItem;
+            return (int)GameEntityType.BodyPartItem;
         }
 
         public override void OnSpawn()
@@ -338,6 +375,8 @@ namespace Game
         private uint mButcherShopID;
         
         private float mCountdown;
+        /// <summary>A body lies one full day before it is removed (or rises).</summary>
+        private const float kCountdown = Region.FullDayLength;
 
         private List<BodySectionTiles> mCharacterSections;
         private float mAlphaLevelOccluded;

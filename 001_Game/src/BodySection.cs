@@ -494,7 +494,7 @@ namespace Game
 				Character character = this.mBody.Character;
 				if (character != null)
 				{
-					CommonUtilities.AudioManager audioManager = GnomanEmpire.Instance.AudioManager;
+					AudioManager audioManager = GnomanEmpire.Instance.AudioManager;
 					string sfxIndex = GetSFXIndex (attack);
 					Vector3 position = character.Position;
 					audioManager.FireSFXEvent3D(sfxIndex, position);

@@ -303,13 +303,19 @@ namespace Game
             }
             if ( IsOffMap )
             { 
-                UpdateMapEdge( dt );
+                // Off the map only the job goes on (an envoy's trip), so it can bring the character back.
+                UpdateJob( dt );
                 return;
             }
 
             Map map = GnomanEmpire.Instance.Map;
-            // A true result from UpdateRestrained skips the rest of this update.
-            if ( UpdateRestrained( dt ) )
+            // A death from the body's own update or from lava skips the rest of this update.
+            if ( UpdateBody( dt ) )
+            {
+                return;
+            }
+            UpdateLava( dt );
+            if ( mBody.IsDead )
             {
                 return;
             }
@@ -317,15 +323,15 @@ namespace Game
             mMind.Update( dt );
 
             CheckSurroundings();
-            HandleInteractionTarget( dt );
+            checkForHostileSummoners();
 
             SquadPosition squadPosition = SquadPosition();
             if ( squadPosition != null )
             {
                 if ( squadPosition.Update( dt ) &&
-                    squadPosition.Perk == XmlData.Data.squadperks.Perk.CallToArms )
+                    squadPosition.Perk == SquadPositionPerk.Highlander )
                 {
-                    SoundCallToArms();
+                    GnomanEmpire.Instance.AudioManager.FireSFXEvent3D( "CallToArms", Position );
                 }
             }
             if ( mBehavior != null )
@@ -420,7 +426,7 @@ namespace Game
                         if ( faction != null && faction.IsHostile( Faction.PlayerFactionID ) && nextCell.EmbeddedWall is Door )
                         {
                             mMoveProgress = 0;
-                            HandleDoor( nextCell.EmbeddedWall as Door );
+                            checkForPlayerAttack( nextCell.EmbeddedWall as Door );
                             break;
                         }
                         if ( ShouldStopRunning() )
@@ -491,10 +497,9 @@ namespace Game
 
         public override void OnDelete()
         {
-            StopGathering();
+            ReleaseCurrentNeedGoal();
             mCurrentTarget = null;
             mCurrentTargetHistory = null;
-            StopProducingItems();
             LeaveSquad();
             LeavePasture();
             // SetOwner(null) is expected to remove the entry from this list. The loop always reads

@@ -218,7 +218,7 @@ namespace Game
                 return false;
             }
             Item item = mGoalEntity as Item;
-            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToAmmoID.ContainsKey(item.ItemID))
+            if (item != null && GnomanEmpire.Instance.GameDefs.ItemSettings.IsAmmo(item.ItemID))
             {
                 return true;
             }
@@ -575,7 +575,6 @@ namespace Game
                 {
                     DropEverythingEquipped();
                 }
-                UpdateCharacterInfo();
             }
             mSquad = null;
         }

@@ -104,10 +104,10 @@ namespace Game
             if (allowedTypes.Count == 0)
                 return false;
 
-            // Jobs with Priority None are left out here. Grouped build jobs are concatenated
-            // without that filter.
+            // Suspended jobs are left out here. Grouped build jobs are concatenated without that
+            // filter.
             var activeMiningJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where(
-                j => (j.Priority != JobPriority.None && allowedTypes.Contains(j.Type)));
+                j => (!j.IsSuspended() && allowedTypes.Contains(j.Type)));
 
 
             // Like SeekGather, the search runs in order of distance, and the first job that passes

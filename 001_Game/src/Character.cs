@@ -249,6 +249,8 @@ namespace Game{
 		/// The Character's history.
 		/// </summary>
 		/// <value>The Character's history.</value>
+		public SpriteEffects Facing { get { return mFacing; } }
+
 		public CharacterHistory History{
 			get{
 				return this.mHistory;

@@ -109,7 +109,7 @@ namespace Game
 
             var workshops = from workshop in GnomanEmpire.Instance.Fortress.Workshops
                             where workshop.ActiveCrafting && GnomanEmpire.Instance.Map.NavGraph.GetNeighbor(workshop.Position) == character.Position
-                            orderby this.ValueOf(workshop) ascending
+                            orderby this.GetEntityDistance(workshop) ascending
                             select workshop;
 
             foreach (Workshop workshop in workshops)

@@ -12,7 +12,7 @@ namespace Game
     public sealed class DefendOrder : Job
     {
         public DefendOrder(Vector3 pos)
-            : base(JobType.DefendOrder, pos, false, JobPrecedence.Medium, ProgressType.Gradual, null, false)
+            : base(JobType.DefendOrder, pos, false, 1f, 0, null, false)
         {
 
         }

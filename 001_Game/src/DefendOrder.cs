@@ -3,6 +3,7 @@ using System.Text;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using GameLibrary;
 
 namespace Game
 {
@@ -69,7 +70,7 @@ namespace Game
 
         protected override bool ShouldDraw()
         {
-            return !mMouseHovered && GnomanEmpire.Instance.Region.TileSelectionManager.NextJob != TileSelectionJob.Jump && GnomanEmpire.Instance.Settings.ShowGuardArea;
+            return !mMouseHovered && GnomanEmpire.Instance.Settings.ShowGuardArea;
         }
         protected override string GenerateName()
         {
@@ -148,7 +149,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return EntityTypesID.ResourcePile;
+            return (int)GameEntityType.ResourcePile;
         }
 
         public override void OnSpawn()

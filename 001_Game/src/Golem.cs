@@ -36,7 +36,7 @@ namespace Game
         {
             // Saves older than IrregularSizedItemsUpdate hold no part list, so the ID list stays
             // null and the parts are rebuilt in SerializationCompleteOld.
-            if(GnomanEmpire.Instance.LoadingSaveVersion < (uint)SaveVersion.IrregularSizedItemsUpdate)
+            if(GnomanEmpire.Instance.LoadingSaveVersion < (uint)WorldSaveVersion.IrregularSizedItemsUpdate)
                 return;
             
             int count = reader.ReadInt32();
@@ -55,7 +55,7 @@ namespace Game
         {
             base.OnSerializationComplete();
             // Older saves rebuild the parts from the body template instead of reading stored IDs.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)SaveVersion.GolemSerializationUpdate)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)WorldSaveVersion.GolemSerializationUpdate)
             {
                 SerializationCompleteOld();
                 return;
@@ -99,7 +99,7 @@ namespace Game
         {
             // The count of template materials picks which part quantity the lost section is worth,
             // and the same test is passed as the core flag.
-            ReleaseParts((int)section.TemplatePartsQuantity(TemplateMaterialIDs.Count == 5), TemplateMaterialIDs.Count == 5);
+            ReleaseParts((int)section.TemplatePartsQuantity(TemplateMaterialIDs.Length == 5), TemplateMaterialIDs.Length == 5);
         }
 
         public override BodyPartItem Killed()
@@ -246,7 +246,7 @@ namespace Game
             GameEntityManager em = GnomanEmpire.Instance.EntityManager;
             GameDefs Defs = GnomanEmpire.Instance.GameDefs;
 
-            BodyDef d = Defs.BodyDef(Defs.RaceDef(RaceID.Golem.ToString()).BodyID);
+            BodyDef d = Defs.BodyDef(Defs.RaceDef(RaceID).BodyID);
             uint limit = d.MainBody.RecursivePartsQuantity();
 
             mGolemParts = new List<Item>();

@@ -449,6 +449,11 @@ namespace Game
 			return ItemIDs.Arrow;
 		}
 
+		public bool IsAmmo(string itemID)
+		{
+			return this.itemIDToAmmoID.ContainsKey(itemID);
+		}
+
 		public List<string> ContainersByAmmoItemID(string ammoItemID)
 		{
 			List<string> result;

@@ -438,6 +438,15 @@ namespace Game
 			return new string(a);
 		}
 
+		/// <summary>
+		/// Pieces of the combat log's English sentences: an attacker and its attack verb, the word
+		/// that joins the weapon phrase, and an enemy drawn into a fight ("The goblin draws the
+		/// attention of the troll.").
+		/// </summary>
+		public const string Perform = "{0} {1}";
+		public const string And = " and";
+		public const string GrabSeek = "{0} draws the attention of";
+
 		public static bool IsLowerCaseVowel(char c)
 		{
 			return c == 'a' || c == 'e' || c == 'i' || c == 'o' || c == 'u';

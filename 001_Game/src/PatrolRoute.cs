@@ -158,7 +158,7 @@ namespace Game
 
         protected override bool ShouldDraw()
         {
-            return ((this.mMouseHovered || (GnomanEmpire.Instance.Region.TileSelectionManager.NextJob != TileSelectionType.None)) || GnomanEmpire.Instance.Settings.ShowPatrolRoute);
+            return ((this.mMouseHovered || (GnomanEmpire.Instance.Region.TileSelectionManager.NextJob != GameLibrary.JobType.Invalid)) || GnomanEmpire.Instance.Settings.ShowPatrolRoute);
         }
 
         // Properties

@@ -14,7 +14,7 @@ namespace Game
     public sealed class TrainOrder : Job
     {
         public TrainOrder(Vector3 pos, TrainingGrounds trainingGrounds)
-            : base(JobType.TrainOrder, pos, false, JobPrecedence.Medium, ProgressType.Gradual, new TrainJobData(trainingGrounds), false)
+            : base(JobType.TrainOrder, pos, false, 1f, 0, new TrainJobData(trainingGrounds), false)
         {
             
         }
