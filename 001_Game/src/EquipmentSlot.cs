@@ -4,6 +4,15 @@ namespace Game
 {
 	public sealed class EquipmentSlot
 	{
+		/// <summary>
+		/// Slot values of the uniform window as Uniform reads them: no item, any (one-handed) weapon,
+		/// the weapon list's header line (never an item), and any material.
+		/// </summary>
+		public const string ItemIDNone = "Item:None";
+		public const string ItemIDWeapon = "Item:WeaponT1";
+		public const string ItemIDWeaponGroupHeader = "Item:WeaponGroup";
+		public const string MaterialNone = "Material:Any";
+
 		public string mItemID;
 
 		public string mMaterialID;

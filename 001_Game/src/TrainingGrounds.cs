@@ -7,6 +7,12 @@ namespace Game
 {
     public sealed class TrainingGrounds : Workshop
     {
+        /// <summary>The drills of the grounds, one squad slot of the station each.</summary>
+        public enum Weapons { Melee, Shields, Archery }
+
+        /// <summary>A squad box's index when nothing is selected.</summary>
+        public const int kInvalidSquad = -1;
+
         private TrainingStation mStation;
 
         private bool mIsSparring;

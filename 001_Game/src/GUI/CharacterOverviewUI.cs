@@ -83,7 +83,7 @@ namespace Game.GUI
             // factions also show the join date.
             if (faction.IsKingdom())
             {
-                if (faction.FactionDef.Type == FactionType.FriendlyCiv)
+                if (faction.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
                 {
                     SpriteFont font = Skin.Layers[0].Text.Font.Resource;
 
@@ -112,7 +112,7 @@ namespace Game.GUI
                     topOffset += _FactionLabel.Height + _FactionLabel.Margins.Bottom;
                 }
 
-                if (faction.FactionDef.Type == FactionType.FriendlyCiv)
+                if (faction.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
                 {
                     Label _JoinDateLabel = CreateLabel(String.Format(Localization.BuildString("title_joindate"), Region.DayString(_Character.History.JoinDate)), AttachedLabelLeft, topOffset);
                     _JoinDateLabel.Width = 230;

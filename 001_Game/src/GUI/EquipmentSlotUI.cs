@@ -20,7 +20,7 @@ namespace Game.GUI
         private int CurrSquadIndex = 0;
         private int CurrEquipSlotIndex = 0;
         private List<string> menuItemIDs = new List<string>();
-        private string curItemID = GameDefs.ItemIDNone;
+        private string curItemID = EquipmentSlot.ItemIDNone;
         private List<string> materialIDs = new List<string>();
 
         public EquipmentSlotUI(Panel panel, string text, EquipmentType equipType)
@@ -85,12 +85,12 @@ namespace Game.GUI
             string materialID = equipSlot.mMaterialID;
             // With no item chosen there is nothing to match in the material list, so the material
             // box keeps whatever it shows.
-            if (equipSlot.mItemID == GameDefs.ItemIDNone)
+            if (equipSlot.mItemID == EquipmentSlot.ItemIDNone)
             {
                 itemBox.ItemIndex = 0;
                 return;
             }
-            else if (equipSlot.mItemID == GameDefs.ItemIDWeapon)
+            else if (equipSlot.mItemID == EquipmentSlot.ItemIDWeapon)
             {
                 itemBox.ItemIndex = 1;
             }
@@ -110,7 +110,7 @@ namespace Game.GUI
 
             // Entry 0 of the material list is Any Material, so the search starts at 1; an
             // unmatched material leaves the box as it was.
-            if (materialID != GameDefs.MaterialNone)
+            if (materialID != EquipmentSlot.MaterialNone)
             {
                 for (int i = 1; i < materialIDs.Count; ++i)
                 {
@@ -181,9 +181,9 @@ namespace Game.GUI
             itemBox.Items.Clear();
             menuItemIDs.Clear();
             itemBox.Items.Add(Strings.NoneIndicator);
-            menuItemIDs.Add(GameDefs.ItemIDNone);
+            menuItemIDs.Add(EquipmentSlot.ItemIDNone);
             itemBox.Items.Add(Strings.AnyWeaponItemName);
-            menuItemIDs.Add(GameDefs.ItemIDWeapon);
+            menuItemIDs.Add(EquipmentSlot.ItemIDWeapon);
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             UniformSettings uniformSettings = gameDefs.UniformSettings;
             // Hand slots list every weapon after a group header; other slots list only armour
@@ -191,7 +191,7 @@ namespace Game.GUI
             if (equipType == EquipmentType.RightHand || equipType == EquipmentType.LeftHand)
             {
                 itemBox.Items.Add(MilitaryStrings.WeaponGroupItemHeader);
-                menuItemIDs.Add(GameDefs.ItemIDWeaponGroupHeader);
+                menuItemIDs.Add(EquipmentSlot.ItemIDWeaponGroupHeader);
                 foreach (string weapon in uniformSettings.AllWeapons)
                 {
                     itemBox.Items.Add(Item.GroupName(weapon));
@@ -233,7 +233,7 @@ namespace Game.GUI
             materialIDs = new List<string>();
             materialBox.Items.Clear();
             materialBox.ItemIndex = 0;
-            if (curItemID == GameDefs.ItemIDNone)
+            if (curItemID == EquipmentSlot.ItemIDNone)
             {
                 materialBox.ItemIndex = 0;
                 materialBox.Text = "";
@@ -242,10 +242,10 @@ namespace Game.GUI
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             List<string> allowedMaterials = AllowedMaterials();
             materialBox.Items.Add(Strings.AnyMaterialItemName);
-            materialIDs.Add(GameDefs.MaterialNone);
+            materialIDs.Add(EquipmentSlot.MaterialNone);
             // The per-material entries appear only when the allowed list has a second entry other
             // than MaterialNone; otherwise only Any Material is offered.
-            if (allowedMaterials.Count > 1 && allowedMaterials[1] != GameDefs.MaterialNone)
+            if (allowedMaterials.Count > 1 && allowedMaterials[1] != EquipmentSlot.MaterialNone)
             {
                 foreach (string material in allowedMaterials)
                 {
@@ -266,7 +266,7 @@ namespace Game.GUI
 
             // A default.
             List<string> materials = new List<string>();
-            materials.Add(GameDefs.MaterialNone);
+            materials.Add(EquipmentSlot.MaterialNone);
             return materials;
         }
 

@@ -37,7 +37,7 @@ namespace Game.GUI
                 PopulatePositions();
             }
 
-            Formations squads = GnomanEmpire.Instance.Fortress.Military.Formations;
+            System.Collections.Generic.List<Formation> squads = GnomanEmpire.Instance.Fortress.Military.Formations;
 
             Formation curSquad = squads[SquadIndex];
 
@@ -86,7 +86,7 @@ namespace Game.GUI
             // -1 means no item is selected, so the squad is left untouched.
             if (mPositionBox.ItemIndex == -1) return;
 
-            Formations squads = GnomanEmpire.Instance.Fortress.Military.Formations;
+            System.Collections.Generic.List<Formation> squads = GnomanEmpire.Instance.Fortress.Military.Formations;
 
             Formation curSquad = squads[SquadIndex];
 

@@ -157,6 +157,22 @@ namespace Game.GUI
 			this.mSquadNameBox.ItemIndex = 0;
 		}
 
+		/// <summary>
+		/// Shows the chosen squad: its formation and, slot by slot, its members.
+		/// </summary>
+		private void comboBox_OnIndexChanged(object sender, EventArgs e)
+		{
+			if (this.mSquadNameBox.ItemIndex == -1)
+			{
+				return;
+			}
+			this.mFormationBox.SelectFormation(this.mSquadNameBox.ItemIndex);
+			for (int i = 0; i < this.mMemberBoxes.Length; i++)
+			{
+				this.mMemberBoxes[i].SelectMember(this.mSquadNameBox.ItemIndex, (uint)i);
+			}
+		}
+
 		private void nameBox_OnTextChanged(object sender, EventArgs e)
 		{
 			if (this.mSquadNameBox.ItemIndex == 0)
