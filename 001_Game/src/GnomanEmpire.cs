@@ -254,11 +254,6 @@ namespace Game
 			get { return _scenarioManager; }
 		}
 
-		public GameState State
-		{
-			get { return _gameState; }
-		}
-
 		public GameMode GameMode
 		{
 			get { return _world.GameMode; }
