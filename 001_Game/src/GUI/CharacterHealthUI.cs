@@ -76,10 +76,10 @@ namespace Game.GUI
 			if(prev == null)
 			{
 				string heName = "";
-				// Only a creature without a unique name gets the article from
-				// Body.SectionName(BodySection.THE) before its name.
+				// Only a creature without a unique name gets the prefix before its name, as in
+				// Body.AilmentText.
 				if(!character.HasUniqueName())
-					heName = Body.SectionName(BodySection.THE);
+					heName = A.StringPool.GetString(10863);
 				heName += character.Name();
 				Label lbl = CreateLabel(string.Format(
 					A.StringPool.GetString(155), heName),
