@@ -666,6 +666,49 @@ namespace Game
             return A.StringPool.GetString(32554);
         }
         /// <summary>
+        /// The health window's lines, one for each region of the body: the sections of the region
+        /// that are gone or need a bandage, a cast or a new limb. A region with nothing to show
+        /// gives null.
+        /// </summary>
+        public void SectionStatusText(out string head, out string torso, out string leftArm, out string rightArm, out string legs)
+        {
+            string[] lines = new string[5];
+            foreach (BodySection section in this.m_BodySections)
+            {
+                string status = null;
+                if ((section.Status & (BodySectionStatus.Missing | BodySectionStatus.Severed)) != 0)
+                    status = Localization.Get("section_missing");
+                else if (section.NeedsArtificialLimb())
+                    status = Localization.Get("section_needs_limb");
+                else if (section.NeedsCast())
+                    status = Localization.Get("section_needs_cast");
+                else if (section.NeedsBandage())
+                    status = Localization.Get("section_needs_bandage");
+                if (status == null)
+                    continue;
+
+                int region;
+                switch (section.EquipType)
+                {
+                    case EquipmentType.Head: region = 0; break;
+                    case EquipmentType.Arm:
+                    case EquipmentType.Glove:
+                    case EquipmentType.LeftHand:
+                    case EquipmentType.RightHand: region = section.Name.StartsWith("Left") ? 2 : 3; break;
+                    case EquipmentType.Leg:
+                    case EquipmentType.Foot: region = 4; break;
+                    default: region = 1; break;
+                }
+                string line = string.Format(status, section.Name);
+                lines[region] = (lines[region] == null) ? line : lines[region] + ", " + line;
+            }
+            head = lines[0];
+            torso = lines[1];
+            leftArm = lines[2];
+            rightArm = lines[3];
+            legs = lines[4];
+        }
+        /// <summary>
         /// Returns the text representation of the character's ailments.
         /// </summary>
         /// <returns>The text representation of the character's ailments, or null if no ailments are present.</returns>
