@@ -23,9 +23,8 @@ namespace Game
       Job mJob;
 
       public BuildFloorStairsUpJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildFloorStairsUp, position, true, CharacterAttributeType.Curiosity, 20, data)
+         :base(JobType.BuildFloorStairsUp, position, true, 20f, 0, data)
       {
-         // Overrides the Cleverness attribute passed to the base constructor.
          mAttributeUsed = CharacterAttributeType.Fitness;
          mAdjacentComponents = true;
          // Picks the stage from the cell as it is now; a null cell leaves mJob unset.

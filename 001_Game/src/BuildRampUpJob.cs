@@ -16,9 +16,8 @@ namespace Game
    public sealed class BuildRampUpJob : Job
    {
       public BuildRampUpJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildRampUp, position, true, CharacterAttributeType.Curiosity, 20, data)
+         :base(JobType.BuildRampUp, position, true, 20f, 0, data)
       {
-         // Overrides the Cleverness attribute passed to the base constructor.
          mAttributeUsed = CharacterAttributeType.Fitness;
       }
 

@@ -17,7 +17,7 @@ namespace Game
    public sealed class BuildScaffoldingJob : Job
    {
       public BuildScaffoldingJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true)
-         :base(JobType.BuildScaffolding, position, true, CharacterAttributeType.Curiosity, 10, data, setInCell)
+         :base(JobType.BuildScaffolding, position, true, 10f, 0, data, setInCell)
       {
          mAttributeUsed = CharacterAttributeType.Nimbleness;
       }

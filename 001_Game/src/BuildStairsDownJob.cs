@@ -18,7 +18,7 @@ namespace Game
    public sealed class BuildStairsDownJob : Job
    {
       public BuildStairsDownJob(Vector3 position, BuildConstructionJobData data)
-         :base(JobType.BuildStairsDown, position, true, CharacterAttributeType.Curiosity, 20, data)
+         :base(JobType.BuildStairsDown, position, true, 20f, 0, data)
       {
          mAdjacentComponents = true;
       	mAttributeUsed = CharacterAttributeType.Fitness;

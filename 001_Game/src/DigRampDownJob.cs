@@ -14,9 +14,9 @@ namespace Game
     public sealed class DigRampDownJob : Job
     {
         public DigRampDownJob(Vector3 position) :
-            base(JobType.DigRampDown, position, false, 0.75f, CharacterAttributeType.Fitness)
+            base(JobType.DigRampDown, position, false, 0.75f, 0)
         {
-            // Overrides the attribute the base constructor was given, so Dexterity, not Strength,
+            // Dexterity, not Strength,
             // is the attribute used; Strength is still trained on completion.
             mAttributeUsed = CharacterAttributeType.Nimbleness;
 

@@ -13,7 +13,7 @@ namespace Game
     public sealed class DigStairsDown : Job
     {
         public DigStairsDown(Vector3 position, BuildConstructionJobData data) :
-            base(JobType.DigStairsDown, position, false, 0.75f, CharacterAttributeType.Fitness, data, false)
+            base(JobType.DigStairsDown, position, false, 0.75f, 0, data, false)
         {
             mAttributeUsed = CharacterAttributeType.Nimbleness;
 

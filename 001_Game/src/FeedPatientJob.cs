@@ -16,9 +16,10 @@ namespace Game
         /// Constructor
         /// </summary>
         public FeedPatientJob(Vector3 position)
-            : base(JobType.FeedPatientJob, position, false, 1.0f, CharacterSkillType.Anatomy)
+            : base(JobType.FeedPatientJob, position, false, 1.0f, 0)
         {
-            // Intelligence scales the progress rate in Progress, together with the Anatomy skill.
+            mSkillUsed = CharacterSkillType.Medic.ToString();
+            // Intelligence scales the progress rate in Progress, together with the Medic skill.
             mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 

@@ -51,17 +51,6 @@ namespace Game
 
 		private GameProperty<bool> lockDown;
 
-		/// <summary>
-		/// Names of the wall and fill-hole jobs; the formatted ones take the construction's group
-		/// name, as BuildFloorJob's names do.
-		/// </summary>
-		public const string BuildWallName = "Build Wall";
-		public const string BuildWallFormattedName = "Build {0}";
-		public const string BuildWallActionName = "Building Wall";
-		public const string BuildWallFormattedActionName = "Build a {0}";
-		public const string FillHoleName = "Fill Hole";
-		public const string FillHoleFormattedName = "Fill Hole with {0}";
-
 		public JobBoard JobBoard
 		{
 			get

@@ -15,8 +15,9 @@ namespace Game
         /// Constructor
         /// </summary>
         public InstallLimbJob(Vector3 position, Item item)
-            : base(JobType.InstallLimb, position, false, 1.0f, CharacterSkillType.Anatomy)
+            : base(JobType.InstallLimb, position, false, 1.0f, 0)
         {
+            mSkillUsed = CharacterSkillType.Medic.ToString();
             mAttributeUsed = CharacterAttributeType.Curiosity;
             // The given limb is the only required component, and it is set as the next component
             // to fetch.

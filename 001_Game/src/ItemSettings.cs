@@ -412,7 +412,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Unlike the other lookups, an unknown item falls back to ItemIDs.CheckContainer instead
+		/// Unlike the other lookups, an unknown item falls back to ItemDef.ITEMID_NONE instead
 		/// of null, so callers cannot use null to detect a non-storage item; use IsStorage for
 		/// that.
 		/// </summary>
@@ -423,7 +423,7 @@ namespace Game
 			{
 				return result;
 			}
-			return ItemIDs.CheckContainer;
+			return ItemDef.ITEMID_NONE;
 		}
 
 		public string MaterialTypeToItemID(MaterialType materialType)
@@ -437,7 +437,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// An unknown item falls back to ItemIDs.Arrow, never null.
+		/// An unknown item falls back to ItemDef.ITEMID_NONE, never null.
 		/// </summary>
 		public string ItemIDToAmmoID(string itemID)
 		{
@@ -446,7 +446,7 @@ namespace Game
 			{
 				return result;
 			}
-			return ItemIDs.Arrow;
+			return ItemDef.ITEMID_NONE;
 		}
 
 		public List<string> ContainersByAmmoItemID(string ammoItemID)
@@ -465,7 +465,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// An unknown body part falls back to ItemIDs.CheckLimb.
+		/// An unknown body part falls back to "Invalid", which BodySection tests for.
 		/// </summary>
 		public string BodyPartToItemID(string bodyPartID)
 		{
@@ -474,7 +474,7 @@ namespace Game
 			{
 				return result;
 			}
-			return ItemIDs.CheckLimb;
+			return "Invalid";
 		}
 
 		/// <summary>
@@ -488,7 +488,7 @@ namespace Game
 			{
                 return result;
 			}
-			return ItemIDs.CheckLimb;
+			return "Invalid";
 		}
 
 		public bool IsArtificialLimb(string itemID)

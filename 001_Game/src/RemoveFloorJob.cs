@@ -10,7 +10,7 @@ namespace Game
     public sealed class RemoveFloorJob : OrderedJob
     {
         public RemoveFloorJob(Vector3 position) :
-            base(JobType.RemoveFloor, position, false, 0.75f, CharacterAttributeType.Fitness, null, true)
+            base(JobType.RemoveFloor, position, false, 0.75f, 0, null, true)
         {
             mAttributeUsed = CharacterAttributeType.Nimbleness;
 

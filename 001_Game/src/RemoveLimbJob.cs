@@ -15,8 +15,9 @@ namespace Game
         /// Constructor
         /// </summary>
         public RemoveLimbJob(Vector3 position)
-            : base(JobType.RemoveLimb, position, false, 1.0f, CharacterSkillType.Anatomy)
+            : base(JobType.RemoveLimb, position, false, 1.0f, 0)
         {
+            mSkillUsed = CharacterSkillType.Medic.ToString();
             mAttributeUsed = CharacterAttributeType.Curiosity;
         }
 

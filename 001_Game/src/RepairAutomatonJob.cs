@@ -21,8 +21,9 @@ namespace Game
         /// Constructor
         /// </summary>
         public RepairAutomatonJob(Vector3 position, Automaton automaton)
-            : base(JobType.RepairAutomaton, position, false, 1.0f, CharacterSkillType.ArmorCrafting, null, true)
+            : base(JobType.RepairAutomaton, position, false, 1.0f, 0, null, true)
         {
+            mSkillUsed = CharacterSkillType.ArmorCrafting.ToString();
             mAutomaton = automaton;
             mAttributeUsed = CharacterAttributeType.Nimbleness;
         }

@@ -27,8 +27,9 @@ namespace Game
         /// Constructor
         /// </summary>
         public SendInsultJob(Vector3 position, SendInsultJobData data) :
-            base(JobType.SendInsult, position, false, 1.0f, CharacterSkillType.Accounting, data, false)
+            base(JobType.SendInsult, position, false, 1.0f, 0, data, false)
         {
+            mSkillUsed = CharacterSkillType.Accounting.ToString();
             mEnvoy = null;
             mEnvoyLocation = Position;
             mInsult = 0.0f;
