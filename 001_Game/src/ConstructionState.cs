@@ -9,5 +9,7 @@ namespace Game
         public const string HalfWalls = "HalfWalls";
         /// <summary>Lower half of a two-level construction (stairs, scaffolding).</summary>
         public const string POWERED = "Powered";
+        /// <summary>A job's look for a cell already built the way the job would leave it.</summary>
+        public const string AlreadyBuilt = "AlreadyBuilt";
     }
 }

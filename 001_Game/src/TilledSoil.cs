@@ -42,7 +42,7 @@ namespace Game
         }
         public override int TypeID()
         {
-            return GameEntityType.TilledSoil;
+            return (int)GameEntityType.TilledSoil;
         }
         public override string Name()
         {

@@ -46,7 +46,7 @@ namespace Game.GUI
             var top = 4;
 
             // The toggle is only shown for rooms whose type is GreatHall.
-            if (mRoom.RoomType == CommunityRoomType.GreatHall)
+            if (mRoom.RoomType == RoomType.GreatHall)
             {
                 var cbGreatHall = new CheckBox(manager);
                 cbGreatHall.Init();

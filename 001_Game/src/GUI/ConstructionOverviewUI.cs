@@ -73,7 +73,7 @@ namespace Game.GUI
 			top = (label.Top + label.Height + label.Margins.Bottom);
 			Add(label);
 
-			ConstructionDef cDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(construction.ConstructionID);
+			GameLibrary.ConstructionDef cDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(construction.ConstructionID);
 			string desc = cDef.Description;
 			// Each line is matched whole against the placeholder tokens, so a token only gets
 			// replaced when it sits alone on its own line. The lines are joined with no separator,

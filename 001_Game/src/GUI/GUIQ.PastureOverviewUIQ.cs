@@ -348,7 +348,7 @@ namespace Game.GUI
 			centerOn.Width = GuiData.StandardWidth;
 			centerOn.Click += (obj, e) =>
 			  {
-			  	GnomanEmpire.Instance.Camera.MoveTo(_pasture.CenterPosition(), Preferences.Instance.Smoothing == 1); // Snap if no smoothing, jarring otherwise
+			  	GnomanEmpire.Instance.Camera.MoveTo(_pasture.CenterPosition(), GnomanEmpire.Instance.Settings.ScrollSmoothly); // Snap if no smoothing, jarring otherwise
 			  };			
 			Add(centerOn);				
 		}

@@ -32,13 +32,13 @@ namespace Game.GUI
 			foreach ( KeyValuePair<uint, Faction> kvpair in GnomanEmpire.Instance.World.AIDirector.Factions )
 			{
 				Faction faction = kvpair.Value;
-				// Only holy and minor factions are listed; all other types are skipped.
-				if ( faction.FactionDef.Type != GameLibrary.FactionType.Holy && 
-					faction.FactionDef.Type != GameLibrary.FactionType.Minor )
+				// Only friendly civilisations (holy lands) and neutral (minor) factions are listed; all other types are skipped.
+				if ( faction.FactionDef.Type != GameLibrary.FactionType.FriendlyCiv && 
+					faction.FactionDef.Type != GameLibrary.FactionType.Neutral )
 					continue;
 
 				// holy factions are left out on easy, when no race is allowed, and up to day 12000
-				if ( faction.FactionDef.Type == GameLibrary.FactionType.Holy &&
+				if ( faction.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv &&
 					(difficulty.Difficulty == GameMode.Easy ||
 					 faction.IsAnyRaceAllowed() == false ||
 					 GnomanEmpire.Instance.Region.Day <= 12000) )

@@ -277,7 +277,7 @@ namespace Game.GUI
                 // Subtract 1 to skip the "Not Owned" entry; with ids = [7, 9], index 2 picks
                 // entity 9.
                 uint id = ids[cb.ItemIndex - 1];
-                Entity entity = GnomanEmpire.Instance.EntityManager.Entity(id);
+                GameEntity entity = GnomanEmpire.Instance.EntityManager.Entity(id);
 
                 // An entity that is not a Character becomes null through the cast, which clears
                 // the owner.

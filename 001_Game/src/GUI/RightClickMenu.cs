@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Game.GUI.Controls;
 using GameLibrary;
-using Microsoft.Xna.Framework.GamerServices;
 using System.ComponentModel;
 using Game;
 using Game.GUI;

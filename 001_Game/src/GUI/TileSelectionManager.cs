@@ -528,7 +528,7 @@ namespace Game.GUI
                             GameLibrary.JobSetting js = defs.JobSettings.GetJobSetting(m_MouseAction);
                             GameLibrary.SpriteDesc[] builtSprite;
                             if (js == null ||
-                                !js.StateSprites.TryGetValue(Defs.Construction_AlreadyBuilt, out builtSprite)) {
+                                !js.StateSprites.TryGetValue(ConstructionState.AlreadyBuilt, out builtSprite)) {
                                 return;
                             }
                             foreach (GameLibrary.SpriteDesc mapSprite in builtSprite) {
@@ -557,7 +557,7 @@ namespace Game.GUI
                         GameLibrary.JobSetting js = defs.JobSettings.GetJobSetting(m_MouseAction);
                         GameLibrary.SpriteDesc[] stepSprite;
                         if (js == null ||
-                            !js.StateSprites.TryGetValue(Defs.Construction_AlreadyBuilt, out stepSprite)) {
+                            !js.StateSprites.TryGetValue(ConstructionState.AlreadyBuilt, out stepSprite)) {
                             return;
                         }
                         foreach (GameLibrary.SpriteDesc mapSprite in stepSprite) {

@@ -141,7 +141,7 @@ namespace Game.GUI
             componentLabel.TextColor = new Color(255, 117, 117, 117);
             // For stone, the row is checked per stone kind rather than against the combined stock,
             // and the tooltip lists each kind with its quantity.
-            if (component.MaterialID == MaterialConstants.Stone)
+            if (component.MaterialID == Map.MatStone)
             {
                 Dictionary<string, List<Item>> items = stockManager.ItemsByItemID(component.ItemID);
                 // If no items of this ID are stocked, no tooltip is set and the row stays grey.
@@ -171,7 +171,7 @@ namespace Game.GUI
     {
         // Stone components are named by item group because any stone kind counts; the other
         // components are named by their exact material.
-        if (component.MaterialID == MaterialConstants.Stone)
+        if (component.MaterialID == Map.MatStone)
             return Item.GroupName(component.ItemID);
         return Item.Name(component.ItemID, component.MaterialID, (Item) null);
     }

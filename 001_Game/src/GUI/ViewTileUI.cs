@@ -35,8 +35,8 @@ namespace Game.GUI
         {
             m_Cell = cell;
             m_Controls = new List<Control>();
-            m_wall = (int)EGameTileType.None;
-            m_floor = (int)EGameTileType.None;
+            m_wall = -1;
+            m_floor = -1;
             m_embeddedWall = null;
             m_embeddedFloor = null;
             m_axle = null;
