@@ -53,7 +53,7 @@ namespace Game
                 // Records whose item no longer exists are dropped on load unless they are
                 // mastercraft, so only the best-quality records of lost items survive a save and
                 // reload.
-                if (item == null && itemHistory.Quality != ItemQuality.Masterful) // ignore unreferenced historys
+                if (item == null && itemHistory.Quality != GameLibrary.ItemQuality.Masterful) // ignore unreferenced historys
                 {
                     continue;
                 }

@@ -234,6 +234,28 @@ namespace Game
 			this.ConvertLegacyAutomatonCore();
 		}
 
+		/// <summary>
+		/// Saves before version 109 may hold a material ID the defs no longer know, in the older
+		/// "material.name" form Map's converters give; it becomes the Material of that name.
+		/// </summary>
+		private void ConvertLegacyMaterial()
+		{
+			if (GnomanEmpire.Instance.LoadingSaveVersion >= 109u || GnomanEmpire.Instance.GameDefs.MaterialDef(this.mMaterialID) != null)
+			{
+				return;
+			}
+			string name = this.mMaterialID.StartsWith("material.") ? this.mMaterialID.Substring("material.".Length) : this.mMaterialID;
+			Material material;
+			if (name == "empty")
+			{
+				this.ChangeMaterial(Material.Air);
+			}
+			else if (Enum.TryParse<Material>(name, true, out material))
+			{
+				this.ChangeMaterial(material);
+			}
+		}
+
 		private void ConvertLegacyAutomatonCore()
 		{
 			if (GnomanEmpire.Instance.LoadingSaveVersion >= 141u)
