@@ -14,7 +14,7 @@ namespace Game
     /// </summary>
     public sealed class ReplaceFloorJob : Job
     {
-        public ReplaceFloorJob(Vector3 position, BuildConstructionJobData data) : base(JobType.BuildFloor, position, true, PriorityFinder.getPriorityForJobType(JobType.BuildFloor), data.ConstructionID.GetHashCode(), data, false)
+        public ReplaceFloorJob(Vector3 position, BuildConstructionJobData data) : base(JobType.BuildFloor, position, true, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildFloor).Time, data.ConstructionID.GetHashCode(), data, false)
         {
             this.mAdjacentComponents = false;
             this.mAttributeUsed = CharacterAttributeType.Nimbleness;

@@ -65,7 +65,7 @@ namespace Game.Behaviors
                 {
                     return TaskResult.Failure;
                 }
-                else if (itemSettings.ItemIDToAmmoID(item.ItemID) != ItemID.None)
+                else if (itemSettings.ItemIDToAmmoID(item.ItemID) != ItemDef.ITEMID_NONE)
                 {
                     return TaskResult.Failure;
                 }

@@ -52,7 +52,7 @@ namespace Game.Behaviors
                         if(closestFood != null)
                         {
                             #if DEBUG
-                                GnomanEmpire.Instance.Log.Log("I found food, a " + closestFood.DisplayName + " that I want to eat.");
+                                System.Diagnostics.Debug.WriteLine("I found food, a " + closestFood.Name() + " that I want to eat.");
                             #endif
                             //Immediately change my desired position
                             c.CurrentNeedGoal = closestFood;

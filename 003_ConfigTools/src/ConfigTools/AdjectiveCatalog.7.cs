@@ -235,8 +235,8 @@ namespace ConfigTools
 		{
 			if (ac.IsKeyDown(Keys.F2) && ad.IsKeyUp(Keys.F2))
 			{
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Gnome, ItemID.Sword));
-				Console.WriteLine(GnomanEmpire.Instance.World.LanguageManager.RandomItemName(Language.Gnome, ItemID.Shield));
+				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Sword.ToString()));
+				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Shield.ToString()));
 			}
 			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F12) && ad.IsKeyUp(Keys.F12)))
 			{
@@ -260,15 +260,15 @@ namespace ConfigTools
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Hard:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.SuddenDeath;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.SuddenDeath;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.SuddenDeath:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				case GameMode.Custom:
-					GnomanEmpire.Instance.World.c58c7f74997229feab2d71dd8cc57e9c6.Difficulty = GameMode.Peaceful;
+					GnomanEmpire.Instance.World.DifficultySettings.Difficulty = GameMode.Peaceful;
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 					break;
 				}

@@ -76,7 +76,7 @@ namespace ConfigTools
                 Thread.CurrentThread.IsBackground = true;
                 // The state is set before LoadGame runs, so the game already treats itself as
                 // loading while the file is read.
-                GnomanEmpire.Instance.c0c4bceacac82ed60d2f9024337636988 = GnomanEmpire.GameState.Loading;
+                GnomanEmpire.Instance.State = GnomanEmpire.GameState.Loading;
                 // Only the first entry is used; an empty or unset list throws before any load
                 // starts.
                 GnomanEmpire.Instance.LoadGame(StringDecoder.Decode("CŐɽ") + files[0], false);
