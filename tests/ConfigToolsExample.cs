@@ -28,8 +28,7 @@ namespace Tests
         [Fact]
         public void PassTheGameDefsThroughConfigTools()
         {
-            GnomanEmpire game = GnomanEmpire.Instance;
-            game.RunOneFrame();
+            GnomanEmpire game = GameStart.Game;
             GameDefs defs = game.GameDefs;
             defs.ReadDefs();
             AdjectiveCatalog catalog = new AdjectiveCatalog();

@@ -13,8 +13,7 @@ namespace Tests
         [Fact]
         public void ReadDefsLoadsTheShippedDefinitionsAndPacksTheSheet()
         {
-            GnomanEmpire game = GnomanEmpire.Instance;
-            game.RunOneFrame();
+            GnomanEmpire game = GameStart.Game;
             GameDefs defs = game.GameDefs;
 
             defs.ReadDefs();

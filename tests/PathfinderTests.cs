@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// A small map made as Region.CreateRegion makes one, with its cells set by hand: one level of
+    /// A small map made as Region.CreateRegion makes its map (the region's fortress is left out: it
+    /// reads a hidden pool), with its cells set by hand: one level of
     /// floor, a wall across columns 2 from row 0 to row 3. The path from one side to the other
     /// goes round the wall's open end.
     /// </summary>
@@ -16,17 +17,17 @@ namespace Tests
         [Fact]
         public void PathGoesAroundAWall()
         {
-            GnomanEmpire game = GnomanEmpire.Instance;
-            game.RunOneFrame();
+            GnomanEmpire game = GameStart.Game;
             GameDefs defs = game.GameDefs;
             defs.ReadDefs();
             string air = defs.TerrainSettings.AirMaterialID;
             string stone = defs.TerrainSettings.StoneMaterialIDs[0];
 
+            Map map = new Map(new TileSet(defs.Tilesheet, new Vector2(18, 13)));
+            map.CreateMap(5, 5, 1);
             Region region = new Region();
-            region.CreateRegion(new TileSet(defs.Tilesheet, new Vector2(18, 13)), 5, 5, 1);
+            region.Map = map;
             game.Region = region;
-            Map map = region.Map;
             for (int row = 0; row < 5; row++)
             {
                 for (int col = 0; col < 5; col++)
