@@ -59,9 +59,9 @@ namespace Game.Common
 
         /// <summary>
         /// Every serializer writes its newest format, so a save is stamped with the highest
-        /// version any reader tests (Profession reads its job-group order from 70114 on).
+        /// version any reader tests (BodyPart reads its prosthetic ID from 0xC0D00017 on).
         /// </summary>
-        public static uint CurrentVersion = 70114;
+        public static uint CurrentVersion = 0xC0D00017;
 
         /// <summary>
         /// Always writes every field, so the result only reads back correctly when SaveFileVersion

@@ -1,0 +1,77 @@
+using System.IO;
+using Game;
+using Game.Common;
+using GameLibrary;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Wounds as the body keeps and saves them. A whole Body cannot be built here: a new one builds its
+    /// main BodySection, which reads A.ConstantPool at BodySection.cs:61; a loaded one reads it at
+    /// BodySection.cs:145, right after its part tree. The part tree itself loads and saves without one.
+    /// </summary>
+    [Collection("Game")]
+    public class BodyTests
+    {
+        [Fact]
+        public void AWoundedArmSavedAtTheCurrentVersionLoadsBackFieldForField()
+        {
+            GnomanEmpire game = GameStart.Game;
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            var arm = new BodyPartDef { ID = "Arm", Name = "Arm", MaterialID = "Flesh" };
+            arm.ContainedParts.Add(new BodyPartDef { ID = "Hand", Name = "Hand", MaterialID = "Flesh", Symmetrical = true });
+
+            // BodyPart.Serialize's layout: name, prosthetic ID, weapon flag, damage, children, status.
+            var saved = new MemoryStream();
+            var w = new BinaryWriter(saved);
+            w.Write("Arm"); w.Write(0u); w.Write(0); w.Write(2.5f);
+            w.Write("Right Hand"); w.Write(0u); w.Write(0); w.Write(4f); w.Write((int)(BodyPartStatus.BLEEDING | BodyPartStatus.ARTERY));
+            w.Write("Left Hand"); w.Write(0u); w.Write(0); w.Write(0f); w.Write((int)BodyPartStatus.SEVERED);
+            w.Write((int)BodyPartStatus.BROKEN);
+            byte[] bytes = saved.ToArray();
+
+            var reader = new BinaryReader(new MemoryStream(bytes));
+            var part = new BodyPart(null, "Arm", arm, reader);
+
+            Assert.Equal(bytes.Length, reader.BaseStream.Position);
+            Assert.Equal(BodyPartStatus.BROKEN, part.Status);
+            Assert.True(part.IsBleeding());
+            Assert.Equal(1, part.BleedingCount());
+            Assert.Equal(1, part.DamagedArteriesCount());
+            Assert.False(part.IsSevered());                 // severed only when the whole subtree is
+            Assert.True(part.Contains[1].IsSevered());
+
+            var again = new MemoryStream();
+            part.Serialize(new BinaryWriter(again));
+            Assert.Equal(bytes, again.ToArray());
+        }
+
+        [Fact]
+        public void AStatusEffectWearsOffOnlyOnceItsAmountFallsBelowZero()
+        {
+            var effect = new HealthStatusEffect(HealthStatusAilment.Dazed, 10f, 2f);
+
+            Assert.False(effect.Update(5f));                // exactly 0 left: still active
+            Assert.True(effect.Update(0.1f));
+        }
+
+        [Fact]
+        public void ASkillGainsAtMostOneLevelPerCallAtACostRisingWithLevelsGainedAndAPenaltyScalesOnlyThose()
+        {
+            var skill = new CharacterSkill();
+            skill.SetSkillLevel(5);
+
+            Assert.False(skill.Increase(500f));             // must pass 500, not reach it
+            Assert.True(skill.Increase(1f));
+            Assert.True(skill.Increase(2000f));             // 2001 passes 750: one level, 1251 kept
+            Assert.Equal(7, skill.SkillLevel);
+            Assert.True(skill.Increase(0f));                // the kept 1251 passes 1000
+            Assert.Equal(8, skill.SkillLevel);
+
+            skill.ApplyPenalty(0.5f);                       // 5 + (int)(3 * 0.5)
+            Assert.Equal(6, skill.SkillLevel);
+            Assert.Equal(0f, skill.Experience);
+        }
+    }
+}
