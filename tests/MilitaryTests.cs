@@ -7,9 +7,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Squad formation rules through the military classes. Body tests (a body taking damage and
-    /// bleeding; a body saved and loaded back) cannot be built here: Body's constructor builds its
-    /// sections, and BodySection's constructor reads A.ConstantPool (69164), a hidden pool.
+    /// Squad formation rules through the military classes. A Squad itself cannot be built here: its
+    /// constructor reads A.ConstantPool (57680) at Game.Squad.cs:29.
     /// </summary>
     public class MilitaryTests
     {
