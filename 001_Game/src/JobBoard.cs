@@ -405,7 +405,7 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Only mining, flattening, floor building and floor digging are grouped; any other type is
+		/// Only mining, flattening, wall building and floor digging are grouped; any other type is
 		/// ignored.
 		/// </summary>
 		public void AddGroupJobs(Rectangle rect, int z, JobType jobType, string constructionID = "CONSTRUCTIONID_NONE", CameraOrientation orientation = CameraOrientation.FrontLeft, List<JobComponent> components = null)
@@ -415,7 +415,7 @@ namespace Game
 				this.AddGroupedMiningJob(rect, z, jobType);
 				return;
 			}
-			if (jobType == JobType.BuildFloor || jobType == JobType.DigHole)
+			if (jobType == JobType.BuildWall || jobType == JobType.DigHole)
 			{
 				this.AddBuildOrderedGroupJob(rect, z, jobType, constructionID, orientation, components);
 			}

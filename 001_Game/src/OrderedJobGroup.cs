@@ -29,11 +29,10 @@ namespace Game
 
             m_JobType = jobType;
 
-            // The bounds are inclusive and the step is 8. A rect at X 0 with Right 16 yields
-            // columns 0, 8 and 16.
-            for(int y = rect.Y; y <= rect.Bottom; y+=8)
+            // The bounds are inclusive: a rect at X 0 with Right 2 yields columns 0, 1 and 2.
+            for(int y = rect.Y; y <= rect.Bottom; y++)
             {
-                for(int x = rect.X; x <= rect.Right; x+=8)
+                for(int x = rect.X; x <= rect.Right; x++)
                     AddPositionToJob(new Vector3(x, y, z), constructionID, orientation, components);
             }
 
