@@ -39,6 +39,12 @@ namespace Tests
 
             Assert.Equal(TaskResult.Failure, sequence.Execute(null, 0.1f));
 
+            Sequence<Character> waits = new Sequence<Character>();
+            waits.AddNode(Returns(TaskResult.Success));
+            waits.AddNode(Returns(TaskResult.Running));
+            waits.AddNode(new SatisfyBreathing());
+            Assert.Equal(TaskResult.Running, waits.Execute(null, 0.1f));
+
             Sequence<Character> passes = new Sequence<Character>();
             passes.AddNode(Returns(TaskResult.Success));
             passes.AddNode(Returns(TaskResult.Success));

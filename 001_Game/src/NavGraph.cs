@@ -1312,14 +1312,14 @@ namespace Game
 
         /// <summary>
         /// Makes node and everything linked to it share one ID, taken from the first linked ID that
-        /// is not 1. A node with no links gets a new ID only when its ID is 1, so a node that is
+        /// is set. A node with no links gets a new ID only when it has none yet, so a node that is
         /// already alone keeps its ID.
         /// </summary>
         public void FixMismatchedIDs(NavGraphNode node)
         {
             if (node.Connections.Count == 0)
             {
-                if (node.NavGraphID != 1)  
+                if (node.NavGraphID != unchecked((uint)-1))
                     return;
 
                 node.NavGraphID = NavGraphNode.AssignNavGraphID();
@@ -1336,13 +1336,13 @@ namespace Game
             uint id = graphIds[0];
 
             int i = 1;
-            while (id == 1 && i < graphIds.Count)
+            while (id == unchecked((uint)-1) && i < graphIds.Count)
             {
                 id = graphIds[i++];
             }
 
-            // Every link has ID 1. This only posts a message, and 1 is used anyway.
-            if (id == 1)
+            // No link has an ID. This only posts a message, and the unset ID is used anyway.
+            if (id == unchecked((uint)-1))
             {
                 GnomanEmpire.Instance.GuiManager.AddMessage(@"FixThis:Found no real graph id", GUI.ConsoleWindow.Channel.System);
             }
