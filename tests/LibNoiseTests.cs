@@ -31,10 +31,10 @@ namespace Tests
         {
             Gradient depth = new Gradient(new Microsoft.Xna.Framework.Vector3(0, 0, 0), new Microsoft.Xna.Framework.Vector3(0, 0, 4));
             Select select = new Select(0.5, 1.0, 0, new Const(7), new Const(3), depth);
-            // The gradient along z is 0 at z = 0 and reaches 1 from z = 1 on.
+            // The gradient along z is the depth z, from 0 to 4.
             Assert.Equal(7, select.GetValue(0, 0, 0));
             Assert.Equal(3, select.GetValue(0, 0, 0.75));
-            Assert.Equal(3, select.GetValue(5, 5, 3));
+            Assert.Equal(7, select.GetValue(5, 5, 3));
         }
 
         [Fact]

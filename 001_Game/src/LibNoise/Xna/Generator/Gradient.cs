@@ -64,9 +64,10 @@ namespace LibNoise.Xna.Generator
 			// Offsets are narrowed to float because Vector3 stores floats.
 			float phi = Vector3.Dot( new Vector3( (float)_x, (float)_y, (float)_z ), m_diffVector );
 
-			// The dot product is divided by the difference vector's length and clamped to 0..1.
-			// With endpoints (0,0,0) and (2,0,0), a sample at x = 0.5 gives 1 / 2 = 0.5.
-			phi = MathHelper.Clamp( phi / m_diagonal, 0f, 1f );
+			// The dot product divided by the difference vector's length is the distance along the
+			// line from point1, clamped to the segment: with endpoints (0,0,0) and (2,0,0), a sample
+			// at x = 0.5 gives 1 / 2 = 0.5 and one at x = 3 gives 2. Map's depth gradient runs 0..depth.
+			phi = MathHelper.Clamp( phi / m_diagonal, 0f, m_diagonal );
 			return MathHelper.Lerp( 0.0f, 1.0f, phi );
 		}
 
