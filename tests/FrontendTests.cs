@@ -10,6 +10,7 @@ namespace Tests
 	/// Options jobs (display, audio, gameplay, key binding): what the user applies is there after
 	/// a restart, i.e. in a new GameSettings read the way the game reads it at start.
 	/// </summary>
+	[Collection("Game")]
 	public class FrontendSettingsTests
 	{
 		static FrontendSettingsTests()

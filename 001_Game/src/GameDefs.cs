@@ -127,10 +127,10 @@ namespace Game
                 return;
 
             string logPath;
-            // A zero workshop ID uses a backslash separator and any other ID uses a forward slash,
+            // A zero workshop ID uses the system's separator and any other ID uses a forward slash,
             // the same rule GenerateFilePath and LoadModDependencies follow.
             if (steamWorkshopItemID == 0UL)
-                logPath = string.Format("{0}\\log.txt", modFolder);
+                logPath = Path.Combine(modFolder, "log.txt");
             else
                 logPath = string.Format("{0}/log.txt", modFolder);
 
@@ -148,11 +148,11 @@ namespace Game
         public static string GenerateFilePath(string basePath, string modPath, bool addExtension, ulong steamWorkshopItemID = 0UL)
         {
             string path;
-            // Local mods keep backslashes; for a workshop ID the whole path uses forward slashes,
-            // e.g. "Defs\\items" in mod "M" becomes "M/Defs/items". Only basePath is rewritten, so
-            // modPath must already use the right separator.
+            // Local mods use the system's separator; for a workshop ID the whole path uses forward
+            // slashes, e.g. "Defs\\items" in mod "M" becomes "M/Defs/items". Only basePath is
+            // rewritten, so modPath must already use the right separator.
             if (steamWorkshopItemID == 0UL)
-                path = string.Format("{0}\\{1}", modPath, basePath);
+                path = Path.Combine(modPath, basePath.Replace('\\', Path.DirectorySeparatorChar));
             else
                 path = string.Format("{0}/{1}", modPath, basePath.Replace('\\', '/'));
 

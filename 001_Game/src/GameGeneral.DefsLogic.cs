@@ -61,7 +61,7 @@ namespace Game
 
             string path;
             if (steamWorkshopItemID == 0UL)
-                path = string.Format("{0}\\", modFolder);
+                path = modFolder + Path.DirectorySeparatorChar;
             else
                 path = string.Format("{0}/", modFolder);
 
@@ -82,14 +82,14 @@ namespace Game
                 while (xmlFileReader.Peek() != -1)
                 {
                     // Each dependency line is taken as relative to the mod that lists it, so
-                    // nested dependencies build longer paths, e.g. "A\\B\\C".
+                    // nested dependencies build longer paths, e.g. "A/B/C".
                     string s = path + xmlFileReader.ReadLine().Trim();
                     // The parent is added before its own dependencies, so the list is in
                     // depth-first order. A repeated entry is added again, and a cycle recurses
                     // without end.
                     installedModList.Add(s);
                     if (steamWorkshopItemID == 0UL)
-                        ReadModDependencies(string.Format("{0}\\", s));
+                        ReadModDependencies(s + Path.DirectorySeparatorChar);
                     else
                         ReadModDependencies(string.Format("{0}/", s));
                 }

@@ -27,6 +27,12 @@ namespace Game.GUI.Controls
         /// </summary>
         public InputOffset InputOffset { get; set; }
 
+        /// <summary>
+        /// Gets or sets where Update reads the mouse and the keyboard: MonoGame's devices.
+        /// </summary>
+        internal System.Func<MouseState> MouseSource = Mouse.GetState;
+        internal System.Func<KeyboardState> KeyboardSource = Keyboard.GetState;
+
         internal MouseState MouseState { get { return mouse; } }
 
         /// <summary>
@@ -60,9 +66,9 @@ namespace Game.GUI.Controls
         internal void Update()
         {
             oldMouse = mouse;
-            mouse = Mouse.GetState();
+            mouse = MouseSource();
             oldKeyboard = keyboard;
-            keyboard = Keyboard.GetState();
+            keyboard = KeyboardSource();
             lock (typed)
             {
                 characters.AddRange(typed);

@@ -1,0 +1,272 @@
+using System;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Common;
+using Game.GUI;
+using Game.GUI.Controls;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using SevenZip;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Front-end jobs reached from the main menu the started game built: the user's mouse and keys go
+	/// in as MonoGame states through the GUI's own per-frame update (GuiManager.Update).
+	/// </summary>
+	[Collection("Game")]
+	public class FrontendMenuTests
+	{
+		static GnomanEmpire Game { get { return GameStart.Game; } }
+
+		static void Frame(Point at, ButtonState left, params Keys[] keys)
+		{
+			InputSystem input = Game.GuiManager.Manager.Input;
+			InputOffset o = input.InputOffset;
+			var mouse = new MouseState(o.X + (int)(at.X * o.RatioX), o.Y + (int)(at.Y * o.RatioY), 0, left,
+				ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+			input.MouseSource = () => mouse;
+			input.KeyboardSource = () => new KeyboardState(keys);
+			Game.GuiManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+		}
+
+		static void Click(Control control)
+		{
+			Click(control.AbsoluteRect.Center);
+		}
+
+		static void Click(Point at)
+		{
+			Frame(at, ButtonState.Pressed);
+			Frame(at, ButtonState.Released);
+		}
+
+		static void Key(Keys key)
+		{
+			Point at = Game.GuiManager.Manager.Input.Position;
+			Frame(at, ButtonState.Released, key);
+			Frame(at, ButtonState.Released);
+		}
+
+		static T Find<T>(Control root, Func<T, bool> match = null) where T : Control
+		{
+			foreach (Control child in root.ClientControls)
+			{
+				T found = child as T;
+				if (found != null && (match == null || match(found)))
+					return found;
+				found = Find(child, match);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		static MainMenuWindow MainMenu { get { return Assert.IsType<MainMenuWindow>(Game.GuiManager.MenuStack.PeekTop()); } }
+
+		static Button MenuButton(string text) { return Find<Button>(MainMenu, b => b.Text == text); }
+
+		/// <summary>
+		/// Clicks Options: the menu builds its Display, Audio and Gameplay pages and stops at the
+		/// Controls page's first pool read (ControlOptions.SetupPanel). The half-built menu is found
+		/// through the control the pointer rests on.
+		/// </summary>
+		static OptionsMenu OpenOptions()
+		{
+			var stop = Assert.Throws<TypeInitializationException>(() => Click(MenuButton("Options")));
+			Assert.Contains("ControlOptions.SetupPanel", stop.StackTrace);
+			Frame(new Point(Game.GuiManager.Manager.ScreenWidth / 2, Game.GuiManager.Manager.ScreenHeight / 2), ButtonState.Released);
+			Control hovered = Game.GuiManager.Manager.HoveredControl;
+			while (!(hovered is OptionsMenu))
+				hovered = hovered.Parent;
+			return (OptionsMenu)hovered;
+		}
+
+		[Fact]
+		public void MainMenuShowsLogoButtonsAndVersionAndItsClicksRunTheirHandlers()
+		{
+			MainMenuWindow menu = MainMenu;
+			Assert.NotNull(Find<ImageBox>(menu, i => i.Image != null));
+			Assert.StartsWith("Version ", Find<Label>(menu, l => l.Text.StartsWith("Version")).Text);
+			string[] buttons = Enumerable.ToArray(menu.ClientControls.OfType<Panel>().Single().ClientControls.OfType<Button>().Select(b => b.Text));
+			Assert.Equal(new[] { "New Game", "Options", "Steam Workshop", "Exit" }, buttons.Where(b => b != "Load" && b != "Test World"));
+
+			// New Game builds the new-kingdom window, whose world options read the hidden pool first.
+			var stop = Assert.Throws<TypeInitializationException>(() => Click(MenuButton("New Game")));
+			Assert.Equal("A.ConstantPool", stop.TypeName);
+			Assert.Contains("NewGameWindow..ctor", stop.StackTrace);
+			Assert.Same(menu, Game.GuiManager.MenuStack.PeekTop());
+			Assert.Same(MenuButton("New Game"), Game.GuiManager.Manager.FocusedControl);
+
+			// Exit asks the game to end at its next frame (the test host is not ended: no frame follows).
+			var shouldExit = typeof(Microsoft.Xna.Framework.Game).GetField("_shouldExit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			Click(MenuButton("Exit"));
+			Assert.True((bool)shouldExit.GetValue(Game));
+			shouldExit.SetValue(Game, false);
+		}
+
+		[Fact]
+		public void OptionsOpenWithFourTabsAndATabClickShowsItsPage()
+		{
+			OptionsMenu options = OpenOptions();
+			try
+			{
+				TabControl tabs = Find<TabControl>(options);
+				Assert.Equal(new[] { "Display", "Audio", "Gameplay", "Controls" }, tabs.TabPages.Select(p => p.Text));
+				Assert.NotNull(Find<DisplayOptions>(tabs.TabPages[0]));
+				Rectangle rect = tabs.AbsoluteRect;
+				Point audioTab = new Point(rect.X + Math.Min(120, rect.Width / 4) * 3 / 2, rect.Y + tabs.ClientMargins.Top / 2);
+				Click(audioTab);
+				Assert.Equal(1, tabs.SelectedIndex);
+				Assert.True(tabs.TabPages[1].Visible);
+				Assert.False(tabs.TabPages[0].Visible);
+			}
+			finally
+			{
+				Game.GuiManager.Remove(options);
+			}
+		}
+
+		[Fact]
+		public void GameplaySpinBoxTakesATypedDayOnEnterWithinItsRangeAndTheSettingIsSaved()
+		{
+			Game.Settings.AutoSaveOnDay = 5;
+			OptionsMenu options = OpenOptions();
+			try
+			{
+				GameplayOptions gameplay = Find<GameplayOptions>(options);
+				SpinBox day = Find<SpinBox>(gameplay);
+				Find<TabControl>(options).SelectedIndex = 2;
+				Click(new Point(day.AbsoluteRect.X + 4, day.AbsoluteRect.Center.Y));
+				Assert.Same(day, Game.GuiManager.Manager.FocusedControl);
+
+				Key(Keys.Up);
+				Assert.Equal(6u, Game.Settings.AutoSaveOnDay);
+
+				Key(Keys.End);
+				Game.GuiManager.Manager.Input.AddCharacter('9');
+				Frame(Game.GuiManager.Manager.Input.Position, ButtonState.Released);
+				Assert.Equal("69", day.Text);
+				Key(Keys.Enter);
+				Assert.Equal(60f, day.Value);
+				Assert.Equal(60u, new GameSettings().AutoSaveOnDay);
+
+				CheckBox autoSave = Find<CheckBox>(gameplay, c => c.Text == "Auto Save on Day:");
+				Click(autoSave);
+				Assert.False(Game.Settings.AutoSave);
+				Assert.False(day.Enabled);
+			}
+			finally
+			{
+				Game.GuiManager.Remove(options);
+			}
+		}
+
+		[Fact]
+		public void LoadMenuListsSavesNewestFirstFromTheirHeadersAndTheArchiveAfterTheHeaderExtracts()
+		{
+			string folder = GnomanEmpire.SaveFolderPath("SaveGames/");
+			string payload = Path.Combine(folder, "payload.tmp");
+			File.WriteAllBytes(payload, new byte[] { 1, 2, 3, 4, 5 });
+			WriteSave(folder + "World_90.omg", "Old Hold", DateTime.Now.AddDays(-1), payload);
+			WriteSave(folder + "World_91.omg", "New Hold", DateTime.Now, payload);
+			LoadGameMenu load = null;
+			try
+			{
+				load = new LoadGameMenu(Game.GuiManager.Manager);
+				ListBox list = Find<ListBox>(load);
+				Assert.Equal(new object[] { "New Hold", "Old Hold" }, list.Items.Cast<object>().Where(i => (string)i == "New Hold" || (string)i == "Old Hold"));
+				Assert.Equal("New Hold", list.Items[list.ItemIndex]);
+				Assert.NotNull(Find<Label>(load, l => l.Text == "New Hold"));
+
+				// LoadGame's first steps: the header, then the archive extracted from where it ends.
+				using (var save = new FileStream(folder + "World_91.omg", FileMode.Open, FileAccess.Read))
+				using (var extracted = new MemoryStream())
+				{
+					GameSaveHeader header = new GameSaveHeader(new BinaryReader(save));
+					Assert.Equal(GameSaveHeader.CurrentVersion, header.SaveFileVersion);
+					Assert.Equal(12u, header.Day);
+					new SevenZipExtractor(save).ExtractFile(0, extracted);
+					Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, extracted.ToArray());
+				}
+			}
+			finally
+			{
+				if (load != null)
+					Game.GuiManager.Remove(load);
+				File.Delete(payload);
+				File.Delete(folder + "World_90.omg");
+				File.Delete(folder + "World_91.omg");
+			}
+		}
+
+		/// <summary>
+		/// Writes a save the way GnomanEmpire.SaveGameImp lays it out: the header, then the archive.
+		/// </summary>
+		static void WriteSave(string file, string faction, DateTime played, string payload)
+		{
+			using (var stream = new FileStream(file, FileMode.Create, FileAccess.Write))
+			{
+				var header = new GameSaveHeader(GameSaveHeader.CurrentVersion, faction, 12, played, "");
+				header.Serialize(new BinaryWriter(stream));
+				new SevenZipCompressor().CompressFiles(stream, payload);
+			}
+		}
+
+		[Fact]
+		public void WorkshopMenuListsLocalModFoldersAndAFailedCreateOpensTheErrorMenu()
+		{
+			string mod = Path.Combine(GnomanEmpire.sSaveFolderPath, GnomanEmpire.mlSaveFolderName, "TinyWorkshopMod");
+			Directory.CreateDirectory(mod);
+			try
+			{
+				Click(MenuButton("Steam Workshop"));
+				var workshop = Assert.IsType<SteamWorkshopMenu>(Game.GuiManager.MenuStack.PeekTop());
+				ComboBox mods = Find<ComboBox>(workshop);
+				mods.ItemIndex = mods.Items.IndexOf("TinyWorkshopMod");
+				Button submit = Find<Button>(workshop, b => b.Text == Strings.Create);
+				Click(submit);
+				Assert.False(submit.Enabled);
+
+				Game.SteamManager.Update();
+				Assert.IsType<ErrorCreatingWorkshopItemMenu>(Game.GuiManager.MenuStack.PeekTop());
+				Assert.True(submit.Enabled);
+			}
+			finally
+			{
+				while (!(Game.GuiManager.MenuStack.PeekTop() is MainMenuWindow))
+					Game.GuiManager.MenuStack.PopWindow();
+				Directory.Delete(mod, true);
+			}
+		}
+
+		[Fact]
+		public void DefsOfALocalModAndItsDependencyLoadOverTheBaseDefsAndTheLogIsWritten()
+		{
+			string mod = Path.Combine(Path.GetTempPath(), "gnome-mod-" + Environment.ProcessId, "TinyMod");
+			Directory.CreateDirectory(Path.Combine(mod, "Dep", "Defs"));
+			File.WriteAllText(Path.Combine(mod, "dependencies.txt"), "Dep\n");
+			File.WriteAllText(Path.Combine(mod, "Dep", "Defs", "materials.xml"),
+				"<Defs><ItemDef><ID>TinyModOre</ID><Strength>3</Strength></ItemDef></Defs>");
+			GameDefs defs = Game.GameDefs;
+			int vanilla = defs.Materials.Count;
+			try
+			{
+				defs.ModFolder = mod;
+				defs.ReadDefs(false);
+				Assert.True(defs.Materials.ContainsKey("TinyModOre"));
+				Assert.Equal(vanilla + 1, defs.Materials.Count);
+				Assert.Contains("TinyModOre", File.ReadAllText(Path.Combine(mod, "log.txt")));
+			}
+			finally
+			{
+				defs.ModFolder = "";
+				defs.ReadDefs(false);
+				Directory.Delete(Path.GetDirectoryName(mod), true);
+			}
+			Assert.False(defs.Materials.ContainsKey("TinyModOre"));
+		}
+	}
+}
