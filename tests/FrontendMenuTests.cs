@@ -165,24 +165,32 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LoadMenuListsSavesNewestFirstFromTheirHeadersAndTheArchiveAfterTheHeaderExtracts()
+		public void BackAtTheMainMenuLoadListsSavesNewestFirstAndTestWorldListsFallenWorlds()
 		{
-			string folder = GnomanEmpire.SaveFolderPath("SaveGames/");
-			string payload = Path.Combine(folder, "payload.tmp");
+			string saves = GnomanEmpire.SaveFolderPath("SaveGames/"), fallen = GnomanEmpire.SaveFolderPath("FallenWorlds/");
+			string payload = Path.Combine(saves, "payload.tmp");
 			File.WriteAllBytes(payload, new byte[] { 1, 2, 3, 4, 5 });
-			WriteSave(folder + "World_90.omg", "Old Hold", DateTime.Now.AddDays(-1), payload);
-			WriteSave(folder + "World_91.omg", "New Hold", DateTime.Now, payload);
-			LoadGameMenu load = null;
+			WriteSave(saves + "World_90.omg", "Old Hold", DateTime.Now.AddDays(-1), payload);
+			WriteSave(saves + "World_91.omg", "New Hold", DateTime.Now, payload);
+			WriteSave(fallen + "World_92.omg", "Fallen Hold", DateTime.Now, payload);
 			try
 			{
-				load = new LoadGameMenu(Game.GuiManager.Manager);
-				ListBox list = Find<ListBox>(load);
-				Assert.Equal(new object[] { "New Hold", "Old Hold" }, list.Items.Cast<object>().Where(i => (string)i == "New Hold" || (string)i == "Old Hold"));
+				// The main menu as the game rebuilds it on return from a game: saves now exist.
+				Game.GuiManager.CreateMainMenu();
+				Click(MenuButton("Load"));
+				ListBox list = Find<ListBox>(Assert.IsType<LoadGameMenu>(Game.GuiManager.MenuStack.PeekTop()));
+				Assert.Equal(new[] { "New Hold", "Old Hold" }, list.Items.Cast<string>().Where(i => i.EndsWith(" Hold")));
 				Assert.Equal("New Hold", list.Items[list.ItemIndex]);
-				Assert.NotNull(Find<Label>(load, l => l.Text == "New Hold"));
+				Game.GuiManager.MenuStack.PopWindow();
+
+				Click(MenuButton("Test World"));
+				list = Find<ListBox>(Assert.IsType<LoadGameMenu>(Game.GuiManager.MenuStack.PeekTop()));
+				Assert.Contains("Fallen Hold", list.Items);
+				Assert.DoesNotContain("New Hold", list.Items);
+				Game.GuiManager.MenuStack.PopWindow();
 
 				// LoadGame's first steps: the header, then the archive extracted from where it ends.
-				using (var save = new FileStream(folder + "World_91.omg", FileMode.Open, FileAccess.Read))
+				using (var save = new FileStream(saves + "World_91.omg", FileMode.Open, FileAccess.Read))
 				using (var extracted = new MemoryStream())
 				{
 					GameSaveHeader header = new GameSaveHeader(new BinaryReader(save));
@@ -194,11 +202,11 @@ namespace Tests
 			}
 			finally
 			{
-				if (load != null)
-					Game.GuiManager.Remove(load);
 				File.Delete(payload);
-				File.Delete(folder + "World_90.omg");
-				File.Delete(folder + "World_91.omg");
+				File.Delete(saves + "World_90.omg");
+				File.Delete(saves + "World_91.omg");
+				File.Delete(fallen + "World_92.omg");
+				Game.GuiManager.CreateMainMenu();
 			}
 		}
 

@@ -71,7 +71,7 @@ namespace Game.GUI
 				                    {
 				                    	GnomanEmpire.Instance.GuiManager.MenuStack.PushWindow(new LoadGameMenu(
 				                    	                                                      	GnomanEmpire.Instance
-				                    	                                                      		.GuiManager.Manager));
+				                    	                                                      		.GuiManager.Manager, true));
 				                    };
 				myOptionsPanel.Add(testButton);
 			}
