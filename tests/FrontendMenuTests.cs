@@ -108,7 +108,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void OptionsOpenWithFourTabsAndATabClickShowsItsPage()
+		public void OptionsOpenWithFourTabsAndTheAudioTabsMusicSliderSetsTheVolume()
 		{
 			OptionsMenu options = OpenOptions();
 			try
@@ -122,6 +122,11 @@ namespace Tests
 				Assert.Equal(1, tabs.SelectedIndex);
 				Assert.True(tabs.TabPages[1].Visible);
 				Assert.False(tabs.TabPages[0].Visible);
+
+				TrackBar music = Find<TrackBar>(Find<AudioOptions>(tabs.TabPages[1]));
+				Click(new Point(music.AbsoluteRect.X + 1, music.AbsoluteRect.Center.Y));
+				Assert.Equal(0, music.Value);
+				Assert.Equal(0f, Game.AudioManager.MusicVolume);
 			}
 			finally
 			{
