@@ -93,6 +93,15 @@ namespace Tests
 			string[] buttons = Enumerable.ToArray(menu.ClientControls.OfType<Panel>().Single().ClientControls.OfType<Button>().Select(b => b.Text));
 			Assert.Equal(new[] { "New Game", "Options", "Steam Workshop", "Exit" }, buttons.Where(b => b != "Load" && b != "Test World"));
 
+			// The menu draws: the middle of the New Game button is painted in the GUI's render target.
+			Manager manager = Game.GuiManager.Manager;
+			manager.RenderTarget = manager.RenderTarget ?? manager.CreateRenderTarget();
+			Game.GuiManager.BeginDraw(new GameTime());
+			Point middle = MenuButton("New Game").AbsoluteRect.Center;
+			Color[] pixel = new Color[1];
+			manager.RenderTarget.GetData(0, new Rectangle(middle.X, middle.Y, 1, 1), pixel, 0, 1);
+			Assert.Equal(255, pixel[0].A);
+
 			// New Game builds the new-kingdom window, whose world options read the hidden pool first.
 			var stop = Assert.Throws<TypeInitializationException>(() => Click(MenuButton("New Game")));
 			Assert.Equal("A.ConstantPool", stop.TypeName);

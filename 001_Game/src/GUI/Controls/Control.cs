@@ -384,14 +384,17 @@ namespace Game.GUI.Controls
         /// </summary>
         internal void DrawTree(Renderer renderer, Rectangle clip, GameTime gameTime)
         {
-            if (!visible || skin == null)
+            if (!visible)
                 return;
             Rectangle rect = AbsoluteRect;
             Rectangle area = Rectangle.Intersect(clip, rect);
             if (area.Width <= 0 || area.Height <= 0)
                 return;
             renderer.SetClip(area);
-            DrawControl(renderer, rect, gameTime);
+            // A control that was never given its skin (no Init call) draws nothing itself, but its
+            // children still draw.
+            if (skin != null)
+                DrawControl(renderer, rect, gameTime);
             DrawChildren(renderer, area, gameTime);
         }
 
