@@ -23,7 +23,7 @@ namespace Game.GUI
         {
             Init();
 
-            Text = Localizer.TranslateString( 0x74E3F2CA /* Change Difficulty */ );
+            Text = A.StringPool.GetString(unchecked((int)0x74E3F2CA) /* Change Difficulty */ );
             Height = 400;
             Shadow = true;
             Icon = null;
@@ -58,7 +58,7 @@ namespace Game.GUI
             {
                 GnomanEmpire.Instance.GuiManager.HUD.PopActiveWindow();
             };
-            cOkBtn.Text = Localizer.TranslateString( 0x92F6C113 /* Cancel */ );
+            cOkBtn.Text = A.StringPool.GetString(unchecked((int)0x92F6C113) /* Cancel */ );
             Add(cOkBtn);
 
             Button cCancelBtn = new Button(Manager);
@@ -80,7 +80,7 @@ namespace Game.GUI
                     }
                 };
             };
-            cCancelBtn.Text = Localizer.TranslateString( 0x4B1C5BE9 /* Reset World */ );
+            cCancelBtn.Text = A.StringPool.GetString(unchecked((int)0x4B1C5BE9) /* Reset World */ );
             Add(cCancelBtn);
 
             // Settings panel.
@@ -98,7 +98,7 @@ namespace Game.GUI
             cDifficultyLbl.Margins = new Margins(2);
             cDifficultyLbl.Top = cDifficultyLbl.Margins.Top;
             cDifficultyLbl.Left = cDifficultyLbl.Margins.Left;
-            cDifficultyLbl.Text = Localizer.TranslateString( 0x4D08BD8A /* Difficulty: */ );
+            cDifficultyLbl.Text = A.StringPool.GetString(unchecked((int)0x4D08BD8A) /* Difficulty: */ );
             cInnerPnl.Add(cDifficultyLbl);
 
             ComboBox cDifficulty = new ComboBox(Manager);
@@ -107,10 +107,10 @@ namespace Game.GUI
             cDifficulty.Width = 200;
             cDifficulty.Top = cDifficultyLbl.Top;
             cDifficulty.Items.AddRange(new string[] {
-                Localizer.TranslateString( 0x028F857D /* Easy */ ),
-                Localizer.TranslateString( 0xE02458F1 /* Normal */ ), 
-                Localizer.TranslateString( 0xCD73E0C1 /* Hard */ ),
-                Localizer.TranslateString( 0x4A0C6E17 /* Sudden Death */ )
+                A.StringPool.GetString(unchecked((int)0x028F857D) /* Easy */ ),
+                A.StringPool.GetString(unchecked((int)0xE02458F1) /* Normal */ ), 
+                A.StringPool.GetString(unchecked((int)0xCD73E0C1) /* Hard */ ),
+                A.StringPool.GetString(unchecked((int)0x4A0C6E17) /* Sudden Death */ )
             });
 
             switch (mSettings.Difficulty)
@@ -120,7 +120,7 @@ namespace Game.GUI
                 case GameMode.Hard:         cDifficulty.ItemIndex = 2; break;
                 case GameMode.SuddenDeath:  cDifficulty.ItemIndex = 3; break;
                 case GameMode.Custom:
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
                     break;
             }
 
@@ -133,8 +133,8 @@ namespace Game.GUI
             cEnemyStrengthLbl.Margins = new Margins(2);
             cEnemyStrengthLbl.Top = cDifficultyLbl.Top + cDifficultyLbl.Height + cDifficultyLbl.Margins.Bottom;
             cEnemyStrengthLbl.Left = cDifficultyLbl.Left;
-            cEnemyStrengthLbl.Text = Localizer.TranslateString( 0x4FCC1F9B /* Enemy Strength: */ );
-            cEnemyStrengthLbl.ToolTip.Text = Localizer.TranslateString( 0x8662F3CC /* Controls the size of enemy groups. */ );
+            cEnemyStrengthLbl.Text = A.StringPool.GetString(unchecked((int)0x4FCC1F9B) /* Enemy Strength: */ );
+            cEnemyStrengthLbl.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x8662F3CC) /* Controls the size of enemy groups. */ );
             cInnerPnl.Add(cEnemyStrengthLbl);
 
             TrackBar cEnemyStrengthBar = new TrackBar(Manager);
@@ -142,16 +142,16 @@ namespace Game.GUI
             cEnemyStrengthBar.Left = cEnemyStrengthLbl.Left + cEnemyStrengthLbl.Width + cEnemyStrengthLbl.Margins.Right + cEnemyStrengthBar.Margins.Left;
             cEnemyStrengthBar.Width = 200;
             cEnemyStrengthBar.Top = cEnemyStrengthLbl.Top;
-            cEnemyStrengthBar.ToolTip.Text = Localizer.TranslateString( 0x8662F3CC /* Controls the size of enemy groups. */ );
+            cEnemyStrengthBar.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x8662F3CC) /* Controls the size of enemy groups. */ );
             cEnemyStrengthBar.ValueChanged += delegate
             {
                 float cStrength = (cEnemyStrengthBar.Value + 1) / 100f;
 
                 mSettings.EnemyStrength = cStrength;
                 if ( mSettings.Difficulty == GameMode.Easy )
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
                 
-                cEnemyStrengthLbl.Text = Localizer.TranslateString( 0x4FCC1F9B /* Enemy Strength: */ ) + cStrength.ToString();
+                cEnemyStrengthLbl.Text = A.StringPool.GetString(unchecked((int)0x4FCC1F9B) /* Enemy Strength: */ ) + cStrength.ToString();
             };
             cEnemyStrengthBar.Range = 200;
             cEnemyStrengthBar.Value = (int)(mSettings.EnemyStrength * 100f - 1);
@@ -165,8 +165,8 @@ namespace Game.GUI
             cAttackRateLbl.Margins = new Margins(2);
             cAttackRateLbl.Top = cEnemyStrengthLbl.Top + cEnemyStrengthLbl.Height + cEnemyStrengthLbl.Margins.Bottom;
             cAttackRateLbl.Left = cDifficultyLbl.Left;
-            cAttackRateLbl.Text = Localizer.TranslateString( 0x6930BAA7 /* Attack Rate: */ );
-            cAttackRateLbl.ToolTip.Text = Localizer.TranslateString( 0x2F1DFA38 /* Controls the frequency of enemy raids. */ );
+            cAttackRateLbl.Text = A.StringPool.GetString(unchecked((int)0x6930BAA7) /* Attack Rate: */ );
+            cAttackRateLbl.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x2F1DFA38) /* Controls the frequency of enemy raids. */ );
             cInnerPnl.Add(cAttackRateLbl);
 
             TrackBar cAttackRateBar = new TrackBar(Manager);
@@ -174,16 +174,16 @@ namespace Game.GUI
             cAttackRateBar.Left = cAttackRateLbl.Left + cAttackRateLbl.Width + cAttackRateLbl.Margins.Right + cAttackRateBar.Margins.Left;
             cAttackRateBar.Width = 200;
             cAttackRateBar.Top = cAttackRateLbl.Top;
-            cAttackRateBar.ToolTip.Text = Localizer.TranslateString( 0x2F1DFA38 /* Controls the frequency of enemy raids. */ );
+            cAttackRateBar.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x2F1DFA38) /* Controls the frequency of enemy raids. */ );
             cAttackRateBar.ValueChanged += delegate
             {
                 float cRate = (cAttackRateBar.Value + 1) / 100f;
 
                 mSettings.AttackRate =cRate;
                 if ( mSettings.Difficulty == GameMode.Easy )
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
 
-                cAttackRateLbl.Text = Localizer.TranslateString( 0x6930BAA7 /* Attack Rate: */ ) + cRate.ToString();
+                cAttackRateLbl.Text = A.StringPool.GetString(unchecked((int)0x6930BAA7) /* Attack Rate: */ ) + cRate.ToString();
             };
             cAttackRateBar.Range = 200;
             cAttackRateBar.Value = (int)(mSettings.AttackRate * 100f - 1);
@@ -197,8 +197,8 @@ namespace Game.GUI
             cAttackSizeLbl.Margins = new Margins(2);
             cAttackSizeLbl.Top = cAttackRateLbl.Top + cAttackRateLbl.Height + cAttackRateLbl.Margins.Bottom;
             cAttackSizeLbl.Left = cDifficultyLbl.Left;
-            cAttackSizeLbl.Text = Localizer.TranslateString( 0x1F992A68 /* Attack Size: */ );
-            cAttackSizeLbl.ToolTip.Text = Localizer.TranslateString( 0xFE1A8782 /* Controls the frequency of enemy raids. */ );
+            cAttackSizeLbl.Text = A.StringPool.GetString(unchecked((int)0x1F992A68) /* Attack Size: */ );
+            cAttackSizeLbl.ToolTip.Text = A.StringPool.GetString(unchecked((int)0xFE1A8782) /* Controls the frequency of enemy raids. */ );
             cInnerPnl.Add(cAttackSizeLbl);
 
             TrackBar cAttackSizeBar = new TrackBar(Manager);
@@ -206,16 +206,16 @@ namespace Game.GUI
             cAttackSizeBar.Left = cAttackSizeLbl.Left + cAttackSizeLbl.Width + cAttackSizeLbl.Margins.Right + cAttackSizeBar.Margins.Left;
             cAttackSizeBar.Width = 200;
             cAttackSizeBar.Top = cAttackSizeLbl.Top;
-            cAttackSizeBar.ToolTip.Text = Localizer.TranslateString( 0xFE1A8782 /* Controls the frequency of enemy raids. */ );
+            cAttackSizeBar.ToolTip.Text = A.StringPool.GetString(unchecked((int)0xFE1A8782) /* Controls the frequency of enemy raids. */ );
             cAttackSizeBar.ValueChanged += delegate
             {
                 float cSize = (cAttackSizeBar.Value + 1) / 100f;
 
                 mSettings.AttackSize = cSize;
                 if ( mSettings.Difficulty == GameMode.Easy )
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
 
-                cAttackSizeLbl.Text = Localizer.TranslateString( 0x1F992A68 /* Attack Size: */ ) + cSize.ToString();
+                cAttackSizeLbl.Text = A.StringPool.GetString(unchecked((int)0x1F992A68) /* Attack Size: */ ) + cSize.ToString();
             };
             cAttackSizeBar.Range = 200;
             cAttackSizeBar.Value = (int)(mSettings.AttackSize * 100f - 1);
@@ -228,15 +228,15 @@ namespace Game.GUI
             cIncreaseOverTime.Width = 194;
             cIncreaseOverTime.Left = cAttackSizeLbl.Left;
             cIncreaseOverTime.Top = cAttackSizeLbl.Top + cAttackSizeLbl.Height + cAttackSizeLbl.Margins.Bottom;
-            cIncreaseOverTime.Text = Localizer.TranslateString( 0x82389A29 /* Increase over time */ );
-            cIncreaseOverTime.ToolTip.Text = Localizer.TranslateString( 0x7C6791E8 /* If checked, enemy strength, attack rate, and attack size are reduced, and increased  */
+            cIncreaseOverTime.Text = A.StringPool.GetString(unchecked((int)0x82389A29) /* Increase over time */ );
+            cIncreaseOverTime.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x7C6791E8) /* If checked, enemy strength, attack rate, and attack size are reduced, and increased  */
                                                                         /* at various points throughout the first year of gameplay until their current values are reached. */ );
             cIncreaseOverTime.Checked = mSettings.IncreaseOverTime;
             cIncreaseOverTime.CheckedChanged += delegate
             {
                 mSettings.IncreaseOverTime = cIncreaseOverTime.Checked;
                 if ( mSettings.Difficulty == GameMode.Easy )
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
             };
             cInnerPnl.Add(cIncreaseOverTime);
 
@@ -246,8 +246,8 @@ namespace Game.GUI
             cAllowGoblinTunneler.Width = 200;
             cAllowGoblinTunneler.Left = cIncreaseOverTime.Left;
             cAllowGoblinTunneler.Top = cIncreaseOverTime.Top + cIncreaseOverTime.Height + cIncreaseOverTime.Margins.Bottom;
-            cAllowGoblinTunneler.Text = Localizer.TranslateString( 0x9F592E89 /* Goblin Tunnelers allowed */ );
-            cAllowGoblinTunneler.ToolTip.Text = Localizer.TranslateString( 0x2BA15FB6 /* If checked, species with race code \"GT\" are allowed */
+            cAllowGoblinTunneler.Text = A.StringPool.GetString(unchecked((int)0x9F592E89) /* Goblin Tunnelers allowed */ );
+            cAllowGoblinTunneler.ToolTip.Text = A.StringPool.GetString(unchecked((int)0x2BA15FB6) /* If checked, species with race code \"GT\" are allowed */
                                                                            /* as a candidate for the \"Goblin Tunneler\" enemy group type.  */
                                                                            /* If unchecked, they will not. */ );
             cAllowGoblinTunneler.Checked = ((mSettings.DisallowGoblinTunneler ? 1 : 0) == 0);
@@ -255,7 +255,7 @@ namespace Game.GUI
             {
                 mSettings.DisallowGoblinTunneler = ((cAllowGoblinTunneler.Checked ? 1 : 0) == 0);
                 if ( mSettings.Difficulty == GameMode.Easy )
-                    cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                    cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
             };
             cInnerPnl.Add(cAllowGoblinTunneler);
 
@@ -295,7 +295,7 @@ namespace Game.GUI
                         mSettings.AllowRace(cRaceID, cRaceGroup.Checked);
 
                     if ( mSettings.Difficulty == GameMode.Easy )
-                        cDifficulty.Text = Localizer.TranslateString( 0x9B75BF8B /* Custom Settings */ );
+                        cDifficulty.Text = A.StringPool.GetString(unchecked((int)0x9B75BF8B) /* Custom Settings */ );
                 };
 
                 cListPanel.Add(cRaceGroup);

@@ -28,7 +28,7 @@ namespace Game.GUI
 
             Label txtCivilization = new Label(this.Manager);
             txtCivilization.Init();
-            // Every size and margin comes from ConstantTable by integer key. Each control uses its
+            // Every size and margin comes from A.ConstantPool by integer key. Each control uses its
             // own keys, so tuning one control leaves the others unchanged.
             txtCivilization.Margins = new Margins(A.ConstantPool.GetInt32(90432), A.ConstantPool.GetInt32(90436), A.ConstantPool.GetInt32(90440), A.ConstantPool.GetInt32(90444));
             txtCivilization.Text = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Name;
