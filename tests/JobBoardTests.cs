@@ -15,7 +15,7 @@ namespace Tests
     [Collection("Game")]
     public class JobBoardTests
     {
-        static Map FloorMap(GnomanEmpire game, int size)
+        internal static Map FloorMap(GnomanEmpire game, int size)
         {
             GameDefs defs = game.GameDefs;
             defs.ReadDefs();
