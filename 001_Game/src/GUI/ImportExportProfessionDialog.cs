@@ -7,7 +7,7 @@ namespace Game.GUI
 	/// <summary>
 	/// Import/Export combination dialog used for exporting or importing user-defined professions.
 	/// </summary>
-	public sealed class ImportExportProfessionDialog : Panel
+	public class ImportExportProfessionDialog : Panel
 	{
 		#region Member Variables
 		protected TabControl	mTabControl;
@@ -16,6 +16,15 @@ namespace Game.GUI
 		#endregion Member Variables
 
 		public ImportExportProfessionDialog(Manager manager)
+			: this(manager, "Import Profession", new ImportProfessionDialog(manager), "Export Profession", new ExportProfessionDialog(manager))
+		{
+		}
+
+		/// <summary>
+		/// The same dialog with other import and export pages (the military one uses it).
+		/// </summary>
+		protected ImportExportProfessionDialog(Manager manager, string importName, TabbedWindowPanel importPanel,
+			string exportName, TabbedWindowPanel exportPanel)
 			: base(manager)
 		{
 			// Init runs before the size and colour are set.
@@ -47,11 +56,11 @@ namespace Game.GUI
 			// resolution change; Dispose removes this handler.
 			GnomanEmpire.Instance.Graphics.DeviceReset += new EventHandler<System.EventArgs>(OnScreenSizeChanged);
 
-			//	Add the Profession import dialog.
-			AddPage("Import Profession", new ImportProfessionDialog(Manager));
+			//	Add the import dialog.
+			AddPage(importName, importPanel);
 
-			//	Add the Profession export dialog.
-			AddPage("Export Profession", new ExportProfessionDialog(Manager));
+			//	Add the export dialog.
+			AddPage(exportName, exportPanel);
 			
 		}
 
