@@ -464,6 +464,60 @@ namespace Game
 
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
             
+            Attack attack;
+            StringBuilder combatLogString = MakeAttack(weapons, squareDistToTarget, out attack);
+
+            combatLogString.AppendFormat(" at {0}.", playerConstruction.Name());
+
+            List<string> hitLocations = new List<string>();
+
+            // Damage fills hitLocations. If the list is empty the attack is logged as a miss.
+            playerConstruction.Damage(attack, ref hitLocations);
+
+            if (hitLocations.Count > 0)
+            {
+                combatLogString.Append(" Hit their ");
+                combatLogString.Append(hitLocations[0]);
+
+                // Locations are joined as "a, b and c", with the last pair joined by " and ".
+                for (int i = 1; i < hitLocations.Count;++i)
+                {
+                    if(i < hitLocations.Count-1)
+                        combatLogString.Append(", ");
+                    else
+                        combatLogString.Append(" and ");
+
+                    combatLogString.Append(hitLocations[i]);
+                }
+
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
+
+                combatLogString.Clear();
+            }
+            else
+            {
+                combatLogString.Append(", but missed.");
+
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
+
+                combatLogString.Clear();
+            }
+
+            // This is checked after damage, so the destruction message follows the hit or miss
+            // message in the log.
+            if (!playerConstruction.IsValid())
+            {
+                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, String.Format("{0} is now just a worthless pile of materials.", playerConstruction.Name())));
+            }
+        }
+
+        /// <summary>
+        /// Makes one attack with the weapons in range, for an attack on a construction or on a
+        /// character: picks the weapon, uses its ammunition, trains the attacker and gives the
+        /// combat log's text up to the target's name.
+        /// </summary>
+        private StringBuilder MakeAttack(List<Weapon> weapons, float squareDistToTarget, out Attack attack)
+        {
             // One weapon is chosen at random to attack. Every other weapon in range is delayed by
             // the base attack delay, so they cannot fire in the same tick.
             Weapon weapon = weapons[mRand.Next(weapons.Count)];
@@ -489,7 +543,7 @@ namespace Game
 
             attributePower *= CalculateCombatBonuses(weapon, preferredAttack);
 
-            Attack attack = new Attack(weapon, preferredAttack, attributePower, skillPower);
+            attack = new Attack(weapon, preferredAttack, attributePower, skillPower);
 
             // Gains scale with attack time. For example, an attack time of 20 gives a factor of 2,
             // which means agility +0.006506 and skill +0.185018.
@@ -547,52 +601,11 @@ namespace Game
                 }
             }
 
-            combatLogString.AppendFormat(" at {0}.", playerConstruction.Name());
-
             IncreaseAttribute(CharacterAttributeType.Focus, 0.003253f * skillLevelIncrease);
 
             IncreaseSkill(weapon.WeaponDef.Skill, 0.092509f * skillLevelIncrease);
 
-            List<string> hitLocations = new List<string>();
-
-            // Damage fills hitLocations. If the list is empty the attack is logged as a miss.
-            playerConstruction.Damage(attack, ref hitLocations);
-
-            if (hitLocations.Count > 0)
-            {
-                combatLogString.Append(" Hit their ");
-                combatLogString.Append(hitLocations[0]);
-
-                // Locations are joined as "a, b and c", with the last pair joined by " and ".
-                for (int i = 1; i < hitLocations.Count;++i)
-                {
-                    if(i < hitLocations.Count-1)
-                        combatLogString.Append(", ");
-                    else
-                        combatLogString.Append(" and ");
-
-                    combatLogString.Append(hitLocations[i]);
-                }
-
-                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
-
-                combatLogString.Clear();
-            }
-            else
-            {
-                combatLogString.Append(", but missed.");
-
-                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, combatLogString.ToString()));
-
-                combatLogString.Clear();
-            }
-
-            // This is checked after damage, so the destruction message follows the hit or miss
-            // message in the log.
-            if (!playerConstruction.IsValid())
-            {
-                mCombatLog.Add(new CombatMessage(CombatMessageType.Hit, String.Format("{0} is now just a worthless pile of materials.", playerConstruction.Name())));
-            }
+            return combatLogString;
         }
 
         /// <summary>
@@ -618,67 +631,8 @@ namespace Game
 
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, target.History);
 
-            Weapon weapon = weapons[mRand.Next(weapons.Count)];
-
-            foreach (Weapon w in weapons)
-            {
-                if (w != weapon)
-                    w.DelayAttack(RaceDef.BaseAttackDelay);
-            }
-
-            float attributePower = AttributeLevel(CharacterAttributeType.Focus);
-
-            if (mMind.IsUpset)
-                attributePower *= 1.5f;
-
-            float skillPower = AttributeLevel(CharacterAttributeType.Nimbleness);
-
-            AttackDef preferredAttack = weapon.RandomAttackInRange(squareDistToTarget, mRand, this);
-
-            attributePower *= CalculateCombatBonuses(weapon, preferredAttack);
-
-            Attack attack = new Attack(weapon, preferredAttack, attributePower, skillPower);
-
-            float skillLevelIncrease = preferredAttack.AttackTime / 10.0f;
-
-            weapon.Attack(attack.AttackDef);
-
-            Item ammunition = null;
-
-            if (attack.AttackDef.RequiresAmmo)
-                ammunition = Body.ConsumeAmmo(weapon.WeaponDef.AmmoItemID, true);
-
-            IncreaseAttribute(CharacterAttributeType.Nimbleness, 0.003253f * skillLevelIncrease);
-            IncreaseAttribute(CharacterAttributeType.Focus, 0.003253f * skillLevelIncrease);
-            IncreaseSkill(weapon.WeaponDef.Skill, 0.092509f * skillLevelIncrease);
-
-            GnomanEmpire.Instance.AudioManager.FireSFXEvent3D(attack.AttackDef.SFXEventName, Position);
-
-            StringBuilder combatLogString = new StringBuilder();
-
-            if (!HasUniqueName())
-                combatLogString.Append(PronounSubject());
-
-            combatLogString.AppendFormat(Localization.Get("Perform"), Name(), attack.AttackDef.Verb);
-
-            string and = Localization.Get("And");
-
-            if (ammunition != null)
-            {
-                string ammoName = ammunition.Name();
-
-                combatLogString.AppendFormat(" {0} {1}", (LanguageSettings.IsLowerCaseVowel(ammoName[0]) ? "an" : "a"), ammoName);
-
-                and = ", ";
-            }
-
-            if (weapon.Name != "")
-            {
-                if (weapon.Item != null && weapon.Item.HasUniqueName())
-                    combatLogString.AppendFormat("{0} with {1},", and, weapon.Name);
-                else
-                    combatLogString.AppendFormat("{0} with {1} {2},", and, History.PossessivePronoun(), weapon.Name);
-            }
+            Attack attack;
+            StringBuilder combatLogString = MakeAttack(weapons, squareDistToTarget, out attack);
 
             combatLogString.AppendFormat(" at {0}{1}.", target.HasUniqueName() ? "" : target.PronounSubject().ToLower(), target.Name());
 
@@ -690,7 +644,7 @@ namespace Game
 
             List<string> defence = new List<string>();
 
-            if (target.DefendAttack(SkillLevel(weapon.WeaponDef.Skill), attack, section, ref defence))
+            if (target.DefendAttack(SkillLevel(attack.Weapon.WeaponDef.Skill), attack, section, ref defence))
             {
                 combatLogString.AppendFormat(" {0} {1}.", target.Name(), defence[0]);
 
