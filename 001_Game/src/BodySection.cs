@@ -630,6 +630,8 @@ namespace Game
 
             switch (this.mEquippedItem.Quality)
             {
+                case ItemQuality.Crude:
+                    return A.ConstantPool.GetSingle(68800);
                 case ItemQuality.Poor:
                     return A.ConstantPool.GetSingle(68804);
                 case ItemQuality.Fine:

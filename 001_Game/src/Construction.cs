@@ -674,6 +674,8 @@ namespace Game
     protected float EquipmentQualityModifier()
     {
       switch (Quality) {
+        case GameLibrary.ItemQuality.Crude:
+          return .4f;
         case GameLibrary.ItemQuality.Poor:
           return .8f;
         case GameLibrary.ItemQuality.Fine:

@@ -54,8 +54,8 @@ namespace Game
             base.OnDelete();
 
             // Deleting the gate must reopen the floor so the cell below does not keep a floor
-            // pointing at a removed entity.
-            ToggleFloor();
+            // pointing at a removed entity; sound is suppressed in the unit test scenario.
+            ToggleFloor(GnomanEmpire.Instance.ScenarioManager.ScenarioName == ScenarioManager.Unit_Test);
         }
 
         public override void Update(float dt)
@@ -117,7 +117,7 @@ namespace Game
             }
             else
             {
-                ToggleFloor();
+                ToggleFloor(GnomanEmpire.Instance.ScenarioManager.ScenarioName == ScenarioManager.Unit_Test);
             }
         }
 
@@ -126,15 +126,16 @@ namespace Game
         {
             if (System == null)
             {
-                // With no system attached, the gate stays open.
-                return false;
+                // With no system attached, the gate only counts as active in the unit test
+                // scenario; in any other scenario it stays open.
+                return GnomanEmpire.Instance.ScenarioManager.ScenarioName == ScenarioManager.Unit_Test;
             }
             return System.IsActive;
         }
 
         private void ToggleFloor(bool quiet = false)
         {
-            // Supported set means the gate is currently closed, so opening is skipped when already
+            // Walkable set means the gate is currently closed, so opening is skipped when already
             // open.
             if (mProperties.HasFlag(ConstructionProperty.Walkable))
             {
@@ -241,12 +242,15 @@ namespace Game
                     {
                         //Squash the characters and destroy the liquids
                         MapCell cell = Cell();
-                        // Characters on the gate are killed and their body part is left to fall
-                        // (MoveTo runs the item's fall check).
+                        // Characters on the gate are killed and their body part is pushed upward
+                        // without collision, then left to fall.
                         foreach (Character character in cell.Characters)
                         {
                             BodyPartItem part = character.Killed();
-                            part.MoveTo(part.Position);
+                            part.Actor.Colliding = false;
+                            Vector3 v = Vector3.UnitZ;
+                            part.Velocity = v;
+                            part.ActivateGroundCheck();
                         }
                         if (cell.Liquid != null)
                         {

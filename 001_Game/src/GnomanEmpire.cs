@@ -339,6 +339,8 @@ namespace Game
 			
 			_entityManager = new GameEntityManager();
 
+			// Packs the sheet: the preview map below takes GameDefs.Tilesheet (World.PreviewRegion)
+			// on a background task, where no packing can run.
 			_gameDefs.ReadDefs();
 
 			_audioManager.LoadContent();
@@ -433,6 +435,7 @@ namespace Game
 					ClearGameState();
 
 					_gameDefs.ModFolder = "";
+					// Packs again: the re-read sprite defs must match the sheet the new preview draws.
 					_gameDefs.ReadDefs();
 
 					_gameState = GameState.MainMenu;
@@ -660,6 +663,7 @@ namespace Game
 			ClearGameState();
 			_gameDefs.ModFolder = worldOptions.ModFolder;
 			_gameDefs.SteamWorkshopItemID = worldOptions.WorkshopItemID;
+			// Packs the mod's sprites: World.CreateRegion takes GameDefs.Tilesheet for the new map.
 			_gameDefs.ReadDefs();
 
 			_gameState = GameState.Loading;

@@ -742,6 +742,31 @@ namespace Game
     }
 
     /// <summary>
+    /// A push given to the item (Velocity, one step) and whether it collides on the way.
+    /// ActivateGroundCheck carries the item by the push when it does not collide, then hands it
+    /// to FallCheck; a colliding push stays where it is and is checked for a fall there.
+    /// </summary>
+    public sealed class ItemActor
+    {
+      public bool Colliding = true;
+    }
+
+    public ItemActor Actor { get; } = new ItemActor();
+
+    public Vector3 Velocity { get; set; }
+
+    public void ActivateGroundCheck()
+    {
+      Vector3 pushed = this.Position + this.Velocity;
+      this.Velocity = Vector3.Zero;
+      if (!this.Actor.Colliding && GnomanEmpire.Instance.Map.GetCell(pushed) != null)
+        this.MoveTo(pushed);
+      else
+        this.FallCheck();
+      this.Actor.Colliding = true;
+    }
+
+    /// <summary>
     /// This either starts a fall or, if one is already in progress, tests for landing. A fall
     /// starts only when the current cell is neither walkable nor floored.
     /// </summary>

@@ -956,14 +956,22 @@ namespace Game
 			{
 			case JobType.Mine:
 				return "Mine";
+			case JobType.MiningByOrder:
+				return "Mine (by order)";
 			case JobType.FellTree:
 				return "Chop";
 			case JobType.Forage:
 				return "Forage";
 			case JobType.ButcherLiveAnimal:
 				return "Hunt";
+			case JobType.Brawl:
+				return "Brawl";
 			case JobType.TrainOrder:
 				return "Melee Train";
+			case JobType.Herbalist:
+				return "Collect Herbs";
+			case JobType.Harvest:
+				return "Harvest";
 			case JobType.PlantSeed:
 				return "Sow";
 			case JobType.TillSoil:
@@ -977,10 +985,48 @@ namespace Game
 				return "Build Wall";
 			case JobType.CraftItem:
 				return "Craft";
+			case JobType.JobSmith:
+				return "Work at Forge";
+			case JobType.JobCarpenter:
+				return "Work at Carpenter";
+			case JobType.JobFletcher:
+				return "Work at Fletcher";
+			case JobType.JobMason:
+				return "Work at Masonry Shop";
+			case JobType.JobKiln:
+				return "Work at Kiln";
+			case JobType.JobMetalsmith:
+				return "Work at Metalsmith";
+			case JobType.JobCook:
+				return "Work at Kitchen";
+			case JobType.JobBarmaid:
+				return "Work as Barmaid";
+			case JobType.JobBrewer:
+				return "Work as Brewer";
+			case JobType.JobBowyer:
+				return "Work at Bowyer";
+			case JobType.JobLeatherworker:
+				return "Work at Leatherworker";
+			case JobType.JobClothier:
+				return "Work at Clothier";
+			case JobType.JobStonecarver:
+				return "Work at Stonecarver";
+			case JobType.JobHiveMaid:
+				return "Work as Hive Maid";
+			case JobType.SoldierRangeTraining:
+				return "Training for the Mark";
+			case JobType.SoldierMeleeTrainingFixedRate:
+				return "Exercise";
 			case JobType.RepairAutomaton:
 				return "Repair";
+			case JobType.Forbidden:
+				return "Forbidden";
 			case JobType.DigHole:
 				return "Dig";
+			case JobType.DigInfuseAndCrawl:
+				return "Dig (infuse portal)";
+			case JobType.RainWater:
+				return "Gather Rainwater";
 			// Job types not listed here have an empty name.
 			default:
 				return "";
@@ -993,14 +1039,24 @@ namespace Game
 			{
 			case JobType.Mine:
 				return "Mine";
+			case JobType.MiningByOrder:
+				return "Mining Stone (by order)";
 			case JobType.FellTree:
 				return "Chopping";
 			case JobType.Forage:
 				return "Foraging";
 			case JobType.ButcherLiveAnimal:
 				return "Hunting";
+			case JobType.Brawl:
+				return "Brawling";
 			case JobType.TrainOrder:
 				return "Melee Training";
+			case JobType.SoldierMeleeTrainingFixedRate:
+				return "Exercising";
+			case JobType.Herbalist:
+				return "Collecting Herbs";
+			case JobType.Harvest:
+				return "Harvesting";
 			case JobType.PlantSeed:
 				return "Sowing Plants";
 			case JobType.TillSoil:
@@ -1012,12 +1068,48 @@ namespace Game
 				return "Constructing";
 			case JobType.BuildWall:
 				return "Building Wall";
+			case JobType.JobSmith:
+				return "Working at Forge";
+			case JobType.JobCarpenter:
+				return "Working at Carpenter";
+			case JobType.JobFletcher:
+				return "Working at Fletcher";
+			case JobType.JobMason:
+				return "Working at Masonry Shop";
+			case JobType.JobKiln:
+				return "Working at Kiln";
+			case JobType.JobMetalsmith:
+			   return "Working at Metalsmith";
+			case JobType.JobCook:
+				return "Working at Kitchen";
+			case JobType.JobBarmaid:
+				return "working as Barmaid";
+			case JobType.JobBrewer:
+				return "Working as Brewer";
+			case JobType.JobBowyer:
+				return "Working at Bowyer";
+			case JobType.JobLeatherworker:
+				return "Working at Leatherworker";
+			case JobType.JobClothier:
+				return "Working at Clothier";
+			case JobType.JobStonecarver:
+				return "Working at Stonecarver";
+			case JobType.JobHiveMaid:
+				return "Working as Hive Maid";
+			case JobType.SoldierRangeTraining:
+				return "Training for the Mark";
 			case JobType.CraftItem:
 				return "Crafting";
 			case JobType.RepairAutomaton:
 				return "Repairing";
+			case JobType.Forbidden:
+				return "Forbidden";
 			case JobType.DigHole:
 				return "Digging";
+			case JobType.DigInfuseAndCrawl:
+				return "Digging";
+			case JobType.RainWater:
+				return "Gathering Rainwater";
 			// Job types not listed here have an empty action name.
 			default:
 				return "";

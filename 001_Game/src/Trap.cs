@@ -138,10 +138,11 @@ namespace Game
         public float AttackSpeed()
         {
             var trapDef = GnomanEmpire.Instance.GameDefs.TrapDefFromMechanismID(MechanismID);
-            // Lower values come with better quality, from the base for Poor down to
+            // Lower values come with better quality, from 1.05 times the base for Crude down to
             // 0.80 for Legendary; unknown qualities use the base value.
             switch (Quality)
             {
+                case ItemQuality.Crude: return trapDef.AttackSpeed * 1.05f;
                 case ItemQuality.Poor: return trapDef.AttackSpeed;
                 case ItemQuality.Average: return trapDef.AttackSpeed * 0.95f;
                 case ItemQuality.Fine: return trapDef.AttackSpeed * 0.90f;
@@ -161,6 +162,7 @@ namespace Game
             float baseSkill = matDef.Strength * trapDef.WeaponDef.VelocityModifier;
             switch (Quality)
             {
+                case ItemQuality.Crude: return 1.05f * baseSkill;
                 case ItemQuality.Poor: return 1.10f * baseSkill;
                 case ItemQuality.Average: return 1.15f * baseSkill;
                 case ItemQuality.Fine: return 1.20f * baseSkill;

@@ -240,7 +240,32 @@ namespace GameLibrary
 		CreateTherapyRoom,
 		PlaceNormal,
 		PlaceOnTop,
-		PlaceOnWall
+		PlaceOnWall,
+		// Job types named by Job.JobName and Job.JobActionName; added last so saved numbers keep
+		// their meaning.
+		MiningByOrder,
+		Brawl,
+		Herbalist,
+		Harvest,
+		JobSmith,
+		JobCarpenter,
+		JobFletcher,
+		JobMason,
+		JobKiln,
+		JobMetalsmith,
+		JobCook,
+		JobBarmaid,
+		JobBrewer,
+		JobBowyer,
+		JobLeatherworker,
+		JobClothier,
+		JobStonecarver,
+		JobHiveMaid,
+		SoldierRangeTraining,
+		SoldierMeleeTrainingFixedRate,
+		Forbidden,
+		DigInfuseAndCrawl,
+		RainWater
 	}
 
 	/// <summary>
@@ -361,7 +386,11 @@ namespace GameLibrary
 		Ladjective,
 		LadjectiveA,
 		LadjectiveN,
-		LadjectiveV
+		LadjectiveV,
+		FirstName,
+		LastName,
+		Nickname,
+		PlaceName
 	}
 
 	/// <summary>
@@ -595,6 +624,11 @@ namespace GameLibrary
 	/// </summary>
 	public enum ItemQuality
 	{
+		/// <summary>
+		/// The grade below Poor. It is -1 so the saved numbers of the other grades (written as
+		/// ints) and their order stay as they are.
+		/// </summary>
+		Crude = -1,
 		Poor,
 		Average,
 		Fine,

@@ -110,6 +110,10 @@ namespace ConfigTools
 						list.Add(text3);
 						break;
 					case PartOfSpeech.ProperNoun:
+					case PartOfSpeech.FirstName:
+					case PartOfSpeech.LastName:
+					case PartOfSpeech.Nickname:
+					case PartOfSpeech.PlaceName:
 						list.Add(this.cyrillic_from_latin(text3));
 						break;
 					default:
