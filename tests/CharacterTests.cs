@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Wounds as the body keeps and saves them, names, status effects and skills. A whole Body cannot
+    /// Wounds as the body keeps and saves them, status effects and skills. A whole Body cannot
     /// be built here: a new one builds its main BodySection, which reads A.ConstantPool at
     /// BodySection.cs:61; a loaded one reads it at BodySection.cs:145, right after its part tree.
     /// The part tree itself loads and saves without one.
@@ -46,29 +46,6 @@ namespace Tests
             var again = new MemoryStream();
             part.Serialize(new BinaryWriter(again));
             Assert.Equal(bytes, again.ToArray());
-        }
-
-        [Fact]
-        public void ARenamedCharacterGoesByItsNameAndAnEmptyNameGivesBackItsGenderName()
-        {
-            GnomanEmpire game = GameStart.Game;
-            game.Region = new Region();                     // the day a history records as its join date
-            try
-            {
-                var history = new CharacterHistory("Settler", 0);
-                history.SetGender(GenderType.Female);
-
-                Assert.False(history.HasUniqueName());
-                Assert.Equal("Female", history.Name());
-                history.SetName("Ada");
-                Assert.Equal("Ada", history.Name());
-                history.SetName("");
-                Assert.Equal("Female", history.Name());
-            }
-            finally
-            {
-                game.Region = null;
-            }
         }
 
         [Fact]

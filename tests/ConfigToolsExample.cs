@@ -6,6 +6,7 @@ using System.Linq;
 using ConfigTools;
 using Game;
 using GameLibrary;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -35,6 +36,12 @@ namespace Tests
 
             Show("workshopdef", () => catalog.workshopdef(defs.WorkshopDefs.Values.ToArray()));
             Show("itemdef", () => catalog.itemdef(defs.ItemDefs.Values.ToArray()));
+            Show("constructiondef", () => catalog.constructiondef(new ConstructionDef[0]));   // Defs/constructions ships empty
+            Show("plantdef", () => catalog.plantdef(new[] { defs.PlantDef("Tree") }));
+            Show("storagedef", () => catalog.storagedef(new[] { defs.StorageDef("Barrel") }));
+            Show("mechanismdef", () => catalog.mechanismdef(new[] { defs.MechanismDef("SpikeTrap") }));
+            Show("trapdef", () => catalog.trapdef(new[] { defs.TrapDef("SpikeTrap") }));
+            Show("blueprintdef", () => catalog.blueprintdef(defs.BlueprintDefs.Values.ToArray()));
             Show("liquiddef", () => catalog.liquiddef(new[] { defs.LiquidDefFromMaterial(defs.TerrainSettings.WaterMaterialID), defs.LiquidDefFromMaterial(defs.TerrainSettings.LavaMaterialID) }));
             Show("skilldef", () => catalog.skilldef(defs.SkillDefs.Values.ToArray()));
             Show("racedef", () => catalog.racedef(defs.RaceDefs.Values.ToArray()));
@@ -47,6 +54,19 @@ namespace Tests
             Show("CreateConfig", () => { catalog.CreateConfig(); return null; });
             Show("rules", () => catalog.rules(new SpeechRule { SpeechParts = new List<PartOfSpeech> { PartOfSpeech.ItemName, PartOfSpeech.Or, PartOfSpeech.Noun } }).SpeechParts);
             Show("cyrillic_from_latin", () => catalog.cyrillic_from_latin(defs.SkillDefs.Values.First().Name));
+            string skill = defs.SkillDefs.Values.First().Name;
+            Show("closure", () => catalog.closure(skill + " big", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.ProperNoun, PartOfSpeech.Adjective)));
+            Show("closure (two words, one part)", () => catalog.closure(skill + " big", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.Noun)));
+            Show("part", () => catalog.part(Rule(PartOfSpeech.Noun, PartOfSpeech.Adjective), PartOfSpeech.Noun, PartOfSpeech.ProperNoun).SpeechParts);
+            Show("GetGrammaticalGender", () => catalog.GetGrammaticalGender(catalog.cyrillic_from_latin(skill)));
+            Show("LoadConfig", () => catalog.LoadConfig(skill));
+            foreach (Keys key in new[] { Keys.F12, Keys.F10, Keys.F5, Keys.F1, Keys.F2, Keys.F9 })
+                Show("keys " + key, () => catalog.keys(new KeyboardState(key), new KeyboardState()).GetPressedKeys());
+        }
+
+        static SpeechRule Rule(params PartOfSpeech[] parts)
+        {
+            return new SpeechRule { SpeechParts = new List<PartOfSpeech>(parts) };
         }
 
         void Show(string call, Func<object> run)

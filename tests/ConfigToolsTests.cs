@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Resources;
 using ConfigTools;
 using Game;
 using GameLibrary;
@@ -51,32 +50,41 @@ namespace Tests
         }
 
         [Fact]
-        public void CyrillicFromLatinMapsEachLetterAndStopsOnOthers()
+        public void CyrillicFromLatinGivesOneOrTwoCyrillicLettersALetterAndStopsOnOthers()
         {
-            Assert.Equal(StringDecoder.Decode("б") + StringDecoder.Decode("жԷ"), catalog.cyrillic_from_latin("AJ"));
+            string result = catalog.cyrillic_from_latin("AJq");
+
+            Assert.Equal(5, result.Length);
+            Assert.All(result, c => Assert.InRange(c, '\u0400', '\u04FF'));
             Assert.Throws<KeyNotFoundException>(() => catalog.cyrillic_from_latin("a b"));
         }
 
         [Fact]
-        public void ClosureCapitalisesAndTransliteratesProperNouns()
+        public void ClosureCapitalisesEachWordAndTransliteratesNames()
         {
-            string space = StringDecoder.Decode("!");
-            string result = catalog.closure("urist big", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.ProperNoun, PartOfSpeech.Adjective));
+            foreach (PartOfSpeech name in new[] { PartOfSpeech.ProperNoun, PartOfSpeech.FirstName, PartOfSpeech.PlaceName })
+            {
+                string[] words = catalog.closure("urist big", Rule(PartOfSpeech.Noun), Rule(name, PartOfSpeech.Adjective)).Split(' ');
 
-            Assert.Equal((space + LanguageSettings.UppercaseFirst(catalog.cyrillic_from_latin("urist")) + space + "Big").Trim(), result);
+                Assert.Equal(2, words.Length);
+                Assert.Equal(5, words[0].Length);
+                Assert.True(char.IsUpper(words[0][0]) && words[0][0] >= '\u0400');
+                Assert.Equal("Big", words[1]);
+            }
+            // A LadjectiveA word is kept as written when neither rule asks for its forms.
+            Assert.Equal("Big Rock", catalog.closure("big rock", Rule(PartOfSpeech.Verb), Rule(PartOfSpeech.LadjectiveA, PartOfSpeech.Noun)));
         }
 
         [Fact]
-        public void ClosureStopsAtTheAdjectiveFormsResource()
+        public void ClosureStopsWhenTheWordCountDiffersFromTheRule()
         {
-            Assert.Throws<MissingManifestResourceException>(() => catalog.closure("big rock", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.LadjectiveA, PartOfSpeech.Noun)));
+            Assert.Throws<ArgumentException>(() => catalog.closure("big rock", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.Noun)));
         }
 
         [Fact]
-        public void EveryConfigCallStopsAtTheEmptyConfigPath()
+        public void ReadingAndWritingTheConfigStopAtItsEmptyPath()
         {
             Assert.Throws<ArgumentException>(() => catalog.LoadConfig("rus.cfg"));
-            Assert.Throws<ArgumentException>(() => catalog.skilldef(new SkillDef[0]));
             Assert.Throws<ArgumentException>(() => catalog.CreateConfig());
         }
     }

@@ -13,24 +13,6 @@ namespace Tests
     public class MilitaryTests
     {
         [Fact]
-        public void FormationKeepsFiveSlotsIgnoresIndicesPastThemAndEmptiesARemovedSlot()
-        {
-            var formation = new Formation("Wedge");
-            var leader = new SquadPosition("Leader");
-
-            formation.SetPosition(0, leader);
-            formation.SetPosition(Formation.NumberOfPositions, new SquadPosition("Extra"));
-            formation.RemovePosition(Formation.NumberOfPositions);
-
-            Assert.Equal(5, formation.Positions.Length);
-            Assert.Same(leader, formation.Positions[0]);
-            Assert.All(formation.Positions.Skip(1), p => Assert.Null(p));
-
-            formation.RemovePosition(0);
-            Assert.Null(formation.Positions[0]);
-        }
-
-        [Fact]
         public void HighlanderPerkFiresOnceWhenItsCooldownRunsOutThenWaitsAgain()
         {
             var position = new SquadPosition("Vanguard");

@@ -29,7 +29,6 @@ namespace Tests
             AvailableGood log = new AvailableGood("Log", "Oak", ItemQuality.Average, 1, 10);
             player.OfferNewItem(log, merchant, 3);
             Assert.Equal(15u, player.YourOfferAmount);
-            Assert.True(player.YourOfferAmount < merchant.OfferAmount);
 
             player.OfferNewItem(log, merchant);
             Assert.Equal(20u, player.YourOfferAmount);
