@@ -16,7 +16,7 @@ namespace Game
 			switch (effect)
 			{
 			case ItemEffectType.Food:
-				if (!communityRooms.TryGetValue(RoomType.Refectory, out list))
+				if (!communityRooms.TryGetValue(RoomType.DiningRoom, out list))
 				{
 					return false;
 				}

@@ -12,8 +12,6 @@ namespace Game
         RecreationRoom,
         CommunityRoom,
         Hospital,
-        Apothecary,
-        Refectory,
-        TherapyRoom
+        Dormitory
     }
 }

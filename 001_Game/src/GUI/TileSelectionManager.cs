@@ -678,7 +678,7 @@ namespace Game.GUI
                         case GameLibrary.JobType.CreateHospital: {
                             if (cellSelected.Designation is CommunityRoom) {
                                 CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                if (thisRoom.RoomType == RoomType.Apothecary) {
+                                if (thisRoom.RoomType == RoomType.Hospital) {
                                     tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                 }
                             }
@@ -687,16 +687,16 @@ namespace Game.GUI
                         case GameLibrary.JobType.CreateDiningRoom: {
                                 if (cellSelected.Designation is CommunityRoom) {
                                     CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                    if (thisRoom.RoomType == RoomType.Refectory) {
+                                    if (thisRoom.RoomType == RoomType.DiningRoom) {
                                         tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                     }
                                 }
                                 break;
                             }
-                        case GameLibrary.JobType.CreateTherapyRoom: {
+                        case GameLibrary.JobType.CreateDormitory: {
                                 if (cellSelected.Designation is CommunityRoom) {
                                     CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                    if (thisRoom.RoomType == RoomType.TherapyRoom) {
+                                    if (thisRoom.RoomType == RoomType.Dormitory) {
                                         tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                     }
                                 }
@@ -867,7 +867,7 @@ namespace Game.GUI
             #region Apothecary Room
             else if (m_MouseAction == GameLibrary.JobType.CreateHospital) {
                 var lstApothecaryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.Apothecary,
+                                                        RoomType.Hospital,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -884,7 +884,7 @@ namespace Game.GUI
             #region Refectory Room
             else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
                 var lstRefectoryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.Refectory,
+                                                        RoomType.DiningRoom,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -899,9 +899,9 @@ namespace Game.GUI
 
             #endregion
             #region Therapy Room
-            else if (m_MouseAction == GameLibrary.JobType.CreateTherapyRoom) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateDormitory) {
                 var lstTherapyConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.TherapyRoom,
+                                                        RoomType.Dormitory,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1237,7 +1237,7 @@ namespace Game.GUI
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Apothecary, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Hospital, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
             } else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
@@ -1246,16 +1246,16 @@ namespace Game.GUI
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Refectory, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.DiningRoom, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
-            } else if (m_MouseAction == GameLibrary.JobType.CreateTherapyRoom) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateDormitory) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.TherapyRoom, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Dormitory, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
             // Create Guard Station
