@@ -9,7 +9,7 @@ namespace Game
     /// <summary>
     /// A mining job
     /// </summary>
-    public sealed class MineJob : Job
+    public sealed class MineJob : OrderedJob
     {
         /// <summary>
         /// Create a new mining job

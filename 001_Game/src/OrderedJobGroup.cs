@@ -104,6 +104,12 @@ namespace Game
             // Otherwise the position is skipped without any notice.
             switch(m_JobType)
             {
+            case JobType.Mine:
+            {
+                if(cell.HasNaturalWall() && !cell.HasDesignation())
+                    m_VisibleJobs.Add(new MineJob(position));
+            }
+            break;
             case JobType.DigHole:
             {
                 var cellBelow = zoneMap.GetCell((int)position.Z - JobConstants.Z_LEVELS_PER_WORLD_LEVEL, (int)position.Y, (int)position.X);

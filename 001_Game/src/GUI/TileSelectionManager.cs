@@ -1033,7 +1033,8 @@ namespace Game.GUI
         /// <summary>
         /// Whether the tool in hand may put a job or designation on this cell: mining needs a
         /// natural wall, digging a natural floor, designating open walkable ground, removing a
-        /// designation or cancelling a job needs one there; other jobs need a cell with no job.
+        /// designation or cancelling a job needs one there, deconstructing needs something built
+        /// there, a workshop needs open walkable ground; other jobs need a cell with no job.
         /// </summary>
         private bool IsValidJobCell(Vector3 pos)
         {
@@ -1054,8 +1055,11 @@ namespace Game.GUI
                 case GameLibrary.JobType.RemoveDesignation:
                     return cell.HasDesignation();
                 case GameLibrary.JobType.CancelJob:
+                    return cell.ProposedJob != null;
                 case GameLibrary.JobType.Deconstruct:
-                    return true;
+                    return cell.EmbeddedWall is Workshop || cell.EmbeddedWall is Construction || cell.EmbeddedFloor is Construction || cell.Objects.Exists(obj => obj is Construction);
+                case GameLibrary.JobType.BuildWorkshop:
+                    return map.IsWalkable(pos) && !cell.HasWall() && cell.ProposedJob == null;
             }
             if (m_StoredJobData == null && GnomanEmpire.Instance.GameDefs.JobSettings.GetJobSetting(m_MouseAction) == null)
                 return map.IsWalkable(pos) && !cell.HasWall() && !cell.HasDesignation();
