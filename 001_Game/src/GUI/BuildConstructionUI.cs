@@ -6,12 +6,18 @@ namespace Game.GUI
 {
     /// <summary>
     /// Chooser for the construction a build tool places: one button per construction ID, laid out
-    /// in rows of the given number of columns. A choice becomes the tool's subtype and closes the
-    /// window; closing it without a choice leaves the subtype empty.
+    /// in rows of the given number of columns, and below them a material for each component of the
+    /// chosen construction (the only one when there is one). Build hands the construction and its
+    /// materials to the tile selection as the tool's subtype and closes the window; closing it
+    /// without that leaves the subtype empty.
     /// </summary>
     public sealed class BuildConstructionUI : Window
     {
         private const int kButtonWidth = 150;
+        private const int kMaterialsHeight = 120;
+
+        private string mChosen;
+        private ComponentMaterialSelector mMaterials;
 
         public BuildConstructionUI(Manager manager, List<string> jobNames, int columns)
             : base(manager)
@@ -43,8 +49,7 @@ namespace Game.GUI
                 button.Tag = jobNames[i];
                 button.Click += delegate(object sender, Game.GUI.Controls.EventArgs e)
                 {
-                    GnomanEmpire.Instance.Region.TileSelectionManager.StoredSubtype = (string)((Button)sender).Tag;
-                    GnomanEmpire.Instance.GuiManager.HUD.PopActiveWindow();
+                    Choose((string)((Button)sender).Tag);
                 };
                 right = System.Math.Max(right, button.Left + button.Width + button.Margins.Right);
                 bottom = System.Math.Max(bottom, button.Top + button.Height + button.Margins.Bottom);
@@ -53,11 +58,48 @@ namespace Game.GUI
 
             panel.ClientWidth = right;
             panel.ClientHeight = bottom;
+
+            mMaterials = new ComponentMaterialSelector(Manager);
+            mMaterials.Init();
+            mMaterials.Left = panel.Left;
+            mMaterials.Top = panel.Top + panel.Height + panel.Margins.Bottom + mMaterials.Margins.Top;
+            mMaterials.Width = panel.Width;
+            mMaterials.Height = kMaterialsHeight;
+            Add(mMaterials);
+
+            Button build = new Button(Manager);
+            build.Init();
+            build.Text = "Build";
+            build.Left = build.Margins.Left;
+            build.Top = mMaterials.Top + mMaterials.Height + mMaterials.Margins.Bottom + build.Margins.Top;
+            build.Click += delegate(object sender, Game.GUI.Controls.EventArgs e)
+            {
+                if (mChosen == null || !mMaterials.HasAllIngredients())
+                    return;
+                TileSelectionManager selection = GnomanEmpire.Instance.Region.TileSelectionManager;
+                selection.StoredSubtype = mChosen;
+                selection.StoredMaterials = mMaterials.ComponentMaterials();
+                GnomanEmpire.Instance.GuiManager.HUD.PopActiveWindow();
+            };
+            Add(build);
+
+            if (jobNames.Count == 1)
+                Choose(jobNames[0]);
+
             ClientWidth = panel.Width + panel.Margins.Horizontal;
-            ClientHeight = panel.Height + panel.Margins.Vertical;
+            ClientHeight = build.Top + build.Height + build.Margins.Bottom;
             Center();
 
             GnomanEmpire.Instance.GuiManager.Add(this);
+        }
+
+        /// <summary>
+        /// Shows the components of the chosen construction with a material for each.
+        /// </summary>
+        private void Choose(string constructionID)
+        {
+            mChosen = constructionID;
+            mMaterials.CreateComponentSelectors(GnomanEmpire.Instance.GameDefs.ConstructionDef(constructionID).Components);
         }
     }
 }

@@ -53,6 +53,12 @@ namespace Game.GUI
         /// </summary>
         public string StoredSubtype { set { m_StoredSubtype = value; } }
 
+        /// <summary>
+        /// Set by the build chooser to the material picked for each component of that
+        /// construction, in component order.
+        /// </summary>
+        public List<string> StoredMaterials { set { m_ListMaterials = value; } }
+
         List<string> m_ListMaterials;
         MapCell m_CellUnderMouse;
         List<Vector3> m_ListClickedCells;
@@ -1919,6 +1925,19 @@ namespace Game.GUI
 
                 var lstConstructions = new List<string>();
                 lstConstructions.Add(workshopDef.ConstructionID);
+
+                ShowBuildChoices(lstConstructions);
+                return;
+            }
+
+            // A construction picked from the right-click menu is placed as picked, facing the
+            // way its placement chose.
+            else if (m_MouseAction == GameLibrary.JobType.BuildFurniture && m_StoredJobData is BuildConstructionJobData) {
+                var construction = m_StoredJobData as BuildConstructionJobData;
+                m_StoredOrientation = construction.Orientation;
+
+                var lstConstructions = new List<string>();
+                lstConstructions.Add(construction.ConstructionID);
 
                 ShowBuildChoices(lstConstructions);
                 return;
