@@ -53,6 +53,12 @@ namespace Game.GUI
         /// </summary>
         public string StoredSubtype { set { m_StoredSubtype = value; } }
 
+        /// <summary>
+        /// Set by the build chooser to the material picked for each component of that
+        /// construction, in component order.
+        /// </summary>
+        public List<string> StoredMaterials { set { m_ListMaterials = value; } }
+
         List<string> m_ListMaterials;
         MapCell m_CellUnderMouse;
         List<Vector3> m_ListClickedCells;
@@ -678,7 +684,7 @@ namespace Game.GUI
                         case GameLibrary.JobType.CreateHospital: {
                             if (cellSelected.Designation is CommunityRoom) {
                                 CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                if (thisRoom.RoomType == RoomType.Apothecary) {
+                                if (thisRoom.RoomType == RoomType.Hospital) {
                                     tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                 }
                             }
@@ -687,16 +693,16 @@ namespace Game.GUI
                         case GameLibrary.JobType.CreateDiningRoom: {
                                 if (cellSelected.Designation is CommunityRoom) {
                                     CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                    if (thisRoom.RoomType == RoomType.Refectory) {
+                                    if (thisRoom.RoomType == RoomType.DiningRoom) {
                                         tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                     }
                                 }
                                 break;
                             }
-                        case GameLibrary.JobType.CreateTherapyRoom: {
+                        case GameLibrary.JobType.CreateDormitory: {
                                 if (cellSelected.Designation is CommunityRoom) {
                                     CommunityRoom thisRoom = cellSelected.Designation as CommunityRoom;
-                                    if (thisRoom.RoomType == RoomType.TherapyRoom) {
+                                    if (thisRoom.RoomType == RoomType.Dormitory) {
                                         tileColor = new Color(0.3f, 0.5f, 1f, 0.5f);
                                     }
                                 }
@@ -867,7 +873,7 @@ namespace Game.GUI
             #region Apothecary Room
             else if (m_MouseAction == GameLibrary.JobType.CreateHospital) {
                 var lstApothecaryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.Apothecary,
+                                                        RoomType.Hospital,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -884,7 +890,7 @@ namespace Game.GUI
             #region Refectory Room
             else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
                 var lstRefectoryConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.Refectory,
+                                                        RoomType.DiningRoom,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -899,9 +905,9 @@ namespace Game.GUI
 
             #endregion
             #region Therapy Room
-            else if (m_MouseAction == GameLibrary.JobType.CreateTherapyRoom) {
+            else if (m_MouseAction == GameLibrary.JobType.CreateDormitory) {
                 var lstTherapyConnected = GnomanEmpire.Instance.Fortress.RoomManager.ConnectedRooms(
-                                                        RoomType.TherapyRoom,
+                                                        RoomType.Dormitory,
                                                         new Rectangle((int)m_BottomCorner.X,
                                                                       (int)m_BottomCorner.Y,
                                                                       (int)(m_TopCorner.X - m_BottomCorner.X),
@@ -1033,7 +1039,8 @@ namespace Game.GUI
         /// <summary>
         /// Whether the tool in hand may put a job or designation on this cell: mining needs a
         /// natural wall, digging a natural floor, designating open walkable ground, removing a
-        /// designation or cancelling a job needs one there; other jobs need a cell with no job.
+        /// designation or cancelling a job needs one there, deconstructing needs something built
+        /// there, a workshop needs open walkable ground; other jobs need a cell with no job.
         /// </summary>
         private bool IsValidJobCell(Vector3 pos)
         {
@@ -1054,8 +1061,11 @@ namespace Game.GUI
                 case GameLibrary.JobType.RemoveDesignation:
                     return cell.HasDesignation();
                 case GameLibrary.JobType.CancelJob:
+                    return cell.ProposedJob != null;
                 case GameLibrary.JobType.Deconstruct:
-                    return true;
+                    return cell.EmbeddedWall is Workshop || cell.EmbeddedWall is Construction || cell.EmbeddedFloor is Construction || cell.Objects.Exists(obj => obj is Construction);
+                case GameLibrary.JobType.BuildWorkshop:
+                    return map.IsWalkable(pos) && !cell.HasWall() && cell.ProposedJob == null;
             }
             if (m_StoredJobData == null && GnomanEmpire.Instance.GameDefs.JobSettings.GetJobSetting(m_MouseAction) == null)
                 return map.IsWalkable(pos) && !cell.HasWall() && !cell.HasDesignation();
@@ -1237,7 +1247,7 @@ namespace Game.GUI
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Apothecary, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Hospital, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
             } else if (m_MouseAction == GameLibrary.JobType.CreateDiningRoom) {
@@ -1246,16 +1256,16 @@ namespace Game.GUI
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Refectory, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.DiningRoom, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
-            } else if (m_MouseAction == GameLibrary.JobType.CreateTherapyRoom) {
+            } else if (m_MouseAction == GameLibrary.JobType.CreateDormitory) {
                 Rectangle r = new Rectangle((int)m_BottomCorner.X,
                                             (int)m_BottomCorner.Y,
                                             (int)(m_TopCorner.X - m_BottomCorner.X),
                                             (int)(m_TopCorner.Y - m_BottomCorner.Y));
 
-                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.TherapyRoom, r, (int)m_TopCorner.Z);
+                GnomanEmpire.Instance.Fortress.RoomManager.CreateRoom(RoomType.Dormitory, r, (int)m_TopCorner.Z);
                 CloseDownAndStoreJobs();
 
             // Create Guard Station
@@ -1915,6 +1925,19 @@ namespace Game.GUI
 
                 var lstConstructions = new List<string>();
                 lstConstructions.Add(workshopDef.ConstructionID);
+
+                ShowBuildChoices(lstConstructions);
+                return;
+            }
+
+            // A construction picked from the right-click menu is placed as picked, facing the
+            // way its placement chose.
+            else if (m_MouseAction == GameLibrary.JobType.BuildFurniture && m_StoredJobData is BuildConstructionJobData) {
+                var construction = m_StoredJobData as BuildConstructionJobData;
+                m_StoredOrientation = construction.Orientation;
+
+                var lstConstructions = new List<string>();
+                lstConstructions.Add(construction.ConstructionID);
 
                 ShowBuildChoices(lstConstructions);
                 return;
