@@ -251,7 +251,7 @@ namespace Game.GUI.Controls
         #region Methods
 
         /// <summary>
-        /// Applies the skin. Must run before the control is drawn.
+        /// Applies the skin. A control never given it here takes it when first measured or drawn.
         /// </summary>
         public virtual void Init()
         {
@@ -275,7 +275,12 @@ namespace Game.GUI.Controls
         /// </summary>
         internal SkinLayer MainLayer
         {
-            get { return skin == null ? null : (skin.Layers["Control"] ?? skin.Layers[0]); }
+            get
+            {
+                if (skin == null)
+                    InitSkin();
+                return skin == null ? null : (skin.Layers["Control"] ?? skin.Layers[0]);
+            }
         }
 
         private void SetPosition(int newLeft, int newTop)
@@ -391,8 +396,8 @@ namespace Game.GUI.Controls
             if (area.Width <= 0 || area.Height <= 0)
                 return;
             renderer.SetClip(area);
-            // A control that was never given its skin (no Init call) draws nothing itself, but its
-            // children still draw.
+            if (skin == null)
+                InitSkin();
             if (skin != null)
                 DrawControl(renderer, rect, gameTime);
             DrawChildren(renderer, area, gameTime);

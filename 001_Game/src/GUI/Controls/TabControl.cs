@@ -11,6 +11,7 @@ namespace Game.GUI.Controls
     {
         private List<TabPage> tabPages = new List<TabPage>();
         private int selectedIndex = -1;
+        private bool firstPageChangePending;
 
         public TabControl(Manager manager) : base(manager)
         {
@@ -29,6 +30,7 @@ namespace Game.GUI.Controls
                 if (value == selectedIndex || value < 0 || value >= tabPages.Count)
                     return;
                 selectedIndex = value;
+                firstPageChangePending = false;
                 for (int i = 0; i < tabPages.Count; i++)
                     tabPages[i].Visible = i == value;
                 if (PageChanged != null)
@@ -39,7 +41,8 @@ namespace Game.GUI.Controls
         public event EventHandler PageChanged;
 
         /// <summary>
-        /// Adds a page filling the client area; the first page added is shown.
+        /// Adds a page filling the client area; the first page added is shown, and its
+        /// <see cref="PageChanged"/> is raised at the next update, once the caller has filled it.
         /// </summary>
         public TabPage AddPage(string text)
         {
@@ -56,8 +59,23 @@ namespace Game.GUI.Controls
             Add(page);
             tabPages.Add(page);
             if (selectedIndex < 0)
-                SelectedIndex = 0;
+            {
+                selectedIndex = 0;
+                page.Visible = true;
+                firstPageChangePending = true;
+            }
             return page;
+        }
+
+        protected internal override void Update(GameTime gameTime)
+        {
+            if (firstPageChangePending)
+            {
+                firstPageChangePending = false;
+                if (PageChanged != null)
+                    PageChanged(this, new EventArgs());
+            }
+            base.Update(gameTime);
         }
 
         /// <summary>

@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using Game;
+using Game.GUI;
+using Game.GUI.Controls;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The GUI control library as the started game's windows use it: skins of controls the game never
+	/// calls Init on, GuiManager.MouseOver, and the first tab of a tabbed window.
+	/// </summary>
+	[Collection("Game")]
+	public class GuiControlTests
+	{
+		static GnomanEmpire Game { get { return GameStart.Game; } }
+
+		static void PointerAt(Point at)
+		{
+			InputSystem input = Game.GuiManager.Manager.Input;
+			InputOffset o = input.InputOffset;
+			var mouse = new MouseState(o.X + (int)(at.X * o.RatioX), o.Y + (int)(at.Y * o.RatioY), 0, ButtonState.Released,
+				ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+			input.MouseSource = () => mouse;
+			input.KeyboardSource = () => new KeyboardState();
+			Game.GuiManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+		}
+
+		/// <summary>
+		/// With the full-screen main menu hidden, only the root window lies under the pointer, as the
+		/// map does in a game outside the HUD's controls.
+		/// </summary>
+		[Fact]
+		public void ButtonsTheDialogNeverInitsAreDrawnAndThePointerOverAButtonIsOverTheGui()
+		{
+			Manager manager = Game.GuiManager.Manager;
+			Control menu = Game.GuiManager.MenuStack.PeekTop();
+			menu.Visible = false;
+			try
+			{
+				PointerAt(new Point(1, 1));
+				Assert.False(Game.GuiManager.MouseOver);
+
+				// The import page's Import button is made without Init (ImportMilitaryDialog.SetupPanel).
+				var dialog = new ImportExportMilitaryDialog(manager);
+				try
+				{
+					Button import = dialog.ClientControls.OfType<TabControl>().Single().TabPages[0].ClientControls
+						.OfType<ImportMilitaryDialog>().Single().ClientControls.OfType<Button>().First(b => b.Text == "Import");
+					manager.RenderTarget = manager.RenderTarget ?? manager.CreateRenderTarget();
+					Game.GuiManager.BeginDraw(new GameTime());
+					Color[] pixel = new Color[1];
+					manager.RenderTarget.GetData(0, new Rectangle(import.AbsoluteRect.X + 1, import.AbsoluteRect.Y + 1, 1, 1), pixel, 0, 1);
+					Assert.Equal(new Color(80, 80, 90, 255), pixel[0]);
+
+					PointerAt(import.AbsoluteRect.Center);
+					Assert.True(Game.GuiManager.MouseOver);
+				}
+				finally
+				{
+					Game.GuiManager.Remove(dialog);
+				}
+				PointerAt(new Point(1, 1));
+				Assert.False(Game.GuiManager.MouseOver);
+			}
+			finally
+			{
+				menu.Visible = true;
+			}
+		}
+
+		sealed class CountingPanel : TabbedWindowPanel
+		{
+			public int Activations;
+			public CountingPanel(Manager manager) : base(manager) { }
+			public override void OnActivate() { Activations++; }
+		}
+
+		sealed class TwoTabWindow : TabbedWindow
+		{
+			public TwoTabWindow(Manager manager, TabbedWindowPanel first, TabbedWindowPanel second) : base(manager)
+			{
+				AddPage("First", first);
+				AddPage("Second", second);
+			}
+		}
+
+		[Fact]
+		public void ATabbedWindowsFirstPageIsActivatedOnceItsWindowIsBuilt()
+		{
+			Manager manager = Game.GuiManager.Manager;
+			var first = new CountingPanel(manager);
+			var second = new CountingPanel(manager);
+			var window = new TwoTabWindow(manager, first, second);
+			try
+			{
+				PointerAt(new Point(1, 1));
+				PointerAt(new Point(1, 1));
+				Assert.Equal(1, first.Activations);
+				Assert.Equal(0, second.Activations);
+			}
+			finally
+			{
+				Game.GuiManager.Remove(window);
+			}
+		}
+	}
+}
