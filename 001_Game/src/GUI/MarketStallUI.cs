@@ -10,6 +10,13 @@ namespace Game.GUI
 		public MarketStallUI(Manager manager, MarketStall stall)
 			: base(manager)
 		{
+			// The trade tab's four goods panels and their labels need a 520 by 308 client area.
+			MinimumHeight = 256;
+			MinimumWidth = 320;
+			Height = 420;
+			Width = 560;
+			Resizable = true;
+			Center();
 			Text = stall.Name();
 			AddPage("Overview", new WorkshopOverviewUI(manager, stall));
 			AddPage("Trade", new MarketStallTradeUI(manager, stall));

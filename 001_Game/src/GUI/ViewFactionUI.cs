@@ -10,6 +10,12 @@ namespace Game.GUI
 		public ViewFactionUI(Manager manager, Faction faction)
 			: base(manager)
 		{
+			MinimumHeight = 256;
+			MinimumWidth = 320;
+			Height = 400;
+			Width = 400;
+			Resizable = true;
+			Center();
 			Text = faction.Name;
 			AddPage("Overview", new FactionOverviewUI(manager, faction));
 		}
