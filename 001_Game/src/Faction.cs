@@ -42,7 +42,7 @@ namespace Game
             mDistance = distance;
             // A merchant faction is ready from the start, with a spawn timer of zero. Update
             // returns early for merchants, though, so the timer never counts down there.
-            if (mFactionDef.Type == FactionType.FriendlyCiv)
+            if (mFactionDef.Type == FactionType.Merchant)
             {
                 mNextSpawnTime = 0.0f;
                 mReadyToSpawn = true;
@@ -127,7 +127,7 @@ namespace Game
             {
                 mPopulationCap = reader.ReadUInt32();
             }
-            if (mFactionDef.Type == FactionType.FriendlyCiv)
+            if (mFactionDef.Type == FactionType.Merchant)
             {
                 if (GnomanEmpire.Instance.LoadingSaveVersion < 11)
                     mReadyToSpawn = true;
@@ -135,7 +135,7 @@ namespace Game
             // Saves before version 35 had no stored spawn time worth keeping for merchants, so a
             // random one between 3 and 12 is drawn.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 35)
-                if (mFactionDef.Type == FactionType.FriendlyCiv)
+                if (mFactionDef.Type == FactionType.Merchant)
                     mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(3f, 12f);
 
             if (GnomanEmpire.Instance.LoadingSaveVersion >= 35)
@@ -196,7 +196,7 @@ namespace Game
             {
                 // Saves before version 35 have no distance, so merchants get a random one between
                 // 6 and 24. Other factions keep the default 0.
-                if (mFactionDef.Type == FactionType.FriendlyCiv)
+                if (mFactionDef.Type == FactionType.Merchant)
                     mDistance = GnomanEmpire.Instance.RandomInRange(6.0f, 24.0f);
                 mEnvoys = new List<Envoy>();
                 mPlayerEnvoy = null;
@@ -252,7 +252,7 @@ namespace Game
             {
                 GenerateGoods();
             }
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 48 && mFactionDef.Type == FactionType.FriendlyCiv)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < 48 && mFactionDef.Type == FactionType.Merchant)
             {
                 GenerateGoods();
             }
@@ -343,7 +343,7 @@ namespace Game
         /// </summary>
         public virtual void Update(float dt)
         {
-            if (mFactionDef.Type == FactionType.FriendlyCiv)
+            if (mFactionDef.Type == FactionType.Merchant)
                 return;
             float totalTime = GnomanEmpire.Instance.Region.TotalTime();
             // The index advances only when the current envoy stays in the list, because RemoveAt
@@ -390,7 +390,7 @@ namespace Game
                         UndergroundSpawn();
                     else if (mFactionDef.Type == FactionType.PlayerCiv)
                         NeutralSpawn();
-                    else if (mFactionDef.Type == FactionType.FriendlyCiv)
+                    else if (mFactionDef.Type == FactionType.Merchant)
                     {
                         if (mAmbassador != null)
                         {
@@ -815,7 +815,7 @@ namespace Game
                 {
                     case FactionType.PlayerCiv:
                     case FactionType.Neutral:
-                    case FactionType.FriendlyCiv:
+                    case FactionType.Merchant:
                         continue;
                 }
                 if (aiDirector.PlayerFaction.IsHostile(factionNumber.Key))
@@ -1939,7 +1939,7 @@ namespace Game
 
         protected virtual void OnDayStart()
         {
-            if (mFactionDef.Type == FactionType.FriendlyCiv)
+            if (mFactionDef.Type == FactionType.Merchant)
                 return;
             // The player faction gets new immigrants on the first day of each season, except on
             // day 1.

@@ -636,6 +636,9 @@ namespace GameLibrary
         Undead,
         Orcs,
 
+        // A merchant faction: Faction.Update and OnDayStart pass it by
+        Merchant,
+
         Count
     }
 
