@@ -473,7 +473,7 @@ namespace Game
 					continue;
 				
 				//if so, find the closest entity of that type that is free
-				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, MaterialProperty.MATERIALID_NONE, ItemQuality.Any,
+				mWheelbarrow = stockManager.FindClosestItem( mClaimedBy.Position, id, Map.ANY, ItemQuality.Any,
 					true, false, true ) as StorageContainer;
 				
 				if ( mWheelbarrow != null )
@@ -780,7 +780,7 @@ namespace Game
 			if ( !ToolRequired() )
 				return null;
 			
-			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, 
+			return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem( Position, mRequiredTool, Map.ANY, 
 				ItemQuality.Any, true, false, false );
 		}
 		

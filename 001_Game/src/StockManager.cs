@@ -502,7 +502,7 @@ namespace Game
                     ItemsByQuality items = ItemsByQuality( itemID );
                     if( items != null )
                     {
-                        foodDrinkCount += items.QuantityInStock( ItemQuality.Poor, MaterialProperty.MATERIALID_NONE );
+                        foodDrinkCount += items.QuantityInStock( ItemQuality.Poor, Map.ANY );
                     }
                 }
             }
@@ -819,7 +819,7 @@ namespace Game
                         continue;
 
                     // container item needs to be findable
-                    string materialID = MaterialProperty.MATERIALID_NONE;
+                    string materialID = Map.ANY;
                     if( stockJobs.Count > 0 )
                     {
                         // Once a batch has started, only items the chosen container accepts may
@@ -862,7 +862,7 @@ namespace Game
                                 StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                 // The first transport container that is reachable and accepts this
                                 // item is picked; its item def supplies the capacity.
-                                if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) && itemStorage.AllowedItems.IsItemAllowed( itemID ) )
+                                if( IsItemAvailable( character.Position, storageID, Map.ANY ) && itemStorage.AllowedItems.IsItemAllowed( itemID ) )
                                 {
                                     storage = itemStorage;
                                     itemDef = gameDefs.ItemDef( storageID );
@@ -1011,7 +1011,7 @@ namespace Game
                                     StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                     if( itemStorage.AllowedItems.IsItemAllowed( itemID ) )
                                     {
-                                        if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) )
+                                        if( IsItemAvailable( character.Position, storageID, Map.ANY ) )
                                         {
                                             storage = itemStorage;
                                             itemDef = gameDefs.ItemDef( storageID );
@@ -1148,7 +1148,7 @@ namespace Game
                                     StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
                                     if( itemStorage.AllowedItems.IsItemAllowed( obj.ItemID ) )
                                     {
-                                        if( IsItemAvailable( character.Position, storageID, MaterialProperty.MATERIALID_NONE ) )
+                                        if( IsItemAvailable( character.Position, storageID, Map.ANY ) )
                                         {
                                             storage = itemStorage;
                                             itemDef = gameDefs.ItemDef( storageID );
@@ -1525,8 +1525,9 @@ namespace Game
 
 
         /// <summary>
-        /// Searches unstocked items of itemID in allowed materials (MaterialProperty.MATERIALID_NONE,
-        /// the default, means all), nearest to a random point of the pile first.
+        /// Searches unstocked items of itemID in allowed materials (Map.ANY means all), nearest to
+        /// a random point of the pile first. The default "MATERIALID_NONE" only matches an exactly
+        /// equal material key.
         /// </summary>
         StockItemJob findStockItemJob( Character character, Stockpile pile, string itemID, string materialID = "MATERIALID_NONE" )
         {
@@ -1550,7 +1551,7 @@ namespace Game
             {
                 if( pile.IsMaterialAllowed(itemID, matItem.Key) )
                 {
-                    if( materialID == MaterialProperty.MATERIALID_NONE || materialID == matItem.Key )
+                    if( materialID == Map.ANY || materialID == matItem.Key )
                     {
                         theContainer = null;
                         // first empty spot for item
