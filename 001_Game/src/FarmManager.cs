@@ -210,7 +210,7 @@ namespace Game
             Vector3 position = farm.UnplantedSpot();
 
             // Farms with no seed material chosen never produce planting jobs.
-            if (position != -Vector3.One && farm.SeedMaterialID != MaterialProperty.MATERIALID_NONE)
+            if (position != -Vector3.One && farm.SeedMaterialID != GameConstants.MaterialNone)
             {
                 if (character.Mind.AllowedToPerformJobType(JobType.PlantSeed))
                 {
