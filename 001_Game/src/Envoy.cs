@@ -249,10 +249,10 @@ namespace Game
         {
             if (item == null)
                 return;
-            // Each item adds its metal plus mineral quality; collecting the same item twice counts
+            // Each item adds its food plus drink value; collecting the same item twice counts
             // it twice.
-            mItemValues += item.EffectAmount(GameLibrary.ItemEffectType.Art) + 
-                           item.EffectAmount(GameLibrary.ItemEffectType.Art);
+            mItemValues += item.EffectAmount(GameLibrary.ItemEffectType.Food) + 
+                           item.EffectAmount(GameLibrary.ItemEffectType.Drink);
         }
 
         public bool FinishedRaiding()
