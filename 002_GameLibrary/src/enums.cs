@@ -607,9 +607,11 @@ namespace GameLibrary
         RightHand,
         Back,
         Belt,
+        Glasses,
+        Mask,
 
         /// <summary>
-        /// None sits after the real slots so that the slot values 0 to 9 stay contiguous for
+        /// None sits after the real slots so that the slot values 0 to 11 stay contiguous for
         /// indexing.
         /// </summary>
         None, // used for UI, never to be used as an equipment slot.

@@ -78,7 +78,7 @@ namespace Game.GUI
             label8 = Label("Glasses", label7);
             Add(label8);
 
-            panel5      = PanelWrap(Slot(EquipmentType.Head, 0, 0, 0), Slot(EquipmentType.Head, 0, 0, 1));
+            panel5      = PanelWrap(Slot(EquipmentType.Glasses, 0, 0, 0), Slot(EquipmentType.Glasses, 0, 0, 1));
             panel5.Left = x;
             panel5.Top  = label8.Top;
             Add(panel5);
@@ -86,7 +86,7 @@ namespace Game.GUI
             label9 = Label("Mask", label8);
             Add(label9);
 
-            panel6      = PanelWrap(Slot(EquipmentType.Head, 0, 0, 0), Slot(EquipmentType.Head, 0, 0, 1));
+            panel6      = PanelWrap(Slot(EquipmentType.Mask, 0, 0, 0), Slot(EquipmentType.Mask, 0, 0, 1));
             panel6.Left = x;
             panel6.Top  = label9.Top;
             Add(panel6);
