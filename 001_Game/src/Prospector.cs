@@ -147,7 +147,7 @@ namespace Game
                     // The stock count is keyed by the first material unless the item converts to
                     // another material.
                     string matId = job.MaterialIDs[0];
-                    if (job.CraftableItem.ConversionMaterial != MaterialProperty.MATERIALID_NONE)
+                    if (job.CraftableItem.ConversionMaterial != CraftableItem.CONVERSIONMATERIAL_NONE)
                     {
                         matId = job.CraftableItem.ConversionMaterial;
                     }
