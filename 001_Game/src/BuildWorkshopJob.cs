@@ -74,7 +74,7 @@ namespace Game
     public sealed class BuildWorkshopJob : Job
     {
         public BuildWorkshopJob(Microsoft.Xna.Framework.Vector3 position, BuildWorkshopJobData data)
-            : base(JobType.BuildWorkshop, position, false, 1f, (byte)0, (JobData)data, false)
+            : base(JobType.BuildWorkshop, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshop).Time, (byte)0, (JobData)data, false)
         {
             mAttributeUsed = CharacterAttributeType.Count;
 

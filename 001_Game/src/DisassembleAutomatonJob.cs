@@ -78,7 +78,7 @@ namespace Game
                 // Progress per second scales with skill and attribute and is divided by
                 // difficulty, so a harder job fills more slowly and also needs more total
                 // progress.
-                dt *= 0.1667f * character.SkillModifier(mSkillUsed) * character.AttributeLevel(mAttributeUsed) / mDifficulty;
+                dt *= GameConstants.JOB_PROGRESSION_PER_SECOND * character.SkillModifier(mSkillUsed) * character.AttributeLevel(mAttributeUsed) / mDifficulty;
                 mProgression += dt;
             }
 
@@ -103,8 +103,8 @@ namespace Game
             {
                 mAutomaton.Disassemble();
 
-                character.IncreaseAttribute(CharacterAttributeType.Focus, 10 * mDifficulty);
-                character.IncreaseAttribute(CharacterAttributeType.Fitness, 10 * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Focus, GameConstants.JOB_WISDOM_PER_UNIT_DIFFICULTY * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, GameConstants.JOB_STRENGTH_PER_UNIT_DIFFICULTY * mDifficulty);
 
                 IncreaseSkills(character);
             }
