@@ -471,8 +471,17 @@ namespace Game
             base.Remove();
         }
 
+        /// <summary>
+        /// Loose items already lying on a cell that joins the pile are stocked when allowed, as
+        /// AddAllowedItems does; RemovingCell undoes it.
+        /// </summary>
         protected override void AddingCell(MapCell cell)
         {
+            foreach (Item item in ItemsIn(cell))
+            {
+                if (!item.InStockpile && item.Parent == null && IsMaterialAllowed(item.ItemID, item.MaterialID))
+                    item.InStockpile = true;
+            }
         }
 
         /// <summary>
