@@ -226,7 +226,7 @@ namespace Game
 
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
-			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, MaterialProperty.MATERIALID_NONE, ItemQuality.Poor, true, false, false);
+			Item fuel = GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(Position, settings.FuelItemID, Map.ANY, ItemQuality.Poor, true, false, false);
 			if (TryToUseItem(fuel))
 				return;
 		}
@@ -242,7 +242,7 @@ namespace Game
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 
 			RefuelAutomatonJob job = new RefuelAutomatonJob(Position, this);
-			job.RequiredComponents.Add(new JobComponent(settings.FuelItemID, MaterialProperty.MATERIALID_NONE));
+			job.RequiredComponents.Add(new JobComponent(settings.FuelItemID, Map.ANY));
 
 			GnomanEmpire.Instance.Fortress.JobBoard.AddJob(job);
 		}

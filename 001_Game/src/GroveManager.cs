@@ -483,7 +483,7 @@ namespace Game
                     if (!character.Body.HasItem(fellTreeJob.ToolID))
                     {
                         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position,
-                            fellTreeJob.ToolID, MaterialProperty.MATERIALID_NONE, ItemQuality.Average, true))
+                            fellTreeJob.ToolID, Map.ANY, ItemQuality.Average, true))
                         {
                             // The job is cleared before being dropped so its claim on the spot is
                             // released.
