@@ -27,10 +27,11 @@ namespace Tests
             for (int z = 0; z < 201; z++)
                 for (int y = 0; y < 4; y++)
                     for (int x = 0; x < 4; x++)
-                        map.Levels[z][y][x] = new MapCell(z == 0 ? game.GameDefs.TerrainSettings.StoneMaterialIDs[0] : air);
-            foreach (MapCell[] row in map.Levels[0])
-                foreach (MapCell cell in row)
-                    cell.SetWallFromMaterialID(air);
+                    {
+                        MapCell cell = new MapCell(z == 0 ? game.GameDefs.TerrainSettings.StoneMaterialIDs[0] : air);
+                        cell.SetWallFromMaterialID(air);
+                        map.Levels[z][y][x] = cell;
+                    }
             map.NavGraph = new NavGraph(map);
             game.World.CreateWorld();
             game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
