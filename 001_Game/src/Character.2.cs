@@ -346,7 +346,7 @@ namespace Game
             }
 
 
-            mNoTargetTime += dt;
+            mNoTargetTime -= dt;
             mLastSeek -= dt;
             if ( mActionDelay > 0 )
             {

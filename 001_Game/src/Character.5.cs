@@ -173,6 +173,10 @@ namespace Game
                 JobType.Refuel,
                 JobType.DisassembleAutomaton,
                 JobType.TurnCrank,
+                JobType.ToggleEngine,
+                JobType.FlipLever,
+                JobType.ReversePressurePlate,
+                JobType.ResetTrap,
                 JobType.CreatePatrolRoute
             });
 
@@ -360,11 +364,10 @@ namespace Game
 
         bool CheckForWork()
         {
-            // A positive result here returns true without running any search, so callers read true
-            // as "not due yet" as well as "found a job". mLastSeek is only reset below, when a
-            // search finds nothing, and counts down each update.
+            // While the delay set by the last search that found nothing runs (mLastSeek counts
+            // down each update), no search is made and nothing is found.
             if (this.mLastSeek > MindConstants.MinSeekWorkDelay)
-                return true;
+                return false;
 
             if (mMind.AllowedToPerformJobType(JobType.StockItem) || mMind.AllowedToPerformJobType(JobType.CraftItem) || mMind.AllowedToPerformJobType(JobType.CleanFloor) || mMind.AllowedToPerformJobType(JobType.FarmAnimal))
             {
