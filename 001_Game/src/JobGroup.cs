@@ -2,8 +2,8 @@ namespace Game
 {
     /// <summary>
     /// Groups of work a profession orders by priority (Profession.JobGroupOrder); Character.FindJob
-    /// looks for a job in each group in that order. Saved as its integer value, and parsed by name
-    /// when professions are imported, so new groups go at the end.
+    /// looks for a job in each group in that order, and has a finder for every group. Saved as its
+    /// integer value, and parsed by name when professions are imported, so new groups go at the end.
     /// </summary>
     public enum JobGroup
     {
@@ -17,14 +17,6 @@ namespace Game
         Farm,
         Grove,
         Pasture,
-        Tinker,
-        Cooking,
-        Stoneworker,
-        Woodworker,
-        Melee,
-        Archery,
-        Sports,
-        Diplomat,
-        Entertainer
+        Tinker
     }
 }

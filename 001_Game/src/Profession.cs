@@ -32,16 +32,17 @@ namespace Game
             // The list order is the priority order; the same sequence is rebuilt when loading
             // saves older than 70114, so keep both lists identical.
             _jobGroupOrder = new List<JobGroup>();
-            _jobGroupOrder.Add(JobGroup.Cooking);
             _jobGroupOrder.Add(JobGroup.Hauling);
             _jobGroupOrder.Add(JobGroup.Mining);
-            _jobGroupOrder.Add(JobGroup.Stoneworker);
-            _jobGroupOrder.Add(JobGroup.Woodworker);
-            _jobGroupOrder.Add(JobGroup.Melee);
-            _jobGroupOrder.Add(JobGroup.Archery);
-            _jobGroupOrder.Add(JobGroup.Sports);
-            _jobGroupOrder.Add(JobGroup.Diplomat);
-            _jobGroupOrder.Add(JobGroup.Entertainer);
+            _jobGroupOrder.Add(JobGroup.Agriculture);
+            _jobGroupOrder.Add(JobGroup.Build);
+            _jobGroupOrder.Add(JobGroup.Mechanic);
+            _jobGroupOrder.Add(JobGroup.Hospital);
+            _jobGroupOrder.Add(JobGroup.Workshop);
+            _jobGroupOrder.Add(JobGroup.Farm);
+            _jobGroupOrder.Add(JobGroup.Grove);
+            _jobGroupOrder.Add(JobGroup.Pasture);
+            _jobGroupOrder.Add(JobGroup.Tinker);
         }
 
         /// <summary>
@@ -125,16 +126,17 @@ namespace Game
             else
             {
                 _jobGroupOrder = new List<JobGroup>();
-                _jobGroupOrder.Add(JobGroup.Cooking);
                 _jobGroupOrder.Add(JobGroup.Hauling);
                 _jobGroupOrder.Add(JobGroup.Mining);
-                _jobGroupOrder.Add(JobGroup.Stoneworker);
-                _jobGroupOrder.Add(JobGroup.Woodworker);
-                _jobGroupOrder.Add(JobGroup.Melee);
-                _jobGroupOrder.Add(JobGroup.Archery);
-                _jobGroupOrder.Add(JobGroup.Sports);
-                _jobGroupOrder.Add(JobGroup.Diplomat);
-                _jobGroupOrder.Add(JobGroup.Entertainer);
+                _jobGroupOrder.Add(JobGroup.Agriculture);
+                _jobGroupOrder.Add(JobGroup.Build);
+                _jobGroupOrder.Add(JobGroup.Mechanic);
+                _jobGroupOrder.Add(JobGroup.Hospital);
+                _jobGroupOrder.Add(JobGroup.Workshop);
+                _jobGroupOrder.Add(JobGroup.Farm);
+                _jobGroupOrder.Add(JobGroup.Grove);
+                _jobGroupOrder.Add(JobGroup.Pasture);
+                _jobGroupOrder.Add(JobGroup.Tinker);
             }
         }
 
