@@ -32,8 +32,8 @@ namespace Game.Behaviors
     }
 
     /// <summary>
-    /// Succeeds when the current walk or arrival is for the need goal's position. Otherwise it
-    /// starts a new path to that position.
+    /// Runs while the current walk is for the need goal's position and succeeds on arrival there.
+    /// Otherwise it starts a new path to that position.
     /// </summary>
     public sealed class PathToNeedGoal : BehaviorTree.Selector<Character>
     {
@@ -47,7 +47,7 @@ namespace Game.Behaviors
                     // lets the next node path to the goal instead.
                     if( c.CurrentNeedGoal.Position == c.DesiredPosition )
                     {
-                        return BehaviorTree.TaskResult.Success;
+                        return BehaviorTree.TaskResult.Running;
                     }
                     
                     return BehaviorTree.TaskResult.Failure;
@@ -68,7 +68,7 @@ namespace Game.Behaviors
             {
                 if( c.PathTo( c.CurrentNeedGoal.Position, true ) )
                 {
-                    return BehaviorTree.TaskResult.Success;
+                    return BehaviorTree.TaskResult.Running;
                 }
                 return BehaviorTree.TaskResult.Failure;
             } ) );

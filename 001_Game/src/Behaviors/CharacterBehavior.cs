@@ -34,8 +34,8 @@ namespace Game.Behaviors
     }
     
     /// <summary>
-    /// A guard already holding a DefendOrder succeeds at once; otherwise it keeps running while
-    /// FindGuardPost returns true and succeeds once it returns false.
+    /// A guard already holding a DefendOrder succeeds at once; otherwise it succeeds when
+    /// FindGuardPost gives it a post and fails when there is none.
     /// </summary>
     public sealed class TakeGuardPost : Selector<Character>
     {
@@ -45,8 +45,8 @@ namespace Game.Behaviors
                 new Condition<Character>((c, dt) =>
                     c.Job is DefendOrder ? TaskResult.Success : TaskResult.Failure)
             );
-            AddNode(new Action<Character>((c,dt) => c.FindGuardPost() ? TaskResult.Running : 
-            TaskResult.Success));
+            AddNode(new Action<Character>((c,dt) => c.FindGuardPost() ? TaskResult.Success : 
+            TaskResult.Failure));
         }
     }
 }

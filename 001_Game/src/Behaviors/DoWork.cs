@@ -126,11 +126,12 @@ namespace Game.Behaviors {
             AddNode(new GatherComponents());
             AddNode(new GatherCharacter());
             AddNode(new PathToJobSite());
+            // Until the job is done, the work goes on here next update.
             AddNode(new Action<Character>((c, t) => {
                 if (c.ProgressJob(t)) {
                     return TaskResult.Success;
                 }
-                return TaskResult.Failure;
+                return TaskResult.Running;
             }));
             AddNode(new Action<Character>((c, t) => {
                 c.CompleteJob();
@@ -141,11 +142,11 @@ namespace Game.Behaviors {
     public sealed class PathToJobSite : Selector<Character> {
         public PathToJobSite() {
             AddNode(new Condition<Character>((c, t) => {
-                // While a path is in progress it is kept only if it leads to the job position; a
-                // stale path forces a new PathTo.
+                // While a path is in progress it is kept (the walk goes on) only if it leads to
+                // the job position; a stale path forces a new PathTo.
                 if (c.Pathfinder.Pathing) {
                     if (c.Job.Position == c.DesiredPosition) {
-                        return TaskResult.Success;
+                        return TaskResult.Running;
                     }
                 }else if (c.AtEndPosition()) {
                     if (c.Job.Position == c.DesiredPosition) {
@@ -158,7 +159,7 @@ namespace Game.Behaviors {
             }));
             AddNode(new Action<Character>((c, t) => {
                 if (c.Job.PathTo(c)) {
-                    return TaskResult.Success;
+                    return TaskResult.Running;
                 }
                 // Unreachable sites cancel the job, letting a later TakeJob choose another.
                 c.CancelJob("Cannot find job site");

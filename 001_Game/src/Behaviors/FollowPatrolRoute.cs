@@ -10,16 +10,16 @@ namespace Game.Behaviors
 		}
 
 		/// <summary>
-		/// Success when the squad station is not a PatrolRoute, Running when it is.
+		/// Success when the squad station is a PatrolRoute, Failure when it is not.
 		/// </summary>
 		private Game.BehaviorTree.TaskResult HasPatrolRoute(Character character, float elapsed)
 		{
 			// Squad is dereferenced without a check, so the character must belong to a squad.
-			if (!(character.Squad.Station is PatrolRoute))
+			if (character.Squad.Station is PatrolRoute)
 			{
 				return Game.BehaviorTree.TaskResult.Success;
 			}
-			return Game.BehaviorTree.TaskResult.Running;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Game.Behaviors
             // non-construction goals, needs the exact cell.
             if (entity.PathTo(entity.CurrentNeedGoal.Position, canGetAdjacent))
             {
-                return BehaviorTree.TaskResult.Success;
+                return BehaviorTree.TaskResult.Running;
             }
 
             return BehaviorTree.TaskResult.Failure;
@@ -70,20 +70,20 @@ namespace Game.Behaviors
                             }
                         }
                     }
-                    return BehaviorTree.TaskResult.Success;
+                    return BehaviorTree.TaskResult.Running;
                 }
 
                 return BehaviorTree.TaskResult.Failure;
             }
             else
             {
-                // When not pathing, every branch fails so the action node gets to start or restart
-                // the path.
+                // When not pathing, the walk has ended at the bed or the action node starts or
+                // restarts the path.
                 if (entity.AtEndPosition())
                 {
                     if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                     {
-                        return BehaviorTree.TaskResult.Failure;
+                        return BehaviorTree.TaskResult.Success;
                     }
                 }
 

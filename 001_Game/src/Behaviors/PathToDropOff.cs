@@ -17,8 +17,8 @@ namespace Game.Behaviors
         }
 
         /// <summary>
-        /// Continue only while the active or finished path targets the job's component position;
-        /// any other destination falls through to DoBefore to re-path.
+        /// Running while the active path, Success once the finished path, targets the job's
+        /// component position; any other destination falls through to DoBefore to re-path.
         /// </summary>
         private TaskResult DoAfter(Character me, float time)
         {
@@ -26,7 +26,7 @@ namespace Game.Behaviors
             {
                 if (me.DesiredPosition == me.Job.ComponentPosition)
                 {
-                    return TaskResult.Success;
+                    return TaskResult.Running;
                 }
                 return TaskResult.Failure;
             } // else
@@ -52,7 +52,7 @@ namespace Game.Behaviors
                 me.CancelJob("No route found to drop off item. ");
                 return TaskResult.Failure;
             } // else
-            return TaskResult.Success;
+            return TaskResult.Running;
         }
     }
 }

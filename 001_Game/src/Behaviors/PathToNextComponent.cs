@@ -8,7 +8,7 @@ using Game.BehaviorTree;
 namespace Game.Behaviors
 {
     /// <summary>
-    /// Selector tries DoAfter first; only when it returns Return does DoBefore issue a new path
+    /// Selector tries DoAfter first; only when it fails does DoBefore issue a new path
     /// request, so an already valid route is not recomputed each tick.
     /// </summary>
     public sealed class PathToNextComponent : Selector<Character>
@@ -20,8 +20,8 @@ namespace Game.Behaviors
         }
 
         /// <summary>
-        /// Continue means the current path still leads to the next component; a component that has
-        /// become invalid also yields Continue when not pathing.
+        /// Running means the current path still leads to the next component; arrival, or a
+        /// component that has become invalid when not pathing, yields Success.
         /// </summary>
         private TaskResult DoAfter(Character me, float time)
         {
@@ -33,7 +33,7 @@ namespace Game.Behaviors
                 if (nextComponent != null && nextComponent.IsValid() 
                     && nextComponent.Position == me.DesiredPosition)
                 {
-                    return TaskResult.Success;
+                    return TaskResult.Running;
                 }
                 return TaskResult.Failure;
             } // else
@@ -54,7 +54,7 @@ namespace Game.Behaviors
             {
                 return TaskResult.Success;
             } // else
-            return TaskResult.Failure;
+            return TaskResult.Running;
         }
 
         /// <summary>

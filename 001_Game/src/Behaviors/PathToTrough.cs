@@ -24,14 +24,14 @@ namespace Game.Behaviors
         public TaskResult PathingToTrough(Character character, float dt)
         {
 
-            // While moving, success only if the path still leads to the goal; a moved goal fails,
+            // While moving, running only if the path still leads to the goal; a moved goal fails,
             // and the selector repaths.
             if (character.Pathfinder.Pathing)
             {
 
                 //If we're already on our way ;; check if we're in the right spot still
                 if (character.CurrentNeedGoal.Position == character.DesiredPosition)
-                    return TaskResult.Success;
+                    return TaskResult.Running;
 
                 //fall through to so we can fail out properly
             }
@@ -56,7 +56,7 @@ namespace Game.Behaviors
         {
                // Failure here, with no path possible, fails the whole trough sequence.
                if(character.PathTo(character.CurrentNeedGoal.Position))
-                    return TaskResult.Success;
+                    return TaskResult.Running;
             return TaskResult.Failure;
         }
 

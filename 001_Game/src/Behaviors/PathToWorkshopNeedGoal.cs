@@ -30,7 +30,7 @@ namespace Game.Behaviors
 				return BehaviorTree.TaskResult.Failure;
 			}
 
-			return BehaviorTree.TaskResult.Success;
+			return BehaviorTree.TaskResult.Running;
 		}
 
 		private BehaviorTree.TaskResult CheckAtGoal(Character who, float time)
@@ -54,7 +54,7 @@ namespace Game.Behaviors
 				}
 				else
 				{
-					return BehaviorTree.TaskResult.Success;
+					return BehaviorTree.TaskResult.Running;
 				}
 			}
 

@@ -246,7 +246,7 @@ namespace Game.Behaviors
         {
             if (entity.PathTo(entity.CurrentNeedGoal.Position, true))
             {
-                return BehaviorTree.TaskResult.Success;
+                return BehaviorTree.TaskResult.Running;
             }
 
             return BehaviorTree.TaskResult.Failure;
@@ -263,7 +263,7 @@ namespace Game.Behaviors
                 // on LookForFood having set one.
                 if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                 {
-                    return BehaviorTree.TaskResult.Success;
+                    return BehaviorTree.TaskResult.Running;
                 }
 
                 return BehaviorTree.TaskResult.Failure;

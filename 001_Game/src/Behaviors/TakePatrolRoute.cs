@@ -9,14 +9,14 @@ namespace Game.Behaviors
 		}
 
 		/// <summary>
-		/// A character already carrying a DefendOrder job yields Running and no new waypoint is
-		/// sought.
+		/// A character already carrying a DefendOrder job goes on to perform it and no new waypoint
+		/// is sought.
 		/// </summary>
 		private Game.BehaviorTree.TaskResult IsDefending(Character character, float elapsed)
 		{
 			if (character.Job is DefendOrder)
 			{
-				return Game.BehaviorTree.TaskResult.Running;
+				return Game.BehaviorTree.TaskResult.Success;
 			}
 			return Game.BehaviorTree.TaskResult.Failure;
 		}
