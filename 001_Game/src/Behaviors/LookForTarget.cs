@@ -9,15 +9,15 @@ namespace Game.Behaviors
 		}
 
 		/// <summary>
-		/// An existing target yields Running; without one this yields Success.
+		/// An existing target yields Success; without one this fails, so a target is sought.
 		/// </summary>
 		private Game.BehaviorTree.TaskResult HasTarget(Character character, float elapsed)
 		{
 			if (character.CurrentTarget != null)
 			{
-				return Game.BehaviorTree.TaskResult.Running;
+				return Game.BehaviorTree.TaskResult.Success;
 			}
-			return Game.BehaviorTree.TaskResult.Success;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 
 		/// <summary>
