@@ -61,7 +61,7 @@ namespace Game
 		{
 			if (mAlarmJob == null)
 			{
-				mAlarmJob = new SoundAlarm(Position, GnomanEmpire.Instance.Fortress.LockDown == true ? true : false);
+				mAlarmJob = new SoundAlarm(Position, GnomanEmpire.Instance.Fortress.LockDown == true ? false : true);
 				GnomanEmpire.Instance.Fortress.JobBoard.AddJob(mAlarmJob);
 			}
 			else
