@@ -135,12 +135,12 @@ namespace Game.Behaviors
 		} // end of Constructor()
 
 		/// <summary>
-		/// Keeps an existing bandage goal; any current job is cancelled so it won't compete with
-		/// the healing.
+		/// Keeps an existing bandage goal (an item, not a hospital bed); any current job is cancelled
+		/// so it won't compete with the healing.
 		/// </summary>
 		private TaskResult This_HasGoalAndNeedsBandages(Character character, float deltaTime)
 		{
-			if(character.CurrentNeedGoal == null || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.Heal))
+			if(!(character.CurrentNeedGoal is Item) || !character.EntityHasEffect(character.CurrentNeedGoal, ItemEffectType.Heal))
 			{
 				return TaskResult.Failure;
 			}
