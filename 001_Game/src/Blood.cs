@@ -114,7 +114,7 @@ namespace Game
 
         public override int TypeID()
         {
-            return 2009;
+            return (int)GameEntityType.Blood;
         }
 
         public override string Name()

@@ -170,9 +170,7 @@ namespace Game {
         }
 
         public override int TypeID() {
-            // The save and load code uses this ID to recreate a ButcherShop. Changing it breaks
-            // old saves.
-            return 10; //types.ButcherShopEntityID;
+            return (int)GameEntityType.Butchershop;
         }
 
         public override void ShowBuildMenu() {

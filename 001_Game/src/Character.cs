@@ -580,9 +580,7 @@ namespace Game{
 		/// </summary>
 		/// <returns>Native type representation.</returns>
 		public override int TypeID(){
-			// The number 3 is the type code for this entity class. Changing it would alter how
-			// saved entities are identified.
-			return 3;
+			return (int)GameEntityType.Character;
 		}
 		
 		/// <summary>

@@ -28,8 +28,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			// Torch, Stairs and Scaffolding all return this same type ID.
-			return 0xBEEF;
+			return (int)GameEntityType.Fence;
 		} // end of TypeID()
 	} // end of class Fence
 } // end of namespace Game

@@ -396,11 +396,11 @@ namespace Game
                 // source keeps its relative path.
                 SpriteDef spriteDefCopy = GameLibrary.SpriteDef.Copy(spriteDef);
                 if (modPath != "")
-                    spriteDefCopy.SpritePath = $"{modPath}\\{spriteDefCopy.SpritePath}";
-                // For workshop mods any forward slash in the stored path becomes a backslash, so
-                // e.g. "M/img/a.png" is stored as "M\\img\\a.png".
+                    spriteDefCopy.SpritePath = $"{modPath}{Path.DirectorySeparatorChar}{spriteDefCopy.SpritePath}";
+                // For workshop mods any forward slash in the stored path becomes the system's
+                // separator, so e.g. "M/img/a.png" is stored as "M\\img\\a.png" on Windows.
                 if (steamWorkshopItemID != 0UL)
-                    spriteDefCopy.SpritePath = spriteDefCopy.SpritePath.Replace('/', '\\');
+                    spriteDefCopy.SpritePath = spriteDefCopy.SpritePath.Replace('/', Path.DirectorySeparatorChar);
                 spriteDefs.Add(spriteDef.SpriteID, spriteDefCopy);
                 // The texture is loaded from disk now, before packing, using the same path string
                 // that DrawSpriteDef later looks up.

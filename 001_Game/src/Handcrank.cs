@@ -47,7 +47,7 @@ namespace Game
         }
         public override int TypeID()
         {
-            return 2001;
+            return (int)GameEntityType.Handcrank;
         }
 
         public override void OnDelete()

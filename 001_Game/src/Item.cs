@@ -81,7 +81,7 @@ namespace Game
       // Saves older than a given version stored an array of floats here instead of a single damage
       // value. The array is read only to advance the stream and is then discarded, so mDamageTaken
       // keeps its default.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9416))
+      if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9416))
       {
         int length = reader.ReadInt32();
         // A length at or below the threshold yields no array. The loop below then does not run, so
@@ -310,7 +310,7 @@ namespace Game
       // Conversion for saves older than a given version. It applies only to one specific item type
       // whose first component is also of a given type, and it removes and destroys the matching
       // component entries.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8688) && this.ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8692)).ToString() && (this.mHistory.Components.Count > A.ConstantPool.GetInt32(8696) && this.mHistory.Components[A.ConstantPool.GetInt32(8700)].ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8704)).ToString()))
+      if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8688) && this.ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8692)).ToString() && (this.mHistory.Components.Count > A.ConstantPool.GetInt32(8696) && this.mHistory.Components[A.ConstantPool.GetInt32(8700)].ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8704)).ToString()))
       {
         Item component;
         for (int index = A.ConstantPool.GetInt32(8708); index < A.ConstantPool.GetInt32(8724); index += A.ConstantPool.GetInt32(8720))
@@ -326,7 +326,7 @@ namespace Game
       // For newer saves, on-map items are reconciled with the stock manager. The second check
       // moves a parentless item that the stock manager knows about, but that is missing from its
       // cell, back into that cell.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion >= A.ConstantPool.GetInt32(8728) && !this.IsOffMap)
+      if (GnomanEmpire.Instance.LoadingSaveVersion >= A.ConstantPool.GetInt32(8728) && !this.IsOffMap)
       {
         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this) && this.Cell().Objects.Contains((GameEntity) this))
           this.Destroy();
@@ -337,7 +337,7 @@ namespace Game
       // Conversion for older saves: an artificial limb that is attached to a Character but not in
       // stocks is claimed by that Character and registered with the fortress. Each of its
       // components is then re-parented to the limb.
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8736) && GnomanEmpire.Instance.GameDefs.ItemSettings.IsArtificialLimb(this.ItemID) && this.mParent is Character && !stockManager.IsItemInStocks(this))
+      if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8736) && GnomanEmpire.Instance.GameDefs.ItemSettings.IsArtificialLimb(this.ItemID) && this.mParent is Character && !stockManager.IsItemInStocks(this))
       {
         this.Claim(this.mParent as Character);
         GnomanEmpire.Instance.Fortress.AddItem(this);
@@ -876,7 +876,7 @@ namespace Game
     /// </summary>
     public static string ConvertItemID(int itemID, bool skipCount = false)
     {
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8888))
+      if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8888))
         return Item.ConvertItemIDPre74((int) Item.ConvertItemIDPre73(itemID, skipCount));
       else
         return Item.ConvertItemIDPre74(itemID);
@@ -905,7 +905,7 @@ namespace Game
     /// </summary>
     public static ItemID ConvertItemIDPre73(int itemID, bool skipCount = false)
     {
-      if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8904))
+      if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8904))
       {
         int num1 = A.ConstantPool.GetInt32(8908);
         int num2 = A.ConstantPool.GetInt32(8912);
@@ -914,7 +914,7 @@ namespace Game
         if (itemID == num2)
           return (ItemID) A.ConstantPool.GetInt32(8920);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8924))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8924))
       {
         int num1 = A.ConstantPool.GetInt32(8928);
         int num2 = A.ConstantPool.GetInt32(8932);
@@ -926,7 +926,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(8948);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8952))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8952))
       {
         int num1 = A.ConstantPool.GetInt32(8956);
         int num2 = A.ConstantPool.GetInt32(8960);
@@ -938,7 +938,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(8976);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8980))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(8980))
       {
         int num1 = A.ConstantPool.GetInt32(8984);
         int num2 = A.ConstantPool.GetInt32(8988);
@@ -950,7 +950,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9004);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9008) && !skipCount)
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9008) && !skipCount)
       {
         int num1 = A.ConstantPool.GetInt32(9012);
         int num2 = A.ConstantPool.GetInt32(9016);
@@ -962,7 +962,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9032);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9036))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9036))
       {
         int num1 = A.ConstantPool.GetInt32(9040);
         int num2 = A.ConstantPool.GetInt32(9044);
@@ -974,7 +974,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9060);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9064))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9064))
       {
         int num1 = A.ConstantPool.GetInt32(9068);
         int num2 = A.ConstantPool.GetInt32(9072);
@@ -986,7 +986,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9088);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9092))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9092))
       {
         int num1 = A.ConstantPool.GetInt32(9096);
         int num2 = A.ConstantPool.GetInt32(9100);
@@ -998,7 +998,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9116);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9120))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9120))
       {
         int num1 = A.ConstantPool.GetInt32(9124);
         int num2 = A.ConstantPool.GetInt32(9128);
@@ -1010,7 +1010,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9144);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9148))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9148))
       {
         int num1 = A.ConstantPool.GetInt32(9152);
         int num2 = A.ConstantPool.GetInt32(9156);
@@ -1022,7 +1022,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9172);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9176))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9176))
       {
         int num1 = A.ConstantPool.GetInt32(9180);
         int num2 = A.ConstantPool.GetInt32(9184);
@@ -1034,7 +1034,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9200);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9204))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9204))
       {
         int num1 = A.ConstantPool.GetInt32(9208);
         int num2 = A.ConstantPool.GetInt32(9212);
@@ -1046,7 +1046,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9228);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9232))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9232))
       {
         int num1 = A.ConstantPool.GetInt32(9236);
         int num2 = A.ConstantPool.GetInt32(9240);
@@ -1058,7 +1058,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9256);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9260))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9260))
       {
         int num1 = A.ConstantPool.GetInt32(9264);
         int num2 = A.ConstantPool.GetInt32(9268);
@@ -1070,7 +1070,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9284);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9288))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9288))
       {
         int num1 = A.ConstantPool.GetInt32(9292);
         int num2 = A.ConstantPool.GetInt32(9296);
@@ -1082,7 +1082,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9312);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9316))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9316))
       {
         int num1 = A.ConstantPool.GetInt32(9320);
         int num2 = A.ConstantPool.GetInt32(9324);
@@ -1094,7 +1094,7 @@ namespace Game
         if (itemID == num3)
           return (ItemID) A.ConstantPool.GetInt32(9340);
       }
-      else if ((int) GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9344))
+      else if (GnomanEmpire.Instance.LoadingSaveVersion < A.ConstantPool.GetInt32(9344))
       {
         int num1 = A.ConstantPool.GetInt32(9348);
         int num2 = A.ConstantPool.GetInt32(9352);

@@ -145,8 +145,7 @@ namespace Game
 
         public override int TypeID()
         {
-            // This type ID identifies Liquid in saved data and must stay unique and unchanged.
-            return 10;
+            return (int)GameEntityType.Liquid;
         }
 
         public override string Name()

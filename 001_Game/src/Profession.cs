@@ -229,12 +229,13 @@ namespace Game
         }
 
         /// <summary>
-        /// Writes the title, one tab-indented line per allowed labour skill in LaborSkills order, a
-        /// dash-joined priority line, then a blank line.
+        /// Writes the lines Fortress.ImportProfessions reads: "<Title>", one tab-indented "Skill#0"
+        /// line per allowed labour skill in LaborSkills order, a comma-joined "@#" priority line,
+        /// then a blank line.
         /// </summary>
         public void Export(StreamWriter writer)
         {
-            writer.WriteLine(string.Format("Profession: {0}", _title));
+            writer.WriteLine(string.Format("<{0}>", _title));
             
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 
@@ -245,16 +246,16 @@ namespace Game
                 if (_allowedSkills.IsSkillAllowed(skillname))
                 {
                     sName = gameDefs.SkillDef(skillname).Title;
-                    writer.WriteLine(string.Format("\t{0}", sName));
+                    writer.WriteLine(string.Format("\t{0}#0", sName));
                 }
             }
 
-            StringBuilder sb = new StringBuilder("\tPriorities: ");
+            StringBuilder sb = new StringBuilder("\t@#");
             foreach (JobGroup jobGroup in _jobGroupOrder)
             {
-                // A dash goes before every group except the first, e.g. three groups give
-                // "\tPriorities: Cooking-Hauling-Mining".
-                if (sb.ToString() != "\tPriorities: ") { sb.Append('-'); }
+                // A comma goes before every group except the first, e.g. three groups give
+                // "\t@#Cooking,Hauling,Mining".
+                if (sb.ToString() != "\t@#") { sb.Append(','); }
                 sb.Append(jobGroup.ToString());
             }
 

@@ -29,7 +29,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return 0xBEEF;
+			return (int)GameEntityType.Scaffolding;
 		} // end of TypeID()
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return 0xBEEF;
+			return (int)GameEntityType.Stairs;
 		} // end of TypeID()
 
 		public override void OnSpawn()

@@ -92,7 +92,7 @@ namespace Game
        
         public override int TypeID()
         {
-            return 2006;
+            return (int)GameEntityType.SteamEngine;
         }
         public override void OnDelete()
         {

@@ -64,7 +64,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return 0xBEEF;
+			return (int)GameEntityType.Torch;
 		} // end of TypeID()
 
 		public override void OnSpawn()

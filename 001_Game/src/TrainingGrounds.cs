@@ -71,7 +71,7 @@ namespace Game
             writer.Write(mSparringTimer);
         }
 
-        public override int TypeID() { return 0; }
+        public override int TypeID() { return (int)GameEntityType.TrainingGrounds; }
 
         public override void OnSpawn()
         {

@@ -937,10 +937,9 @@ namespace Game.GUI
                     {
                         readItemInfo(scriptFullPath, out name, out description);
                     }
-                    // Local folders always get ID 1, which marks them apart from the default
-                    // entry's 0. The ModFolders/ prefix is stripped, so the stored path is
-                    // relative to that directory.
-                    all.Add(new ModFolderItem(folder.Replace(@"ModFolders/", ""), name, description, 1));
+                    // Local folders get ID 0, as GameDefs and the load list take a local mod, and
+                    // keep the ModFolders prefix, so the stored path is the folder GameDefs reads.
+                    all.Add(new ModFolderItem(folder, name, description, 0));
                 }
             }
             return all;

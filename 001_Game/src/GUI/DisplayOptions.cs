@@ -219,10 +219,6 @@ namespace Game.GUI
             ok.Text = "Ok";
             ok.Left = ok.Margins.Left;
             ok.Top = chkVSync.Top + chkVSync.Height + ROW_HEIGHT;
-            ok.Click += new EventHandler(delegate(object sender, EventArgs e)
-            {
-                GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
-            });
             this.Add(ok);
 
             Button cancel = new Button(Manager);
@@ -232,8 +228,13 @@ namespace Game.GUI
             cancel.Top = ok.Top;
             // The gap is ok's right margin plus this button's left margin, 5 + 0 = 5 pixels.
             cancel.Left = ok.Left + ok.Width + ok.Margins.Right + cancel.Margins.Left;
-            // This handler writes the chosen values into the settings and applies them.
+            // Cancel closes the window and leaves the settings as they were.
             cancel.Click += new EventHandler(delegate(object sender, EventArgs e)
+            {
+                GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
+            });
+            // Ok writes the chosen values into the settings and applies them.
+            ok.Click += new EventHandler(delegate(object sender, EventArgs e)
             {
                 // In custom mode the text boxes are used even if they are disabled.
                 if (chkCustomResolution.Checked)

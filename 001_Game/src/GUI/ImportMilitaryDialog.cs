@@ -27,13 +27,13 @@ namespace Game.GUI
             listBox.Width = 192;
             listBox.Height = ClientHeight - listBox.Top - listBox.Margins.Bottom;
             listBox.HideSelection = false;
-            // Only files whose names end in "Military.xml" in the save folder are listed.
-            var files = Directory.GetFiles(GnomanEmpire.SaveFolderPath(""), "*Military.xml");
+            // The ".lm" files Military.Export writes into the save folder are listed.
+            var files = Directory.GetFiles(GnomanEmpire.SaveFolderPath(GnomanEmpire.MODS_SUBFOLDER), "*.lm");
             foreach (var s2 in files)
             {
-                // The list shows each path with the save folder prefix and the "\Military.xml"
-                // suffix removed, leaving the name passed to ImportMilitary.
-                listBox.Items.Add(s2.Replace(GnomanEmpire.SaveFolderPath(""), "").Replace("\\Military.xml", ""));
+                // The list shows each file's name without its folder and ".lm", the name passed
+                // to ImportMilitary.
+                listBox.Items.Add(Path.GetFileNameWithoutExtension(s2));
             }
             Add(listBox);
 

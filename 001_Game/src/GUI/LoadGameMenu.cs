@@ -128,7 +128,7 @@ namespace Game.GUI
                     // path is asked from the Steam manager.
                     if ((long)gameSaveHeader.WorkshopItemID == 0)
                     {
-                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ExtensionSetting, Resources.ModFolder + gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
+                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ExtensionSetting, gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
                     }
                     else
                     {

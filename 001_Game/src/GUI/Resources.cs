@@ -11,8 +11,6 @@ namespace Game.GUI
         public const string LoadGameWindowLastPlayed = "Last played: {0}";
         public const string LoadGameWindowModFolder = "Mod: {0}";
         public const string DateTimeFormat = "yyyy-MM-dd HH:mm";
-        /// <summary>A local mod's folder, under which the save names its mod.</summary>
-        public const string ModFolder = "ModFolders/";
         /// <summary>The info file of a mod, as the new game window reads it.</summary>
         public const string ExtensionSetting = "itemInfo.txt";
         public const string AmpersandSetting = "/itemInfo.txt";

@@ -1,0 +1,127 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Game;
+using Game.Common;
+using Game.GUI;
+using Game.GUI.Controls;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// What the game writes it reads back: entities through the entity manager, a military setup
+    /// through its export file and the import list, and a local mod as the setup window's picker
+    /// stores it. The picker's window itself is not reached (NewGameWindow's world options read
+    /// A.ConstantPool first), so its mod list is taken from the method that builds it.
+    /// </summary>
+    [Collection("Game")]
+    public class SaveLoadTests
+    {
+        [Fact]
+        public void ALiquidSavedByTheEntityManagerLoadsBackAsALiquid()
+        {
+            GnomanEmpire game = GameStart.Game;
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            var body = new MemoryStream();
+            var w = new BinaryWriter(body);
+            w.Write(7u); w.Write(false); w.Write(3); w.Write(4); w.Write(5);    // ID, deleted, position
+            w.Write("Water");
+            foreach (float f in new[] { 0.75f, 0.75f, 1f, 0.1f }) w.Write(f);  // amount, goal, target, compression
+            w.Write(false); w.Write(true); w.Write(false);                     // infinite, stable, move
+            foreach (float f in new[] { 0.5f, 0f, 0f }) w.Write(f);            // viscosity, accumulators
+            var liquid = new Liquid(new BinaryReader(new MemoryStream(body.ToArray())), null);
+
+            var saver = new GameEntityManager();
+            saver.Entities.Add(liquid.ID, liquid);
+            var saved = new MemoryStream();
+            saver.Serialize(new BinaryWriter(saved));
+            var reader = new BinaryReader(new MemoryStream(saved.ToArray()));
+            var loaded = new GameEntityManager(reader);
+
+            Assert.Equal(saved.Length, reader.BaseStream.Position);
+            Liquid back = Assert.IsType<Liquid>(Assert.Single(loaded.Entities.Values));
+            Assert.Equal(("Water", 0.75f), (back.MaterialID, back.Amount));
+        }
+
+        [Fact]
+        public void AnExportedMilitaryIsListedForImportAndImportsOverAnother()
+        {
+            GnomanEmpire game = GameStart.Game;
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            // A position's writer looks up the fortress's uniforms, and a fortress is not built
+            // here, so the exported setup holds none; the one it is imported over has one.
+            var empty = new MemoryStream();
+            var w = new BinaryWriter(empty);
+            for (int list = 0; list < 7; list++) w.Write(0);           // uniforms ... squads
+            w.Write(-1);                                                // default uniform
+            var full = new MemoryStream();
+            w = new BinaryWriter(full);
+            w.Write(0);                                                 // uniforms
+            w.Write(1); w.Write("Pikes"); w.Write(-1); w.Write((int)SquadPositionPerk.None);
+            for (int flag = 0; flag < 6; flag++) w.Write(true);
+            w.Write(0f);
+            for (int list = 0; list < 5; list++) w.Write(0);           // formations ... squads
+            w.Write(-1);
+            var exported = new Military(new BinaryReader(new MemoryStream(empty.ToArray())));
+            var military = new Military(new BinaryReader(new MemoryStream(full.ToArray())));
+            string file = GnomanEmpire.SaveFolderPath(GnomanEmpire.MODS_SUBFOLDER) + "t17 setup.lm";
+            File.Delete(file);
+            try
+            {
+                exported.Export("t17 setup");
+                var dialog = new ImportMilitaryDialog(game.GuiManager.Manager);
+                dialog.Init();
+                dialog.SetupPanel();
+                ListBox list = dialog.ClientControls.OfType<ListBox>().Single();
+                Assert.Contains("t17 setup", list.Items);
+
+                military.Import((string)list.Items[list.Items.IndexOf("t17 setup")]);
+                Assert.Empty(military.Positions);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ALocalModAsThePickerStoresItLoadsItsDefsAndSpritesAndWritesItsLog()
+        {
+            GnomanEmpire game = GameStart.Game;
+            string mod = Path.Combine("ModFolders", "T17Mod");
+            Directory.CreateDirectory(Path.Combine(mod, "Defs"));
+            Directory.CreateDirectory(Path.Combine(mod, "img"));
+            File.WriteAllText(Path.Combine(mod, "Defs", "materials.xml"),
+                "<Defs><ItemDef><ID>T17Ore</ID><Strength>3</Strength></ItemDef></Defs>");
+            File.WriteAllText(Path.Combine(mod, "Defs", "sprites.xml"),
+                "<Defs><ItemDef><SpriteID>T17Sprite</SpriteID><SpritePath>img/a.png</SpritePath><SourceRectangle>0,0,32,32</SourceRectangle></ItemDef></Defs>");
+            File.Copy(Path.Combine("Content", "Sprites", "Blank.png"), Path.Combine(mod, "img", "a.png"));
+            GameDefs defs = game.GameDefs;
+            try
+            {
+                var window = RuntimeHelpers.GetUninitializedObject(typeof(AdvancedSetupWindow));
+                var picks = (IList)typeof(AdvancedSetupWindow).GetMethod("appendAllItemFiles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null);
+                object pick = picks.Cast<object>().Single(p => ((string)p.GetType().GetField("Path").GetValue(p)).EndsWith("T17Mod"));
+
+                // As StartNewGame hands the world options to the defs.
+                defs.ModFolder = (string)pick.GetType().GetField("Path").GetValue(pick);
+                defs.SteamWorkshopItemID = (ulong)pick.GetType().GetField("ID").GetValue(pick);
+                defs.ReadDefs(false);
+
+                Assert.True(defs.Materials.ContainsKey("T17Ore"));
+                Assert.Equal(Path.Combine(mod, "img/a.png"), defs.SpriteDef("T17Sprite").SpritePath);
+                Assert.Contains("T17Ore", File.ReadAllText(Path.Combine(mod, "log.txt")));
+            }
+            finally
+            {
+                defs.ModFolder = "";
+                defs.SteamWorkshopItemID = 0;
+                defs.ReadDefs(false);
+                Directory.Delete(mod, true);
+            }
+        }
+    }
+}
