@@ -143,6 +143,50 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// Ok writes and applies the chosen values, then refreshes the camera, which stops without the
+		/// preview's region and map (the preview task stops at CreateWorldOptions' pool).
+		/// </summary>
+		[Fact]
+		public void DisplayOptionsOkAppliesTheChosenValues()
+		{
+			bool vsync = Game.Settings.VSync;
+			OptionsMenu options = OpenOptions();
+			try
+			{
+				DisplayOptions display = Find<DisplayOptions>(options);
+				Click(Find<CheckBox>(display, c => c.Text == "Enable VSync"));
+				Assert.Equal(vsync, Game.Settings.VSync);
+				var stop = Assert.Throws<NullReferenceException>(() => Click(Find<Button>(display, b => b.Text == "Ok")));
+				Assert.Contains("Camera.Update", stop.StackTrace);
+				Assert.Equal(!vsync, Game.Settings.VSync);
+				Frame(Point.Zero, ButtonState.Released);
+			}
+			finally
+			{
+				Game.GuiManager.Remove(options);
+				Game.Settings.VSync = vsync;
+				Game.Settings.ApplyDisplayChanges();
+			}
+		}
+
+		/// <summary>
+		/// With nothing playing the music update starts the title song, and the defence music takes
+		/// over as an enemy spawn plays it: both open the silent placeholder songs.
+		/// </summary>
+		[Fact]
+		public void TheTitleSongAndTheDefenceMusicHoldASong()
+		{
+			AudioManager audio = Game.AudioManager;
+			var current = typeof(AudioManager).GetField("mCurrentSong", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			(current.GetValue(audio) as IrrKlang.ISound)?.Stop();
+			audio.Update(0f);
+			var title = Assert.IsType<IrrKlang.ISound>(current.GetValue(audio));
+			title.Stop();
+			audio.PlaySong("BGM_Defense.ogg", 0.9f);
+			Assert.NotSame(title, Assert.IsType<IrrKlang.ISound>(current.GetValue(audio)));
+		}
+
 		[Fact]
 		public void GameplaySpinBoxTakesATypedDayOnEnterWithinItsRangeAndTheSettingIsSaved()
 		{
@@ -185,7 +229,10 @@ namespace Tests
 			string payload = Path.Combine(saves, "payload.tmp");
 			File.WriteAllBytes(payload, new byte[] { 1, 2, 3, 4, 5 });
 			WriteSave(saves + "World_90.omg", "Old Hold", DateTime.Now.AddDays(-1), payload);
-			WriteSave(saves + "World_91.omg", "New Hold", DateTime.Now, payload);
+			string mod = Path.Combine("ModFolders", "T17Shown");       // a local mod as the setup window stores it
+			Directory.CreateDirectory(mod);
+			File.WriteAllText(Path.Combine(mod, "itemInfo.txt"), "name = \"Shown Mod\"\n");
+			WriteSave(saves + "World_91.omg", "New Hold", DateTime.Now, payload, mod);
 			WriteSave(fallen + "World_92.omg", "Fallen Hold", DateTime.Now, payload);
 			try
 			{
@@ -195,6 +242,7 @@ namespace Tests
 				ListBox list = Find<ListBox>(Assert.IsType<LoadGameMenu>(Game.GuiManager.MenuStack.PeekTop()));
 				Assert.Equal(new[] { "New Hold", "Old Hold" }, list.Items.Cast<string>().Where(i => i.EndsWith(" Hold")));
 				Assert.Equal("New Hold", list.Items[list.ItemIndex]);
+				Assert.NotNull(Find<Label>(Game.GuiManager.MenuStack.PeekTop(), l => l.Text == "Mod: Shown Mod"));
 				Game.GuiManager.MenuStack.PopWindow();
 
 				Click(MenuButton("Test World"));
@@ -220,6 +268,7 @@ namespace Tests
 				File.Delete(saves + "World_90.omg");
 				File.Delete(saves + "World_91.omg");
 				File.Delete(fallen + "World_92.omg");
+				Directory.Delete(mod, true);
 				Game.GuiManager.CreateMainMenu();
 			}
 		}
@@ -227,11 +276,11 @@ namespace Tests
 		/// <summary>
 		/// Writes a save the way GnomanEmpire.SaveGameImp lays it out: the header, then the archive.
 		/// </summary>
-		static void WriteSave(string file, string faction, DateTime played, string payload)
+		static void WriteSave(string file, string faction, DateTime played, string payload, string mod = "")
 		{
 			using (var stream = new FileStream(file, FileMode.Create, FileAccess.Write))
 			{
-				var header = new GameSaveHeader(GameSaveHeader.CurrentVersion, faction, 12, played, "");
+				var header = new GameSaveHeader(GameSaveHeader.CurrentVersion, faction, 12, played, mod);
 				header.Serialize(new BinaryWriter(stream));
 				new SevenZipCompressor().CompressFiles(stream, payload);
 			}
