@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,9 +14,10 @@ namespace Tests
 {
     /// <summary>
     /// What the game writes it reads back: entities through the entity manager, a military setup
-    /// through its export file and the import list, and a local mod as the setup window's picker
-    /// stores it. The picker's window itself is not reached (NewGameWindow's world options read
-    /// A.ConstantPool first), so its mod list is taken from the method that builds it.
+    /// through its export file and the import list, professions through their export file, and a
+    /// local mod as the setup window's picker stores it. The picker's window itself is not reached
+    /// (NewGameWindow's world options read A.ConstantPool first), so its mod list is taken from the
+    /// method that builds it.
     /// </summary>
     [Collection("Game")]
     public class SaveLoadTests
@@ -84,6 +86,44 @@ namespace Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// A fortress and the world's player faction are built only by a new game or a load, which
+        /// stop at pools; here they are empty shells holding what the export and import read.
+        /// </summary>
+        [Fact]
+        public void ExportedProfessionsImportBackWithTheirPriorities()
+        {
+            GnomanEmpire game = GameStart.Game;
+            var miner = new Profession("T17 Miner");
+            miner.JobGroupOrder.Clear();
+            miner.JobGroupOrder.AddRange(new[] { JobGroup.Tinker, JobGroup.Mining });
+            var fortress = (Fortress)RuntimeHelpers.GetUninitializedObject(typeof(Fortress));
+            typeof(Fortress).GetField("professions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(fortress, new List<Profession> { miner });
+            var player = (Faction)RuntimeHelpers.GetUninitializedObject(typeof(Faction));
+            typeof(Faction).GetField("mMembers", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, new Dictionary<uint, Character>());
+            uint playerID = Faction.PlayerFactionID;
+            Faction.PlayerFactionID = player.ID;
+            game.World.AIDirector.AddFaction(player);
+            string file = GnomanEmpire.SaveFolderPath("profession list") + "t17.ini";
+            try
+            {
+                fortress.ExportProfessions("t17");
+                fortress.ImportProfessions("t17");
+
+                Profession back = Assert.Single(fortress.Professions);
+                Assert.NotSame(miner, back);
+                Assert.Equal("T17 Miner", back.Title);
+                Assert.Equal(new[] { JobGroup.Tinker, JobGroup.Mining }, back.JobGroupOrder.Take(2));
+                Assert.True(back.AllowedSkills.IsSkillAllowed("Labor"));
+            }
+            finally
+            {
+                File.Delete(file);
+                Faction.PlayerFactionID = playerID;
+                game.World.CreateWorld();
             }
         }
 
