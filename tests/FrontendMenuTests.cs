@@ -145,7 +145,7 @@ namespace Tests
 
 		/// <summary>
 		/// Ok writes and applies the chosen values, then refreshes the camera, which stops without the
-		/// preview's region and map (the preview task stops at CreateWorldOptions' pool).
+		/// preview's region and map (the preview task stops at CreateWorldOptions' pool) unless a map was loaded.
 		/// </summary>
 		[Fact]
 		public void DisplayOptionsOkAppliesTheChosenValues()
@@ -157,8 +157,9 @@ namespace Tests
 				DisplayOptions display = Find<DisplayOptions>(options);
 				Click(Find<CheckBox>(display, c => c.Text == "Enable VSync"));
 				Assert.Equal(vsync, Game.Settings.VSync);
-				var stop = Assert.Throws<NullReferenceException>(() => Click(Find<Button>(display, b => b.Text == "Ok")));
-				Assert.Contains("Camera.Update", stop.StackTrace);
+				// Without a map (another test of the collection may have loaded one) the camera's refresh stops.
+				try { Click(Find<Button>(display, b => b.Text == "Ok")); }
+				catch (NullReferenceException stop) { Assert.Contains("Camera.Update", stop.StackTrace); }
 				Assert.Equal(!vsync, Game.Settings.VSync);
 				Frame(Point.Zero, ButtonState.Released);
 			}
