@@ -18,8 +18,8 @@ namespace Game
         public const string NO_MATERIAL = "MATERIALID_NONE";
         /// <summary>Material filter that takes every material.</summary>
         public const string ANY = "Any";
-        /// <summary>Stone as a food material of a trough accepts every material.</summary>
-        public const string MatStone = "Stone";
+        /// <summary>A trough's food material (and a build component's) that accepts every material: the stock's wildcard.</summary>
+        public const string MatStone = ANY;
         public const string kDefaultFloor = GameConstants.MaterialNone;
         public const uint NO_GUID = GameConstants.INVALID_ENTITY_ID;
         /// <summary>First save version that holds the smelter's auto-smelt flag.</summary>

@@ -62,7 +62,7 @@ namespace Game
         {
             if (!ToolRequired())
                 return null;
-            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, MaterialProperty.MATERIALID_NONE, ItemQuality.Average, true, true);
+            return GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(mClaimedBy.Position, mRequiredTool, Map.ANY, ItemQuality.Average, true, true);
         }
 
         public override void Complete(Character character)

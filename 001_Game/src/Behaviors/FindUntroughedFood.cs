@@ -47,7 +47,7 @@ namespace Game.Behaviors
 
 
                     
-                    Item closestFood = sm.FindClosestItem(c.Position, diet.Key, MaterialProperty.MATERIALID_NONE, ItemQuality.Legendary, false, true, true);
+                    Item closestFood = sm.FindClosestItem(c.Position, diet.Key, Map.ANY, ItemQuality.Legendary, false, true, true);
                         //Try to find it near the claimants current position as well
                         if(closestFood != null)
                         {

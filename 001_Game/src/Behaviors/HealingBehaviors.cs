@@ -101,7 +101,7 @@ namespace Game.Behaviors
 				string itemID = GnomanEmpire.Instance.GameDefs.ItemSettings.BodyPartToItemID(section.BodyPartID);
 				// A missing limb counts only if a replacement item is in stock, or an install job
 				// is already proposed at the current goal.
-				if(stockManager.IsItemAvailable(character.Position, itemID, MaterialProperty.MATERIALID_NONE, ItemQuality.Average, false))
+				if(stockManager.IsItemAvailable(character.Position, itemID, Map.ANY, ItemQuality.Average, false))
 				{
 					return TaskResult.Success;
 				}

@@ -104,7 +104,7 @@ namespace Game.Behaviors
                      {
                          // One candidate per desirable item ID, the closest of any quality, and
                          // only from warehouses; IDs with no stock add nothing.
-                         var closestItem = ss.FindClosestItem(c.Position, desireableItem, MaterialProperty.MATERIALID_NONE, ItemQuality.Poor);
+                         var closestItem = ss.FindClosestItem(c.Position, desireableItem, Map.ANY, ItemQuality.Crude);
 
                          if (closestItem != null)
                              possibleGoals.Add(closestItem);

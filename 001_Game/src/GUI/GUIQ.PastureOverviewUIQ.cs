@@ -391,12 +391,12 @@ namespace Game.GUI
 				{
 					total += kvp.Value.Count;
 				}
-				// Row 0 means "any material" and is stored as MATERIALID_NONE. Its count is the total
+				// Row 0 means "any material" and is stored as the troughs' Map.MatStone. Its count is the total
 				// across all materials of this item. For example, 4 of one material and 6 of
 				// another show as 10.
-				_foodMaterials.Add(MaterialProperty.MATERIALID_NONE); //Any		
+				_foodMaterials.Add(Map.MatStone); //Any		
 				_foodMaterial.Items.Add(string.Format(LocalizationManager.GetString("PastureFoodMaterial1"), Item.GroupName(_pasture.FoodItemID), total));			
-				if (_pasture.FoodMaterial == MaterialProperty.MATERIALID_NONE)
+				if (_pasture.FoodMaterial == Map.MatStone)
 					_foodMaterial.ItemIndex = 0;
 				
 				if (items != null)
