@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Game;
 using Game.Common;
 using Game.GUI;
+using Game.GUI.Controls;
 using GameLibrary;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -16,11 +19,94 @@ namespace Tests
     /// character (GetGroupedBuildJobs, ClaimJob) needs a Character, whose Body reads a pool.
     /// The tile selection's own area branches post to the Fortress's board, and a Fortress reads
     /// a pool when made (Military) or loaded (PastureManager): its cell rules are checked through
-    /// NumJobsInSelection, whose box is the cell (0, 0, 0) until a selection starts.
+    /// NumJobsInSelection, whose box is the cell (0, 0, 0) until a selection starts, and its tools
+    /// run as a mouse press runs them (MouseActionJob), the build chooser's Build button clicked.
     /// </summary>
     [Collection("Game")]
     public class JobBoardTests
     {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>
+        /// The tile selection's own handling, on the region of the last FloorMap, with a Fortress
+        /// and an in-game HUD made without their constructors (both read a pool: Military, HUD),
+        /// holding only what these paths read: the job board, stock and rooms, and the HUD's window
+        /// list. The HUD stands in the GUI until the action ends.
+        /// </summary>
+        static void WithTools(GnomanEmpire game, System.Action<TileSelectionManager, InGameHUD> action)
+        {
+            Fortress fortress = (Fortress)RuntimeHelpers.GetUninitializedObject(typeof(Fortress));
+            typeof(Fortress).GetField("jobBoard", Private).SetValue(fortress, new JobBoard());
+            typeof(Fortress).GetField("stockManager", Private).SetValue(fortress, new StockManager());
+            typeof(Fortress).GetField("roomManager", Private).SetValue(fortress, new RoomManager());
+            game.Fortress = fortress;
+            TileSelectionManager selection = new TileSelectionManager();
+            game.Region.TileSelectionManager = selection;
+            InGameHUD hud = (InGameHUD)RuntimeHelpers.GetUninitializedObject(typeof(InGameHUD));
+            typeof(InGameHUD).GetField("mWindows", Private).SetValue(hud, new List<Window>());
+            MenuStack menu = game.GuiManager.MenuStack;
+            bool paused = game.World.Paused;
+            game.GuiManager.MenuStack = hud;
+            try
+            {
+                action(selection, hud);
+            }
+            finally
+            {
+                hud.CloseWindow();
+                game.GuiManager.MenuStack = menu;
+                game.World.Paused.Value = paused;
+            }
+        }
+
+        /// <summary>
+        /// The construction "T19Wall" of two "T19Block" in stone. ItemComponent and ItemDef read a
+        /// pool when made, so they are made without their constructors, with the fields read here.
+        /// </summary>
+        static string AddWallDef(GnomanEmpire game)
+        {
+            string stone = game.GameDefs.TerrainSettings.StoneMaterialIDs[0];
+            ItemDef block = (ItemDef)RuntimeHelpers.GetUninitializedObject(typeof(ItemDef));
+            block.ID = "T19Block";
+            game.GameDefs.ItemDefs.Add(block.ID, block);
+            ItemComponent component = (ItemComponent)RuntimeHelpers.GetUninitializedObject(typeof(ItemComponent));
+            component.ItemID = block.ID;
+            component.Quantity = 2;
+            component.AllowedMaterials = new List<string> { stone };
+            component.RestrictedMaterials = new List<string>();
+            ConstructionDef wall = new ConstructionDef { ID = "T19Wall", Name = "Wall", Components = new[] { component } };
+            typeof(GameDefs).GetMethod("AddConstructionDef", Private).Invoke(game.GameDefs, new object[] { wall });
+            return stone;
+        }
+
+        /// <summary>
+        /// Runs the armed tool on the box from one corner to the other, as a mouse press does.
+        /// </summary>
+        static void Act(TileSelectionManager selection, Vector3 from, Vector3 to)
+        {
+            typeof(TileSelectionManager).GetField("m_BottomCorner", Private).SetValue(selection, from);
+            typeof(TileSelectionManager).GetField("m_TopCorner", Private).SetValue(selection, to);
+            typeof(TileSelectionManager).GetField("m_ActionCell", Private).SetValue(selection, from);
+            typeof(TileSelectionManager).GetMethod("MouseActionJob", Private).Invoke(selection, null);
+        }
+
+        static bool ClickBuild(Control root)
+        {
+            if (root == null)
+                return false;
+            foreach (Control child in root.ClientControls.ToArray())
+            {
+                if (child is Button && child.Text == "Build")
+                {
+                    typeof(Control).GetMethod("OnClick", Private).Invoke(child, new object[] { new Game.GUI.Controls.EventArgs() });
+                    return true;
+                }
+                if (ClickBuild(child))
+                    return true;
+            }
+            return false;
+        }
+
         internal static Map FloorMap(GnomanEmpire game, int size)
         {
             GameDefs defs = game.GameDefs;
@@ -108,6 +194,72 @@ namespace Tests
             Assert.Equal(1u, selection.NumJobsInSelection());
             selection.SetMouseAction(JobType.Deconstruct, true);
             Assert.Equal(0u, selection.NumJobsInSelection());
+
+            // Built furniture; a Construction reads a pool when made, and the rule reads its type only.
+            map.GetCell(Vector3.Zero).Objects.Add((Construction)RuntimeHelpers.GetUninitializedObject(typeof(Construction)));
+            Assert.Equal(1u, selection.NumJobsInSelection());
+        }
+
+        [Fact]
+        public void BuildAreaBecomesJobsOfTheChosenConstructionAndMaterials()
+        {
+            GnomanEmpire game = GameStart.Game;
+            Map map = FloorMap(game, 4);
+            string stone = AddWallDef(game);
+            var settings = (Dictionary<JobType, JobSetting>)typeof(Game.JobSettings).GetField("assignedDict", Private).GetValue(game.GameDefs.JobSettings);
+            settings[JobType.BuildWallArea] = new JobSetting { Type = JobType.BuildWallArea, ConstructionIDs = new List<string> { "T19Wall" } };
+            WithTools(game, (selection, hud) =>
+            {
+                selection.SetMouseAction(JobType.BuildWallArea, true);
+                Assert.True(ClickBuild(hud.ActiveWindow));
+                Assert.Null(hud.ActiveWindow);
+                Act(selection, new Vector3(0, 1, 0), new Vector3(3, 1, 0));
+                BuildWallJob job = Assert.IsType<BuildWallJob>(map.GetCell(new Vector3(2, 1, 0)).ProposedJob);
+                Assert.Equal("T19Wall", ((BuildConstructionJobData)job.Data).ConstructionID);
+                Assert.Equal(2, job.RequiredComponents.Count);
+                Assert.Equal("T19Block", job.RequiredComponents[1].ItemID);
+                Assert.Equal(stone, job.RequiredComponents[1].MaterialID);
+                Assert.IsType<BuildWallJob>(map.GetCell(new Vector3(3, 1, 0)).ProposedJob);
+            });
+        }
+
+        [Fact]
+        public void RightClickPlacementPlacesTheChosenConstructionFacingItsWay()
+        {
+            GnomanEmpire game = GameStart.Game;
+            Map map = FloorMap(game, 4);
+            AddWallDef(game);
+            WithTools(game, (selection, hud) =>
+            {
+                // As the right-click menu's PlaceOnWall does.
+                selection.SetMouseAction(JobType.BuildFurniture, new BuildConstructionJobData("T19Wall", CameraOrientation.BackRight), false, false, false);
+                Assert.True(ClickBuild(hud.ActiveWindow));
+                Act(selection, new Vector3(1, 2, 0), new Vector3(1, 2, 0));
+                BuildConstructionJob job = Assert.IsType<BuildConstructionJob>(map.GetCell(new Vector3(1, 2, 0)).ProposedJob);
+                Assert.Equal("T19Wall", ((BuildConstructionJobData)job.Data).ConstructionID);
+                Assert.Equal(CameraOrientation.BackRight, ((BuildConstructionJobData)job.Data).Orientation);
+                Assert.Equal(2, job.RequiredComponents.Count);
+            });
+        }
+
+        [Fact]
+        public void RoomToolsMakeTheRoomTypesTheRoomManagerReads()
+        {
+            GnomanEmpire game = GameStart.Game;
+            FloorMap(game, 8);
+            WithTools(game, (selection, hud) =>
+            {
+                selection.SetMouseAction(JobType.CreateHospital, true);
+                Act(selection, new Vector3(0, 0, 0), new Vector3(3, 3, 0));
+                selection.SetMouseAction(JobType.CreateDiningRoom, true);
+                Act(selection, new Vector3(4, 0, 0), new Vector3(7, 3, 0));
+                selection.SetMouseAction(JobType.CreateDormitory, true);
+                Act(selection, new Vector3(0, 4, 0), new Vector3(3, 7, 0));
+                Dictionary<RoomType, List<CommunityRoom>> rooms = game.Fortress.RoomManager.CommunityRooms;
+                Assert.IsType<Hospital>(Assert.Single(rooms[RoomType.Hospital]));
+                Assert.Single(rooms[RoomType.DiningRoom]);
+                Assert.Single(rooms[RoomType.Dormitory]);
+            });
         }
     }
 }
