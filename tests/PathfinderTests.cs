@@ -15,7 +15,7 @@ namespace Tests
     [Collection("Game")]
     public class PathfinderTests
     {
-        static Map MakeMap(bool gap)
+        internal static Map MakeMap(bool gap)
         {
             GnomanEmpire game = GameStart.Game;
             string air = game.GameDefs.TerrainSettings.AirMaterialID;
