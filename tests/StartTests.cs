@@ -23,7 +23,7 @@ namespace Tests
 
             TypeInitializationException stop = Assert.IsType<TypeInitializationException>(GameStart.Stop);
             Assert.Equal("A.ConstantPool", stop.TypeName);
-            Assert.Contains("CreateWorldOptions..ctor", stop.StackTrace);
+            Assert.Contains("CreateWorldOptions..ctor", GameStart.StopTrace);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace Game
         {
             m_job = null;
             m_containedResources = new List<Item>();
-            // New troughs start with blue fish on stone, and stone acts as "any material" in
-            // SetFoodSource and RefreshFoodSource.
+            // New troughs start with blue fish in any material (Map.MatStone, the stock's wildcard), as
+            // SetFoodSource and RefreshFoodSource read it.
             m_foodItemID = Tags.O_BlueFish;
             m_foodMaterialID = Map.MatStone;
         }
@@ -168,7 +168,7 @@ namespace Game
         public void SetFoodSource(string itemID, string materialID)
         {
             bool refill = false;
-            // A material change to stone widens what is accepted and rejects nothing held, so only
+            // A material change to any material widens what is accepted and rejects nothing held, so only
             // an item change or a new specific material cancels the job and refreshes.
             if(m_foodItemID != itemID || (m_foodMaterialID != materialID && materialID != Map.MatStone))
             {
@@ -234,8 +234,8 @@ namespace Game
             for (int i = 0; i < m_containedResources.Count; )
             {
                 Item item = m_containedResources[i];
-                // Stone as the food material accepts any material, so only the item ID is compared
-                // then.
+                // Any material (Map.MatStone) as the food material accepts every material, so only the
+                // item ID is compared then.
                 if (item.ItemID != m_foodItemID || (m_foodMaterialID != Map.MatStone && item.MaterialID != m_foodMaterialID))
                 {
                     item.Parent = null;

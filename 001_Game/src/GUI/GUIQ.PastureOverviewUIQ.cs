@@ -21,7 +21,7 @@ namespace Game.GUI
 		private ComboBox _foodMaterial;
 		/// <summary>
 		/// Runs parallel to _foodMaterial.Items. When a food item is set, entry 0 is
-		/// MaterialProperty.MATERIALID_NONE for the "any material" row.
+		/// Map.MatStone, the stock's wildcard, for the "any material" row.
 		/// </summary>
 		private List<string> _foodMaterials;
 		private PastureUI _window;
