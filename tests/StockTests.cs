@@ -140,7 +140,7 @@ namespace Tests
                     MapCell cell = map.GetCell(new Vector3(x, y, 1));
                     cell.SetFloorFromMaterialID(game.GameDefs.DesignationSettings.FarmMaterialID);
                     cell.EmbeddedFloor = new TilledSoil(new Vector3(x, y, 1));
-                    cell.Outside = false;   // a farm takes cells whose Outside flag equals its Underground flag
+                    cell.Outside = true;    // a surface farm takes outside cells
                 }
             Fortress fortress = LoadFortress(game);
             Farm farm = new Farm(1);

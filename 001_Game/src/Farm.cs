@@ -212,10 +212,11 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			if (map.IsWalkable(pos)
 				&& !cell.HasWall() && !cell.HasRamp() && !cell.HasDesignation() && cell.ProposedJob == null) {
-				// A cell qualifies only on the configured farm floor material. Its Outside flag
-				// must also equal mUnderground, so both flags are true together or false together.
+				// A cell qualifies only on the configured farm floor material, outside for a surface
+				// farm (tilled soil grows only outside) and inside for an underground one (outdoor
+				// mud only dries).
 				if (cell.Floor == gameDefs.IndexOfMaterial(gameDefs.DesignationSettings.FarmMaterialID)
-					&& cell.Outside == mUnderground)
+					&& cell.Outside != mUnderground)
 					return true;
 			}
 
