@@ -26,12 +26,12 @@ namespace Tests
     [Collection("Game")]
     public class GnomeWorkTests
     {
-        static void Set(object o, string field, object value)
+        internal static void Set(object o, string field, object value)
         {
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
 
-        static Fortress MakeFortress()
+        internal static Fortress MakeFortress()
         {
             GnomanEmpire game = GameStart.Game;
             game.GameDefs.ReadDefs();
@@ -50,7 +50,7 @@ namespace Tests
             return fortress;
         }
 
-        static Character Gnome(Squad squad = null)
+        internal static Character Gnome(Squad squad = null)
         {
             var gnome = (Character)RuntimeHelpers.GetUninitializedObject(typeof(Character));
             var body = (Body)RuntimeHelpers.GetUninitializedObject(typeof(Body));
@@ -70,7 +70,7 @@ namespace Tests
             return gnome;
         }
 
-        static Squad MakeSquad(MilitaryStation station, Formation formation, params Character[] targets)
+        internal static Squad MakeSquad(MilitaryStation station, Formation formation, params Character[] targets)
         {
             var squad = (Squad)RuntimeHelpers.GetUninitializedObject(typeof(Squad));
             Set(squad, "_stations", new[] { station, station, station });
