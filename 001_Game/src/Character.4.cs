@@ -621,8 +621,8 @@ namespace Game
         }
 
         /// <summary>
-        /// Checks run in a fixed order. Unusable tools are dropped first. An existing held item
-        /// counts as having work. A timer above 2 seconds blocks new jobs, as does being upset.
+        /// Checks run in a fixed order. Unusable tools are dropped first. A held need goal finds no
+        /// job, so the need goes on. A timer above 2 seconds blocks new jobs, as does being upset.
         /// Alarm jobs come before the lockdown check, so they still run during lockdown. After
         /// that, job groups are tried in the profession's order and the first group that yields a
         /// job wins.
@@ -633,7 +633,7 @@ namespace Game
 
             if (mGoalEntity != null)
             {
-                return true;
+                return false;
             }
             if (mNoTargetTime > 2 /*seconds*/)
             {

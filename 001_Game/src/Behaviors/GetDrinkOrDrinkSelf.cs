@@ -140,19 +140,19 @@ namespace Game.Behaviors
         {
             bool ignoreClaim = false;
             Construction con = character.CurrentNeedGoal as Construction;
-            // Constructions that treat water are walked to without honoring claims.
+            // Constructions that treat water are drunk from a neighbouring cell (PathTo's adjacent).
             if (con != null)
                 ignoreClaim = con.Properties.HasFlag(GameLibrary.ConstructionProperty.TreatsWater);
             if (character.PathTo(character.CurrentNeedGoal.Position, ignoreClaim))
             {
-                return TaskResult.Success;
+                return TaskResult.Running;
             }
             return TaskResult.Failure;
         }
         
         /// <summary>
-        /// Fails when already pathing to, or standing at, the goal, so the selector moves on;
-        /// otherwise reports success without starting a new path.
+        /// Runs while pathing to the goal and succeeds on arrival there; otherwise fails, so the
+        /// selector starts a new path.
         /// </summary>
         private TaskResult PathingToDrink(Character character, float dt)
         {
@@ -160,18 +160,18 @@ namespace Game.Behaviors
             {
                 if (character.CurrentNeedGoal.Position == character.DesiredPosition)
                 {
-                    return TaskResult.Failure;
+                    return TaskResult.Running;
                 }
-                return TaskResult.Success;
+                return TaskResult.Failure;
             }
             if (character.AtEndPosition())
             {
                 if (character.CurrentNeedGoal.Position == character.DesiredPosition)
                 {
-                    return TaskResult.Failure;
+                    return TaskResult.Success;
                 }
             }
-            return TaskResult.Success;
+            return TaskResult.Failure;
         }
     }
 }

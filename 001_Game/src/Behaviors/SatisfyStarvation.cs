@@ -332,9 +332,9 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult ChairAlreadyClaimedCondition(Character entity, float dt)
         {
-            // A goal that already has a consume-orientation effect is a chair found earlier, so it
-            // is reused instead of searching again.
-            if (entity.CurrentNeedGoal != null && entity.EntityHasEffect(entity.CurrentNeedGoal, GameLibrary.ItemEffectType.Food))
+            // A goal that already has a sit effect is a chair found earlier, so it is reused
+            // instead of searching again.
+            if (entity.CurrentNeedGoal != null && entity.EntityHasEffect(entity.CurrentNeedGoal, GameLibrary.ItemEffectType.Sit))
             {
                 if (entity.Job != null)
                 {
@@ -347,7 +347,7 @@ namespace Game.Behaviors
 
         private BehaviorTree.TaskResult LookForChairAction(Character entity, float dt)
         {
-            if (entity.FindEntity(GameLibrary.ItemEffectType.Food))
+            if (entity.FindEntity(GameLibrary.ItemEffectType.Sit))
             {
                 return BehaviorTree.TaskResult.Success;
             }
@@ -421,7 +421,7 @@ namespace Game.Behaviors
 
             if (entity.PathTo(entity.CurrentNeedGoal.Position, true))
             {
-                return BehaviorTree.TaskResult.Success;
+                return BehaviorTree.TaskResult.Running;
             }
 
             return BehaviorTree.TaskResult.Failure;
@@ -434,13 +434,13 @@ namespace Game.Behaviors
                 return BehaviorTree.TaskResult.Failure;
             }
 
-            // Once the path targets the chair, the node ends at once and the following Wait step
-            // starts, before arrival.
+            // While the path targets the chair the walk goes on; the following Wait step starts
+            // on arrival.
             if (entity.Pathfinder.Pathing)
             {
                 if (entity.CurrentNeedGoal.Position == entity.DesiredPosition)
                 {
-                    return BehaviorTree.TaskResult.Success;
+                    return BehaviorTree.TaskResult.Running;
                 }
 
                 return BehaviorTree.TaskResult.Failure;
