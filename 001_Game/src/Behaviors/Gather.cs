@@ -26,7 +26,7 @@ namespace Game.Behaviors
 			{
 				return TaskResult.Success;
 			}
-			else return TaskResult.Running;
+			else return TaskResult.Failure;
 		}
 	}
 

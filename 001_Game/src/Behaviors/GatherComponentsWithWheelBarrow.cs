@@ -85,8 +85,8 @@ namespace Game.Behaviors
         }
 
         /// <summary>
-        /// Success means no new path is needed: either already walking toward a valid wheelbarrow
-        /// or standing at its position. Failure lets the selector start a fresh path.
+        /// Running while walking toward a valid wheelbarrow, Success when standing at its
+        /// position. Failure lets the selector start a fresh path.
         /// </summary>
         private TaskResult IsAtOrPathingToWheelbarrow(Character character, float dt)
         {
@@ -95,14 +95,13 @@ namespace Game.Behaviors
             {
                 if ((wheelbarrow != null) && (wheelbarrow.IsValid() && (wheelbarrow.Position == character.DesiredPosition)))
                 {
-                    return TaskResult.Success;
+                    return TaskResult.Running;
                 }
-                // While pathing, any still-valid wheelbarrow counts as Success even if the path
-                // leads elsewhere; this dereferences wheelbarrow, so a null wheelbarrow while
-                // pathing would throw.
+                // A path that leads elsewhere is replaced while the wheelbarrow is still valid;
+                // this dereferences wheelbarrow, so a null wheelbarrow while pathing would throw.
                 if (wheelbarrow.IsValid())
                 {
-                    return TaskResult.Success;
+                    return TaskResult.Failure;
                 }
                 // A wheelbarrow that became invalid mid-path is reported as a missing component
                 // before failing.
@@ -127,7 +126,7 @@ namespace Game.Behaviors
             // so the whole wheelbarrow branch.
             if (character.PathTo(character.Job.Wheelbarrow.Position, true))
             {
-                return TaskResult.Success;
+                return TaskResult.Running;
             }
             return TaskResult.Failure;
         }
