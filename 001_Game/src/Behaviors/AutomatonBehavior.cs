@@ -18,11 +18,11 @@ namespace Game.Behaviors {
         }
 
         /// <summary>
-        /// Returns Success while the automaton is not falling, which ends the selector early for
-        /// this tick, and Failure while it is falling.
+        /// Returns Success while the automaton is falling, which ends the selector early for
+        /// this tick, and Failure while it is not falling.
         /// </summary>
         private BehaviorTree.TaskResult CheckFalling(Character character, float msDelta) {
-            if (character.IsFalling)
+            if (!character.IsFalling)
                 return BehaviorTree.TaskResult.Failure;
             else
                 return BehaviorTree.TaskResult.Success;

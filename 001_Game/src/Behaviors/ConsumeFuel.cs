@@ -2,7 +2,7 @@ namespace Game.Behaviors
 {
 	/// <summary>
 	/// Selector that first parks an unpowered automaton and otherwise burns fuel for the elapsed
-	/// time; characters that are not automatons fail both children.
+	/// time and fails, so the tree goes on; characters that are not automatons fail both children.
 	/// </summary>
 	public sealed class ConsumeFuel : Game.BehaviorTree.Selector<Character>
 	{
@@ -44,7 +44,7 @@ namespace Game.Behaviors
 				return Game.BehaviorTree.TaskResult.Failure;
 			}
 			automaton.BurnFuel(elapsed);
-			return Game.BehaviorTree.TaskResult.Success;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 	}
 }

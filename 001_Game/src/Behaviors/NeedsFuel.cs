@@ -4,7 +4,7 @@ namespace Game.Behaviors
 	{
 		public NeedsFuel()
 		{
-			// Always reports Running, whether or not fuel was searched for.
+			// Fails whether or not fuel was searched for, so the selector goes on to HasFuelGoal.
 			AddNode(new Game.BehaviorTree.Action<Character>((FindFuelIfLow)));
 			AddNode(new Game.BehaviorTree.Condition<Character>((HasFuelGoal)));
 		}
@@ -20,7 +20,7 @@ namespace Game.Behaviors
 			{
 				automaton.FindFuelIfLow();
 			}
-			return Game.BehaviorTree.TaskResult.Running;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 
 		private Game.BehaviorTree.TaskResult HasFuelGoal(Character character, float elapsed)
@@ -37,13 +37,13 @@ namespace Game.Behaviors
 			}
 			GameLibrary.AutomatonSettings automatonSettings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 			Item item = automaton.CurrentNeedGoal as Item;
-			// While the goal is the configured fuel item this returns Running; any other item
-			// returns Success.
+			// While the goal is the configured fuel item this returns Success, so Refuel walks to it;
+			// any other item returns Failure.
 			if (item.ItemID == automatonSettings.FuelItemID)
 			{
-				return Game.BehaviorTree.TaskResult.Running;
+				return Game.BehaviorTree.TaskResult.Success;
 			}
-			return Game.BehaviorTree.TaskResult.Success;
+			return Game.BehaviorTree.TaskResult.Failure;
 		}
 	}
 }

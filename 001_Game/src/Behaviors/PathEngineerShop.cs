@@ -33,8 +33,8 @@ namespace Game.Behaviors
 		}
 	}
 	/// <summary>
-	/// Skips the search when the character has no workshop goal, or its goal is already the repair
-	/// workshop.
+	/// Skips the search only when the character's goal is already the repair workshop; with no
+	/// goal or any other goal the search runs.
 	/// </summary>
 	public sealed class LookForEngineerShop : BehaviorTree.Selector<Character>
 	{
@@ -48,10 +48,10 @@ namespace Game.Behaviors
 		{
 			// A non-workshop goal counts as no goal here, so the search still runs.
 			if (character.CurrentNeedGoal == null)
-				return TaskResult.Success;
+				return TaskResult.Failure;
 			var workshop = character.CurrentNeedGoal as Workshop;
 			if (workshop == null)
-				return TaskResult.Success;
+				return TaskResult.Failure;
 			AutomatonSettings settings = GnomanEmpire.Instance.GameDefs.AutomatonSettings;
 			if (workshop.WorkshopID == settings.RepairWorkshopID)
 			{
