@@ -413,7 +413,7 @@ namespace Game
                                                 // not the worker's, and is looked up nearest to the
                                                 // worker.
                                                 Item item = stockManager.FindClosestItem(character.Position,
-                                                                                          furniture.ClaimedBy.RaceDef.HealingItemID, MaterialProperty.MATERIALID_NONE, ItemQuality.Legendary,
+                                                                                          furniture.ClaimedBy.RaceDef.HealingItemID, Map.ANY, ItemQuality.Legendary,
                                                                                           true, true, true);
                                                 if (null != item)
                                                 {
