@@ -32,7 +32,7 @@ namespace Tests
             return (T)shell;
         }
 
-        static Item NewItem(GnomanEmpire game, string itemID, string materialID, ItemQuality quality, Vector3 pos)
+        internal static Item NewItem(GnomanEmpire game, string itemID, string materialID, ItemQuality quality, Vector3 pos)
         {
             Item item = Shell<Item>((typeof(Item), "mHistory", new ItemHistory(itemID, materialID) { Quality = quality }),
                 (typeof(GameEntity), "m_id", nextID++));
@@ -46,7 +46,7 @@ namespace Tests
         /// A fortress holding the stock a save of 0.11.0 lists (each item under its own quality and
         /// material), loaded as the game loads it; before 0.11.2 the food/drink count is recounted.
         /// </summary>
-        static Fortress LoadFortress(GnomanEmpire game, params Item[] items)
+        internal static Fortress LoadFortress(GnomanEmpire game, params Item[] items)
         {
             game.LoadingSaveVersion = (uint)Game.Version.V0_11_0;
             MemoryStream saved = new MemoryStream();
@@ -74,7 +74,7 @@ namespace Tests
         /// Air, a stone floor on level 1 and solid stone, as PathfinderTests has it: the NavGraph
         /// covers level 1 from column and row 1 on.
         /// </summary>
-        static Map StockMap(GnomanEmpire game)
+        internal static Map StockMap(GnomanEmpire game)
         {
             Map map = JobBoardTests.FloorMap(game, 6);
             map.CreateMap(6, 6, 3);

@@ -171,9 +171,9 @@ namespace Game.Behaviors
 	}
 
 	/// <summary>
-	/// A selector: if an entrance already exists, the condition fails and the dig action runs. That
-	/// action fails unless the tunneler stands on plain floor with no wall or ramp. If there is no
-	/// entrance yet, the condition succeeds and nothing is dug this tick.
+	/// A selector: if an entrance already exists, the condition succeeds and nothing is dug. If there
+	/// is no entrance yet, the condition fails and the dig action runs. That action fails unless the
+	/// tunneler stands on plain floor with no wall or ramp.
 	/// </summary>
 	public sealed class DigTunnelEntrance : Selector<Character>
 	{
@@ -184,7 +184,7 @@ namespace Game.Behaviors
 			    	var tunneler = c as Tunneler;
 			    	if (tunneler == null)
 			    		return TaskResult.Failure;
-			    	if(tunneler.GetTunnelEntrance() != null)
+			    	if(tunneler.GetTunnelEntrance() == null)
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    })); 
@@ -204,9 +204,9 @@ namespace Game.Behaviors
 	}
 
 	/// <summary>
-	/// A selector, so the first child that succeeds ends the tick. With no exit yet, the condition
-	/// succeeds and the later steps do not run. The later steps run only once an exit exists, with
-	/// walking to the entrance, then progressing the dig, then completing the tunnel as fallbacks.
+	/// A selector, so the first child that does not fail ends the tick. Once an exit exists, the
+	/// condition succeeds and the later steps do not run. With no exit yet they run, with walking
+	/// to the entrance, then progressing the dig, then completing the tunnel as fallbacks.
 	/// </summary>
 	public sealed class DigTunnelExit : Selector<Character>
 	{
@@ -217,7 +217,7 @@ namespace Game.Behaviors
 			    	var tunneler = c as Tunneler;
 			    	if (tunneler == null)
 			    		return TaskResult.Failure;
-			    	if(tunneler.GetTunnelExit() != null)
+			    	if(tunneler.GetTunnelExit() == null)
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    })); 
@@ -258,8 +258,8 @@ namespace Game.Behaviors
 			if (tunnel == null)
 				return TaskResult.Failure;
 
-			// Failure here lets the selector fall through to completing the tunnel.
-			if(!tunnel.ProgressDig(dt))
+			// Failure once the dig is done lets the selector fall through to completing the tunnel.
+			if(tunnel.ProgressDig(dt))
 				return TaskResult.Failure;
 			return TaskResult.Success;
 		}
@@ -281,9 +281,9 @@ namespace Game.Behaviors
 			    	if(tunnel == null)
 			    		return TaskResult.Failure;
 
-			    	// Succeeds only when the character already stands on the entrance; otherwise
-			    	// the sequence fails at this point.
-			    	if (tunnel.Position != c.Position)
+			    	// Fails once the character stands on the entrance, so the selector goes on to
+			    	// dig; otherwise the character walks there.
+			    	if (tunnel.Position == c.Position)
 			    		return TaskResult.Failure;
 			    	return TaskResult.Success;
 			    }));
@@ -306,12 +306,12 @@ namespace Game.Behaviors
 			    	if(tunnel == null)
 			    		return TaskResult.Failure;
 
-			    	// While a path is in progress, succeed only if it leads to the entrance. This
+			    	// While a path is in progress, run on only if it leads to the entrance. This
 			    	// keeps a path already in progress from being started again each tick.
 			    	if(c.Pathfinder.Pathing)
 			    	{
 			    		if(tunnel.Position == c.DesiredPosition)
-			    			return TaskResult.Success;
+			    			return TaskResult.Running;
 			    		return TaskResult.Failure;
 			    	}
 			    	
@@ -334,7 +334,7 @@ namespace Game.Behaviors
 			    	// Anything other than a complete path counts as failure.
 			    	if(!c.PathTo(tunnel.Position))
 			    		return TaskResult.Failure;
-			    	return TaskResult.Success;
+			    	return TaskResult.Running;
 			    }));
 		}
 	}
@@ -357,7 +357,7 @@ namespace Game.Behaviors
 			    	if(c.Pathfinder.Pathing)
 			    	{
 			    		if(tunnel.Position == c.DesiredPosition)
-			    			return TaskResult.Success;
+			    			return TaskResult.Running;
 			    		return TaskResult.Failure;
 			    	}
 			    	
@@ -379,7 +379,7 @@ namespace Game.Behaviors
 			    		return TaskResult.Failure;
 			    	if(!c.PathTo(tunnel.Position))
 			    		return TaskResult.Failure;
-			    	return TaskResult.Success;
+			    	return TaskResult.Running;
 			    }));
 		}
 	}

@@ -74,7 +74,7 @@ namespace Game.Behaviors
 
 		private BehaviorTree.TaskResult NoNeedGoal(Character character, float dt)
 		{
-			if (character.CurrentNeedGoal != null)
+			if (character.CurrentNeedGoal == null)
 				return TaskResult.Failure;
 			else
 				return TaskResult.Success;
@@ -95,7 +95,7 @@ namespace Game.Behaviors
 				Item good = manager.FindClosestItem(
 					character.Position, 
 					itemID, 
-					MaterialProperty.MATERIALID_NONE, 
+					Map.ANY, 
 					ItemQuality.Any,
 					false,
 					false,

@@ -71,21 +71,21 @@ namespace Game.Behaviors {
 		public TaskResult PathingToMate(Character character, float dt) {
 			if (character.Pathfinder.Pathing) {
 				if (character.CurrentNeedGoal.Position == character.DesiredPosition) {
-					return TaskResult.Failure;
+					return TaskResult.Running;
 				}
-				return TaskResult.Success;
-			}
-			// Fails when the path already ends at the mate, so PathTo is not called again.
-			if (character.AtEndPosition() && character.CurrentNeedGoal.Position == character.DesiredPosition) {
 				return TaskResult.Failure;
 			}
-			return TaskResult.Success;
+			// Succeeds when the path has ended at the mate; otherwise PathTo starts it again.
+			if (character.AtEndPosition() && character.CurrentNeedGoal.Position == character.DesiredPosition) {
+				return TaskResult.Success;
+			}
+			return TaskResult.Failure;
 		}
 
 		public TaskResult PathTo(Character character, float dt) {
 			// Claims are always ignored when walking to a mate.
 			if (character.PathTo(character.CurrentNeedGoal.Position, true)) {
-				return TaskResult.Success;
+				return TaskResult.Running;
 			}
 			return TaskResult.Failure;
 		}
