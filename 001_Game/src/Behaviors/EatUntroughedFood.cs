@@ -43,9 +43,9 @@ namespace Game.Behaviors
             AddNode(new Action<Character>((c, dt) => {
 
                 
-                // Eats only while standing on the food's cell; elsewhere the goal is dropped so
-                // the next search starts clean.
-                if( c.CurrentNeedGoal.Position != c.Position)
+                // Eats only at the end of the walk to the food (on its cell or next to it, as
+                // PathToFood allows); elsewhere the goal is dropped so the next search starts clean.
+                if( !c.AtEndPosition())
                 {
                     //Not at the location
                     c.CurrentNeedGoal = null;

@@ -40,10 +40,10 @@ namespace Game.Behaviors
 
         private TaskResult IsNotPickingUpUniform(Character character, float time)
         {
-            // With no need goal set this condition fails, so equipping does not run.
+            // With no need goal set nothing is being picked up, so equipping runs.
             if (character.CurrentNeedGoal == null)
             {
-                return BehaviorTree.TaskResult.Failure;
+                return BehaviorTree.TaskResult.Success;
             }
 
             var itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;

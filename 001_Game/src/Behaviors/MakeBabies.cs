@@ -61,7 +61,7 @@ namespace Game.Behaviors {
 		}
 
 		public TaskResult WithinMatingRange(Character character, float dt) {
-			// Mating needs an exact position match, not a distance check.
+			// Standing on the mate's cell is enough; otherwise PathingToMate tells the walk's end.
 			if (character.Position == character.CurrentNeedGoal.Position) {
 				return TaskResult.Success;
 			}
@@ -71,21 +71,21 @@ namespace Game.Behaviors {
 		public TaskResult PathingToMate(Character character, float dt) {
 			if (character.Pathfinder.Pathing) {
 				if (character.CurrentNeedGoal.Position == character.DesiredPosition) {
-					return TaskResult.Failure;
+					return TaskResult.Running;
 				}
-				return TaskResult.Success;
-			}
-			// Fails when the path already ends at the mate, so PathTo is not called again.
-			if (character.AtEndPosition() && character.CurrentNeedGoal.Position == character.DesiredPosition) {
 				return TaskResult.Failure;
 			}
-			return TaskResult.Success;
+			// Succeeds when the walk ends at the mate (next to it); otherwise PathTo walks there.
+			if (character.AtEndPosition() && character.CurrentNeedGoal.Position == character.DesiredPosition) {
+				return TaskResult.Success;
+			}
+			return TaskResult.Failure;
 		}
 
 		public TaskResult PathTo(Character character, float dt) {
 			// Claims are always ignored when walking to a mate.
 			if (character.PathTo(character.CurrentNeedGoal.Position, true)) {
-				return TaskResult.Success;
+				return TaskResult.Running;
 			}
 			return TaskResult.Failure;
 		}

@@ -66,7 +66,7 @@ namespace Game.Behaviors
                 if (c.IsRetreatingToRefillAmmo())
                 {
                     //Don't need to check otherwise, retreating to retrieve ammo
-                    return TaskResult.Failure;
+                    return TaskResult.Success;
                 }
 
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;

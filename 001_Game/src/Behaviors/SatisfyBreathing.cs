@@ -64,13 +64,13 @@ namespace Game.Behaviors
             {
                 var map = GnomanEmpire.Instance.Map;
                 var cell = map.GetCell(character.DesiredPosition);
-                // A path ending somewhere unbreathable or with lava returns Continue, which stops
-                // this selector from starting a new search.
+                // A path ending somewhere unbreathable or with lava fails, so this selector
+                // searches for dry land instead.
                 if (!cell.WillSuffocate() && !cell.HasLava())
                 {
                     return TaskResult.Success;
                 }
-                return TaskResult.Running;
+                return TaskResult.Failure;
             }
 
             return TaskResult.Failure;
