@@ -83,7 +83,7 @@ namespace Game.Behaviors {
 		}
 
 		public TaskResult PathTo(Character character, float dt) {
-			// Claims are always ignored when walking to a mate.
+			// The walk may end next to the mate.
 			if (character.PathTo(character.CurrentNeedGoal.Position, true)) {
 				return TaskResult.Running;
 			}
