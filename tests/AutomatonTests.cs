@@ -103,9 +103,7 @@ namespace Tests
             Assert.Same(shop, automaton.CurrentNeedGoal);
             Assert.Equal(TaskResult.Running, tree.Execute(automaton, 1f));
             Assert.Equal(shop.Position, automaton.DesiredPosition);
-            do
-                automaton.Position = automaton.Pathfinder.NextPos();
-            while (automaton.Pathfinder.StepPath());
+            GnomeWorkTests.Walk(automaton);
             Assert.Equal(TaskResult.Success, tree.Execute(automaton, 1f));   // waits there for its disassembly
             Assert.Same(shop, automaton.CurrentNeedGoal);
 

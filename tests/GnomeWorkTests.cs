@@ -31,6 +31,21 @@ namespace Tests
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
 
+        /// <summary>Walks a character along its path: one step, or to the end.</summary>
+        internal static void Walk(Character c, bool toTheEnd = true)
+        {
+            do
+                c.Position = c.Pathfinder.NextPos();
+            while (c.Pathfinder.StepPath() && toTheEnd);
+        }
+
+        /// <summary>The path stopped at A.ConstantPool, read by the named method.</summary>
+        internal static void AssertStopsIn(string method, Exception stop)
+        {
+            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
+            Assert.Contains(method, stop.StackTrace);
+        }
+
         internal static Fortress MakeFortress()
         {
             GnomanEmpire game = GameStart.Game;
@@ -145,13 +160,8 @@ namespace Tests
             Assert.Equal(TaskResult.Running, duties.Execute(guard, 0.1f));
             Assert.IsType<DefendOrder>(guard.Job);
             Assert.Equal(new Vector3(2, 3, 1), guard.DesiredPosition);
-            do
-            {
-                guard.Position = guard.Pathfinder.NextPos();
-            } while (guard.Pathfinder.StepPath());
-            Exception stop = Record.Exception(() => duties.Execute(guard, 0.1f));
-            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
-            Assert.Contains("Game.Body.JobPenalty", stop.StackTrace);
+            Walk(guard);
+            AssertStopsIn("Game.Body.JobPenalty", Record.Exception(() => duties.Execute(guard, 0.1f)));
         }
 
         [Fact]

@@ -35,18 +35,9 @@ namespace Tests
             return furniture;
         }
 
-        static void Walk(Character gnome)
-        {
-            do
-            {
-                gnome.Position = gnome.Pathfinder.NextPos();
-            } while (gnome.Pathfinder.StepPath());
-        }
-
         static void AssertStopsInEffectAmount(Exception stop, string node)
         {
-            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
-            Assert.Contains("Game.Construction.EffectAmount", stop.StackTrace);
+            GnomeWorkTests.AssertStopsIn("Game.Construction.EffectAmount", stop);
             Assert.Contains(node, stop.StackTrace);
         }
 
@@ -87,7 +78,7 @@ namespace Tests
             Assert.Equal(well.Position, gnome.DesiredPosition);
             Assert.Equal(TaskResult.Running, drink.Execute(gnome, 0.1f));
             Assert.Same(well, gnome.CurrentNeedGoal);
-            Walk(gnome);
+            GnomeWorkTests.Walk(gnome);
             Assert.Equal(TaskResult.Success, drink.Execute(gnome, 0.1f));
             Assert.Null(gnome.CurrentNeedGoal);
         }
@@ -108,7 +99,7 @@ namespace Tests
             Assert.Equal(TaskResult.Running, eat.Execute(gnome, 2f));
             Assert.Equal(TaskResult.Running, eat.Execute(gnome, 2f));
             Assert.Same(chair, gnome.CurrentNeedGoal);
-            Walk(gnome);
+            GnomeWorkTests.Walk(gnome);
             Assert.Equal(TaskResult.Success, eat.Execute(gnome, 2f));
             Assert.Null(gnome.CurrentNeedGoal);
 

@@ -21,12 +21,6 @@ namespace Tests
     [Collection("Game")]
     public class RaiderTests
     {
-        static void AssertStopsIn(string method, Exception stop)
-        {
-            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
-            Assert.Contains(method, stop.StackTrace);
-        }
-
         static GoblinFaction Goblins(Character goblin)
         {
             var goblins = (GoblinFaction)RuntimeHelpers.GetUninitializedObject(typeof(GoblinFaction));
@@ -35,13 +29,6 @@ namespace Tests
             GameStart.Game.World.CreateWorld();
             GameStart.Game.World.AIDirector.AddFaction(goblins);
             return goblins;
-        }
-
-        static void Walk(Character c, bool toTheEnd)
-        {
-            do
-                c.Position = c.Pathfinder.NextPos();
-            while (c.Pathfinder.StepPath() && toTheEnd);
         }
 
         /// <summary>
@@ -56,7 +43,7 @@ namespace Tests
             StockTests.LoadFortress(game, StockTests.NewItem(game, "Clipping", "Wood", ItemQuality.Average, new Vector3(3, 3, 1)));
             Character raider = GnomeWorkTests.Gnome();
 
-            AssertStopsIn("Game.Item.get_Claimed", Record.Exception(() => new FindAccessibleGoods().Execute(raider, 0.1f)));
+            GnomeWorkTests.AssertStopsIn("Game.Item.get_Claimed", Record.Exception(() => new FindAccessibleGoods().Execute(raider, 0.1f)));
         }
 
         /// <summary>
@@ -77,17 +64,17 @@ namespace Tests
             tunneler.Position = new Vector3(1, 1, 1);
             GoblinFaction goblins = Goblins(tunneler);
             var dig = new DigTunnel();
-            AssertStopsIn("Game.GoblinTunnel..ctor", Record.Exception(() => dig.Execute(tunneler, 0.1f)));
+            GnomeWorkTests.AssertStopsIn("Game.GoblinTunnel..ctor", Record.Exception(() => dig.Execute(tunneler, 0.1f)));
 
             var entrance = (GoblinTunnel)RuntimeHelpers.GetUninitializedObject(typeof(GoblinTunnel));
             entrance.Position = new Vector3(2, 4, 1);
             goblins.SetTunnelEntrance(entrance);
             Assert.Equal(TaskResult.Running, dig.Execute(tunneler, 0.1f));
             Assert.Equal(entrance.Position, tunneler.DesiredPosition);
-            Walk(tunneler, false);
+            GnomeWorkTests.Walk(tunneler, false);
             Assert.Equal(TaskResult.Running, dig.Execute(tunneler, 0.1f));
-            Walk(tunneler, true);
-            AssertStopsIn("Game.GoblinTunnel.ProgressDig", Record.Exception(() => dig.Execute(tunneler, 0.1f)));
+            GnomeWorkTests.Walk(tunneler, true);
+            GnomeWorkTests.AssertStopsIn("Game.GoblinTunnel.ProgressDig", Record.Exception(() => dig.Execute(tunneler, 0.1f)));
         }
 
         /// <summary>
@@ -109,9 +96,9 @@ namespace Tests
 
             Assert.Equal(TaskResult.Running, flee.Execute(raider, 0.1f));
             Assert.Equal(exit.Position, raider.DesiredPosition);
-            Walk(raider, false);
+            GnomeWorkTests.Walk(raider, false);
             Assert.Equal(TaskResult.Running, flee.Execute(raider, 0.1f));
-            Walk(raider, true);
+            GnomeWorkTests.Walk(raider, true);
             Assert.Equal(TaskResult.Success, flee.Execute(raider, 0.1f));
             Assert.Equal(entrance.Position, raider.Position);
         }
@@ -129,13 +116,13 @@ namespace Tests
             var breed = new MakeBabies();
 
             Assert.Equal(TaskResult.Running, breed.Execute(animal, 0.1f));
-            Walk(animal, false);
+            GnomeWorkTests.Walk(animal, false);
             Assert.Equal(TaskResult.Running, breed.Execute(animal, 0.1f));
             mate.Position = new Vector3(1, 5, 1);
             Assert.Equal(TaskResult.Running, breed.Execute(animal, 0.1f));
             Assert.Equal(mate.Position, animal.DesiredPosition);
-            Walk(animal, true);
-            AssertStopsIn("Game.Body.Impregnate", Record.Exception(() => breed.Execute(animal, 0.1f)));
+            GnomeWorkTests.Walk(animal, true);
+            GnomeWorkTests.AssertStopsIn("Game.Body.Impregnate", Record.Exception(() => breed.Execute(animal, 0.1f)));
         }
     }
 }

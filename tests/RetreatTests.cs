@@ -33,14 +33,6 @@ namespace Tests
             return item;
         }
 
-        static void Walk(Character c)
-        {
-            do
-            {
-                c.Position = c.Pathfinder.NextPos();
-            } while (c.Pathfinder.StepPath());
-        }
-
         /// <summary>A body with hands, holding the given item in the left one.</summary>
         static void Hold(Character gnome, Item item)
         {
@@ -74,7 +66,7 @@ namespace Tests
                 var retreat = new RetreatToWork();
                 Assert.Equal(TaskResult.Running, retreat.Execute(archer, 0.1f));
                 Assert.Equal(arrows.Position, archer.DesiredPosition);
-                Walk(archer);
+                GnomeWorkTests.Walk(archer);
                 retreat.Execute(archer, 0.1f);
                 Assert.Same(archer, arrows.ClaimedBy);
                 Assert.DoesNotContain(arrows, GameStart.Game.Map.GetCell(arrows.Position).Objects);
@@ -102,12 +94,6 @@ namespace Tests
             Assert.False(map.GetCell(gnome.DesiredPosition).WillSuffocate());
         }
 
-        static void AssertStopsIn(string method, Exception stop)
-        {
-            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
-            Assert.Contains(method, stop.StackTrace);
-        }
-
         /// <summary>
         /// An idle gnome with no need goal sees to its uniform before looking for work: with none
         /// set for its profession it takes off what it wears, which reads the pool.
@@ -119,7 +105,7 @@ namespace Tests
             Character gnome = GnomeWorkTests.Gnome();
             gnome.Mind.Profession.RemoveUniform();
 
-            AssertStopsIn("Game.Character.DropEverythingEquipped", Record.Exception(() => new DoWork().Execute(gnome, 0.1f)));
+            GnomeWorkTests.AssertStopsIn("Game.Character.DropEverythingEquipped", Record.Exception(() => new DoWork().Execute(gnome, 0.1f)));
         }
 
         /// <summary>
@@ -142,8 +128,8 @@ namespace Tests
             var pasture = new PastureBehavior();
 
             Assert.Equal(TaskResult.Running, pasture.Execute(cow, 0.1f));
-            Walk(cow);
-            AssertStopsIn("Game.Body.EatFood", Record.Exception(() => pasture.Execute(cow, 0.1f)));
+            GnomeWorkTests.Walk(cow);
+            GnomeWorkTests.AssertStopsIn("Game.Body.EatFood", Record.Exception(() => pasture.Execute(cow, 0.1f)));
         }
     }
 }
