@@ -92,7 +92,8 @@ namespace Game
 					index += 1;
 
 				}
-				return allComponents[index].MaterialID;
+				if (index < allComponents.Count)
+					return allComponents[index].MaterialID;
 			}
 
 			return MaterialID;
