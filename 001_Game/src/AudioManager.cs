@@ -206,9 +206,9 @@ namespace Game
 
 			if (null == mCurrentSong || mCurrentSong.Finished)
 			{
-				// The song starts paused and looped, so its volume can be set to zero before any
+				// The song starts paused, so its volume can be set to zero before any
 				// sound is heard and there is no click at the start of a fade-in.
-				mCurrentSong = mAudioEngine.Play2D(SongPath(songName), true, true);
+				mCurrentSong = mAudioEngine.Play2D(SongPath(songName), false, true);
 
 				if (null == mCurrentSong)
 				{
@@ -282,7 +282,11 @@ namespace Game
 			uint tempPos = mCurrentSong.PlayPosition;
 			mCurrentSong.Stop();
 
-			mCurrentSong = mAudioEngine.Play2D(SongPath(mCurrentSongName), true, true);			
+			mCurrentSong = mAudioEngine.Play2D(SongPath(mCurrentSongName), false, true);			
+			if (null == mCurrentSong)
+			{
+				return;
+			}
 			mCurrentSong.PlayPosition = tempPos;
 
 			mCurrentSong.Volume = mMusicVolume;
@@ -429,7 +433,7 @@ namespace Game
 		{
 			if (mCurrentSong != null && !mCurrentSong.Finished && mCurrentSongName == songName)
 			{
-				mUseHardFadeOut = false;
+				mUseHardFadeOut = true;
 				mFadeOutMaxTimer = fadeTime;
 				mFadeOutTimer = fadeTime;
 			}
@@ -518,6 +522,11 @@ namespace Game
 			// not looped, so the engine frees it once it ends.
 			ISound sfx = mAudioEngine.Play2D(SFXPath(sfxName), false, true);
 
+			if (null == sfx)
+			{
+				return;
+			}
+
 			sfx.Volume = mSFXVolume * volume;
 			sfx.Paused = false;
 		}
@@ -530,6 +539,11 @@ namespace Game
 			}
 
 			ISound sfx = mAudioEngine.Play2D(SFXPath(sfxName), false, true);
+
+			if (null == sfx)
+			{
+				return;
+			}
 
 			sfx.Volume = ComputeAdjustedSFXVolume(position);
 			sfx.Paused = false;
