@@ -164,12 +164,12 @@ namespace Game
 		}
 
 		/// <summary>
-		/// At one unit or fewer the countdown is clamped to 0 and the count is left as is;
+		/// With no whole unit left the countdown is clamped to 0 and the count is left as is;
 		/// CheckFuelLevel then posts a refuel job if IsPowered is false.
 		/// </summary>
 		private void RemoveFuel()
 		{
-			if (_FuelAmount <= 1)
+			if (_FuelAmount <= 0)
 			{
 				_FuelTimeLeftOnCurrentFuel = 0f;
 
