@@ -146,8 +146,21 @@ namespace Game.Behaviors
     {
         public GetNextComponentWB()
         {
+            this.AddNode(new Condition<Character>(NextComponentFits));
             this.AddNode(new PathToNextComponent());
             this.AddNode(new BehaviorTree.Action<Character>(LoadNextComponent));
+        }
+
+        private TaskResult NextComponentFits(Character character, float dt)
+        {
+            // A part that does not fit ends loading before the walk to it, so the selector moves
+            // on to drop-off.
+            Item item = character.Job.NextComponent();
+            if (item != null && !character.Job.Wheelbarrow.CanContain(item))
+            {
+                return TaskResult.Failure;
+            }
+            return TaskResult.Success;
         }
 
         private TaskResult LoadNextComponent(Character character, float dt)
@@ -206,8 +219,8 @@ namespace Game.Behaviors
             wheelbarrow.CancelReservation();
             if (!wheelbarrow.CanContain(item))
             {
-                // If the wheelbarrow cannot hold the part it stays where it is, yet the caller
-                // still returns Success.
+                // If the wheelbarrow cannot hold the part it stays where it is; NextComponentFits
+                // has checked the fit before.
                 return;
             }
             // The part is taken out of the cell and its stockpile before being added; Cell() is
