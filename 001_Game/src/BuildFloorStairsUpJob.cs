@@ -130,7 +130,7 @@ namespace Game
       }
 
       /// <summary>
-      /// Finishing the floor stage completes it and starts the stairs stage, yet still reports done
+      /// Finishing the floor stage completes it and starts the stairs stage, and reports not done
       /// to the caller.
       /// </summary>
       public override bool Progress(Character character, float dt)
@@ -141,7 +141,7 @@ namespace Game
             {
                mJob.Complete(character);
                SetJobs();
-               return true;
+               return false;
             }
             return true;
          }
