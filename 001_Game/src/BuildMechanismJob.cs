@@ -57,9 +57,9 @@ namespace Game
 			{
 				if (cell.Characters[i].Pathfinder.Pathing)
 				{
-					// Returning true without calling the base keeps the job alive but adds no
+					// Returning false without calling the base keeps the job alive but adds no
 					// progress until the cell is clear.
-					return true;
+					return false;
 				}
 				cell.Characters[i].MoveTo(character.Position, false);
 			}
