@@ -96,9 +96,8 @@ namespace Game
             var fortress = GnomanEmpire.Instance.Fortress;
             foreach (Item item in ClaimedComponents)
             {
-               // Items are removed from the job cell, not from each item's own cell as the stairs
-               // job does.
-               cell.RemoveObject(item);
+               // Items are removed from each item's own cell, as the stairs job does.
+               map.GetCell(item.Position).RemoveObject(item);
                fortress.RemoveItem(item);
             }
 
