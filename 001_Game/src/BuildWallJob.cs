@@ -53,7 +53,7 @@ namespace Game
             {
                 if(cell.Characters[i].Pathfinder.Pathing)
                 {
-                    return true;
+                    return false;
                 }
                 else
                 {
