@@ -274,11 +274,10 @@ namespace Game {
                             return job;
 
                     // Workers without the skill or a path are turned away, and the job is thrown
-                    // away rather than kept for someone else. Only liveAnimalJob is cleared here.
-                    // When the job was a ButcherJob, coolButcherJob still points at it, and the
-                    // next call sees an unclaimed job whose part is unclaimed.
+                    // away rather than kept for someone else. Both job references are cleared here.
                     job.RemoveJob();
                     liveAnimalJob = null;
+                    coolButcherJob = null;
                 }
             }
             //Automatically slaughter neutral animals.
@@ -410,21 +409,20 @@ namespace Game {
 
             butcherList.RemoveAt(jobIndex);
 
-            // Only the entry at index 0 can own a live job, so cancelling a later entry leaves the
-            // jobs alone.
-            if (jobIndex == 0) {
+            // Only the live job made for the cancelled entry is removed; jobs for other entries
+            // are left alone.
+            {
                 if (deadPart != null) {
                     //if this is a butcher job, then remove and null it.
-                    if (coolButcherJob != null) {
+                    if (coolButcherJob != null && coolButcherJob.ClaimedComponents.Contains(deadPart)) {
                         coolButcherJob.RemoveJob();
+                        coolButcherJob = null;
                     }
-                    coolButcherJob = null;
                 } else if (character != null) {
-                    if (liveAnimalJob != null) {
+                    if (liveAnimalJob != null && liveAnimalJob.RequiredCharacter == character) {
                         liveAnimalJob.RemoveJob();
+                        liveAnimalJob = null;
                     }
-
-                    liveAnimalJob = null;
                 }
             }
         }
