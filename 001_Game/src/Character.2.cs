@@ -443,7 +443,7 @@ namespace Game
                             // moves.
                             if ( mActiveJob != null && mActiveJob.RequiredCharacter != null && ( Position - mActiveJob.RequiredCharacter.Position ).LengthSquared() <= 2 )
                                 mActiveJob.RequiredCharacter.MoveTo( Position, true );
-                            MoveTo( next, true );
+                            MoveTo( next );
                             // When StepPath returns false the path is used up, so the path and the
                             // leftover progress are cleared together.
                             if ( !mPathfinder.StepPath() )
