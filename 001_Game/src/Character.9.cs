@@ -294,8 +294,8 @@ namespace Game
 						{
 							// This replaces the multiplier rather than adding to it. With num3 = 6
 							// and num2 = 9 it gives (3/6)·(10/3) + 1/3 = 2. Just past the
-							// threshold it is near 1/3.
-							num = (num2 - num3) / num3 * (10.0f/3.0f) + (1.0f/3.0f);
+							// threshold the neutral multiplier is kept.
+							num = Math.Max(num, (num2 - num3) / num3 * (10.0f/3.0f) + (1.0f/3.0f));
 						}
 					}
 					break;
