@@ -410,6 +410,7 @@ namespace Game
             else
             {
                 Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(this.FactionID);
+                bool written = false;
                 for (int i = 0; i < faction.FactionDef.Squads.Count; i++)
                 {
                     // Writes the first squad that contains the class, followed by the class's
@@ -420,8 +421,13 @@ namespace Game
                     {
                         writer.Write(i);
                         writer.Write(value);
+                        written = true;
                         break;
                     }
+                }
+                if (!written)
+                {
+                    writer.Write(0);
                 }
             }
             writer.Write((int)this.mGender);
@@ -525,7 +531,7 @@ namespace Game
                 if (TemplateMaterialIDs.Length > 0)
                 {
                     MaterialProperty materialProperty = GnomanEmpire.Instance.GameDefs.MaterialDef(TemplateMaterialIDs[0]);
-                    return string.Format("HISTORY_RACE_CLASS_GENDER", materialProperty.GroupNameOrName(), text);
+                    return string.Format(Localization.Get("HISTORY_RACE_CLASS_GENDER"), materialProperty.GroupNameOrName(), text);
                 }
             }
             return text;
