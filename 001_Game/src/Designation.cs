@@ -150,7 +150,7 @@ namespace Game {
 						if (y > max.Top) mAreas.Add(new Rectangle(max.Left, max.Top, max.Right - max.Left, y - max.Top - 1));
 						// Cells to the left of the blocked cell on the same row are kept as their
 						// own strip.
-						if (x > max.Left) mAreas.Add(new Rectangle(max.Left, y, x - max.Left - 1, 1));
+						if (x > max.Left) mAreas.Add(new Rectangle(max.Left, y, x - max.Left - 1, 0));
 						// The rest of the row to the right of the blocked cell is split again.
 						DivideIntoAllowedAreasInner(new Rectangle(x + 1, y, max.Right - x - 1, 1));
 						// All rows below the blocked row are split again. The outer call returns
