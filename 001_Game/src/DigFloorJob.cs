@@ -47,7 +47,7 @@ namespace Game
             // A worker who can reach the cell itself does the work from there; the adjacent mode,
             // which removes the floor's contents and hands them over, is used only when that
             // fails.
-            if (character.CanReach(this.mPosition, true))
+            if (character.CanReach(this.mPosition, false))
             {
                 this.mAdjacent = false;
                 return true;
@@ -114,7 +114,7 @@ namespace Game
             }
             // In adjacent mode the worker is beside the hole, so the item made from the floor is
             // brought to the worker and added to the fortress stores.
-            Item item2 = map.RemoveFloor(this.Position, this.mAdjacent);
+            Item item2 = map.RemoveFloor(this.Position, this.mAdjacent == false);
             if ((item2 != null) && this.mAdjacent)
             {
                 // An item held in a parent is moved through that parent, so the two stay together.
@@ -138,7 +138,7 @@ namespace Game
 
         public override bool PathTo(Character character)
         {
-            if (character.PathTo(this.mPosition, true))
+            if (character.PathTo(this.mPosition, false))
             {
                 this.mAdjacent = false;
                 return true;
