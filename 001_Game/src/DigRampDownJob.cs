@@ -151,9 +151,9 @@ namespace Game
                     }
                 }
                 // remove any floor from this cell
-                Item floorItem = map.RemoveFloor(Position, mAdjacent == false);
+                Item floorItem = map.RemoveFloor(Position, mAdjacent == false || character == null);
 
-                if (floorItem != null && mAdjacent == true)
+                if (floorItem != null && mAdjacent == true && character != null)
                 {
                     // When the item sits inside a parent, the parent is moved so the whole stack
                     // stays together.
