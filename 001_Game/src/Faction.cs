@@ -518,16 +518,17 @@ namespace Game
 
         /// <summary>
         /// Called when an arriving envoy's timer runs out. Returning true removes the envoy from
-        /// the list. A merchant envoy is always removed, even if MerchantSpawn stalled it or no
-        /// merchant appeared.
+        /// the list. A merchant envoy stalled by MerchantSpawn stays in the list; otherwise it is
+        /// removed, even if no merchant appeared.
         /// </summary>
         protected virtual bool EnvoyIsOnLocation(Envoy envoy)
         {
             switch (envoy.Type)
             {
                 case EnvoyType.Merchant:
+                    bool entryFound = EntryPositionFound();
                     MerchantSpawn(envoy);
-                    return true;
+                    return entryFound;
                 case EnvoyType.Ambassador:
                     return AmbassadorSpawn(envoy);
                 default:
@@ -1708,17 +1709,17 @@ namespace Game
         }
 
         /// <summary>
-        /// Starts at Z 200 and moves down until it finds a floor cell. If it reaches a missing
+        /// Starts at Z 0 and moves deeper until it finds a floor cell. If it reaches a missing
         /// cell, that off-map position is returned and callers reject it on the null cell.
         /// </summary>
         protected Vector3 FindGroundPos(Vector2 pos)
         {
             Map map = GnomanEmpire.Instance.Map;
-            Vector3 groundPos = new Vector3(pos.X, pos.Y, 200.0f);
+            Vector3 groundPos = new Vector3(pos.X, pos.Y, 0.0f);
             MapCell cell = map.GetCell(groundPos);
             while (cell != null && !cell.HasFloor())
             {
-                groundPos.Z -= 1;
+                groundPos.Z += 1;
                 cell = map.GetCell(groundPos);
             }
             return groundPos;
