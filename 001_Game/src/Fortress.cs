@@ -281,6 +281,7 @@ namespace Game
 				this.mechanicalSystems.Add(new MechanicalSystem(reader));
 			}
 			count = reader.ReadInt32();
+			this.entitiesByEffect = new Dictionary<ItemEffectType, List<GameEntity>>();
 			if (count > 0)
 			{
 				this.entitiesByEffect = new Dictionary<ItemEffectType, List<GameEntity>>(count);
