@@ -230,7 +230,6 @@ namespace Game.GUI
             // every other menu gets a back button.
             if (newMenu != ActionMenu)
             {
-                x = 0;
                 // The back button uses index -1. Its label is the last one added, which
                 // UpdateHotKeyText relies on.
                 CancelButton = AddMenuButton(new ActionButton(A.StringPool.GetString(1425), new Rectangle(32, 48, 16, 16), OnMenuBack_Click, null), -1, ref x);
