@@ -157,13 +157,13 @@ namespace Game.GUI
                 CheckBoxTree cb = c as CheckBoxTree;
                 if( cb != null )
                 {
-                    if( cb.Checked )
-                    {
-                        children = true;
-                    }
-                    else if( cb.PartialChecked )
+                    if( cb.PartialChecked )
                     {
                         partial = true;
+                    }
+                    else if( cb.Checked )
+                    {
+                        children = true;
                     }
                     else
                     {
