@@ -418,30 +418,26 @@ namespace Game.GUI
 				day = mSessionBattles[mSelectDayComboBox.ItemIndex - 1];
 			string path = GnomanEmpire.SaveFolderPath("CombatLogs");
 			string name = string.Format("{0} - Combat Log - {1}.txt", GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Name, day);
-			string[] files = Directory.GetFiles(path, name + " *.txt");
-			// Takes the lowest free number by walking the existing numbers in the order GetFiles
-			// returns them. For example, with files 0, 1 and 3, the loop stops at 3 because it is
-			// greater than the count of 2 so far, so 2 is used.
+			string[] files = Directory.GetFiles(path, name + "*.txt");
+			// Takes the lowest free number among the existing numbers. For example, with files
+			// 0, 1 and 3, 2 is used.
+			var used = new List<int>();
 			int index = 0;
 			foreach (var file in files)
 			{
 				//remove the path first
-				string temp = file.Replace(string.Format("{0}\\{1}", path, name), "");
+				string temp = Path.GetFileName(file).Replace(name, "");
 				temp = temp.Replace(".txt","");
 				int i;
 				if (int.TryParse(temp, out i))
 				{
-					if (i > index)
-					{
-						//missing an index
-						break;
-					}
-					index += 1;
+					used.Add(i);
 				}
 			}
-			// There is no space between name and index here, while the search pattern above
-			// expects one, so only files whose names match that pattern are counted.
-			StreamWriter outputStream = new StreamWriter(string.Format("{0}\\{1}{2}.txt", path, name, index));
+			while (used.Contains(index))
+				index += 1;
+			// There is no space between name and index here, matching the search pattern above.
+			StreamWriter outputStream = new StreamWriter(Path.Combine(path, string.Format("{0}{1}.txt", name, index)));
 			try
 			{
 				foreach (var message in mCurrentCombatReport.Messages)
