@@ -126,7 +126,7 @@ m_attacksPanel.HorizontalScrollBarEnabled = false;
 
 Add( m_attacksPanel );
 
-// The handler returns early at index 0, so no tree or button is built during setup.
+// Selecting the first index builds the tree and button for the first creature during setup.
 m_creaturesComboBox.ItemIndex =
 
 0;
@@ -153,10 +153,10 @@ m_refreshButton
 );
 }
 
-// Only indices 1 to m_hostiles.Count - 1 get a button. Otherwise the old button is already removed
-// and the field is nulled, so with a single spotted hostile no button ever appears.
+// Only indices 0 to m_hostiles.Count - 1 get a button. Otherwise the old button is already removed
+// and the field is nulled.
 if(
-m_creaturesComboBox.ItemIndex < 1
+m_creaturesComboBox.ItemIndex < 0
 ||
 m_creaturesComboBox.ItemIndex >= m_hostiles.Count
 )
@@ -228,7 +228,7 @@ m_attacksTree
 // Uses the same index range as the refresh button. Outside it, the previous tree stays detached
 // and the field is nulled.
 if(
-m_creaturesComboBox.ItemIndex < 1
+m_creaturesComboBox.ItemIndex < 0
 ||
 m_creaturesComboBox.ItemIndex >= m_hostiles.Count
 )
@@ -325,7 +325,7 @@ Squad squad
 )
 {
 if(
-m_creaturesComboBox.ItemIndex < 1
+m_creaturesComboBox.ItemIndex < 0
 ||
 m_creaturesComboBox.ItemIndex >= m_hostiles.Count
 )
@@ -466,7 +466,7 @@ Game.GUI.Controls.EventArgs e
 )
 {
 if(
-m_creaturesComboBox.ItemIndex == 0
+m_creaturesComboBox.ItemIndex < 0
 )
 {
 m_creaturesComboBox.Text = "";
@@ -485,7 +485,7 @@ Game.GUI.Controls.EventArgs e
 )
 {
 if(
-m_creaturesComboBox.ItemIndex < 1
+m_creaturesComboBox.ItemIndex < 0
 ||
 m_creaturesComboBox.ItemIndex >= m_hostiles.Count
 )
