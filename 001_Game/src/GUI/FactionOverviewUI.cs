@@ -171,7 +171,7 @@ namespace Game.GUI
 			if (this._faction.PlayerEnvoy != null)
 			{
 				Job job = this._faction.PlayerEnvoy.Job;
-				if (job is SendInsultJob)
+				if (!(job is SendInsultJob))
 				{
 					// Returns without adding a button or advancing top, so the next button takes
 					// this slot; the old button has already been removed.
@@ -198,7 +198,7 @@ namespace Game.GUI
 			this._tributeButton.Top = top;
 			this._tributeButton.Click += delegate(object sender, EventArgs args)
 			{
-				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendTributeUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
+				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendThreatUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
 			};
 			this.Add(this._tributeButton);
 			// Advances the shared layout cursor only when a button was actually added.
@@ -218,9 +218,9 @@ namespace Game.GUI
 			if (this._faction.PlayerEnvoy != null)
 			{
 				Job job = this._faction.PlayerEnvoy.Job;
-				if (job is SendTributeJob)
+				if (!(job is SendTributeJob))
 				{
-					// As above, an envoy on this job leaves no button here and top unchanged.
+					// As above, an envoy on the other job leaves no button here and top unchanged.
 					return;
 				}
 				if (this._faction.PlayerEnvoy.IsOffMap)
@@ -244,7 +244,7 @@ namespace Game.GUI
 			this._threatButton.Top = top;
 			this._threatButton.Click += delegate(object sender, EventArgs args)
 			{
-				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendThreatUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
+				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendTributeUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
 			};
 			this.Add(this._threatButton);
 			top += this._threatButton.Height + this._threatButton.Margins.Bottom;
