@@ -458,6 +458,7 @@ namespace Game.GUI
 
                 GetFortGoods(mFaction.PlayerGoods);
                 mYourGoodsPanel.BuildItems(mMyGoods, mFaction.FactionGoods, true);
+                mTheirGoodsPanel.BuildItems(mFaction.PlayerGoods.OfferedItems, mFaction.FactionGoods, false);
 
                 mBottomLabel.Text = string.Format("Your Offer Value: {0}", mFaction.PlayerGoods.YourOfferAmount);
                 mBottomRightLabel.Text = GetInsultRating((float)mFaction.PlayerGoods.YourOfferAmount);
