@@ -48,7 +48,7 @@ namespace Game.GUI
 				this.m_playerTradePanel.Width = num - this.m_playerTradePanel.Left;
 				// num4 is the space that was below the panels before the resize; keeping it
 				// constant lets the panels absorb the whole height change.
-				int num4 = e.OldHeight - (this.m_factionTradePanel.Top + this.m_factionTradePanel.Height);
+				int num4 = e.OldHeight - (this.Height - this.ClientHeight) - (this.m_factionTradePanel.Top + this.m_factionTradePanel.Height);
 				int num5 = this.ClientHeight - num4;
 				int height = num5 - this.m_factionTradePanel.Top;
 				this.m_factionTradePanel.Height = height;
@@ -221,6 +221,7 @@ namespace Game.GUI
 					this.m_factionTradePanel.RemoveAllGoods();
 					this.BuildFactionItems(this.m_faction.PlayerGoods);
 					this.m_factionTradePanel.BuildItems(this.m_items, this.m_faction.FactionGoods, false);
+					this.m_playerTradePanel.BuildItems(this.m_faction.PlayerGoods.OfferedItems, this.m_faction.FactionGoods, false);
 					offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
 					offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
 					sendCancelButton.Text = Strings.SendEnvoy;
