@@ -205,7 +205,7 @@ namespace Game.GUI
         {
             // With no matching seeds in stock the list is empty, so any index would be out of
             // range; the selection is then ignored and the farm keeps its current seed.
-            if (this.m_seedMaterials.Count > 0)
+            if (this.m_seedType.ItemIndex >= 0 && this.m_seedType.ItemIndex < this.m_seedMaterials.Count)
             {
                 // ItemIndex is used directly as an index into m_seedMaterials, which works because
                 // both lists were filled in the same order in SetupPanel, one entry per shown
