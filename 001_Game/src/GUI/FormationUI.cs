@@ -224,6 +224,14 @@ namespace Game.GUI
 					PositionSlotUI positionSlotUI = array2[k];
 					positionSlotUI.PopulatePositions();
 				}
+				if (this.formations.ItemIndex >= 0 && this.formations.ItemIndex < military.Formations.Count)
+				{
+					Formation formation = military.Formations[this.formations.ItemIndex];
+					cb.ItemIndex = (int)formation.Perk;
+					checkBox.Checked = formation.CarryOutAttackOrders;
+					checkBox2.Checked = formation.DefendGnomes;
+					checkBox3.Checked = formation.AvoidEnemies;
+				}
 			};
 			// Setting the index last raises ItemIndexChanged once the slots exist, so they fill
 			// for the first formation.
