@@ -257,7 +257,7 @@ namespace Game.GUI
 			priorityLabel.Init();
 			priorityLabel.Left = priority.Left + priority.Width + priority.Margins.Right + priorityLabel.Margins.Left;
 			priorityLabel.Top = priority.Top;
-			priorityLabel.Width = GuiData.SpinBoxHeight - priorityLabel.Left;
+			priorityLabel.Width = GuiData.StandardWidth - priorityLabel.Left;
 			priorityLabel.Text = LocalizationManager.GetString("PastureAnimalPriorityLabel");
 			Add(priorityLabel);
 
@@ -333,10 +333,10 @@ namespace Game.GUI
 			// Update the slots if we add more animals
 			_animalID.ItemIndexChanged += (obj, e) =>
 			{
-				maleSlots.Value = _pasture.MaxMales;
 				maleSlots.Maximum = _pasture.MaxCapacity();
-				femaleSlots.Value = _pasture.MaxFemales;
+				maleSlots.Value = _pasture.MaxMales;
 				femaleSlots.Maximum = _pasture.MaxCapacity();
+				femaleSlots.Value = _pasture.MaxFemales;
 			};
 
 			Button centerOn = new Button(Manager);
