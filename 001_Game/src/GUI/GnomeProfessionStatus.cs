@@ -100,7 +100,7 @@ namespace Game.GUI
                 int itemindex = comboBox.ItemIndex;
                 if (stillinprofession)
                 {
-                    if (comboBox.ItemIndex > 1)
+                    if (comboBox.ItemIndex >= 1)
                     {
                         // Subtract one to undo the shift from the duplicated current entry at item
                         // 0.
