@@ -213,7 +213,7 @@ namespace Game.GUI
             bodyText.Width = mgContentPanel.ClientWidth - bodyText.Margins.Horizontal;
             bodyText.Anchor = Anchors.Top | Anchors.Left | Anchors.Right;
             bodyText.Text = pHelpText;
-            bodyText.Alignment = Alignment.Right;
+            bodyText.Alignment = Alignment.TopLeft;
             bodyText.Height = bodyText.FullHeight;
             // Advances the running y past this label and its bottom margin for the next item.
             yBase += (bodyText.Height + bodyText.Margins.Bottom);
