@@ -44,7 +44,14 @@ namespace Game.GUI
             base.Update(dt);
 
             // Polled every frame; FinishLoadingGame runs on the update thread once the load task
-            // ends, including when it faulted.
+            // ends successfully. If it faulted, its error is written out and the game goes back
+            // to the main menu.
+            if (mLoadTask.IsFaulted)
+            {
+                System.Console.WriteLine(mLoadTask.Exception.InnerException.Message);
+                GnomanEmpire.Instance.MoveToMainMenu();
+                return;
+            }
             if (mLoadTask.IsCompleted)
             {
                 GnomanEmpire.Instance.FinishLoadingGame();
