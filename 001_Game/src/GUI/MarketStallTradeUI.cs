@@ -172,16 +172,15 @@ namespace Game.GUI
             traderGoodsLabel.Text = "Your Wares";
             this.Add(traderGoodsLabel);
             // The player's wares must be built before the trader panel, because that panel is
-            // filled from availableGoods.
+            // filled from availableGoods. The offer is checked first, so the wares only account
+            // for offered items that are still valid.
+            tShop.CheckOfferedItems();
             this.BuildTradeGoods(tShop);
             this.traderGoods = new TradePanelUI(this.Manager);
             this.traderGoods.Top = traderGoodsLabel.Top + traderGoodsLabel.Height + traderGoodsLabel.Margins.Bottom;
             this.traderGoods.Left = traderGoodsLabel.Left;
             this.traderGoods.BuildItems(this.availableGoods, merchant.TradeGoods, false);
             this.Add(this.traderGoods);
-            // Called after the player's panel is built, so that panel reflects the offer as it
-            // stood before this check.
-            tShop.CheckOfferedItems();
             Label traderOfferLabel = new Label(this.Manager);
             traderOfferLabel.Init();
             traderOfferLabel.Top = this.traderGoods.Top + this.traderGoods.Height + this.traderGoods.Margins.Bottom +
@@ -661,7 +660,7 @@ namespace Game.GUI
             this.traderOffer.Width = this.merchantOffer.Width;
             // The space below the player's panels is measured against the height before the
             // resize, so the same space is kept after it.
-            int bottomSpace = e.OldHeight - (this.traderGoods.Top + this.traderGoods.Height);
+            int bottomSpace = e.OldHeight - this.ClientMargins.Vertical - (this.traderGoods.Top + this.traderGoods.Height);
             int bottom = this.ClientHeight - bottomSpace;
             // The height is split the same way as the width. For example, a bottom of 600, a Top
             // of 40 and a gap of 30 give a half height of 280 and a merchant panel height of 265.
