@@ -149,7 +149,7 @@ namespace Game.GUI
                     }
                 }
 
-                this.m_stationsTitleLabel.Text = string.Format(@"{0} / {0}", assignedSquads);
+                this.m_stationsTitleLabel.Text = string.Format(@"{0} / {1}", assignedSquads, this.m_stationButtonList.Count);
             });
             // Setting the index only after the handler is attached makes the handler fill the
             // station list on first setup.
