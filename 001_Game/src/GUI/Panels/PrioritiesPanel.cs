@@ -357,7 +357,9 @@ namespace Game.GUI.Panels
                                     character.Mind.Profession.Uniform)
                         return; break;
                 }
+                int selectedUniform = uniformBox.ItemIndex;
                 copyProfession();
+                uniformBox.ItemIndex = selectedUniform;
             }
 
             if (uniformBox.ItemIndex == 0)
