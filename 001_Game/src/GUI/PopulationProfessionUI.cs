@@ -248,7 +248,7 @@ namespace Game.GUI
 			jobGroupUpButton.Click += ( s, e ) =>
 				{
 					// Index 0 cannot move up and -1 means nothing is selected.
-					if ( this.jobMaxButtonListBox.ItemIndex <= 0 )
+					if ( this.jobMaxButtonListBox.ItemIndex <= 0 || this.jobMaxButtonListBox.ItemIndex >= this.jobMaxButtonListBox.Items.Count )
 					{
 						return;
 					}
@@ -276,7 +276,7 @@ namespace Game.GUI
 			jobGroupDownButton.Click += ( s, e ) =>
 				{
 					// The last item cannot move down and -1 means nothing is selected.
-					if ( this.jobMaxButtonListBox.ItemIndex == this.jobMaxButtonListBox.Items.Count - 1 || this.jobMaxButtonListBox.ItemIndex == -1 )
+					if ( this.jobMaxButtonListBox.ItemIndex >= this.jobMaxButtonListBox.Items.Count - 1 || this.jobMaxButtonListBox.ItemIndex == -1 )
 					{
 						return;
 					}
