@@ -11,6 +11,7 @@ namespace Game.GUI
     public sealed class SmelterCraftUI : WorkshopCraftUI
     {        
         private ComboBox mQualityBox;
+        private List<CraftableItem> mUnlockedItems = new List<CraftableItem>();
         
         public SmelterCraftUI(Manager manager, Smelter shop) : base(manager, shop) { }
 
@@ -74,8 +75,8 @@ namespace Game.GUI
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             if (mCraftableItemsPanel.ListItemsArray.Count > A.ConstantPool.GetInt32(60108))
             {
-                mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[A.ConstantPool.GetInt32(60112)]);
-                skillLabel.Text = string.Format(A.StringPool.GetString(1882), gameDefs.SkillDef(workshopDef.CraftableItems[A.ConstantPool.GetInt32(60116)].SkillUsed).Name, workshopDef.CraftableItems[A.ConstantPool.GetInt32(60120)].RequiredSkillLevel);
+                mIngredientsPanel.UpdateComponent(mUnlockedItems[A.ConstantPool.GetInt32(60112)]);
+                skillLabel.Text = string.Format(A.StringPool.GetString(1882), gameDefs.SkillDef(mUnlockedItems[A.ConstantPool.GetInt32(60116)].SkillUsed).Name, mUnlockedItems[A.ConstantPool.GetInt32(60120)].RequiredSkillLevel);
             }
             // This is a second ItemIndexChanged handler. CreateCraftableItemsPanel subscribed the
             // first, so both run on every selection change. This one also refreshes the skill
@@ -86,9 +87,9 @@ namespace Game.GUI
                 {
                     return;
                 }
-                // The list shows only unlocked blueprints, yet its row index is used directly as
-                // an index into workshopDef.CraftableItems.
-                CraftableItem craftableItem = workshopDef.CraftableItems[mCraftableItemsPanel.ItemIndex];
+                // The list shows only unlocked blueprints, so its row index is used as an index
+                // into mUnlockedItems, which holds the same items in row order.
+                CraftableItem craftableItem = mUnlockedItems[mCraftableItemsPanel.ItemIndex];
                 mIngredientsPanel.UpdateComponent(craftableItem);
                 skillLabel.Text = string.Format(A.StringPool.GetString(1882), gameDefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
                 mCraftButton.Text = string.Format(A.StringPool.GetString(58651), mCraftableItemsPanel.ListItemsArray[mCraftableItemsPanel.ItemIndex]);
@@ -438,10 +439,12 @@ namespace Game.GUI
             listBox.Height = A.ConstantPool.GetInt32(60252);
             
             BlueprintManager blueprints = GnomanEmpire.Instance.Fortress.BlueprintManager;
+            mUnlockedItems = new List<CraftableItem>();
             foreach(CraftableItem item in workshopDef.CraftableItems)
             {
                 if (blueprints.UnlockedBlueprint(item.BlueprintID))
                 {
+                    mUnlockedItems.Add(item);
                     ItemDef itemDef = gameDefs.ItemDef(item.ItemID);
                     if (itemDef.Name != null)
                     {
@@ -474,7 +477,7 @@ namespace Game.GUI
                 {
                     return;
                 }
-                mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[listBox.ItemIndex]);
+                mIngredientsPanel.UpdateComponent(mUnlockedItems[listBox.ItemIndex]);
                 mCraftButton.Text = string.Format(A.StringPool.GetString(58651), listBox.ListItemsArray[listBox.ItemIndex]);
 				mQualityBox.ItemIndex = A.ConstantPool.GetInt32(96396);				
             };
