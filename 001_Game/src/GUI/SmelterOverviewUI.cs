@@ -246,9 +246,8 @@ namespace Game.GUI
         }
 
         /// <summary>
-        /// This rewrites the member labels in place from index 1, in the same key order. It relies
-        /// on the faction having the same members, in the same count, as when the list was
-        /// populated.
+        /// This rewrites the member labels in place. Only members present when the list was
+        /// populated are rewritten, each at its position in mWorkerCharacters plus one.
         /// </summary>
         private void UpdateWorkerComboBox()
         {
@@ -261,6 +260,12 @@ namespace Game.GUI
 
             foreach (var member in sortedMembers)
             {
+                int _pos = mWorkerCharacters.IndexOf(member.Key);
+                if (_pos < 0)
+                {
+                    continue;
+                }
+                _index = _pos + 1;
                 if (member.Value.Bedrooms.Count == 0)
                 {
                     mWorkerComboBox.Items[_index] = member.Value.Name();
@@ -286,7 +291,8 @@ namespace Game.GUI
             {
                 // Subtract one to skip the "Nobody" entry and reach the matching character ID.
                 var _charID = mWorkerCharacters[mWorkerComboBox.ItemIndex - 1];
-                mWorkshop.SetWorker(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members[_charID]);
+                var _members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
+                mWorkshop.SetWorker(_members.ContainsKey(_charID) ? _members[_charID] : null);
             }
             // Names are refreshed after the assignment. The selected item is then re-read so that
             // the displayed text matches the rewritten label.
