@@ -262,8 +262,8 @@ namespace Game.GUI
                 switch (result.m_eResult)
                 {
                     // A timeout shows the ErrorCreatingOk text, not a timeout-specific one; any
-                    // result not listed here falls to the default branch and is treated as
-                    // success.
+                    // result not listed here falls to the default branch and is reported as an
+                    // unknown error.
                     case EResult.k_EResultTimeout:
                         {
                             CreateErrorCreatingWorkshopItemMenu(Strings.ErrorCreatingOk);
@@ -279,7 +279,7 @@ namespace Game.GUI
                             CreateErrorCreatingWorkshopItemMenu(Strings.ErrorCreatingPrivilege);
                         }
                         break;
-                    default:
+                    case EResult.k_EResultOK:
                         {
                             if (result.m_bUserNeedsToAcceptWorkshopLegalAgreement)
                             {
@@ -297,6 +297,11 @@ namespace Game.GUI
                             }
                             mSWI = new SteamWorkshopItem(result.m_nPublishedFileId);
                             CreateUploadMenu();
+                        }
+                        break;
+                    default:
+                        {
+                            CreateErrorCreatingWorkshopItemMenu(Strings.ErrorCreatingUnknown);
                         }
                         break;
                 }
