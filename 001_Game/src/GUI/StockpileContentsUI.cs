@@ -101,15 +101,17 @@ namespace Game.GUI
 		{
 			base.OnActivate();
             this.RefreshItemTypes();
+            this.itemTypeList.ItemIndex = -1;
+            this.itemTypeList.ItemIndex = 0;
 		}
 
         /// <summary>
-        /// An ItemIndex of -1 means nothing is selected and the right list stays empty.
+        /// An ItemIndex of -1, or one past the rows (an empty stockpile), leaves the right list empty.
         /// </summary>
         private void ShowContents(Game.GUI.Controls.ListBox contentsList)
 		{
             contentsList.Items.Clear();
-            if (this.itemTypeList.ItemIndex == -1)
+            if (this.itemTypeList.ItemIndex == -1 || this.itemTypeList.ItemIndex >= this.itemIds.Count)
 			{
 				return;
 			}
