@@ -294,8 +294,9 @@ namespace Game.GUI
 
         /// <summary>
         /// This writes over the existing rows starting at row 1, in the same key order as
-        /// FillComboboxWithValidWorkers. It assumes the faction has the same members as when the
-        /// list was filled. It adds no rows, so the row count must already cover every member.
+        /// FillComboboxWithValidWorkers. Each member is written at its row in character_list;
+        /// members not in it, such as those that joined after the list was filled, are skipped.
+        /// It adds no rows.
         /// </summary>
         private void FillComboboxWithValidWorkersNew()
         {
@@ -307,6 +308,13 @@ namespace Game.GUI
 
             foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
             {
+                int row = this.character_list.IndexOf( character.Key );
+                if ( row < 0 )
+                {
+                    continue;
+                }
+                workerstartindex = row + 1;
+
                 if ( character.Value.Bedrooms.Count == 0 )
                 {
                     this.combobox_assigned_worker.Items[workerstartindex] = character.Value.Name();
@@ -333,7 +341,8 @@ namespace Game.GUI
             else
             {
                 uint character_id = this.character_list[this.combobox_assigned_worker.ItemIndex - 1];
-                this.mWorkshop.SetWorker( GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members[character_id] );
+                Dictionary<uint, Character> members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
+                this.mWorkshop.SetWorker( members.ContainsKey( character_id ) ? members[character_id] : null );
             }
 
 
