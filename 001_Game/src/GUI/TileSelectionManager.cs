@@ -181,22 +181,14 @@ namespace Game.GUI
                     mousePos.Y < map.mMapHeight &&
                     mousePos.Z < map.mMapDepth) {
 
-                    // Each corner is written only while the mouse is on its side of the anchor
-                    // cell. Mouse X 3 with anchor 5 moves the bottom X to 3, and mouse X 7 moves
+                    // Each corner follows the mouse while it is on its side of the anchor cell
+                    // and otherwise sits on the anchor. Mouse X 3 with anchor 5 moves the bottom X to 3, and mouse X 7 moves
                     // the top X to 7. Z is never touched here, so the box stays on the anchor
                     // level.
-                    if (mousePos.X <= m_MouseDownCell.X) {
-                        m_BottomCorner.X = mousePos.X;
-                    }
-                    if (mousePos.Y <= m_MouseDownCell.Y) {
-                        m_BottomCorner.Y = mousePos.Y;
-                    }
-                    if (mousePos.X >= m_MouseDownCell.X) {
-                        m_TopCorner.X = mousePos.X;
-                    }
-                    if (mousePos.Y >= m_MouseDownCell.Y) {
-                        m_TopCorner.Y = mousePos.Y;
-                    }
+                    m_BottomCorner.X = Math.Min(mousePos.X, m_MouseDownCell.X);
+                    m_BottomCorner.Y = Math.Min(mousePos.Y, m_MouseDownCell.Y);
+                    m_TopCorner.X = Math.Max(mousePos.X, m_MouseDownCell.X);
+                    m_TopCorner.Y = Math.Max(mousePos.Y, m_MouseDownCell.Y);
                 }
             }
 
@@ -227,9 +219,10 @@ namespace Game.GUI
                 // the one-cell box. The release then either ends the drag (same cell) or runs the
                 // job again for the dragged box.
                 if (!m_Multiselect) {
-                    m_Dragging = true;
                     m_ActionCell = m_BottomCorner;
                     MouseActionJob();
+                    BeginSelection();
+                    m_Dragging = true;
                     return;
                 }
 
@@ -241,7 +234,7 @@ namespace Game.GUI
                     // Releasing on the press cell ends the drag without a second MouseActionJob.
                     // That cell was already handled on press.
                     if (cell == m_MouseDownCell) {
-                        m_Dragging = false;
+                        SelectionManagerHasNoActions();
                         return;
                     }
 
