@@ -155,6 +155,13 @@ namespace Game.GUI
             int index = 1;
             foreach (var pair in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.OrderBy(c => c.Key))
             {
+                // Each member is written at its own row; one not listed at setup has no row.
+                int row = mGnomeMatches.IndexOf(pair.Key);
+                if (row < 0)
+                {
+                    continue;
+                }
+                index = row + 1;
                 if (pair.Value.Bedrooms.Count == 0)
                 {
                     mWorkers.Items[index] = pair.Value.Name();
@@ -182,7 +189,8 @@ namespace Game.GUI
             {
                 // Subtract one to skip the "Unassign" entry.
                 var gnomeID = mGnomeMatches[mWorkers.ItemIndex - 1];
-                mWorkshop.SetWorker(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members[gnomeID]);
+                var members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
+                mWorkshop.SetWorker(members.ContainsKey(gnomeID) ? members[gnomeID] : null);
             }
 
             // Bedroom counts may change after assignment, so labels are rebuilt before the text is
