@@ -21,6 +21,11 @@ namespace Game.GUI
         /// check box.
         /// </summary>
         private Dictionary<string, Dictionary<string, CheckBox>> checkBoxes;
+        /// <summary>
+        /// Set while a selected group is loaded into the check boxes, so the item headers, which
+        /// pass through other states as their materials are set one by one, write nothing back.
+        /// </summary>
+        private bool loadingGroup;
 
         public TrackedItemsUI(Manager manager)
             : base(manager)
@@ -226,6 +231,7 @@ namespace Game.GUI
                     txtGroupName.Text = tig.Name.Value;
 
                     String sItmAll = Strings.UI.All;
+                    loadingGroup = true;
                     foreach (KeyValuePair<String, Dictionary<String, CheckBox>> pair in checkBoxes)
                     {
                         // An entry holding only the All key is an item with no material breakdown,
@@ -243,6 +249,7 @@ namespace Game.GUI
                             }
                         }
                     }
+                    loadingGroup = false;
                 };
 
             Add(lstGroups);
@@ -431,10 +438,11 @@ namespace Game.GUI
                     };
 
                 // Also mirrors the header's check state when it changes without a click, for
-                // example through the tree's own state evaluation.
+                // example through the tree's own state evaluation, but not while a group is being
+                // loaded.
                 chkList.MainControl.CheckedChanged += (s, e) =>
                     {
-                        if (lstGroups.ItemIndex == -1)
+                        if (lstGroups.ItemIndex == -1 || loadingGroup)
                             return;
 
                         TrackedItemGroup tig = stockManager.TrackedItemGroups[lstGroups.ItemIndex];
