@@ -139,7 +139,7 @@ namespace Game.GUI
                         
             mItems = new List<TradeItemUI>();
 
-            mSelectedIndex = 0;
+            mSelectedIndex = -1;
         }
 
         public List<TradeItemUI> Items
@@ -206,6 +206,11 @@ namespace Game.GUI
             if (index < 0 || index >= mItems.Count)
             {
                 return;
+            }
+
+            if (SelectedItem() != null)
+            {
+                SelectedItem().Unselect();
             }
 
             mItems[index].Dispose();
