@@ -108,11 +108,11 @@ namespace Game.GUI
                 Controls.ComboBox weaponMat = _slots[(int)EquipmentType.RightHand].ItemBox;
                 Controls.ComboBox shieldMat = _slots[(int)EquipmentType.LeftHand].ItemBox;
 
-                // This lines up the main-hand item index with the off-hand before the off-hand
+                // This lines up the off-hand item index with the main-hand before the off-hand
                 // boxes are locked.
                 if(weaponMat.ItemIndex != shieldMat.ItemIndex)
                 {
-                    weaponMat.ItemIndex = shieldMat.ItemIndex;
+                    shieldMat.ItemIndex = weaponMat.ItemIndex;
                 }
 
                 shieldMat.Enabled = false;
