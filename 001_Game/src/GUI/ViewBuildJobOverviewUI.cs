@@ -96,12 +96,11 @@ namespace Game.GUI
         if (this.JobUsed.RequiredComponents.Count == 0)
             return;
 
-        // The header's top is set from its own margin alone rather than below the map button, so
-        // it is placed at the top of the panel.
+        // The header's top is set below the map button, so it follows the rows above it.
         Label headerLabel = new Label(this.Manager);
         headerLabel.Init();
         headerLabel.Margins = new Margins(5, 3, 5, 3);
-        headerLabel.Top = headerLabel.Margins.Top;
+        headerLabel.Top = mapButton.Top + mapButton.Height + mapButton.Margins.Bottom + headerLabel.Margins.Top;
         headerLabel.Left = 5 + headerLabel.Margins.Left;
         headerLabel.Text = "Build Componets requirements";
         headerLabel.Width = 300;
