@@ -155,7 +155,7 @@ namespace Game.GUI
             CopyValues();
 
             string materialName = A.StringPool.GetString(2103);
-            bool isNatural = true;
+            bool isNatural = false;
             var gameDefs = GnomanEmpire.Instance.GameDefs;
 
             if (m_Cell.HasNaturalWall())
@@ -169,6 +169,7 @@ namespace Game.GUI
                 if (m_Cell.HasNaturalFloor())
                 {
                     materialName = gameDefs.MaterialFromIndex(m_Cell.Floor);
+                    isNatural = true;
                 }
                 else if (m_Cell.HasEmbeddedFloor())
                 {
@@ -301,7 +302,7 @@ namespace Game.GUI
                 }
                 else
                 {
-                    var label = GenButton(m_Cell.EmbeddedFloor.Name(), m_Cell.EmbeddedFloor);
+                    var label = GenButton(tunnel.Name(), tunnel);
                     top += label.Margins.Top;
                     label.Top = top;
                     top += (label.Height + label.Margins.Bottom);
