@@ -75,7 +75,7 @@ namespace Game.GUI
 			GameLibrary.ConstructionDef def =
 				GnomanEmpire.Instance.GameDefs.ConstructionDef(well.ConstructionID);
 			string source = def.Description;
-			// Words are split on single spaces and newlines and joined again without separators;
+			// Words are split on single spaces and newlines and joined again with single spaces;
 			// StringSplitOptions.None keeps empty entries from repeated separators.
 			string[] words = source.Split(new[]{' ', '\n'}, StringSplitOptions.None);
 			StringBuilder sourceString = new StringBuilder();
@@ -85,7 +85,7 @@ namespace Game.GUI
 			if(words.Length > 1)
 				sourceString.Append(LanguageSettings.UppercaseFirst(ParseName(words[0])));
 			for(int i = 1; i < words.Length; i++)
-				sourceString.Append(ParseName(words[i]));
+				sourceString.Append(' ').Append(ParseName(words[i]));
 
 			Label label2 = new Label(Manager);
 
