@@ -553,8 +553,11 @@ namespace Game.GUI
                         top += subJobLabel.Height + subJobLabel.Margins.Bottom;
 
                         Workshop wshop = GnomanEmpire.Instance.EntityManager.Entity(job.ChildJob.Workshop) as Workshop;
-                        // This has no null check, unlike the parent branch below.
-                        subJobButton.Text = wshop.Name();
+                        // The text is set only when the entity is a workshop, like the parent branch below.
+                        if (wshop != null)
+                        {
+                            subJobButton.Text = wshop.Name();
+                        }
                         subJobButton.Top = top + subJobButton.Margins.Top;
                         top += subJobButton.Height + subJobButton.Margins.Bottom;
                     }
