@@ -135,8 +135,8 @@ namespace Game
         /// </summary>
         protected void CastLight(int radius)
         {
-            // Column i of these rows gives the xx, xy, yx, yy transform for one octant; only even
-            // columns are used, which gives four octants.
+            // Column i of these rows gives the xx, xy, yx, yy transform for one octant; all eight
+            // columns are used, which gives eight octants.
             int[][] mult = new[]{
                 new[]{1,  0,  0, -1, -1,  0,  0,  1},
                 new[]{0,  1, -1,  0,  0, -1,  1,  0},
@@ -145,7 +145,7 @@ namespace Game
             };
             // The light's own cell is always marked visible before any octant is scanned.
             VisibleCell(Cell(), Position);
-            for (int i = 0; i < 8; i += 2)
+            for (int i = 0; i < 8; i++)
                 CastLight(1, 1.0f, 0.0f, radius, mult[0][i], mult[1][i], mult[2][i], mult[3][i]);
         }
 
