@@ -63,8 +63,7 @@ namespace Game
             this.mNextID = reader.ReadUInt32();
 
             // Entities that fail IsValid, repeat an ID, or have an unknown type tag are skipped.
-            // Lists that use Entity() below drop such IDs. Lists that index mContainer directly
-            // throw KeyNotFoundException for them.
+            // Every list below resolves IDs through Entity() and drops such IDs.
             int amount = reader.ReadInt32();
 
             #region Populating Entities
@@ -100,7 +99,10 @@ namespace Game
             this.mAddEntityList = new List<GameEntity>(amount);
             for (int i = 0; i < amount; i++)
             {
-                mAddEntityList.Add(this.mContainer[reader.ReadUInt32()]);
+                GameEntity e = Entity(reader.ReadUInt32());
+
+                if (e != null)
+                    mAddEntityList.Add(e);
             }
             #endregion
 
@@ -124,7 +126,10 @@ namespace Game
             this.mAddUpdateList = new List<GameEntity>(amount);
             for (int i = 0; i < amount; i++)
             {
-                mAddUpdateList.Add(this.mContainer[reader.ReadUInt32()]);
+                GameEntity e = Entity(reader.ReadUInt32());
+
+                if (e != null)
+                    mAddUpdateList.Add(e);
             }
             #endregion
 
@@ -145,7 +150,10 @@ namespace Game
             this.mMoveList = new List<GameEntity>(amount);
             for (int i = 0; i < amount; i++)
             {
-                mMoveList.Add(this.mContainer[reader.ReadUInt32()]);
+                GameEntity e = Entity(reader.ReadUInt32());
+
+                if (e != null)
+                    mMoveList.Add(e);
             }
             #endregion
 
@@ -154,7 +162,10 @@ namespace Game
             this.mDeleteEntityList = new List<GameEntity>(amount);
             for (int i = 0; i < amount; i++)
             {
-                mDeleteEntityList.Add(this.mContainer[reader.ReadUInt32()]);
+                GameEntity e = Entity(reader.ReadUInt32());
+
+                if (e != null)
+                    mDeleteEntityList.Add(e);
             }
             #endregion
         }
@@ -693,6 +704,7 @@ namespace Game
             RemoveFromUpdateList(ent);
             this.mMoveList.Remove(ent);
             this.mAddUpdateList.Remove(ent);
+            this.mAddEntityList.Remove(ent);
 
             ent.OnDelete();
         }
@@ -775,7 +787,7 @@ namespace Game
                 num = 2;
                 foreach (GameEntity e in this.mUpdateList)
                 {
-                    if (e is Liquid)
+                    if (e is Liquid && e.IsValid())
                     {
                         num++;
                         e.Update(dt);
