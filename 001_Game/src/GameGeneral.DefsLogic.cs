@@ -83,7 +83,10 @@ namespace Game
                 {
                     // Each dependency line is taken as relative to the mod that lists it, so
                     // nested dependencies build longer paths, e.g. "A/B/C".
-                    string s = path + xmlFileReader.ReadLine().Trim();
+                    string line = xmlFileReader.ReadLine().Trim();
+                    if (line == "")
+                        continue;
+                    string s = path + line;
                     // The parent is added before its own dependencies, so the list is in
                     // depth-first order. A repeated entry is added again, and a cycle recurses
                     // without end.
