@@ -432,6 +432,11 @@ namespace Game
 					_guiManager.Clear();
 					_guiManager.Initialize();
 
+					if ( _backgroundJob != null && !_backgroundJob.IsCompleted )
+					{
+						_backgroundJob.Wait();
+					}
+
 					ClearGameState();
 
 					_gameDefs.ModFolder = "";
@@ -576,14 +581,27 @@ namespace Game
 				|| _gameState == GameState.DemoOver
 				|| ( _gameState == GameState.MainMenu && _backgroundJob == null ) )
 			{
+				bool spriteBatchBegun = false;
 				try
 				{
                     _spriteBatch.Begin( SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null, _basicEffect, _camera.Transform );
+					spriteBatchBegun = true;
 					_world.Draw( _spriteBatch );
+					spriteBatchBegun = false;
                     _spriteBatch.End();
 				}
 				catch
 				{
+					if ( spriteBatchBegun )
+					{
+						try
+						{
+							_spriteBatch.End();
+						}
+						catch
+						{
+						}
+					}
 				}
 			}
 
