@@ -177,7 +177,7 @@ namespace Game
 
             // With amount 0, max equals the count, so only the second test of the loop drives it
             // and one part is kept.
-            int max = mGolemParts.Count - amount;
+            int max = Math.Max(0, mGolemParts.Count - amount);
 
             while (mGolemParts.Count > max || ((amount == 0) && (mGolemParts.Count > 1)))
             {
