@@ -43,7 +43,7 @@ namespace Game
 			m_GrassCare = reader.ReadSingle();
 
 			// Older saves stored one tile ID per layer. The matching weighted sprite group is
-			// found by its name; if none matches, the array stays null.
+			// found by its name; if none matches, a group is picked as for new grass.
 			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)SaveFlag.Grass_WeightedSpriteRefactor)
 			{
 				GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
@@ -61,6 +61,11 @@ namespace Game
 					}
 
 					if (m_SpriteIDs != null) break;
+				}
+
+				if (m_SpriteIDs == null)
+				{
+					m_SpriteIDs = PickSprites(gameDefs.GrassSettings.SpriteIDs) ?? new SpriteDesc[0];
 				}
 			}
 			else
@@ -103,6 +108,11 @@ namespace Game
 					}
 
 					if (m_Details != null) break;
+				}
+
+				if (m_Details == null)
+				{
+					m_Details = PickSprites(gameDefs.GrassSettings.Details) ?? new SpriteDesc[0];
 				}
 			}
 			else
