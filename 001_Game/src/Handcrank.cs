@@ -63,7 +63,7 @@ namespace Game
             // ToggleCrank adds it back.
             if (job == null)
             {
-                mSFX.Paused = false;
+                mSFX.Paused = true;
                 mTurnCrankProgression = 0.0f;
                 GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList(this);
                 return;
