@@ -132,10 +132,13 @@ namespace Game
                     {
                         item.Cell().RemoveObject(item);
                     }
-                    // Element 0 is the installed limb. Element 1 is claimed for the patient, so
-                    // this path expects at least two claimed components.
+                    // Element 0 is the installed limb. Element 1, when present, is claimed for
+                    // the patient.
                     mClaimedComponents[0].Abandon();
-                    mClaimedComponents[1].Claim(c.ClaimedBy);
+                    if (mClaimedComponents.Count > 1)
+                    {
+                        mClaimedComponents[1].Claim(c.ClaimedBy);
+                    }
                     mClaimedComponents.RemoveAt(0);
                 }
                 c.ClaimedBy.CurrentNeedGoal = null;
