@@ -329,7 +329,7 @@ namespace Game
       if (GnomanEmpire.Instance.LoadingSaveVersion >= A.ConstantPool.GetInt32(8728) && !this.IsOffMap)
       {
         if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this) && this.Cell().Objects.Contains((GameEntity) this))
-          this.Destroy();
+          GnomanEmpire.Instance.Fortress.AddItem(this);
         if (this.mParent == null && !this.Cell().Objects.Contains((GameEntity) this) && GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this))
           this.MoveTo(this.Position, A.ConstantPool.GetInt32(8732) != 0);
       }
