@@ -383,7 +383,7 @@ namespace Game
 			}
 			int num = 0;
 			// Each step skips one whole run; if the last run is passed, num can equal Count and
-			// the read below throws.
+			// the item's own material is returned.
 			for (int i = 0; i < index; i++)
 			{
 				num++;
@@ -391,6 +391,10 @@ namespace Game
 				{
 					num++;
 				}
+			}
+			if (num >= this.mComponents.Count)
+			{
+				return this.mMaterialID;
 			}
 			return this.mComponents[num].MaterialID;
 		}
