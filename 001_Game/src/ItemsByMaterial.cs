@@ -109,8 +109,8 @@ namespace Game
                     List<Item> newItemList = new List<Item>();
                     ExistingWorkOnly(pos, entry.Value, quantity, ref newItemList, prioritizeQuality, prioritizeValue);
                     // Only materials that can supply the full quantity qualify; with quantity 0
-                    // every material qualifies, even empty ones.
-                    if (newItemList.Count >= quantity)
+                    // every non-empty material qualifies.
+                    if (newItemList.Count > 0 && newItemList.Count >= quantity)
                     {
                         lists.Add(newItemList);
                     }
