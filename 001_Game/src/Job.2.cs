@@ -141,13 +141,21 @@ namespace Game
 
             GameEntityManager entMan = GnomanEmpire.Instance.EntityManager;
             Item item = entMan.Entity(stockData.ItemGUID) as Item;
-            // If the item is gone, the job ends without storing anything or raising skills.
-            if (item == null) return;
 
             StorageContainer storage = stockData.ContainerGUID == 0 ? null : entMan.Entity(stockData.ContainerGUID) as StorageContainer;
             Stockpile stockpile = mapCell.Designation as Stockpile;
             if (stockpile != null)
                 stockpile.RemoveJob(this);
+            // If the item is gone, the job ends without storing anything or raising skills.
+            if (item == null)
+            {
+                if (storage != null)
+                {
+                    storage.CancelReservation();
+                    storage.CompleteStockJob(this);
+                }
+                return;
+            }
 
             // Put the item in the stockpile if the item is done moving.
             if (item.Position == Position)
