@@ -614,7 +614,7 @@ namespace Game
 			ClearClaimedComponents();
 
 			if ( mSFX != null )
-				mSFX.Paused = false;
+				mSFX.Paused = true;
 		}
 		
 		//use this call to remove a job and its visual representation from the world
