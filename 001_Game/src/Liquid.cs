@@ -382,6 +382,7 @@ namespace Game
                         }
                         GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
                         PrepLiquidMix(downPos);
+                        return;
                     }
                 }
             }
@@ -449,12 +450,14 @@ namespace Game
                                 GnomanEmpire.Instance.EntityManager.DeleteEntity(targetCell.Liquid);
                                 GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
                                 PrepLiquidMix(Position);
+                                return;
                             }
                             else if (targetCell.Liquid.MaterialID == gameDefs.TerrainSettings.LavaMaterialID)
                             {
                                 GnomanEmpire.Instance.EntityManager.DeleteEntity(targetCell.Liquid);
                                 GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
                                 PrepLiquidMix(targetPos);
+                                return;
                             }
                         }
                     }
@@ -496,13 +499,13 @@ namespace Game
                     }
                     else
                     {
-                        // With nothing in the cell above, a new liquid is spawned at downPos,
-                        // which is the cell below, not the open cell above.
+                        // With nothing in the cell above, a new liquid is spawned in that open
+                        // cell above.
                         float moved = MathHelper.Clamp(total - CalcGoal(total), 0, total) * 0.4f;
                         mTargetAmount = Math.Max(total - moved, 0);
                         if (total > mTargetAmount)
                         {
-                            Liquid l = new Liquid(downPos, mMaterialID, moved, new Vector3(0, 0, 1), false, false);
+                            Liquid l = new Liquid(Position - Vector3.UnitZ, mMaterialID, moved, new Vector3(0, 0, -1), false, false);
                             GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(l);
                             AddAmountQuiet(-moved);
                             total -= moved;
