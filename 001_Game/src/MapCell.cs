@@ -1000,9 +1000,9 @@ namespace Game
         /// </summary>
         public void OnWallRemoved(MapCell cell)
         {
-            // The objects of the cell passed in are notified, but the embedded wall, embedded
-            // floor, ramp, liquid and designation are taken from this cell.
-            foreach (GameEntity current in cell.Objects)
+            // The objects, embedded wall, embedded floor, ramp, liquid and designation are all
+            // taken from this cell.
+            foreach (GameEntity current in this.Objects)
             {
                 if (current != null)
                 {
