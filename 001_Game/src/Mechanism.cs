@@ -261,9 +261,9 @@ namespace Game
             }
 
             //
-            // If we are engaged, propagate power.
+            // If we are engaged or accepting connections, propagate power.
             //
-            if (mEngaged)
+            if (mEngaged || mAcceptingNewConnections)
             {
                 MakeConnections();
             }

@@ -15,6 +15,8 @@ namespace Game
 			: base(position, mechanismID, components)
 		{
 			m_Reversed = false;
+			// A new switch starts disengaged, so, as SetDisengaged leaves it, it takes no connections.
+			mAcceptingNewConnections = false;
 		}
 
 		public ToggleSwitch(BinaryReader reader, GameEntityManager entMan)
