@@ -139,7 +139,7 @@ public sealed class Mind
 		}
 		else
 		{
-			mHappinessLevel += amount;
+			mHappinessLevel += (mHappinessLevel > GameConfigUtils.NeutralHappinessLevel) ? -amount : amount;
 		}
 	}
 
