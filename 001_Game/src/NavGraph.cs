@@ -703,9 +703,9 @@ namespace Game
                 }
             }
 
-            // This only happens with more than one link, so a node left with one link keeps the ID
-            // given before this step.
-            if (cell.NavGraphNode.Connections.Count > 1)
+            // This only happens when the node has at least one link, so a node left with no links
+            // keeps the ID given before this step.
+            if (cell.NavGraphNode.Connections.Count > 0)
                 ReplaceIDsConnected(cell.NavGraphNode, cell.NavGraphNode.Connections[0].NavGraphID);
 
             return;
