@@ -77,8 +77,8 @@ namespace Game
         protected override bool CanDesignateCell(MapCell cell, Vector3 pos)
         {
             // A cell qualifies only if it is walkable, has no wall, has no pending job, and
-            // already holds a designation.
-            return ((GnomanEmpire.Instance.Map.IsWalkable(pos) && (!cell.HasWall() && (cell.ProposedJob == null))) && cell.HasDesignation());
+            // holds no designation yet.
+            return ((GnomanEmpire.Instance.Map.IsWalkable(pos) && (!cell.HasWall() && (cell.ProposedJob == null))) && !cell.HasDesignation());
         }
 
         /// <summary>
