@@ -40,7 +40,7 @@ namespace Game
 			Vector3 gnomePos = GetSurfaceGenPosition(pos);
 			bool gen = rnd.NextDouble() > 0.6;
 
-			if (gen || iter == 0 || !CantGenerate(gnomePos))
+			if (gen || iter == 0 || CantGenerate(gnomePos))
 			{
 				return;
 			}
