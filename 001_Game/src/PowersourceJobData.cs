@@ -30,7 +30,7 @@ namespace Game
 		}
 		public override void Serialize(BinaryWriter writer)
 		{
-			writer.Write(this.mPowersource.ID);
+			writer.Write((this.mPowersource != null) ? this.mPowersource.ID : 0u);
 		}
 	}
 }
