@@ -152,10 +152,10 @@ namespace Game
                         matId = job.CraftableItem.ConversionMaterial;
                     }
 
-                    // Check to see if the target items quantity exceeds that of the job.
-                    if (GnomanEmpire.Instance.Fortress.StockManager.QuantityInStock(job.CraftableItem.ItemID, matId) > (long)job.CraftTo)   
+                    // Check to see if the target items quantity is below that of the job.
+                    if (GnomanEmpire.Instance.Fortress.StockManager.QuantityInStock(job.CraftableItem.ItemID, matId) < (long)job.CraftTo)   
                     {
-                        // Exceeded, build the job.
+                        // Below target, build the job.
                         DetermineProspectTarget(job);
                     }
                 }
