@@ -272,7 +272,7 @@ namespace Game
                     string.Format(Strings.Notification_Trade, character.Name(), f.Name), mLocationPosition, true);
             if (GnomanEmpire.Instance.Settings.PauseOnMerchants)
             {
-                GnomanEmpire.Instance.World.Paused.Value = false;
+                GnomanEmpire.Instance.World.Paused.Value = true;
                 GnomanEmpire.Instance.Camera.MoveTo(mLocationPosition, false);
             }
         }
