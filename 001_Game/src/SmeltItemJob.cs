@@ -77,6 +77,11 @@ namespace Game
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Workshop workshop = entityManager.Entity(data.WorkshopID) as Workshop;
 
+            if (workshop == null)
+            {
+                return base.Progress(character, dt);
+            }
+
             // Time advances scaled by the workshop's efficiency, so a workshop at 0.5 needs twice
             // as long.
             return base.Progress(character, dt * workshop.Efficiency());
@@ -203,9 +208,11 @@ namespace Game
 
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(ComponentPosition);
 
+            Smelter w = entityManager.Entity(data.WorkshopID) as Smelter;
+
             // Nothing is produced, and no skill or attribute gain is given, unless all claimed
             // components reached the workshop.
-            if (AreComponentsGathered())
+            if (w != null && AreComponentsGathered())
             {
                 Fortress f = GnomanEmpire.Instance.Fortress;
                 for (int i = 0; i < ClaimedComponents.Count; ++i)
@@ -215,8 +222,6 @@ namespace Game
                     f.RemoveItem(component);
                     component.Destroy();
                 }
-
-                Smelter w = entityManager.Entity(data.WorkshopID) as Smelter;
 
                 GameDefs defs = GnomanEmpire.Instance.GameDefs;
 
