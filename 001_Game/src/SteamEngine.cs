@@ -78,7 +78,8 @@ namespace Game
             // re-linked here rather than in the constructor.
             if (m_mechanismRefuelJobInProgress)
             {
-                m_mechanismRefuelJob = GnomanEmpire.Instance.Fortress.JobBoard.InProgressJobs[m_mechanismRefuelJobIndex] as RefuelJob;
+                if (m_mechanismRefuelJobIndex > -1)
+                    m_mechanismRefuelJob = GnomanEmpire.Instance.Fortress.JobBoard.InProgressJobs[m_mechanismRefuelJobIndex] as RefuelJob;
             }
             else
             {
@@ -109,7 +110,7 @@ namespace Game
             // on when it is switched on again.
             if (!mPowered)
             {
-                this.mSFX.Paused = false;
+                this.mSFX.Paused = true;
                 GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList(this);
                 return;
             }
