@@ -333,9 +333,9 @@ namespace Game
             {
                 VerifyAllItemPlacement();
             }
-            // Uses <=, so saves of exactly V0_9_18 also get this cleanup, unlike the two steps
-            // above.
-            if( GnomanEmpire.Instance.LoadingSaveVersion <= (uint)Version.V0_9_18 )
+            // Uses <=, so saves of exactly V0_9_18 also get this cleanup when the array index
+            // exists, unlike the two steps above.
+            if( GnomanEmpire.Instance.LoadingSaveVersion <= (uint)Version.V0_9_18 && allItems != null )
             {
                 RemoveAllOkayAllItems();
             }
