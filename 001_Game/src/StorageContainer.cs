@@ -95,6 +95,8 @@ namespace Game
                     // stale IDs in the save are skipped.
                     if (item.Parent == this || item.ParentID == this.ID)
                         mContainedResources.Add(item);
+                    else
+                        continue;
                     // A container found inside another container is taken out and moved to this
                     // container's position rather than left nested.
                     if (item is StorageContainer)
