@@ -21,9 +21,9 @@ namespace Game
             int height = (int) (this.mTileSize.Y * 2f);
             // Border pieces start one row below the row of Center pieces.
             Rectangle rectangle = new Rectangle(0, height, width, height);
-            // The neighbour type shifts the cell right and the tile type shifts it down.
-            // Fractional products are truncated.
-            rectangle.Offset((int) (neighbourType * this.mTileSize.X * 2f), (int) (tileType * this.mTileSize.Y * 2f));
+            // The neighbour type shifts the block right and the tile type shifts it down.
+            // Each block is four cells wide and four cells tall.
+            rectangle.Offset(neighbourType * width * 4, tileType * height * 4);
             switch (borderPos)
             {
                 case TileSection.Center:
@@ -34,8 +34,8 @@ namespace Game
                     rectangle.Offset(width, 0);
                     return rectangle;
 
-                // With a 16×16 tile, tileType 1 and neighbourType 2, the base is (64,64). This
-                // case adds 64, giving source (128,64,32,32).
+                // With a 16×16 tile, tileType 1 and neighbourType 2, the base is (256,160). This
+                // case adds 64, giving source (320,160,32,32).
                 case TileSection.AboveRightEdge:
                     rectangle.Offset(width * 2, 0);
                     return rectangle;
