@@ -110,8 +110,10 @@ namespace Game
                 if (item.Position == Position)
                 {
                     // The cast gives null if the ID no longer names a MarketStall, and
-                    // AddItemToTrade would then throw.
+                    // completion then ends here.
                     var workshop = EntityManager.Entity(jdata.WorkshopID) as MarketStall;
+                    if (workshop == null)
+                        return;
                     workshop.AddItemToTrade(item);
 
                     // Skill gain scales with difficulty, for example a difficulty of 2 gives 6.
