@@ -168,8 +168,8 @@ namespace Game
                 case ItemQuality.Fine: return 1.20f * baseSkill;
                 case ItemQuality.Superior: return 1.25f * baseSkill;
                 case ItemQuality.Legendary: return 1.30f * baseSkill;
-                // Unlisted qualities return 1.10 as an absolute value, not scaled by base skill.
-                default: return 1.10f;
+                // Unlisted qualities return 1.10 times the base skill.
+                default: return 1.10f * baseSkill;
             }
         }
         #endregion
