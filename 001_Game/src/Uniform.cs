@@ -576,17 +576,17 @@ namespace Game
             }
 
             // Both lists run in preference order, so the first material that matches either item
-            // decides. If it matches the current item's material, or is "Material:Any", the
-            // candidate wins only by differing in material, or by coming earlier in the weapon or
-            // armor list. If it first matches the candidate's material, the candidate's material
-            // ranks higher and it wins.
+            // decides. If it matches the current item's material, the candidate must share that
+            // material and come earlier in the weapon or armor list. A "Material:Any" entry also
+            // lets a differing material win. If it first matches the candidate's material, the
+            // candidate's material ranks higher and it wins.
             foreach (string materialID in materialIDs)
             {
                 if (materialID == currentItem.MaterialID || materialID == "Material:Any")
                 {
                     if (item.MaterialID != currentItem.MaterialID)
                     {
-                        return true;
+                        return materialID != currentItem.MaterialID;
                     }
 
                     // Whichever of the two item IDs comes first in validItems is preferred. With
@@ -598,7 +598,7 @@ namespace Game
                         {
                             if (item.ItemID != currentItem.ItemID)
                             {
-                                return true;
+                                return false;
                             }
                             else
                             {
