@@ -382,14 +382,15 @@ namespace Game
             if (mParentWorkshop != 0)
             {
                 Workshop parentWorkshop = GnomanEmpire.Instance.EntityManager.Entity(mParentWorkshop) as Workshop;
-                if (parentWorkshop == null) return;
-
-                foreach (WorkshopJob workshopJob in parentWorkshop.JobQueue)
+                if (parentWorkshop != null)
                 {
-                    if (workshopJob.mChildJob == this)
+                    foreach (WorkshopJob workshopJob in parentWorkshop.JobQueue)
                     {
-                        workshopJob.ChildJobComplete();
-                        return;
+                        if (workshopJob.mChildJob == this)
+                        {
+                            workshopJob.ChildJobComplete();
+                            return;
+                        }
                     }
                 }
             }
