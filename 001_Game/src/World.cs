@@ -110,7 +110,7 @@ namespace Game
         public void PreviewRegion(CreateWorldOptions worldOptions, int xyScale = 1)
         {
             m_Region = new Region();
-            m_Region.CreateRegion(new TileSet(GnomanEmpire.Instance.GameDefs.Tilesheet, new Vector2(17, 23)), worldOptions.SizeX / xyScale, worldOptions.SizeY / xyScale, 1);
+            m_Region.CreateRegion(new TileSet(GnomanEmpire.Instance.GameDefs.Tilesheet, new Vector2(18, 13)), worldOptions.SizeX / xyScale, worldOptions.SizeY / xyScale, 1);
             m_NotificationManager = new NotificationManager();
 
             m_Difficulty = worldOptions.DifficultySettings;
