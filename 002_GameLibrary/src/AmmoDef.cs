@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Xml;
 using Microsoft.Xna.Framework.Content;
 
@@ -57,7 +58,7 @@ namespace GameLibrary
 
                         case "WeaponSize":
                             float weaponSize;
-                            if (!float.TryParse(childNode.InnerText, out weaponSize))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weaponSize))
                                 continue;
                             AmmoDef.WeaponSize = weaponSize;
                             break;
@@ -73,28 +74,28 @@ namespace GameLibrary
 
                         case "Point":
                             float point;
-                            if (!float.TryParse(childNode.InnerText, out point))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out point))
                                 continue;
                             AmmoDef.Point = point;
                             break;
 
                         case "Edge":
                             float edge;
-                            if (!float.TryParse(childNode.InnerText, out edge))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out edge))
                                 continue;
                             AmmoDef.Edge = edge;
                             break;
 
                         case "BluntModifier":
                             float bluntModifier = 0;
-                            if (!float.TryParse(childNode.InnerText, out bluntModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out bluntModifier))
                                 continue;
                             AmmoDef.BluntModifier = bluntModifier;
                             break;
 
                         case "VelocityModifier":
                             float velocityModifier;
-                            if (!float.TryParse(childNode.InnerText, out velocityModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out velocityModifier))
                                 continue;
                             AmmoDef.VelocityModifier = velocityModifier;
                             break;
