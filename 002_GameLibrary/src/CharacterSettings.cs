@@ -52,8 +52,8 @@ namespace GameLibrary
         /// </summary>
         public string ZombieRaceID;
         /// <summary>
-        /// ParseXML always sets this to an array, possibly empty, so AddCharacterSettings can call
-        /// ToList and enumerate it.
+        /// ParseXML always sets this to an array, possibly empty, so AddCharacterSettings can
+        /// enumerate the incoming one; content that omits it leaves it null.
         /// </summary>
         [ContentSerializer(Optional = true, CollectionItemName = "TradeGood")]
         public TradeModifier[] DefaultTradeModifiers;
@@ -97,7 +97,7 @@ namespace GameLibrary
             }
             // Trade modifiers are matched by ItemID only; when both sides name the same item, this
             // object's modifier wins and the incoming one is dropped.
-            List<TradeModifier> combinedDefaultTrade = this.DefaultTradeModifiers.ToList();
+            List<TradeModifier> combinedDefaultTrade = (this.DefaultTradeModifiers ?? new TradeModifier[0]).ToList();
             foreach (TradeModifier newTrade in newCharacterSettings.DefaultTradeModifiers)
             {
                 bool AddToList = true;
