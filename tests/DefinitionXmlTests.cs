@@ -29,8 +29,7 @@ namespace Tests
             Assert.False(def.Rotates);
             Assert.True(def.Destructible);
             Assert.True(def.RequiresFloor);
-            Assert.Equal(ConstructionProperty.BlocksMovement | ConstructionProperty.BlocksLOS | ConstructionProperty.DestroyOnDemolish,
-                def.Properties.Flags);
+            Assert.Equal(ConstructionProperty.BlocksMovement | ConstructionProperty.BlocksLOS, def.Properties.Flags);
         }
 
         [Fact]

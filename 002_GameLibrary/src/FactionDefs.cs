@@ -776,9 +776,9 @@ namespace GameLibrary
 				{
 					case "Flags":
 					{
-						// The constructor has already set DestroyOnDemolish and parsing only ORs
-						// flags in, so that flag stays set whatever the XML lists; it can be
-						// removed only through ClearFlag afterwards.
+						// The constructor's default of DestroyOnDemolish is cleared here, so a
+						// Flags element yields exactly the flags it lists.
+						v_ConstructionProperties.Flags = 0;
 						var t_str = v_xmlNode.InnerText.Split(',');
 						// Each comma-separated part is parsed on its own. A name that does not
 						// match is skipped silently. Enum.TryParse is case-sensitive here and also
