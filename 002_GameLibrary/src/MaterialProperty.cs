@@ -2,6 +2,7 @@ using GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace GameLibrary
@@ -43,10 +44,10 @@ namespace GameLibrary
 				    case "PercentTransfered":
 				    {
 				        float v;
-				        // TryParse uses the current culture, so a comma decimal separator on some
-				        // systems can make "0.5" fail and fall back to the default.
-				        if (!float.TryParse(xmlNode1.InnerText,
-				            out v)) continue;
+				        // TryParse uses the invariant culture, so "0.5" reads the same on every
+				        // system whatever its decimal separator.
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float,
+				            CultureInfo.InvariantCulture, out v)) continue;
 				        temp.PercentTransfered = v;
 				    }
 				        break;
@@ -54,8 +55,8 @@ namespace GameLibrary
 				    case "Blocks":
 				    {
 				        float n;
-				        if (!float.TryParse(xmlNode1.InnerText,
-				            out n)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float,
+				            CultureInfo.InvariantCulture, out n)) continue;
 				        temp.Blocks = n;
 				    }
 				        break;
@@ -63,7 +64,7 @@ namespace GameLibrary
 				    case "Break":
 				    {
 				        float num;
-				        if (!float.TryParse(xmlNode1.InnerText, out num)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) continue;
 				        temp.Break = num;
 				    }
 				        break;
@@ -71,7 +72,7 @@ namespace GameLibrary
 				    case "PercentReceived":
 				    {
 				        float num;
-				        if (!float.TryParse(xmlNode1.InnerText, out num)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) continue;
 				        temp.PercentReceived = num;
 				    }
 				        break;
@@ -221,7 +222,7 @@ namespace GameLibrary
                     case "Sustains":
                     {
                         float n;
-				        if (!float.TryParse(xmlNode1.InnerText, out n)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out n)) continue;
 				        temp.Sustains = n;
                     }
 				        break;
@@ -271,7 +272,7 @@ namespace GameLibrary
 				    case "Value":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, out v)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.Value = v;
 				    }
 				        break;
@@ -279,7 +280,7 @@ namespace GameLibrary
 				    case "Strength":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, out v)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.Strength = v;
 				    }
 				        break;
@@ -287,7 +288,7 @@ namespace GameLibrary
 				    case "SlashModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, out v)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.SlashModifier = v;
 				    }
 				        break;
@@ -295,7 +296,7 @@ namespace GameLibrary
 				    case "PierceModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, out v)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.PierceModifier = v;
 				    }
 				        break;
@@ -303,7 +304,7 @@ namespace GameLibrary
 				    case "BluntModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, out v)) continue;
+				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.BluntModifier = v;
 				    }
 				        break;
