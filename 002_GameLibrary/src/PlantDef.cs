@@ -1,6 +1,7 @@
 namespace GameLibrary
 {
   using System.Collections.Generic;
+  using System.Globalization;
   using System.Xml;
   using Microsoft.Xna.Framework.Content;
 
@@ -97,16 +98,16 @@ namespace GameLibrary
         case "GrowTimeMin":
           float growTimeMin;
           // An unparsable number leaves the field at its previous value, 0 unless set earlier; no
-          // error is raised. float.TryParse uses the current culture, so "1.5" may fail under a
-          // locale that uses a comma decimal separator.
-          if(float.TryParse(child.InnerText, out growTimeMin))
+          // error is raised. Numbers are read with the invariant culture, so a dot is the decimal
+          // separator under any locale.
+          if(float.TryParse(child.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out growTimeMin))
           {
             result.GrowTimeMin = growTimeMin;
           }
           break;
         case "GrowTimeMax":
           float growTimeMax;
-          if(float.TryParse(child.InnerText, out growTimeMax))
+          if(float.TryParse(child.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out growTimeMax))
           {
             result.GrowTimeMax = growTimeMax;
           }
@@ -125,14 +126,14 @@ namespace GameLibrary
 					break;
 				case "FruitGrowTimeMin":
 					float fruitGrowTimeMin;
-					if(float.TryParse(child.InnerText, out fruitGrowTimeMin))
+					if(float.TryParse(child.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fruitGrowTimeMin))
 					{
 						result.FruitGrowTimeMin = fruitGrowTimeMin;
 					}
 					break;
 				case "FruitGrowTimeMax":
 					float fruitGrowTimeMax;
-					if(float.TryParse(child.InnerText, out fruitGrowTimeMax))
+					if(float.TryParse(child.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fruitGrowTimeMax))
 					{
 						result.FruitGrowTimeMax = fruitGrowTimeMax;
 					}
