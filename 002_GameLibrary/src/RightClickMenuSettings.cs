@@ -170,9 +170,9 @@ namespace GameLibrary
 
 			foreach(MenuItem item in currentMenu)
 			{
-				// This compares Action references, not Type or ID, so a separately parsed action
-				// with equal fields still counts as new.
-				if(item.Action == newItem.Action)
+				// This compares Action Type and ID, so a separately parsed action with equal
+				// fields counts as already present.
+				if(item.Action != null && item.Action.Type == newItem.Action.Type && item.Action.ID == newItem.Action.ID)
 				{
 					return;
 				}
