@@ -21,7 +21,7 @@ namespace GameLibrary
 
         public Vector2 Offset = new Vector2(WorldConstants.HalfTileSize, WorldConstants.HalfTileSize);
         public static Vector4 NoTintVector = new Vector4(0.5f, 0.5f, 0.5f, 1f);
-        public static Color NoTintColor = new Color((int)TileDef.NoTintVector.X, (int)TileDef.NoTintVector.Y, (int)TileDef.NoTintVector.Z, (int)TileDef.NoTintVector.W);
+        public static Color NoTintColor = new Color(TileDef.NoTintVector.X, TileDef.NoTintVector.Y, TileDef.NoTintVector.Z, TileDef.NoTintVector.W);
     }
 
     /// <summary>
