@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -73,10 +74,9 @@ namespace GameLibrary
                         break;
                     case "Difficulty":
                         float difficulty = 0;
-                        // float.TryParse uses the current culture, so "0.5" may not parse on
-                        // locales that use a comma decimal separator. The default of 0 is kept in
-                        // that case.
-                        if (float.TryParse(itemNode.InnerText, out difficulty))
+                        // The value is parsed with the invariant culture, so "0.5" reads the same
+                        // on every locale. The default of 0 is kept if it fails to parse.
+                        if (float.TryParse(itemNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out difficulty))
                             newCI.Difficulty = difficulty;
                         break;
                     case "DisallowAutoGen":
@@ -386,7 +386,7 @@ namespace GameLibrary
                         break;
                     case "Value":
                         float value = 0f;
-                        if (float.TryParse(itemNode.InnerText, out value))
+                        if (float.TryParse(itemNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                             workshopDef.Value = value;
                         break;
                     case "AudioEventClick":
