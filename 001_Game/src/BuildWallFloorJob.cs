@@ -146,7 +146,7 @@ namespace Game
 
         /// <summary>
         /// Finishing the floor stage finishes only the inner floor job and rebuilds the inner job
-        /// as a wall, yet still returns true as if the whole task were done.
+        /// as a wall, and reports not done to the caller.
         /// </summary>
         public override bool Progress(Character character, float dt)
         {
@@ -159,7 +159,7 @@ namespace Game
                     // wall job takes over.
                     job.ClearClaimedComponents();
                     this.makeJob();
-                    return true;
+                    return false;
                 }
 
                 return true;
