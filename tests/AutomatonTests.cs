@@ -113,5 +113,23 @@ namespace Tests
             Assert.Equal(TaskResult.Running, tree.Execute(withTool, 1f));
             Assert.Same(shop, withTool.CurrentNeedGoal);
         }
+
+        /// <summary>
+        /// An automaton burns its last unit like any other: once it and the time on it are spent it
+        /// is unpowered and a refuel job is posted.
+        /// </summary>
+        [Fact]
+        public void AnAutomatonRunsDryOnItsLastUnitAndAsksForFuel()
+        {
+            Fortress fortress = GnomeWorkTests.MakeFortress();
+            Automaton automaton = MakeAutomaton();
+            GnomeWorkTests.Set(automaton, "_FuelAmount", 1);
+            GnomeWorkTests.Set(automaton, "_FuelTimeLeftOnCurrentFuel", 1f);
+
+            automaton.BurnFuel(2f);
+            automaton.BurnFuel(300f);
+            Assert.False(automaton.IsPowered());
+            Assert.IsType<RefuelAutomatonJob>(Assert.Single(fortress.JobBoard.Jobs));
+        }
     }
 }
