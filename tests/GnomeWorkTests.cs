@@ -194,5 +194,23 @@ namespace Tests
                 game.LoadingSaveVersion = version;
             }
         }
+
+        /// <summary>
+        /// A wall waits while someone on its cell is still walking off it: the builder's work
+        /// gives no finished wall.
+        /// </summary>
+        [Fact]
+        public void AWallWaitsWhileSomeoneWalksOffItsCell()
+        {
+            MakeFortress();
+            var wall = new BuildWallJob(new Vector3(2, 3, 1), null);
+            Character builder = Gnome(), walker = Gnome();
+            builder.Position = new Vector3(2, 2, 1);
+            walker.Position = wall.Position;
+            GameStart.Game.Map.GetCell(wall.Position).AddCharacter(walker);
+            Assert.True(walker.PathTo(new Vector3(5, 5, 1)));
+
+            Assert.False(wall.Progress(builder, 0.1f));
+        }
     }
 }
