@@ -203,5 +203,23 @@ namespace Tests
             Assert.False(plank.InStockpile);
             Assert.Equal(1, pile.StockedItems["Log"].QuantityInStock(ItemQuality.Any, Map.ANY));
         }
+
+        /// <summary>
+        /// A pile laid round a wall in its last row keeps to the cells it took: the strip left of
+        /// the wall is that one row, not the row below the area as well.
+        /// </summary>
+        [Fact]
+        public void APileRoundAWallCoversOnlyTheCellsItTook()
+        {
+            GnomanEmpire game = GameStart.Game;
+            StockMap(game).GetCell(new Vector3(3, 4, 1)).SetWallFromMaterialID(game.GameDefs.TerrainSettings.StoneMaterialIDs[0]);
+            Stockpile pile = new Stockpile(1);
+
+            pile.DivideIntoAllowedAreas(new Rectangle(1, 1, 4, 3));
+            foreach (Rectangle area in pile.Areas)
+                for (int y = area.Top; y <= area.Bottom; y++)
+                    for (int x = area.Left; x <= area.Right; x++)
+                        Assert.Same(pile, game.Map.GetCell(new Vector3(x, y, 1)).Designation);
+        }
     }
 }
