@@ -146,15 +146,15 @@ namespace Game
         }
 
         /// <summary>
-        /// Only a departing envoy can be stalled, and it leaves Departing, so Update no longer
-        /// moves it to OnLocation.
+        /// Only an envoy that has just arrived can be stalled. It goes back to Departing with its
+        /// arrival time pushed back, so Update moves it to OnLocation again once that time passes.
         /// </summary>
         public void StallArrival(float stallAmount)
         {
-            if (mState != EnvoyState.Departing)
+            if (mState != EnvoyState.OnLocation)
                 return;
             mReturnTime += stallAmount;
-            mState = EnvoyState.Arrived;
+            mState = EnvoyState.Departing;
         }
 
         /// <summary>
