@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Game;
 using Game.Common;
 using GameLibrary;
@@ -70,6 +71,55 @@ namespace Tests
             FactionDef kingdom = defs.FactionDefs["FriendlyCiv"];
             Assert.Contains(kingdom.Squads, s => s.Type == SquadType.Ambassador);
             Assert.Contains(kingdom.Squads, s => s.Type == SquadType.Merchant);
+        }
+
+        [Fact]
+        public void AMerchantHeldOffByAHostileOnTheMapComesOnceTheHostileHasGone()
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.MakeFortress();              // sky at level 0, ground on level 1
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction player = LoadFaction(Faction.PlayerFactionID, "PlayerCiv", null);
+            Faction goblins = LoadFaction(91u, "EnemyCiv", null);
+            Faction kingdom = LoadFaction(90u, "FriendlyCiv", new Envoy(EnvoyType.Merchant, -100f, 1f));
+            game.World.AIDirector.Factions.Add(player.ID, player);
+            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
+            goblins.Members.Add(1u, (Character)RuntimeHelpers.GetUninitializedObject(typeof(Character)));
+            try
+            {
+                kingdom.Update(1f);                     // a goblin on the map holds the merchant off
+                goblins.Members.Clear();
+                Exception stop = Record.Exception(() => kingdom.Update(1f));
+                GnomeWorkTests.AssertStopsIn("Game.Merchant..ctor", stop);
+            }
+            finally
+            {
+                game.World.AIDirector.Factions.Clear();
+            }
+        }
+
+        /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
+        static Faction LoadFaction(uint id, string def, Envoy envoy)
+        {
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            writer.Write(id);
+            writer.Write(def);
+            writer.Write(def);
+            writer.Write(0); writer.Write(0); writer.Write(0);          // relations, members, dead
+            writer.Write(0f); writer.Write(false); writer.Write(0); writer.Write(0u);
+            writer.Write(80f);                                          // distance
+            writer.Write(envoy == null ? 0 : 1);
+            if (envoy != null)
+            {
+                writer.Write((uint)envoy.Type);
+                envoy.Serialize(writer);
+            }
+            writer.Write(GameEntity.INVALID); writer.Write(GameEntity.INVALID);
+            writer.Write(false); writer.Write(false);
+            stream.Position = 0;
+            return new Faction(new BinaryReader(stream), GameStart.Game.World.AIDirector);
         }
     }
 }
