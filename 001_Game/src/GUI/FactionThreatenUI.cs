@@ -404,7 +404,7 @@ namespace Game.GUI
 
             // The strip below the panels is measured against the old height and kept the same
             // size, so only the lists grow or shrink vertically.
-            int excessVertical = e.OldHeight - (mYourGoodsPanel.Top + mYourGoodsPanel.Height);
+            int excessVertical = e.OldHeight - ClientMargins.Vertical - (mYourGoodsPanel.Top + mYourGoodsPanel.Height);
             int newBottom = ClientHeight - excessVertical;
             int newHeight = newBottom - mYourGoodsPanel.Top;
             mYourGoodsPanel.Height = newHeight;
