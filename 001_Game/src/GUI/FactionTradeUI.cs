@@ -765,7 +765,7 @@ namespace Game.GUI
 
             // The space below the stock list as it was before the resize is kept as the bottom
             // margin.
-            int bottomMargin = e.OldHeight - ( this.mStockGoodsUI.Top + this.mStockGoodsUI.Height);
+            int bottomMargin = e.OldHeight - this.ClientMargins.Vertical - ( this.mStockGoodsUI.Top + this.mStockGoodsUI.Height);
             int clientHeight = this.ClientHeight - bottomMargin;
 
             int usableHeight = (clientHeight - this.mAvailableGoodsUI.Top ) / 2;
