@@ -91,10 +91,11 @@ namespace Game.GUI
                 comboBox.ItemIndex = 0;
             else
                 comboBox.ItemIndex = GnomanEmpire.Instance.Fortress.Professions.IndexOf(this.gnome.Mind.Profession);
-            // Item 0 is the current profession, so picking it changes nothing.
+            // When the current profession is listed, item 0 is that profession, so picking it
+            // changes nothing.
             comboBox.ItemIndexChanged += (sender, e) =>
             {
-                if (comboBox.ItemIndex == 0)
+                if (isinprofession && comboBox.ItemIndex == 0)
                     return;
                 bool stillinprofession = GnomanEmpire.Instance.Fortress.Professions.Contains(this.gnome.Mind.Profession);
                 int itemindex = comboBox.ItemIndex;
