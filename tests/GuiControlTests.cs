@@ -107,5 +107,25 @@ namespace Tests
 				Game.GuiManager.Remove(window);
 			}
 		}
+
+		/// <summary>
+		/// A stockpile with nothing in it: its contents tab is built and then shown, with no kinds listed.
+		/// </summary>
+		[Fact]
+		public void AnEmptyStockpilesContentsTabIsBuiltAndShown()
+		{
+			Manager manager = Game.GuiManager.Manager;
+			var contents = new StockpileContentsUI(manager, new Stockpile(0));
+			var window = new TwoTabWindow(manager, new CountingPanel(manager), contents);
+			try
+			{
+				window.ClientControls.OfType<TabControl>().Single().SelectedIndex = 1;
+				Assert.Empty(contents.ClientControls.OfType<ListBox>().First().Items);
+			}
+			finally
+			{
+				Game.GuiManager.Remove(window);
+			}
+		}
 	}
 }
