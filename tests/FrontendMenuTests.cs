@@ -340,5 +340,30 @@ namespace Tests
 			}
 			Assert.False(defs.Materials.ContainsKey("TinyModOre"));
 		}
+
+		/// <summary>
+		/// A save that can't be read (here one not there): once its load task ends, the game goes
+		/// back to the main menu rather than playing on as if the load had worked.
+		/// </summary>
+		[Fact]
+		public void ALoadThatFailsGoesBackToTheMainMenu()
+		{
+			Game.StartLoadingGame("World_T30Missing.omg");
+			try
+			{
+				var screen = Assert.IsType<LoadingGameScreen>(Game.GuiManager.MenuStack.PeekTop());
+				var task = (System.Threading.Tasks.Task)typeof(LoadingGameScreen)
+					.GetField("mLoadTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => task.IsCompleted, 10000));
+				screen.Update(0f);
+				Assert.Equal(GnomanEmpire.GameState.ReturnToMainMenu, Game.State);
+			}
+			finally
+			{
+				Game.State = GnomanEmpire.GameState.MainMenu;
+				while (!(Game.GuiManager.MenuStack.PeekTop() is MainMenuWindow))
+					Game.GuiManager.MenuStack.PopWindow();
+			}
+		}
 	}
 }
