@@ -40,15 +40,6 @@ namespace Game.GUI
             // offered from each fort stack.
             RemoveInsultGoods();
 
-            GetFortGoods(mFaction.PlayerGoods);
-
-            mYourGoodsPanel = new TradePanelUI(Manager);
-            mYourGoodsPanel.Top = topLabel.Top + topLabel.Height + topLabel.Margins.Bottom;
-            mYourGoodsPanel.Left = topLabel.Left;
-            mYourGoodsPanel.Height = 155;
-            mYourGoodsPanel.BuildItems(mMyGoods, mFaction.FactionGoods, true);
-            Add(mYourGoodsPanel);
-
             // An envoy still on the map has its insult job's claimed items passed along, so
             // CheckOfferedItems can take them into account. An envoy already off the map skips
             // this check.
@@ -66,6 +57,15 @@ namespace Game.GUI
             {
                 mFaction.PlayerGoods.CheckOfferedItems(mFaction.Ambassador.Position, mFaction.FactionGoods, null);
             }
+
+            GetFortGoods(mFaction.PlayerGoods);
+
+            mYourGoodsPanel = new TradePanelUI(Manager);
+            mYourGoodsPanel.Top = topLabel.Top + topLabel.Height + topLabel.Margins.Bottom;
+            mYourGoodsPanel.Left = topLabel.Left;
+            mYourGoodsPanel.Height = 155;
+            mYourGoodsPanel.BuildItems(mMyGoods, mFaction.FactionGoods, true);
+            Add(mYourGoodsPanel);
 
             mBottomLabel = new Label(Manager);
             mBottomLabel.Init();
