@@ -189,17 +189,6 @@ namespace Game.GUI
 
             Add(lb_character_select);
 
-            // Must run before mStockGoodsUI is built, because that list is filled from
-            // mAvailableGoods.
-            PlayerGoodsStepTwo(mFaction.PlayerGoods);
-          
-            mStockGoodsUI = new TradePanelUI(this.Manager);
-            mStockGoodsUI.Top = lb_character_select.Top + lb_character_select.Height + lb_character_select.Margins.Bottom;
-            mStockGoodsUI.Left = lb_character_select.Left;
-            mStockGoodsUI.BuildItems(this.mAvailableGoods, mFaction.FactionGoods, true);
-
-            Add(mStockGoodsUI);
-
             if (mFaction.PlayerEnvoy != null)
             {
                 List<Item> claimedComponents = null;
@@ -221,6 +210,17 @@ namespace Game.GUI
             {
                 mFaction.PlayerGoods.CheckOfferedItems(mFaction.Ambassador.Position, mFaction.FactionGoods, null);
             }
+
+            // Must run before mStockGoodsUI is built, because that list is filled from
+            // mAvailableGoods.
+            PlayerGoodsStepTwo(mFaction.PlayerGoods);
+          
+            mStockGoodsUI = new TradePanelUI(this.Manager);
+            mStockGoodsUI.Top = lb_character_select.Top + lb_character_select.Height + lb_character_select.Margins.Bottom;
+            mStockGoodsUI.Left = lb_character_select.Left;
+            mStockGoodsUI.BuildItems(this.mAvailableGoods, mFaction.FactionGoods, true);
+
+            Add(mStockGoodsUI);
 
             Label lbStockOffering = new Label(this.Manager);
             lbStockOffering.Init();
