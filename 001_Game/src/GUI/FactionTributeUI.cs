@@ -65,13 +65,6 @@ namespace Game.GUI
 			// Non-valuable goods are dropped from the existing offer before the stock list is
 			// built, so their quantities count as available again.
 			this.BuildPlayerItems();
-			this.BuildFactionItems(this.m_faction.PlayerGoods);
-			this.m_factionTradePanel = new TradePanelUI(base.Manager);
-			this.m_factionTradePanel.Top = label.Top + label.Height + label.Margins.Bottom;
-			this.m_factionTradePanel.Left = label.Left;
-			this.m_factionTradePanel.Height = 420;
-			this.m_factionTradePanel.BuildItems(this.m_items, this.m_faction.FactionGoods, false);
-			this.Add(this.m_factionTradePanel);
 			if (this.m_faction.PlayerEnvoy != null && !this.m_faction.PlayerEnvoy.IsOffMap)
 			{
 				claimedComponents = null;
@@ -87,6 +80,13 @@ namespace Game.GUI
 			{
 				this.m_faction.PlayerGoods.CheckOfferedItems(this.m_faction.Ambassador.Position, this.m_faction.FactionGoods, null);
 			}
+			this.BuildFactionItems(this.m_faction.PlayerGoods);
+			this.m_factionTradePanel = new TradePanelUI(base.Manager);
+			this.m_factionTradePanel.Top = label.Top + label.Height + label.Margins.Bottom;
+			this.m_factionTradePanel.Left = label.Left;
+			this.m_factionTradePanel.Height = 420;
+			this.m_factionTradePanel.BuildItems(this.m_items, this.m_faction.FactionGoods, false);
+			this.Add(this.m_factionTradePanel);
 			Label offerAmountYou = new Label(base.Manager);
 			offerAmountYou.Init();
 			offerAmountYou.Margins = new Margins(0, 4, 0, 4);
