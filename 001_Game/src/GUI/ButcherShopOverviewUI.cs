@@ -203,8 +203,7 @@ namespace Game.GUI
 
         /// <summary>
         /// Rewrites row texts in place, in the same key order, so bedroom counts reflect the newly
-        /// set worker without rebuilding the list or changing the selection. It assumes the member
-        /// set is the same as when the rows were built.
+        /// set worker without rebuilding the list or changing the selection.
         /// </summary>
         private void ChangeBedroomCount()
         {
@@ -213,6 +212,14 @@ namespace Game.GUI
 
             foreach (KeyValuePair<uint, Character> c in (from kv in kingdom.Members orderby kv.Key select kv))
             {
+                // Each member is written at its own row; one not listed when the rows were built
+                // has no row.
+                var row = mNullableWorkerIDs.IndexOf(c.Key);
+                if (row < 0)
+                {
+                    continue;
+                }
+                adder = row + Constants.OffsetForDeselectGnoman;
                 if (c.Value.Bedrooms.Count == 0)
                 {
                     comboWorker.Items[adder] = c.Value.Name();
@@ -236,7 +243,8 @@ namespace Game.GUI
             {
                 // Shift the combo index back by the offset to reach the member ID list.
                 var selectedWorkerID = mNullableWorkerIDs[comboWorker.ItemIndex - Constants.OffsetForDeselectGnoman];
-                mWorkshop.SetWorker(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members[selectedWorkerID]);
+                var members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
+                mWorkshop.SetWorker(members.ContainsKey(selectedWorkerID) ? members[selectedWorkerID] : null);
             }
 
             // Runs after SetWorker because assigning a worker can change bedroom counts shown in
