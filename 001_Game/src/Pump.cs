@@ -75,7 +75,7 @@ namespace Game
 
 			GnomanEmpire.Instance.Fortress.TrackConstruction(this);
 
-			if (mEngaged)
+			if (mEngaged || mAcceptingNewConnections)
 				MakeConnections();
 
 			// Adds or removes the pump from the update list according to whether its mechanism
