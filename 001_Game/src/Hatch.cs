@@ -70,7 +70,7 @@ namespace Game
         }
       }
       GnomanEmpire.Instance.Fortress.TrackConstruction(this);
-      if (this.mEngaged)
+      if (this.mEngaged || this.mAcceptingNewConnections)
         this.MakeConnections();
       // Syncs the floor with the current system state right after connections are made.
       this.OnSystemUpdate();
