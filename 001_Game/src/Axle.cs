@@ -74,9 +74,9 @@ namespace Game
                 MapCell cell = map.GetCell(Position);
                 cell.Axle = this;
 
-                // Only an engaged axle joins neighbouring systems, but every axle refreshes its
+                // An engaged or new axle joins neighbouring systems, and every axle refreshes its
                 // system state and is tracked as construction.
-                if (mEngaged)
+                if (mEngaged || mAcceptingNewConnections)
                 {
                     MakeConnections();
                 }
