@@ -27,7 +27,7 @@ namespace Game
 		}
 		public override void Serialize(BinaryWriter writer)
 		{
-			writer.Write(this.mToggleSwitch.ID);
+			writer.Write((this.mToggleSwitch != null) ? this.mToggleSwitch.ID : 0u);
 		}
 	}
 }
