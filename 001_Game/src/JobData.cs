@@ -54,7 +54,7 @@ namespace Game
         {
             // Writes only the ID, so loading depends on the entity already being known to the
             // entity manager.
-            writer.Write(trainingGrounds.ID);
+            writer.Write(trainingGrounds == null ? 0u : trainingGrounds.ID);
         }
     }
 }
