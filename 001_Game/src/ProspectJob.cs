@@ -90,6 +90,11 @@ namespace Game
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Workshop workshop = entityManager.Entity(data.WorkshopID) as Workshop;
 
+            if (workshop == null)
+            {
+                return base.Progress(character, dt);
+            }
+
             // Progress is scaled by workshop efficiency, as with other workshop jobs.
             return base.Progress(character, dt * workshop.Efficiency());
         }
@@ -139,7 +144,9 @@ namespace Game
             // can be found.
             string material = "";
 
-            if (AreComponentsGathered())
+            Prospector w = entityManager.Entity(data.WorkshopID) as Prospector;
+
+            if (w != null && AreComponentsGathered())
             {
                 Fortress f = GnomanEmpire.Instance.Fortress;
                 foreach (Item component in ClaimedComponents)
@@ -148,8 +155,6 @@ namespace Game
                     cell.RemoveObject(component);
                     component.Destroy();
                 }
-
-                Prospector w = entityManager.Entity(data.WorkshopID) as Prospector;
 
                 string springID = "M_Spring";
                 string resID = "M_Resource";
