@@ -165,8 +165,9 @@ namespace Game
             {
                 GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
                 MapCell cell = GnomanEmpire.Instance.Map.GetCell(this.ComponentPosition);
+                Workshop workshop = entityManager.Entity(data.WorkshopID) as Workshop;
                 // Nothing is consumed or produced until every component has been gathered.
-                if (this.AreComponentsGathered())
+                if ((workshop != null) && this.AreComponentsGathered())
                 {
                     List<Item>.Enumerator enumerator;
                     // Components are destroyed only when the recipe converts into a fixed
@@ -188,7 +189,6 @@ namespace Game
                         }
                     }
                     GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-                    Workshop workshop = entityManager.Entity(data.WorkshopID) as Workshop;
                     ItemDef def = gameDefs.ItemDef(data.CraftableItem.ItemID);
                     // This copies the claimed list so that each new item receives the same
                     // component set.
@@ -302,6 +302,10 @@ namespace Game
             }
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Workshop workshop = entityManager.Entity(data.WorkshopID) as Workshop;
+            if (workshop == null)
+            {
+                return base.Progress(character, dt);
+            }
             // Workshop efficiency scales the elapsed time, so a half-efficient workshop progresses
             // at half speed.
             return base.Progress(character, dt * workshop.Efficiency());
