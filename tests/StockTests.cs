@@ -221,5 +221,28 @@ namespace Tests
                     for (int x = area.Left; x <= area.Right; x++)
                         Assert.Same(pile, game.Map.GetCell(new Vector3(x, y, 1)).Designation);
         }
+
+        /// <summary>
+        /// A stock job taking a log into a chest ends with the log gone (used up on the way): the
+        /// chest keeps neither the job nor the slot it held for the log.
+        /// </summary>
+        [Fact]
+        public void AStockJobWhoseItemIsGoneLeavesItsContainerFree()
+        {
+            GnomanEmpire game = GameStart.Game;
+            StockMap(game);
+            Item log = NewItem(game, "Log", "Wood", ItemQuality.Average, new Vector3(2, 1, 1));
+            StorageContainer chest = Shell<StorageContainer>((typeof(StorageContainer), "mStockJobs", new System.Collections.Generic.List<Job>()),
+                (typeof(StorageContainer), "mReservedSlots", 1), (typeof(GameEntity), "m_id", nextID++));
+            chest.Position = new Vector3(4, 4, 1);
+            game.EntityManager.Entities.Add(chest.ID, chest);
+            StockItemJob job = new StockItemJob(chest.Position, log, new StockItemJobData(log.ID, chest.ID));
+            chest.AddStockJob(job);
+
+            game.EntityManager.Entities.Remove(log.ID);
+            job.Complete(null);
+            Assert.Empty(chest.StockJobs);
+            Assert.False(chest.HasReservations());
+        }
     }
 }
