@@ -74,5 +74,15 @@ namespace Tests
             Assert.Equal(6, skill.SkillLevel);
             Assert.Equal(0f, skill.Experience);
         }
+
+        [Fact]
+        public void AHappyGnomesMoodDriftsDownTowardNeutral()
+        {
+            _ = GameStart.Game;
+            var mind = new Mind((Character)null);            // starts at 75, above neutral 50
+
+            mind.Update(10f);                                 // 0.1 a second
+            Assert.Equal(74f, mind.HappinessLevel, 3);
+        }
     }
 }
