@@ -163,5 +163,20 @@ namespace Tests
                 Directory.Delete(mod, true);
             }
         }
+
+        /// <summary>
+        /// A crank, engine or refuel job whose power source no longer loads keeps none; saving it
+        /// again writes the "no entity" ID 0, which loads back as none.
+        /// </summary>
+        [Fact]
+        public void AJobWhosePowerSourceDidNotLoadSavesAgain()
+        {
+            _ = GameStart.Game;
+            var data = new PowersourceJobData(new BinaryReader(new MemoryStream(System.BitConverter.GetBytes(999999u))));
+
+            var saved = new MemoryStream();
+            data.Serialize(new BinaryWriter(saved));
+            Assert.Equal(System.BitConverter.GetBytes(0u), saved.ToArray());
+        }
     }
 }
