@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
@@ -31,7 +32,7 @@ namespace GameLibrary {
                     break;
                 case( "Time" ):
                     float time;
-                    if ( float.TryParse( childNode.InnerText, out time ) ) {
+                    if ( float.TryParse( childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out time ) ) {
                         animFrame.Time = time;
                     }
                     break;
@@ -150,7 +151,7 @@ namespace GameLibrary {
                 switch ( childNode.Name ) {
                 case( "Weight"):
                     float weight;
-                    if ( !float.TryParse( childNode.InnerText, out weight ) ) {
+                    if ( !float.TryParse( childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight ) ) {
                         continue;
                     }
                     weightedSprite.Weight = weight;
