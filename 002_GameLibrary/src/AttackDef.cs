@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
@@ -176,7 +177,7 @@ namespace GameLibrary
                     }
                     case "AttackTime": {
                         float myAttackTime;
-                        if (float.TryParse(childNode.InnerText, out myAttackTime)) {
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out myAttackTime)) {
                             myDef.AttackTime = myAttackTime;
                         }
                         break;
@@ -199,7 +200,7 @@ namespace GameLibrary
                     }
                     case "Weight": {
                         float weight;
-                        if (float.TryParse(childNode.InnerText, out weight)) {
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight)) {
                             myDef.Weight = weight;
                         }
                         break;
@@ -213,7 +214,7 @@ namespace GameLibrary
                     }
                     case "DamageScale": {
                         float damageScale;
-                        if (float.TryParse(childNode.InnerText, out damageScale)) {
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out damageScale)) {
                             myDef.DamageScale = damageScale;
                         }
                         break;
