@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
@@ -90,7 +91,7 @@ namespace GameLibrary
                         foreach (string degree in degrees)
                         {
                             float angle;
-                            if (!float.TryParse(degree.Trim(), out angle)) continue;
+                            if (!float.TryParse(degree.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out angle)) continue;
                             corpses.Add(angle);
                         }
                         break;
