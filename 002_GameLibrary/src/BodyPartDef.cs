@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 using System.Xml;
@@ -97,14 +98,14 @@ namespace GameLibrary
                         break;
                     case "Thickness":
                         float thickness;
-                        if (float.TryParse(childNode.InnerText, out thickness))
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out thickness))
                         {
                             def.Thickness = thickness;
                         }
                         break;
                     case "ToHitWeight":
                         float toHit;
-                        if (float.TryParse(childNode.InnerText, out toHit))
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out toHit))
                         {
                             def.ToHitWeight = toHit;
                         }
@@ -235,7 +236,7 @@ namespace GameLibrary
                     // Size stays 0 when it is missing or does not parse.
                     case "Size":
                         float size;
-                        if (float.TryParse(childNode.InnerText, out size))
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out size))
                         {
                             def.Size = size;
                         }
