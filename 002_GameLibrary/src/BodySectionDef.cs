@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;
@@ -60,7 +61,7 @@ namespace GameLibrary
                     // of failing the load.
                     case "DrawOrder":
                         float drawOrder;
-                        if (float.TryParse(childNode.InnerText, out drawOrder))
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out drawOrder))
                         {
                             def.DrawOrder = drawOrder;
                         }
@@ -174,7 +175,7 @@ namespace GameLibrary
                         break;
                     case "ToHitWeight":
                         float toHitWeight;
-                        if (float.TryParse(childNode.InnerText, out toHitWeight))
+                        if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out toHitWeight))
                         {
                             def.ToHitWeight = toHitWeight;
                         }
