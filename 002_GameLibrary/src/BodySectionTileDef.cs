@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 
@@ -77,7 +78,7 @@ namespace GameLibrary
                         break;
                     case "Weight":
                         float weight;
-                        if (!float.TryParse(childXmlNode.InnerText, out weight)) continue;
+                        if (!float.TryParse(childXmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight)) continue;
                         details.Weight = weight;
                         break;
                     case "UseSkinColor":
