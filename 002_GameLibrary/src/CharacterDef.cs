@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -36,9 +37,7 @@ namespace GameLibrary
                         break;
                     case "RandomWeight":
                         float w;
-                        // float.TryParse uses the current culture, so the decimal separator in the
-                        // data must match it.
-                        if (float.TryParse(current.InnerText, out w))
+                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out w))
                             data.RandomWeight = w;
                         break;
                 }
