@@ -1,6 +1,7 @@
 namespace GameLibrary
 {
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Xml;
 
 	using Microsoft.Xna.Framework.Content;
@@ -150,7 +151,7 @@ namespace GameLibrary
 							float result;
 							// A value that fails to parse leaves the previous value (the default
 							// 0) rather than throwing.
-							if (float.TryParse(node.InnerText, out result) == true)
+							if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result) == true)
 							{
 								obj.Value = result;
 							}
@@ -200,7 +201,7 @@ namespace GameLibrary
 					case Strings.THICKNESS:
 						{
 							float result;
-							if (float.TryParse(node.InnerText, out result) == true)
+							if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result) == true)
 							{
 								obj.Thickness = result;
 							}
