@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
@@ -93,14 +94,14 @@ namespace GameLibrary
                         }
                     case "DefendTime": {
                             float defendTime;
-                            if (float.TryParse(childNode.InnerText, out defendTime)) {
+                            if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out defendTime)) {
                                 myDef.DefendTime = defendTime;
                             }
                             break;
                         }
                     case "AttackDelay": {
                             float attackDelay;
-                            if (float.TryParse(childNode.InnerText, out attackDelay)) {
+                            if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out attackDelay)) {
                                 myDef.AttackDelay = attackDelay;
                             }
                             break;
