@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 
@@ -46,7 +47,7 @@ namespace GameLibrary
 					case "Weight":
 					{
 						float t_float;
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_StartingItem.Weight = t_float; }
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_StartingItem.Weight = t_float; }
 						break;
 					}
 				}
@@ -241,9 +242,8 @@ namespace GameLibrary
 					case "BaseCombatValue":
 					{
 						float t_float;
-						// float.TryParse without a culture uses the current culture. Text that
-						// does not parse under it leaves the default of 3.
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_RaceClassDef.BaseCombatValue = t_float; }
+						// Text that does not parse leaves the default of 3.
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_RaceClassDef.BaseCombatValue = t_float; }
 						break;
 					}
 					case "Attribute":
@@ -358,7 +358,7 @@ namespace GameLibrary
 					case "BaseCombatValue":
 					{
 						float t_float;
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_SquadDef.BaseCombatValue = t_float; }
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_SquadDef.BaseCombatValue = t_float; }
 						break;
 					}
 					case "Type":
@@ -488,10 +488,9 @@ namespace GameLibrary
 					}
 					case "Chance":
 					{
-						// The default of 75 is kept when Chance is missing or does not parse under
-						// the current culture.
+						// The default of 75 is kept when Chance is missing or does not parse.
 						float t_float;
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_TradeGood.Chance = t_float; }
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_TradeGood.Chance = t_float; }
 						break;
 					}
 				}
@@ -543,13 +542,13 @@ namespace GameLibrary
 					case "BuyModifier":
 					{
 						float t_float;
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_TradeModifier.BuyModifier = t_float; }
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_TradeModifier.BuyModifier = t_float; }
 						break;
 					}
 					case "SellModifier":
 					{
 						float t_float;
-						if ( float.TryParse( v_xmlNode.InnerText, out t_float ) ) { v_TradeModifier.SellModifier = t_float; }
+						if ( float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out t_float ) ) { v_TradeModifier.SellModifier = t_float; }
 						break;
 					}
 				}
@@ -673,47 +672,47 @@ namespace GameLibrary
 					}
 					case "StartingTime":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.StartingTime );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.StartingTime );
 						break;
 					}
 					case "SecondsBeforeStartAttacking":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.SecondsBeforeStartAttacking );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.SecondsBeforeStartAttacking );
 						break;
 					}
 					case "MinDayForRepeatSpawn":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.MinDayForRepeatSpawn );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.MinDayForRepeatSpawn );
 						break;
 					}
 					case "WealthModifier":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.WealthModifier );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.WealthModifier );
 						break;
 					}
 					case "WealthModifierDivisor":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.WealthModifierDivisor );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.WealthModifierDivisor );
 						break;
 					}
 					case "PopulationModifier":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationModifier );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.PopulationModifier );
 						break;
 					}
 					case "BaseStrength":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.BaseStrength );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.BaseStrength );
 						break;
 					}
 					case "PopulationSpawnBase":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationSpawnBase );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.PopulationSpawnBase );
 						break;
 					}
 					case "PopulationSpawnScale":
 					{
-						float.TryParse( v_xmlNode.InnerText, out v_FactionDef.PopulationSpawnScale );
+						float.TryParse( v_xmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v_FactionDef.PopulationSpawnScale );
 						break;
 					}
 					case "InitialSpawnTime":
