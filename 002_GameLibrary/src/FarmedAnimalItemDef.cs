@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 
@@ -78,12 +79,12 @@ namespace GameLibrary
                         break;
                     case "RegrowRateMin":
                         float rmin;
-                        if (!float.TryParse(childXmlNode.InnerText, out rmin)) continue;
+                        if (!float.TryParse(childXmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out rmin)) continue;
                         def.RegrowRateMin = rmin;
                         break;
                     case "RegrowRateMax":
                         float rmax;
-                        if (!float.TryParse(childXmlNode.InnerText, out rmax)) continue;
+                        if (!float.TryParse(childXmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out rmax)) continue;
                         def.RegrowRateMax = rmax;
                         break;
                     case "Gender":
