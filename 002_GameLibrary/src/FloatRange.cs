@@ -18,7 +18,7 @@ namespace GameLibrary
 			foreach ( System.Xml.XmlNode v_xmlNode in xmlNode.ChildNodes )
 			{
 				float t_float;
-				if ( !float.TryParse( v_xmlNode.InnerText, out t_float ) ) continue;
+				if ( !float.TryParse( v_xmlNode.InnerText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out t_float ) ) continue;
 				if ( v_xmlNode.Name == "Min" ) v_FloatRange.Min = t_float;
 				else if ( v_xmlNode.Name == "Max" ) v_FloatRange.Max = t_float;
 			}
