@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 using System.Xml;
@@ -76,7 +77,7 @@ namespace GameLibrary
 				case "Thickness":
 				{
 					float thickness;
-					if (float.TryParse(xmlNode2.InnerText, out thickness))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out thickness))
 					{
 						itemDef.Thickness = thickness;
 					}
@@ -94,7 +95,7 @@ namespace GameLibrary
 				case "BaseValue":
 				{
 					float baseValue;
-					if (float.TryParse(xmlNode2.InnerText, out baseValue))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out baseValue))
 					{
 						itemDef.BaseValue = baseValue;
 					}
@@ -103,7 +104,7 @@ namespace GameLibrary
 				case "Value":
 				{
 					float value;
-					if (float.TryParse(xmlNode2.InnerText, out value))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 					{
 						itemDef.Value = value;
 					}
@@ -121,7 +122,7 @@ namespace GameLibrary
 				case "WeaponSize":
 				{
 					float weaponSize;
-					if (float.TryParse(xmlNode2.InnerText, out weaponSize))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weaponSize))
 					{
 						itemDef.WeaponSize = weaponSize;
 					}
@@ -130,7 +131,7 @@ namespace GameLibrary
 				case "CombatRatingModifier":
 				{
 					float combatRatingModifier;
-					if (float.TryParse(xmlNode2.InnerText, out combatRatingModifier))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out combatRatingModifier))
 					{
 						itemDef.CombatRatingModifier = combatRatingModifier;
 					}
@@ -151,7 +152,7 @@ namespace GameLibrary
 				case "EquippedMovePenalty":
 				{
 					float equippedMovePenalty;
-					if (float.TryParse(xmlNode2.InnerText, out equippedMovePenalty))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedMovePenalty))
 					{
 						itemDef.EquippedMovePenalty = equippedMovePenalty;
 					}
@@ -160,7 +161,7 @@ namespace GameLibrary
 				case "EquippedJobPenalty":
 				{
 					float equippedJobPenalty;
-					if (float.TryParse(xmlNode2.InnerText, out equippedJobPenalty))
+					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedJobPenalty))
 					{
 						itemDef.EquippedJobPenalty = equippedJobPenalty;
 					}
