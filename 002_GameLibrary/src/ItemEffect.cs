@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework.Content;
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace GameLibrary
@@ -35,9 +36,7 @@ namespace GameLibrary
                         break;
                     case "Amount":
                         float amount;
-                        // float.TryParse uses the current culture, so the decimal separator
-                        // follows the machine's settings.
-                        if (float.TryParse(node.InnerText, out amount))
+                        if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out amount))
                         {
                             obj.Amount = amount;
                         }
