@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -39,7 +40,7 @@ namespace GameLibrary
 
                         case "SkillIncreaseScale":
                             float skillIncreaseScale;
-                            if (!float.TryParse(childNode.InnerText, out skillIncreaseScale))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out skillIncreaseScale))
                                 continue;
                             ScaledSkill.SkillIncreaseScale = skillIncreaseScale;
                             break;
@@ -108,7 +109,7 @@ namespace GameLibrary
 
                         case "SkillIncreaseScale":
                             float skillIncreaseScale;
-                            if (!float.TryParse(childNode.InnerText, out skillIncreaseScale))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out skillIncreaseScale))
                                 continue;
                             jobSetting.SkillIncreaseScale = skillIncreaseScale;
                             break;
@@ -135,7 +136,7 @@ namespace GameLibrary
 
                         case "Time":
                             float time;
-                            if (!float.TryParse(childNode.InnerText, out time))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out time))
                                 continue;
                             jobSetting.Time = time;
                             break;
