@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework.Content;
 using System.Xml;
+using System.Globalization;
 
 namespace GameLibrary
 {
@@ -40,16 +41,14 @@ namespace GameLibrary
                         break;
                     case "Viscosity":
                         float viscosity;
-                        // TryParse uses the current culture, so a decimal written as "0.5" may
-                        // fail to parse under a comma-decimal locale and leave the field at 0.
-                        if (float.TryParse(xmlChild.InnerText, out viscosity))
+                        if (float.TryParse(xmlChild.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out viscosity))
                         {
                             newLiquidDef.Viscosity = viscosity;
                         }
                         break;
                     case "Compression":
                         float compression;
-                        if (float.TryParse(xmlChild.InnerText, out compression))
+                        if (float.TryParse(xmlChild.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out compression))
                         {
                             newLiquidDef.Compression = compression;
                         }
