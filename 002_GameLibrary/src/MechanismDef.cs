@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -65,7 +66,7 @@ namespace GameLibrary
                         float power;
                         // A value that fails to parse leaves the previous value in place, so Power
                         // stays 0 unless a valid number is given.
-                        if (float.TryParse(node.InnerText, out power))
+                        if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out power))
                             mechanismDef.Power = power;
                         break;
                     case "FuelItemID":
@@ -105,9 +106,9 @@ namespace GameLibrary
                             float x, y, z;
                             // A triple with an unparsable number is dropped, while the other
                             // triples are still kept.
-                            if (float.TryParse(splitString[i], out x) &&
-                                float.TryParse(splitString[i+1], out y) &&
-                                float.TryParse(splitString[i+2], out z))
+                            if (float.TryParse(splitString[i], NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+                                float.TryParse(splitString[i+1], NumberStyles.Float, CultureInfo.InvariantCulture, out y) &&
+                                float.TryParse(splitString[i+2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
                             {
                                 connectionCells.Add(new Vector3(x, y, z));
                             }
