@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -36,7 +37,7 @@ namespace GameLibrary
                     case "Weight":
                         {
                             float factor;
-                            if (float.TryParse(childNode.InnerText, out factor))
+                            if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out factor))
                             {
                                 result.Weight = factor;
                             }
