@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -112,9 +113,7 @@ namespace GameLibrary
 
                     case "Value":
                         float result;
-                        // TryParse uses the current culture. On a machine that uses a comma as the
-                        // decimal separator, "1.5" may fail or read differently.
-                        if (float.TryParse(subXmlNode.InnerText, out result))
+                        if (float.TryParse(subXmlNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                         {
                             value = result;
                         }
@@ -146,16 +145,16 @@ namespace GameLibrary
             }
 
             float x;
-            if (float.TryParse(values[0], out x))
+            if (float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
             {
                 float y;
-                if (float.TryParse(values[1], out y))
+                if (float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                 {
                     float z;
-                    if (float.TryParse(values[2], out z))
+                    if (float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
                     {
                         float w;
-                        if (float.TryParse(values[3], out w))
+                        if (float.TryParse(values[3], NumberStyles.Float, CultureInfo.InvariantCulture, out w))
                         {
                             vector4 = new Vector4(x, y, z, w);
                             return true;
@@ -183,10 +182,10 @@ namespace GameLibrary
             }
 
             float x;
-            if (float.TryParse(values[0], out x))
+            if (float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
             {
                 float y;
-                if (float.TryParse(values[1], out y))
+                if (float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                 {
                     vector2 = new Vector2(x, y);
                     return true;
