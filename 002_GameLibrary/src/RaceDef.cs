@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -77,7 +78,7 @@ namespace GameLibrary
                     case "SpriteID":                               raceVisual.SpriteID = node.InnerText;                                break;
                     // An unparsable value leaves the field at its initialiser default, so a bad
                     // entry keeps the default instead of failing the load.
-                    case "Weight":                           { float v;  if (float.TryParse(node.InnerText, out v)) raceVisual.Weight = v;                  }    break;
+                    case "Weight":                           { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceVisual.Weight = v;                  }    break;
                     case "SkinColorTemplateIndex":           { int v;    if (int.TryParse(node.InnerText, out v))   raceVisual.SkinColorTemplateIndex = v;  }    break;
                     case "SkinColor":                              raceVisual.SkinColors.Add(WeightedColor.ParseXML(node));             break;
                     case "HairColor":                              raceVisual.HairColors.Add(WeightedColor.ParseXML(node));             break;
@@ -232,34 +233,34 @@ namespace GameLibrary
                     case "RaceVisual":                             raceVisuals.Add(RaceVisual.ParseXML(node));                        break;
                     // A missing or unparsable number leaves the field at its initialiser value,
                     // which is 0 or false for fields with no initialiser.
-                    case "MoveSpeed":                        { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.MoveSpeed = v;                  }    break;
-                    case "Size":                             { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.Size = v;                       }    break;
+                    case "MoveSpeed":                        { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.MoveSpeed = v;                  }    break;
+                    case "Size":                             { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.Size = v;                       }    break;
                     case "CastLightRadius":                  { int v;    if (int.TryParse(node.InnerText, out v))   raceDef.CastLightRadius = v;            }    break;
                     case "SightRadius":                      { int v;    if (int.TryParse(node.InnerText, out v))   raceDef.SightRadius = v;                }    break;
                     case "CombatSightRadius":                { int v;    if (int.TryParse(node.InnerText, out v))   raceDef.CombatSightRadius = v;          }    break;
-                    case "DodgeTime":                        { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.DodgeTime = v;                  }    break;
-                    case "BaseAttackDelay":                  { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.BaseAttackDelay = v;            }    break;
-                    case "ExhaustionTime":                   { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.ExhaustionTime = v;             }    break;
-                    case "RestTime":                         { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.RestTime = v;                   }    break;
-                    case "TiredLevel":                       { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.TiredLevel = v;                 }    break;
-                    case "PassOutLevel":                     { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.PassOutLevel = v;               }    break;
-                    case "HungerRate":                       { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.HungerRate = v;                 }    break;
-                    case "FoodRatio":                        { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.FoodRatio = v;                  }    break;
-                    case "HungerLevel":                      { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.HungerLevel = v;                }    break;
-                    case "StarvationLevel":                  { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.StarvationLevel = v;            }    break;
-                    case "ThirstRate":                       { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.ThirstRate = v;                 }    break;
-                    case "DrinkRatio":                       { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.DrinkRatio = v;                 }    break;
-                    case "ThirstLevel":                      { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.ThirstLevel = v;                }    break;
-                    case "DyingOfThirstLevel":               { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.DyingOfThirstLevel = v;          }    break;                                              
-                    case "BloodLossRate":                    { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.BloodLossRate = v;              }    break;
+                    case "DodgeTime":                        { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.DodgeTime = v;                  }    break;
+                    case "BaseAttackDelay":                  { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.BaseAttackDelay = v;            }    break;
+                    case "ExhaustionTime":                   { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.ExhaustionTime = v;             }    break;
+                    case "RestTime":                         { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.RestTime = v;                   }    break;
+                    case "TiredLevel":                       { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.TiredLevel = v;                 }    break;
+                    case "PassOutLevel":                     { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.PassOutLevel = v;               }    break;
+                    case "HungerRate":                       { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.HungerRate = v;                 }    break;
+                    case "FoodRatio":                        { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.FoodRatio = v;                  }    break;
+                    case "HungerLevel":                      { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.HungerLevel = v;                }    break;
+                    case "StarvationLevel":                  { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.StarvationLevel = v;            }    break;
+                    case "ThirstRate":                       { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.ThirstRate = v;                 }    break;
+                    case "DrinkRatio":                       { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.DrinkRatio = v;                 }    break;
+                    case "ThirstLevel":                      { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.ThirstLevel = v;                }    break;
+                    case "DyingOfThirstLevel":               { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.DyingOfThirstLevel = v;          }    break;                                              
+                    case "BloodLossRate":                    { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.BloodLossRate = v;              }    break;
                     case "HealingItemID":                          raceDef.HealingItemID = node.InnerText;                              break;                                              
                     case "ZombieVirusCarrier":               { bool v;   if (bool.TryParse(node.InnerText, out v)) raceDef.ZombieVirusCarrier = v;           }    break;
                     case "BodyID":                                 raceDef.BodyID = node.InnerText;                                     break;                                              
                     case "Livestock":                        { bool v;   if (bool.TryParse(node.InnerText, out v)) raceDef.Livestock = v;                   }    break;
                     // A bad value keeps the default of 6.
                     case "PastureSpace":                       { int v;  if (int.TryParse(node.InnerText, out v)) raceDef.PastureSpace = v;                  }    break;
-                    case "GestationTimeMin":                 { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.GestationTimeMin = v;            }    break;
-                    case "GestationTimeMax":                 { float v;  if (float.TryParse(node.InnerText, out v)) raceDef.GestationTimeMax = v;            }    break;
+                    case "GestationTimeMin":                 { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.GestationTimeMin = v;            }    break;
+                    case "GestationTimeMax":                 { float v;  if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) raceDef.GestationTimeMax = v;            }    break;
                     case "AdditionalDiet":                         ParseXMLHelper.StringFloatDictionary(node, raceDef.AdditionalDiet);  break;
                 }
             }
