@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -35,7 +36,7 @@ namespace GameLibrary
                     // than throwing.
                     case "Weight":
                         float weight;
-                        if (float.TryParse(node.InnerText, out weight))
+                        if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
                         {
                             wm.Weight = weight;
                         }
