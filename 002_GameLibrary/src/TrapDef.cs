@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;
 using System.Xml;
+using System.Globalization;
 using GameLibrary;
 
 namespace GameLibrary
@@ -37,12 +38,12 @@ namespace GameLibrary
                         break;
                     case "AttackSpeed":
                         float attackSpeed;
-                        if (float.TryParse(node.InnerText, out attackSpeed))
+                        if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out attackSpeed))
                             trapDef.AttackSpeed = attackSpeed;
                         break;
                     case "WeaponSize":
                         float weaponSize;
-                        if (float.TryParse(node.InnerText, out weaponSize))
+                        if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weaponSize))
                             trapDef.WeaponSize = weaponSize;
                         break;
                     case "WeaponDef":
