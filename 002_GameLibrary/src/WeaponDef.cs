@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -184,49 +185,49 @@ namespace GameLibrary
                             float point;
                             // continue jumps to the next child node, so the bad value is skipped
                             // and the field keeps its default.
-                            if (!float.TryParse(childNode.InnerText, out point))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out point))
                                 continue;
                             weaponDef.Point = point;
                             break;
 
                         case "PenetrationDepth":
                             float penetrationDepth;
-                            if (!float.TryParse(childNode.InnerText, out penetrationDepth))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out penetrationDepth))
                                 continue;
                             weaponDef.PenetrationDepth = penetrationDepth;
                             break;
 
                         case "Edge":
                             float edge;
-                            if (!float.TryParse(childNode.InnerText, out edge))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out edge))
                                 continue;
                             weaponDef.Edge = edge;
                             break;
 
                         case "BluntModifier":
                             float bluntModifier = 0;
-                            if (!float.TryParse(childNode.InnerText, out bluntModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out bluntModifier))
                                 continue;
                             weaponDef.BluntModifier = bluntModifier;
                             break;
 
                         case "ProjectileModifier":
                             float projectileModifier;
-                            if (!float.TryParse(childNode.InnerText, out projectileModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out projectileModifier))
                                 continue;
                             weaponDef.ProjectileModifier = projectileModifier;
                             break;
 
                         case "VelocityModifier":
                             float velocityModifier;
-                            if (!float.TryParse(childNode.InnerText, out velocityModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out velocityModifier))
                                 continue;
                             weaponDef.VelocityModifier = velocityModifier;
                             break;
 
                         case "KnockbackModifier":
                             float knockbackModifier;
-                            if (!float.TryParse(childNode.InnerText, out knockbackModifier))
+                            if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out knockbackModifier))
                                 continue;
                             weaponDef.KnockbackModifier = knockbackModifier;
                             break;
