@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -36,7 +37,7 @@ namespace GameLibrary
                         break;
                     case "Weight":
                         float num;
-                        if (float.TryParse(current.InnerText, out num))
+                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                             data.Weight = num;
                         break;
                 }
