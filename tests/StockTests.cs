@@ -244,5 +244,32 @@ namespace Tests
             Assert.Empty(chest.StockJobs);
             Assert.False(chest.HasReservations());
         }
+
+        /// <summary>
+        /// A save of 0.9.18 holds no stock records and no food count: piles, the old tracked-group
+        /// count and capacity, next pile ID.
+        /// </summary>
+        [Fact]
+        public void AStockOfA0_9_18SaveLoads()
+        {
+            GnomanEmpire game = GameStart.Game;
+            uint version = game.LoadingSaveVersion;
+            game.LoadingSaveVersion = (uint)Game.Version.V0_9_18;
+            try
+            {
+                MemoryStream saved = new MemoryStream();
+                BinaryWriter w = new BinaryWriter(saved);
+                w.Write(0); w.Write(0); w.Write(0); w.Write(0u);
+                saved.Position = 0;
+                StockManager stock = new StockManager(new BinaryReader(saved));
+
+                stock.OnSerializationComplete();
+                Assert.Empty(stock.Stockpiles);
+            }
+            finally
+            {
+                game.LoadingSaveVersion = version;
+            }
+        }
     }
 }
