@@ -131,5 +131,37 @@ namespace Tests
             GnomeWorkTests.Walk(cow);
             GnomeWorkTests.AssertStopsIn("Game.Body.EatFood", Record.Exception(() => pasture.Execute(cow, 0.1f)));
         }
+
+        /// <summary>
+        /// A uniform's head slot of any material takes the materials in the order the settings list
+        /// them: a helm of a later material does not beat the one worn, the worn one beats it.
+        /// </summary>
+        [Fact]
+        public void AUniformPrefersTheHelmOfTheEarlierListedMaterial()
+        {
+            GnomeWorkTests.MakeFortress();
+            var slot = (EquipmentSlot)RuntimeHelpers.GetUninitializedObject(typeof(EquipmentSlot));
+            slot.mItemID = "Helm";
+            slot.mMaterialID = EquipmentSlot.MaterialNone;
+            slot.mQuality = ItemQuality.Poor;
+            slot.mAtLeastQuality = true;
+            var uniform = (Uniform)RuntimeHelpers.GetUninitializedObject(typeof(Uniform));
+            GnomeWorkTests.Set(uniform, "mEquipmentSlots", new[] { slot });
+            Dictionary<string, List<string>> allowed = GameStart.Game.GameDefs.UniformSettings.AllowedMaterialsPerItemIDs;
+            allowed["Helm"] = new List<string> { "Iron", "Wood" };
+            try
+            {
+                Item iron = NewItem("Helm", new Vector3(2, 4, 1));
+                GnomeWorkTests.Set(iron, "mHistory", new ItemHistory("Helm", "Iron"));
+                Item wood = NewItem("Helm", new Vector3(2, 4, 1));
+
+                Assert.False(uniform.IsItemBetter(null, wood, iron, EquipmentType.Head));
+                Assert.True(uniform.IsItemBetter(null, iron, wood, EquipmentType.Head));
+            }
+            finally
+            {
+                allowed.Remove("Helm");
+            }
+        }
     }
 }
