@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using GameLibrary;
 using Xunit;
@@ -48,6 +49,23 @@ namespace Tests
             Assert.Equal(new[] { "Axe", "Sword", "Axe" }, settings.Weapons);
             Assert.Equal(2, settings.Any1HWeapon.Count);
             Assert.Equal(new[] { "Iron" }, settings.Any1HWeapon[0]);
+        }
+
+        [Fact]
+        public void AmmoWithADecimalPointReadsTheSameWhereTheCultureUsesADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                AmmoDef def = AmmoDef.ParseXML(Node("<ItemDef><AmmoID>Bolt</AmmoID><Point>0.5</Point></ItemDef>"));
+
+                Assert.Equal(0.5f, def.Point);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
