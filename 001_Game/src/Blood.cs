@@ -48,8 +48,8 @@ namespace Game
         {
             mCharacterID = reader.ReadUInt32();
             // Saves from before version 3 stored a single tile ID. That ID is matched against the
-            // big sprite sets first, then the little ones, to find the set containing it. mSprites
-            // stays null if none matches.
+            // big sprite sets first, then the little ones, to find the set containing it. If none
+            // matches, the stain gets no sprites.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 3)
             {
                 GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
@@ -83,6 +83,10 @@ namespace Game
                         if (mSprites != null)
                             break;
                     }
+                }
+                if (mSprites == null)
+                {
+                    mSprites = new SpriteDesc[0];
                 }
             }
             else
