@@ -178,5 +178,23 @@ namespace Tests
             data.Serialize(new BinaryWriter(saved));
             Assert.Equal(System.BitConverter.GetBytes(0u), saved.ToArray());
         }
+
+        [Fact]
+        public void ASaveTakenAfterAnEntityIsSpawnedAndDeletedInOneTickLoads()
+        {
+            GnomanEmpire game = GameStart.Game;
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            JobBoardTests.FloorMap(game, 3);
+            var saver = new GameEntityManager();
+            var entity = new GameEntity(new Microsoft.Xna.Framework.Vector3(1, 1, 0));
+            saver.SpawnEntity(entity);
+            saver.DeleteEntityImmediate(entity);
+            var saved = new MemoryStream();
+            saver.Serialize(new BinaryWriter(saved));
+
+            var loaded = new GameEntityManager(new BinaryReader(new MemoryStream(saved.ToArray())));
+
+            Assert.Empty(loaded.Entities);
+        }
     }
 }
