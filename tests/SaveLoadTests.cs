@@ -196,5 +196,38 @@ namespace Tests
 
             Assert.Empty(loaded.Entities);
         }
+
+        /// <summary>
+        /// Saves before version 3 name one sprite per grass layer and per blood stain; the shipped
+        /// settings hold none of them.
+        /// </summary>
+        [Fact]
+        public void GrassAndBloodOfASaveBeforeWeightedSpritesSaveAgain()
+        {
+            GnomanEmpire game = GameStart.Game;
+            uint version = game.LoadingSaveVersion;
+            game.LoadingSaveVersion = 2;
+            try
+            {
+                var saved = new MemoryStream();
+                var w = new BinaryWriter(saved);
+                w.Write(11u); w.Write(2);                                           // next ID, entities
+                w.Write((int)GameEntityType.Grass);
+                w.Write(7u); w.Write(false); w.Write(1); w.Write(1); w.Write(0);   // ID, deleted, position
+                w.Write(1f); w.Write(0); w.Write(0);                               // care, tile, detail tile
+                w.Write((int)GameEntityType.Blood);
+                w.Write(9u); w.Write(false); w.Write(2); w.Write(1); w.Write(0);
+                w.Write(3u); w.Write(0); w.Write(0); w.Write(5f);                  // character, tile, flip, duration
+                for (int list = 0; list < 6; list++) w.Write(0);
+                var loaded = new GameEntityManager(new BinaryReader(new MemoryStream(saved.ToArray())));
+
+                Assert.Equal(2, loaded.Entities.Count);
+                loaded.Serialize(new BinaryWriter(new MemoryStream()));
+            }
+            finally
+            {
+                game.LoadingSaveVersion = version;
+            }
+        }
     }
 }
