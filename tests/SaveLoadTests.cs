@@ -229,5 +229,31 @@ namespace Tests
                 game.LoadingSaveVersion = version;
             }
         }
+
+        [Fact]
+        public void ALocalModWhoseDependencyListHasABlankLineLoadsItsDefs()
+        {
+            GnomanEmpire game = GameStart.Game;
+            string mod = Path.Combine("ModFolders", "T30Mod");
+            Directory.CreateDirectory(Path.Combine(mod, "Defs"));
+            File.WriteAllText(Path.Combine(mod, "Defs", "materials.xml"),
+                "<Defs><ItemDef><ID>T30Ore</ID><Strength>3</Strength></ItemDef></Defs>");
+            File.WriteAllText(Path.Combine(mod, "dependencies.txt"), "\r\n");
+            GameDefs defs = game.GameDefs;
+            try
+            {
+                defs.ModFolder = mod;
+                defs.SteamWorkshopItemID = 0;
+                defs.ReadDefs(false);
+
+                Assert.True(defs.Materials.ContainsKey("T30Ore"));
+            }
+            finally
+            {
+                defs.ModFolder = "";
+                defs.ReadDefs(false);
+                Directory.Delete(mod, true);
+            }
+        }
     }
 }
