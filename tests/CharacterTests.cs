@@ -84,5 +84,29 @@ namespace Tests
             mind.Update(10f);                                 // 0.1 a second
             Assert.Equal(74f, mind.HappinessLevel, 3);
         }
+
+        /// <summary>Casts light as a character's sight and a torch do, noting each cell it reaches.</summary>
+        sealed class Eye : GameEntity
+        {
+            public readonly System.Collections.Generic.List<Microsoft.Xna.Framework.Vector3> Seen = new();
+            public Eye(Microsoft.Xna.Framework.Vector3 position) : base(position) { }
+            public void Look(int radius) { CastLight(radius); }
+            protected override void VisibleCell(MapCell cell, Microsoft.Xna.Framework.Vector3 position) { Seen.Add(position); }
+        }
+
+        [Fact]
+        public void SightOnOpenGroundReachesEveryCellWithinItsRadius()
+        {
+            GnomanEmpire game = GameStart.Game;
+            JobBoardTests.FloorMap(game, 7);
+            var eye = new Eye(new Microsoft.Xna.Framework.Vector3(3, 3, 0));
+
+            eye.Look(3);
+
+            for (int y = 0; y < 7; y++)
+                for (int x = 0; x < 7; x++)
+                    if ((x - 3) * (x - 3) + (y - 3) * (y - 3) < 9)
+                        Assert.Contains(new Microsoft.Xna.Framework.Vector3(x, y, 0), eye.Seen);
+        }
     }
 }
