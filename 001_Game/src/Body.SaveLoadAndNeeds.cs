@@ -144,8 +144,8 @@ namespace Game
             {
                 while (enumerator9.MoveNext())
                 {
-                    float num1 = enumerator9.Current;
-                    writer.Write(num1);
+                    float productionLevel = enumerator9.Current;
+                    writer.Write(productionLevel);
                 }
             }
             writer.Write(this.m_PregnancyStage);
@@ -185,10 +185,10 @@ namespace Game
             this.m_Character = (entityManager.Entity(this.m_LoadIndex) as Character);
             // An ID that does not resolve to an Item is skipped without notice. The item list can
             // therefore come back shorter than the list that was saved.
-            foreach (uint num1 in this.m_HeldItemIDs)
+            foreach (uint heldItemID in this.m_HeldItemIDs)
             {
-                GameEntity gameEntity = entityManager.Entity(num1);
-                Item item = gameEntity as Item;
+                GameEntity entity = entityManager.Entity(heldItemID);
+                Item item = entity as Item;
                 if (item != null)
                 {
                     this.m_HeldItems.Add(item);
@@ -196,27 +196,27 @@ namespace Game
             }
             // The temporary ID list is no longer needed once the items are resolved.
             this.m_HeldItemIDs = null;
-            foreach (uint num2 in this.m_EquippedItemIDs)
+            foreach (uint equippedItemID in this.m_EquippedItemIDs)
             {
-                GameEntity gameEntity2 = entityManager.Entity(num2);
-                Item item2 = gameEntity2 as Item;
-                if (item2 != null)
+                GameEntity entity = entityManager.Entity(equippedItemID);
+                Item item = entity as Item;
+                if (item != null)
                 {
                     // Worn items add their movement and job penalties to running totals. The
                     // totals only come out right if they start from the values that were loaded.
-                    this.m_MovementPenalty += item2.MovementPenalty();
-                    this.m_JobPenalty += item2.JobPenalty();
-                    this.m_EquippedItems.Add(item2);
+                    this.m_MovementPenalty += item.MovementPenalty();
+                    this.m_JobPenalty += item.JobPenalty();
+                    this.m_EquippedItems.Add(item);
                 }
             }
             this.m_EquippedItemIDs = null;
-            foreach (uint num3 in this.m_ItemsToDropIDs)
+            foreach (uint droppedItemID in this.m_ItemsToDropIDs)
             {
-                GameEntity gameEntity3 = entityManager.Entity(num3);
-                Item item3 = gameEntity3 as Item;
-                if (item3 != null)
+                GameEntity entity = entityManager.Entity(droppedItemID);
+                Item item = entity as Item;
+                if (item != null)
                 {
-                    this.m_ItemsToDrop.Add(item3);
+                    this.m_ItemsToDrop.Add(item);
                 }
             }
             this.m_ItemsToDropIDs = null;
@@ -234,29 +234,29 @@ namespace Game
             // Removes any weapon that has no item but has at least one attack needing ammo. After
             // a RemoveAt the index is not advanced, because the next weapon has shifted into that
             // slot.
-            int num5 = 0;
-            while (num5 < this.m_HeldWeapons.Count)
+            int weaponIndex = 0;
+            while (weaponIndex < this.m_HeldWeapons.Count)
             {
-                if (this.m_HeldWeapons[num5].Item == null)
+                if (this.m_HeldWeapons[weaponIndex].Item == null)
                 {
-                    bool flag = false;
-                    AttackDef[] attackMoves = this.m_HeldWeapons[num5].AttackMoves;
+                    bool needsAmmo = false;
+                    AttackDef[] attackMoves = this.m_HeldWeapons[weaponIndex].AttackMoves;
                     for (int index = 0; index < attackMoves.Length; ++index)
                     {
                         AttackDef attackDef = attackMoves[index];
                         if (attackDef.RequiresAmmo)
                         {
-                            flag = true;
+                            needsAmmo = true;
                             break;
                         }
                     }
-                    if (flag)
+                    if (needsAmmo)
                     {
-                        this.m_HeldWeapons.RemoveAt(num5);
+                        this.m_HeldWeapons.RemoveAt(weaponIndex);
                         continue;
                     }
                 }
-                ++num5;
+                ++weaponIndex;
             }
             // Each saved slot is set from its ID. If the ID no longer resolves to an Item, the
             // slot stays present but holds null.
@@ -265,8 +265,8 @@ namespace Game
                 while (enumerator7.MoveNext())
                 {
                     KeyValuePair<EquipmentType, uint> current = enumerator7.Current;
-                    GameEntity gameEntity4 = entityManager.Entity(current.Value);
-                    this.m_EquipmentSlotItems[current.Key] = (gameEntity4 as Item);
+                    GameEntity entity = entityManager.Entity(current.Value);
+                    this.m_EquipmentSlotItems[current.Key] = (entity as Item);
                 }
             }
             this.m_EquippedItemLoaded = null;

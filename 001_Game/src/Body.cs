@@ -314,12 +314,12 @@ namespace Game
             {
                 if (this.m_EquipmentSlotItems.Count > 0)
                 {
-                    int num = 1;
+                    int slotCount = 1;
                     if (GnomanEmpire.Instance.LoadingSaveVersion >= 80U)
                     {
-                        num = this.m_EquipmentSlotItems.Count;
+                        slotCount = this.m_EquipmentSlotItems.Count;
                     }
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < slotCount; i++)
                     {
                         // The slot type and item ID are kept as raw pairs rather than Item
                         // objects, the same way the held and equipped lists keep only IDs at this
