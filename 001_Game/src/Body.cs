@@ -330,8 +330,7 @@ namespace Game
             }
             // The blood-loss alert is refreshed only while the body has some consciousness level
             // above zero.
-            bool flag = this.AbilityLevel(BodyFunction.Thought) > 0;
-            if (flag)
+            if (this.AbilityLevel(BodyFunction.Thought) > 0)
             {
                 this.ChangeBloodLossAlert(HealthStatusAilment.BloodLoss);
             }
