@@ -128,13 +128,13 @@ namespace Game
 		{
 			if (construction != null && (construction.OwnedBy == null || construction.OwnedBy == this))
 			{
-				bool flag = construction.Properties.HasFlag(ConstructionProperty.CanSitOn);
-				if (this.CanReach(construction.Position, flag))
+				bool canSitOn = construction.Properties.HasFlag(ConstructionProperty.CanSitOn);
+				if (this.CanReach(construction.Position, canSitOn))
 				{
 					MapCell mapCell = construction.Cell();
 					// Furniture that can be sat on is never claimed, so several characters may
 					// share it; any other furniture must be unclaimed.
-					if (!flag)
+					if (!canSitOn)
 					{
 						if (construction.Claimed)
 						{
@@ -171,9 +171,9 @@ namespace Game
 				new Vector3(0f, 0f, -1f),
 				new Vector3(0f, 0f, 1f)
 			};
-			foreach (Vector3 vector in array)
+			foreach (Vector3 offset in array)
 			{
-				MapCell cell = GnomanEmpire.Instance.Map.GetCell(vector + foodConstruction.Position);
+				MapCell cell = GnomanEmpire.Instance.Map.GetCell(offset + foodConstruction.Position);
 				if (cell != null && cell.HasEmbeddedWall() && cell.EmbeddedWall.EffectAmount(ItemEffectType.Sit) > 0f)
 				{
 					return true;
@@ -205,11 +205,11 @@ namespace Game
 						{
 							return false;
 						}
-						bool flag = construction.Properties.HasFlag(ConstructionProperty.CanSitOn);
+						bool canSitOn = construction.Properties.HasFlag(ConstructionProperty.CanSitOn);
 						MapCell mapCell = construction.Cell();
 						// Non-seat furniture counts only if this character holds the claim on it,
 						// so an unclaimed bed or table returns false.
-						if (!flag && construction.ClaimedBy != this)
+						if (!canSitOn && construction.ClaimedBy != this)
 						{
 							return false;
 						}
@@ -332,47 +332,47 @@ namespace Game
 
 		public int CastLightRadius()
 		{
-			float num = (float)this.RaceDef.CastLightRadius;
+			float radius = (float)this.RaceDef.CastLightRadius;
 			foreach (Item item in this.mBody.HeldItems)
 			{
 				// The effect amount is truncated to a whole number before comparing, so a held
 				// light of 3.9 counts as 3; only an item brighter than the best so far is doubled
 				// for a Torchbearer.
-				float num2 = (int)item.EffectAmount(ItemEffectType.LightSource);
-				if (num2 > num)
+				float itemRadius = (int)item.EffectAmount(ItemEffectType.LightSource);
+				if (itemRadius > radius)
 				{
 					SquadPosition squadPosition = this.SquadPosition();
 					if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Scout)
 					{
-						num2 *= 2f;
+						itemRadius *= 2f;
 					}
-					num = num2;
+					radius = itemRadius;
 				}
 			}
 			// Example: radius 4 with a multiplier of 0.6 gives Math.Round(2.4), which is 2.
-			return (int)Math.Round((double)(num * this.FormationVisionBonus()));
+			return (int)Math.Round((double)(radius * this.FormationVisionBonus()));
 		}
 
 		public void CheckSurroundings()
 		{
 			Map map = GnomanEmpire.Instance.Map;
 			this.removeRoomVisibility();
-			int num = this.CastLightRadius();
-			if (num > 0)
+			int lightRadius = this.CastLightRadius();
+			if (lightRadius > 0)
 			{
 				bool isHuge = this.mBody.StatusEffects.ContainsKey(HealthStatusAilment.Werebeast);
 				// A Werebeast status replaces the computed radius with 512, but only when the
 				// computed radius is above zero.
-				this.CastLight(isHuge ? 512 : num);
+				this.CastLight(isHuge ? 512 : lightRadius);
 			}
 			SquadPosition squadPosition = this.SquadPosition();
 			Character character = this.checkForHostileCharacters();
-			Character character2 = this.GetSquadLeaderTarget();
+			Character leaderTarget = this.GetSquadLeaderTarget();
 			// A candidate from the second lookup replaces the first only if it is not a squad mate
 			// and can be targeted; squad mates are left to the training path below.
-			if (character2 != null && (this.mSquad == null || !this.mSquad.Members.Contains(character2)) && this.CanTarget(character2))
+			if (leaderTarget != null && (this.mSquad == null || !this.mSquad.Members.Contains(leaderTarget)) && this.CanTarget(leaderTarget))
 			{
-				character = character2;
+				character = leaderTarget;
 			}
 			if (character != null)
 			{

@@ -167,8 +167,8 @@ namespace Game
 			}
 			GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
 			// The second sleep argument is never below 1.
-			float num = Math.Max(this.mBody.RestLevel + 1f, 1f);
-			this.mBody.Sleep(5f, num);
+			float level = Math.Max(this.mBody.RestLevel + 1f, 1f);
+			this.mBody.Sleep(5f, level);
 			this.mMind.AdjustHappiness(-1f);
 		}
 
@@ -257,7 +257,7 @@ namespace Game
 			{
 				return 1f;
 			}
-			float num = 1f;
+			float multiplier = 1f;
 			switch (characterSquadPosition.Perk)
 			{
 				case SquadPositionPerk.Commander:
@@ -267,7 +267,7 @@ namespace Game
 						ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(weapon.Item.ItemID);
 						if (itemDef.TwoHanded && this.mBody.EquippedItems.Count == 0)
 						{
-							num += 0.1f;
+							multiplier += 0.1f;
 						}
 					}
 					break;
@@ -278,7 +278,7 @@ namespace Game
 					{
 						// This replaces the multiplier. Brawling skill 50 gives 1.5 when nothing
 						// is equipped or held.
-						num = 1f + SkillLevel(CharacterSkillType.Brawling.ToString()) / 100f;
+						multiplier = 1f + SkillLevel(CharacterSkillType.Brawling.ToString()) / 100f;
 					}
 					break;
 				}
@@ -288,14 +288,14 @@ namespace Game
 					{
 						// LengthSquared is compared directly against 0.75 of the attack range's Y
 						// component.
-						float num2 = (this.mCurrentTarget.Position - this.Position).LengthSquared();
-						float num3 = (float)((double)attack.AttackRange.Y * 0.75);
-						if (num2 > num3)
+						float distanceSquared = (this.mCurrentTarget.Position - this.Position).LengthSquared();
+						float rangeSquared = (float)((double)attack.AttackRange.Y * 0.75);
+						if (distanceSquared > rangeSquared)
 						{
-							// This replaces the multiplier rather than adding to it. With num3 = 6
-							// and num2 = 9 it gives (3/6)·(10/3) + 1/3 = 2. Just past the
+							// This replaces the multiplier rather than adding to it. With rangeSquared = 6
+							// and distanceSquared = 9 it gives (3/6)·(10/3) + 1/3 = 2. Just past the
 							// threshold the neutral multiplier is kept.
-							num = Math.Max(num, (num2 - num3) / num3 * (10.0f/3.0f) + (1.0f/3.0f));
+							multiplier = Math.Max(multiplier, (distanceSquared - rangeSquared) / rangeSquared * (10.0f/3.0f) + (1.0f/3.0f));
 						}
 					}
 					break;
@@ -304,7 +304,7 @@ namespace Game
 				{
 					if (this.mCurrentTarget != null && this.mCurrentTarget.Body.StatusEffects.ContainsKey(HealthStatusAilment.Flanked))
 					{
-						num += 0.05f;
+						multiplier += 0.05f;
 					}
 					break;
 				}
@@ -312,7 +312,7 @@ namespace Game
 				{
 					if (this.IsCharging() && this.mCurrentTarget.CurrentTarget != this)
 					{
-						num += 0.15f;
+						multiplier += 0.15f;
 					}
 					break;
 				}
@@ -322,11 +322,11 @@ namespace Game
 					// partisan as the attacking weapon.
 					if (weapon.Item?.ItemID == ItemID.Partisan.ToString() && this.mBody.HeldItems.Count == 2 && (this.mBody.HeldItems[0].ItemID == ItemID.Partisan.ToString() && this.mBody.HeldItems[1].ItemID == ItemID.Shield.ToString() || this.mBody.HeldItems[0].ItemID == ItemID.Shield.ToString() && this.mBody.HeldItems[1].ItemID == ItemID.Partisan.ToString()))
 					{
-						float num2 = (this.mCurrentTarget.Position - this.Position).LengthSquared();
+						float distanceSquared = (this.mCurrentTarget.Position - this.Position).LengthSquared();
 						// A squared distance below 3 means the target is within about 1.73 tiles.
-						if (num2 < 3f)
+						if (distanceSquared < 3f)
 						{
-							num += 0.1f;
+							multiplier += 0.1f;
 						}
 					}
 					break;
@@ -334,17 +334,17 @@ namespace Game
 			}
 			// Perk bonuses are scaled by the commander bonus and then by one formation bonus,
 			// chosen by range.
-			num *= this.mSquad.CommanderDamageBonus(this);
+			multiplier *= this.mSquad.CommanderDamageBonus(this);
 			// A maximum range above 2 counts as ranged for the formation bonus.
 			if (this.mBody.MaxRange() > 2f)
 			{
-				num *= this.mSquad.FormationRangedDamageBonus();
+				multiplier *= this.mSquad.FormationRangedDamageBonus();
 			}
 			else
 			{
-				num *= this.mSquad.FormationMeleeDamageBonus();
+				multiplier *= this.mSquad.FormationMeleeDamageBonus();
 			}
-			return num;
+			return multiplier;
 		}
 
 		private float FormationMoveSpeedBonus()

@@ -81,8 +81,8 @@ namespace Game
             weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.LavaMaterialID;
             // Damage grows with lava depth. For example, a liquid amount of 3 gives 3 * 50 = 150.
             Attack attack = new Attack(weapon, weapon.AttackMoves[0], mapCell.Liquid.Amount * 50f, 0f);
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> hitEffects = new List<string>();
+            List<string> statusEffects = new List<string>();
             StringBuilder stringBuilder = new StringBuilder();
             if (!HasUniqueName())
             {
@@ -90,8 +90,8 @@ namespace Game
             }
             StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} falls into the lava!", Name());
             BodySection bodySection = mBody.RandomSection(null);
-            mBody.Damage(attack, bodySection, ref list, ref list2);
-            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
+            mBody.Damage(attack, bodySection, ref hitEffects, ref statusEffects);
+            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
             // Fetch the log again here because the stored log may belong to an earlier fight. Only
             // this creature's id is passed, since lava has no opposing party.
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
@@ -129,10 +129,10 @@ namespace Game
         {
             MapCell mapCell = Cell();
             float z = Position.Z;
-            int num = (int)(z - mFallTarget.Z);
+            int fallHeight = (int)(z - mFallTarget.Z);
             // Lethal fall. Anyone hit below still takes impact damage, but the faller is killed
             // without a damage roll.
-            if (num > 7)
+            if (fallHeight > 7)
             {
                 // Count > 1 guarantees some other character is in the cell, so the retry loop
                 // below ends. It keeps redrawing until the pick is not the faller itself.
@@ -144,7 +144,7 @@ namespace Game
                     {
                     }
                     // The victim's impact damage scales with the same drop height.
-                    entLandedOn.EntityLandedOnCharacter(this, num);
+                    entLandedOn.EntityLandedOnCharacter(this, fallHeight);
                 }
                 StringBuilder stringBuilder = new StringBuilder();
                 if (!HasUniqueName())
@@ -160,7 +160,7 @@ namespace Game
                 // above is the only report.
                 BodyPartItem entry = Killed();
             }
-            else if (num > 2)
+            else if (fallHeight > 2)
             {
                 if (mapCell.Characters.Count > 1)
                 {
@@ -169,7 +169,7 @@ namespace Game
                     for (entLandedOn2 = characters2[mRand.Next(characters2.Count)]; entLandedOn2 == this; entLandedOn2 = characters2[mRand.Next(characters2.Count)])
                     {
                     }
-                    entLandedOn2.EntityLandedOnCharacter(this, num);
+                    entLandedOn2.EntityLandedOnCharacter(this, fallHeight);
                 }
                 // The ground counts as the weapon. Its material comes from the natural floor
                 // first, then a constructed embedded floor, and dirt when neither is present.
@@ -187,10 +187,10 @@ namespace Game
                     weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.DirtMaterialID;
                 }
                 // The speed term grows with height. For example, a 6-level drop gives 60.
-                Attack attack = new Attack(weapon, weapon.AttackMoves[0], 50f, (float)num * 10f);
-                List<string> list = new List<string>();
-                List<string> list2 = new List<string>();
-                List<BodySection> list3 = new List<BodySection>();
+                Attack attack = new Attack(weapon, weapon.AttackMoves[0], 50f, (float)fallHeight * 10f);
+                List<string> hitEffects = new List<string>();
+                List<string> statusEffects = new List<string>();
+                List<BodySection> landingSections = new List<BodySection>();
                 // Collect unsevered sections that have an unsevered moving-function neighbour,
                 // plus those neighbours. Landing damage then lands on legs and what joins them. A
                 // neighbour can be added more than once, which raises its odds in the random pick.
@@ -202,10 +202,10 @@ namespace Game
                         {
                             if ((bodySection2.Status & BodySectionStatus.Severed) == 0 && bodySection2.HasFunction(GameLibrary.BodyFunction.Motor))
                             {
-                                list3.Add(bodySection2);
-                                if (!list3.Contains(bodySection))
+                                landingSections.Add(bodySection2);
+                                if (!landingSections.Contains(bodySection))
                                 {
-                                    list3.Add(bodySection);
+                                    landingSections.Add(bodySection);
                                 }
                             }
                         }
@@ -219,9 +219,9 @@ namespace Game
                 StringBuilder stringBuilder6 = stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
                 // With nothing found, for example when every moving section is severed, fall back
                 // to the first body section. This assumes the body has at least one section.
-                BodySection bodySection3 = (list3.Count <= 0) ? mBody.BodySections[0] : list3[mRand.Next(list3.Count)];
-                mBody.Damage(attack, bodySection3, ref list, ref list2);
-                List<CombatMessage> collection = CombatMessages(stringBuilder4.ToString(), list, list2);
+                BodySection bodySection3 = (landingSections.Count <= 0) ? mBody.BodySections[0] : landingSections[mRand.Next(landingSections.Count)];
+                mBody.Damage(attack, bodySection3, ref hitEffects, ref statusEffects);
+                List<CombatMessage> collection = CombatMessages(stringBuilder4.ToString(), hitEffects, statusEffects);
                 mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 foreach (CombatMessage item in collection)
                 {
@@ -284,10 +284,10 @@ namespace Game
             // Damage speed scales with height. For example, a 6-level drop gives 300, five times
             // the faller's own ground hit at the same height.
             Attack attack = new Attack(weapon, attackDef, 50f, (float)fallHeight * 50f);
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> hitEffects = new List<string>();
+            List<string> statusEffects = new List<string>();
             BodySection bodySection = mBody.RandomSection(null);
-            mBody.Damage(attack, bodySection, ref list, ref list2);
+            mBody.Damage(attack, bodySection, ref hitEffects, ref statusEffects);
             StringBuilder stringBuilder = new StringBuilder();
             StringBuilder stringBuilder2 = stringBuilder.AppendFormat("{0} fell on ", weapon.Name);
             if (!HasUniqueName())
@@ -295,7 +295,7 @@ namespace Game
                 StringBuilder stringBuilder3 = stringBuilder.Append("the ");
             }
             StringBuilder stringBuilder4 = stringBuilder.AppendFormat("{0}!", Name());
-            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
+            List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
             Character character = entWeapon as Character;
             // When a character fell, the log is shared by both parties so the event appears in one
             // fight record.
@@ -352,8 +352,8 @@ namespace Game
         {
             Weapon weapon = new Weapon(trap);
             Attack attack = new Attack(weapon, weapon.AttackMoves[mRand.Next(weapon.AttackMoves.Length)], 50f, trap.AttackSpeed());
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> hitEffects = new List<string>();
+            List<string> statusEffects = new List<string>();
             BodySection bodySection = mBody.RandomSection(null);
             StringBuilder stringBuilder = new StringBuilder();
             if (!HasUniqueName())
@@ -364,18 +364,18 @@ namespace Game
             // by appending "s".
             StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} {1}s for {2}", Name(), attack.AttackDef.Verb, weapon.Name);
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
-            // DefendAttack fills list with the defence details used in the message that follows.
-            if (DefendAttack(trap.AttackSkill(), attack, bodySection, ref list))
+            // DefendAttack fills hitEffects with the defence details used in the message that follows.
+            if (DefendAttack(trap.AttackSkill(), attack, bodySection, ref hitEffects))
             {
                 StringBuilder stringBuilder4 = stringBuilder.Append(", but ");
                 if (!HasUniqueName())
                 {
                     StringBuilder stringBuilder5 = stringBuilder.Append("the ");
                 }
-                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} block{1} it", Name(), list[0]);
-                if (list.Count > 0)
+                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} block{1} it", Name(), hitEffects[0]);
+                if (hitEffects.Count > 0)
                 {
-                    StringBuilder stringBuilder7 = stringBuilder.AppendFormat(" with {0}", list[0]);
+                    StringBuilder stringBuilder7 = stringBuilder.AppendFormat(" with {0}", hitEffects[0]);
                 }
                 StringBuilder stringBuilder8 = stringBuilder.Append(".");
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Defended, stringBuilder.ToString()));
@@ -386,8 +386,8 @@ namespace Game
             }
             else
             {
-                mBody.Damage(attack, bodySection, ref list, ref list2);
-                List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), list, list2);
+                mBody.Damage(attack, bodySection, ref hitEffects, ref statusEffects);
+                List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
                 foreach (CombatMessage item in collection)
                 {
                     mCombatLog.Add(item);

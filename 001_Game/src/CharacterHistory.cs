@@ -111,10 +111,10 @@ namespace Game
             mFactionID = reader.ReadUInt32();
             // The class is stored as a squad position and a class position inside the faction
             // definition, not as an ID. A second int follows only when the first is above zero.
-            int num = reader.ReadInt32();
-            if (num > 0)
+            int squadIndex = reader.ReadInt32();
+            if (squadIndex > 0)
             {
-                int num2 = reader.ReadInt32();
+                int classIndex = reader.ReadInt32();
                 // The faction must already be loaded. If it is missing, the class index is
                 // consumed but no class is set.
                 Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(this.FactionID);
@@ -125,20 +125,20 @@ namespace Game
                     // factions.
                     if (GnomanEmpire.Instance.LoadingSaveVersion < 16u && faction.FactionDef.Type == GameLibrary.FactionType.EnemyCiv)
                     {
-                        Faction.ConvertGoblinIndices(ref num, ref num2);
+                        Faction.ConvertGoblinIndices(ref squadIndex, ref classIndex);
                     }
                     else if (GnomanEmpire.Instance.LoadingSaveVersion < 14u)
                     {
                         if (faction.FactionDef.Type == GameLibrary.FactionType.Beetle)
                         {
-                            Faction.ConvertBeetleIndices(ref num, ref num2);
+                            Faction.ConvertBeetleIndices(ref squadIndex, ref classIndex);
                         }
                         else if (faction.FactionDef.Type == GameLibrary.FactionType.Subteranean)
                         {
-                            Faction.ConvertSubteraneanIndices(ref num, ref num2);
+                            Faction.ConvertSubteraneanIndices(ref squadIndex, ref classIndex);
                         }
                     }
-                    this.mRaceClassDef = faction.FactionDef.Squads[num].Classes[num2];
+                    this.mRaceClassDef = faction.FactionDef.Squads[squadIndex].Classes[classIndex];
                 }
             }
             mGender = (GenderType)reader.ReadInt32();
@@ -165,10 +165,10 @@ namespace Game
             }
             // Kills are stored only as victim IDs because the victims' histories may not be loaded
             // yet. They are resolved into mKills by OnSerializationComplete.
-            int num3 = reader.ReadInt32();
-            this.mKillIDs = new List<uint>(num3);
-            this.mKills = new Dictionary<uint, CharacterHistory>(num3);
-            for (int k = 0; k < num3; k++)
+            int killCount = reader.ReadInt32();
+            this.mKillIDs = new List<uint>(killCount);
+            this.mKills = new Dictionary<uint, CharacterHistory>(killCount);
+            for (int k = 0; k < killCount; k++)
             {
                 mKillIDs.Add(reader.ReadUInt32());
             }
@@ -187,9 +187,9 @@ namespace Game
             {
                 if (reader.ReadBoolean())
                 {
-                    int num4 = reader.ReadInt32();
-                    mTemplateMaterialIDs = new string[num4];
-                    for (int l = 0; l < num4; l++)
+                    int materialCount = reader.ReadInt32();
+                    mTemplateMaterialIDs = new string[materialCount];
+                    for (int l = 0; l < materialCount; l++)
                     {
                         mTemplateMaterialIDs[l] = ((Material)reader.ReadInt32()).ToString();
                     }
@@ -197,9 +197,9 @@ namespace Game
             }
             else if (reader.ReadBoolean())
             {
-                int num5 = reader.ReadInt32();
-                mTemplateMaterialIDs = new string[num5];
-                for (int m = 0; m < num5; m++)
+                int materialCount = reader.ReadInt32();
+                mTemplateMaterialIDs = new string[materialCount];
+                for (int m = 0; m < materialCount; m++)
                 {
                     mTemplateMaterialIDs[m] = reader.ReadString();
                 }
@@ -304,59 +304,59 @@ namespace Game
         /// </summary>
         private void ReadLegacySkills(BinaryReader reader)
         {
-            CharacterSkill[] array = new CharacterSkill[19];
+            CharacterSkill[] skills = new CharacterSkill[19];
             if (GnomanEmpire.Instance.LoadingSaveVersion < 2u)
             {
                 if (GnomanEmpire.Instance.LoadingSaveVersion < 1u)
                 {
                     // Version 0 stored 15 skills (indices 0 to 14). Initialize0To1 fills 15 to 17,
                     // then Initialize1To2 rerolls 10 and 15.
-                    for (int i = 0; i < array.Length - 4; i++)
+                    for (int i = 0; i < skills.Length - 4; i++)
                     {
-                        array[i] = new CharacterSkill(reader);
+                        skills[i] = new CharacterSkill(reader);
                     }
-                    this.Initialize0To1(array);
+                    this.Initialize0To1(skills);
                 }
                 else
                 {
-                    for (int j = 0; j < array.Length - 3; j++)
+                    for (int j = 0; j < skills.Length - 3; j++)
                     {
-                        array[j] = new CharacterSkill(reader);
+                        skills[j] = new CharacterSkill(reader);
                     }
                 }
-                this.Initialize1To2(array);
+                this.Initialize1To2(skills);
             }
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 5u)
             {
                 // Versions 2 to 4 stored 17 skills. Index 8 and then index 14 are rerolled.
-                for (int k = 0; k < array.Length - 2; k++)
+                for (int k = 0; k < skills.Length - 2; k++)
                 {
-                    array[k] = new CharacterSkill(reader);
+                    skills[k] = new CharacterSkill(reader);
                 }
-                this.Initialize2To3(array);
-                this.Initialize3To4(array);
+                this.Initialize2To3(skills);
+                this.Initialize3To4(skills);
             }
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 6u)
             {
-                for (int l = 0; l < array.Length - 1; l++)
+                for (int l = 0; l < skills.Length - 1; l++)
                 {
-                    array[l] = new CharacterSkill(reader);
+                    skills[l] = new CharacterSkill(reader);
                 }
-                this.Initialize3To4(array);
+                this.Initialize3To4(skills);
             }
             else
             {
-                for (int m = 0; m < array.Length; m++)
+                for (int m = 0; m < skills.Length; m++)
                 {
-                    array[m] = new CharacterSkill(reader);
+                    skills[m] = new CharacterSkill(reader);
                 }
             }
             this.mSkills = new Dictionary<string, CharacterSkill>();
-            for (int n = 0; n < array.Length; n++)
+            for (int n = 0; n < skills.Length; n++)
             {
-                // Keys are the enum names by array position, so reordering CharacterSkillType
+                // Keys are the enum names by skills position, so reordering CharacterSkillType
                 // would mislabel legacy skills.
-                this.mSkills.Add(((CharacterSkillType)n).ToString(), array[n]);
+                this.mSkills.Add(((CharacterSkillType)n).ToString(), skills[n]);
             }
         }
 
@@ -487,17 +487,17 @@ namespace Game
         /// </summary>
         private void SetGender(RaceDef raceDef)
         {
-            float num = 1f;
+            float totalWeight = 1f;
             foreach (GenderDef genderDef in raceDef.Genders)
             {
-                num += genderDef.RandomWeight;
+                totalWeight += genderDef.RandomWeight;
             }
-            float num2 = (float)GnomanEmpire.Instance.Rand.NextDouble() * num;
-            float num3 = 1f;
+            float roll = (float)GnomanEmpire.Instance.Rand.NextDouble() * totalWeight;
+            float cumulativeWeight = 1f;
             foreach (GenderDef genderDef2 in raceDef.Genders)
             {
-                num3 += genderDef2.RandomWeight;
-                if (num2 < num3)
+                cumulativeWeight += genderDef2.RandomWeight;
+                if (roll < cumulativeWeight)
                 {
                     this.mGender = genderDef2.Gender;
                     return;
@@ -744,10 +744,10 @@ namespace Game
             {
                 keyValuePair.Value.ApplyPenalty(0.1f);
             }
-            CharacterAttribute[] array = this.mAttributes;
-            for (int i = 0; i < array.Length; i++)
+            CharacterAttribute[] attributes = this.mAttributes;
+            for (int i = 0; i < attributes.Length; i++)
             {
-                CharacterAttribute characterAttribute = array[i];
+                CharacterAttribute characterAttribute = attributes[i];
                 characterAttribute.ApplyPenalty(0.1f);
             }
         }
