@@ -18,7 +18,7 @@ namespace Game
             // ID and is left null when no entity matches.
             if (this.m_Character == null)
             {
-                writer.Write(0u);
+                writer.Write(GameEntity.INVALID);
             }
             else
             {
@@ -163,7 +163,7 @@ namespace Game
                     writer.Write((int)item.Key);
                     if (item.Value == null)
                     {
-                        writer.Write(0u);
+                        writer.Write(GameEntity.INVALID);
                     }
                     else
                     {

@@ -552,7 +552,7 @@ namespace Game{
 			writer.Write(this.mHasBeenSpotted);
 			//NO COMBAT LOG in save file.
 			if(this.mGoalEntity == null){
-				writer.Write((uint)0);
+				writer.Write(GameEntity.INVALID);
 			}
 			else{
 				writer.Write(this.mGoalEntity.ID);
@@ -560,7 +560,7 @@ namespace Game{
 			if(this.mClaimedBy == null){
 				// The claimant ID is written as 0 when there is no claimant, matching the check on
 				// load.
-				writer.Write((uint)0);//cannot have 0 character ID.
+				writer.Write(GameEntity.INVALID);//cannot have 0 character ID.
 			}
 			else{
 				writer.Write(this.mClaimedBy.ID);
