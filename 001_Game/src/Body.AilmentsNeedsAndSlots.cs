@@ -42,7 +42,7 @@ namespace Game
                         {
                             // The cast to object makes the type test run against the runtime type
                             // of CharacterDef.
-                            if ((object)m_Character is Automaton)
+                            if (m_Character is Automaton)
                             {
                                 reasons.Add("intense brain damage");
                             }
@@ -167,7 +167,7 @@ namespace Game
             // selection pass below, or the draw range and the running sums will not line up.
             foreach (BodySection section in BodySections)
             {
-                if (!((Enum)section.Status).HasFlag(BodySectionStatus.Severed) && !((Enum)section.Status).HasFlag(BodySectionStatus.Essential))
+                if (!section.Status.HasFlag(BodySectionStatus.Severed) && !section.Status.HasFlag(BodySectionStatus.Essential))
                 {
                     float weight = section.ToHitWeight;
                     if (squadPosition != null)
@@ -188,7 +188,7 @@ namespace Game
             float currentSum = 0.1f;
             foreach (BodySection section in BodySections)
             {
-                if (!((Enum)section.Status).HasFlag(BodySectionStatus.Severed) && !((Enum)section.Status).HasFlag(BodySectionStatus.Essential))
+                if (!section.Status.HasFlag(BodySectionStatus.Severed) && !section.Status.HasFlag(BodySectionStatus.Essential))
                 {
                     float weight = section.ToHitWeight;
                     if (squadPosition != null)

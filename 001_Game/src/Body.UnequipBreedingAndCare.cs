@@ -716,7 +716,7 @@ namespace Game
         {
             // Keys are copied to a list so they can be indexed; display order follows the
             // dictionary's key order.
-            List<HealthStatusAilment> ailments = Enumerable.ToList<HealthStatusAilment>((IEnumerable<HealthStatusAilment>)this.m_StatusEffects.Keys);
+            List<HealthStatusAilment> ailments = Enumerable.ToList<HealthStatusAilment>(this.m_StatusEffects.Keys);
             if (ailments.Count == 0)
             {
                 return null;

@@ -34,7 +34,7 @@ namespace Game
             m_BloodLevel -= m_BleedingLevel * m_Character.RaceDef.BloodLossRate * dt;
             // The death threshold is drawn fresh each frame from the 1.8 to 1.4 range, so the
             // exact point of death from blood loss varies between frames.
-            if ( (float)m_BloodLevel < GnomanEmpire.Instance.RandomInRange( 1.8f, 1.4f ) )
+            if ( m_BloodLevel < GnomanEmpire.Instance.RandomInRange( 1.8f, 1.4f ) )
             {
                 m_IsDead = true;
                 return m_IsIncapacitated;
@@ -382,7 +382,7 @@ namespace Game
                     return 1.0f;
             }
 
-            return (float)m_BodyFunctionsModifiers[ bodyFunction ] / (float)m_BodyFunctions[ bodyFunction ];
+            return (float)m_BodyFunctionsModifiers[ bodyFunction ] / m_BodyFunctions[ bodyFunction ];
         }
         
         public float MoveSpeed()

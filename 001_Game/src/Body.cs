@@ -113,7 +113,7 @@ namespace Game
             }
             else
             {
-                string templateMaterialID = this.m_Character.TemplateMaterialIDs[(int)raceVisual.SkinColorTemplateIndex];
+                string templateMaterialID = this.m_Character.TemplateMaterialIDs[raceVisual.SkinColorTemplateIndex];
                 skintColor = GnomanEmpire.Instance.GameDefs.MaterialDef(templateMaterialID).Color;
             }
             // Components are truncated to int, so 200.7 becomes 200, and XNA's int Color
@@ -216,8 +216,8 @@ namespace Game
             new BodySection(this, bodyDef.MainBody, "", reader);
 
             this.m_RaceVisualIndex = reader.ReadInt32();
-            this.m_SkinColor = new Color((int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
-            this.m_HairColor = new Color((int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
+            this.m_SkinColor = new Color((int)reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
+            this.m_HairColor = new Color((int)reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
 
             this.m_IsDead = reader.ReadBoolean();
             int count = reader.ReadInt32();
@@ -395,14 +395,14 @@ namespace Game
         /// The comparison is strict, so a rest level exactly at TiredLevel is not tired.
         /// ShouldPassOut includes its threshold.
         /// </summary>
-        public bool IsTired { get { return (double)this.m_RestLevel < (double)this.m_Character.RaceDef.TiredLevel; } }
+        public bool IsTired { get { return this.m_RestLevel < this.m_Character.RaceDef.TiredLevel; } }
 
         /// <summary>
         /// This is true at zero and also at any negative rest level.
         /// </summary>
-        public bool IsExhausted { get { return (double)this.m_RestLevel <= 0.0; } }
+        public bool IsExhausted { get { return this.m_RestLevel <= 0.0; } }
 
-        public bool ShouldPassOut { get { return (double)this.m_RestLevel <= (double)this.m_Character.RaceDef.PassOutLevel; } }
+        public bool ShouldPassOut { get { return this.m_RestLevel <= this.m_Character.RaceDef.PassOutLevel; } }
 
         public float HungerLevel { get { return this.m_HungerLevel; } }
 
