@@ -360,7 +360,7 @@ namespace Game
                 // Each pass of this loop drops the character by GameConstants.Fact2 in Z and takes
                 // GameConstants.Fact4 back off the accumulator. Falling stops at the first cell
                 // that is walkable or has a floor, so one frame can fall several cells.
-                while ( mMoveProgress > 1.0f / ( (float)GameConstants.PathingFPS ) )
+                while ( mMoveProgress > 1.0f / GameConstants.PathingFPS )
                 {
                     mMoveProgress -= GameConstants.Fact4;
                     MoveTo( new Vector3( Position.X, Position.Y, Position.Z - GameConstants.Fact2 ), true );

@@ -236,7 +236,7 @@ namespace Game
 			{
 				// The mood bonus scales with the level after the increase, for example 5 × level 3
 				// = 15.
-				this.mMind.AdjustHappiness(5f * (float)this.SkillLevel(id));
+				this.mMind.AdjustHappiness(5f * this.SkillLevel(id));
 			}
 		}
 
@@ -295,7 +295,7 @@ namespace Game
 			if (this.mHistory.IncreaseAttribute(attribute, xp))
 			{
 				// This bonus uses the attribute's delta level rather than its raw level.
-				this.mMind.AdjustHappiness(5f * (float)this.AttributeDeltaLevel(attribute));
+				this.mMind.AdjustHappiness(5f * this.AttributeDeltaLevel(attribute));
 			}
 		}
 
@@ -332,7 +332,7 @@ namespace Game
 
 		public int CastLightRadius()
 		{
-			float radius = (float)this.RaceDef.CastLightRadius;
+			float radius = this.RaceDef.CastLightRadius;
 			foreach (Item item in this.mBody.HeldItems)
 			{
 				// The effect amount is truncated to a whole number before comparing, so a held

@@ -139,7 +139,7 @@ namespace Game
 				PersonalQuarters personalQuarters = Cell().Designation as PersonalQuarters;
 				if (personalQuarters != null && personalQuarters.Owner == this)
 				{
-					addedLevel *= (float)personalQuarters.TotalWorth();
+					addedLevel *= personalQuarters.TotalWorth();
 				}
 				// Diminishing return on sleep quality. With restoration 1 and personal quarters
 				// worth 10000, 10000^0.25 = 10, so the level is 1 + 10/10 = 2. That gives 0.5 for
@@ -289,7 +289,7 @@ namespace Game
 						// LengthSquared is compared directly against 0.75 of the attack range's Y
 						// component.
 						float distanceSquared = (this.mCurrentTarget.Position - this.Position).LengthSquared();
-						float rangeSquared = (float)((double)attack.AttackRange.Y * 0.75);
+						float rangeSquared = (float)(attack.AttackRange.Y * 0.75);
 						if (distanceSquared > rangeSquared)
 						{
 							// This replaces the multiplier rather than adding to it. With rangeSquared = 6

@@ -187,7 +187,7 @@ namespace Game
                     weapon.MaterialID = GnomanEmpire.Instance.GameDefs.TerrainSettings.DirtMaterialID;
                 }
                 // The speed term grows with height. For example, a 6-level drop gives 60.
-                Attack attack = new Attack(weapon, weapon.AttackMoves[0], 50f, (float)fallHeight * 10f);
+                Attack attack = new Attack(weapon, weapon.AttackMoves[0], 50f, fallHeight * 10f);
                 List<string> hitEffects = new List<string>();
                 List<string> statusEffects = new List<string>();
                 List<BodySection> landingSections = new List<BodySection>();
@@ -283,7 +283,7 @@ namespace Game
             attackDef.DamageTypes[0] = GameLibrary.DamageType.Blunt;
             // Damage speed scales with height. For example, a 6-level drop gives 300, five times
             // the faller's own ground hit at the same height.
-            Attack attack = new Attack(weapon, attackDef, 50f, (float)fallHeight * 50f);
+            Attack attack = new Attack(weapon, attackDef, 50f, fallHeight * 50f);
             List<string> hitEffects = new List<string>();
             List<string> statusEffects = new List<string>();
             BodySection bodySection = mBody.RandomSection(null);

@@ -40,7 +40,7 @@ namespace Game
                 // Rolled from a normal curve clipped to Min and Max. The spread is a quarter of
                 // the larger gap from the mean to a bound. For example, Min 20, Max 80 and Mean 60
                 // give max(40, 20) × 0.25 = 10.
-                double levelf = GnomanEmpire.MappedNormalDistribution((double)((float)attributeDef.Min), (double)((float)attributeDef.Max), (double)((float)attributeDef.Mean), Math.Max(attributeDef.Mean - (double)((float)attributeDef.Min), (double)((float)attributeDef.Max) - attributeDef.Mean) * 0.25);
+                double levelf = GnomanEmpire.MappedNormalDistribution(attributeDef.Min, attributeDef.Max, attributeDef.Mean, Math.Max(attributeDef.Mean - (double)attributeDef.Min, (double)attributeDef.Max - attributeDef.Mean) * 0.25);
                 this.SetAttributeLevel(attributeDef.Attribute, (int)Math.Round(levelf));
             }
             mKills = new Dictionary<uint, CharacterHistory>();
@@ -71,19 +71,19 @@ namespace Game
             for (int k = 0; k < this.mRaceDef.Attributes.Count; k++)
             {
                 AttributeDef attributeDef = this.mRaceDef.Attributes[k];
-                double levelf = GnomanEmpire.MappedNormalDistribution((double)((float)attributeDef.Min), (double)((float)attributeDef.Max), (double)((float)attributeDef.Mean), Math.Max(attributeDef.Mean - (double)((float)attributeDef.Min), (double)((float)attributeDef.Max) - attributeDef.Mean) * 0.25);
+                double levelf = GnomanEmpire.MappedNormalDistribution(attributeDef.Min, attributeDef.Max, attributeDef.Mean, Math.Max(attributeDef.Mean - (double)attributeDef.Min, (double)attributeDef.Max - attributeDef.Mean) * 0.25);
                 this.SetAttributeLevel(attributeDef.Attribute, (int)Math.Round(levelf));
             }
             // Class attributes and skills are rolled after the race values, so they overwrite any
             // attribute both define.
             foreach (AttributeDef attributeDef2 in mRaceClassDef.Attributes)
             {
-                double levelf2 = GnomanEmpire.MappedNormalDistribution((double)((float)attributeDef2.Min), (double)((float)attributeDef2.Max), (double)((float)attributeDef2.Mean), Math.Max(attributeDef2.Mean - (double)((float)attributeDef2.Min), (double)((float)attributeDef2.Max) - attributeDef2.Mean) * 0.25);
+                double levelf2 = GnomanEmpire.MappedNormalDistribution(attributeDef2.Min, attributeDef2.Max, attributeDef2.Mean, Math.Max(attributeDef2.Mean - (double)attributeDef2.Min, (double)attributeDef2.Max - attributeDef2.Mean) * 0.25);
                 this.SetAttributeLevel(attributeDef2.Attribute, (int)Math.Round(levelf2));
             }
             foreach (StartingSkillDef startingSkillDef in mRaceClassDef.Skills)
             {
-                double levelf3 = GnomanEmpire.MappedNormalDistribution(startingSkillDef.Min, startingSkillDef.Max, (double)((float)startingSkillDef.Mean), Math.Max(startingSkillDef.Mean - (double)startingSkillDef.Min, startingSkillDef.Max - startingSkillDef.Mean) * 0.25);
+                double levelf3 = GnomanEmpire.MappedNormalDistribution(startingSkillDef.Min, startingSkillDef.Max, startingSkillDef.Mean, Math.Max(startingSkillDef.Mean - (double)startingSkillDef.Min, startingSkillDef.Max - startingSkillDef.Mean) * 0.25);
                 this.SetSkillLevel(startingSkillDef.Skill, (int)Math.Round(levelf3));
             }
             mKills = new Dictionary<uint, CharacterHistory>();
@@ -659,7 +659,7 @@ namespace Game
         /// </summary>
         public float AttributeLevel(CharacterAttributeType type)
         {
-            return (float)this.RawAttributeLevel(type) / 100f;
+            return this.RawAttributeLevel(type) / 100f;
         }
 
         public int RawAttributeLevel(CharacterAttributeType type)
