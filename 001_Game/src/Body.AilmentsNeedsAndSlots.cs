@@ -353,7 +353,7 @@ namespace Game
                 rawCalories = 0.0f;
             }
             m_HungerLevel += (item.EffectAmount(ItemEffectType.Food) + rawCalories) * m_Character.RaceDef.FoodRatio;
-            bool dropped = DropItem(item);
+            DropItem(item);
             if (m_HungerLevel > 0.0f)
             {
                 m_LookingForFood = true;
@@ -393,7 +393,7 @@ namespace Game
         public void DrinkItem(Item item)
         {
             m_ThirstLevel += item.EffectAmount(ItemEffectType.Drink) * m_Character.RaceDef.DrinkRatio;
-            bool dropped = DropItem(item);
+            DropItem(item);
             if (m_ThirstLevel > 0.0f)
             {
                 m_LookingForDrink = true;

@@ -426,7 +426,7 @@ namespace Game {
       if (!CanCarry(list[0])) {
         return false;
       }
-      bool flag = Remove(list[0]);
+      Remove(list[0]);
       // The slot is cleared by hand after Remove, so the sheath reads empty even when Remove
       // fails, and PickupItem then puts the item back in the hands.
       m_EquipmentSlotItems[EquipmentType.Belt] = null;

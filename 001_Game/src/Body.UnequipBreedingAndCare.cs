@@ -68,7 +68,7 @@ namespace Game
                 {
                     // Remove runs before the section is cleared so the stat totals are reduced
                     // while the item is still known to be carried.
-                    bool r = this.Remove(item);
+                    this.Remove(item);
                     section.Unequip(item);
                     return (A.ConstantPool.GetInt32(93328) != 0);
                 }
@@ -97,7 +97,7 @@ namespace Game
             {
                 return (A.ConstantPool.GetInt32(93344) != 0);
             }
-            bool r2 = this.Remove(candidate);
+            this.Remove(candidate);
             // The entry is set to null rather than deleted, so the slot key stays present and
             // later TryGetValue calls find it empty.
             this.m_EquipmentSlotItems[d.EquipSlot] = null;
@@ -158,7 +158,7 @@ namespace Game
                     {
                         // The item is read from the section before Unequip clears it, so it must
                         // be removed and recorded first.
-                        bool p = this.Remove(section.EquippedItem);
+                        this.Remove(section.EquippedItem);
                         items.Add(section.EquippedItem);
                         section.Unequip();
                     }
@@ -181,7 +181,7 @@ namespace Game
                 return;
             }
             // The item is added to the output even though Remove's result is ignored.
-            bool success = this.Remove(item);
+            this.Remove(item);
             items.Add(item);
             this.m_EquipmentSlotItems[equipType] = null;
         }
@@ -480,7 +480,7 @@ namespace Game
                         BodySection section = enumerator.Current;
                         if (section.BodyPart.ProstheticPart == limb)
                         {
-                            Item part = section.RemoveArtificialPart();
+                            section.RemoveArtificialPart();
                             // The limb is placed at the character's position and then released
                             // from ownership.
                             limb.MoveTo(this.m_Character.Position, A.ConstantPool.GetInt32(93564) != 0);
@@ -512,7 +512,7 @@ namespace Game
                         BodySection section = enumerator.Current;
                         if (section.BodyPart.ProstheticPart == limb)
                         {
-                            Item part = section.RemoveArtificialPart();
+                            section.RemoveArtificialPart();
                             limb.MoveTo(this.m_Character.Position, A.ConstantPool.GetInt32(93568) != 0);
                             limb.Deconstruct();
                             return;
@@ -563,7 +563,7 @@ namespace Game
                 }
             }
             // The bandage is dropped whether or not any section needed it.
-            bool p = this.DropItem(item);
+            this.DropItem(item);
             // The value is recomputed after treatment, and when it falls to or below the threshold
             // the related field is reset to a fixed value.
             this.m_BleedingLevel = this.TotalBloodLoss();

@@ -127,7 +127,7 @@ namespace Game
 
             foreach ( HealthStatusAilment removedAilment in removeList )
             {
-                bool removed = m_StatusEffects.Remove( removedAilment );
+                m_StatusEffects.Remove( removedAilment );
             }
 
             // Infection timers stop at or just below zero and are not removed here.
@@ -455,7 +455,7 @@ namespace Game
 
         public void LoseNaturalWeapon(Weapon weapon)
         {
-            bool removed = m_NaturalWeapons.Remove( weapon );
+            m_NaturalWeapons.Remove( weapon );
         }
 
         public List<Weapon> Weapons()
