@@ -93,7 +93,7 @@ namespace Game
                 // Killed() runs only after all the notifications, so the messages are built while
                 // the character is still in its pre-death state. The returned body part is not
                 // used here.
-                BodyPartItem bodyPart = Killed();
+                Killed();
                 return true;
             }
             else

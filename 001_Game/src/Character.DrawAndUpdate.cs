@@ -16,7 +16,6 @@ namespace Game
         /// </summary>
         public string FormattedProfessionSkills( Profession profession )
         {
-            GameEntityManager em = GnomanEmpire.Instance.EntityManager;
             StringBuilder sb = new StringBuilder();
             GameDefs gd = GnomanEmpire.Instance.GameDefs;
             List<string> skills = gd.CharacterSettings.LaborSkills;
@@ -32,7 +31,6 @@ namespace Game
         }
         public string FormattedTopSkills( int numSkills )
         {
-            GameEntityManager em = GnomanEmpire.Instance.EntityManager;
             StringBuilder sb = new StringBuilder();
             int skillsAdded = 0;
             GameDefs gd = GnomanEmpire.Instance.GameDefs;
@@ -336,7 +334,7 @@ namespace Game
             }
             if ( mBehavior != null )
             {
-                Game.BehaviorTree.TaskResult result = mBehavior.Execute( this, dt );
+                mBehavior.Execute( this, dt );
             }
             // Executing the behaviour tree can take the character off the map, so the rest of the
             // update is skipped.

@@ -206,7 +206,7 @@ namespace Game
 							return false;
 						}
 						bool canSitOn = construction.Properties.HasFlag(ConstructionProperty.CanSitOn);
-						MapCell mapCell = construction.Cell();
+						construction.Cell();
 						// Non-seat furniture counts only if this character holds the claim on it,
 						// so an unclaimed bed or table returns false.
 						if (!canSitOn && construction.ClaimedBy != this)
@@ -365,7 +365,7 @@ namespace Game
 				// computed radius is above zero.
 				this.CastLight(isHuge ? 512 : lightRadius);
 			}
-			SquadPosition squadPosition = this.SquadPosition();
+			this.SquadPosition();
 			Character character = this.checkForHostileCharacters();
 			Character leaderTarget = this.GetSquadLeaderTarget();
 			// A candidate from the second lookup replaces the first only if it is not a squad mate

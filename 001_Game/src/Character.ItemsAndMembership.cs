@@ -252,7 +252,7 @@ namespace Game
 
         public void RemovePersonalQuarters(PersonalQuarters bedroom)
         {
-            bool removed = mBedrooms.Remove(bedroom);
+            mBedrooms.Remove(bedroom);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Game
 
         public void RemovePossession(Item item)
         {
-            bool removed = mPossessions.Remove(item);
+            mPossessions.Remove(item);
         }
 
         public bool HasItem(Item item)
@@ -474,7 +474,7 @@ namespace Game
                     parent.RemoveItem(item);
                 }
             }
-            bool equipped = mBody.Equip(item);
+            mBody.Equip(item);
             if (mGoalEntity == item)
             {
                 mGoalEntity = null;
@@ -495,7 +495,7 @@ namespace Game
             // Items not currently equipped are ignored, so nothing is dropped twice.
             if (mBody.EquippedItems.Contains(item))
             {
-                bool unequipped = mBody.Unequip(item);
+                mBody.Unequip(item);
                 DropCleanup(item);
             }
         }

@@ -339,7 +339,7 @@ namespace Game
                 // cleared.
                 foreach (Item component in mActiveJob.ClaimedComponents)
                 {
-                    bool dropped = DropItem(component);
+                    DropItem(component);
                 }
                 mActiveJob.ClearClaimedComponents();
             }

@@ -450,7 +450,7 @@ namespace Game{
 			// from the current position.
 			if(this.mPathfinder.PathingFlag){
 				//Recalculate new path on load.
-				bool result = this.PathTo(this.mPathfinder.EndPosition, this.mPathfinder.Adjacent);
+				this.PathTo(this.mPathfinder.EndPosition, this.mPathfinder.Adjacent);
 			}
 			
 			// An ID of 0 marks "none". The ID fields are reset to 0 afterwards, so they mean
@@ -495,7 +495,7 @@ namespace Game{
 				if(this.mRaceID == GameLibrary.RaceID.Golem.ToString()){
 					//Convert from Character data to Golem.
 					Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(this.FactionID);
-					Golem converted = faction.ConvertCharacterToGolem(this);
+					faction.ConvertCharacterToGolem(this);
 					//Remove the old Character from its faction, the entity manager and the history manager.
 					faction.RemoveMember(this.ID);
 					GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
@@ -624,8 +624,6 @@ namespace Game{
 		/// them, separated by "\n". It returns an empty string when no combat skills are defined.
 		/// </summary>
 		public String FormattedCombatSkills(){
-			GameEntityManager entMan = GnomanEmpire.Instance.EntityManager;
-			
 			StringBuilder skillList = new StringBuilder();
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			List<string> combatSkills = gameDefs.CharacterSettings.CombatSkills;
