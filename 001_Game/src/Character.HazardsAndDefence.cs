@@ -18,37 +18,37 @@ namespace Game
                 StringBuilder stringBuilder = new StringBuilder();
                 if (!character.HasUniqueName())
                 {
-                    StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                    stringBuilder.Append("The ");
                 }
-                StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} ", character.Name());
+                stringBuilder.AppendFormat("{0} ", character.Name());
                 if (character.mBody.ItemsToDrop[0].HasUniqueName())
                 {
-                    StringBuilder stringBuilder4 = stringBuilder.Append(character.mBody.ItemsToDrop[0].Name());
+                    stringBuilder.Append(character.mBody.ItemsToDrop[0].Name());
                 }
                 else
                 {
-                    StringBuilder stringBuilder5 = stringBuilder.AppendFormat("{0}", character.mBody.ItemsToDrop[0].Name());
+                    stringBuilder.AppendFormat("{0}", character.mBody.ItemsToDrop[0].Name());
                 }
-                bool flag = character.DropItem(character.mBody.ItemsToDrop[0]);
+                character.DropItem(character.mBody.ItemsToDrop[0]);
                 for (int i = 0; i < character.mBody.ItemsToDrop.Count; i++)
                 {
                     if (i < character.mBody.ItemsToDrop.Count - 2)
                     {
-                        StringBuilder stringBuilder6 = stringBuilder.Append(", ");
+                        stringBuilder.Append(", ");
                     }
                     else
                     {
-                        StringBuilder stringBuilder7 = stringBuilder.Append(" and ");
+                        stringBuilder.Append(" and ");
                     }
                     if (!character.mBody.ItemsToDrop[i].HasUniqueName())
                     {
-                        StringBuilder stringBuilder8 = stringBuilder.Append("the ");
+                        stringBuilder.Append("the ");
                     }
-                    StringBuilder stringBuilder9 = stringBuilder.Append(character.mBody.ItemsToDrop[i].Name());
-                    bool flag2 = character.DropItem(character.mBody.ItemsToDrop[i]);
+                    stringBuilder.Append(character.mBody.ItemsToDrop[i].Name());
+                    character.DropItem(character.mBody.ItemsToDrop[i]);
                 }
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Status, stringBuilder.ToString()));
-                StringBuilder stringBuilder10 = stringBuilder.Clear();
+                stringBuilder.Clear();
                 // One sound per batch, played at this character's position rather than the
                 // dropper's.
                 GnomanEmpire.Instance.AudioManager.FireSFXEvent3D("PawnDrop", Position);
@@ -86,9 +86,9 @@ namespace Game
             StringBuilder stringBuilder = new StringBuilder();
             if (!HasUniqueName())
             {
-                StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                stringBuilder.Append("The ");
             }
-            StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} falls into the lava!", Name());
+            stringBuilder.AppendFormat("{0} falls into the lava!", Name());
             BodySection bodySection = mBody.RandomSection(null);
             mBody.Damage(attack, bodySection, ref hitEffects, ref statusEffects);
             List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
@@ -103,7 +103,7 @@ namespace Game
             {
                 GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
             }
-            StringBuilder stringBuilder4 = stringBuilder.Clear();
+            stringBuilder.Clear();
             // Shed items before the death check, so they are dropped whether or not the burn
             // kills.
             DropCarriedItems(this);
@@ -111,12 +111,12 @@ namespace Game
             {
                 if (!HasUniqueName())
                 {
-                    StringBuilder stringBuilder5 = stringBuilder.Append("The ");
+                    stringBuilder.Append("The ");
                 }
-                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                stringBuilder.AppendFormat("{0} is dead!", Name());
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
-                BodyPartItem entry = Killed();
+                Killed();
             }
         }
 
@@ -149,16 +149,16 @@ namespace Game
                 StringBuilder stringBuilder = new StringBuilder();
                 if (!HasUniqueName())
                 {
-                    StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                    stringBuilder.Append("The ");
                 }
-                StringBuilder stringBuilder3 = stringBuilder.Append(Name());
+                stringBuilder.Append(Name());
                 string text = string.Format("{0} collapsed onto {1}!", stringBuilder.ToString(), History.PossessivePronoun());
                 mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Status, text));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(text, Position, true);
                 // Kills the faller directly, so no "is dead!" message follows; the collapse text
                 // above is the only report.
-                BodyPartItem entry = Killed();
+                Killed();
             }
             else if (fallHeight > 2)
             {
@@ -214,9 +214,9 @@ namespace Game
                 StringBuilder stringBuilder4 = new StringBuilder();
                 if (!HasUniqueName())
                 {
-                    StringBuilder stringBuilder5 = stringBuilder4.Append("The ");
+                    stringBuilder4.Append("The ");
                 }
-                StringBuilder stringBuilder6 = stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
+                stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
                 // With nothing found, for example when every moving section is severed, fall back
                 // to the first body section. This assumes the body has at least one section.
                 BodySection bodySection3 = (landingSections.Count <= 0) ? mBody.BodySections[0] : landingSections[mRand.Next(landingSections.Count)];
@@ -231,17 +231,17 @@ namespace Game
                 {
                     GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
                 }
-                StringBuilder stringBuilder7 = stringBuilder4.Clear();
+                stringBuilder4.Clear();
                 if (mBody.IsDead)
                 {
                     if (!HasUniqueName())
                     {
-                        StringBuilder stringBuilder8 = stringBuilder4.Append("The ");
+                        stringBuilder4.Append("The ");
                     }
-                    StringBuilder stringBuilder9 = stringBuilder4.AppendFormat("{0} is dead!", Name());
+                    stringBuilder4.AppendFormat("{0} is dead!", Name());
                     mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder4.ToString()));
                     GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder4.ToString(), Position, true);
-                    BodyPartItem entry2 = Killed();
+                    Killed();
                 }
             }
             // Runs for every landing, even short ones. A natural wall in the landing cell is
@@ -249,7 +249,7 @@ namespace Game
             // left inside solid terrain.
             if (Cell().HasNaturalWall())
             {
-                Item item2 = GnomanEmpire.Instance.Map.RemoveWall(Position);
+                GnomanEmpire.Instance.Map.RemoveWall(Position);
             }
             else if (Cell().EmbeddedWall is Construction && (Cell().EmbeddedWall as Construction).Properties.HasFlag(GameLibrary.ConstructionProperty.BlocksMovement))
             {
@@ -289,12 +289,12 @@ namespace Game
             BodySection bodySection = mBody.RandomSection(null);
             mBody.Damage(attack, bodySection, ref hitEffects, ref statusEffects);
             StringBuilder stringBuilder = new StringBuilder();
-            StringBuilder stringBuilder2 = stringBuilder.AppendFormat("{0} fell on ", weapon.Name);
+            stringBuilder.AppendFormat("{0} fell on ", weapon.Name);
             if (!HasUniqueName())
             {
-                StringBuilder stringBuilder3 = stringBuilder.Append("the ");
+                stringBuilder.Append("the ");
             }
-            StringBuilder stringBuilder4 = stringBuilder.AppendFormat("{0}!", Name());
+            stringBuilder.AppendFormat("{0}!", Name());
             List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
             Character character = entWeapon as Character;
             // When a character fell, the log is shared by both parties so the event appears in one
@@ -315,12 +315,12 @@ namespace Game
             {
                 if (!HasUniqueName())
                 {
-                    StringBuilder stringBuilder5 = stringBuilder.Append("The ");
+                    stringBuilder.Append("The ");
                 }
-                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                stringBuilder.AppendFormat("{0} is dead!", Name());
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                 GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
-                BodyPartItem entry = Killed();
+                Killed();
             }
         }
 
@@ -358,26 +358,26 @@ namespace Game
             StringBuilder stringBuilder = new StringBuilder();
             if (!HasUniqueName())
             {
-                StringBuilder stringBuilder2 = stringBuilder.Append("The ");
+                stringBuilder.Append("The ");
             }
             // Produces text such as "The goblin stabs for the spear trap". The verb is pluralised
             // by appending "s".
-            StringBuilder stringBuilder3 = stringBuilder.AppendFormat("{0} {1}s for {2}", Name(), attack.AttackDef.Verb, weapon.Name);
+            stringBuilder.AppendFormat("{0} {1}s for {2}", Name(), attack.AttackDef.Verb, weapon.Name);
             mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
             // DefendAttack fills hitEffects with the defence details used in the message that follows.
             if (DefendAttack(trap.AttackSkill(), attack, bodySection, ref hitEffects))
             {
-                StringBuilder stringBuilder4 = stringBuilder.Append(", but ");
+                stringBuilder.Append(", but ");
                 if (!HasUniqueName())
                 {
-                    StringBuilder stringBuilder5 = stringBuilder.Append("the ");
+                    stringBuilder.Append("the ");
                 }
-                StringBuilder stringBuilder6 = stringBuilder.AppendFormat("{0} block{1} it", Name(), hitEffects[0]);
+                stringBuilder.AppendFormat("{0} block{1} it", Name(), hitEffects[0]);
                 if (hitEffects.Count > 0)
                 {
-                    StringBuilder stringBuilder7 = stringBuilder.AppendFormat(" with {0}", hitEffects[0]);
+                    stringBuilder.AppendFormat(" with {0}", hitEffects[0]);
                 }
-                StringBuilder stringBuilder8 = stringBuilder.Append(".");
+                stringBuilder.Append(".");
                 mCombatLog.Add(new CombatMessage(CombatMessageType.Defended, stringBuilder.ToString()));
                 if (mCurrentTarget == null)
                 {
@@ -394,7 +394,7 @@ namespace Game
                 }
                 // Clear only after the combat messages are built, because they read the prefix
                 // from this builder.
-                StringBuilder stringBuilder9 = stringBuilder.Clear();
+                stringBuilder.Clear();
                 if (mCurrentTarget == null)
                 {
                     GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
@@ -403,12 +403,12 @@ namespace Game
                 {
                     if (!HasUniqueName())
                     {
-                        StringBuilder stringBuilder10 = stringBuilder.Append("The ");
+                        stringBuilder.Append("The ");
                     }
-                    StringBuilder stringBuilder11 = stringBuilder.AppendFormat("{0} is dead!", Name());
+                    stringBuilder.AppendFormat("{0} is dead!", Name());
                     mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
                     GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
-                    BodyPartItem entry = Killed();
+                    Killed();
                 }
             }
         }
