@@ -211,17 +211,17 @@ namespace Game
                         }
                     }
                 }
-                StringBuilder stringBuilder4 = new StringBuilder();
+                StringBuilder stringBuilder = new StringBuilder();
                 if (!HasUniqueName())
                 {
-                    stringBuilder4.Append("The ");
+                    stringBuilder.Append("The ");
                 }
-                stringBuilder4.AppendFormat("{0} collapsed on top of it!", Name());
+                stringBuilder.AppendFormat("{0} collapsed on top of it!", Name());
                 // With nothing found, for example when every moving section is severed, fall back
                 // to the first body section. This assumes the body has at least one section.
                 BodySection bodySection3 = (landingSections.Count <= 0) ? mBody.BodySections[0] : landingSections[mRand.Next(landingSections.Count)];
                 mBody.Damage(attack, bodySection3, ref hitEffects, ref statusEffects);
-                List<CombatMessage> collection = CombatMessages(stringBuilder4.ToString(), hitEffects, statusEffects);
+                List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
                 mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 foreach (CombatMessage item in collection)
                 {
@@ -231,16 +231,16 @@ namespace Game
                 {
                     GnomanEmpire.Instance.World.NotificationManager.LeaveCombat(mHistory);
                 }
-                stringBuilder4.Clear();
+                stringBuilder.Clear();
                 if (mBody.IsDead)
                 {
                     if (!HasUniqueName())
                     {
-                        stringBuilder4.Append("The ");
+                        stringBuilder.Append("The ");
                     }
-                    stringBuilder4.AppendFormat("{0} is dead!", Name());
-                    mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder4.ToString()));
-                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder4.ToString(), Position, true);
+                    stringBuilder.AppendFormat("{0} is dead!", Name());
+                    mCombatLog.Add(new CombatMessage(CombatMessageType.Death, stringBuilder.ToString()));
+                    GnomanEmpire.Instance.World.NotificationManager.AddNotification(stringBuilder.ToString(), Position, true);
                     Killed();
                 }
             }
