@@ -164,14 +164,14 @@ namespace Game
 		{
 			// Only the four horizontal neighbours are checked; the Y axis is left at zero so cells
 			// above and below are ignored.
-			Vector3[] array = new Vector3[]
+			Vector3[] neighbourOffsets = new Vector3[]
 			{
 				new Vector3(-1f, 0f, 0f),
 				new Vector3(1f, 0f, 0f),
 				new Vector3(0f, 0f, -1f),
 				new Vector3(0f, 0f, 1f)
 			};
-			foreach (Vector3 offset in array)
+			foreach (Vector3 offset in neighbourOffsets)
 			{
 				MapCell cell = GnomanEmpire.Instance.Map.GetCell(offset + foodConstruction.Position);
 				if (cell != null && cell.HasEmbeddedWall() && cell.EmbeddedWall.EffectAmount(ItemEffectType.Sit) > 0f)
@@ -387,8 +387,8 @@ namespace Game
 					}
 					else
 					{
-						SquadPosition squadPosition2 = (this.mCurrentTarget == null) ? null : this.mCurrentTarget.SquadPosition();
-						if (squadPosition2 == null || squadPosition2.Perk != SquadPositionPerk.Sneaky)
+						SquadPosition targetSquadPosition = (this.mCurrentTarget == null) ? null : this.mCurrentTarget.SquadPosition();
+						if (targetSquadPosition == null || targetSquadPosition.Perk != SquadPositionPerk.Sneaky)
 						{
 							this.EnterCombat(character);
 						}

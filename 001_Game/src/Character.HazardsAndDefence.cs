@@ -198,11 +198,11 @@ namespace Game
                 {
                     if ((bodySection.Status & BodySectionStatus.Severed) == 0)
                     {
-                        foreach (BodySection bodySection2 in bodySection.ConnectsTo)
+                        foreach (BodySection neighbour in bodySection.ConnectsTo)
                         {
-                            if ((bodySection2.Status & BodySectionStatus.Severed) == 0 && bodySection2.HasFunction(GameLibrary.BodyFunction.Motor))
+                            if ((neighbour.Status & BodySectionStatus.Severed) == 0 && neighbour.HasFunction(GameLibrary.BodyFunction.Motor))
                             {
-                                landingSections.Add(bodySection2);
+                                landingSections.Add(neighbour);
                                 if (!landingSections.Contains(bodySection))
                                 {
                                     landingSections.Add(bodySection);
@@ -219,8 +219,8 @@ namespace Game
                 stringBuilder.AppendFormat("{0} collapsed on top of it!", Name());
                 // With nothing found, for example when every moving section is severed, fall back
                 // to the first body section. This assumes the body has at least one section.
-                BodySection bodySection3 = (landingSections.Count <= 0) ? mBody.BodySections[0] : landingSections[mRand.Next(landingSections.Count)];
-                mBody.Damage(attack, bodySection3, ref hitEffects, ref statusEffects);
+                BodySection landingSection = (landingSections.Count <= 0) ? mBody.BodySections[0] : landingSections[mRand.Next(landingSections.Count)];
+                mBody.Damage(attack, landingSection, ref hitEffects, ref statusEffects);
                 List<CombatMessage> collection = CombatMessages(stringBuilder.ToString(), hitEffects, statusEffects);
                 mCombatLog = GnomanEmpire.Instance.World.NotificationManager.GetCombatLog(mHistory, null);
                 foreach (CombatMessage item in collection)
