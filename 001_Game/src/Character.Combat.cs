@@ -140,9 +140,9 @@ namespace Game
                             if (c.Value.CurrentTarget == this)
                                 continue;
 
-                            SquadPosition sp2 = c.Value.CurrentTarget == null ? null : c.Value.CurrentTarget.SquadPosition();
+                            SquadPosition targetSquadPosition = c.Value.CurrentTarget == null ? null : c.Value.CurrentTarget.SquadPosition();
 
-                            if (sp2 != null && sp2.Perk == SquadPositionPerk.Taunt)
+                            if (targetSquadPosition != null && targetSquadPosition.Perk == SquadPositionPerk.Taunt)
                                 continue;
 
                             float distance = Vector3.DistanceSquared(c.Value.Position, Position);

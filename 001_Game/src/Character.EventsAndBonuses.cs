@@ -47,9 +47,9 @@ namespace Game
 					current.Destroy();
 				}
 				list = mBody.UnequipAllAttached();
-				foreach (Item current2 in list)
+				foreach (Item current in list)
 				{
-					current2.Destroy();
+					current.Destroy();
 				}
 				entityManager.DeleteEntity(this);
 			}

@@ -494,12 +494,12 @@ namespace Game
             }
             float roll = (float)GnomanEmpire.Instance.Rand.NextDouble() * totalWeight;
             float cumulativeWeight = 1f;
-            foreach (GenderDef genderDef2 in raceDef.Genders)
+            foreach (GenderDef genderDef in raceDef.Genders)
             {
-                cumulativeWeight += genderDef2.RandomWeight;
+                cumulativeWeight += genderDef.RandomWeight;
                 if (roll < cumulativeWeight)
                 {
-                    this.mGender = genderDef2.Gender;
+                    this.mGender = genderDef.Gender;
                     return;
                 }
             }
