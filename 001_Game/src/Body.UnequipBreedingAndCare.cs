@@ -755,8 +755,7 @@ namespace Game
         /// <returns>The display text for the given ailment.</returns>
         private string AilmentDescription(HealthStatusAilment ailment)
         {
-            HealthStatusAilment ha = ailment;
-            switch (ha)
+            switch (ailment)
             {
                 case HealthStatusAilment.Unconcious:
                 {
