@@ -15,171 +15,171 @@ namespace ConfigTools
 {
 	public partial class AdjectiveCatalog
 	{
-		public string closure(string ac, SpeechRule ad, SpeechRule ae)
+		public string closure(string words, SpeechRule requestedRule, SpeechRule renderedRule)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num4 = -1;
-			string text = StringDecoder.Decode("");
-			string text2 = string.Empty;
+			int gender = 0;
+			int partIndex = 0;
+			int adjectiveIndex = -1;
+			string pattern = StringDecoder.Decode("");
+			string nounForm = string.Empty;
 			string key = string.Empty;
 			Dictionary<string, PartOfSpeech> dictionary = new Dictionary<string, PartOfSpeech>();
 			List<string> list = new List<string>();
-			ac = ac.Replace(StringDecoder.Decode("pūɧ̡"), StringDecoder.Decode(""));
-			string[] array = ac.Split(new char[]
+			words = words.Replace(StringDecoder.Decode("pūɧ̡"), StringDecoder.Decode(""));
+			string[] wordList = words.Split(new char[]
 			{
 				' '
 			});
-			if (array.Length != ae.SpeechParts.Count)
+			if (wordList.Length != renderedRule.SpeechParts.Count)
 			{
-				MatchCollection matchCollection = new Regex(text).Matches(ac);
+				MatchCollection matchCollection = new Regex(pattern).Matches(words);
 				if (matchCollection.Count > 0)
 				{
 					key = matchCollection[0].Groups[0].Value.Trim();
-					ac = ac.Replace(key, StringDecoder.Decode("")).Trim();
-					array = ac.Split(new char[]
+					words = words.Replace(key, StringDecoder.Decode("")).Trim();
+					wordList = words.Split(new char[]
 					{
 						' '
 					});
 				}
-				foreach (string key2 in array)
+				foreach (string key2 in wordList)
 				{
 					if (key2.Equals(StringDecoder.Decode("")))
 					{
-						dictionary.Add(key, ae.SpeechParts[num2]);
+						dictionary.Add(key, renderedRule.SpeechParts[partIndex]);
 					}
 					else
 					{
-						dictionary.Add(key2, ae.SpeechParts[num2]);
+						dictionary.Add(key2, renderedRule.SpeechParts[partIndex]);
 					}
-					num2++;
+					partIndex++;
 				}
-				num2 = 0;
+				partIndex = 0;
 			}
 			else
 			{
-				array = ac.Split(new char[]
+				wordList = words.Split(new char[]
 				{
 					' '
 				});
-				foreach (string key3 in array)
+				foreach (string key3 in wordList)
 				{
-					dictionary.Add(key3, ae.SpeechParts[num2]);
-					num2++;
+					dictionary.Add(key3, renderedRule.SpeechParts[partIndex]);
+					partIndex++;
 				}
-				num2 = 0;
+				partIndex = 0;
 			}
-			foreach (string text3 in dictionary.Keys)
+			foreach (string word in dictionary.Keys)
 			{
 				try
 				{
-					switch (dictionary[text3])
+					switch (dictionary[word])
 					{
 					case PartOfSpeech.Adjective:
-						list.Add(text3);
+						list.Add(word);
 						break;
 					case PartOfSpeech.Noun:
-						list.Add(text3);
+						list.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveN:
-						text2 = Nouns()[text3.ToLower()][0];
-						if (ad.SpeechParts.Contains(PartOfSpeech.Noun))
+						nounForm = Nouns()[word.ToLower()][0];
+						if (requestedRule.SpeechParts.Contains(PartOfSpeech.Noun))
 						{
-							text2 = Nouns()[text3.ToLower()][1];
+							nounForm = Nouns()[word.ToLower()][1];
 						}
-						if (ad.SpeechParts.Contains(PartOfSpeech.Adjective))
+						if (requestedRule.SpeechParts.Contains(PartOfSpeech.Adjective))
 						{
-							text2 = Nouns()[text3.ToLower()][2];
+							nounForm = Nouns()[word.ToLower()][2];
 						}
-						num = this.GetGrammaticalGender(text2);
-						list.Add(text2);
+						gender = this.GetGrammaticalGender(nounForm);
+						list.Add(nounForm);
 						break;
 					case PartOfSpeech.Ladjective:
-						num = this.GetGrammaticalGender(text3);
-						list.Add(text3);
+						gender = this.GetGrammaticalGender(word);
+						list.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveA:
-						num4 = num2;
-						list.Add(text3);
+						adjectiveIndex = partIndex;
+						list.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveV:
-						text2 = Nouns()[text3.ToLower()][2];
-						list.Add(text2);
+						nounForm = Nouns()[word.ToLower()][2];
+						list.Add(nounForm);
 						break;
 					case PartOfSpeech.Verb:
-						list.Add(text3);
+						list.Add(word);
 						break;
 					case PartOfSpeech.ProperNoun:
 					case PartOfSpeech.FirstName:
 					case PartOfSpeech.LastName:
 					case PartOfSpeech.Nickname:
 					case PartOfSpeech.PlaceName:
-						list.Add(this.cyrillic_from_latin(text3));
+						list.Add(this.cyrillic_from_latin(word));
 						break;
 					default:
-						list.Add(text3);
+						list.Add(word);
 						break;
 					}
-					num2++;
+					partIndex++;
 				}
 				catch
 				{
 				}
 			}
-			if (num4 != -1)
+			if (adjectiveIndex != -1)
 			{
-				if (ad.SpeechParts.Contains(PartOfSpeech.Noun))
+				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Noun))
 				{
-					list[num4] = Adjectives()[list[num4].ToLower()][1];
+					list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][1];
 				}
-				if (ad.SpeechParts.Contains(PartOfSpeech.Adjective))
+				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Adjective))
 				{
-					list[num4] = Adjectives()[list[num4].ToLower()][3];
+					list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][3];
 				}
-				if (ae.SpeechParts.Contains(PartOfSpeech.LadjectiveN) || ae.SpeechParts.Contains(PartOfSpeech.Ladjective))
+				if (renderedRule.SpeechParts.Contains(PartOfSpeech.LadjectiveN) || renderedRule.SpeechParts.Contains(PartOfSpeech.Ladjective))
 				{
-					switch (num)
+					switch (gender)
 					{
 					case 1:
-						list[num4] = Adjectives()[list[num4].ToLower()][1];
+						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][1];
 						break;
 					case 2:
-						list[num4] = Adjectives()[list[num4].ToLower()][2];
+						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][2];
 						break;
 					case 3:
-						list[num4] = Adjectives()[list[num4].ToLower()][2];
+						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][2];
 						break;
 					default:
-						list[num4] = Adjectives()[list[num4].ToLower()][0];
+						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][0];
 						break;
 					}
 				}
 			}
-			ac = string.Empty;
+			words = string.Empty;
 			foreach (string str in list)
 			{
-				ac = ac + StringDecoder.Decode("!") + LanguageSettings.UppercaseFirst(str);
+				words = words + StringDecoder.Decode("!") + LanguageSettings.UppercaseFirst(str);
 			}
-			return ac.Trim();
+			return words.Trim();
 		}
 
-		public SpeechRule part(SpeechRule ac, PartOfSpeech ad, PartOfSpeech ae)
+		public SpeechRule part(SpeechRule rule, PartOfSpeech oldPart, PartOfSpeech newPart)
 		{
-			if (!ac.SpeechParts.Contains(ad))
+			if (!rule.SpeechParts.Contains(oldPart))
 			{
-				return ac;
+				return rule;
 			}
-			int num = ac.SpeechParts.FindIndex((PartOfSpeech w) => w == ad);
-			if (num >= 0)
+			int index = rule.SpeechParts.FindIndex((PartOfSpeech w) => w == oldPart);
+			if (index >= 0)
 			{
-				ac.SpeechParts[num] = ae;
+				rule.SpeechParts[index] = newPart;
 			}
-			return ac;
+			return rule;
 		}
 
-		public int GetGrammaticalGender(string ac)
+		public int GetGrammaticalGender(string word)
 		{
-			char[] array = ac.ToCharArray();
+			char[] array = word.ToCharArray();
 			char c = array[array.Length - 1];
 			int result;
 			switch (c)
@@ -203,7 +203,7 @@ namespace ConfigTools
 			return result;
 		}
 
-		public string cyrillic_from_latin(string ac)
+		public string cyrillic_from_latin(string latin)
 		{
 			Dictionary<char, string> dictionary = new Dictionary<char, string>();
 			dictionary.Add('a', StringDecoder.Decode("б"));
@@ -232,22 +232,22 @@ namespace ConfigTools
 			dictionary.Add('x', StringDecoder.Decode("иՀ"));
 			dictionary.Add('y', StringDecoder.Decode("вԸ"));
 			dictionary.Add('z', StringDecoder.Decode("ж"));
-			return string.Concat(Enumerable.Select<char, string>(ac.ToLower(), (char x) => dictionary[x]));
+			return string.Concat(Enumerable.Select<char, string>(latin.ToLower(), (char x) => dictionary[x]));
 		}
 
-		public KeyboardState keys(KeyboardState ac, KeyboardState ad)
+		public KeyboardState keys(KeyboardState current, KeyboardState previous)
 		{
-			if (ac.IsKeyDown(Keys.F2) && ad.IsKeyUp(Keys.F2))
+			if (current.IsKeyDown(Keys.F2) && previous.IsKeyUp(Keys.F2))
 			{
 				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Sword.ToString()));
 				Console.WriteLine(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomItemName(GnomanEmpire.Instance.World.AIDirector.PlayerFaction.FactionDef.LanguageID, ItemID.Shield.ToString()));
 			}
-			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F12) && ad.IsKeyUp(Keys.F12)))
+			if (GnomanEmpire.Instance.IsSinglePlayer() && (current.IsKeyDown(Keys.F12) && previous.IsKeyUp(Keys.F12)))
 			{
 				SpecialFeatures = this.LoadConfig(StringDecoder.Decode(""));
 				if (!SpecialFeatures)
 				{
-					return ac;
+					return current;
 				}
 				switch (GnomanEmpire.Instance.World.DifficultySettings.Difficulty)
 				{
@@ -277,21 +277,21 @@ namespace ConfigTools
 					break;
 				}
 			}
-			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F10) && ad.IsKeyUp(Keys.F10)))
+			if (GnomanEmpire.Instance.IsSinglePlayer() && (current.IsKeyDown(Keys.F10) && previous.IsKeyUp(Keys.F10)))
 			{
 				SpecialFeatures = this.LoadConfig(StringDecoder.Decode(""));
 				if (!SpecialFeatures)
 				{
-					return ac;
+					return current;
 				}
 				string[] files = Directory.GetFiles(StringDecoder.Decode(""));
 				List<string> list = files.ToList<string>();
 				if (list.Count > 1)
 				{
-					int num = list.IndexOf(GnomanEmpire.Instance.World.TileSheet.Replace(StringDecoder.Decode("."), StringDecoder.Decode("]")));
-					if (num < list.Count - 1)
+					int index = list.IndexOf(GnomanEmpire.Instance.World.TileSheet.Replace(StringDecoder.Decode("."), StringDecoder.Decode("]")));
+					if (index < list.Count - 1)
 					{
-						GnomanEmpire.Instance.World.TileSheet = list[num + 1].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
+						GnomanEmpire.Instance.World.TileSheet = list[index + 1].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
 					}
 					else
 					{
@@ -304,12 +304,12 @@ namespace ConfigTools
 					'/'
 				})[2].Replace(StringDecoder.Decode("*ųɬͦ"), StringDecoder.Decode("")), false);
 			}
-			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F5) && ad.IsKeyUp(Keys.F5)))
+			if (GnomanEmpire.Instance.IsSinglePlayer() && (current.IsKeyDown(Keys.F5) && previous.IsKeyUp(Keys.F5)))
 			{
 				SpecialFeatures = this.LoadConfig(StringDecoder.Decode(""));
 				if (!SpecialFeatures)
 				{
-					return ac;
+					return current;
 				}
 				GnomanEmpire.Instance.GuiManager.HUD.SaveGame();
 				while (!GnomanEmpire.Instance.BackgroundJob.IsCompleted)
@@ -346,12 +346,12 @@ namespace ConfigTools
 					}
 				}
 			}
-			if (GnomanEmpire.Instance.IsSinglePlayer() && (ac.IsKeyDown(Keys.F1) && ad.IsKeyUp(Keys.F1)))
+			if (GnomanEmpire.Instance.IsSinglePlayer() && (current.IsKeyDown(Keys.F1) && previous.IsKeyUp(Keys.F1)))
 			{
 				SpecialFeatures = this.LoadConfig(StringDecoder.Decode(""));
 				if (!SpecialFeatures)
 				{
-					return ac;
+					return current;
 				}
 				if (GnomanEmpire.Instance.World.Paused.Value)
 				{
@@ -368,12 +368,12 @@ namespace ConfigTools
 					}
 				}
 			}
-			if (ac.IsKeyDown(Keys.F9) && ad.IsKeyUp(Keys.F9))
+			if (current.IsKeyDown(Keys.F9) && previous.IsKeyUp(Keys.F9))
 			{
 				SpecialFeatures = this.LoadConfig(StringDecoder.Decode(""));
 				if (!SpecialFeatures)
 				{
-					return ac;
+					return current;
 				}
 				string directoryName2 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				directoryName2 += StringDecoder.Decode("");
@@ -418,7 +418,7 @@ namespace ConfigTools
 					GnomanEmpire.Instance.World.NotificationManager.AddNotification(StringDecoder.Decode(""), false);
 				}
 			}
-			return ac;
+			return current;
 		}
 	}
 }
