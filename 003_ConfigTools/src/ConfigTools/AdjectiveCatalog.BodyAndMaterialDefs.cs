@@ -13,18 +13,18 @@ namespace ConfigTools
             #region bodydef
             if (LocalizationEnabled)
             {
-                foreach (BodyDef ff in src)
+                foreach (BodyDef bodyDef in src)
                 {
-                    if (ff.MainBody.Name != null)
+                    if (bodyDef.MainBody.Name != null)
                     {
-                        if (ff.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
-                        ff.MainBody.Name = StringDecoder.Decode("");
-                        if (ff.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
-                            ff.MainBody.Name = StringDecoder.Decode("");
-                        if (ff.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
-                            ff.MainBody.Name = StringDecoder.Decode("");
-                        if (ff.MainBody.Name.ToLower().Equals(StringDecoder.Decode("vŬɦͮѭ")))
-                            ff.MainBody.Name = StringDecoder.Decode("");
+                        if (bodyDef.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
+                        bodyDef.MainBody.Name = StringDecoder.Decode("");
+                        if (bodyDef.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
+                            bodyDef.MainBody.Name = StringDecoder.Decode("");
+                        if (bodyDef.MainBody.Name.ToLower().Equals(StringDecoder.Decode("")))
+                            bodyDef.MainBody.Name = StringDecoder.Decode("");
+                        if (bodyDef.MainBody.Name.ToLower().Equals(StringDecoder.Decode("vŬɦͮѭ")))
+                            bodyDef.MainBody.Name = StringDecoder.Decode("");
                     }
                 }
             }

@@ -7,18 +7,18 @@ namespace ConfigTools
 {
     public partial class AdjectiveCatalog
     {
-        private static void ApplyMapCommand(string ac)
+        private static void ApplyMapCommand(string command)
         {
-            if (ac == null) return;
-            string prefix = ac.Substring(0, 2);
+            if (command == null) return;
+            string prefix = command.Substring(0, 2);
             if (prefix == StringDecoder.Decode("-ŵ"))
             {
-                Game.GnomanEmpire.Instance.World.NotificationManager.AddNotification(ac.Substring(2, ac.Length - 2), false);
+                Game.GnomanEmpire.Instance.World.NotificationManager.AddNotification(command.Substring(2, command.Length - 2), false);
             }
             else if (prefix == StringDecoder.Decode("-ť"))
             {
-                ac = ac.Substring(2, ac.Length - 2);
-                Game.GnomanEmpire.Instance.Map.RemoveWall(new Vector3((float)Convert.ToInt16(ac.Split(' ')[0]), (float)Convert.ToInt16(ac.Split(' ')[1]), (float)Convert.ToInt16(ac.Split(' ')[2])));
+                command = command.Substring(2, command.Length - 2);
+                Game.GnomanEmpire.Instance.Map.RemoveWall(new Vector3((float)Convert.ToInt16(command.Split(' ')[0]), (float)Convert.ToInt16(command.Split(' ')[1]), (float)Convert.ToInt16(command.Split(' ')[2])));
             }
         }
 

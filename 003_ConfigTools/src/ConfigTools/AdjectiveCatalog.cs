@@ -24,7 +24,7 @@ namespace ConfigTools
 		private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 		
 		
-		public WorkshopDef[] workshopdef(WorkshopDef[] d_list)
+		public WorkshopDef[] workshopdef(WorkshopDef[] defs)
 		{
             LocalizationEnabled = LoadConfig("");
 
@@ -61,16 +61,16 @@ namespace ConfigTools
 				dict.Add("", new List<string>() {"",""});
 				dict.Add("", new List<string>() {"",""});
 
-				foreach (WorkshopDef def in d_list) {
+				foreach (WorkshopDef def in defs) {
 					if (dict.ContainsKey(def.Name)) {
 						def.Description = dict[def.Name][1];
 						
 						def.Name = dict[def.Name][0];
 					}
 				}
-				return d_list;
+				return defs;
 			} else {
-			    return d_list;
+			    return defs;
 			}
 		}
     }
