@@ -30,27 +30,27 @@ namespace GameLibrary
 
 			xmlDocument.Load(path);
 
-			foreach (XmlNode xmlNode1 in xmlDocument.DocumentElement.ChildNodes)
+			foreach (XmlNode childNode in xmlDocument.DocumentElement.ChildNodes)
 			{
-				switch (xmlNode1.Name)
+				switch (childNode.Name)
 				{
 					case "AutomatonItemID":
-						temp.AutomatonItemID = xmlNode1.InnerText;
+						temp.AutomatonItemID = childNode.InnerText;
 						break;
 
 					case "CoreItemID":
-						temp.CoreItemID = xmlNode1.InnerText;
+						temp.CoreItemID = childNode.InnerText;
 						break;
 					case "FuelItemID":
-						temp.FuelItemID = xmlNode1.InnerText;
+						temp.FuelItemID = childNode.InnerText;
 						break;
 
 					case "FuelMaterialID":
-						temp.FuelMaterialID = xmlNode1.InnerText;
+						temp.FuelMaterialID = childNode.InnerText;
 						break;
 
 					case "RepairWorkshopID":
-						temp.RepairWorkshopID = xmlNode1.InnerText;
+						temp.RepairWorkshopID = childNode.InnerText;
 						break;
 				}
 			}

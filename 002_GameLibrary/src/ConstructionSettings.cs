@@ -72,60 +72,60 @@ namespace GameLibrary
 
 			// Each recognised section overwrites or appends in document order, so a repeated
 			// section adds more IDs to the same list.
-			foreach (XmlNode xmlNode1 in xmlDocument.DocumentElement.ChildNodes)
+			foreach (XmlNode childNode in xmlDocument.DocumentElement.ChildNodes)
 			{
-				switch (xmlNode1.Name)
+				switch (childNode.Name)
 				{
 					// Inside a list section only children named ConstructionID are kept; comments,
 					// whitespace nodes and other names are ignored.
 					case "Doors":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.Doors.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.Doors.Add(idNode.InnerText);
 						break;
 					case "ConstructedContainers":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.ConstructedContainers.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.ConstructedContainers.Add(idNode.InnerText);
 						break;
 					case "Torches":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.Torches.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.Torches.Add(idNode.InnerText);
 						break;
 					case "Fences":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.Fences.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.Fences.Add(idNode.InnerText);
 						break;
 					case "Wells":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.Wells.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.Wells.Add(idNode.InnerText);
 						break;
 					case "Troughs":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.Troughs.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.Troughs.Add(idNode.InnerText);
 						break;
 					case "AlarmBells":
-						foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-							if (xmlNode2.Name == "ConstructionID")
-								temp.AlarmBells.Add(xmlNode2.InnerText);
+						foreach (XmlNode idNode in childNode.ChildNodes)
+							if (idNode.Name == "ConstructionID")
+								temp.AlarmBells.Add(idNode.InnerText);
 						break;
 				    case "SkullPikes":
-				        foreach (XmlNode xmlNode2 in xmlNode1.ChildNodes)
-				            if (xmlNode2.Name == "ConstructionID")
-				                temp.SkullPikes.Add(xmlNode2.InnerText);
+				        foreach (XmlNode idNode in childNode.ChildNodes)
+				            if (idNode.Name == "ConstructionID")
+				                temp.SkullPikes.Add(idNode.InnerText);
 				        break;
 
                     // Left null when the element is absent, since no default is assigned.
                     case "DefaultFloorConstructionID":
-				        temp.DefaultFloorConstructionID = xmlNode1.InnerText;
+				        temp.DefaultFloorConstructionID = childNode.InnerText;
 						break;
 
 				    case "ConstructionToMatchingFloorID":
-                        ParseXMLHelper.StringStringDictionary(xmlNode1,
+                        ParseXMLHelper.StringStringDictionary(childNode,
                             temp.ConstructionToMatchingFloorID);
 						break;
 
@@ -133,13 +133,13 @@ namespace GameLibrary
                     // directly under the root and adds one ID, matching the flattened serializer
                     // layout.
                     case "ConvertToNaturalTerrainIDs":
-                        temp.ConvertToNaturalTerrainIDs.Add(xmlNode1.InnerText);
+                        temp.ConvertToNaturalTerrainIDs.Add(childNode.InnerText);
                         break;
 
                     // Stays null if the file has no GoblinTunnelSprite element; a second element
                     // replaces the first.
                     case "GoblinTunnelSprite":
-                        temp.GoblinTunnelSprite = ParseXMLHelper.SpriteDescArray(xmlNode1);
+                        temp.GoblinTunnelSprite = ParseXMLHelper.SpriteDescArray(childNode);
 				        break;
 				}
 			}

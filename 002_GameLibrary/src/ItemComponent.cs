@@ -63,14 +63,14 @@ namespace GameLibrary {
             ItemComponent itemComponent = new ItemComponent();
             itemComponent.ItemID = reader.ReadString();
             itemComponent.Quantity = reader.ReadUInt32();
-            int num = reader.ReadInt32();
+            int count = reader.ReadInt32();
             // The pooled constants set the start and step of this count loop. A negative count
             // reads no entries.
-            for (int i = A.ConstantPool.GetInt32(144); (i < num); i = (i + A.ConstantPool.GetInt32(148))) {
+            for (int i = A.ConstantPool.GetInt32(144); (i < count); i = (i + A.ConstantPool.GetInt32(148))) {
                 itemComponent.AllowedMaterials.Add(reader.ReadString());
             }
-            num = reader.ReadInt32();
-            for (int j = A.ConstantPool.GetInt32(152); (j < num); j = (j + A.ConstantPool.GetInt32(156))) {
+            count = reader.ReadInt32();
+            for (int j = A.ConstantPool.GetInt32(152); (j < count); j = (j + A.ConstantPool.GetInt32(156))) {
                 itemComponent.RestrictedMaterials.Add(reader.ReadString());
             }
             return itemComponent;
@@ -83,8 +83,8 @@ namespace GameLibrary {
             ItemComponent itemComponent = new ItemComponent();
             itemComponent.ItemID = reader.ReadString();
             itemComponent.Quantity = reader.ReadUInt32();
-            int num = reader.ReadInt32();
-            for (int i = A.ConstantPool.GetInt32(160); (i < num); i = (i + A.ConstantPool.GetInt32(164))) {
+            int count = reader.ReadInt32();
+            for (int i = A.ConstantPool.GetInt32(160); (i < count); i = (i + A.ConstantPool.GetInt32(164))) {
                 itemComponent.AllowedMaterials.Add(reader.ReadString());
             }
             itemComponent.RestrictedMaterials = new System.Collections.Generic.List<string>();
@@ -99,8 +99,8 @@ namespace GameLibrary {
             ItemComponent itemComponent = new ItemComponent();
             itemComponent.ItemID = reader.ReadString();
             itemComponent.Quantity = reader.ReadUInt32();
-            int num = reader.ReadInt32();
-            for (int i = A.ConstantPool.GetInt32(168); (i < num); i = (i + A.ConstantPool.GetInt32(172))) {
+            int count = reader.ReadInt32();
+            for (int i = A.ConstantPool.GetInt32(168); (i < count); i = (i + A.ConstantPool.GetInt32(172))) {
                 itemComponent.AllowedMaterials.Add(((Material)(reader.ReadInt32())).ToString());
             }
             itemComponent.RestrictedMaterials = new System.Collections.Generic.List<string>();
@@ -114,8 +114,8 @@ namespace GameLibrary {
             ItemComponent itemComponent = new ItemComponent();
             itemComponent.ItemID = ((ItemID)(reader.ReadInt32())).ToString();
             itemComponent.Quantity = reader.ReadUInt32();
-            int num = reader.ReadInt32();
-            for (int i = A.ConstantPool.GetInt32(176); (i < num); i = (i + A.ConstantPool.GetInt32(180))) {
+            int count = reader.ReadInt32();
+            for (int i = A.ConstantPool.GetInt32(176); (i < count); i = (i + A.ConstantPool.GetInt32(180))) {
                 itemComponent.AllowedMaterials.Add(((Material)(reader.ReadInt32())).ToString());
             }
             itemComponent.RestrictedMaterials = new System.Collections.Generic.List<string>();

@@ -46,38 +46,38 @@ namespace GameLibrary
 			List<SpriteDesc> heldSpriteIDs = new List<SpriteDesc>();
 			foreach (object obj in xmlNode.ChildNodes)
 			{
-				XmlNode xmlNode2 = (XmlNode)obj;
+				XmlNode childNode = (XmlNode)obj;
 				string name;
-				switch (name = xmlNode2.Name)
+				switch (name = childNode.Name)
 				{
 				case "ID":
-					itemDef.ID = xmlNode2.InnerText;
+					itemDef.ID = childNode.InnerText;
 					continue;
 				case "Prefix":
-					itemDef.Prefix = xmlNode2.InnerText;
+					itemDef.Prefix = childNode.InnerText;
 					continue;
 				case "Name":
-					itemDef.Name = xmlNode2.InnerText;
+					itemDef.Name = childNode.InnerText;
 					continue;
 				case "Description":
-					itemDef.Description = xmlNode2.InnerText;
+					itemDef.Description = childNode.InnerText;
 					continue;
 				case "ObtainDescription":
-					itemDef.ObtainDescription = xmlNode2.InnerText;
+					itemDef.ObtainDescription = childNode.InnerText;
 					continue;
 				case "GroupName":
-					itemDef.GroupName = xmlNode2.InnerText;
+					itemDef.GroupName = childNode.InnerText;
 					continue;
 				case "Suffix":
-					itemDef.Suffix = xmlNode2.InnerText;
+					itemDef.Suffix = childNode.InnerText;
 					continue;
 				case "Behavior":
-					itemDef.Effects.Add(ItemEffect.ParseXML(xmlNode2));
+					itemDef.Effects.Add(ItemEffect.ParseXML(childNode));
 					continue;
 				case "Thickness":
 				{
 					float thickness;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out thickness))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out thickness))
 					{
 						itemDef.Thickness = thickness;
 					}
@@ -86,7 +86,7 @@ namespace GameLibrary
 				case "TwoHanded":
 				{
 					bool twoHanded;
-					if (bool.TryParse(xmlNode2.InnerText, out twoHanded))
+					if (bool.TryParse(childNode.InnerText, out twoHanded))
 					{
 						itemDef.TwoHanded = twoHanded;
 					}
@@ -95,7 +95,7 @@ namespace GameLibrary
 				case "BaseValue":
 				{
 					float baseValue;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out baseValue))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out baseValue))
 					{
 						itemDef.BaseValue = baseValue;
 					}
@@ -104,7 +104,7 @@ namespace GameLibrary
 				case "Value":
 				{
 					float value;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 					{
 						itemDef.Value = value;
 					}
@@ -113,7 +113,7 @@ namespace GameLibrary
 				case "HasQuality":
 				{
 					bool hasQuality;
-					if (bool.TryParse(xmlNode2.InnerText, out hasQuality))
+					if (bool.TryParse(childNode.InnerText, out hasQuality))
 					{
 						itemDef.HasQuality = hasQuality;
 					}
@@ -122,7 +122,7 @@ namespace GameLibrary
 				case "WeaponSize":
 				{
 					float weaponSize;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weaponSize))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weaponSize))
 					{
 						itemDef.WeaponSize = weaponSize;
 					}
@@ -131,19 +131,19 @@ namespace GameLibrary
 				case "CombatRatingModifier":
 				{
 					float combatRatingModifier;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out combatRatingModifier))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out combatRatingModifier))
 					{
 						itemDef.CombatRatingModifier = combatRatingModifier;
 					}
 					continue;
 				}
 				case "WeaponDef":
-					itemDef.WeaponDef = GameLibrary.WeaponDef.ParseXML(xmlNode2);
+					itemDef.WeaponDef = GameLibrary.WeaponDef.ParseXML(childNode);
 					continue;
 				case "EquipSlot":
 				{
 					EquipmentType equipmentType;
-					if (Enum.TryParse<EquipmentType>(xmlNode2.InnerText, out equipmentType))
+					if (Enum.TryParse<EquipmentType>(childNode.InnerText, out equipmentType))
 					{
 						itemDef.EquipSlot = equipmentType;
 					}
@@ -152,7 +152,7 @@ namespace GameLibrary
 				case "EquippedMovePenalty":
 				{
 					float equippedMovePenalty;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedMovePenalty))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedMovePenalty))
 					{
 						itemDef.EquippedMovePenalty = equippedMovePenalty;
 					}
@@ -161,14 +161,14 @@ namespace GameLibrary
 				case "EquippedJobPenalty":
 				{
 					float equippedJobPenalty;
-					if (float.TryParse(xmlNode2.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedJobPenalty))
+					if (float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out equippedJobPenalty))
 					{
 						itemDef.EquippedJobPenalty = equippedJobPenalty;
 					}
 					continue;
 				}
 				case "SpriteID":
-					spriteIDs.Add(SpriteDesc.ParseXML(xmlNode2));
+					spriteIDs.Add(SpriteDesc.ParseXML(childNode));
 					continue;
 				case "StateSprite":
 					// Created only when the first StateSprite appears, so items without any keep
@@ -177,16 +177,16 @@ namespace GameLibrary
 					{
 						itemDef.StateSprites = new Dictionary<string, SpriteDesc[]>();
 					}
-					ParseXMLHelper.StateSprite(xmlNode2, itemDef.StateSprites);
+					ParseXMLHelper.StateSprite(childNode, itemDef.StateSprites);
 					continue;
 				case "EquippedSpriteID":
-					itemDef.EquippedSpriteID = xmlNode2.InnerText;
+					itemDef.EquippedSpriteID = childNode.InnerText;
 					continue;
 				case "EquippedDetailSpriteID":
-					itemDef.EquippedDetailSpriteID = xmlNode2.InnerText;
+					itemDef.EquippedDetailSpriteID = childNode.InnerText;
 					continue;
 				case "HeldSpriteID":
-					heldSpriteIDs.Add(SpriteDesc.ParseXML(xmlNode2));
+					heldSpriteIDs.Add(SpriteDesc.ParseXML(childNode));
 					continue;
 				}
 			}

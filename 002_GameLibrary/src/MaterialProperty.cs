@@ -37,16 +37,16 @@ namespace GameLibrary
 		{
 			var temp = new DamageProperty();
 
-			foreach (XmlNode xmlNode1 in xmlNode.ChildNodes)
+			foreach (XmlNode childNode in xmlNode.ChildNodes)
 			{
-				switch (xmlNode1.Name)
+				switch (childNode.Name)
 				{
 				    case "PercentTransfered":
 				    {
 				        float v;
 				        // TryParse uses the invariant culture, so "0.5" reads the same on every
 				        // system whatever its decimal separator.
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float,
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float,
 				            CultureInfo.InvariantCulture, out v)) continue;
 				        temp.PercentTransfered = v;
 				    }
@@ -55,7 +55,7 @@ namespace GameLibrary
 				    case "Blocks":
 				    {
 				        float n;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float,
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float,
 				            CultureInfo.InvariantCulture, out n)) continue;
 				        temp.Blocks = n;
 				    }
@@ -63,17 +63,17 @@ namespace GameLibrary
 
 				    case "Break":
 				    {
-				        float num;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) continue;
-				        temp.Break = num;
+				        float value;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) continue;
+				        temp.Break = value;
 				    }
 				        break;
 
 				    case "PercentReceived":
 				    {
-				        float num;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) continue;
-				        temp.PercentReceived = num;
+				        float value;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) continue;
+				        temp.PercentReceived = value;
 				    }
 				        break;
 				}
@@ -215,34 +215,34 @@ namespace GameLibrary
 		{
 			var temp = new MaterialProperty();
 
-			foreach (XmlNode xmlNode1 in xmlNode.ChildNodes)
+			foreach (XmlNode childNode in xmlNode.ChildNodes)
 			{
-				switch (xmlNode1.Name)
+				switch (childNode.Name)
 				{
                     case "Sustains":
                     {
                         float n;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out n)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out n)) continue;
 				        temp.Sustains = n;
                     }
 				        break;
 
 				    case "ID":
-						temp.ID = xmlNode1.InnerText;
+						temp.ID = childNode.InnerText;
 						break;
 
 					case "Name":
-						temp.Name = xmlNode1.InnerText;
+						temp.Name = childNode.InnerText;
 						break;
 
 				    case "GroupName":
-				        temp.GroupName = xmlNode1.InnerText;
+				        temp.GroupName = childNode.InnerText;
 				        break;
 					
                     case "OnlyAddUniqueName":
 				    {
 				        bool v;
-				        if (!bool.TryParse(xmlNode1.InnerText,
+				        if (!bool.TryParse(childNode.InnerText,
 				            out v)) continue;
 				        temp.OnlyAddUniqueName = v;
 				    }
@@ -254,7 +254,7 @@ namespace GameLibrary
 				        // Enum.TryParse here is case-sensitive and also accepts numeric strings,
 				        // so "3" becomes that MaterialType value even if no member is named for
 				        // it.
-				        if (!Enum.TryParse(xmlNode1.InnerText,
+				        if (!Enum.TryParse(childNode.InnerText,
 				            out v)) continue;
 				        temp.Type = v;
 				    }
@@ -263,7 +263,7 @@ namespace GameLibrary
 				    case "Color":
 				    {
 				        Vector4 v;
-				        if (!ParseXMLHelper.Vector4(xmlNode1,
+				        if (!ParseXMLHelper.Vector4(childNode,
 				            out v)) continue;
 				        temp.Color = v;
 				    }
@@ -272,7 +272,7 @@ namespace GameLibrary
 				    case "Value":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.Value = v;
 				    }
 				        break;
@@ -280,7 +280,7 @@ namespace GameLibrary
 				    case "Strength":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.Strength = v;
 				    }
 				        break;
@@ -288,7 +288,7 @@ namespace GameLibrary
 				    case "SlashModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.SlashModifier = v;
 				    }
 				        break;
@@ -296,7 +296,7 @@ namespace GameLibrary
 				    case "PierceModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.PierceModifier = v;
 				    }
 				        break;
@@ -304,7 +304,7 @@ namespace GameLibrary
 				    case "BluntModifier":
 				    {
 				        float v;
-				        if (!float.TryParse(xmlNode1.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
+				        if (!float.TryParse(childNode.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) continue;
 				        temp.BluntModifier = v;
 				    }
 				        break;
@@ -312,27 +312,27 @@ namespace GameLibrary
 				    // A damage element replaces the whole slot, so values it omits go back to
 				    // DamageProperty defaults rather than keeping earlier ones.
 				    case "Slash":
-						temp.DamageProperties[(int)DamageType.Slash] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Slash] = DamageProperty.ParseXML(childNode);
 						break;
 
 					case "Pierce":
-						temp.DamageProperties[(int)DamageType.Pierce] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Pierce] = DamageProperty.ParseXML(childNode);
 						break;
 
 					case "Blunt":
-						temp.DamageProperties[(int)DamageType.Blunt] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Blunt] = DamageProperty.ParseXML(childNode);
 						break;
 
 					case "Heat":
-						temp.DamageProperties[(int)DamageType.Heat] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Heat] = DamageProperty.ParseXML(childNode);
 						break;
 
 					case "Cold":
-						temp.DamageProperties[(int)DamageType.Cold] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Cold] = DamageProperty.ParseXML(childNode);
 						break;
 
 					case "Poison":
-						temp.DamageProperties[(int)DamageType.Poison] = DamageProperty.ParseXML(xmlNode1);
+						temp.DamageProperties[(int)DamageType.Poison] = DamageProperty.ParseXML(childNode);
 						break;
 				}
 			}

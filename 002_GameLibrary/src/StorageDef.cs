@@ -46,17 +46,17 @@ namespace GameLibrary
 			storageDef.AllowedItems = new ItemGroup();
 			foreach (object obj in xmlNode.ChildNodes)
 			{
-				XmlNode xmlNode2 = (XmlNode)obj;
+				XmlNode childNode = (XmlNode)obj;
 				string name;
-				switch (name = xmlNode2.Name)
+				switch (name = childNode.Name)
 				{
 				case "StorageID":
-					storageDef.StorageID = xmlNode2.InnerText;
+					storageDef.StorageID = childNode.InnerText;
 					continue;
 				case "RequireSame":
 				{
 					bool requireSame;
-					if (bool.TryParse(xmlNode2.InnerText, out requireSame))
+					if (bool.TryParse(childNode.InnerText, out requireSame))
 					{
 						storageDef.RequireSame = requireSame;
 					}
@@ -65,7 +65,7 @@ namespace GameLibrary
 				// Each AllowedItem element adds one ID. How duplicates are treated depends on
 				// ItemGroup.AddItem.
 				case "AllowedItem":
-					storageDef.AllowedItems.AddItem(xmlNode2.InnerText);
+					storageDef.AllowedItems.AddItem(childNode.InnerText);
 					continue;
 				}
 			}

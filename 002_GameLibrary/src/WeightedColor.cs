@@ -36,9 +36,9 @@ namespace GameLibrary
                         bool parsed = ParseXMLHelper.Vector4(current, out data.Color);
                         break;
                     case "Weight":
-                        float num;
-                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
-                            data.Weight = num;
+                        float value;
+                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                            data.Weight = value;
                         break;
                 }
             }
