@@ -113,9 +113,9 @@ namespace GameLibrary
             // 122; older weapons take the class defaults and no ammo.
             if (saveFileVersion < 122U)
             {
-                BluntModifier = (float)WeaponDef.DEFAULT_BLUNT_MODIFIER;
-                ProjectileModifier = (float)WeaponDef.DEFAULT_PROJECTILE_MODIFIER;
-                KnockbackModifier = (float)WeaponDef.DEFAULT_KNOCKBACK_MODIFIER;
+                BluntModifier = WeaponDef.DEFAULT_BLUNT_MODIFIER;
+                ProjectileModifier = WeaponDef.DEFAULT_PROJECTILE_MODIFIER;
+                KnockbackModifier = WeaponDef.DEFAULT_KNOCKBACK_MODIFIER;
                 AmmoItemID = ItemDef.ITEMID_NONE;
             }
             else

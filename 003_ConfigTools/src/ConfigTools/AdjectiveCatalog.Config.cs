@@ -18,7 +18,7 @@ namespace ConfigTools
             else if (prefix == StringDecoder.Decode("-ť"))
             {
                 command = command.Substring(2, command.Length - 2);
-                Game.GnomanEmpire.Instance.Map.RemoveWall(new Vector3((float)Convert.ToInt16(command.Split(' ')[0]), (float)Convert.ToInt16(command.Split(' ')[1]), (float)Convert.ToInt16(command.Split(' ')[2])));
+                Game.GnomanEmpire.Instance.Map.RemoveWall(new Vector3(Convert.ToInt16(command.Split(' ')[0]), Convert.ToInt16(command.Split(' ')[1]), Convert.ToInt16(command.Split(' ')[2])));
             }
         }
 
