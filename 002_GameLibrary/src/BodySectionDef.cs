@@ -69,7 +69,7 @@ namespace GameLibrary
                     // The helper's result is discarded, so a malformed Offset is not reported
                     // here.
                     case "Offset":
-                        var offsetResult = ParseXMLHelper.Vector2(childNode, out def.Offset);
+                        ParseXMLHelper.Vector2(childNode, out def.Offset);
                         break;
                     default:
                         break;

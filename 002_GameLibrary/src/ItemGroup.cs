@@ -64,12 +64,12 @@ namespace GameLibrary
 
         public void AddItem(string id)
         {
-            bool add = _allowedItems.Add(id);
+            _allowedItems.Add(id);
         }
 
         public void RemoveItem(string id)
         {
-            bool remove = _allowedItems.Remove(id);
+            _allowedItems.Remove(id);
         }
 
 

@@ -124,7 +124,7 @@ namespace GameLibrary
         {
             // HashSet.Add returns false for a name already present, so adding a duplicate leaves
             // the group as it was.
-            bool result = allowedSkills.Add(id);
+            allowedSkills.Add(id);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace GameLibrary
         public void RemoveSkill(string id)
         {
             // Removing a name that is not in the group does nothing and does not throw.
-            bool result = allowedSkills.Remove(id);
+            allowedSkills.Remove(id);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace GameLibrary
                         // The colour is written straight into the field; the result is not
                         // checked, so what a failed parse leaves there depends on
                         // ParseXMLHelper.Vector4.
-                        bool parsed = ParseXMLHelper.Vector4(current, out data.Color);
+                        ParseXMLHelper.Vector4(current, out data.Color);
                         break;
                     case "Weight":
                         float value;
