@@ -33,12 +33,12 @@ namespace GameLibrary
                         // The colour is written straight into the field; the result is not
                         // checked, so what a failed parse leaves there depends on
                         // ParseXMLHelper.Vector4.
-                        bool parsed = ParseXMLHelper.Vector4(current, out data.Color);
+                        ParseXMLHelper.Vector4(current, out data.Color);
                         break;
                     case "Weight":
-                        float num;
-                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
-                            data.Weight = num;
+                        float value;
+                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                            data.Weight = value;
                         break;
                 }
             }
