@@ -102,7 +102,7 @@ namespace Game.GUI
             label11      = Label("Torso", label10);
             Add(label11);
 
-            panel8      = PanelWrap(Slot2(EquipmentType.Body, 0, 0), null);
+            panel8      = PanelWrap(EquippedItemSlot(EquipmentType.Body, 0, 0), null);
             panel8.Left = x;
             panel8.Top  = label11.Top;
             Add(panel8);
@@ -268,7 +268,7 @@ namespace Game.GUI
         /// Unlike Slot, this reads the equipped items directly and ignores missing or prosthetic
         /// status; only the first item is shown and an empty list shows NONE.
         /// </summary>
-        private Control Slot2(EquipmentType slotType, int left, int top)
+        private Control EquippedItemSlot(EquipmentType slotType, int left, int top)
         {
             List<Item> slot = m_Character.Body.EquippedItemsInSlot(slotType);
             Item item = slot.Count > 0 ? slot[0] : null;

@@ -153,7 +153,7 @@ namespace Game.GUI
 
             set
             {
-                set(value, false);
+                SetSelectedIndex(value, false);
             }
         }
 
@@ -226,7 +226,7 @@ namespace Game.GUI
                 mItems[i].Top = i * 22;
             }
 
-            set(Math.Min(index, mItems.Count - 1), true);
+            SetSelectedIndex(Math.Min(index, mItems.Count - 1), true);
         }
 
         public void RemoveAllGoods()
@@ -256,7 +256,7 @@ namespace Game.GUI
         /// <summary>
         /// Without forceSet, setting the current index does nothing and the listener is not told.
         /// </summary>
-        private void set(int value, bool forceSet = false)
+        private void SetSelectedIndex(int value, bool forceSet = false)
         {
             if (!forceSet)
             {
