@@ -128,14 +128,14 @@ namespace Game.GUI
                     // path is asked from the Steam manager.
                     if ((long)gameSaveHeader.WorkshopItemID == 0)
                     {
-                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ExtensionSetting, gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
+                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ModInfoFileName, gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
                     }
                     else
                     {
                         string text4;
                         if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out text4))
                         {
-                            GameDefs.ParseSettingsFile(text4 + Resources.AmpersandSetting, out text, out text2);
+                            GameDefs.ParseSettingsFile(text4 + Resources.ModInfoFileSuffix, out text, out text2);
                         }
                         else
                         {
@@ -166,7 +166,7 @@ namespace Game.GUI
 			button.Init();
 			button.Width = 150;
 			button.Top = saveList.Top + saveList.Height + saveList.Margins.Bottom + button.Margins.Top;
-			button.Text = Resources.LoadGameWindowLoadGame;
+			button.Text = Resources.LoadGameWindowBack;
 			button.Click += new EventHandler(this.OnCloseClick);
 			this.mainPanel.Add(button);
 			Button loadButton = new Button(base.Manager);
@@ -175,7 +175,7 @@ namespace Game.GUI
 			loadButton.Top = button.Top;
 			// Right edge lines up with the right edge of the details panel.
 			loadButton.Left = loweredPanel.Left + loweredPanel.Width - loadButton.Width;
-			loadButton.Text = Resources.LoadGameWindowStartNew;
+			loadButton.Text = Resources.LoadGameWindowLoad;
             loadButton.Click += delegate(object sender, EventArgs e)
             {
                 // Nothing to load without a selection.

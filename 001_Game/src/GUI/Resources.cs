@@ -5,14 +5,14 @@ namespace Game.GUI
     /// </summary>
     public static class Resources
     {
-        public const string LoadGameWindowLoadGame = "Back";
-        public const string LoadGameWindowStartNew = "Load";
+        public const string LoadGameWindowBack = "Back";
+        public const string LoadGameWindowLoad = "Load";
         public const string LoadGameWindowDelete = "Delete";
         public const string LoadGameWindowLastPlayed = "Last played: {0}";
         public const string LoadGameWindowModFolder = "Mod: {0}";
         public const string DateTimeFormat = "yyyy-MM-dd HH:mm";
         /// <summary>The info file of a mod, as the new game window reads it.</summary>
-        public const string ExtensionSetting = "itemInfo.txt";
-        public const string AmpersandSetting = "/itemInfo.txt";
+        public const string ModInfoFileName = "itemInfo.txt";
+        public const string ModInfoFileSuffix = "/itemInfo.txt";
     }
 }
