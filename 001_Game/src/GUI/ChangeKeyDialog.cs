@@ -1,4 +1,3 @@
-using A;
 using Game.GUI.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

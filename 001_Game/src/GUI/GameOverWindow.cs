@@ -1,4 +1,3 @@
-using A;
 using Game.GUI.Controls;
 
 namespace Game.GUI
