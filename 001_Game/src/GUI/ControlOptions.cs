@@ -31,7 +31,7 @@ namespace Game.GUI
 			loweredPanel.Width = this.ClientWidth - loweredPanel.Margins.Horizontal;
 			// This is the running vertical offset for the key rows. AddKeyRow advances it by
 			// reference, so each row is placed below the previous one.
-			int num = A.ConstantPool.GetInt32(63952);
+			int top = A.ConstantPool.GetInt32(63952);
 			// Adds one row per enum value, in ascending value order. The position of each button
 			// in keyButtons therefore equals its action's integer value, which OnActivate relies
 			// on.
@@ -41,7 +41,7 @@ namespace Game.GUI
 				while (enumerator.MoveNext())
 				{
 					KeyboardActions keyAction = (KeyboardActions)enumerator.Current;
-					this.AddKeyRow(keyAction, loweredPanel, ref num);
+					this.AddKeyRow(keyAction, loweredPanel, ref top);
 				}
 			}
 			finally

@@ -63,8 +63,8 @@ namespace Game.GUI
 			distanceLabel.Margins = new Margins(85548, 85552, 85556, 85560);
 			// Fractional part of the distance, scaled so the label can print it after the whole
 			// part as "int.frac"; the integer casts truncate rather than round.
-			float num = (this._faction.Distance - (float)((int)this._faction.Distance)) * 85564f;
-			distanceLabel.Text = string.Format("Dist: {0}.{1}", (int)this._faction.Distance, (int)num);
+			float fraction = (this._faction.Distance - (float)((int)this._faction.Distance)) * 85564f;
+			distanceLabel.Text = string.Format("Dist: {0}.{1}", (int)this._faction.Distance, (int)fraction);
 			distanceLabel.Height = 85568;
 			distanceLabel.Width = (int)font.MeasureString(distanceLabel.Text).X + 85572;
 			distanceLabel.Left = distanceLabel.Margins.Left;
@@ -151,9 +151,9 @@ namespace Game.GUI
 			{
 				// Both delegation buttons stack downward from just under the distance label; each
 				// update call moves top past the button it adds.
-				int num2 = distanceLabel.Top + distanceLabel.Height + distanceLabel.Margins.Bottom;
-				this.UpdateInsultActions(ref num2);
-				this.UpdateTributeActions(ref num2);
+				int top = distanceLabel.Top + distanceLabel.Height + distanceLabel.Margins.Bottom;
+				this.UpdateInsultActions(ref top);
+				this.UpdateTributeActions(ref top);
 			}
 		}
 

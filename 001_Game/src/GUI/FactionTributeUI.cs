@@ -38,19 +38,19 @@ namespace Game.GUI
 			{
 				// Splits the width between the two trade panels while keeping the existing gap
 				// between them. Example: ClientWidth 800, right margin 4, faction panel at left 4,
-				// gap 100: num 796, num2 396, faction width 346, player panel at 450 with width
+				// gap 100: right 796, halfWidth 396, faction width 346, player panel at 450 with width
 				// 346.
-				int num = this.ClientWidth - this.m_playerTradePanel.Margins.Right;
-				int num2 = (num - this.m_factionTradePanel.Left) / 2;
-				int num3 = this.m_playerTradePanel.Left - (this.m_factionTradePanel.Left + this.m_factionTradePanel.Width);
-				this.m_factionTradePanel.Width = num2 - num3 / 2;
-				this.m_playerTradePanel.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + num3;
-				this.m_playerTradePanel.Width = num - this.m_playerTradePanel.Left;
-				// num4 is the space that was below the panels before the resize; keeping it
+				int right = this.ClientWidth - this.m_playerTradePanel.Margins.Right;
+				int halfWidth = (right - this.m_factionTradePanel.Left) / 2;
+				int gap = this.m_playerTradePanel.Left - (this.m_factionTradePanel.Left + this.m_factionTradePanel.Width);
+				this.m_factionTradePanel.Width = halfWidth - gap / 2;
+				this.m_playerTradePanel.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + gap;
+				this.m_playerTradePanel.Width = right - this.m_playerTradePanel.Left;
+				// bottomMargin is the space that was below the panels before the resize; keeping it
 				// constant lets the panels absorb the whole height change.
-				int num4 = e.OldHeight - (this.Height - this.ClientHeight) - (this.m_factionTradePanel.Top + this.m_factionTradePanel.Height);
-				int num5 = this.ClientHeight - num4;
-				int height = num5 - this.m_factionTradePanel.Top;
+				int bottomMargin = e.OldHeight - (this.Height - this.ClientHeight) - (this.m_factionTradePanel.Top + this.m_factionTradePanel.Height);
+				int bottom = this.ClientHeight - bottomMargin;
+				int height = bottom - this.m_factionTradePanel.Top;
 				this.m_factionTradePanel.Height = height;
 				this.m_playerTradePanel.Height = this.m_factionTradePanel.Height;
 			};
@@ -140,8 +140,8 @@ namespace Game.GUI
 					}
 					return;
 				}
-				int num;
-				if (!int.TryParse(searchBox.Text, out num))
+				int quantity;
+				if (!int.TryParse(searchBox.Text, out quantity))
 				{
 					if (searchBox.Text != "")
 					{
@@ -153,11 +153,11 @@ namespace Game.GUI
 				}
 				// Clamps typed quantities into 1..available; each corrected assignment fires
 				// TextChanged once more and then passes unchanged.
-				if (num < 1)
+				if (quantity < 1)
 				{
 					searchBox.Text = Strings.One;
 				}
-				else if (num > availableGood.mQuantity)
+				else if (quantity > availableGood.mQuantity)
 				{
 					searchBox.Text = availableGood.mQuantity.ToString();
 				}
@@ -243,16 +243,16 @@ namespace Game.GUI
 						AvailableGood current = enumerator.Current;
 						ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(current.ItemID);
 						Dictionary<string, List<Item>> itemsByMaterial = itemsByQuality.ItemsOfQuality(current.Quality, true).Items;
-						int num = 0;
+						int index = 0;
 						for (int i = 0; i < current.mQuantity; i++)
 						{
 							// Skips items already claimed by other jobs; the quantity shown was
 							// computed from unclaimed items only, so this assumes enough unclaimed
 							// ones remain in the list, otherwise the index runs past its end.
-							Item item = itemsByMaterial[current.MaterialID][num];
+							Item item = itemsByMaterial[current.MaterialID][index];
 							while (item.Claimed)
 							{
-								item = itemsByMaterial[current.MaterialID][++num];
+								item = itemsByMaterial[current.MaterialID][++index];
 							}
 							StorageContainer storageContainer = item as StorageContainer;
 							if (storageContainer != null)
@@ -319,24 +319,24 @@ namespace Game.GUI
 				{
 					return;
 				}
-				int num;
-				if (!int.TryParse(searchBox.Text, out num))
+				int quantity;
+				if (!int.TryParse(searchBox.Text, out quantity))
 				{
-					num = 1;
+					quantity = 1;
 				}
 				AvailableGood availableGood = this.m_faction.PlayerGoods.OfferedItems[this.m_playerTradePanel.SelectedIndex];
-				// num2 is the quantity left in the offer; zero or less means the entry is gone
+				// remaining is the quantity left in the offer; zero or less means the entry is gone
 				// from OfferedItems and its row is removed too.
-				int num2 = this.m_faction.PlayerGoods.RemoveItem(this.m_playerTradePanel.SelectedIndex, this.m_faction.FactionGoods, num);
+				int remaining = this.m_faction.PlayerGoods.RemoveItem(this.m_playerTradePanel.SelectedIndex, this.m_faction.FactionGoods, quantity);
 				sendCancelButton.Enabled = this.CheckTributeOffer();
 				offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
 				offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
-				if (num2 > 0)
+				if (remaining > 0)
 				{
 					// availableGood is the live offered entry, so its quantity already reflects
 					// the removal.
 					this.m_playerTradePanel.SelectedItem().Quantity(availableGood.mQuantity);
-					if (availableGood.mQuantity < num)
+					if (availableGood.mQuantity < quantity)
 					{
 						searchBox.Text = availableGood.mQuantity.ToString();
 					}
@@ -354,12 +354,12 @@ namespace Game.GUI
 						AvailableGood existingGood = this.m_items[i];
 						// Adds the typed amount, not the amount actually removed, so the two only
 						// agree when the box holds a valid quantity.
-						existingGood.mQuantity += num;
+						existingGood.mQuantity += quantity;
 						this.m_factionTradePanel.Items[i].Quantity(existingGood.mQuantity);
 						return;
 					}
 				}
-				AvailableGood newGood = new AvailableGood(availableGood, num);
+				AvailableGood newGood = new AvailableGood(availableGood, quantity);
 				this.m_items.Add(newGood);
 				this.m_factionTradePanel.AddGood(newGood, this.m_faction.FactionGoods, false);
 			};
@@ -369,19 +369,19 @@ namespace Game.GUI
 				{
 					return;
 				}
-				int num;
-				if (!int.TryParse(searchBox.Text, out num))
+				int quantity;
+				if (!int.TryParse(searchBox.Text, out quantity))
 				{
-					num = 1;
+					quantity = 1;
 				}
 				AvailableGood availableGood = this.m_items[this.m_factionTradePanel.SelectedIndex];
 				// The stock entry is changed in place before the offer is updated; the same object
 				// is then passed to OfferNewItem with the moved amount.
-				availableGood.mQuantity -= num;
+				availableGood.mQuantity -= quantity;
 				if (availableGood.mQuantity > 0)
 				{
 					this.m_factionTradePanel.SelectedItem().Quantity(availableGood.mQuantity);
-					if (availableGood.mQuantity < num)
+					if (availableGood.mQuantity < quantity)
 					{
 						searchBox.Text = availableGood.mQuantity.ToString();
 					}
@@ -393,17 +393,17 @@ namespace Game.GUI
 					this.m_items.RemoveAt(this.m_factionTradePanel.SelectedIndex);
 					this.m_factionTradePanel.RemoveAt(this.m_factionTradePanel.SelectedIndex);
 				}
-				int num2 = this.m_faction.PlayerGoods.OfferNewItem(availableGood, this.m_faction.FactionGoods, num);
+				int row = this.m_faction.PlayerGoods.OfferNewItem(availableGood, this.m_faction.FactionGoods, quantity);
 				sendCancelButton.Enabled = this.CheckTributeOffer();
 				// -1 means no matching offered entry existed, so a new row is added; otherwise the
 				// returned index points at the merged entry.
-				if (num2 == -1)
+				if (row == -1)
 				{
-					this.m_playerTradePanel.AddGood(new AvailableGood(availableGood, num), this.m_faction.FactionGoods, false);
+					this.m_playerTradePanel.AddGood(new AvailableGood(availableGood, quantity), this.m_faction.FactionGoods, false);
 				}
 				else
 				{
-					this.m_playerTradePanel.Items[num2].Quantity(this.m_faction.PlayerGoods.OfferedItems[num2].mQuantity);
+					this.m_playerTradePanel.Items[row].Quantity(this.m_faction.PlayerGoods.OfferedItems[row].mQuantity);
 				}
 				offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
 				offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
@@ -515,10 +515,10 @@ namespace Game.GUI
 												if (!current4.Claimed)
 												{
 													uint key = current4.Value();
-													int num;
-													if (dictionary.TryGetValue(key, out num))
+													int count;
+													if (dictionary.TryGetValue(key, out count))
 													{
-														dictionary[key] = num + 1;
+														dictionary[key] = count + 1;
 													}
 													else
 													{
@@ -532,7 +532,7 @@ namespace Game.GUI
 											while (enumerator5.MoveNext())
 											{
 												KeyValuePair<uint, int> current5 = enumerator5.Current;
-												int num2 = current5.Value;
+												int available = current5.Value;
 												using (List<AvailableGood>.Enumerator enumerator6 = items.OfferedItems.GetEnumerator())
 												{
 													while (enumerator6.MoveNext())
@@ -542,16 +542,16 @@ namespace Game.GUI
 														{
 															// Subtracts what is already offered, so each good is
 															// listed once, split between stock and offer.
-															num2 = current5.Value - current6.mQuantity;
+															available = current5.Value - current6.mQuantity;
 															break;
 														}
 													}
 												}
 												// Groups fully offered, or over-offered, get no
 												// stock row.
-												if (num2 > 0)
+												if (available > 0)
 												{
-													this.m_items.Add(new AvailableGood(current, current3.Key, current2.Key, num2, current5.Key));
+													this.m_items.Add(new AvailableGood(current, current3.Key, current2.Key, available, current5.Key));
 												}
 											}
 										}
@@ -569,7 +569,7 @@ namespace Game.GUI
 			this.m_listToCharacterMap.Clear();
 			this.m_characterBox.Items.Clear();
 			this.m_characterBox.Items.Add(Strings.SelectEnvoy);
-			int num = 0;
+			int index = 0;
 			Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 			using (IEnumerator<KeyValuePair<uint, Character>> enumerator = playerFaction.Members.OrderBy((KeyValuePair<uint, Character> x) => x.Key).GetEnumerator())
 			{
@@ -578,9 +578,9 @@ namespace Game.GUI
 					KeyValuePair<uint, Character> current = enumerator.Current;
 					// Members are ordered by key so the list order, and the mapping to characters,
 					// stays stable between openings.
-					this.m_listToCharacterMap[num] = current.Value;
+					this.m_listToCharacterMap[index] = current.Value;
 					this.m_characterBox.Items.Add(new ListItem(current.Value.NameAndTitle(), ""));
-					num++;
+					index++;
 				}
 			}
 		}
@@ -592,7 +592,7 @@ namespace Game.GUI
 				return;
 			}
 			// Overwrites list entries starting from index 2 and skips squad members.
-			int num = 2;
+			int row = 2;
 			Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 			using (IEnumerator<KeyValuePair<uint, Character>> enumerator = playerFaction.Members.OrderBy((KeyValuePair<uint, Character> x) => x.Key).GetEnumerator())
 			{
@@ -601,8 +601,8 @@ namespace Game.GUI
 					KeyValuePair<uint, Character> current = enumerator.Current;
 					if (current.Value.Squad == null)
 					{
-						this.m_characterBox.Items[num] = new ListItem(current.Value.NameAndTitle(), "");
-						num++;
+						this.m_characterBox.Items[row] = new ListItem(current.Value.NameAndTitle(), "");
+						row++;
 					}
 				}
 			}
@@ -618,12 +618,12 @@ namespace Game.GUI
 			// Below the desired raid value the offer is too small; up to twice that is marginal;
 			// twice or more is generous. With a desired value of 100, 150 is marginal and 200 is
 			// generous.
-			uint num = GoblinFaction.DesiredRaidValue();
-			if (offerValue < (float)num)
+			uint desiredValue = GoblinFaction.DesiredRaidValue();
+			if (offerValue < (float)desiredValue)
 			{
 				return Strings.DefunctGoblinLife;
 			}
-			if (offerValue < (float)num * 2f)
+			if (offerValue < (float)desiredValue * 2f)
 			{
 				return Strings.MarginallyAnnoyingGoblinLife;
 			}

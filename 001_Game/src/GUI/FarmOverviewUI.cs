@@ -144,13 +144,13 @@ namespace Game.GUI
             // current seed, so building the list does not write the seed back to the farm.
             this.m_seedType.ItemIndexChanged += this.OnSeedTypeChanged;
             base.Add(this.m_seedType);
-            int num;
-            int num2;
-            int num3;
-            int value;
+            int total;
+            int tilled;
+            int planted;
+            int readyToHarvest;
             // Out order is total plots, plots in season, empty plots, then plots awaiting harvest,
             // matching the labels below.
-            this.m_farm.CountPlots(out num, out num2, out num3, out value);
+            this.m_farm.CountPlots(out total, out tilled, out planted, out readyToHarvest);
             LoweredPanel stats = new LoweredPanel(this.Manager);
             {
                 stats.Init();
@@ -167,11 +167,11 @@ namespace Game.GUI
             {
                 // Shown as in-season count followed by the total in brackets, for example "3 (10)
                 // mushrooms in season".
-                statsLabel.Text = string.Format("{0} ({1}) mushrooms in season", num2, num);
+                statsLabel.Text = string.Format("{0} ({1}) mushrooms in season", tilled, total);
             }
             else
             {
-                statsLabel.Text = string.Format("{0} ({1}) plots in season", num2, num);
+                statsLabel.Text = string.Format("{0} ({1}) plots in season", tilled, total);
             }
             statsLabel.Left = statsLabel.Margins.Left;
             statsLabel.Top = statsLabel.Margins.Top;
@@ -180,7 +180,7 @@ namespace Game.GUI
             stats.Add(statsLabel);
             Game.GUI.Controls.Label statsEmpty = new Game.GUI.Controls.Label(guiManager);
             statsEmpty.Init();
-            statsEmpty.Text = "Empty plots: " + num3;
+            statsEmpty.Text = "Empty plots: " + planted;
             statsEmpty.Left = statsLabel.Left;
             statsEmpty.Top = statsLabel.Top + statsLabel.Height + statsLabel.Margins.Bottom + statsEmpty.Margins.Top;
             statsEmpty.Width = stats.ClientWidth - statsEmpty.Left - statsEmpty.Margins.Right;
@@ -188,7 +188,7 @@ namespace Game.GUI
             stats.Add(statsEmpty);
             Game.GUI.Controls.Label statsFull = new Game.GUI.Controls.Label(guiManager);
             statsFull.Init();
-            statsFull.Text = "Plots awaiting harvest: " + value;
+            statsFull.Text = "Plots awaiting harvest: " + readyToHarvest;
             statsFull.Left = statsLabel.Left;
             statsFull.Top = statsEmpty.Top + statsEmpty.Height + statsEmpty.Margins.Bottom + statsFull.Margins.Top;
             statsFull.Width = stats.ClientWidth - statsFull.Left - statsFull.Margins.Right;

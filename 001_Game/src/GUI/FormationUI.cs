@@ -105,10 +105,10 @@ namespace Game.GUI
 			cb.Width = 127;
 			// Perk entries are added in enum value order, so the combo index is cast straight back
 			// to FormationPerk; this holds only while the enum values run 0, 1, 2 and so on.
-			FormationPerk[] array = (FormationPerk[])Enum.GetValues(typeof(FormationPerk));
-			for (int i = 0; i < array.Length; i++)
+			FormationPerk[] perks = (FormationPerk[])Enum.GetValues(typeof(FormationPerk));
+			for (int i = 0; i < perks.Length; i++)
 			{
-				FormationPerk perk = array[i];
+				FormationPerk perk = perks[i];
 				cb.Items.Add(new ListItem(Formation.PerkName(perk), Formation.PerkDescription(perk)));
 			}
 			Military military = GnomanEmpire.Instance.Fortress.Military;
@@ -142,16 +142,16 @@ namespace Game.GUI
 			this.positionSlots[0].mPositionBox.Left = label2.Left + label2.Width + label2.Margins.Right + this.positionSlots[0].mPositionBox.Margins.Left;
 			this.positionSlots[0].mPositionBox.Top = label.Top + label.Height + label.Margins.Bottom + this.positionSlots[0].mPositionBox.Margins.Top;
 			base.Add(this.positionSlots[0].mPositionBox);
-			int num = this.positionSlots[0].mPositionBox.Top + this.positionSlots[0].mPositionBox.Height + this.positionSlots[0].mPositionBox.Margins.Bottom;
-			// Each pass places slot j at x 32 and slot j+1 to its right, then moves num down one
+			int top = this.positionSlots[0].mPositionBox.Top + this.positionSlots[0].mPositionBox.Height + this.positionSlots[0].mPositionBox.Margins.Bottom;
+			// Each pass places slot j at x 32 and slot j+1 to its right, then moves top down one
 			// row. With 5 slots the loop runs for j = 1 and j = 3, filling slots 1 to 4.
 			for (int j = 1; j < this.positionSlots.Length; j += 2)
 			{
-				this.positionSlots[j] = this.CreatePositionSlot(j, 32, num);
+				this.positionSlots[j] = this.CreatePositionSlot(j, 32, top);
 				int next = j + 1;
 				int left = this.positionSlots[j].mPositionBox.Left + this.positionSlots[j].mPositionBox.Width + this.positionSlots[j].mPositionBox.Margins.Right;
-				this.positionSlots[next] = this.CreatePositionSlot(next, left, num);
-				num = this.positionSlots[j].mPositionBox.Top + this.positionSlots[j].mPositionBox.Height + this.positionSlots[j].mPositionBox.Margins.Bottom;
+				this.positionSlots[next] = this.CreatePositionSlot(next, left, top);
+				top = this.positionSlots[j].mPositionBox.Top + this.positionSlots[j].mPositionBox.Height + this.positionSlots[j].mPositionBox.Margins.Bottom;
 			}
 			// The check boxes are laid out below the last slot, which sits on the bottom row.
 			Control control = this.positionSlots[this.positionSlots.Length - 1].mPositionBox;
@@ -218,10 +218,10 @@ namespace Game.GUI
 			// Registered after all slots exist, because the handler walks every slot.
 			this.formations.ItemIndexChanged += delegate
 			{
-				PositionSlotUI[] array2 = this.positionSlots;
-				for (int k = 0; k < array2.Length; k++)
+				PositionSlotUI[] slots = this.positionSlots;
+				for (int k = 0; k < slots.Length; k++)
 				{
-					PositionSlotUI positionSlotUI = array2[k];
+					PositionSlotUI positionSlotUI = slots[k];
 					positionSlotUI.PopulatePositions();
 				}
 				if (this.formations.ItemIndex >= 0 && this.formations.ItemIndex < military.Formations.Count)
@@ -250,10 +250,10 @@ namespace Game.GUI
 		}
 		public override void OnActivate()
 		{
-			PositionSlotUI[] array = this.positionSlots;
-			for (int i = 0; i < array.Length; i++)
+			PositionSlotUI[] slots = this.positionSlots;
+			for (int i = 0; i < slots.Length; i++)
 			{
-				PositionSlotUI positionSlotUI = array[i];
+				PositionSlotUI positionSlotUI = slots[i];
 				positionSlotUI.PopulatePositions();
 			}
 			// Each time the panel opens it falls back to the first formation.

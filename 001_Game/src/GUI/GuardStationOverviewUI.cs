@@ -57,15 +57,15 @@ namespace Game.GUI
 			positionLabel.Top = squadLabel.Top;
 			positionLabel.Width = 200;
 			this.Add(positionLabel);
-			int num = positionLabel.Top + positionLabel.Height + positionLabel.Margins.Bottom;
-			this.CreateLabelSquadComboboxPair(0, ref num);
-			this.CreateLabelSquadComboboxPair(1, ref num);
-			this.CreateLabelSquadComboboxPair(2, ref num);
+			int top = positionLabel.Top + positionLabel.Height + positionLabel.Margins.Bottom;
+			this.CreateLabelSquadComboboxPair(0, ref top);
+			this.CreateLabelSquadComboboxPair(1, ref top);
+			this.CreateLabelSquadComboboxPair(2, ref top);
 			Button button = new Button(base.Manager);
 			button.Init();
 			button.Margins = new Margins(4);
 			button.Left = button.Margins.Left;
-			button.Top = num + 8 + button.Margins.Top;
+			button.Top = top + 8 + button.Margins.Top;
 			button.Text = "#VIEW#";
 			button.Width = 96;
 			button.Click += new EventHandler(this.ViewClick);
@@ -110,16 +110,16 @@ namespace Game.GUI
 			cb.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
 			// Item 0 is "unassigned", so squad i appears at item i + 1; if no squad matches, the
 			// selection stays on unassigned.
-			int num2 = 0;
+			int index = 0;
 			int itemIndex = 0;
 			cb.Items.Add("#SQUAD_UNASSIGNED#");
 			foreach (Squad current in GnomanEmpire.Instance.Fortress.Military.Squads)
 			{
 				cb.Items.Add(current.Name);
-				num2++;
+				index++;
 				if ((object)current == (object)this.station.GetAssignedSquad(position))
 				{
-					itemIndex = num2;
+					itemIndex = index;
 				}
 			}
 			cb.ItemIndex = itemIndex;

@@ -121,37 +121,37 @@ namespace Game.GUI
                 label3.Text = string.Format(Resources.LoadGameWindowLastPlayed, gameSaveHeader.LastPlayed.ToString(Resources.DateTimeFormat));
                 if (gameSaveHeader.ModFolder != "")
                 {
-                    string text = "";
-                    string text2;
-                    string text3 = gameSaveHeader.ModFolder;
+                    string name = "";
+                    string description;
+                    string modLabel = gameSaveHeader.ModFolder;
                     // A zero workshop ID means the mod sits in the local mod folder. Otherwise its
                     // path is asked from the Steam manager.
                     if ((long)gameSaveHeader.WorkshopItemID == 0)
                     {
-                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ModInfoFileName, gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
+                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ModInfoFileName, gameSaveHeader.ModFolder, false, 0uL), out name, out description);
                     }
                     else
                     {
-                        string text4;
-                        if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out text4))
+                        string folderPath;
+                        if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out folderPath))
                         {
-                            GameDefs.ParseSettingsFile(text4 + Resources.ModInfoFileSuffix, out text, out text2);
+                            GameDefs.ParseSettingsFile(folderPath + Resources.ModInfoFileSuffix, out name, out description);
                         }
                         else
                         {
                             // With no folder path, the workshop ID is shown in place of the mod
                             // name.
-                            text3 = gameSaveHeader.WorkshopItemID.ToString();
+                            modLabel = gameSaveHeader.WorkshopItemID.ToString();
                         }
                     }
                     // A name read from the settings file wins. If none was read, the folder name
                     // or workshop ID is shown.
-                    if (text != "")
+                    if (name != "")
                     {
-                        label4.Text = string.Format(Resources.LoadGameWindowModFolder, text);
+                        label4.Text = string.Format(Resources.LoadGameWindowModFolder, name);
                         return;
                     }
-                    label4.Text = string.Format(Resources.LoadGameWindowModFolder, text3);
+                    label4.Text = string.Format(Resources.LoadGameWindowModFolder, modLabel);
                     return;
                 }
                 label4.Text = "";

@@ -21,11 +21,11 @@ namespace Game.GUI
             // Counts player faction members that belong to a squad; this count is what the second
             // title label shows.
             var members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
-            var num = 0;
+            var attackCount = 0;
             foreach (var member in members)
             {
                 if (member.Value.Squad != null)
-                    ++num;
+                    ++attackCount;
             }
 
             var militaryState = GnomanEmpire.Instance.Fortress.Military;
@@ -43,7 +43,7 @@ namespace Game.GUI
             this.m_enemiesTitleLabel = new Label(Manager);
             this.m_enemiesTitleLabel.Init();
             this.m_enemiesTitleLabel.Margins = new Margins(4, 4, 4, 0);
-            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", num);
+            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", attackCount);
             this.m_enemiesTitleLabel.Left = this.m_squadsTitleLabel.Left + this.m_squadsTitleLabel.Width + this.m_squadsTitleLabel.Margins.Right + this.m_enemiesTitleLabel.Margins.Left;
             this.m_enemiesTitleLabel.Top = this.m_squadsTitleLabel.Margins.Top;
             this.m_enemiesTitleLabel.Width = 300;
@@ -163,16 +163,16 @@ namespace Game.GUI
         public override void OnActivate()
         {
             var members = GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members;
-            var num = 0;
+            var attackCount = 0;
             foreach (var member in members)
             {
                 if (member.Value.Squad != null)
-                    ++num;
+                    ++attackCount;
             }
 
             var militaryState = GnomanEmpire.Instance.Fortress.Military;
 
-            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", num);
+            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", attackCount);
             this.m_squadsTitleLabel.Text = string.Format(@"Squads ({0})", militaryState.Squads.Count);
 
             this.UpdateUI();

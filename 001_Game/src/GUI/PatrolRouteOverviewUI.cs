@@ -69,17 +69,17 @@ namespace Game.GUI
             this.Add(label2);
             // Running top edge for the three role rows; each call moves it down past the row it
             // adds.
-            int num1 = label2.Top + label2.Height + label2.Margins.Bottom;
-            this.AddPatrolAssignmentDisplay(0, ref num1);
-            this.AddPatrolAssignmentDisplay(1, ref num1);
-            this.AddPatrolAssignmentDisplay(2, ref num1);
+            int top = label2.Top + label2.Height + label2.Margins.Bottom;
+            this.AddPatrolAssignmentDisplay(0, ref top);
+            this.AddPatrolAssignmentDisplay(1, ref top);
+            this.AddPatrolAssignmentDisplay(2, ref top);
 
             Game.GUI.Controls.CheckBox checkBox1 = new Game.GUI.Controls.CheckBox(manager);
             checkBox1.Init();
             checkBox1.Text = "Loop";
             checkBox1.ToolTip.Text = "If checked, one squad will travel patrol route over and over until disbanded.";
             checkBox1.Margins = new Game.GUI.Controls.Margins(3, 0, 3, 0);
-            checkBox1.Top = num1 + checkBox1.Margins.Top;
+            checkBox1.Top = top + checkBox1.Margins.Top;
             Game.GUI.Controls.CheckBox checkBox2 = checkBox1;
             checkBox2.Left = checkBox1.Margins.Left;
             checkBox1.Checked = this.m_patrolRoute.Loop;
@@ -141,26 +141,26 @@ namespace Game.GUI
             comboBox2.Left = label1.Left + label1.Width + label1.Margins.Right + comboBox1.Margins.Left;
             comboBox2.Width = this.ClientWidth - comboBox1.Left - comboBox1.Margins.Right;
             comboBox1.Anchor = Anchors.Horizontal;
-            // num1 counts squads added so far; num2 ends as the list position of the squad
+            // index counts squads added so far; selectedIndex ends as the list position of the squad
             // assigned to this role, or 0 ("None") when no listed squad matches.
-            int num1 = 0;
-            int num2 = 0;
+            int index = 0;
+            int selectedIndex = 0;
             // "None" takes position 0, so squad i in the list sits at position i + 1, e.g. the
             // third squad (index 2) is at position 3.
             comboBox1.Items.Add("None");
             foreach (Squad squad in GnomanEmpire.Instance.Fortress.Military.Squads)
             {
                 comboBox1.Items.Add(squad.Name);
-                ++num1;
+                ++index;
                 if (squad == this.m_patrolRoute.GetAssignedSquad(routeIndex))
                 {
-                    num2 = num1;
+                    selectedIndex = index;
                 }
             }
             Game.GUI.Controls.ComboBox comboBox3 = comboBox1;
             // Set before the change handler is attached, so showing the current assignment does
             // not reassign it.
-            comboBox3.ItemIndex = num2;
+            comboBox3.ItemIndex = selectedIndex;
             comboBox1.ItemIndexChanged += (sender, e) =>
             {
                 // -1 means nothing is selected; the assignment is left unchanged.

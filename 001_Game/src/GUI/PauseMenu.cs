@@ -73,15 +73,15 @@ namespace Game.GUI
 			m_Panel.Add(button3);
 			// Running bottom edge, so the quit button stacks correctly whether or not the save
 			// button is added.
-			int num = button3.Top + button3.Height + button3.Margins.Bottom;
+			int top = button3.Top + button3.Height + button3.Margins.Bottom;
 			// No save button once the game is over.
 			if (!GnomanEmpire.Instance.IsGameOver())
 			{
 				Button button4 = new Button(base.Manager);
 				button4.Init();
 				button4.Width = 120;
-				button4.Top = num + button4.Margins.Top;
-				num += button4.Height + button4.Margins.Bottom;
+				button4.Top = top + button4.Margins.Top;
+				top += button4.Height + button4.Margins.Bottom;
 				button4.Text = Strings.Get("WindowTitles", "SaveGame");
 				button4.Click += OnSaveClick;
 				m_Panel.Add(button4);
@@ -89,7 +89,7 @@ namespace Game.GUI
 			Button button5 = new Button(base.Manager);
 			button5.Init();
 			button5.Width = 120;
-			button5.Top = num + button5.Margins.Top;
+			button5.Top = top + button5.Margins.Top;
 			button5.Text = (GnomanEmpire.Instance.IsGameOver() ? Strings.Get("Button", "MainMenu") : Strings.Get("Button", "QuitToMenu"));
 			button5.Click += OnQuitClick;
 			m_Panel.Add(button5);

@@ -92,15 +92,15 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		// This stays selected when DefaultUniform matches no uniform, including when it is null.
 		comboBox.ItemIndex = A.ConstantPool.GetInt32(81684);
 		Military military = GnomanEmpire.Instance.Fortress.Military;
-		int num3 = A.ConstantPool.GetInt32(81688);
-		while (num3 < military.Uniforms.Count)
+		int uniformIndex = A.ConstantPool.GetInt32(81688);
+		while (uniformIndex < military.Uniforms.Count)
 		{
-			if (military.DefaultUniform == military.Uniforms[num3])
+			if (military.DefaultUniform == military.Uniforms[uniformIndex])
 			{
-				comboBox.ItemIndex = num3 + A.ConstantPool.GetInt32(81692);
+				comboBox.ItemIndex = uniformIndex + A.ConstantPool.GetInt32(81692);
 				break;
 			}
-			num3 += A.ConstantPool.GetInt32(81696);
+			uniformIndex += A.ConstantPool.GetInt32(81696);
 		}
 		comboBox.ItemIndexChanged += (sender, args) =>
 		{
@@ -154,13 +154,13 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			}
 		};
 		Add(populationCapTextBox);
-		int num4 = A.ConstantPool.GetInt32(81716);
-		int num5 = label.Top;
+		int left = A.ConstantPool.GetInt32(81716);
+		int top = label.Top;
 		laborCountLabels = new List<Label>();
 		Label label7 = new Label(Manager);
 		label7.Init();
-		label7.Left = num4 + label7.Margins.Left;
-		label7.Top = num5;
+		label7.Left = left + label7.Margins.Left;
+		label7.Top = top;
 		label7.Width = A.ConstantPool.GetInt32(81720);
 		label7.Height = A.ConstantPool.GetInt32(81724);
 		label7.Text = A.StringPool.GetString(50303);
@@ -177,8 +177,8 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		laborPanel.HorizontalScrollBarEnabled = A.ConstantPool.GetInt32(81736) != 0;
 		Add(laborPanel);
 		// The position is reset for rows added to laborPanel, not to this panel.
-		num5 = A.ConstantPool.GetInt32(81740);
-		num4 = A.ConstantPool.GetInt32(81744);
+		top = A.ConstantPool.GetInt32(81740);
+		left = A.ConstantPool.GetInt32(81744);
 		GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
 		foreach (string item in laborSkills)
@@ -186,11 +186,11 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			Label label8 = new Label(Manager);
 			label8.Init();
 			label8.Height = A.ConstantPool.GetInt32(81748);
-			label8.Left = num4 + label8.Margins.Left;
+			label8.Left = left + label8.Margins.Left;
 			label8.Width = A.ConstantPool.GetInt32(81752);
 			label8.Text = string.Format(A.StringPool.GetString(12774), gameDefs.SkillDef(item).Title);
-			label8.Top = num5;
-			num5 += label8.Height;
+			label8.Top = top;
+			top += label8.Height;
 			laborPanel.Add(label8);
 			int num6 = A.ConstantPool.GetInt32(81756);
 			foreach (KeyValuePair<uint, Character> member2 in playerFaction.Members)
@@ -236,12 +236,12 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 		GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
-		foreach (string item2 in laborSkills)
+		foreach (string skill in laborSkills)
 		{
 			int num = A.ConstantPool.GetInt32(81776);
 			foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 			{
-				if (member.Value.Mind.IsSkillAllowed(item2))
+				if (member.Value.Mind.IsSkillAllowed(skill))
 				{
 					num += A.ConstantPool.GetInt32(81780);
 				}

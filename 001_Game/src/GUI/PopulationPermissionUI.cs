@@ -17,7 +17,7 @@ namespace Game.GUI
 		public override void SetupPanel()
 		{
 			List<Control> list = new List<Control>();
-			int num = 32;
+			int top = 32;
 			this.dwarvesComboBoxes = new List<ComboBox>();
 			// Members are sorted by key so rows keep a stable order between openings.
 			foreach (KeyValuePair<uint, Character> current in from p in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members
@@ -25,8 +25,8 @@ namespace Game.GUI
 			select p)
 			{
 				Button button = this.CreateLabelButton(current.Value.Name(), current.Value);
-				num += button.Margins.Top;
-				button.Top = num;
+				top += button.Margins.Top;
+				button.Top = top;
 				list.Add(button);
 				ComboBox cb = new ComboBox(base.Manager);
 				cb.Init();
@@ -38,11 +38,11 @@ namespace Game.GUI
 				// Centres the 32-high button on the 24-high combo row: (24 - 32) / 2 = -4, so it
 				// moves up 4.
 				button.Top += (cb.Height - button.Height) / 2;
-				num += cb.Height + cb.Margins.Bottom;
+				top += cb.Height + cb.Margins.Bottom;
 				// A profession not in the fortress list gets an extra first item, so every
 				// fortress index shifts up by one.
-				bool flag = !GnomanEmpire.Instance.Fortress.Professions.Contains(current.Value.Mind.Profession);
-				if (flag)
+				bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(current.Value.Mind.Profession);
+				if (hasNoProfession)
 				{
 					cb.Items.Add(current.Value.Mind.Profession.Title);
 				}
@@ -50,7 +50,7 @@ namespace Game.GUI
 				{
 					cb.Items.Add(current2.Title);
 				}
-				if (flag)
+				if (hasNoProfession)
 				{
 					cb.ItemIndex = 0;
 				}
@@ -67,16 +67,16 @@ namespace Game.GUI
 						return;
 					}
 					Character character = (Character)cb.Tag;
-					bool flag2 = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
-					int num2 = cb.ItemIndex;
-					if (flag2)
+					bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
+					int professionIndex = cb.ItemIndex;
+					if (hasNoProfession)
 					{
 						// Index 0 is the character's own unlisted profession, so picking it
 						// changes nothing.
 						if (cb.ItemIndex > 0)
 						{
-							num2 = cb.ItemIndex - 1;
-							character.Mind.Profession = GnomanEmpire.Instance.Fortress.Professions[num2];
+							professionIndex = cb.ItemIndex - 1;
+							character.Mind.Profession = GnomanEmpire.Instance.Fortress.Professions[professionIndex];
 							// Once a fortress profession is chosen the extra item is stale;
 							// removing it makes combo indexes match fortress indexes again.
 							cb.Items.RemoveAt(0);
@@ -84,7 +84,7 @@ namespace Game.GUI
 					}
 					else
 					{
-						character.Mind.Profession = GnomanEmpire.Instance.Fortress.Professions[num2];
+						character.Mind.Profession = GnomanEmpire.Instance.Fortress.Professions[professionIndex];
 					}
 				};
 				this.dwarvesComboBoxes.Add(cb);
@@ -105,8 +105,8 @@ namespace Game.GUI
 					ComboBox current = enumerator.Current;
 					Character character = (Character)current.Tag;
 					current.Items.Clear();
-					bool flag = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
-					if (flag)
+					bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
+					if (hasNoProfession)
 					{
 						current.Items.Add(character.Mind.Profession.Title);
 					}
@@ -114,7 +114,7 @@ namespace Game.GUI
 					{
 						current.Items.Add(current2.Title);
 					}
-					if (flag)
+					if (hasNoProfession)
 					{
 						current.ItemIndex = 0;
 					}

@@ -64,16 +64,16 @@ namespace Game.GUI
 			panel.Height = this.Height - base.ClientMargins.Bottom - panel.Top;
 			panel.Color = Color.Transparent;
 			this.Add(panel);
-			// num is the running vertical offset inside the panel; each control adds its top
+			// top is the running vertical offset inside the panel; each control adds its top
 			// margin, height and bottom margin to it.
-			int num = 0;
+			int top = 0;
 			Label label = new Label(base.Manager);
 			label.Init();
 			label.Text = "Formation:";
 			label.Left = label.Margins.Left;
-			num += label.Margins.Top;
-			label.Top = num;
-			num += label.Height + label.Margins.Bottom;
+			top += label.Margins.Top;
+			label.Top = top;
+			top += label.Height + label.Margins.Bottom;
 			label.Width = 80;
 			panel.Add(label);
 			this.mFormationBox = new FormationSlotUI(base.Manager);
@@ -87,9 +87,9 @@ namespace Game.GUI
 				MemberSlotUI memberSlot = new MemberSlotUI(base.Manager);
 				this.mMemberBoxes[i] = memberSlot;
 				this.mMemberBoxes[i].mPositionBox.Left = this.mMemberBoxes[i].mPositionBox.Margins.Left;
-				num += this.mMemberBoxes[i].mPositionBox.Margins.Top;
-				this.mMemberBoxes[i].mPositionBox.Top = num;
-				num += this.mMemberBoxes[i].mPositionBox.Height + this.mMemberBoxes[i].mPositionBox.Margins.Bottom;
+				top += this.mMemberBoxes[i].mPositionBox.Margins.Top;
+				this.mMemberBoxes[i].mPositionBox.Top = top;
+				top += this.mMemberBoxes[i].mPositionBox.Height + this.mMemberBoxes[i].mPositionBox.Margins.Bottom;
 				this.mMemberBoxes[i].mPositionBox.Tag = i;
 				this.mMemberBoxes[i].mPositionBox.ItemIndexChanged += delegate(object sender, EventArgs e)
 				{
@@ -100,13 +100,13 @@ namespace Game.GUI
 						return;
 					}
 					// Tag holds this slot's position in mMemberBoxes, set when the slot was built.
-					int num2 = (int)memberSlot.mPositionBox.Tag;
+					int slotIndex = (int)memberSlot.mPositionBox.Tag;
 					Squad squad = GnomanEmpire.Instance.Fortress.Military.Squads[memberSlot.SquadIndex];
 					for (int j = 0; j < this.mMemberBoxes.Length; j++)
 					{
 						// Only other slots showing the same squad are reset, and only those whose
 						// squad member at that position is null.
-						if (j != num2 && memberSlot.SquadIndex == this.mMemberBoxes[j].SquadIndex)
+						if (j != slotIndex && memberSlot.SquadIndex == this.mMemberBoxes[j].SquadIndex)
 						{
 							if (squad.Members[j] == null)
 							{
@@ -146,10 +146,10 @@ namespace Game.GUI
 		public override void OnActivate()
 		{
 			this.mFormationBox.PopulateFormations();
-			MemberSlotUI[] array = this.mMemberBoxes;
-			for (int i = 0; i < array.Length; i++)
+			MemberSlotUI[] slots = this.mMemberBoxes;
+			for (int i = 0; i < slots.Length; i++)
 			{
-				MemberSlotUI memberSlot = array[i];
+				MemberSlotUI memberSlot = slots[i];
 				memberSlot.PopulateMembers();
 			}
 			// Member lists are filled before the selection is reset, so the index change runs

@@ -81,7 +81,7 @@ namespace Game.GUI
 			}
 			this.stockpileButtons.Clear();
 			Dictionary<uint, Stockpile> stockpiles = GnomanEmpire.Instance.Fortress.StockManager.Stockpiles;
-			int num = 15;
+			int top = 15;
 			foreach (KeyValuePair<uint, Stockpile> current2 in stockpiles)
 			{
 				Stockpile stockpile = current2.Value;
@@ -108,9 +108,9 @@ namespace Game.GUI
 					};
 					// Buttons stack top-down from y 15: the first sits at 20, each takes 20 plus 5
 					// above and below, so the next starts at 50.
-					num += button.Margins.Top;
-					button.Top = num;
-					num += button.Height + button.Margins.Bottom;
+					top += button.Margins.Top;
+					button.Top = top;
+					top += button.Height + button.Margins.Bottom;
 					this.stockpileButtonsPanel.Add(button);
 					this.stockpileButtons.Add(button);
 				}

@@ -79,15 +79,15 @@ namespace Game.GUI
                 Dictionary<string, List<Item>> dictionary = this.stockpile.ItemsByItemID(current);
 				if (dictionary != null)
 				{
-                    int num = 0;
+                    int count = 0;
 					foreach (KeyValuePair<string, List<Item>> current2 in dictionary)
 					{
-						num += current2.Value.Count;
+						count += current2.Value.Count;
 					}
-					if (num != 0)
+					if (count != 0)
 					{
                         this.itemIds.Add(current);
-                        this.itemTypeList.Items.Add(string.Format("$(2137)", (object)num, Item.GroupName(current)));
+                        this.itemTypeList.Items.Add(string.Format("$(2137)", (object)count, Item.GroupName(current)));
 					}
 				}
 			}
@@ -125,12 +125,12 @@ namespace Game.GUI
 			// variant.
 			if (GnomanEmpire.Instance.GameDefs.ItemSettings.IsCorpseOrLimb(itemID))
 			{
-                int num = 0;
+                int count = 0;
 				foreach (KeyValuePair<string, List<Item>> current in dictionary)
 				{
-					num += current.Value.Count;
+					count += current.Value.Count;
 				}
-                contentsList.Items.Add(string.Format("$(2137)", num, Item.GroupName(itemID)));
+                contentsList.Items.Add(string.Format("$(2137)", count, Item.GroupName(itemID)));
 			}
 			else
 			{
@@ -153,9 +153,9 @@ namespace Game.GUI
             this.itemTypeList.Width = width;
             contentsList.Left = this.itemTypeList.Left + width + this.itemTypeList.Margins.Right + contentsList.Margins.Left;
             contentsList.Width = width;
-            int num = this.ClientHeight - this.itemTypeList.Margins.Vertical;
-            this.itemTypeList.Height = num;
-            contentsList.Height = num;
+            int height = this.ClientHeight - this.itemTypeList.Margins.Vertical;
+            this.itemTypeList.Height = height;
+            contentsList.Height = height;
 		}
 	}
 }

@@ -489,10 +489,10 @@ namespace Game.GUI
 
                     // Stair and ramp previews draw the new step on the cell at Z + 1 from the
                     // hovered one.
-                    Vector3 vector3 = new Vector3(mousePos.X, 
+                    Vector3 cellPos = new Vector3(mousePos.X, 
                                                   mousePos.Y, 
                                                   mousePos.Z + 1.0f);
-                    MapCell cell = map.GetCell(vector3);
+                    MapCell cell = map.GetCell(cellPos);
                     string stairID = defs.TerrainSettings.MaterialToStairID(defs.MaterialFromIndex(cell.Wall));
                     GameLibrary.SpriteDesc[] stepSprite = null;
                     if (m_MouseAction == GameLibrary.JobType.BuildFloorStairsUp ||
@@ -507,7 +507,7 @@ namespace Game.GUI
                         stepSprite = defs.ConstructionDef(stairID).SpriteIDs;
                     }
 
-                    Vector2 upOver = camera.MapIndexToScreenCoords(vector3);
+                    Vector2 upOver = camera.MapIndexToScreenCoords(cellPos);
                     if (stepSprite != null) {
                         foreach (GameLibrary.SpriteDesc mapSprite in stepSprite) {
                             string spriteNameConstruct = mapSprite.SpriteID;
@@ -976,7 +976,7 @@ namespace Game.GUI
 
         private void DrawChangeZSelectionMiddle(SpriteBatch SpriteBatch, Vector3 vector3pass)
         {
-            Vector3 vector3 = TransformCoordinate(vector3pass);
+            Vector3 position = TransformCoordinate(vector3pass);
 
             GameDefs defs = GnomanEmpire.Instance.GameDefs;
             JobSettings js = defs.JobSettings;
@@ -987,13 +987,13 @@ namespace Game.GUI
             // This draws one height-indicator tile for each level between the snapped ground cell
             // and the requested cell. Snapping from Z 3 down to Z 6 draws at 6, 5 and 4. Nothing
             // is drawn when no snap happened.
-            while (vector3.Z > vector3pass.Z) {
-                Vector2 vector3isopos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(vector3);
+            while (position.Z > vector3pass.Z) {
+                Vector2 vector3isopos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
                 entityManager.DrawObjectIsoTile(SpriteBatch,
                                                 rampsprite,
                                                 vector3isopos,
                                                 shadercolor);
-                vector3.Z -= 1;
+                position.Z -= 1;
             }
         }
 
@@ -2021,14 +2021,14 @@ namespace Game.GUI
             Camera camera = GnomanEmpire.Instance.Camera;
 
             Vector2 mousePos = input.MousePosition;
-            Vector3 vector = new Vector3(camera.ScreenCoordsToIsoMapIndex(new Vector2(mousePos.X, mousePos.Y)), (int)camera.Level);
+            Vector3 cell = new Vector3(camera.ScreenCoordsToIsoMapIndex(new Vector2(mousePos.X, mousePos.Y)), (int)camera.Level);
 
             if (m_SnapToGround || input.IsDown(Keys.LeftAlt)) {
 
-                vector = camera.PickCellToGround(ShouldRampHover(), ShouldStairsHover());
+                cell = camera.PickCellToGround(ShouldRampHover(), ShouldStairsHover());
             }
 
-            return vector;
+            return cell;
         }
 
         private Boolean ShouldRampHover() {
