@@ -153,7 +153,7 @@ namespace Game.GUI
         private void RefreshButcheringList()
         {
             // No mode selected; the current lists are left as they are.
-            if (mButcheringMode.ItemIndex == -1)
+            if (mButcheringMode.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             // All three collections are cleared together to keep box rows and backing lists
@@ -219,9 +219,9 @@ namespace Game.GUI
         private void CraftButtonClicked(object o, EventArgs e)
         {
             // Nothing is queued unless both a row and a mode are selected.
-            if (mButcheringListBox.ItemIndex == -1)
+            if (mButcheringListBox.ItemIndex == ListBox.InvalidIndex)
                 return;
-            if (mButcheringMode.ItemIndex == -1)
+            if (mButcheringMode.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             if (mButcheringMode.ItemIndex == 0)
@@ -295,7 +295,7 @@ namespace Game.GUI
 
         private void RemoveJobButtonClicked(object sender, EventArgs e)
         {
-            if (mJobQueueBox.ItemIndex != -1)
+            if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
             {
                 // The queue box rows are expected to match the shop's job order. They are filled
                 // from ButcherList in setup and appended in the same order as each Butcher call.

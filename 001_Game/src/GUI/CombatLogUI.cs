@@ -178,7 +178,7 @@ namespace Game.GUI
 
 					// -1 means no selection. Any index past mSessionBattles.Count has no day key,
 					// so the panel stays empty.
-					if (mSelectDayComboBox.ItemIndex == -1 || mSelectDayComboBox.ItemIndex > mSessionBattles.Count)
+					if (mSelectDayComboBox.ItemIndex == ListBox.InvalidIndex || mSelectDayComboBox.ItemIndex > mSessionBattles.Count)
                     {
 						return;
                     }

@@ -99,7 +99,7 @@ namespace Game.GUI
 
             // ItemIndex stays -1 when no listed mode matched the current size, so the panel opens
             // in custom mode showing the stored width and height.
-            bool useCustomResolution = cmbResolution.ItemIndex == -1;
+            bool useCustomResolution = cmbResolution.ItemIndex == ListBox.InvalidIndex;
             cmbResolution.Enabled = !useCustomResolution;
             this.Add(cmbResolution);
 

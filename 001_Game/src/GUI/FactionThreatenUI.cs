@@ -182,7 +182,7 @@ namespace Game.GUI
         /// </summary>
         private bool ValidateOfferAmount()
         {
-            if (mAmbassadorComboBox.ItemIndex == 0 || mAmbassadorComboBox.ItemIndex == -1)
+            if (mAmbassadorComboBox.ItemIndex == 0 || mAmbassadorComboBox.ItemIndex == ListBox.InvalidIndex)
             {
                 return false;
             }

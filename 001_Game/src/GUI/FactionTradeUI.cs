@@ -91,11 +91,11 @@ namespace Game.GUI
                 delegate(object sender, EventArgs e)
                 {
                     AvailableGood good = null;
-                    if (mAvailableGoodsUI.SelectedIndex != -1)
+                    if (mAvailableGoodsUI.SelectedIndex != ListBox.InvalidIndex)
                     {
                         good = mFaction.FactionGoods.AvailableGoods[mAvailableGoodsUI.SelectedIndex];
                     }
-                    else if (mOfferedGoodsUI.SelectedIndex != -1)
+                    else if (mOfferedGoodsUI.SelectedIndex != ListBox.InvalidIndex)
                     {
                         good = mFaction.FactionGoods.OfferedGoods[mOfferedGoodsUI.SelectedIndex];
                     }
@@ -135,13 +135,13 @@ namespace Game.GUI
             mAvailableGoodsUI.OnSelectionChange += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (mAvailableGoodsUI.SelectedIndex == -1)
+                    if (mAvailableGoodsUI.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
                     // Only one list of a pair may hold a selection, because the shared amount box
                     // and buttons act on whichever one is selected.
-                    mOfferedGoodsUI.SelectedIndex = -1;
+                    mOfferedGoodsUI.SelectedIndex = ListBox.InvalidIndex;
 
                     txt_amountOffered.Text = mFaction.FactionGoods.AvailableGoods[mAvailableGoodsUI.SelectedIndex].mQuantity.ToString();
                 });
@@ -149,7 +149,7 @@ namespace Game.GUI
             mOfferedGoodsUI.OnSelectionChange += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (mOfferedGoodsUI.SelectedIndex == -1)
+                    if (mOfferedGoodsUI.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
@@ -249,11 +249,11 @@ namespace Game.GUI
                 delegate(object sender, EventArgs e)
                 {
                     AvailableGood good = null;
-                    if (mStockGoodsUI.SelectedIndex != -1)
+                    if (mStockGoodsUI.SelectedIndex != ListBox.InvalidIndex)
                     {
                         good = mAvailableGoods[mStockGoodsUI.SelectedIndex];
                     }
-                    else if (mPlayerGoodsUI.SelectedIndex != -1)
+                    else if (mPlayerGoodsUI.SelectedIndex != ListBox.InvalidIndex)
                     {
                         good = mFaction.PlayerGoods.OfferedItems[mPlayerGoodsUI.SelectedIndex];
                     }
@@ -290,12 +290,12 @@ namespace Game.GUI
             this.mStockGoodsUI.OnSelectionChange += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (mStockGoodsUI.SelectedIndex == -1)
+                    if (mStockGoodsUI.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
 
-                    mPlayerGoodsUI.SelectedIndex = -1;
+                    mPlayerGoodsUI.SelectedIndex = ListBox.InvalidIndex;
 
                     txt_amountOffered_player.Text = mAvailableGoods[mStockGoodsUI.SelectedIndex].mQuantity.ToString();
                 });
@@ -304,12 +304,12 @@ namespace Game.GUI
             this.mPlayerGoodsUI.OnSelectionChange += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (mPlayerGoodsUI.SelectedIndex == -1)
+                    if (mPlayerGoodsUI.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
 
-                    mStockGoodsUI.SelectedIndex = -1;
+                    mStockGoodsUI.SelectedIndex = ListBox.InvalidIndex;
 
                     txt_amountOffered_player.Text = mFaction.PlayerGoods.OfferedItems[mPlayerGoodsUI.SelectedIndex].mQuantity.ToString();
 
@@ -525,7 +525,7 @@ namespace Game.GUI
             btn_retract.Click += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mAvailableGoodsUI.SelectedIndex == -1 || mAvailableGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.AvailableGoods.Count)
+                    if (IsRegionWorld() || mAvailableGoodsUI.SelectedIndex == ListBox.InvalidIndex || mAvailableGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.AvailableGoods.Count)
                     {
                         return;
                     }
@@ -578,7 +578,7 @@ namespace Game.GUI
             btn_offer.Click += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mOfferedGoodsUI.SelectedIndex == -1 || mOfferedGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.OfferedGoods.Count)
+                    if (IsRegionWorld() || mOfferedGoodsUI.SelectedIndex == ListBox.InvalidIndex || mOfferedGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.OfferedGoods.Count)
                     {
                         return;
                     }
@@ -625,7 +625,7 @@ namespace Game.GUI
             btn_offer_player.Click +=new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mPlayerGoodsUI.SelectedIndex == -1 || mPlayerGoodsUI.SelectedIndex >= this.mFaction.PlayerGoods.OfferedItems.Count)
+                    if (IsRegionWorld() || mPlayerGoodsUI.SelectedIndex == ListBox.InvalidIndex || mPlayerGoodsUI.SelectedIndex >= this.mFaction.PlayerGoods.OfferedItems.Count)
                     {
                         return;
                     }
@@ -682,7 +682,7 @@ namespace Game.GUI
             btn_retract_player.Click +=new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mStockGoodsUI.SelectedIndex == -1 || mStockGoodsUI.SelectedIndex >= this.mAvailableGoods.Count)
+                    if (IsRegionWorld() || mStockGoodsUI.SelectedIndex == ListBox.InvalidIndex || mStockGoodsUI.SelectedIndex >= this.mAvailableGoods.Count)
                     {
                         return;
                     }
@@ -834,7 +834,7 @@ namespace Game.GUI
         {
             if( mFaction.CanSendMerchant() )
             {
-                if( mCharacterComboBox.ItemIndex != 0 && mCharacterComboBox.ItemIndex != -1 )
+                if( mCharacterComboBox.ItemIndex != 0 && mCharacterComboBox.ItemIndex != ListBox.InvalidIndex )
                 {
                     if( mExitDestination != -Vector3.One )
                         return true;

@@ -122,11 +122,11 @@ namespace Game.GUI
 			searchBox.TextChanged += delegate(object sender, EventArgs e)
 			{
 				AvailableGood availableGood = null;
-				if (this.m_factionTradePanel.SelectedIndex != -1)
+				if (this.m_factionTradePanel.SelectedIndex != ListBox.InvalidIndex)
 				{
 					availableGood = this.m_items[this.m_factionTradePanel.SelectedIndex];
 				}
-				else if (this.m_playerTradePanel.SelectedIndex != -1)
+				else if (this.m_playerTradePanel.SelectedIndex != ListBox.InvalidIndex)
 				{
 					availableGood = this.m_faction.PlayerGoods.OfferedItems[this.m_playerTradePanel.SelectedIndex];
 				}
@@ -165,22 +165,22 @@ namespace Game.GUI
 			this.Add(searchBox);
 			this.m_factionTradePanel.OnSelectionChange += delegate(object sender, EventArgs e)
 			{
-				if (this.m_factionTradePanel.SelectedIndex == -1)
+				if (this.m_factionTradePanel.SelectedIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}
 				// Only one panel keeps a selection at a time, so the quantity box always refers to
 				// a single good.
-				this.m_playerTradePanel.SelectedIndex = -1;
+				this.m_playerTradePanel.SelectedIndex = ListBox.InvalidIndex;
 				searchBox.Text = this.m_items[this.m_factionTradePanel.SelectedIndex].mQuantity.ToString();
 			};
 			this.m_playerTradePanel.OnSelectionChange += delegate(object sender, EventArgs e)
 			{
-				if (this.m_playerTradePanel.SelectedIndex == -1)
+				if (this.m_playerTradePanel.SelectedIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}
-				this.m_factionTradePanel.SelectedIndex = -1;
+				this.m_factionTradePanel.SelectedIndex = ListBox.InvalidIndex;
 				searchBox.Text = this.m_faction.PlayerGoods.OfferedItems[this.m_playerTradePanel.SelectedIndex].mQuantity.ToString();
 			};
 			Button removeButton = new Button(base.Manager);
@@ -315,7 +315,7 @@ namespace Game.GUI
 			};
 			removeButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (this.EnvoyHasArrivedDwarf() || this.m_playerTradePanel.SelectedIndex == -1 || this.m_playerTradePanel.SelectedIndex >= this.m_faction.PlayerGoods.OfferedItems.Count)
+				if (this.EnvoyHasArrivedDwarf() || this.m_playerTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_playerTradePanel.SelectedIndex >= this.m_faction.PlayerGoods.OfferedItems.Count)
 				{
 					return;
 				}
@@ -365,7 +365,7 @@ namespace Game.GUI
 			};
 			addButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (this.EnvoyHasArrivedDwarf() || this.m_factionTradePanel.SelectedIndex == -1 || this.m_factionTradePanel.SelectedIndex >= this.m_items.Count)
+				if (this.EnvoyHasArrivedDwarf() || this.m_factionTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_factionTradePanel.SelectedIndex >= this.m_items.Count)
 				{
 					return;
 				}
@@ -434,7 +434,7 @@ namespace Game.GUI
 
 		private bool CheckTributeOffer()
 		{
-			if (!this.m_faction.CanSendMerchant() || this.m_characterBox.ItemIndex == 0 || this.m_characterBox.ItemIndex == -1)
+			if (!this.m_faction.CanSendMerchant() || this.m_characterBox.ItemIndex == 0 || this.m_characterBox.ItemIndex == ListBox.InvalidIndex)
 			{
 				return false;
 			}

@@ -26,7 +26,7 @@ namespace Game.GUI
 			{
 				// ItemIndex is -1 when nothing is selected, and there is then no formation to
 				// rename.
-				if (this.formations.ItemIndex == -1)
+				if (this.formations.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}
@@ -73,7 +73,7 @@ namespace Game.GUI
 			button2.Width = 73;
 			button2.Click += delegate
 			{
-				if (this.formations.ItemIndex == -1)
+				if (this.formations.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}
@@ -88,7 +88,7 @@ namespace Game.GUI
 					this.formations.ItemIndex = 0;
 					return;
 				}
-				this.formations.ItemIndex = -1;
+				this.formations.ItemIndex = ListBox.InvalidIndex;
 			};
 			base.Add(button2);
 			Label label = new Label(Manager);

@@ -125,7 +125,7 @@ namespace Game.GUI
 			cb.ItemIndex = itemIndex;
 			cb.ItemIndexChanged += delegate(object sender, EventArgs e)
 			{
-				if (cb.ItemIndex == -1)
+				if (cb.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}

@@ -129,7 +129,7 @@ namespace Game.GUI
 			{
 				// An index of -1 means nothing is selected, so there is no animalIDs entry to look
 				// up.
-				if (this.animalTypeComboBox.ItemIndex == -1)
+				if (this.animalTypeComboBox.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}

@@ -96,7 +96,7 @@ namespace Game.GUI
 			this.RoomKindCombo.ItemIndexChanged += ( sender, e ) =>
 				{
 					// -1 means nothing is selected, and the current buttons are left in place.
-					if ( this.RoomKindCombo.ItemIndex == -1 ) return;
+					if ( this.RoomKindCombo.ItemIndex == ListBox.InvalidIndex ) return;
 
 					// Buttons from the previous selection are disposed and removed first.
 					// Otherwise each change would stack new buttons over the old ones.

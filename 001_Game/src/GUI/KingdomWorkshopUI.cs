@@ -169,7 +169,7 @@ namespace Game.GUI
             workshops.ItemIndexChanged += delegate(object sender, Controls.EventArgs e) 
             {
                 // Nothing is selected, so there is nothing to show
-                if (workshops.ItemIndex == -1) 
+                if (workshops.ItemIndex == ListBox.InvalidIndex) 
                 {
                     // An index of -1 would throw when used to index workshopTypes below.
                     return;

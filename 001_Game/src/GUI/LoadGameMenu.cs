@@ -107,7 +107,7 @@ namespace Game.GUI
             {
                 // Covers no selection (-1), including the list emptied by deleting the last save.
                 // All detail labels are blanked.
-                if (saveList.ItemIndex == -1 || saveList.ItemIndex >= list.Count)
+                if (saveList.ItemIndex == ListBox.InvalidIndex || saveList.ItemIndex >= list.Count)
                 {
                     label.Text = "";
                     label2.Text = "";
@@ -179,7 +179,7 @@ namespace Game.GUI
             loadButton.Click += delegate(object sender, EventArgs e)
             {
                 // Nothing to load without a selection.
-                if (saveList.ItemIndex == -1)
+                if (saveList.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }
@@ -195,7 +195,7 @@ namespace Game.GUI
 			button2.Text = Resources.LoadGameWindowDelete;
 			button2.Click += delegate(object sender, EventArgs e)
 			{
-				if (saveList.ItemIndex == -1)
+				if (saveList.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}

@@ -86,11 +86,11 @@ namespace Game.GUI
             merchantRequest.TextChanged += delegate
                 {
                     AvailableGood request = null;
-                    if (this.merchantGoods.SelectedIndex != -1)
+                    if (this.merchantGoods.SelectedIndex != ListBox.InvalidIndex)
                     {
                         request = merchant.AvailableGoods[this.merchantGoods.SelectedIndex];
                     }
-                    else if (this.merchantOffer.SelectedIndex != -1)
+                    else if (this.merchantOffer.SelectedIndex != ListBox.InvalidIndex)
                     {
                         request = merchant.OfferedGoods[this.merchantOffer.SelectedIndex];
                     }
@@ -124,24 +124,24 @@ namespace Game.GUI
             this.Add(merchantRequest);
             this.merchantGoods.OnSelectionChange += delegate
                 {
-                    if (this.merchantGoods.SelectedIndex == -1)
+                    if (this.merchantGoods.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
                     // Only one of the two merchant panels is selected at a time. The request box
                     // reads whichever one is selected, so clearing the other keeps that choice
                     // unambiguous.
-                    this.merchantOffer.SelectedIndex = -1;
+                    this.merchantOffer.SelectedIndex = ListBox.InvalidIndex;
                     // Selecting a row prefills the whole stack as the amount to move.
                     merchantRequest.Text = merchant.AvailableGoods[this.merchantGoods.SelectedIndex].mQuantity.ToString();
                 };
             this.merchantOffer.OnSelectionChange += delegate
                 {
-                    if (this.merchantOffer.SelectedIndex == -1)
+                    if (this.merchantOffer.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
-                    this.merchantGoods.SelectedIndex = -1;
+                    this.merchantGoods.SelectedIndex = ListBox.InvalidIndex;
                     merchantRequest.Text = merchant.OfferedGoods[this.merchantOffer.SelectedIndex].mQuantity.ToString();
                 };
             Button merchantRequestButton = new Button(this.Manager);
@@ -209,11 +209,11 @@ namespace Game.GUI
             traderRequest.TextChanged += delegate
                 {
                     AvailableGood request = null;
-                    if (this.traderGoods.SelectedIndex != -1)
+                    if (this.traderGoods.SelectedIndex != ListBox.InvalidIndex)
                     {
                         request = this.availableGoods[this.traderGoods.SelectedIndex];
                     }
-                    else if (this.traderOffer.SelectedIndex != -1)
+                    else if (this.traderOffer.SelectedIndex != ListBox.InvalidIndex)
                     {
                         request = tShop.OfferedItems[this.traderOffer.SelectedIndex];
                     }
@@ -245,20 +245,20 @@ namespace Game.GUI
             this.Add(traderRequest);
             this.traderGoods.OnSelectionChange += delegate
                 {
-                    if (this.traderGoods.SelectedIndex == -1)
+                    if (this.traderGoods.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
-                    this.traderOffer.SelectedIndex = -1;
+                    this.traderOffer.SelectedIndex = ListBox.InvalidIndex;
                     traderRequest.Text = this.availableGoods[this.traderGoods.SelectedIndex].mQuantity.ToString();
                 };
             this.traderOffer.OnSelectionChange += delegate
                 {
-                    if (this.traderOffer.SelectedIndex == -1)
+                    if (this.traderOffer.SelectedIndex == ListBox.InvalidIndex)
                     {
                         return;
                     }
-                    this.traderGoods.SelectedIndex = -1;
+                    this.traderGoods.SelectedIndex = ListBox.InvalidIndex;
                     traderRequest.Text = tShop.OfferedItems[this.traderOffer.SelectedIndex].mQuantity.ToString();
                 };
             Button traderRequestButton = new Button(this.Manager);
@@ -322,7 +322,7 @@ namespace Game.GUI
                 {
                     // The upper bound guards against a panel row that no longer has a matching
                     // entry in OfferedGoods.
-                    if (tShop.Trading || this.merchantOffer.SelectedIndex == -1 ||
+                    if (tShop.Trading || this.merchantOffer.SelectedIndex == ListBox.InvalidIndex ||
                         this.merchantOffer.SelectedIndex >= merchant.OfferedGoods.Count)
                     {
                         return;
@@ -371,7 +371,7 @@ namespace Game.GUI
                 };
             merchantRequestDeleteButton.Click += delegate
                 {
-                    if (tShop.Trading || this.merchantGoods.SelectedIndex == -1 ||
+                    if (tShop.Trading || this.merchantGoods.SelectedIndex == ListBox.InvalidIndex ||
                         this.merchantGoods.SelectedIndex >= merchant.AvailableGoods.Count)
                     {
                         return;
@@ -411,7 +411,7 @@ namespace Game.GUI
                 };
             traderRequestButton.Click += delegate
                 {
-                    if (tShop.Trading || this.traderOffer.SelectedIndex == -1 ||
+                    if (tShop.Trading || this.traderOffer.SelectedIndex == ListBox.InvalidIndex ||
                         this.traderOffer.SelectedIndex >= tShop.OfferedItems.Count)
                     {
                         return;
@@ -462,7 +462,7 @@ namespace Game.GUI
                 };
             traderRequestDeleteButton.Click += delegate
                 {
-                    if (tShop.Trading || this.traderGoods.SelectedIndex == -1 ||
+                    if (tShop.Trading || this.traderGoods.SelectedIndex == ListBox.InvalidIndex ||
                         this.traderGoods.SelectedIndex >= this.availableGoods.Count)
                     {
                         return;

@@ -116,7 +116,7 @@ namespace Game.GUI
             // selection and leaves the list as it is.
             this.m_battlePlanComboBox.ItemIndexChanged += new EventHandler(delegate(object s, EventArgs e)
             {
-                if (this.m_battlePlanComboBox.ItemIndex == -1)
+                if (this.m_battlePlanComboBox.ItemIndex == ListBox.InvalidIndex)
                     return;
 
                 // Old buttons are dropped from the panel and the list before new ones are added,

@@ -164,7 +164,7 @@ namespace Game.GUI
             comboBox1.ItemIndexChanged += (sender, e) =>
             {
                 // -1 means nothing is selected; the assignment is left unchanged.
-                if (comboBox1.ItemIndex == -1)
+                if (comboBox1.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }

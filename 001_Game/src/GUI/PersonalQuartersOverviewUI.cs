@@ -105,7 +105,7 @@ namespace Game.GUI
 
             // A value of -1 here means the owner is not a colony member, so ambassadors are
             // searched next.
-            if (cb.ItemIndex == -1)
+            if (cb.ItemIndex == ListBox.InvalidIndex)
             {
                 Dictionary<uint, Faction> factions = GnomanEmpire.Instance.World.AIDirector.Factions;
 

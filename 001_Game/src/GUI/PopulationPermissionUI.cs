@@ -62,7 +62,7 @@ namespace Game.GUI
 				cb.ItemIndexChanged += delegate(object sender, EventArgs e)
 				{
 					// ItemIndex -1 means no selection; nothing is assigned.
-					if (cb.ItemIndex == -1)
+					if (cb.ItemIndex == ListBox.InvalidIndex)
 					{
 						return;
 					}

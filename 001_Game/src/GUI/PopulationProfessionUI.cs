@@ -30,7 +30,7 @@ namespace Game.GUI
 			prof.TextChanged += ( s, e ) =>
 			{
 				// Typing in the editable combo with no profession selected has nothing to rename.
-				if ( prof.ItemIndex == -1 )
+				if ( prof.ItemIndex == ListBox.InvalidIndex )
 				{
 					return;
 				}
@@ -44,7 +44,7 @@ namespace Game.GUI
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			prof.ItemIndexChanged += ( s, e ) =>
 				{
-					if ( prof.ItemIndex == -1 )
+					if ( prof.ItemIndex == ListBox.InvalidIndex )
 					{
 						this.currentProfession = null;
 						prof.Text = "";
@@ -119,7 +119,7 @@ namespace Game.GUI
 			removeProf.Width = 80;
 			removeProf.Click += ( s, e ) =>
 				{
-					if ( prof.ItemIndex == -1 )
+					if ( prof.ItemIndex == ListBox.InvalidIndex )
 					{
 						return;
 					}
@@ -136,7 +136,7 @@ namespace Game.GUI
 					}
 					else
 					{
-						prof.ItemIndex = -1;
+						prof.ItemIndex = ListBox.InvalidIndex;
 					}
 				};
 			this.Add( removeProf );
@@ -201,7 +201,7 @@ namespace Game.GUI
 				{
 					// Index -1 is set when no profession is selected; this guard keeps that reset
 					// from writing uniform changes back to a profession.
-					if ( this.uniformDisplayComboBox.ItemIndex == -1 || this.currentProfession == null )
+					if ( this.uniformDisplayComboBox.ItemIndex == ListBox.InvalidIndex || this.currentProfession == null )
 					{
 						return;
 					}
@@ -276,7 +276,7 @@ namespace Game.GUI
 			jobGroupDownButton.Click += ( s, e ) =>
 				{
 					// The last item cannot move down and -1 means nothing is selected.
-					if ( this.jobMaxButtonListBox.ItemIndex >= this.jobMaxButtonListBox.Items.Count - 1 || this.jobMaxButtonListBox.ItemIndex == -1 )
+					if ( this.jobMaxButtonListBox.ItemIndex >= this.jobMaxButtonListBox.Items.Count - 1 || this.jobMaxButtonListBox.ItemIndex == ListBox.InvalidIndex )
 					{
 						return;
 					}
@@ -354,7 +354,7 @@ namespace Game.GUI
 		{
 			if ( this.currentProfession == null )
 			{
-				this.uniformDisplayComboBox.ItemIndex = -1;
+				this.uniformDisplayComboBox.ItemIndex = ListBox.InvalidIndex;
 			}
 			else if ( this.currentProfession.IsUsingDefaultUniform )
 			{

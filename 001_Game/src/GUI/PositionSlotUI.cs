@@ -84,7 +84,7 @@ namespace Game.GUI
         void mPositionBox_ItemIndexChanged(object sender, Game.GUI.Controls.EventArgs e)
         {
             // -1 means no item is selected, so the squad is left untouched.
-            if (mPositionBox.ItemIndex == -1) return;
+            if (mPositionBox.ItemIndex == ListBox.InvalidIndex) return;
 
             System.Collections.Generic.List<Formation> squads = GnomanEmpire.Instance.Fortress.Military.Formations;
 

@@ -86,7 +86,7 @@ namespace Game.GUI
 				// The list is cleared before the -1 check, so deselecting the faction also leaves
 				// the class list empty.
 				classCombobox.Items.Clear();
-				if (comboBox.ItemIndex == -1)
+				if (comboBox.ItemIndex == ListBox.InvalidIndex)
                 {
 					return;
                 }
@@ -107,7 +107,7 @@ namespace Game.GUI
 			classCombobox.ItemIndexChanged += delegate (object sender, Controls.EventArgs e)
 			{
 				// Both lists must have a selection. Without one, keys[-1] would throw.
-				if (classCombobox.ItemIndex == -1 || comboBox.ItemIndex == -1)
+				if (classCombobox.ItemIndex == ListBox.InvalidIndex || comboBox.ItemIndex == ListBox.InvalidIndex)
                 {
 					return;
                 }

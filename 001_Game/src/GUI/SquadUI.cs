@@ -162,7 +162,7 @@ namespace Game.GUI
 		/// </summary>
 		private void comboBox_OnIndexChanged(object sender, EventArgs e)
 		{
-			if (this.mSquadNameBox.ItemIndex == -1)
+			if (this.mSquadNameBox.ItemIndex == ListBox.InvalidIndex)
 			{
 				return;
 			}

@@ -120,7 +120,7 @@ namespace Game.GUI
 			mModItems.ItemIndexChanged += new Game.GUI.Controls.EventHandler(mModItems_ItemIndexChanged);
             // Set after the handler is attached, so the combo starts with no selection; the name,
             // description and visibility stay empty until a folder is picked.
-            mModItems.ItemIndex = -1;
+            mModItems.ItemIndex = ListBox.InvalidIndex;
 
 			mTransparentPanel.Height += (mTransparentPanel.ClientMargins.Bottom + backButton.Margins.Bottom);
 

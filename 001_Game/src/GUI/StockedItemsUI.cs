@@ -93,7 +93,7 @@ namespace Game.GUI
                 lst_totals.Items.Clear();
 
                 // -1 means nothing is selected, for example when the list is empty.
-                if (this.i_lstItems.ItemIndex == -1)
+                if (this.i_lstItems.ItemIndex == ListBox.InvalidIndex)
                     return;
 
                 string itemid = i_itemValuesRevArr[this.i_lstItems.ItemIndex];

@@ -101,7 +101,7 @@ namespace Game.GUI
 		{
 			base.OnActivate();
             this.RefreshItemTypes();
-            this.itemTypeList.ItemIndex = -1;
+            this.itemTypeList.ItemIndex = ListBox.InvalidIndex;
             this.itemTypeList.ItemIndex = 0;
 		}
 
@@ -111,7 +111,7 @@ namespace Game.GUI
         private void ShowContents(Game.GUI.Controls.ListBox contentsList)
 		{
             contentsList.Items.Clear();
-            if (this.itemTypeList.ItemIndex == -1 || this.itemTypeList.ItemIndex >= this.itemIds.Count)
+            if (this.itemTypeList.ItemIndex == ListBox.InvalidIndex || this.itemTypeList.ItemIndex >= this.itemIds.Count)
 			{
 				return;
 			}

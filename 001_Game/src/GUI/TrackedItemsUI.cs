@@ -84,7 +84,7 @@ namespace Game.GUI
             // group collection.
             txtGroupName.TextChanged += (s, e) =>
                 {
-                    if (lstGroups.ItemIndex == -1 ||
+                    if (lstGroups.ItemIndex == ListBox.InvalidIndex ||
                         lstGroups.ItemIndex >= GnomanEmpire.Instance.Fortress.StockManager.TrackedItemGroups.Count)
                         return;
 
@@ -133,7 +133,7 @@ namespace Game.GUI
             btnRemove.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
             btnRemove.Click += (s, e) =>
                 {
-                    if (lstGroups.ItemIndex == -1 ||
+                    if (lstGroups.ItemIndex == ListBox.InvalidIndex ||
                         lstGroups.ItemIndex >= GnomanEmpire.Instance.Fortress.StockManager.TrackedItemGroups.Count)
                         return;
 
@@ -196,7 +196,7 @@ namespace Game.GUI
             btnMoveDown.Click += (s, e) =>
                 {
                     // The last group cannot move down, so the upper bound is Count - 1.
-                    if (lstGroups.ItemIndex == -1 ||
+                    if (lstGroups.ItemIndex == ListBox.InvalidIndex ||
                         lstGroups.ItemIndex >= GnomanEmpire.Instance.Fortress.StockManager.TrackedItemGroups.Count - 1)
                         return;
 
@@ -222,7 +222,7 @@ namespace Game.GUI
                     // Loads the selected group into the editor controls. Setting Checked here
                     // fires the check boxes' CheckedChanged handlers, which write the same values
                     // back into this group.
-                    if (lstGroups.ItemIndex == -1 ||
+                    if (lstGroups.ItemIndex == ListBox.InvalidIndex ||
                         lstGroups.ItemIndex >= GnomanEmpire.Instance.Fortress.StockManager.TrackedItemGroups.Count)
                         return;
 
@@ -350,7 +350,7 @@ namespace Game.GUI
 
                 chkItem.CheckedChanged += (s, e) =>
                     {
-                        if (lstGroups.ItemIndex == -1)
+                        if (lstGroups.ItemIndex == ListBox.InvalidIndex)
                             return;
 
                         TrackedItemGroup tig = stockManager.TrackedItemGroups[lstGroups.ItemIndex];
@@ -402,7 +402,7 @@ namespace Game.GUI
                     // it here.
                     chkItem.Click += (s, e) =>
                         {
-                            if (lstGroups.ItemIndex == -1)
+                            if (lstGroups.ItemIndex == ListBox.InvalidIndex)
                                 return;
 
                             TrackedItemGroup tig = stockManager.TrackedItemGroups[lstGroups.ItemIndex];
@@ -421,7 +421,7 @@ namespace Game.GUI
 
                 chkList.MainControl.Click += (s, e) =>
                     {
-                        if (lstGroups.ItemIndex == -1)
+                        if (lstGroups.ItemIndex == ListBox.InvalidIndex)
                             return;
 
                         TrackedItemGroup tig = stockManager.TrackedItemGroups[lstGroups.ItemIndex];
@@ -442,7 +442,7 @@ namespace Game.GUI
                 // loaded.
                 chkList.MainControl.CheckedChanged += (s, e) =>
                     {
-                        if (lstGroups.ItemIndex == -1 || loadingGroup)
+                        if (lstGroups.ItemIndex == ListBox.InvalidIndex || loadingGroup)
                             return;
 
                         TrackedItemGroup tig = stockManager.TrackedItemGroups[lstGroups.ItemIndex];

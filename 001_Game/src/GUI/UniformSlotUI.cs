@@ -26,7 +26,7 @@ namespace Game.GUI
             {
                 // -1 means nothing is selected, as happens while the item list is cleared, so
                 // nothing is assigned to the position.
-                if (mUniformBox.ItemIndex == -1)
+                if (mUniformBox.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }

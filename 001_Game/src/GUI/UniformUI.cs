@@ -127,7 +127,7 @@ namespace Game.GUI
             Controls.ComboBox box = (Controls.ComboBox)sender;
 
             // Edits made with nothing selected are ignored, because there is no uniform to rename.
-            if(box.ItemIndex != -1)
+            if(box.ItemIndex != Controls.ListBox.InvalidIndex)
             {
                 Uniform uni = GnomanEmpire.Instance.Fortress.Military.Uniforms[box.ItemIndex];
                 // An empty name falls back to the default uniform name, so the list never shows a
@@ -144,7 +144,7 @@ namespace Game.GUI
 
             // With no selection (for example after the last uniform is deleted), the name text and
             // every slot are cleared.
-            if(box.ItemIndex == -1)
+            if(box.ItemIndex == Controls.ListBox.InvalidIndex)
             {
                 box.Text = "";
                 foreach(EquipmentSlotUI ui in _slots)
@@ -193,7 +193,7 @@ namespace Game.GUI
         void deleteUni_Click(object sender, Controls.EventArgs e)
         {
             Controls.ComboBox box = uniform;
-            if(box.ItemIndex == -1)
+            if(box.ItemIndex == Controls.ListBox.InvalidIndex)
             {
                 return;
             }
@@ -212,7 +212,7 @@ namespace Game.GUI
                 }
                 else
                 {
-                    box.ItemIndex = -1;
+                    box.ItemIndex = Controls.ListBox.InvalidIndex;
                 }
             }
         }
@@ -220,7 +220,7 @@ namespace Game.GUI
 
         void weaponBox_ItemIndexChanged(object sender, Controls.EventArgs e)
         {
-            if(weaponBox.ItemIndex == -1)
+            if(weaponBox.ItemIndex == Controls.ListBox.InvalidIndex)
             {
                 return;
             }
@@ -250,7 +250,7 @@ namespace Game.GUI
 
         void shieldBox_ItemIndexChanged(object sender, Controls.EventArgs e)
         {
-            if(shieldBox.ItemIndex == -1)
+            if(shieldBox.ItemIndex == Controls.ListBox.InvalidIndex)
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace Game.GUI
 
         void weaponMaterialBox_ItemIndexChanged(object sender, Controls.EventArgs e)
         {
-            if(weaponMaterialBox.ItemIndex == -1)
+            if(weaponMaterialBox.ItemIndex == Controls.ListBox.InvalidIndex)
             {
                 return;
             }

@@ -103,7 +103,7 @@ namespace Game.GUI
             // here.
             mCraftableItemsPanel.ItemIndexChanged += new EventHandler((sender, e) =>
             {
-                if (mCraftableItemsPanel.ItemIndex == -1)
+                if (mCraftableItemsPanel.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }
@@ -214,7 +214,7 @@ namespace Game.GUI
             // below. It only acts while the selected row index is also a valid JobQueue index.
             mCraftToNumber.TextChanged += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -253,7 +253,7 @@ namespace Game.GUI
             // the craft-to box.
             craftRepeat.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -277,7 +277,7 @@ namespace Game.GUI
             });
             mCraftToBox.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -314,7 +314,7 @@ namespace Game.GUI
             autoJob.Anchor = Anchors.Left | Anchors.Bottom;
             autoJob.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -365,7 +365,7 @@ namespace Game.GUI
             moveJobDown.Click += new EventHandler((sender, e) =>
             {
 
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -396,7 +396,7 @@ namespace Game.GUI
             cancelJob.Anchor = Anchors.Left | Anchors.Bottom;
             cancelJob.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -433,7 +433,7 @@ namespace Game.GUI
             subJobButton.Anchor = Anchors.Left | Anchors.Bottom;
             subJobButton.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -475,7 +475,7 @@ namespace Game.GUI
             parentJobButton.Anchor = Anchors.Left | Anchors.Bottom;
             parentJobButton.Click += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     if (mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                     {
@@ -507,7 +507,7 @@ namespace Game.GUI
             // their move buttons rise to the top of the column.
             mJobQueueBox.ItemIndexChanged += new EventHandler((sender, e) =>
             {
-                if (mJobQueueBox.ItemIndex != -1 && mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
+                if (mJobQueueBox.ItemIndex != ListBox.InvalidIndex && mJobQueueBox.ItemIndex < mWorkshop.JobQueue.Count)
                 {
                     WorkshopJob job = mWorkshop.JobQueue[mJobQueueBox.ItemIndex];
                     mSelectedJob = job;
@@ -728,7 +728,7 @@ namespace Game.GUI
             }
             craftableItems.ItemIndexChanged += new EventHandler((sender, e) =>
             {
-                if (craftableItems.ItemIndex == -1)
+                if (craftableItems.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }

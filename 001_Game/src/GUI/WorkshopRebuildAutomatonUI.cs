@@ -448,7 +448,7 @@ namespace Game.GUI
             if(mIngredientsPanel.CanCraft())
             {
                 if(mAutomatonCores.Count > 0 && 
-                    mCoreBox.ItemIndex != -1)
+                    mCoreBox.ItemIndex != ListBox.InvalidIndex)
                 {
                     List<string> materials      =
                         mIngredientsPanel.ComponentMaterials();
@@ -568,7 +568,7 @@ namespace Game.GUI
         private void OnMoveDownButtonClick(object sender,
             Controls.EventArgs e)
         {
-            if(mJobQueueBox.ItemIndex == -1)
+            if(mJobQueueBox.ItemIndex == ListBox.InvalidIndex)
             {
                 return;
             }
@@ -600,7 +600,7 @@ namespace Game.GUI
         private void OnDeleteButtonClick(object sender,
             Controls.EventArgs e)
         {
-            if(mJobQueueBox.ItemIndex == -1)
+            if(mJobQueueBox.ItemIndex == ListBox.InvalidIndex)
             {
                 return;
             }
@@ -634,7 +634,7 @@ namespace Game.GUI
 
             // -1 means nothing was selected, so the returned core is selected; otherwise the
             // current selection is kept and the combo refreshed.
-            if(mCoreBox.ItemIndex == -1)
+            if(mCoreBox.ItemIndex == ListBox.InvalidIndex)
             {
                 mCoreBox.ItemIndex                  =   0;
             }
@@ -655,7 +655,7 @@ namespace Game.GUI
         private void OnJobQueueIndexChanged(object sender,
             Controls.EventArgs e)
         {
-            if(mJobQueueBox.ItemIndex != -1)
+            if(mJobQueueBox.ItemIndex != ListBox.InvalidIndex)
             {
                 if(mJobQueueBox.ItemIndex < mWorkshop.RebuildAutomatonJobQueue.Count)
                 {

@@ -321,7 +321,7 @@ namespace Game.GUI.Panels
         private void professionBox_TextChanged(object sender, EventArgs e)
         {
             // Only a custom profession is renamed. Typing while a preset is shown changes nothing.
-            if (professionBox.ItemIndex == -1) return;
+            if (professionBox.ItemIndex == ListBox.InvalidIndex) return;
 
             if (GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession))
                 return;
@@ -337,7 +337,7 @@ namespace Game.GUI.Panels
 
         private void uniformBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (uniformBox.ItemIndex == -1)
+            if (uniformBox.ItemIndex == ListBox.InvalidIndex)
                 return;
             if (character.Mind.Profession == null)
                 return;
@@ -379,7 +379,7 @@ namespace Game.GUI.Panels
 
         private void professionBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (professionBox.ItemIndex == -1)
+            if (professionBox.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             bool isCustomProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
@@ -460,7 +460,7 @@ namespace Game.GUI.Panels
         private void moveDown_Click(object sender, EventArgs e)
         {
             // Nothing moves when the last entry is selected or there is no selection.
-            if (jobPriorityList.ItemIndex == jobPriorityList.Items.Count - 1 || jobPriorityList.ItemIndex == -1)
+            if (jobPriorityList.ItemIndex == jobPriorityList.Items.Count - 1 || jobPriorityList.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             if (GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession))
