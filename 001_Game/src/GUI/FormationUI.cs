@@ -129,7 +129,7 @@ namespace Game.GUI
 			base.Add(cb);
 			// Five slots: slot 0 sits alone beside the label, and slots 1 to 4 follow in rows of
 			// two.
-			this.positionSlots = new PositionSlotUI[5];
+			this.positionSlots = new PositionSlotUI[Formation.NumberOfPositions];
 			Label label2 = new Label(Manager);
 			label2.Init();
 			label2.Left = label2.Margins.Left;
