@@ -48,7 +48,7 @@ namespace Game.GUI
 				}
 				else
 				{
-					craftedByLink = MakeButton(mBodyPart.CrafterHistory.Name(), (GameEntity)creator);
+					craftedByLink = MakeButton(mBodyPart.CrafterHistory.Name(), creator);
 				}
 
 				craftedByLink.Top = nameLabel.Margins.Top;

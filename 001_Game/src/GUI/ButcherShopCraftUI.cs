@@ -301,7 +301,7 @@ namespace Game.GUI
                 // from ButcherList in setup and appended in the same order as each Butcher call.
                 mWorkshop.CancelJob(mJobQueueBox.ItemIndex);
                 mJobQueueBox.mItems.RemoveAt(mJobQueueBox.ItemIndex);
-                mJobQueueBox.ItemIndex = (int)MathHelper.Clamp(mJobQueueBox.ItemIndex, 0, mJobQueueBox.mItems.Count - 1);
+                mJobQueueBox.ItemIndex = MathHelper.Clamp(mJobQueueBox.ItemIndex, 0, mJobQueueBox.mItems.Count - 1);
                 // The cancelled corpse or animal is no longer queued, so it becomes eligible again
                 // and the list is rebuilt to show it.
                 RefreshButcheringList();

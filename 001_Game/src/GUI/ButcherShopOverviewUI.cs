@@ -86,7 +86,7 @@ namespace Game.GUI
 
             Add(comboWorker);
 
-            var numPriority = new Controls.SpinBox(Manager, (Game.GUI.Controls.SpinBoxMode)Constants.NumericUpDownMode);
+            var numPriority = new Controls.SpinBox(Manager, Constants.NumericUpDownMode);
             numPriority.Init();
             numPriority.Top = labelWorking.Top + labelWorking.Height + labelWorking.Margins.Bottom + numPriority.Margins.Top;
             numPriority.Left = numPriority.Margins.Left;

@@ -176,7 +176,7 @@ namespace Game.GUI
 
           // Keeps the left column's share of the combined width as it was, e.g. 275 / (275 + 500)
           // ≈ 0.35 of the usable width.
-          ratio = (float)leftPanel.Width / (float)( leftPanel.Width + rightRightPanel.Width );
+          ratio = leftPanel.Width / (float)( leftPanel.Width + rightRightPanel.Width );
           left = ClientWidth - rightRightPanel.Margins.Right;
           width = (int)( ( left - leftPanel.Left - leftPanel.Margins.Horizontal ) * ratio );
 

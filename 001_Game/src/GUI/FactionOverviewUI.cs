@@ -63,7 +63,7 @@ namespace Game.GUI
 			distanceLabel.Margins = new Margins(85548, 85552, 85556, 85560);
 			// Fractional part of the distance, scaled so the label can print it after the whole
 			// part as "int.frac"; the integer casts truncate rather than round.
-			float fraction = (this._faction.Distance - (float)((int)this._faction.Distance)) * 85564f;
+			float fraction = (this._faction.Distance - (int)this._faction.Distance) * 85564f;
 			distanceLabel.Text = string.Format("Dist: {0}.{1}", (int)this._faction.Distance, (int)fraction);
 			distanceLabel.Height = 85568;
 			distanceLabel.Width = (int)font.MeasureString(distanceLabel.Text).X + 85572;

@@ -85,7 +85,7 @@ namespace Game.GUI
             mBottomRightLabel.Left = mBottomLabel.Left;
             mBottomRightLabel.Width = 150;
             mBottomRightLabel.Alignment = Game.GUI.Controls.Alignment.MiddleLeft;
-            mBottomRightLabel.Text = GetInsultRating((float)mFaction.PlayerGoods.YourOfferAmount);
+            mBottomRightLabel.Text = GetInsultRating(mFaction.PlayerGoods.YourOfferAmount);
             Add(mBottomRightLabel);
 
             mTheirGoodsPanel = new TradePanelUI(Manager);
@@ -461,7 +461,7 @@ namespace Game.GUI
                 mTheirGoodsPanel.BuildItems(mFaction.PlayerGoods.OfferedItems, mFaction.FactionGoods, false);
 
                 mBottomLabel.Text = string.Format("Your Offer Value: {0}", mFaction.PlayerGoods.YourOfferAmount);
-                mBottomRightLabel.Text = GetInsultRating((float)mFaction.PlayerGoods.YourOfferAmount);
+                mBottomRightLabel.Text = GetInsultRating(mFaction.PlayerGoods.YourOfferAmount);
 
                 mOfferButton.Text = "Offer";
                 mOfferButton.Enabled = false;
@@ -536,23 +536,23 @@ namespace Game.GUI
         {
             // Selecting in one list clears the other, so QuantityTextBox_TextChange knows which
             // list the quantity refers to.
-            if (mYourGoodsPanel.SelectedIndex == (int)ListBox.InvalidIndex)
+            if (mYourGoodsPanel.SelectedIndex == ListBox.InvalidIndex)
             {
                 return;
             }
 
-            mTheirGoodsPanel.SelectedIndex = (int)ListBox.InvalidIndex;
+            mTheirGoodsPanel.SelectedIndex = ListBox.InvalidIndex;
             mQuantityTextBox.Text = this.mMyGoods[mYourGoodsPanel.SelectedIndex].mQuantity.ToString();
         }
 
         private void OfferedGoodsPanel_OnSelectionChange(object sender, EventArgs e)
         {
-            if (mTheirGoodsPanel.SelectedIndex == (int)ListBox.InvalidIndex)
+            if (mTheirGoodsPanel.SelectedIndex == ListBox.InvalidIndex)
             {
                 return;
             }
 
-            mYourGoodsPanel.SelectedIndex = (int)ListBox.InvalidIndex;
+            mYourGoodsPanel.SelectedIndex = ListBox.InvalidIndex;
             mQuantityTextBox.Text = mFaction.PlayerGoods.OfferedItems[mTheirGoodsPanel.SelectedIndex].mQuantity.ToString();
         }
 
@@ -564,11 +564,11 @@ namespace Game.GUI
         private void QuantityTextBox_TextChange(object sender, EventArgs e)
         {
             AvailableGood good = null;
-            if (mYourGoodsPanel.SelectedIndex != (int)ListBox.InvalidIndex)
+            if (mYourGoodsPanel.SelectedIndex != ListBox.InvalidIndex)
             {
                 good = mMyGoods[mYourGoodsPanel.SelectedIndex];
             }
-            else if (mTheirGoodsPanel.SelectedIndex != (int)ListBox.InvalidIndex)
+            else if (mTheirGoodsPanel.SelectedIndex != ListBox.InvalidIndex)
             {
                 good = mFaction.PlayerGoods.OfferedItems[mTheirGoodsPanel.SelectedIndex];
             }
@@ -607,7 +607,7 @@ namespace Game.GUI
                 return;
             }
 
-            if (mTheirGoodsPanel.SelectedIndex == (int)ListBox.InvalidIndex)
+            if (mTheirGoodsPanel.SelectedIndex == ListBox.InvalidIndex)
             {
                 return;
             }
@@ -632,7 +632,7 @@ namespace Game.GUI
 
             mOfferButton.Enabled = ValidateOfferAmount();
             mBottomLabel.Text = string.Format("Your Offer Value: {0}", mFaction.PlayerGoods.YourOfferAmount);
-            mBottomRightLabel.Text = GetInsultRating((float)mFaction.PlayerGoods.YourOfferAmount);
+            mBottomRightLabel.Text = GetInsultRating(mFaction.PlayerGoods.YourOfferAmount);
 
             if (result > 0)
             {
@@ -674,7 +674,7 @@ namespace Game.GUI
                 return;
             }
 
-            if (mYourGoodsPanel.SelectedIndex == (int)ListBox.InvalidIndex)
+            if (mYourGoodsPanel.SelectedIndex == ListBox.InvalidIndex)
             {
                 return;
             }
@@ -713,7 +713,7 @@ namespace Game.GUI
             // InvalidIndex when it created a new row that the panel must add.
             int idx = mFaction.PlayerGoods.OfferNewItem(good, mFaction.FactionGoods, quantity);
             mOfferButton.Enabled = ValidateOfferAmount();
-            if (idx == (int)ListBox.InvalidIndex)
+            if (idx == ListBox.InvalidIndex)
             {
                 mTheirGoodsPanel.AddGood(new AvailableGood(good, quantity), mFaction.FactionGoods, false);
             }
@@ -723,7 +723,7 @@ namespace Game.GUI
             }
 
             mBottomLabel.Text = string.Format("Your Offer Value: {0}", mFaction.PlayerGoods.YourOfferAmount);
-            mBottomRightLabel.Text = GetInsultRating((float)mFaction.PlayerGoods.YourOfferAmount);
+            mBottomRightLabel.Text = GetInsultRating(mFaction.PlayerGoods.YourOfferAmount);
         }
 
         #endregion

@@ -104,7 +104,7 @@ namespace Game.GUI
 			offerAmount2Dwarf.Left = offerAmountYou.Left;
 			offerAmount2Dwarf.Width = 200;
 			offerAmount2Dwarf.Alignment = Alignment.BottomLeft;
-			offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
+			offerAmount2Dwarf.Text = this.DescribeOffer(this.m_faction.PlayerGoods.YourOfferAmount);
 			this.Add(offerAmount2Dwarf);
 			this.m_playerTradePanel = new TradePanelUI(base.Manager);
 			this.m_playerTradePanel.Top = this.m_factionTradePanel.Top;
@@ -223,7 +223,7 @@ namespace Game.GUI
 					this.m_factionTradePanel.BuildItems(this.m_items, this.m_faction.FactionGoods, false);
 					this.m_playerTradePanel.BuildItems(this.m_faction.PlayerGoods.OfferedItems, this.m_faction.FactionGoods, false);
 					offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
-					offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
+					offerAmount2Dwarf.Text = this.DescribeOffer(this.m_faction.PlayerGoods.YourOfferAmount);
 					sendCancelButton.Text = Strings.SendEnvoy;
 					sendCancelButton.Enabled = true;
 					addButton.Enabled = true;
@@ -330,7 +330,7 @@ namespace Game.GUI
 				int remaining = this.m_faction.PlayerGoods.RemoveItem(this.m_playerTradePanel.SelectedIndex, this.m_faction.FactionGoods, quantity);
 				sendCancelButton.Enabled = this.CheckTributeOffer();
 				offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
-				offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
+				offerAmount2Dwarf.Text = this.DescribeOffer(this.m_faction.PlayerGoods.YourOfferAmount);
 				if (remaining > 0)
 				{
 					// availableGood is the live offered entry, so its quantity already reflects
@@ -406,7 +406,7 @@ namespace Game.GUI
 					this.m_playerTradePanel.Items[row].Quantity(this.m_faction.PlayerGoods.OfferedItems[row].mQuantity);
 				}
 				offerAmountYou.Text = string.Format(Strings.YouOfferAmount, this.m_faction.PlayerGoods.YourOfferAmount);
-				offerAmount2Dwarf.Text = this.DescribeOffer((float)this.m_faction.PlayerGoods.YourOfferAmount);
+				offerAmount2Dwarf.Text = this.DescribeOffer(this.m_faction.PlayerGoods.YourOfferAmount);
 			};
 			// Every control placed relative to the faction panel is moved again whenever it
 			// resizes.
@@ -438,7 +438,7 @@ namespace Game.GUI
 			{
 				return false;
 			}
-			if (this.NotEnoughValueOffered((float)this.m_faction.PlayerGoods.YourOfferAmount))
+			if (this.NotEnoughValueOffered(this.m_faction.PlayerGoods.YourOfferAmount))
 			{
 				return false;
 			}
@@ -610,7 +610,7 @@ namespace Game.GUI
 
 		private bool NotEnoughValueOffered(float offerValue)
 		{
-			return offerValue < (float)GoblinFaction.DesiredRaidValue();
+			return offerValue < GoblinFaction.DesiredRaidValue();
 		}
 
 		private string DescribeOffer(float offerValue)
@@ -619,11 +619,11 @@ namespace Game.GUI
 			// twice or more is generous. With a desired value of 100, 150 is marginal and 200 is
 			// generous.
 			uint desiredValue = GoblinFaction.DesiredRaidValue();
-			if (offerValue < (float)desiredValue)
+			if (offerValue < desiredValue)
 			{
 				return Strings.DefunctGoblinLife;
 			}
-			if (offerValue < (float)desiredValue * 2f)
+			if (offerValue < desiredValue * 2f)
 			{
 				return Strings.MarginallyAnnoyingGoblinLife;
 			}

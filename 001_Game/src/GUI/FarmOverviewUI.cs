@@ -60,7 +60,7 @@ namespace Game.GUI
             // Reversed so that stepping up moves toward 1, which the label describes as the
             // highest priority.
             priority.ReverseDirection = true;
-            priority.Value = (float)this.m_farm.Priority;
+            priority.Value = this.m_farm.Priority;
             priority.ValueChanged += (sender, e) =>
             {
                 // Rounding is 0 and Step is 1, so the float value holds whole numbers from 1 to 9

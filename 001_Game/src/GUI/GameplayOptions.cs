@@ -220,7 +220,7 @@ namespace Game.GUI
             // DepthDistanceBias is stored as an integer, and SpinBox.Value is a float. Because the
             // range is 0 to 30 in Integer mode, converting back to uint in the handler cannot go
             // negative.
-            depthDistanceBiasSpin.Value = (float)settings.DepthDistanceBias;
+            depthDistanceBiasSpin.Value = settings.DepthDistanceBias;
             depthDistanceBiasSpin.ToolTip.Text = "Set the cost for depth verses distance in creating paths";
             depthDistanceBiasSpin.ValueChanged += (object sender, EventArgs e) =>
                 {

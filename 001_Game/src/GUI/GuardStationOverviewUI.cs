@@ -117,7 +117,7 @@ namespace Game.GUI
 			{
 				cb.Items.Add(current.Name);
 				index++;
-				if ((object)current == (object)this.station.GetAssignedSquad(position))
+				if (current == this.station.GetAssignedSquad(position))
 				{
 					itemIndex = index;
 				}

@@ -125,8 +125,8 @@ namespace Game.GUI
 			manager.Input.InputOffset = new InputOffset(
 				GnomanEmpire.Instance.Configuration.GetValue( "GUI_ALIGN_X" ),
 				GnomanEmpire.Instance.Configuration.GetValue( "GUI_ALIGN_Y" ),
-				(float)manager.ScreenWidth / (float)manager.TargetWidth,
-				(float)manager.ScreenHeight / (float)manager.TargetHeight );
+				manager.ScreenWidth / (float)manager.TargetWidth,
+				manager.ScreenHeight / (float)manager.TargetHeight );
 
 			manager.ToolTipDelay = GnomanEmpire.Instance.Configuration.GetValue( "TOOLTIP_DELAY" );
 			manager.MenuDelay = GnomanEmpire.Instance.Configuration.GetValue( "MENU_DELAY" );
@@ -204,8 +204,8 @@ namespace Game.GUI
 				manager.Input.InputOffset = new InputOffset(
 				GnomanEmpire.Instance.Configuration.GetValue( "GUI_ALIGN_X" ),
 				GnomanEmpire.Instance.Configuration.GetValue( "GUI_ALIGN_Y" ),
-				(float)manager.ScreenWidth / (float)manager.TargetWidth,
-				(float)manager.ScreenHeight / (float)manager.TargetHeight );
+				manager.ScreenWidth / (float)manager.TargetWidth,
+				manager.ScreenHeight / (float)manager.TargetHeight );
 			}
 
 			// Keeps the background window covering the whole target after the device resets, even

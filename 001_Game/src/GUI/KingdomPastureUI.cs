@@ -58,18 +58,18 @@ namespace Game.GUI
 				{
 					// The "All Animals" item shows the total pasture count, e.g. 5 pastures across
 					// two kinds gives "5 pastures".
-					this.animalTypeComboBox.Items.Add((object)string.Format("{0} pastures", (object)pastures.Count));
+					this.animalTypeComboBox.Items.Add(string.Format("{0} pastures", pastures.Count));
 				}
 				else if (animalID == "Prisoner")
 				{
 					// "Prisoner" is handled before the RaceDef lookup, so it never goes through
 					// the race name path.
-					this.animalTypeComboBox.Items.Add((object)string.Format("Prisoners({0})", (object)pasturesByType[animalID].Count));
+					this.animalTypeComboBox.Items.Add(string.Format("Prisoners({0})", pasturesByType[animalID].Count));
 				}
 				else
 				{
 					// A kind with 3 pastures whose race name is "Yak" shows as "Yaks (3)".
-					this.animalTypeComboBox.Items.Add((object)string.Format("{0}s ({1})", (object)defs.RaceDef(animalID).Name, (object)pasturesByType[animalID].Count));
+					this.animalTypeComboBox.Items.Add(string.Format("{0}s ({1})", defs.RaceDef(animalID).Name, pasturesByType[animalID].Count));
 				}
 			}
 			LoweredPanel lowered = new Game.GUI.LoweredPanel(this.Manager);

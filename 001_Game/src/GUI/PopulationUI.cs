@@ -48,8 +48,8 @@ namespace Game.GUI
                 // before this check.
                 PopulationUI.s_DefaultWidth = this.Width;
                 PopulationUI.s_DefaultHeight = this.Height;
-                PopulationUI.s_DefaultPosition.X = (float)this.Left;
-                PopulationUI.s_DefaultPosition.Y = (float)this.Top;
+                PopulationUI.s_DefaultPosition.X = this.Left;
+                PopulationUI.s_DefaultPosition.Y = this.Top;
             }
             // Pages are added at the minimum size; the remembered size and position are applied
             // only afterwards.
@@ -68,14 +68,14 @@ namespace Game.GUI
                 {
                     PopulationUI.s_DefaultWidth = this.Width;
                     PopulationUI.s_DefaultHeight = this.Height;
-                    PopulationUI.s_DefaultPosition.X = (float)this.Left;
-                    PopulationUI.s_DefaultPosition.Y = (float)this.Top;
+                    PopulationUI.s_DefaultPosition.X = this.Left;
+                    PopulationUI.s_DefaultPosition.Y = this.Top;
                 });
             base.Move += new MoveEventHandler(
                 delegate (object _, MoveEventArgs __)
                 {
-                    PopulationUI.s_DefaultPosition.X = (float)this.Left;
-                    PopulationUI.s_DefaultPosition.Y = (float)this.Top;
+                    PopulationUI.s_DefaultPosition.X = this.Left;
+                    PopulationUI.s_DefaultPosition.Y = this.Top;
                 });
         }
 

@@ -98,7 +98,7 @@ namespace Game.GUI
             }
             else
             {
-                curSquad.SetPosition(PositionSlot, GnomanEmpire.Instance.Fortress.Military.Positions[(Int32)(this.mPositionBox.ItemIndex - 1)]);
+                curSquad.SetPosition(PositionSlot, GnomanEmpire.Instance.Fortress.Military.Positions[this.mPositionBox.ItemIndex - 1]);
             }
         }
     }

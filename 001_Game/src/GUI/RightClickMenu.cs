@@ -41,7 +41,7 @@ namespace Game.GUI
             // pixels, while the menu over a cell is offset by 7.
             if (cell == null)
             {
-                M_Menu.Show(null, (int)mousePos.X - (int)3, (int)mousePos.Y - (int)3);
+                M_Menu.Show(null, (int)mousePos.X - 3, (int)mousePos.Y - 3);
                 return;
             }
 
@@ -67,7 +67,7 @@ namespace Game.GUI
                 designation.ShowUI();
                 return;
             }
-            M_Menu.Show(null, (int)mousePos.X - (int)7, (int)mousePos.Y - (int)7);
+            M_Menu.Show(null, (int)mousePos.X - 7, (int)mousePos.Y - 7);
         }
 
         /// <summary>

@@ -80,8 +80,8 @@ namespace Game.GUI
 			{
 				SendThreatUI.defaultWidth = base.Width;
 				SendThreatUI.defaultHeight = base.Height;
-				SendThreatUI.defaultPosition.X = (float)base.Left;
-				SendThreatUI.defaultPosition.Y = (float)base.Top;
+				SendThreatUI.defaultPosition.X = base.Left;
+				SendThreatUI.defaultPosition.Y = base.Top;
 			}
 			// The stored values are applied only after the checks above, so the window never takes
 			// an unchecked rectangle.
@@ -110,14 +110,14 @@ namespace Game.GUI
 		{
 			SendThreatUI.defaultWidth = base.Width;
 			SendThreatUI.defaultHeight = base.Height;
-			SendThreatUI.defaultPosition.X = (float)base.Left;
-			SendThreatUI.defaultPosition.Y = (float)base.Top;
+			SendThreatUI.defaultPosition.X = base.Left;
+			SendThreatUI.defaultPosition.Y = base.Top;
 		}
 
 		private void OnWindowMove(object sender, MoveEventArgs e)
 		{
-			SendThreatUI.defaultPosition.X = (float)base.Left;
-			SendThreatUI.defaultPosition.Y = (float)base.Top;
+			SendThreatUI.defaultPosition.X = base.Left;
+			SendThreatUI.defaultPosition.Y = base.Top;
 		}
 	}
 }

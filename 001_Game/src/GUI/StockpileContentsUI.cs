@@ -37,7 +37,7 @@ namespace Game.GUI
             this.itemTypeList.HideSelection = false;
             this.itemTypeList.Top = this.itemTypeList.Margins.Top;
             this.itemTypeList.Left = this.itemTypeList.Margins.Left;
-            this.itemTypeList.Width = (int)((float)this.ClientWidth * 0.5f) - this.itemTypeList.Left - this.itemTypeList.Margins.Right;
+            this.itemTypeList.Width = (int)(this.ClientWidth * 0.5f) - this.itemTypeList.Left - this.itemTypeList.Margins.Right;
             this.itemTypeList.Height = this.ClientHeight - this.itemTypeList.Top - this.itemTypeList.Margins.Bottom;
             base.Add(this.itemTypeList);
             contentsList = new Game.GUI.Controls.ListBox(this.Manager);
@@ -87,7 +87,7 @@ namespace Game.GUI
 					if (count != 0)
 					{
                         this.itemIds.Add(current);
-                        this.itemTypeList.Items.Add(string.Format("$(2137)", (object)count, Item.GroupName(current)));
+                        this.itemTypeList.Items.Add(string.Format("$(2137)", count, Item.GroupName(current)));
 					}
 				}
 			}

@@ -63,7 +63,7 @@ namespace Game.GUI
         skillLabel.Width = 200;
         skillLabel.Top = statusLabel.Top + statusLabel.Height + statusLabel.Margins.Bottom + skillLabel.Margins.Top;
         skillLabel.Left = skillLabel.Margins.Left;
-        skillLabel.Text = string.Format("Skill: {0} Lvl: {1}", (object) GnomanEmpire.Instance.GameDefs.SkillDef(this.JobUsed.SkillUsed).Name, (object) this.JobUsed.RequiredSkillLevel);
+        skillLabel.Text = string.Format("Skill: {0} Lvl: {1}", GnomanEmpire.Instance.GameDefs.SkillDef(this.JobUsed.SkillUsed).Name, this.JobUsed.RequiredSkillLevel);
         this.Add(skillLabel);
 
         CheckBox checkBox = new CheckBox(this.Manager);
@@ -78,7 +78,7 @@ namespace Game.GUI
         checkBox.Checked = this.JobUsed.AutoQueueCraftJobs;
         // Click writes the checkbox state straight back to the job, so the setting takes effect
         // without a confirm step.
-        checkBox.Click += (EventHandler) ((sender, args) => this.JobUsed.AutoQueueCraftJobs = checkBox.Checked);
+        checkBox.Click += (sender, args) => this.JobUsed.AutoQueueCraftJobs = checkBox.Checked;
         this.Add(checkBox);
 
         Button mapButton = new Button(this.Manager);
@@ -89,7 +89,7 @@ namespace Game.GUI
         mapButton.Text = "View on Map";
         mapButton.Width = 250;
         mapButton.Height = 25;
-        mapButton.Click += (EventHandler) ((sender, args) => GnomanEmpire.Instance.Camera.MoveTo(this.JobUsed.Position, true));
+        mapButton.Click += (sender, args) => GnomanEmpire.Instance.Camera.MoveTo(this.JobUsed.Position, true);
         this.Add(mapButton);
         // With no required components the panel ends after the map button, and no header or
         // component rows are added.
@@ -135,7 +135,7 @@ namespace Game.GUI
             componentLabel.Top = top;
             top += componentLabel.Height + componentLabel.Margins.Bottom;
             // Format is the count needed, the name, then the quantity in stock.
-            componentLabel.Text = string.Format("[ {0} / {1} ] {2}", (object) count, (object) this.BuildComponentName(component), (object) inStock);
+            componentLabel.Text = string.Format("[ {0} / {1} ] {2}", count, this.BuildComponentName(component), inStock);
             // Rows start grey and turn white only when stock covers the count.
             componentLabel.TextColor = new Color(255, 117, 117, 117);
             // For stone, the row is checked per stone kind rather than against the combined stock,
@@ -151,16 +151,16 @@ namespace Game.GUI
                     {
                         if (str != "")
                             str += "\n";
-                        str += string.Format("[ {0} ] {1}", (object) keyValuePair.Value.Count, (object) Item.Name(component.ItemID, keyValuePair.Key, (Item) null));
+                        str += string.Format("[ {0} ] {1}", keyValuePair.Value.Count, Item.Name(component.ItemID, keyValuePair.Key, null));
                         // One stone kind that alone holds enough units is enough to turn the row
                         // white.
-                        if (keyValuePair.Value.Count >= (long) count)
+                        if (keyValuePair.Value.Count >= count)
                             componentLabel.TextColor = Color.White;
                     }
                     componentLabel.ToolTip.Text = str;
                 }
             }
-            else if ((long) count <= (long) inStock)
+            else if (count <= inStock)
                 componentLabel.TextColor = Color.White;
             this.Add(componentLabel);
         }
@@ -172,7 +172,7 @@ namespace Game.GUI
         // components are named by their exact material.
         if (component.MaterialID == Map.MatStone)
             return Item.GroupName(component.ItemID);
-        return Item.Name(component.ItemID, component.MaterialID, (Item) null);
+        return Item.Name(component.ItemID, component.MaterialID, null);
     }
 
     private Button CreateClaimerButton(GameEntity claimer)
@@ -186,8 +186,8 @@ namespace Game.GUI
         button1.Margins = new Margins(2, 2, 2, 2);
         // The claimer is stored in Tag, and the click handler reads it from there to open that
         // entity's details.
-        button1.Tag = (object) claimer;
-        button1.Click += (EventHandler) ((sender, args) => ((GameEntity) button1.Tag).ShowDetailsUI());
+        button1.Tag = claimer;
+        button1.Click += (sender, args) => ((GameEntity) button1.Tag).ShowDetailsUI();
         return button1;
     }
   }

@@ -402,7 +402,7 @@ namespace Game.GUI
                 RebuildAutomotonWorkshopJob job             =   
                     mWorkshop.RebuildAutomatonJobQueue[job_queue_index];
 
-                if((WorkshopJob)job == mSelectedJob)
+                if(job == mSelectedJob)
                 {
                     index                                   =   
                         job_queue_index;

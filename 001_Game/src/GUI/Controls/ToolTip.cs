@@ -49,11 +49,11 @@ namespace Game.GUI.Controls
                         // cursor.
                         Top = Mouse.GetState().Y + 26;
                         if (Left + Width > Manager.ScreenWidth)
-                            Left = (int)MathHelper.Max(Manager.ScreenWidth - Width - Margins.Right, 0);
+                            Left = MathHelper.Max(Manager.ScreenWidth - Width - Margins.Right, 0);
                         // When flipping up, the same 26 pixels are taken off again; both clamps
                         // floor at 0 so the hint never starts off-screen.
                         if (Top + Height > Manager.ScreenHeight)
-                            Top = (int)MathHelper.Max(Manager.ScreenHeight - Height - Margins.Bottom - 26, 0);
+                            Top = MathHelper.Max(Manager.ScreenHeight - Height - Margins.Bottom - 26, 0);
                         
                         base.Visible = value;
                         return;
