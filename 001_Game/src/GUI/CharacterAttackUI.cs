@@ -34,8 +34,6 @@ namespace Game.GUI
 			panel.HorizontalScrollBarEnabled = false;
 			Add(panel);
 
-			GameEntityManager entManager = GnomanEmpire.Instance.EntityManager;
-
 			CheckBoxTree tree = new CheckBoxTree(Manager);
 			tree.Top = tree.Margins.Top;
 			tree.Left = tree.Margins.Left;

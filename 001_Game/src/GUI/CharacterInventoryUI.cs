@@ -17,8 +17,6 @@ namespace Game.GUI
 
         public override void SetupPanel()
         {
-            GameEntityManager em = GnomanEmpire.Instance.EntityManager;
-
             Label label = Label("EQUIPMENT", null);
             Add(label);
 

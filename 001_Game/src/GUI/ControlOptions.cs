@@ -94,7 +94,6 @@ namespace Game.GUI
 		public override void OnActivate()
 		{
 			base.OnActivate();
-			GameSettings instance = GnomanEmpire.Instance.Settings;
 			// The start, upper bound and step come from looked-up values. The bound is inclusive,
 			// so it must not exceed the number of rows that AddKeyRow created.
 			for (KeyboardActions keyboardActions = (KeyboardActions)A.ConstantPool.GetInt32(64000); keyboardActions <= (KeyboardActions)A.ConstantPool.GetInt32(64008); keyboardActions = (KeyboardActions)((int)keyboardActions + A.ConstantPool.GetInt32(64004)))

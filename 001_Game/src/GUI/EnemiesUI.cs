@@ -237,9 +237,6 @@ m_attacksTree = null;
 return;
 }
 
-GameEntityManager entityManager =
-GnomanEmpire.Instance.EntityManager;
-
 m_attacksTree =
 new CheckBoxTree(
 Manager

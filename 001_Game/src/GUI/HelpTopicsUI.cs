@@ -25,8 +25,6 @@ namespace Game.GUI
             // Builds a topic list on the left and a scrolling content pane on the right; the
             // content pane's left edge is derived from the organizer's width and margins, so
             // changing TOPIC_ORGANIZER_WIDTH shifts and narrows the content pane.
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-
             mgOrganizerPanel = new LoweredPanel(this.Manager);
             mgOrganizerPanel.Init();
             mgOrganizerPanel.Left = mgOrganizerPanel.Margins.Left;

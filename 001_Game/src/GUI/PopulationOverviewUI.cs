@@ -232,7 +232,6 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			laborPanel.Remove(item);
 		}
 		laborCountLabels.Clear();
-		GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 		Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 		GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;

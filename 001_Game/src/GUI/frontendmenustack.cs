@@ -66,8 +66,6 @@ namespace Game.GUI
 
     public virtual void Clear()
     {
-      GuiManager gui = GnomanEmpire.Instance.GuiManager;
-
       // Clear removes every window without making any of them visible.
       while( mWindowStack.Count > 0 )
         internalPopWindow();
