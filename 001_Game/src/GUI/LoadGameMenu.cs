@@ -107,7 +107,7 @@ namespace Game.GUI
             {
                 // Covers no selection (-1), including the list emptied by deleting the last save.
                 // All detail labels are blanked.
-                if (saveList.ItemIndex == -1 || saveList.ItemIndex >= list.Count)
+                if (saveList.ItemIndex == ListBox.InvalidIndex || saveList.ItemIndex >= list.Count)
                 {
                     label.Text = "";
                     label2.Text = "";
@@ -121,37 +121,37 @@ namespace Game.GUI
                 label3.Text = string.Format(Resources.LoadGameWindowLastPlayed, gameSaveHeader.LastPlayed.ToString(Resources.DateTimeFormat));
                 if (gameSaveHeader.ModFolder != "")
                 {
-                    string text = "";
-                    string text2;
-                    string text3 = gameSaveHeader.ModFolder;
+                    string name = "";
+                    string description;
+                    string modLabel = gameSaveHeader.ModFolder;
                     // A zero workshop ID means the mod sits in the local mod folder. Otherwise its
                     // path is asked from the Steam manager.
                     if ((long)gameSaveHeader.WorkshopItemID == 0)
                     {
-                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ExtensionSetting, gameSaveHeader.ModFolder, false, 0uL), out text, out text2);
+                        GameDefs.ParseSettingsFile(GameDefs.GenerateFilePath(Resources.ModInfoFileName, gameSaveHeader.ModFolder, false, 0uL), out name, out description);
                     }
                     else
                     {
-                        string text4;
-                        if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out text4))
+                        string folderPath;
+                        if (GnomanEmpire.Instance.SteamManager.GetFolderPath(gameSaveHeader.WorkshopItemID, out folderPath))
                         {
-                            GameDefs.ParseSettingsFile(text4 + Resources.AmpersandSetting, out text, out text2);
+                            GameDefs.ParseSettingsFile(folderPath + Resources.ModInfoFileSuffix, out name, out description);
                         }
                         else
                         {
                             // With no folder path, the workshop ID is shown in place of the mod
                             // name.
-                            text3 = gameSaveHeader.WorkshopItemID.ToString();
+                            modLabel = gameSaveHeader.WorkshopItemID.ToString();
                         }
                     }
                     // A name read from the settings file wins. If none was read, the folder name
                     // or workshop ID is shown.
-                    if (text != "")
+                    if (name != "")
                     {
-                        label4.Text = string.Format(Resources.LoadGameWindowModFolder, text);
+                        label4.Text = string.Format(Resources.LoadGameWindowModFolder, name);
                         return;
                     }
-                    label4.Text = string.Format(Resources.LoadGameWindowModFolder, text3);
+                    label4.Text = string.Format(Resources.LoadGameWindowModFolder, modLabel);
                     return;
                 }
                 label4.Text = "";
@@ -166,7 +166,7 @@ namespace Game.GUI
 			button.Init();
 			button.Width = 150;
 			button.Top = saveList.Top + saveList.Height + saveList.Margins.Bottom + button.Margins.Top;
-			button.Text = Resources.LoadGameWindowLoadGame;
+			button.Text = Resources.LoadGameWindowBack;
 			button.Click += new EventHandler(this.OnCloseClick);
 			this.mainPanel.Add(button);
 			Button loadButton = new Button(base.Manager);
@@ -175,11 +175,11 @@ namespace Game.GUI
 			loadButton.Top = button.Top;
 			// Right edge lines up with the right edge of the details panel.
 			loadButton.Left = loweredPanel.Left + loweredPanel.Width - loadButton.Width;
-			loadButton.Text = Resources.LoadGameWindowStartNew;
+			loadButton.Text = Resources.LoadGameWindowLoad;
             loadButton.Click += delegate(object sender, EventArgs e)
             {
                 // Nothing to load without a selection.
-                if (saveList.ItemIndex == -1)
+                if (saveList.ItemIndex == ListBox.InvalidIndex)
                 {
                     return;
                 }
@@ -195,7 +195,7 @@ namespace Game.GUI
 			button2.Text = Resources.LoadGameWindowDelete;
 			button2.Click += delegate(object sender, EventArgs e)
 			{
-				if (saveList.ItemIndex == -1)
+				if (saveList.ItemIndex == ListBox.InvalidIndex)
 				{
 					return;
 				}

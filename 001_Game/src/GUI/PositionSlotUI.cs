@@ -84,7 +84,7 @@ namespace Game.GUI
         void mPositionBox_ItemIndexChanged(object sender, Game.GUI.Controls.EventArgs e)
         {
             // -1 means no item is selected, so the squad is left untouched.
-            if (mPositionBox.ItemIndex == -1) return;
+            if (mPositionBox.ItemIndex == ListBox.InvalidIndex) return;
 
             System.Collections.Generic.List<Formation> squads = GnomanEmpire.Instance.Fortress.Military.Formations;
 
@@ -98,7 +98,7 @@ namespace Game.GUI
             }
             else
             {
-                curSquad.SetPosition(PositionSlot, GnomanEmpire.Instance.Fortress.Military.Positions[(Int32)(this.mPositionBox.ItemIndex - 1)]);
+                curSquad.SetPosition(PositionSlot, GnomanEmpire.Instance.Fortress.Military.Positions[this.mPositionBox.ItemIndex - 1]);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace Game.GUI
             this.itemTypeList.HideSelection = false;
             this.itemTypeList.Top = this.itemTypeList.Margins.Top;
             this.itemTypeList.Left = this.itemTypeList.Margins.Left;
-            this.itemTypeList.Width = (int)((float)this.ClientWidth * 0.5f) - this.itemTypeList.Left - this.itemTypeList.Margins.Right;
+            this.itemTypeList.Width = (int)(this.ClientWidth * 0.5f) - this.itemTypeList.Left - this.itemTypeList.Margins.Right;
             this.itemTypeList.Height = this.ClientHeight - this.itemTypeList.Top - this.itemTypeList.Margins.Bottom;
             base.Add(this.itemTypeList);
             contentsList = new Game.GUI.Controls.ListBox(this.Manager);
@@ -79,15 +79,15 @@ namespace Game.GUI
                 Dictionary<string, List<Item>> dictionary = this.stockpile.ItemsByItemID(current);
 				if (dictionary != null)
 				{
-                    int num = 0;
+                    int count = 0;
 					foreach (KeyValuePair<string, List<Item>> current2 in dictionary)
 					{
-						num += current2.Value.Count;
+						count += current2.Value.Count;
 					}
-					if (num != 0)
+					if (count != 0)
 					{
                         this.itemIds.Add(current);
-                        this.itemTypeList.Items.Add(string.Format("$(2137)", (object)num, Item.GroupName(current)));
+                        this.itemTypeList.Items.Add(string.Format("$(2137)", count, Item.GroupName(current)));
 					}
 				}
 			}
@@ -101,7 +101,7 @@ namespace Game.GUI
 		{
 			base.OnActivate();
             this.RefreshItemTypes();
-            this.itemTypeList.ItemIndex = -1;
+            this.itemTypeList.ItemIndex = ListBox.InvalidIndex;
             this.itemTypeList.ItemIndex = 0;
 		}
 
@@ -111,7 +111,7 @@ namespace Game.GUI
         private void ShowContents(Game.GUI.Controls.ListBox contentsList)
 		{
             contentsList.Items.Clear();
-            if (this.itemTypeList.ItemIndex == -1 || this.itemTypeList.ItemIndex >= this.itemIds.Count)
+            if (this.itemTypeList.ItemIndex == ListBox.InvalidIndex || this.itemTypeList.ItemIndex >= this.itemIds.Count)
 			{
 				return;
 			}
@@ -125,12 +125,12 @@ namespace Game.GUI
 			// variant.
 			if (GnomanEmpire.Instance.GameDefs.ItemSettings.IsCorpseOrLimb(itemID))
 			{
-                int num = 0;
+                int count = 0;
 				foreach (KeyValuePair<string, List<Item>> current in dictionary)
 				{
-					num += current.Value.Count;
+					count += current.Value.Count;
 				}
-                contentsList.Items.Add(string.Format("$(2137)", num, Item.GroupName(itemID)));
+                contentsList.Items.Add(string.Format("$(2137)", count, Item.GroupName(itemID)));
 			}
 			else
 			{
@@ -153,9 +153,9 @@ namespace Game.GUI
             this.itemTypeList.Width = width;
             contentsList.Left = this.itemTypeList.Left + width + this.itemTypeList.Margins.Right + contentsList.Margins.Left;
             contentsList.Width = width;
-            int num = this.ClientHeight - this.itemTypeList.Margins.Vertical;
-            this.itemTypeList.Height = num;
-            contentsList.Height = num;
+            int height = this.ClientHeight - this.itemTypeList.Margins.Vertical;
+            this.itemTypeList.Height = height;
+            contentsList.Height = height;
 		}
 	}
 }
