@@ -77,7 +77,7 @@ namespace Game
             {
                 // Air gets a floor first, using the floor that matches the wall's construction, so
                 // the wall has something to rest on.
-                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.skolemFloorConstructionTypeOfWallConstructionTypeErrr(), CameraOrientation.FrontLeft));
+                this.job = new BuildFloorJob(this.mPosition, new BuildConstructionJobData(this.MatchingFloorConstructionID(), CameraOrientation.FrontLeft));
                 foreach (JobComponent comp in this.mRequiredComponents)
                 {
                     this.job.RequiredComponents.Add(comp);
@@ -128,7 +128,7 @@ namespace Game
         /// <summary>
         /// Looks up the floor construction that matches this job's wall construction.
         /// </summary>
-        private string skolemFloorConstructionTypeOfWallConstructionTypeErrr()
+        private string MatchingFloorConstructionID()
         {
             BuildConstructionJobData data = this.mData as BuildConstructionJobData;
             ConstructionSettings settings = GnomanEmpire.Instance.GameDefs.ConstructionSettings;

@@ -148,7 +148,7 @@ namespace Game
             writer.Write((int) this.mComponentPosition.Z);
         }
 
-        private CraftItemJobData Data0()
+        private CraftItemJobData CraftData()
         {
             return (base.Data as CraftItemJobData);
         }
@@ -156,7 +156,7 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            CraftItemJobData data = this.Data0();
+            CraftItemJobData data = this.CraftData();
             if (data == null)
             {
                 Console.WriteLine("ERROR: CraftItemJob ws NULL");
@@ -281,7 +281,7 @@ namespace Game
 
         public override bool IsSuspended()
         {
-            CraftItemJobData data = this.Data0();
+            CraftItemJobData data = this.CraftData();
             if (data == null)
             {
                 return true;
@@ -294,7 +294,7 @@ namespace Game
 
         public override bool Progress(Character character, float dt)
         {
-            CraftItemJobData data = this.Data0();
+            CraftItemJobData data = this.CraftData();
             if (data == null)
             {
                 // Without data there is nothing to work on, so the job reports itself finished.
