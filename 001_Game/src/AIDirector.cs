@@ -61,9 +61,9 @@ namespace Game
 		/// </summary>
 		public AIDirector(BinaryReader reader)
 		{
-			int num = reader.ReadInt32();
-			this.mFactions = new Dictionary<uint, Faction>(num);
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			this.mFactions = new Dictionary<uint, Faction>(count);
+			for (int i = 0; i < count; i++)
 			{
 				if (GnomanEmpire.Instance.LoadingSaveVersion < 60u)
 				{
@@ -126,9 +126,9 @@ namespace Game
 			// record.
 			if (GnomanEmpire.Instance.LoadingSaveVersion >= 62u)
 			{
-				num = reader.ReadInt32();
-				this.mMinedCellTimes = new Dictionary<Vector3, float>(num);
-				for (int j = 0; j < num; j++)
+				count = reader.ReadInt32();
+				this.mMinedCellTimes = new Dictionary<Vector3, float>(count);
+				for (int j = 0; j < count; j++)
 				{
 					// C# evaluates arguments left to right, so the reads happen in the order X, Y,
 					// Z, time, which matches what Serialize writes.
@@ -188,14 +188,14 @@ namespace Game
 			// loop.
 			List<KeyValuePair<Vector3, float>> list = Enumerable.ToList<KeyValuePair<Vector3, float>>(this.mMinedCellTimes);
 			// Current game hour. For example, day 3 at time 5.5 gives 3 * 24 + 5.5 = 77.5.
-			float num = (float)GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
+			float currentHour = (float)GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
 			using (List<KeyValuePair<Vector3, float>>.Enumerator enumerator3 = list.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
 					KeyValuePair<Vector3, float> current3 = enumerator3.Current;
 					// 168 hours is 7 days. This matches the expiry test in CanSpawnUnderground.
-					if (num - current3.Value > 168f)
+					if (currentHour - current3.Value > 168f)
 					{
 						bool flag2 = this.mMinedCellTimes.Remove(current3.Key);
 					}
@@ -299,29 +299,29 @@ namespace Game
 		private void SelectEmbarkPoint()
 		{
 			Map map = GnomanEmpire.Instance.Map;
-			Vector2 vector = new Vector2((float)(map.mMapWidth / 2), (float)(map.mMapHeight / 2));
+			Vector2 mapCenter = new Vector2((float)(map.mMapWidth / 2), (float)(map.mMapHeight / 2));
 			// Ring radius is limited to a sixteenth of the map width. For a 256-wide map that
 			// gives radii 4, 8 and 12 only.
-			int num = map.mMapWidth / 16;
-			Rectangle zero = this.GroupBounds();
-			for (int i = 4; i < num; i += 4)
+			int maxRadius = map.mMapWidth / 16;
+			Rectangle groupBounds = this.GroupBounds();
+			for (int i = 4; i < maxRadius; i += 4)
 			{
 				for (int j = -i; j <= i; j += 4)
 				{
-					Vector2 vector2;
-					vector2.Y = vector.Y + (float)j;
+					Vector2 spot;
+					spot.Y = mapCenter.Y + (float)j;
 					for (int k = -i; k <= i; k += 4)
 					{
-						vector2.X = vector.X + (float)k;
-						if (this.RectHasWater(vector2, zero))
+						spot.X = mapCenter.X + (float)k;
+						if (this.RectHasWater(spot, groupBounds))
 						{
-							this.GenerateWildlife(vector2);
+							this.GenerateWildlife(spot);
 							return;
 						}
 					}
 				}
 			}
-			this.GenerateWildlife(vector);
+			this.GenerateWildlife(mapCenter);
 		}
 
 		/// <summary>
@@ -535,7 +535,7 @@ namespace Game
 		/// </summary>
 		private void HandleDayStart(object sender, EventArgs e)
 		{
-			int num = 400;
+			int banditThreshold = 400;
 			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -543,7 +543,7 @@ namespace Game
 					KeyValuePair<uint, Faction> current = enumerator.Current;
 					if (current.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv)
 					{
-						num += 20;
+						banditThreshold += 20;
 					}
 				}
 			}
@@ -551,11 +551,11 @@ namespace Game
 			{
 				return;
 			}
-			int num2 = (int)(Game.Faction.PlayerSpawnStrength(false, false) / 50f);
-			if (num < num2)
+			int strengthUnits = (int)(Game.Faction.PlayerSpawnStrength(false, false) / 50f);
+			if (banditThreshold < strengthUnits)
 			{
-				int num3 = num2 - num;
-				for (int i = 0; i < num3; i++)
+				int banditCount = strengthUnits - banditThreshold;
+				for (int i = 0; i < banditCount; i++)
 				{
 					this.GenerateBandits(false);
 				}
@@ -619,7 +619,7 @@ namespace Game
 			// Starts at 100 and adds 35 for each kingdom, so two kingdoms give 170. The third
 			// constructor argument is then drawn from 1000 + 500*170 = 86000 up to 3000 + 500*170
 			// = 88000.
-			float num = 100f;
+			float distanceScale = 100f;
 			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -627,11 +627,11 @@ namespace Game
 					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
 					if (current2.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv || current2.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
-						num += 35f;
+						distanceScale += 35f;
 					}
 				}
 			}
-			GoblinFaction goblinFaction = new GoblinFaction(list[random.Next(list.Count)], null, GnomanEmpire.Instance.RandomInRange(1000f + 500f * num, 3000f + 500f * num));
+			GoblinFaction goblinFaction = new GoblinFaction(list[random.Next(list.Count)], null, GnomanEmpire.Instance.RandomInRange(1000f + 500f * distanceScale, 3000f + 500f * distanceScale));
 			using (Dictionary<uint, Faction>.Enumerator enumerator3 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
@@ -730,47 +730,47 @@ namespace Game
 			}
 			// One faction per 5000 cells. For example, a 256x256 map gives (int)(65536 * 0.0002) =
 			// 13.
-			int num = (int)((float)map.MapHeight * map.mMapWidth * 0.0002f);
-			for (int i = 0; i < num; i++)
+			int factionCount = (int)((float)map.MapHeight * map.mMapWidth * 0.0002f);
+			for (int i = 0; i < factionCount; i++)
 			{
 				Faction faction = new Faction(list[random.Next(list.Count)], null, -50f);
-				int num2 = random.Next(map.MapWidth);
-				int num3 = random.Next(map.MapHeight);
-				int num4 = (int)(map.mMapWidth / 8f);
-				int num5 = (int)(map.mMapHeight / 8f);
+				int x = random.Next(map.MapWidth);
+				int y = random.Next(map.MapHeight);
+				int marginX = (int)(map.mMapWidth / 8f);
+				int marginY = (int)(map.mMapHeight / 8f);
 				// A point inside the inner area, away from the outer eighth of each side, is
 				// pushed to the nearer vertical or horizontal eighth line, chosen at random.
 				// Points already near an edge stay where they are.
-				if (num2 > num4)
+				if (x > marginX)
 				{
-					if (num2 < map.MapWidth - num4 && num3 > num5)
+					if (x < map.MapWidth - marginX && y > marginY)
 					{
-						if (num3 < map.MapHeight - num5)
+						if (y < map.MapHeight - marginY)
 						{
 							if (random.Next(2) == 0)
 							{
-								if ((float)num2 > map.mMapWidth * 0.5f)
+								if ((float)x > map.mMapWidth * 0.5f)
 								{
-									num2 = map.mMapWidth - num4;
+									x = map.mMapWidth - marginX;
 								}
 								else
 								{
-									num2 = num4;
+									x = marginX;
 								}
 							}
-							else if ((float)num3 > map.mMapHeight * 0.5f)
+							else if ((float)y > map.mMapHeight * 0.5f)
 							{
-								num3 = map.mMapHeight - num5;
+								y = map.mMapHeight - marginY;
 							}
 							else
 							{
-								num3 = num5;
+								y = marginY;
 							}
 						}
 					}
 				}
 				// The member is spawned before its faction is added to mFactions.
-				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)num2, (float)num3)), BehaviorType.Default);
+				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)x, (float)y)), BehaviorType.Default);
 				this.AddFaction(faction);
 			}
 		}
@@ -835,7 +835,7 @@ namespace Game
 		/// </summary>
 		private void CreateOrcs(GameLibrary.FactionDef def, bool startingOrcs = false)
 		{
-			float num = 100f;
+			float distanceScale = 100f;
 			using (Dictionary<uint, Faction>.Enumerator enumerator = this.mFactions.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -843,11 +843,11 @@ namespace Game
 					KeyValuePair<uint, Faction> current = enumerator.Current;
 					if (current.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
-						num += 25f;
+						distanceScale += 25f;
 					}
 				}
 			}
-			Faction faction = new Faction(def, null, GnomanEmpire.Instance.RandomInRange(-1000f + 500f * num, -500f + 500f * num));
+			Faction faction = new Faction(def, null, GnomanEmpire.Instance.RandomInRange(-1000f + 500f * distanceScale, -500f + 500f * distanceScale));
 			faction.SetFactionRelation(Game.Faction.PlayerFactionID, 0f);
 			this.PlayerFaction.SetFactionRelation(faction.ID, 0f);
 			this.AddFaction(faction);
@@ -997,18 +997,18 @@ namespace Game
 		private Vector3 EmbarkSpawnPoint(Vector2 xy)
 		{
 			Map map = GnomanEmpire.Instance.Map;
-			Vector3 vector = new Vector3(xy.X, xy.Y, 0f);
-			MapCell cell = map.GetCell(vector);
+			Vector3 position = new Vector3(xy.X, xy.Y, 0f);
+			MapCell cell = map.GetCell(position);
 			while (cell != null && !cell.HasNaturalFloor())
 			{
-				vector.Z += 1f;
-				cell = map.GetCell(vector);
+				position.Z += 1f;
+				cell = map.GetCell(position);
 			}
 			if (cell == null)
 			{
-				vector.Z -= 1f;
+				position.Z -= 1f;
 			}
-			return vector;
+			return position;
 		}
 
 		/// <summary>
@@ -1048,13 +1048,13 @@ namespace Game
 		{
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			string materialID = (ci.ConversionMaterial != "MATERIALID_NONE") ? ci.ConversionMaterial : useMatIfNone;
-			float num = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[0].Quantity;
+			float value = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[0].Quantity;
 			for (int i = 1; i < ci.Components.Length; i++)
 			{
 				materialID = this.GuessMaterial(ci.Components[i].ItemID, "MATERIALID_NONE");
-				num += this.GuessValue(ci.Components[i].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[i].Quantity;
+				value += this.GuessValue(ci.Components[i].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[i].Quantity;
 			}
-			return num;
+			return value;
 		}
 
 		/// <summary>
@@ -1172,16 +1172,16 @@ namespace Game
 			{
 				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
 			}
-			GameLibrary.CraftableItem cI = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
-			if (cI.Components.Length == 0)
+			GameLibrary.CraftableItem craftableItem = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			if (craftableItem.Components.Length == 0)
 			{
 				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
 			}
-			if (cI.ConversionMaterial != "MATERIALID_NONE")
+			if (craftableItem.ConversionMaterial != "MATERIALID_NONE")
 			{
-				return cI.ConversionMaterial;
+				return craftableItem.ConversionMaterial;
 			}
-			return this.GuessMaterial(cI.Components[0].ItemID, materialID);
+			return this.GuessMaterial(craftableItem.Components[0].ItemID, materialID);
 		}
 
 		/// <summary>
@@ -1292,8 +1292,8 @@ namespace Game
 
 		private void CreateSettler(Vector2 embarkPoint, GameLibrary.NewGameSettings.Settler settler)
 		{
-			Vector3 vector = this.EmbarkSpawnPoint(embarkPoint + settler.Offset);
-			Character character = new Character(vector, settler.RaceID, Game.Faction.PlayerFactionID);
+			Vector3 spawnPoint = this.EmbarkSpawnPoint(embarkPoint + settler.Offset);
+			Character character = new Character(spawnPoint, settler.RaceID, Game.Faction.PlayerFactionID);
 			// Starting settlers get the Outlaw behavior.
 			character.SetBehavior(BehaviorType.PlayerCharacter);
 			Profession profession = null;
@@ -1354,10 +1354,10 @@ namespace Game
 					GameLibrary.NewGameSettings.ItemSettings current4 = enumerator4.Current;
 					string itemID = current4.SelectItem(GnomanEmpire.Instance.Rand);
 					// A quantity of -1 means one item.
-					int num = (current4.Quantity == -1) ? 1 : current4.Quantity;
-					for (int i = 0; i < num; i++)
+					int quantity = (current4.Quantity == -1) ? 1 : current4.Quantity;
+					for (int i = 0; i < quantity; i++)
 					{
-						bool s = character.PickupItem(this.CreateItem(vector, itemID, current4.MaterialID));
+						bool s = character.PickupItem(this.CreateItem(spawnPoint, itemID, current4.MaterialID));
 					}
 				}
 			}
@@ -1367,8 +1367,8 @@ namespace Game
 		{
 			// Spread is half the wider tail. For 8 to 20 with mean 14, that is max(6, 6) * 0.5 =
 			// 3.
-			double num = GnomanEmpire.MappedNormalDistribution(min, max, (float)mean, System.Math.Max(mean - min, max - mean) * 0.5f);
-			newCharacter.SetSkillLevel(name, (int)Math.Round(num));
+			double level = GnomanEmpire.MappedNormalDistribution(min, max, (float)mean, System.Math.Max(mean - min, max - mean) * 0.5f);
+			newCharacter.SetSkillLevel(name, (int)Math.Round(level));
 		}
 
 		/// <summary>
@@ -1429,8 +1429,8 @@ namespace Game
 		{
 			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + itemGenSettings.Offset);
 			string itemID = itemGenSettings.SelectItem(GnomanEmpire.Instance.Rand);
-			int num = (itemGenSettings.Quantity == -1) ? 1 : itemGenSettings.Quantity;
-			for (int i = 0; i < num; i++)
+			int quantity = (itemGenSettings.Quantity == -1) ? 1 : itemGenSettings.Quantity;
+			for (int i = 0; i < quantity; i++)
 			{
 				Item item = this.CreateItem(gridPoint, itemID, itemGenSettings.MaterialID);
 			}
@@ -1452,50 +1452,50 @@ namespace Game
 				StorageContainer storageContainer = this.GenerateStorageContainer(gridPoint, itemID, containerGenSettings.MaterialID, GameLibrary.ItemQuality.Average);
 				// Capacity is reset for each container. Each contents entry subtracts its count,
 				// and a later -1 entry fills only what is left.
-				int num = (int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage);
+				int capacity = (int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage);
 				using (List<GameLibrary.NewGameSettings.ItemSettings>.Enumerator enumerator = containerGenSettings.Contents.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						GameLibrary.NewGameSettings.ItemSettings current = enumerator.Current;
-						int num2 = (current.Quantity == -1) ? num : current.Quantity;
-						string text = current.SelectItem(GnomanEmpire.Instance.Rand);
-						if (storageDef.AllowedItems.IsItemAllowed(text))
+						int count = (current.Quantity == -1) ? capacity : current.Quantity;
+						string contentItemID = current.SelectItem(GnomanEmpire.Instance.Rand);
+						if (storageDef.AllowedItems.IsItemAllowed(contentItemID))
 						{
-							string text2 = current.MaterialID;
+							string contentMaterialID = current.MaterialID;
 							// A container that requires one kind locks to the first item's ID and
 							// material. Later entries for other items are skipped.
 							if (storageDef.RequireSame)
 							{
 								if (storageContainer.ContainedResources.Count > 0)
 								{
-									if (text != storageContainer.ContainedResources[0].ItemID)
+									if (contentItemID != storageContainer.ContainedResources[0].ItemID)
 									{
 										continue;
 									}
-									text2 = storageContainer.ContainedResources[0].MaterialID;
+									contentMaterialID = storageContainer.ContainedResources[0].MaterialID;
 								}
 								else
 								{
 									// Seeds the container with one item to fix its material. Both
 									// the entry's count and the capacity drop by one.
-									Item item = this.CreateItem(gridPoint, text, text2);
+									Item item = this.CreateItem(gridPoint, contentItemID, contentMaterialID);
 									item.Cell().RemoveObject(item);
 									bool flag = storageContainer.AddItem(item);
-									text2 = item.MaterialID;
-									num2--;
-									num--;
+									contentMaterialID = item.MaterialID;
+									count--;
+									capacity--;
 								}
 							}
-							for (int j = 0; j < num2; j++)
+							for (int j = 0; j < count; j++)
 							{
-								Item item = this.CreateItem(gridPoint, text, text2);
+								Item item = this.CreateItem(gridPoint, contentItemID, contentMaterialID);
 								// Each item is taken off its cell so it exists only inside the
 								// container.
 								item.Cell().RemoveObject(item);
 								bool flag = storageContainer.AddItem(item);
 							}
-							num -= num2;
+							capacity -= count;
 						}
 					}
 				}
@@ -1515,8 +1515,8 @@ namespace Game
 			GameLibrary.ItemDef itemDef = gameDefs.ItemDef(gameDefs.ItemSettings.ItemIDToPileID(itemID));
 			// -1 fills the pile to its item type's maximum capacity. The first item passed to the
 			// constructor is counted on top of this.
-			int num = (pileGenSettings.Quantity == -1) ? ((int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage)) : pileGenSettings.Quantity;
-			for (int i = 0; i < num; i++)
+			int quantity = (pileGenSettings.Quantity == -1) ? ((int)itemDef.EffectAmount(GameLibrary.ItemEffectType.Storage)) : pileGenSettings.Quantity;
+			for (int i = 0; i < quantity; i++)
 			{
 				// Later items reuse the first item's material, so the whole pile shares one
 				// material.
@@ -1561,14 +1561,14 @@ namespace Game
 		/// </summary>
 		public bool CanSpawnUnderground(Vector3 pos)
 		{
-			float num;
-			if (!this.mMinedCellTimes.TryGetValue(pos, out num))
+			float minedTime;
+			if (!this.mMinedCellTimes.TryGetValue(pos, out minedTime))
 			{
 				return true;
 			}
 			Region region = GnomanEmpire.Instance.Region;
-			float num2 = (float)region.Day * 24f + region.Time.Value;
-			if (num2 - num > 168f)
+			float currentHour = (float)region.Day * 24f + region.Time.Value;
+			if (currentHour - minedTime > 168f)
 			{
 				bool flag = this.mMinedCellTimes.Remove(pos);
 				return true;
@@ -1585,24 +1585,24 @@ namespace Game
 		{
 			if (GnomanEmpire.Instance.LoadingSaveVersion < 61u)
 			{
-				int num = 2;
-				if (race == num)
+				int dwarfRace = 2;
+				if (race == dwarfRace)
 				{
 					return "RACEID_DWARF";
 				}
 			}
 			else if (GnomanEmpire.Instance.LoadingSaveVersion < 64u)
 			{
-				int num2 = -528;
-				if (race == num2)
+				int dwarfRace = -528;
+				if (race == dwarfRace)
 				{
 					return "RACEID_DWARF";
 				}
 			}
 			else if (GnomanEmpire.Instance.LoadingSaveVersion < 66u)
 			{
-				int num3 = 128;
-				if (race == num3)
+				int dwarfRace = 128;
+				if (race == dwarfRace)
 				{
 					return "RACEID_DWARF";
 				}
