@@ -211,19 +211,19 @@ namespace Game
 			for (int i = 0; i < spriteIDs.Length; i++)
 			{
 				SpriteDesc spriteDesc = spriteIDs[i];
-				string text = spriteDesc.SpriteID;
+				string spriteID = spriteDesc.SpriteID;
 				// Rotating constructions add a suffix for the orientation to each sprite ID.
 				if (constructionDef.Rotates)
 				{
-					text += GnomanEmpire.Instance.Camera.RotationSpriteSuffix(buildMechanismJobData.Orientation);
+					spriteID += GnomanEmpire.Instance.Camera.RotationSpriteSuffix(buildMechanismJobData.Orientation);
 				}
-				entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(text), pos, color);
+				entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteID), pos, color);
 			}
 		}
 		public override void ShowUI()
 		{
-			InGameHUD hUD = GnomanEmpire.Instance.GuiManager.HUD;
-			hUD.ShowWindow(new ViewBuildJobUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
+			InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+			hud.ShowWindow(new ViewBuildJobUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
 		}
 		private BuildMechanismJobData BuildMechanismJobData
 		{

@@ -90,7 +90,7 @@ namespace Game
             writer.Write(this.mWorkshopID);
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Workshop workshop = entityManager.Entity(this.mWorkshopID) as Workshop;
-            bool flag = false;
+            bool recipeWritten = false;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             WorkshopDef def = gameDefs.WorkshopDef(workshop.WorkshopID);
             // Stock recipes are saved only as their position in the workshop's list, found by
@@ -101,11 +101,11 @@ namespace Game
                 if (def.CraftableItems[i] == this.CraftableItem)
                 {
                     writer.Write(i);
-                    flag = true;
+                    recipeWritten = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!recipeWritten)
             {
                 // A recipe that isn't in the list is written inline after the 0x18 marker. The
                 // constructor reads it back in the same order.
@@ -173,7 +173,7 @@ namespace Game
                     // Components are destroyed only when the recipe converts into a fixed
                     // material. Otherwise they stay alive, because the new items are built from
                     // them.
-                    bool flag = data.CraftableItem.ConversionMaterial != "Any";
+                    bool hasConversionMaterial = data.CraftableItem.ConversionMaterial != "Any";
                     Fortress fortress = GnomanEmpire.Instance.Fortress;
                     using (enumerator = base.ClaimedComponents.GetEnumerator())
                     {
@@ -182,7 +182,7 @@ namespace Game
                             Item current = enumerator.Current;
                             cell.RemoveObject(current);
                             fortress.RemoveItem(current);
-                            if (flag)
+                            if (hasConversionMaterial)
                             {
                                 current.Destroy();
                             }
@@ -193,26 +193,26 @@ namespace Game
                     // This copies the claimed list so that each new item receives the same
                     // component set.
                     List<Item> components = new List<Item>(base.ClaimedComponents);
-                    bool flag2 = gameDefs.ItemSettings.ConvertsToResourcePile(data.CraftableItem.ItemID);
+                    bool convertsToPile = gameDefs.ItemSettings.ConvertsToResourcePile(data.CraftableItem.ItemID);
                     ResourcePile pile = null;
                     for (int i = 0; i < data.CraftableItem.Quantity; i++)
                     {
-                        Item item2;
+                        Item craftedItem;
                         if (def.HasEffect(ItemEffectType.Storage))
                         {
-                            item2 = new StorageContainer(workshop.NewItemPos(), data.CraftableItem.ItemID, components);
-                            item2.CrafterHistory = character.History;
+                            craftedItem = new StorageContainer(workshop.NewItemPos(), data.CraftableItem.ItemID, components);
+                            craftedItem.CrafterHistory = character.History;
                         }
                         else
                         {
                             if (data.CraftableItem.ConversionMaterial != "Any")
                             {
-                                item2 = new Item(workshop.NewItemPos(), data.CraftableItem.ItemID, data.CraftableItem.ConversionMaterial);
+                                craftedItem = new Item(workshop.NewItemPos(), data.CraftableItem.ItemID, data.CraftableItem.ConversionMaterial);
                             }
                             else
                             {
-                                item2 = new Item(workshop.NewItemPos(), data.CraftableItem.ItemID, components);
-                                item2.CrafterHistory = character.History;
+                                craftedItem = new Item(workshop.NewItemPos(), data.CraftableItem.ItemID, components);
+                                craftedItem.CrafterHistory = character.History;
                             }
                         }
                         if (def.HasQuality)
@@ -222,49 +222,49 @@ namespace Game
                             // is max(6, 2) / 2.3265, about 2.58. The result is then clamped to
                             // 1..9.
                             float mean = 7f * character.SkillModifier(base.mSkillUsed) / base.mDifficulty;
-                            double num4 = GnomanEmpire.MappedNormalDistribution(3.0, 10.0, mean, Math.Max(mean - 1f, 9f - mean) / 2.3265f);
-                            int num5 = (int) MathHelper.Clamp((float) num4, (float) 1f, (float) 9f);
-                            item2.Quality = (ItemQuality) num5;
-                            if (item2.Quality == ItemQuality.Superior)
+                            double roll = GnomanEmpire.MappedNormalDistribution(3.0, 10.0, mean, Math.Max(mean - 1f, 9f - mean) / 2.3265f);
+                            int quality = (int) MathHelper.Clamp((float) roll, (float) 1f, (float) 9f);
+                            craftedItem.Quality = (ItemQuality) quality;
+                            if (craftedItem.Quality == ItemQuality.Superior)
                             {
-                                GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} has crafted a {1} {2}!", character.Name(), ItemDef.CraftedText(item2.Quality), item2.GenericName()), true);
+                                GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format("{0} has crafted a {1} {2}!", character.Name(), ItemDef.CraftedText(craftedItem.Quality), craftedItem.GenericName()), true);
                             }
                             // Every crafted item with quality changes happiness, not only
                             // Excellent ones.
-                            character.Mind.AdjustHappiness(ItemDef.ValueModifier(item2.Quality));
+                            character.Mind.AdjustHappiness(ItemDef.ValueModifier(craftedItem.Quality));
                         }
-                        if (flag2)
+                        if (convertsToPile)
                         {
                             // A pile-bound item is first spawned and registered, then lifted off
                             // its cell so that only the pile occupies it.
-                            entityManager.SpawnEntityImmediate(item2);
-                            GnomanEmpire.Instance.Fortress.AddItem(item2);
-                            item2.Cell().RemoveObject(item2);
+                            entityManager.SpawnEntityImmediate(craftedItem);
+                            GnomanEmpire.Instance.Fortress.AddItem(craftedItem);
+                            craftedItem.Cell().RemoveObject(craftedItem);
                             // The first item of the batch founds the pile. Later items join it, so
                             // a batch gives one pile, not one per item.
                             if (pile == null)
                             {
-                                pile = new ResourcePile(item2.Position, item2);
+                                pile = new ResourcePile(craftedItem.Position, craftedItem);
                                 entityManager.SpawnEntityImmediate(pile);
                                 GnomanEmpire.Instance.Fortress.AddItem(pile);
                             }
                             else
                             {
-                                pile.AddItem(item2);
+                                pile.AddItem(craftedItem);
                             }
                         }
                         else if (data.CraftableItem.ItemID == GnomanEmpire.Instance.GameDefs.AutomatonSettings.AutomatonItemID)
                         {
-                            entityManager.SpawnEntityImmediate(item2);
-                            GnomanEmpire.Instance.Fortress.AddItem(item2);
+                            entityManager.SpawnEntityImmediate(craftedItem);
+                            GnomanEmpire.Instance.Fortress.AddItem(craftedItem);
                             // The crafted item becomes the automaton's body. It is taken off the
                             // map and handed to the faction, which spawns the automaton.
-                            item2.Cell().RemoveObject(item2);
-                            GnomanEmpire.Instance.World.AIDirector.PlayerFaction.SpawnAutomaton(workshop.NewItemPos(), item2);
+                            craftedItem.Cell().RemoveObject(craftedItem);
+                            GnomanEmpire.Instance.World.AIDirector.PlayerFaction.SpawnAutomaton(workshop.NewItemPos(), craftedItem);
                         }
                         else
                         {
-                            GnomanEmpire.Instance.Fortress.CreateItem(item2);
+                            GnomanEmpire.Instance.Fortress.CreateItem(craftedItem);
                         }
                     }
                     foreach (CharacterAttributeType type in data.CraftableItem.AttributeUsed)

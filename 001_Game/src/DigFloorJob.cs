@@ -114,19 +114,19 @@ namespace Game
             }
             // In adjacent mode the worker is beside the hole, so the item made from the floor is
             // brought to the worker and added to the fortress stores.
-            Item item2 = map.RemoveFloor(this.Position, this.mAdjacent == false);
-            if ((item2 != null) && this.mAdjacent)
+            Item floorItem = map.RemoveFloor(this.Position, this.mAdjacent == false);
+            if ((floorItem != null) && this.mAdjacent)
             {
                 // An item held in a parent is moved through that parent, so the two stay together.
-                if (item2.Parent != null)
+                if (floorItem.Parent != null)
                 {
-                    item2.Parent.MoveTo(character.Position, true);
+                    floorItem.Parent.MoveTo(character.Position, true);
                 }
                 else
                 {
-                    item2.MoveTo(character.Position, true);
+                    floorItem.MoveTo(character.Position, true);
                 }
-                GnomanEmpire.Instance.Fortress.AddItem(item2);
+                GnomanEmpire.Instance.Fortress.AddItem(floorItem);
             }
             // Experience grows with difficulty: at the base difficulty of 10 the attribute gain is
             // 5.

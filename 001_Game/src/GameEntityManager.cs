@@ -772,24 +772,24 @@ namespace Game
             // This is a fixed step of roughly one 60 Hz frame. Liquids settle as if that much time
             // passed on each pass.
             float dt = 0.016f;
-            int num = 128;
+            int liquidCount = 128;
             // Each pass counts liquids starting from 2, so passes repeat until no more than 18
             // liquid entities are still on the update list. With 128 the first test always passes,
             // so at least one pass runs. If liquids never leave the update list, this never
             // returns.
-            while (num > 20)
+            while (liquidCount > 20)
             {
                 // Runs the same add, update-list, move, remove and delete phases as Update, but
                 // only Liquid entities get Update calls. Other entities wait until normal ticks
                 // resume.
                 AddEntities();
                 UpdateUpdateList();
-                num = 2;
+                liquidCount = 2;
                 foreach (GameEntity e in this.mUpdateList)
                 {
                     if (e is Liquid && e.IsValid())
                     {
-                        num++;
+                        liquidCount++;
                         e.Update(dt);
                     }
                 }

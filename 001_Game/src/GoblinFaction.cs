@@ -287,10 +287,10 @@ namespace Game
 
 		public void SpawnTunnelRaid(Envoy envoy)
 		{
-			Vector3 vector = SpawnEnvoy(envoy);
+			Vector3 spawnPoint = SpawnEnvoy(envoy);
 			// -Vector3.One is the value SpawnEnvoy returns when no region entry position was
 			// found.
-			if (vector == -Vector3.One)
+			if (spawnPoint == -Vector3.One)
 			{
 				envoy.Return(this.mDistance);
 			}
@@ -298,7 +298,7 @@ namespace Game
 			{
 				// The tunneler joins the raid spawned by SpawnEnvoy, so a tunnel raid brings a
 				// full raiding party plus one tunneler.
-				Character character = SpawnGoblinTunneler(vector);
+				Character character = SpawnGoblinTunneler(spawnPoint);
 				if (character != null)
 				{
 					envoy.AddMember(character.ID);
@@ -369,31 +369,31 @@ namespace Game
 		/// </summary>
 		private Vector3 SpawnEnvoy(Envoy envoy)
 		{
-			Vector3 vector = FindRegionEntryPosition();
-			if (vector == -Vector3.One)
+			Vector3 entryPoint = FindRegionEntryPosition();
+			if (entryPoint == -Vector3.One)
 			{
 				envoy.Return(this.mDistance);
 			}
 			else
 			{
 				DifficultySetting difficultySettings = GnomanEmpire.Instance.World.DifficultySettings;
-				float num = envoy.Strength;
+				float strength = envoy.Strength;
 
 				if (envoy.Type == EnvoyType.Raid || envoy.Type == EnvoyType.TunnelRaid)
 				{
-					if (this.Members.Count == 0 && num > A.ConstantPool.GetSingle(80244))
+					if (this.Members.Count == 0 && strength > A.ConstantPool.GetSingle(80244))
 					{
 						// Play raid music. Big raid!
 						GnomanEmpire.Instance.AudioManager.PlaySong(A.StringPool.GetString(15562), A.ConstantPool.GetSingle(80248));
 					}
 				}
 
-				// num2 is the whole part of the envoy strength, capped, and it selects the top
-				// squad tier. num3 is a lower tier that never falls below its floor.
-				int num2 = (int)System.Math.Min(System.Math.Floor((double)num), A.ConstantPool.GetDouble(80252));
-				int num3 = System.Math.Max(num2 - A.ConstantPool.GetInt32(80260), A.ConstantPool.GetInt32(80264));
+				// topTier is the whole part of the envoy strength, capped, and it selects the top
+				// squad tier. lowerTier is a lower tier that never falls below its floor.
+				int topTier = (int)System.Math.Min(System.Math.Floor((double)strength), A.ConstantPool.GetDouble(80252));
+				int lowerTier = System.Math.Max(topTier - A.ConstantPool.GetInt32(80260), A.ConstantPool.GetInt32(80264));
 				List<SquadDef> list = new List<SquadDef>();
-				List<SquadDef> list2 = new List<SquadDef>();
+				List<SquadDef> lowerTierSquads = new List<SquadDef>();
 				var values = this.FactionDef.Squads;
 
 			    var validSquads =
@@ -408,7 +408,7 @@ namespace Game
 					var group = combatGroups[index];
 					// A squad is eligible only if every class in it is allowed by the difficulty.
 					// A single disallowed race excludes the whole squad.
-					if (group.BaseCombatValue == num2)
+					if (group.BaseCombatValue == topTier)
 					{
 						bool flag = A.ConstantPool.GetInt32(80268) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
@@ -425,7 +425,7 @@ namespace Game
 							list.Add(group);
 						}
 					}
-					else if (group.BaseCombatValue == num3)
+					else if (group.BaseCombatValue == lowerTier)
 					{
 						bool flag2 = A.ConstantPool.GetInt32(80276) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
@@ -439,22 +439,22 @@ namespace Game
 						}
 						if (flag2)
 						{
-							list2.Add(group);
+							lowerTierSquads.Add(group);
 						}
 					}
 				}
-				// num4 is the fractional part of the strength. For example, a strength of 3.4
-				// gives num2 = 3 and num4 = 0.4. The fraction sets how many top-tier goblins spawn
-				// and widens the random range for lower-tier goblins.
-				float num4 = num - (float)num2;
-				int num5 = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * num4) + A.ConstantPool.GetSingle(80288));
-				int num6 = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * num4, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * num4)));
-				IEnumerable<Character> source = this.SpawnFromList(vector, num5, list, BehaviorType.Gobsoldier);
-				// When both tiers land on the same value, list2 is empty anyway. Skipping the
-				// second tier here avoids spawning from it twice.
-				if (num3 != num2)
+				// strengthFraction is the fractional part of the strength. For example, a strength
+				// of 3.4 gives topTier = 3 and strengthFraction = 0.4. The fraction sets how many
+				// top-tier goblins spawn and widens the random range for lower-tier goblins.
+				float strengthFraction = strength - (float)topTier;
+				int topTierCount = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * strengthFraction) + A.ConstantPool.GetSingle(80288));
+				int lowerTierCount = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * strengthFraction, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * strengthFraction)));
+				IEnumerable<Character> source = this.SpawnFromList(entryPoint, topTierCount, list, BehaviorType.Gobsoldier);
+				// When both tiers land on the same value, lowerTierSquads is empty anyway. Skipping
+				// the second tier here avoids spawning from it twice.
+				if (lowerTier != topTier)
 				{
-					source = source.Concat(this.SpawnFromList(vector, num6, list2, BehaviorType.Gobsoldier));
+					source = source.Concat(this.SpawnFromList(entryPoint, lowerTierCount, lowerTierSquads, BehaviorType.Gobsoldier));
 				}
 				foreach (Character current in source)
 				{
@@ -465,19 +465,19 @@ namespace Game
 				}
 				// Plain raiders are added on top of the tiered squads. Their count is AttackSize
 				// times strength, with a minimum.
-				int num7 = System.Math.Max((int)((float)difficultySettings.AttackSize * num), A.ConstantPool.GetInt32(80316));
-				for (int i = A.ConstantPool.GetInt32(80320); i < num7; i += A.ConstantPool.GetInt32(80324))
+				int raiderCount = System.Math.Max((int)((float)difficultySettings.AttackSize * strength), A.ConstantPool.GetInt32(80316));
+				for (int i = A.ConstantPool.GetInt32(80320); i < raiderCount; i += A.ConstantPool.GetInt32(80324))
 				{
-					Character character = this.SpawnGoblinRaider(vector);
+					Character character = this.SpawnGoblinRaider(entryPoint);
 					if (character != null)
 					{
 						envoy.AddMember(character.ID);
 					}
 				}
 				// Members later leave the region through the point where they entered.
-				envoy.ExitPos = vector;
+				envoy.ExitPos = entryPoint;
 			}
-			return vector;
+			return entryPoint;
 		}
 
 		public override void MemberDied(Character character)
@@ -607,16 +607,16 @@ namespace Game
 		{
 			base.GiveTribute(amount);
 			// we paid tribute, don't send more time-based attacks as fast
-			float num = System.Math.Min(amount / (float)GoblinFaction.DesiredRaidValue(), A.ConstantPool.GetSingle(80380));
-			this.mNextSpawnTime += GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80384), A.ConstantPool.GetSingle(80388)) * num;
+			float factor = System.Math.Min(amount / (float)GoblinFaction.DesiredRaidValue(), A.ConstantPool.GetSingle(80380));
+			this.mNextSpawnTime += GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80384), A.ConstantPool.GetSingle(80388)) * factor;
 		}
 
 		public override void Threaten(float amount)
 		{
 			base.Threaten(amount);
 			// threaten reduces time until the next attack... our lands are rich!
-			float num = A.ConstantPool.GetSingle(80392) - MathHelper.Clamp(amount / A.ConstantPool.GetSingle(80396), A.ConstantPool.GetSingle(80400), A.ConstantPool.GetSingle(80404));
-			this.mNextSpawnTime *= num;
+			float factor = A.ConstantPool.GetSingle(80392) - MathHelper.Clamp(amount / A.ConstantPool.GetSingle(80396), A.ConstantPool.GetSingle(80400), A.ConstantPool.GetSingle(80404));
+			this.mNextSpawnTime *= factor;
 			// being threatened raises the strength of the next raid
 			if (amount > A.ConstantPool.GetSingle(80408))
 			{

@@ -281,11 +281,11 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						if (!cell.HasEmbeddedWall() && cell.ProposedJob == null)
 						{
-							this.mPlantSpot = vector;
+							this.mPlantSpot = spot;
 							return true;
 						}
 					}
@@ -328,11 +328,11 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						if (cell.EmbeddedWall is Tree && ((Tree)cell.EmbeddedWall).HasClipping && cell.ProposedJob == null)
 						{
-							this.mClipSpot = vector;
+							this.mClipSpot = spot;
 							return true;
 						}
 					}
@@ -373,15 +373,15 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						Tree tree = cell.EmbeddedWall as Tree;
 						// A fruiting tree is left for clipping first while clipping is on, so both
 						// jobs are never proposed on the same tree. If clipping is turned off,
 						// fruit on clippable trees becomes fair game.
 						if (tree != null && tree.HasFruit && (!tree.HasClipping || !this.mClip) && cell.ProposedJob == null)
 						{
-							this.mHarvestSpot = vector;
+							this.mHarvestSpot = spot;
 							return true;
 						}
 					}
@@ -424,15 +424,15 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						Tree tree = cell.EmbeddedWall as Tree;
 						// Felling only takes trees with nothing else to give: no clipping while
 						// clipping is on, and no fruit while harvesting is on. With all three
 						// tasks enabled, a tree is felled only once it is bare.
 						if (tree != null && cell.ProposedJob == null && (!tree.HasClipping || !this.mClip) && (!tree.HasFruit || !this.mHarvest))
 						{
-							this.mFellSpot = vector;
+							this.mFellSpot = spot;
 							return true;
 						}
 					}
@@ -483,8 +483,8 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						total++;
 						if (cell.EmbeddedWall is Sapling)
 						{
@@ -523,8 +523,8 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 vector = new Vector3((float)j, (float)i, (float)this.mLevel);
-						MapCell cell = map.GetCell(vector);
+						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						MapCell cell = map.GetCell(spot);
 						if (cell.ProposedJob != null)
 						{
 							cell.ProposedJob.RemoveJob();

@@ -496,11 +496,11 @@ namespace Game
     {
       if (this.History.Components.Count == 0)
         return Item.Value(this.History.ItemID, this.History.MaterialID, this.History.Quality);
-      float num1 = A.ConstantPool.GetSingle(8764);
+      float total = A.ConstantPool.GetSingle(8764);
       foreach (Item component in this.History.Components)
-        num1 += component.RawValue();
+        total += component.RawValue();
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
-      float num2 = (float) ((double) num1 * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue);
+      float num2 = (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue);
       return num2;
     }
 
@@ -516,21 +516,21 @@ namespace Game
       stringBuilder.AppendFormat(A.StringPool.GetString(10744), (object) this.Name());
       if (this.History.Components.Count == 0)
       {
-        float num2 = Item.Value(this.History.ItemID, this.History.MaterialID, this.History.Quality);
-        stringBuilder.Append(num2);
+        float value = Item.Value(this.History.ItemID, this.History.MaterialID, this.History.Quality);
+        stringBuilder.Append(value);
         Console.WriteLine(stringBuilder.ToString());
       }
       else
       {
-        float num2 = A.ConstantPool.GetSingle(8780);
+        float total = A.ConstantPool.GetSingle(8780);
         foreach (Item component in this.History.Components)
         {
-          num2 += (float) component.Value();
+          total += (float) component.Value();
           component.PrintValue(indent + A.ConstantPool.GetInt32(8784));
         }
         ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
-        float num3 = (float) ((double) num2 * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue + (double) A.ConstantPool.GetSingle(8788));
-        stringBuilder.Append(num3);
+        float value = (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue + (double) A.ConstantPool.GetSingle(8788));
+        stringBuilder.Append(value);
         Console.WriteLine(stringBuilder.ToString());
       }
     }
@@ -679,12 +679,12 @@ namespace Game
       MapCell mapCell = this.Parent == null ? this.Cell() : this.Parent.Cell();
       float lightLevel = mapCell.LightLevel;
       Color tintColor = GameEntity.Darken(SpriteDef.NoTintColor, lightLevel);
-      Vector2 position1 = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(this.Position);
+      Vector2 screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(this.Position);
       GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
       foreach (SpriteDesc spriteDesc in this.mItemDef.SpriteIDs)
       {
         string material = this.History.MaterialAtIndex(spriteDesc.MaterialIndex);
-        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.GetSpriteID(material)), position1, spriteDesc.MaterialIndex == A.ConstantPool.GetInt32(8820) ? tintColor : gameDefs.MaterialDef(material).ConvertColor(lightLevel), spriteEffect, A.ConstantPool.GetSingle(8824));
+        entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.GetSpriteID(material)), screenPos, spriteDesc.MaterialIndex == A.ConstantPool.GetInt32(8820) ? tintColor : gameDefs.MaterialDef(material).ConvertColor(lightLevel), spriteEffect, A.ConstantPool.GetSingle(8824));
       }
       base.Draw(spriteBatch, position, spriteEffect);
     }
@@ -799,13 +799,13 @@ namespace Game
       {
         GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
         List<Character> characters = this.Cell().Characters;
-        int num1 = (int) (this.Position.Z - this.mFallStartPosition.Z);
+        int fallHeight = (int) (this.Position.Z - this.mFallStartPosition.Z);
         // Only drops past the height threshold hurt someone. A single character in the landing
         // cell is picked at random to take the hit.
-        if (num1 > A.ConstantPool.GetInt32(8860) && characters.Count > A.ConstantPool.GetInt32(8864))
+        if (fallHeight > A.ConstantPool.GetInt32(8860) && characters.Count > A.ConstantPool.GetInt32(8864))
         {
           Character character = characters[GnomanEmpire.Instance.Rand.Next(characters.Count)];
-          character.EntityLandedOnCharacter((GameEntity) this, num1);
+          character.EntityLandedOnCharacter((GameEntity) this, fallHeight);
         }
         // A landing cell with a natural wall has the wall removed. An embedded Construction with
         // the given property flag is deconstructed instead.

@@ -159,31 +159,31 @@ namespace Game
 			}
 			this.mName = reader.ReadString();
 			GameEntityManager eManager = GnomanEmpire.Instance.EntityManager;
-			int num = reader.ReadInt32();
-			this.mComponents = new List<Item>(num);
-			int num2 = 0;
+			int count = reader.ReadInt32();
+			this.mComponents = new List<Item>(count);
+			int componentIndex = 0;
 			// Components that no longer resolve to an Item are dropped, so the loaded list can be
 			// shorter than the count in the file.
-			while (num2 < num)
+			while (componentIndex < count)
 			{
 				Item item = eManager.Entity(reader.ReadUInt32()) as Item;
 				if (item != null)
 				{
 					this.mComponents.Add(item);
 				}
-				num2++;
+				componentIndex++;
 			}
 			this.mCrafterID = reader.ReadUInt32();
 			this.mCrafterHistory = null;
-			num = reader.ReadInt32();
-			this.mKillIDs = new List<uint>(num);
-			this.mKills = new Dictionary<uint, CharacterHistory>(num);
-			int num3 = 0;
+			count = reader.ReadInt32();
+			this.mKillIDs = new List<uint>(count);
+			this.mKills = new Dictionary<uint, CharacterHistory>(count);
+			int killIndex = 0;
 			// Kill histories cannot be looked up while loading, so only the IDs are kept for now.
-			while (num3 < num)
+			while (killIndex < count)
 			{
 				this.mKillIDs.Add(reader.ReadUInt32());
-				num3++;
+				killIndex++;
 			}
 		}
 
@@ -309,14 +309,14 @@ namespace Game
 			{
 				return;
 			}
-			bool flag = false;
+			bool wasInStocks = false;
 			if (stockManager.IsItemInStocks(item))
 			{
 				stockManager.RemoveItem(item);
-				flag = true;
+				wasInStocks = true;
 			}
 			this.mMaterialID = material.ToString();
-			if (flag)
+			if (wasInStocks)
 			{
 				stockManager.AddItem(item);
 			}
@@ -381,22 +381,22 @@ namespace Game
 			{
 				return this.mComponents[index].MaterialID;
 			}
-			int num = 0;
-			// Each step skips one whole run; if the last run is passed, num can equal Count and
-			// the item's own material is returned.
+			int componentIndex = 0;
+			// Each step skips one whole run; if the last run is passed, componentIndex can equal
+			// Count and the item's own material is returned.
 			for (int i = 0; i < index; i++)
 			{
-				num++;
-				while (num < this.mComponents.Count && this.mComponents[num].ItemID == this.mComponents[num - 1].ItemID)
+				componentIndex++;
+				while (componentIndex < this.mComponents.Count && this.mComponents[componentIndex].ItemID == this.mComponents[componentIndex - 1].ItemID)
 				{
-					num++;
+					componentIndex++;
 				}
 			}
-			if (num >= this.mComponents.Count)
+			if (componentIndex >= this.mComponents.Count)
 			{
 				return this.mMaterialID;
 			}
-			return this.mComponents[num].MaterialID;
+			return this.mComponents[componentIndex].MaterialID;
 		}
 
 		/// <summary>

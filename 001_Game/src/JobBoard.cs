@@ -28,9 +28,9 @@ namespace Game
 		/// </summary>
 		public JobBoard(BinaryReader reader)
 		{
-			int num = reader.ReadInt32();
-			this.mJobList = new List<Job>(num);
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			this.mJobList = new List<Job>(count);
+			for (int i = 0; i < count; i++)
 			{
 				// Unknown type codes make CreateJob return null and are skipped, but their bytes
 				// must have been read by the job constructor for the stream to stay aligned.
@@ -40,9 +40,9 @@ namespace Game
 					this.mJobList.Add(job);
 				}
 			}
-			num = reader.ReadInt32();
-			this.mInProgressJobList = new List<Job>(num);
-			for (int i = 0; i < num; i++)
+			count = reader.ReadInt32();
+			this.mInProgressJobList = new List<Job>(count);
+			for (int i = 0; i < count; i++)
 			{
 				Job job = JobBoard.CreateJob(reader);
 				if (job != null)
@@ -50,11 +50,11 @@ namespace Game
 					this.mInProgressJobList.Add(job);
 				}
 			}
-			num = reader.ReadInt32();
+			count = reader.ReadInt32();
 			// Unlisted jobs are not kept on the board; each claimed one is handed back to the
 			// character that owns it.
 			this.mUnlistedJobs = new List<Job>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < count; i++)
 			{
 				Job job = JobBoard.CreateJob(reader);
 				if (job != null && job.Claimed)
@@ -65,15 +65,15 @@ namespace Game
 			// Saves before version 6 have no group sections, so groups start empty.
 			if (GnomanEmpire.Instance.LoadingSaveVersion >= 6u)
 			{
-				num = reader.ReadInt32();
-				this.mGroupedMiningJobs = new List<OrderedJobGroup>(num);
-				for (int i = 0; i < num; i++)
+				count = reader.ReadInt32();
+				this.mGroupedMiningJobs = new List<OrderedJobGroup>(count);
+				for (int i = 0; i < count; i++)
 				{
 					this.mGroupedMiningJobs.Add(new OrderedJobGroup(reader));
 				}
-				num = reader.ReadInt32();
-				this.mGroupedBuildJobs = new List<OrderedJobGroup>(num);
-				for (int i = 0; i < num; i++)
+				count = reader.ReadInt32();
+				this.mGroupedBuildJobs = new List<OrderedJobGroup>(count);
+				for (int i = 0; i < count; i++)
 				{
 					this.mGroupedBuildJobs.Add(new OrderedJobGroup(reader));
 				}
