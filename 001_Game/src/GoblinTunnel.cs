@@ -187,23 +187,20 @@ namespace Game
     public void Deconstruct()
     {
       GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
-      MapCell cell1 = this.Cell();
+      MapCell tunnelCell = this.Cell();
       Map map = GnomanEmpire.Instance.Map;
-      Microsoft.Xna.Framework.Vector3 position1 = this.Position;
-      int x = (int) position1.X;
-      Microsoft.Xna.Framework.Vector3 position2 = this.Position;
-      int y = (int) position2.Y;
-      Microsoft.Xna.Framework.Vector3 position3 = this.Position;
-      int z = (int) position3.Z;
+      int x = (int) this.Position.X;
+      int y = (int) this.Position.Y;
+      int z = (int) this.Position.Z;
       int lastSection = A.ConstantPool.GetInt32(80696);
       int section = A.ConstantPool.GetInt32(80700);
       // Each tile section of this cell is told the wall is gone.
       while (section <= lastSection)
       {
         TileSet.TileSection tileSection = (TileSet.TileSection) section;
-        MapCell cell2 = map.GetCell(z, y, x, tileSection);
-        if (cell2 != null)
-          cell2.OnWallRemoved(cell1);
+        MapCell neighbourCell = map.GetCell(z, y, x, tileSection);
+        if (neighbourCell != null)
+          neighbourCell.OnWallRemoved(tunnelCell);
         section += A.ConstantPool.GetInt32(80704);
       }
       if (this.mLinkedTunnel != null)
