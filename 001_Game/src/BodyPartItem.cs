@@ -171,7 +171,7 @@ namespace Game
             }
             // 0 stands for no butcher shop.
             if (mButcherShop == null)
-                writer.Write((uint) 0);
+                writer.Write(GameEntity.INVALID);
             else
                 writer.Write(mButcherShop.ID);
             writer.Write(mCountdown);

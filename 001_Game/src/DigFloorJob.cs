@@ -11,7 +11,7 @@ namespace Game
     /// </summary>
     public sealed class DigFloorJob : OrderedJob
     {
-        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, 10f, 0, null, true)
+        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME, null, true)
         {
             this.mAttributeUsed = CharacterAttributeType.Count;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;

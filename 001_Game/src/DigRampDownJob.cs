@@ -174,7 +174,7 @@ namespace Game
                 {
                     return;
                 }
-                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

@@ -176,7 +176,7 @@ namespace Game
 
                 // Character is used here without a null check, so this job requires a worker to
                 // complete it.
-                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

@@ -40,10 +40,10 @@ namespace Game
 			if (GnomanEmpire.Instance.LoadingSaveVersion < 34) {
 				mSeedMatID = Map.ConvertMaterialID(reader.ReadInt32());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < 76) {
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID) {
 				mSeedMatID = Map.ConvertMaterialID_Pre76(reader.ReadString());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < 78) {
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs) {
 				mSeedMatID = Map.ConvertMaterialID_Pre78(reader.ReadString());
 			}
 			else {

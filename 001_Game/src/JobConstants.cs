@@ -14,15 +14,13 @@ namespace Game
         /// <summary>The least quality a tool may have (ItemQuality.Poor).</summary>
         public const int MIN_QUALITY_TOOL = 0;
 
-        /// <summary>Base difficulty of a digging job, scaled by the material where it applies
-        /// (as DigFloorJob's 10).</summary>
+        /// <summary>Base difficulty of a digging job, scaled by the material where it applies.</summary>
         public const float JOB_AVERAGE_AMT = 10f;
 
         /// <summary>Skill level a digging job requires.</summary>
         public const int JOB_AVERAGE_TIME = 0;
 
-        /// <summary>Attribute gained per unit of difficulty on completing a job (as ReplaceWallJob's
-        /// 0.001).</summary>
+        /// <summary>Attribute gained per unit of difficulty on completing a job.</summary>
         public const float JOB_ATTRIBUTE_INCREASE = 0.001f;
     }
 }
