@@ -188,7 +188,7 @@ namespace Game
 			// loop.
 			List<KeyValuePair<Vector3, float>> list = Enumerable.ToList<KeyValuePair<Vector3, float>>(this.mMinedCellTimes);
 			// Current game hour. For example, day 3 at time 5.5 gives 3 * 24 + 5.5 = 77.5.
-			float currentHour = (float)GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
+			float currentHour = GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
 			using (List<KeyValuePair<Vector3, float>>.Enumerator enumerator3 = list.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
@@ -299,7 +299,7 @@ namespace Game
 		private void SelectEmbarkPoint()
 		{
 			Map map = GnomanEmpire.Instance.Map;
-			Vector2 mapCenter = new Vector2((float)(map.mMapWidth / 2), (float)(map.mMapHeight / 2));
+			Vector2 mapCenter = new Vector2(map.mMapWidth / 2, map.mMapHeight / 2);
 			// Ring radius is limited to a sixteenth of the map width. For a 256-wide map that
 			// gives radii 4, 8 and 12 only.
 			int maxRadius = map.mMapWidth / 16;
@@ -309,10 +309,10 @@ namespace Game
 				for (int j = -i; j <= i; j += 4)
 				{
 					Vector2 spot;
-					spot.Y = mapCenter.Y + (float)j;
+					spot.Y = mapCenter.Y + j;
 					for (int k = -i; k <= i; k += 4)
 					{
-						spot.X = mapCenter.X + (float)k;
+						spot.X = mapCenter.X + k;
 						if (this.RectHasWater(spot, groupBounds))
 						{
 							this.GenerateWildlife(spot);
@@ -340,19 +340,19 @@ namespace Game
 					// Left and Top are updated before Right and Bottom are tested. Moving X leaves
 					// Width unchanged, so the right edge shifts too. The result can only grow,
 					// which only makes the water search cover more ground.
-					if (current.Offset.X < (float)result.Left)
+					if (current.Offset.X < result.Left)
 					{
 						result.X = (int)current.Offset.X;
 					}
-					if (current.Offset.X > (float)result.Right)
+					if (current.Offset.X > result.Right)
 					{
 						result.Width = (int)current.Offset.X - result.Left;
 					}
-					if (current.Offset.Y < (float)result.Top)
+					if (current.Offset.Y < result.Top)
 					{
 						result.Y = (int)current.Offset.Y;
 					}
-					if (current.Offset.Y > (float)result.Bottom)
+					if (current.Offset.Y > result.Bottom)
 					{
 						result.Height = (int)current.Offset.Y - result.Top;
 					}
@@ -363,19 +363,19 @@ namespace Game
 				while (enumerator2.MoveNext())
 				{
 					GameLibrary.NewGameSettings.FarmAnimal current2 = enumerator2.Current;
-					if (current2.Offset.X < (float)result.Left)
+					if (current2.Offset.X < result.Left)
 					{
 						result.X = (int)current2.Offset.X;
 					}
-					if (current2.Offset.X > (float)result.Right)
+					if (current2.Offset.X > result.Right)
 					{
 						result.Width = (int)current2.Offset.X - result.Left;
 					}
-					if (current2.Offset.Y < (float)result.Top)
+					if (current2.Offset.Y < result.Top)
 					{
 						result.Y = (int)current2.Offset.Y;
 					}
-					if (current2.Offset.Y > (float)result.Bottom)
+					if (current2.Offset.Y > result.Bottom)
 					{
 						result.Height = (int)current2.Offset.Y - result.Top;
 					}
@@ -386,19 +386,19 @@ namespace Game
 				while (enumerator3.MoveNext())
 				{
 					GameLibrary.NewGameSettings.ItemGenSettings current3 = enumerator3.Current;
-					if (current3.Offset.X < (float)result.Left)
+					if (current3.Offset.X < result.Left)
 					{
 						result.X = (int)current3.Offset.X;
 					}
-					if (current3.Offset.X > (float)result.Right)
+					if (current3.Offset.X > result.Right)
 					{
 						result.Width = (int)current3.Offset.X - result.Left;
 					}
-					if (current3.Offset.Y < (float)result.Top)
+					if (current3.Offset.Y < result.Top)
 					{
 						result.Y = (int)current3.Offset.Y;
 					}
-					if (current3.Offset.Y > (float)result.Bottom)
+					if (current3.Offset.Y > result.Bottom)
 					{
 						result.Height = (int)current3.Offset.Y - result.Top;
 					}
@@ -410,19 +410,19 @@ namespace Game
 				{
 					GameLibrary.NewGameSettings.ContainerGenSettings current4 = enumerator4.Current;
 
-					if (current4.Offset.X < (float)result.Left)
+					if (current4.Offset.X < result.Left)
 					{
 						result.X = (int)current4.Offset.X;
 					}
-					if (current4.Offset.X > (float)result.Right)
+					if (current4.Offset.X > result.Right)
 					{
 						result.Width = (int)current4.Offset.X - result.Left;
 					}
-					if (current4.Offset.Y < (float)result.Top)
+					if (current4.Offset.Y < result.Top)
 					{
 						result.Y = (int)current4.Offset.Y;
 					}
-					if (current4.Offset.Y > (float)result.Bottom)
+					if (current4.Offset.Y > result.Bottom)
 					{
 						result.Height = (int)current4.Offset.Y - result.Top;
 					}
@@ -433,19 +433,19 @@ namespace Game
 				while (enumerator6.MoveNext())
 				{
 					GameLibrary.NewGameSettings.ItemGenSettings current6 = enumerator6.Current;
-					if (current6.Offset.X < (float)result.Left)
+					if (current6.Offset.X < result.Left)
 					{
 						result.X = (int)current6.Offset.X;
 					}
-					if (current6.Offset.X > (float)result.Right)
+					if (current6.Offset.X > result.Right)
 					{
 						result.Width = (int)current6.Offset.X - result.Left;
 					}
-					if (current6.Offset.Y < (float)result.Top)
+					if (current6.Offset.Y < result.Top)
 					{
 						result.Y = (int)current6.Offset.Y;
 					}
-					if (current6.Offset.Y > (float)result.Bottom)
+					if (current6.Offset.Y > result.Bottom)
 					{
 						result.Height = (int)current6.Offset.Y - result.Top;
 					}
@@ -465,7 +465,7 @@ namespace Game
 			{
 				for (int j = r.Left; j <= r.Right; j++)
 				{
-					MapCell cell = map.GetCell(this.EmbarkSpawnPoint(point + new Vector2((float)j, (float)i)));
+					MapCell cell = map.GetCell(this.EmbarkSpawnPoint(point + new Vector2(j, i)));
 					if (cell.Liquid != null)
 					{
 						return true;
@@ -749,7 +749,7 @@ namespace Game
 						{
 							if (random.Next(2) == 0)
 							{
-								if ((float)x > map.mMapWidth * 0.5f)
+								if (x > map.mMapWidth * 0.5f)
 								{
 									x = map.mMapWidth - marginX;
 								}
@@ -758,7 +758,7 @@ namespace Game
 									x = marginX;
 								}
 							}
-							else if ((float)y > map.mMapHeight * 0.5f)
+							else if (y > map.mMapHeight * 0.5f)
 							{
 								y = map.mMapHeight - marginY;
 							}
@@ -770,7 +770,7 @@ namespace Game
 					}
 				}
 				// The member is spawned before its faction is added to mFactions.
-				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)x, (float)y)), BehaviorType.Default);
+				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(x, y)), BehaviorType.Default);
 				this.AddFaction(faction);
 			}
 		}
@@ -784,7 +784,7 @@ namespace Game
 			// = 2 members.
 			for (int i = 0; i < (int)(map.MapHeight * map.mMapWidth * 4E-05f); i++)
 			{
-				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2((float)random.Next(map.MapWidth), (float)random.Next(map.MapHeight))), BehaviorType.ComputerNeutralAnimal);
+				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(random.Next(map.MapWidth), random.Next(map.MapHeight))), BehaviorType.ComputerNeutralAnimal);
 			}
 		}
 
@@ -1048,11 +1048,11 @@ namespace Game
 		{
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			string materialID = (ci.ConversionMaterial != "MATERIALID_NONE") ? ci.ConversionMaterial : useMatIfNone;
-			float value = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[0].Quantity;
+			float value = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * ci.Components[0].Quantity;
 			for (int i = 1; i < ci.Components.Length; i++)
 			{
 				materialID = this.GuessMaterial(ci.Components[i].ItemID, "MATERIALID_NONE");
-				value += this.GuessValue(ci.Components[i].ItemID, materialID, GameLibrary.ItemQuality.Average) * (float)ci.Components[i].Quantity;
+				value += this.GuessValue(ci.Components[i].ItemID, materialID, GameLibrary.ItemQuality.Average) * ci.Components[i].Quantity;
 			}
 			return value;
 		}
@@ -1367,7 +1367,7 @@ namespace Game
 		{
 			// Spread is half the wider tail. For 8 to 20 with mean 14, that is max(6, 6) * 0.5 =
 			// 3.
-			double level = GnomanEmpire.MappedNormalDistribution(min, max, (float)mean, System.Math.Max(mean - min, max - mean) * 0.5f);
+			double level = GnomanEmpire.MappedNormalDistribution(min, max, mean, System.Math.Max(mean - min, max - mean) * 0.5f);
 			newCharacter.SetSkillLevel(name, (int)Math.Round(level));
 		}
 
@@ -1552,7 +1552,7 @@ namespace Game
 			}
 			Region region = GnomanEmpire.Instance.Region;
 			// Digging a cell again resets its time.
-			this.mMinedCellTimes[pos] = (float)region.Day * 24f + region.Time.Value;
+			this.mMinedCellTimes[pos] = region.Day * 24f + region.Time.Value;
 		}
 
 		/// <summary>
@@ -1567,7 +1567,7 @@ namespace Game
 				return true;
 			}
 			Region region = GnomanEmpire.Instance.Region;
-			float currentHour = (float)region.Day * 24f + region.Time.Value;
+			float currentHour = region.Day * 24f + region.Time.Value;
 			if (currentHour - minedTime > 168f)
 			{
 				bool flag = this.mMinedCellTimes.Remove(pos);

@@ -149,7 +149,7 @@ namespace Game
 		/// </summary>
 		public float FuelPercent()
 		{
-			return ((float)_FuelAmount + (_FuelTimeLeftOnCurrentFuel / 300f)) / 5f;
+			return (_FuelAmount + (_FuelTimeLeftOnCurrentFuel / 300f)) / 5f;
 		}
 
 		/// <summary>
@@ -415,7 +415,7 @@ namespace Game
 
 		new public float Value()
 		{
-			return (float)_Core.Value();
+			return _Core.Value();
 		}
 
 		public void RequestDisassemble()

@@ -50,7 +50,7 @@ namespace Game
                                          * GnomanEmpire.Instance.RandomInRange(
                                              FactionDef.RepeatSpawnTime.Min,
                                              FactionDef.RepeatSpawnTime.Max)
-                                         - (float)GnomanEmpire.Instance.Region.Day);
+                                         - GnomanEmpire.Instance.Region.Day);
             }
         }
 
@@ -378,7 +378,7 @@ namespace Game
         {
             Fortress fortress = GnomanEmpire.Instance.Fortress;
 
-            float wealth = (float)fortress.TotalWealth;
+            float wealth = fortress.TotalWealth;
 
             float wealthMod = FactionDef.WealthModifier * wealth;
             float popMod = FactionDef.PopulationModifier * wealth;

@@ -340,11 +340,11 @@ namespace Game
             // This int flag tells the loader whether a Weapon record follows.
             if (mWeapon == null)
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
             else
             {
-                writer.Write((int)1);
+                writer.Write(1);
                 mWeapon.Serialize(writer);
             }
             writer.Write(mSusceptibleDamage);

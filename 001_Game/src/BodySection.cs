@@ -60,7 +60,7 @@ namespace Game
             }
 			this.mHasGrip = A.ConstantPool.GetInt32(69148) != 0;
 			this.mBodyPartID = sectionDef.BodyPartID;
-			this.mBodyPart = new BodyPart (this, GnomanEmpire.Instance.GameDefs.BodyPartDef (this.mBodyPartID), "", (BodyPart)null, (Item)null);
+			this.mBodyPart = new BodyPart (this, GnomanEmpire.Instance.GameDefs.BodyPartDef (this.mBodyPartID), "", null, null);
             if (sectionDef.TemplateMaterialIndex >= A.ConstantPool.GetInt32(69152))
             {
                 // A non-negative template index picks the material from the character's template
@@ -125,7 +125,7 @@ namespace Game
 			this.mName = reader.ReadString();
 			this.mBody = body;
 			this.mBodyPartID = sectionDef.BodyPartID;
-			this.mBodyPart = new BodyPart (this, sectionDef.BodyPartID, defs.BodyPartDef (this.mBodyPartID), reader, (BodyPart)null);
+			this.mBodyPart = new BodyPart (this, sectionDef.BodyPartID, defs.BodyPartDef (this.mBodyPartID), reader, null);
 			this.mStatus = (BodySectionStatus)reader.ReadUInt32 ();
 			this.mTemplateMaterialIndex = sectionDef.TemplateMaterialIndex;
 			this.mMaterialID = sectionDef.MaterialID;
@@ -168,7 +168,7 @@ namespace Game
                     {
                         name = reader.ReadString();
                     }
-                    this.mProstheticPart = new BodyPart(this, name, defs.BodyPartDef(name), reader, (BodyPart)null);
+                    this.mProstheticPart = new BodyPart(this, name, defs.BodyPartDef(name), reader, null);
                 }
             }
 
@@ -1166,7 +1166,7 @@ namespace Game
             this.mStatus &= (BodySectionStatus)A.ConstantPool.GetInt32(69120);
             this.mStatus |= (BodySectionStatus)A.ConstantPool.GetInt32(69124);
 			this.mMaterialID = item.MaterialID;
-            this.mProstheticPart = new BodyPart(this, bodyPartDef, "", (BodyPart)null, item);
+            this.mProstheticPart = new BodyPart(this, bodyPartDef, "", null, item);
 			// An item that already has a parent is left with it.
 			if (item.Parent == null)
 			{

@@ -59,7 +59,7 @@ namespace Game
                 tilename = reader.ReadString();
             }
             // Byte order R, G, B, A must match Serialize.
-            color = new Color((int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
+            color = new Color(reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), (int)reader.ReadByte());
         }
 
         public string SpriteID

@@ -17,7 +17,7 @@ namespace Game
         string mDoorConstructionID;
 
         public BuildDoorJob(Vector3 position, string constructionID)
-            : base(JobType.BuildDoor, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildDoor).Time, (byte)0)
+            : base(JobType.BuildDoor, position, false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildDoor).Time, 0)
         {
 			mAttributeUsed = CharacterAttributeType.Count;
 
@@ -29,7 +29,7 @@ namespace Game
         {
             // Older saves did not store the door construction ID, so it is rebuilt from the first
             // required component's item ID; this assumes at least one required component exists.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AttributeDef.DoorConstructionIDSaveVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < AttributeDef.DoorConstructionIDSaveVersion)
             {
                 mDoorConstructionID = this.mRequiredComponents[0].ItemID;
             }

@@ -19,7 +19,7 @@ namespace Game
         /// changing the well's build time also changes this job's time.
         /// </summary>
         public BuildRampDownJob(Microsoft.Xna.Framework.Vector3 position, BuildConstructionJobData data)
-            : base(JobType.BuildRampDown, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWell).Time, (byte)0, data, false)
+            : base(JobType.BuildRampDown, position, false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWell).Time, 0, data, false)
         {
             // Components are not required to sit next to the job cell.
             mAdjacentComponents = false;

@@ -17,7 +17,7 @@ namespace Game
     {
         // Constructor used when allocating a new job
         public BuildWallJob(Vector3 position, BuildConstructionJobData data, bool setInCell = true)
-            : base(JobType.BuildWall, position, true, 1.0f, 1, (JobData)data, setInCell)
+            : base(JobType.BuildWall, position, true, 1.0f, 1, data, setInCell)
         {
             mAttributeUsed = CharacterAttributeType.Nimbleness;
             // Components are fetched to a neighbouring tile, since the target tile becomes solid

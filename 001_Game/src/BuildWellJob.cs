@@ -16,7 +16,7 @@ namespace Game
     public sealed class BuildWellJob : Job
     {
         public BuildWellJob(Microsoft.Xna.Framework.Vector3 position, BuildConstructionJobData data)
-            : base(JobType.BuildWell, position, false, 1f, (byte)0, data, false)
+            : base(JobType.BuildWell, position, false, 1f, 0, data, false)
         {
             mAttributeUsed = CharacterAttributeType.Count;
             mAdjacentComponents = false;
@@ -27,7 +27,7 @@ namespace Game
         {
             // Older saves have no construction data after the base fields, so a default
             // construction ID facing 0 degrees is used and nothing more is read.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AttributeDef.WellAndStoneWellConstructionIDSaveVersion)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < AttributeDef.WellAndStoneWellConstructionIDSaveVersion)
             {
                 mData = new BuildConstructionJobData(new ConstructionID().ToString(), CameraOrientation.FrontLeft);
             }

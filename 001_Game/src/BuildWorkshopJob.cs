@@ -26,7 +26,7 @@ namespace Game
 
         public BuildWorkshopJobData(BinaryReader reader)
         {
-			if (GnomanEmpire.Instance.LoadingSaveVersion < (uint)AttributeDef.WorkshopIDSaveVersion)
+			if (GnomanEmpire.Instance.LoadingSaveVersion < AttributeDef.WorkshopIDSaveVersion)
 			{
 				// Older saves stored the workshop as an integer enum value; it is turned into the
 				// enum's name so that string IDs look the same for every save version.
@@ -74,7 +74,7 @@ namespace Game
     public sealed class BuildWorkshopJob : Job
     {
         public BuildWorkshopJob(Microsoft.Xna.Framework.Vector3 position, BuildWorkshopJobData data)
-            : base(JobType.BuildWorkshop, position, false, (float)GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshop).Time, (byte)0, (JobData)data, false)
+            : base(JobType.BuildWorkshop, position, false, GnomanEmpire.Instance.GameDefs.JobDef(JobType.BuildWorkshop).Time, 0, data, false)
         {
             mAttributeUsed = CharacterAttributeType.Count;
 

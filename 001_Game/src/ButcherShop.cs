@@ -163,7 +163,7 @@ namespace Game {
 
             writer.Write(butcherList.Count);
             foreach (GameEntity e in butcherList) {
-                writer.Write((uint) e.ID);
+                writer.Write(e.ID);
             }
             writer.Write(automaticallyButcheringLivestock);
             writer.Write(automaticallyButcheringCorpses);
