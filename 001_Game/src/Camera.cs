@@ -251,11 +251,11 @@ namespace Game
             {
                 // The lower bound is 1, not 0, because UpdateTransform reads
                 // zoomLvls[desiredZoomIdx - 1] when easing in.
-                desiredZoomIdx = (int)MathHelper.Clamp(desiredZoomIdx + 1, 1, this.zoomLvls.Length - 1);
+                desiredZoomIdx = MathHelper.Clamp(desiredZoomIdx + 1, 1, this.zoomLvls.Length - 1);
             }
             else if (inputManager.IsActionFired(KeyboardActions.Zoom_Out))
             {
-                desiredZoomIdx = (int)MathHelper.Clamp(desiredZoomIdx - 1, 1, this.zoomLvls.Length - 1);
+                desiredZoomIdx = MathHelper.Clamp(desiredZoomIdx - 1, 1, this.zoomLvls.Length - 1);
             }
             else if (inputManager.IsActionFired(KeyboardActions.Scroll_Up))
             {
@@ -276,11 +276,11 @@ namespace Game
             {
                 if (inputManager.MouseWheelDelta > 0)
                 {
-                    desiredZoomIdx = (int)MathHelper.Clamp(desiredZoomIdx + 1, 1, this.zoomLvls.Length - 1);
+                    desiredZoomIdx = MathHelper.Clamp(desiredZoomIdx + 1, 1, this.zoomLvls.Length - 1);
                 }
                 else if (inputManager.MouseWheelDelta < 0)
                 {
-                    desiredZoomIdx = (int)MathHelper.Clamp(desiredZoomIdx - 1, 1, this.zoomLvls.Length - 1);
+                    desiredZoomIdx = MathHelper.Clamp(desiredZoomIdx - 1, 1, this.zoomLvls.Length - 1);
                 }
             }
             else if (inputManager.MouseWheelDelta < 0)
@@ -353,7 +353,7 @@ namespace Game
                 this.position.X = MathHelper.Clamp(this.position.X, -mapSizeOffset, mapSizeOffset);
                 this.position.Y = MathHelper.Clamp(this.position.Y, 0, map.mMapHeight * tSize.Y);
                 // Level is kept within 0 to mMapDepth - 1.
-                this.mLevel.Value = (int)MathHelper.Clamp((int)this.mLevel, 0, map.mMapDepth - 1);
+                this.mLevel.Value = MathHelper.Clamp((int)this.mLevel, 0, map.mMapDepth - 1);
             }
 
             // At exactly zoom 1 the position is truncated to whole pixels so tiles land on whole
@@ -563,9 +563,9 @@ namespace Game
             // Each level differs by a tile height plus one pixel. Cells with Z above the current
             // level value are drawn lower on screen.
             return new Vector2(
-                (((float)pos.X - pos.Y) * map.TileSet.mTileSize.X) / 2.0f,
-                (((float)pos.X + pos.Y) * (map.TileSet.mTileSize.Y / 2.0f)) +
-                    (((float)pos.Z - (int)this.Level) * (map.TileSet.mTileSize.Y + 1.0f)));
+                ((pos.X - pos.Y) * map.TileSet.mTileSize.X) / 2.0f,
+                ((pos.X + pos.Y) * (map.TileSet.mTileSize.Y / 2.0f)) +
+                    ((pos.Z - (int)this.Level) * (map.TileSet.mTileSize.Y + 1.0f)));
         }
 
         /// <summary>
@@ -897,7 +897,7 @@ namespace Game
             else
             {
                 this.orientation = this.orientation == CameraOrientation.FrontLeft ? 
-                    CameraOrientation.BackLeft : (CameraOrientation)(this.orientation - 1);
+                    CameraOrientation.BackLeft : this.orientation - 1;
                 MoveTo(pos + new Vector2(diff.Y, -diff.X)); 
             }
         }

@@ -35,8 +35,8 @@ namespace Game
             // Fields are read in exactly the order Serialize writes them. Any reordering or
             // insertion on either side must be matched here and gated on LoadingSaveVersion.
             difficulty = (GameMode)reader.ReadInt32();
-            metalDepth = (int)reader.ReadInt32();
-            metalAmount = (int)reader.ReadInt32();
+            metalDepth = reader.ReadInt32();
+            metalAmount = reader.ReadInt32();
             enemyStrength = reader.ReadSingle();
             attackRate = reader.ReadSingle();
             attackSize = reader.ReadSingle();
@@ -78,7 +78,7 @@ namespace Game
                 disallowGoblinTunneler = reader.ReadBoolean();
             }
 
-            dayChanged = (uint)reader.ReadUInt32();
+            dayChanged = reader.ReadUInt32();
         }
 
         public GameMode Difficulty
@@ -241,16 +241,16 @@ namespace Game
         public void Serialize(BinaryWriter writer)
         {
             writer.Write((int)difficulty);
-            writer.Write((int)metalDepth);
-            writer.Write((int)metalAmount);
-            writer.Write((float)enemyStrength);
-            writer.Write((float)attackRate);
-            writer.Write((float)attackSize);
+            writer.Write(metalDepth);
+            writer.Write(metalAmount);
+            writer.Write(enemyStrength);
+            writer.Write(attackRate);
+            writer.Write(attackSize);
             writer.Write(bStrengthIncreasesOverTime);
 
             // The count written here is the number of strings, which is what the version 2 and
             // later read loop expects.
-            writer.Write((int)unallowedRaces.Count);
+            writer.Write(unallowedRaces.Count);
 
             foreach (var race in unallowedRaces)
                 writer.Write(race);
@@ -439,7 +439,7 @@ namespace Game
                 // The ints are cast before subtracting so that a Day below 30 clamps to 0 instead
                 // of wrapping as an unsigned value. Up to day 30 the result is 0.5. Day 55 gives
                 // 1.5 and day 80 gives 2.5, so strength keeps growing without a cap.
-                float scale = (float)Math.Max((int)GnomanEmpire.Instance.Region.Day - (int)30, 0) / 25.0f + 0.5f;
+                float scale = Math.Max((int)GnomanEmpire.Instance.Region.Day - 30, 0) / 25.0f + 0.5f;
                 return scale;
             }
             return 1.0f;

@@ -177,7 +177,7 @@ namespace Game
             // removed twice is not counted.
             if (mMemberIDs.Remove(id))
             {
-                mDeathCount += (uint)1;
+                mDeathCount += 1;
                 return true;
             }
             return false;

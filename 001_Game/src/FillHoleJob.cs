@@ -17,7 +17,7 @@ namespace Game
     {
         // Constructor used when allocating a new job
         public FillHoleJob(Vector3 position, BuildConstructionJobData data)
-            : base(JobType.FillHole, position, true, 1.0f, 1, (JobData)data, true)
+            : base(JobType.FillHole, position, true, 1.0f, 1, data, true)
         {
             mAdjacentComponents = true;
             mAttributeUsed = CharacterAttributeType.Nimbleness;

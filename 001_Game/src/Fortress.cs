@@ -229,8 +229,8 @@ namespace Game
 			this.workshops = new List<Workshop>();
 			this.mechanicalSystems = new List<MechanicalSystem>();
 			this.entitiesByEffect = new Dictionary<ItemEffectType, List<GameEntity>>();
-			this.stockWealth = (uint)0;
-			this.constructionWealth = (uint)0;
+			this.stockWealth = 0;
+			this.constructionWealth = 0;
 			this.lockDown = new GameProperty<bool>(false);
 			// A new fortress starts with the professions defined in the new-game settings. A
 			// loaded fortress reads its own list instead.
@@ -338,8 +338,8 @@ namespace Game
 			// Both totals are rebuilt from scratch after loading. Stock wealth counts only items
 			// the stock manager holds, while construction wealth counts every Construction. This
 			// must run after the entity manager and stock manager are fully restored.
-			this.stockWealth = (uint)0;
-			this.constructionWealth = (uint)0;
+			this.stockWealth = 0;
+			this.constructionWealth = 0;
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			foreach (KeyValuePair<uint, GameEntity> entity in entityManager.Entities)
 			{

@@ -31,7 +31,7 @@ namespace Game
             m_markForDelete = reader.ReadBoolean();
             // Positions are stored as whole numbers, so any fractional position is truncated on
             // save and load.
-            m_position = new Vector3(reader.ReadInt32(), reader.ReadInt32(), (float)reader.ReadInt32());
+            m_position = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
         }
 
         public virtual uint ID
@@ -257,7 +257,7 @@ namespace Game
         public static Color Darken(Color color, float visibility)
         {
             // Scales RGB by visibility and keeps alpha, so 0.5 halves each colour channel.
-            return new Color((int)(color.R * visibility), (int)(color.G * visibility), (int)(color.B * visibility), (int)color.A);
+            return new Color((int)(color.R * visibility), (int)(color.G * visibility), (int)(color.B * visibility), color.A);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Game
 
         public GameEntityManager()
         {
-            this.mNextID = (uint)1;
+            this.mNextID = 1;
             this.mAddEntityList = new List<GameEntity>();
             this.mUpdateList = new List<GameEntity>();
             this.mAddUpdateList = new List<GameEntity>();
@@ -369,7 +369,7 @@ namespace Game
             {
                 // The type tag must come first so GetDerrivedEntityFromFile can choose the
                 // constructor before reading the body.
-                writer.Write((Int32)iEnt.Value.TypeID());
+                writer.Write(iEnt.Value.TypeID());
                 iEnt.Value.Serialize(writer);
             }
 

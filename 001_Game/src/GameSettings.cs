@@ -196,9 +196,9 @@ namespace Game
 		static string FriendlyKeyName(Keys key)
 		{
 			if (key >= Keys.D0 && key <= Keys.D9)
-				return ((int)(key - Keys.D0)).ToString();
+				return (key - Keys.D0).ToString();
 			if (key >= Keys.NumPad0 && key <= Keys.NumPad9)
-				return "Num " + (int)(key - Keys.NumPad0);
+				return "Num " + (key - Keys.NumPad0);
 			switch (key)
 			{
 				case Keys.None: return "";

@@ -446,7 +446,7 @@ namespace Game
 				// strengthFraction is the fractional part of the strength. For example, a strength
 				// of 3.4 gives topTier = 3 and strengthFraction = 0.4. The fraction sets how many
 				// top-tier goblins spawn and widens the random range for lower-tier goblins.
-				float strengthFraction = strength - (float)topTier;
+				float strengthFraction = strength - topTier;
 				int topTierCount = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * strengthFraction) + A.ConstantPool.GetSingle(80288));
 				int lowerTierCount = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * strengthFraction, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * strengthFraction)));
 				IEnumerable<Character> source = this.SpawnFromList(entryPoint, topTierCount, list, BehaviorType.Gobsoldier);

@@ -143,10 +143,10 @@ namespace Game
 		{
 			// The field order must match Serialize exactly. Spots are stored as whole-number ints,
 			// so -1 survives the round trip as the "no spot" marker.
-			this.mPlantSpot = new Vector3((float)reader.ReadInt32(), (float)reader.ReadInt32(), (float)reader.ReadInt32());
-			this.mClipSpot = new Vector3((float)reader.ReadInt32(), (float)reader.ReadInt32(), (float)reader.ReadInt32());
-			this.mHarvestSpot = new Vector3((float)reader.ReadInt32(), (float)reader.ReadInt32(), (float)reader.ReadInt32());
-			this.mFellSpot = new Vector3((float)reader.ReadInt32(), (float)reader.ReadInt32(), (float)reader.ReadInt32());
+			this.mPlantSpot = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
+			this.mClipSpot = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
+			this.mHarvestSpot = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
+			this.mFellSpot = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
 			this.mPlant = reader.ReadBoolean();
 			this.mClip = reader.ReadBoolean();
 			this.mHarvest = reader.ReadBoolean();
@@ -225,7 +225,7 @@ namespace Game
 			if (this.mAreas.Count > 0)
 			{
 				Rectangle firstArea = this.mAreas[0];
-				this.mPlantSpot = new Vector3((float)firstArea.X, (float)firstArea.Y, (float)this.mLevel);
+				this.mPlantSpot = new Vector3(firstArea.X, firstArea.Y, this.mLevel);
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						if (!cell.HasEmbeddedWall() && cell.ProposedJob == null)
 						{
@@ -328,7 +328,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						if (cell.EmbeddedWall is Tree && ((Tree)cell.EmbeddedWall).HasClipping && cell.ProposedJob == null)
 						{
@@ -373,7 +373,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						Tree tree = cell.EmbeddedWall as Tree;
 						// A fruiting tree is left for clipping first while clipping is on, so both
@@ -424,7 +424,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						Tree tree = cell.EmbeddedWall as Tree;
 						// Felling only takes trees with nothing else to give: no clipping while
@@ -483,7 +483,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						total++;
 						if (cell.EmbeddedWall is Sapling)
@@ -523,7 +523,7 @@ namespace Game
 				{
 					for (int j = current.Left; j <= current.Right; j++)
 					{
-						Vector3 spot = new Vector3((float)j, (float)i, (float)this.mLevel);
+						Vector3 spot = new Vector3(j, i, this.mLevel);
 						MapCell cell = map.GetCell(spot);
 						if (cell.ProposedJob != null)
 						{

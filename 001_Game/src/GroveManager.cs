@@ -132,7 +132,7 @@ namespace Game
             {
                 for (int x = area.Left; x <= area.Right; x++)
                 {
-                    Vector3 location = new Vector3(x, y, (float)level);
+                    Vector3 location = new Vector3(x, y, level);
                     MapCell cell = map.GetCell(location);
 
                     if (cell != null)

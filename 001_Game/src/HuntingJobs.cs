@@ -56,7 +56,7 @@ namespace Game
             // Components are read back from the save in the same order and width that Serialize
             // writes them: X, Y, Z as 32-bit ints. Any fractional part of the position is lost, so
             // a job at (3.6, 2, 1) reloads at (3, 2, 1).
-            this.mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), (float)reader.ReadInt32());
+            this.mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
         }
 
         public override void Serialize(System.IO.BinaryWriter writer)

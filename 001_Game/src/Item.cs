@@ -38,9 +38,9 @@ namespace Game
       this.mHistory = new ItemHistory(id, materialID, "");
       this.mDamageTaken = A.ConstantPool.GetSingle(9372);
       this.mInStockpile = A.ConstantPool.GetInt32(9376) != 0;
-      this.mClaimedBy = (Character) null;
+      this.mClaimedBy = null;
       this.mClaimedByID = (uint) A.ConstantPool.GetInt32(9380);
-      this.mParent = (GameEntity) null;
+      this.mParent = null;
       this.mParentID = (uint) A.ConstantPool.GetInt32(9384);
       this.mFallStartPosition = -Vector3.One;
       this.mFallTimer = A.ConstantPool.GetSingle(9388);
@@ -56,14 +56,14 @@ namespace Game
       using (List<Item>.Enumerator enumerator = components.GetEnumerator())
       {
         while (enumerator.MoveNext())
-          enumerator.Current.Parent = (GameEntity) this;
+          enumerator.Current.Parent = this;
       }
       this.mHistory = new ItemHistory(id, components, "");
       this.mDamageTaken = A.ConstantPool.GetSingle(9392);
       this.mInStockpile = A.ConstantPool.GetInt32(9396) != 0;
-      this.mClaimedBy = (Character) null;
+      this.mClaimedBy = null;
       this.mClaimedByID = (uint) A.ConstantPool.GetInt32(9400);
-      this.mParent = (GameEntity) null;
+      this.mParent = null;
       this.mParentID = (uint) A.ConstantPool.GetInt32(9404);
       this.mFallStartPosition = -Vector3.One;
       this.mFallTimer = A.ConstantPool.GetSingle(9408);
@@ -93,17 +93,17 @@ namespace Game
       else
         this.mDamageTaken = reader.ReadSingle();
       this.mInStockpile = reader.ReadBoolean();
-      this.mClaimedBy = (Character) null;
+      this.mClaimedBy = null;
       this.mClaimedByID = reader.ReadUInt32();
-      this.mParent = (GameEntity) null;
+      this.mParent = null;
       this.mParentID = reader.ReadUInt32();
       // Fall start is stored as whole numbers. The not-falling marker -Vector3.One survives the
       // round trip, because -1 converts to and from an int without change.
-      this.mFallStartPosition = new Vector3((float) reader.ReadInt32(), (float) reader.ReadInt32(), (float) reader.ReadInt32());
+      this.mFallStartPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
       this.mFallTimer = reader.ReadSingle();
       // Claimant and parent are kept only as IDs here. They are resolved in
       // OnSerializationComplete once every entity exists.
-      entMan.AddToSerializationFinishedCallback((GameEntity) this);
+      entMan.AddToSerializationFinishedCallback(this);
       this.mHasSpawned = A.ConstantPool.GetInt32(9432) != 0;
     }
 
@@ -328,9 +328,9 @@ namespace Game
       // cell, back into that cell.
       if (GnomanEmpire.Instance.LoadingSaveVersion >= A.ConstantPool.GetInt32(8728) && !this.IsOffMap)
       {
-        if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this) && this.Cell().Objects.Contains((GameEntity) this))
+        if (!GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this) && this.Cell().Objects.Contains(this))
           GnomanEmpire.Instance.Fortress.AddItem(this);
-        if (this.mParent == null && !this.Cell().Objects.Contains((GameEntity) this) && GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this))
+        if (this.mParent == null && !this.Cell().Objects.Contains(this) && GnomanEmpire.Instance.Fortress.StockManager.IsItemInStocks(this))
           this.MoveTo(this.Position, A.ConstantPool.GetInt32(8732) != 0);
       }
       StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
@@ -349,7 +349,7 @@ namespace Game
             component.Abandon();
             // The fields are assigned directly rather than through the Parent setter. This skips
             // SetParent's container removal and fall reset while the component is being re-homed.
-            component.mParent = (GameEntity) this;
+            component.mParent = this;
             component.mParentID = (uint) A.ConstantPool.GetInt32(8740);
           }
         }
@@ -395,7 +395,7 @@ namespace Game
     /// </summary>
     public void FixClaimedItems()
     {
-      if (this.mClaimedBy == null || this.mClaimedBy.CurrentNeedGoal == this || (this.mClaimedBy.HasItem(this) || this.mClaimedBy.Body.EquippedItems.Contains((Item) this)) || this.Parent != null && this.mClaimedBy.Body.EquippedItems.Contains(this.Parent as Item) || (this.mClaimedBy.Job != null && this.mClaimedBy.Job.ClaimedComponents.Contains(this)))
+      if (this.mClaimedBy == null || this.mClaimedBy.CurrentNeedGoal == this || (this.mClaimedBy.HasItem(this) || this.mClaimedBy.Body.EquippedItems.Contains(this)) || this.Parent != null && this.mClaimedBy.Body.EquippedItems.Contains(this.Parent as Item) || (this.mClaimedBy.Job != null && this.mClaimedBy.Job.ClaimedComponents.Contains(this)))
         return;
       this.Abandon();
     }
@@ -500,7 +500,7 @@ namespace Game
       foreach (Item component in this.History.Components)
         total += component.RawValue();
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
-      float num2 = (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + (double) itemDef.BaseValue);
+      float num2 = (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + itemDef.BaseValue);
       return num2;
     }
 
@@ -525,7 +525,7 @@ namespace Game
         float total = A.ConstantPool.GetSingle(8780);
         foreach (Item component in this.History.Components)
         {
-          total += (float) component.Value();
+          total += component.Value();
           component.PrintValue(indent + A.ConstantPool.GetInt32(8784));
         }
         ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
@@ -578,7 +578,7 @@ namespace Game
 
     public virtual void Abandon()
     {
-      this.mClaimedBy = (Character) null;
+      this.mClaimedBy = null;
       this.mClaimedByID = (uint) A.ConstantPool.GetInt32(8796);
     }
 
@@ -592,7 +592,7 @@ namespace Game
       this.mHasSpawned = A.ConstantPool.GetInt32(8800) != 0;
       if (this.mHistory == null)
       {
-        GnomanEmpire.Instance.EntityManager.DeleteEntity((GameEntity) this);
+        GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
       }
       else
       {
@@ -628,11 +628,11 @@ namespace Game
       if (!this.IsValid())
         return;
       GnomanEmpire.Instance.Fortress.RemoveItem(this);
-      GnomanEmpire.Instance.EntityManager.DeleteEntity((GameEntity) this);
+      GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
       Fortress fortress = GnomanEmpire.Instance.Fortress;
       foreach (Item component in this.History.Components)
       {
-        component.Parent = (GameEntity) null;
+        component.Parent = null;
         component.MoveTo(this.Position, A.ConstantPool.GetInt32(8808) != 0);
         fortress.AddItem(component);
       }
@@ -649,12 +649,12 @@ namespace Game
         return;
       // The parent is detached first so that a containing StorageContainer drops its reference
       // before the entity is deleted.
-      this.SetParent((GameEntity) null);
+      this.SetParent(null);
       GnomanEmpire.Instance.Fortress.RemoveItem(this);
-      GnomanEmpire.Instance.EntityManager.DeleteEntity((GameEntity) this);
+      GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
       foreach (Item component in this.History.Components)
       {
-        component.Parent = (GameEntity) null;
+        component.Parent = null;
         component.Destroy();
       }
       // The component list is cleared after the loop, so the list is not modified while it is
@@ -698,7 +698,7 @@ namespace Game
       Map map = GnomanEmpire.Instance.Map;
       if (this.mFallStartPosition == -Vector3.One)
       {
-        GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList((GameEntity) this);
+        GnomanEmpire.Instance.EntityManager.RemoveFromUpdateList(this);
       }
       else
       {
@@ -784,7 +784,7 @@ namespace Game
         // Recording where the fall began is what lets HasLanded compute the drop height.
         this.mFallTimer = A.ConstantPool.GetSingle(8856);
         this.mFallStartPosition = this.Position;
-        GnomanEmpire.Instance.EntityManager.AddToUpdateList((GameEntity) this);
+        GnomanEmpire.Instance.EntityManager.AddToUpdateList(this);
       }
     }
 
@@ -805,7 +805,7 @@ namespace Game
         if (fallHeight > A.ConstantPool.GetInt32(8860) && characters.Count > A.ConstantPool.GetInt32(8864))
         {
           Character character = characters[GnomanEmpire.Instance.Rand.Next(characters.Count)];
-          character.EntityLandedOnCharacter((GameEntity) this, fallHeight);
+          character.EntityLandedOnCharacter(this, fallHeight);
         }
         // A landing cell with a natural wall has the wall removed. An embedded Construction with
         // the given property flag is deconstructed instead.
@@ -822,7 +822,7 @@ namespace Game
         // Resetting the start marker ends the fall. The item also leaves the update list so that
         // Update stops running for it.
         this.mFallStartPosition = -Vector3.One;
-        entityManager.RemoveFromUpdateList((GameEntity) this);
+        entityManager.RemoveFromUpdateList(this);
         return A.ConstantPool.GetInt32(8872) != 0;
       }
       else
@@ -835,11 +835,11 @@ namespace Game
     /// </summary>
     public void ResourcePileCheck()
     {
-      if (!GnomanEmpire.Instance.GameDefs.ItemSettings.ConvertsToResourcePile(this.ItemID) || this.Parent != null || !this.Cell().Objects.Contains((GameEntity) this))
+      if (!GnomanEmpire.Instance.GameDefs.ItemSettings.ConvertsToResourcePile(this.ItemID) || this.Parent != null || !this.Cell().Objects.Contains(this))
         return;
       ResourcePile entity = new ResourcePile(this.Position, this);
-      GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate((GameEntity) entity);
-      GnomanEmpire.Instance.Fortress.AddItem((Item) entity);
+      GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(entity);
+      GnomanEmpire.Instance.Fortress.AddItem(entity);
     }
 
     public void Repair()
@@ -920,7 +920,7 @@ namespace Game
       if ((int) itemId == A.ConstantPool.GetInt32(8900))
         return A.StringPool.GetString(10811);
       else
-        return ((object) itemId).ToString();
+        return itemId.ToString();
     }
 
     /// <summary>

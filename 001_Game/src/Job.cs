@@ -157,7 +157,7 @@ namespace Game
 			else
 				mSkillUsed = reader.ReadString();
 			mAttributeUsed = (CharacterAttributeType)reader.ReadInt32();
-			mRequiredSkillLevel = (int)reader.ReadInt32();
+			mRequiredSkillLevel = reader.ReadInt32();
 			
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			mClaimedBy = entityManager.Entity( reader.ReadUInt32() ) as Character;

@@ -240,7 +240,7 @@ namespace Game
             for (int i = 0; i < bottom; i += 8)
             {
                 GnomanEmpire.Instance.EntityManager.DrawObjectIsoTile(spriteBatch, spriteDef,
-                    midPoint + new Vector2(0, (float)(i + 2)), color);
+                    midPoint + new Vector2(0, i + 2), color);
             }
             bottom = 0;
             if (rCell != null)
@@ -279,7 +279,7 @@ namespace Game
             for (int i = 0; i < bottom; i += 8)
             {
                 GnomanEmpire.Instance.EntityManager.DrawObjectIsoTile(spriteBatch, spriteDef,
-                    midPoint + new Vector2(31, (float)(i + 2)), color);
+                    midPoint + new Vector2(31, i + 2), color);
             }
             base.Draw(spriteBatch, position);
         }
@@ -412,8 +412,8 @@ namespace Game
                     }
                 }
             }
-            averageAmount = averageAmount / (float)cells;
-            averageTargetAmount = averageTargetAmount / (float)cells;
+            averageAmount = averageAmount / cells;
+            averageTargetAmount = averageTargetAmount / cells;
             // The own goal moves 40% towards the average, but the running total used for the
             // downward step below moves only 37.5%, so that step works from a slightly higher
             // figure than the goal.
