@@ -158,7 +158,7 @@ namespace Game
 						// one Unknown faction is dropped per load.
 						if (current.Value.FactionDef.Type == GameLibrary.FactionType.Count)
 						{
-							bool flag = this.mFactions.Remove(current.Key);
+							this.mFactions.Remove(current.Key);
 							break;
 						}
 					}
@@ -197,7 +197,7 @@ namespace Game
 					// 168 hours is 7 days. This matches the expiry test in CanSpawnUnderground.
 					if (currentHour - current3.Value > 168f)
 					{
-						bool flag2 = this.mMinedCellTimes.Remove(current3.Key);
+						this.mMinedCellTimes.Remove(current3.Key);
 					}
 				}
 			}
@@ -770,7 +770,7 @@ namespace Game
 					}
 				}
 				// The member is spawned before its faction is added to mFactions.
-				Character character = faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(x, y)), BehaviorType.Default);
+				faction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(x, y)), BehaviorType.Default);
 				this.AddFaction(faction);
 			}
 		}
@@ -784,7 +784,7 @@ namespace Game
 			// = 2 members.
 			for (int i = 0; i < (int)(map.MapHeight * map.mMapWidth * 4E-05f); i++)
 			{
-				Character character = neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(random.Next(map.MapWidth), random.Next(map.MapHeight))), BehaviorType.ComputerNeutralAnimal);
+				neutralFaction.SpawnRandomMember(this.EmbarkSpawnPoint(new Vector2(random.Next(map.MapWidth), random.Next(map.MapHeight))), BehaviorType.ComputerNeutralAnimal);
 			}
 		}
 
@@ -1046,7 +1046,6 @@ namespace Game
 		/// </summary>
 		private float GuessValue(GameLibrary.CraftableItem ci, string useMatIfNone)
 		{
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			string materialID = (ci.ConversionMaterial != "MATERIALID_NONE") ? ci.ConversionMaterial : useMatIfNone;
 			float value = this.GuessValue(ci.Components[0].ItemID, materialID, GameLibrary.ItemQuality.Average) * ci.Components[0].Quantity;
 			for (int i = 1; i < ci.Components.Length; i++)
@@ -1357,7 +1356,7 @@ namespace Game
 					int quantity = (current4.Quantity == -1) ? 1 : current4.Quantity;
 					for (int i = 0; i < quantity; i++)
 					{
-						bool s = character.PickupItem(this.CreateItem(spawnPoint, itemID, current4.MaterialID));
+						character.PickupItem(this.CreateItem(spawnPoint, itemID, current4.MaterialID));
 					}
 				}
 			}
@@ -1432,7 +1431,7 @@ namespace Game
 			int quantity = (itemGenSettings.Quantity == -1) ? 1 : itemGenSettings.Quantity;
 			for (int i = 0; i < quantity; i++)
 			{
-				Item item = this.CreateItem(gridPoint, itemID, itemGenSettings.MaterialID);
+				this.CreateItem(gridPoint, itemID, itemGenSettings.MaterialID);
 			}
 		}
 
@@ -1440,7 +1439,6 @@ namespace Game
 		{
 			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + containerGenSettings.Offset);
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			// For containers and their contents, -1 means one container or a full container.
 			int quantity = (containerGenSettings.Quantity == -1) ? 1 : containerGenSettings.Quantity;
@@ -1481,7 +1479,7 @@ namespace Game
 									// the entry's count and the capacity drop by one.
 									Item item = this.CreateItem(gridPoint, contentItemID, contentMaterialID);
 									item.Cell().RemoveObject(item);
-									bool flag = storageContainer.AddItem(item);
+									storageContainer.AddItem(item);
 									contentMaterialID = item.MaterialID;
 									count--;
 									capacity--;
@@ -1493,7 +1491,7 @@ namespace Game
 								// Each item is taken off its cell so it exists only inside the
 								// container.
 								item.Cell().RemoveObject(item);
-								bool flag = storageContainer.AddItem(item);
+								storageContainer.AddItem(item);
 							}
 							capacity -= count;
 						}
@@ -1507,7 +1505,6 @@ namespace Game
 		{
 			Vector3 gridPoint = this.EmbarkSpawnPoint(embarkPoint + pileGenSettings.Offset);
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			string itemID = pileGenSettings.SelectItem(GnomanEmpire.Instance.Rand);
 			Item item = this.CreateItem(gridPoint, itemID, pileGenSettings.MaterialID);
 			ResourcePile resourcePile = new ResourcePile(gridPoint, item);
@@ -1522,7 +1519,7 @@ namespace Game
 				// material.
 				item = this.CreateItem(gridPoint, itemID, item.MaterialID);
 				item.Cell().RemoveObject(item);
-				bool flag = resourcePile.AddItem(item);
+				resourcePile.AddItem(item);
 			}
 			GnomanEmpire.Instance.Fortress.CreateItem(resourcePile);
 		}
@@ -1570,7 +1567,7 @@ namespace Game
 			float currentHour = region.Day * 24f + region.Time.Value;
 			if (currentHour - minedTime > 168f)
 			{
-				bool flag = this.mMinedCellTimes.Remove(pos);
+				this.mMinedCellTimes.Remove(pos);
 				return true;
 			}
 			return false;

@@ -148,7 +148,6 @@ namespace Game
             Color foundationColor = GameEntity.Darken(SpriteDef.NoTintColor, lightLevel);
 
             Vector2 screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(Position);
-            Camera camera = GnomanEmpire.Instance.Camera;
 
             SpriteDesc[] sprites = mAnimation.TileDescs();
 

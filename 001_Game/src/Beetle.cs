@@ -119,7 +119,7 @@ namespace Game
                     // cocoon, and the cocoon takes the first class of that squad.
                     if (index > 0)
                     {
-                        Cocoon bug = bugFaction.SpawnCocoon(Position, squadDef.Classes[0]);
+                        bugFaction.SpawnCocoon(Position, squadDef.Classes[0]);
                         // At most one cocoon per egg: the first matching squad wins.
                         break;
                     }

@@ -166,13 +166,13 @@ namespace Game
             List<RaceClassDef> raceClasses = GetSquadByType(squadStrength, SquadType.BeetleCocoon);
             foreach (RaceClassDef race in raceClasses)
             {
-                Cocoon cocoon = SpawnCocoon(spawnPos, race);
+                SpawnCocoon(spawnPos, race);
             }
 
             raceClasses = GetSquadByType(squadStrength, SquadType.Attack);
             foreach (RaceClassDef race in raceClasses)
             {
-                Beetle beetle = SpawnBeetle(spawnPos, race);
+                SpawnBeetle(spawnPos, race);
             }
         }
 
@@ -256,8 +256,6 @@ namespace Game
 
         public Beetle SpawnBeetle(Vector3 pos, RaceClassDef raceClassDef)
         {
-            Random random = GnomanEmpire.Instance.Rand;
-
             Beetle beetle = new Beetle(pos, raceClassDef, ID);
             beetle.SetBehavior(BehaviorType.CreepyCrawlyNeutral);
 
@@ -275,8 +273,6 @@ namespace Game
 
         public Cocoon SpawnCocoon(Vector3 pos, RaceClassDef raceClassDef)
         {
-            Random random = GnomanEmpire.Instance.Rand;
-
             Cocoon cocoon = new Cocoon(pos, raceClassDef, ID);
             // Cocoons owned by the player faction wait for a lair. All other cocoons hatch on
             // their own.
@@ -327,7 +323,7 @@ namespace Game
             List<RaceClassDef> raceList = GetSquadByType(3, SquadType.Attack);
             if (raceList.Count > 0)
             {
-                Beetle beetle = SpawnBeetle(pos, raceList[random.Next(raceList.Count)]);
+                SpawnBeetle(pos, raceList[random.Next(raceList.Count)]);
             }
         }
 

@@ -962,7 +962,7 @@ namespace Game
            
            foreach(BodyPart bodyPart in mContains)
            {
-                Item removedProstheticPart = bodyPart.RemoveProstheticPart();
+                bodyPart.RemoveProstheticPart();
            }
            if(mProstheticPart.Parent is Character)
            {

@@ -873,7 +873,7 @@ namespace Game
 		{
             if (this.mEquippedItem != null)
 			{
-				bool unequip = mBody.Remove(this.mEquippedItem);
+				mBody.Remove(this.mEquippedItem);
 				items.Add(this.mEquippedItem);
                 this.Unequip(this.mEquippedItem);
 			}
@@ -1184,7 +1184,7 @@ namespace Game
 					{
 						if (currentLimb.ItemID == limbItemID)
 						{
-							bool success = current.InstallArtificialPart (defs.BodyPartDef (defs.ItemSettings.ItemIDToArtificialLimb (limbItemID)), currentLimb);
+							current.InstallArtificialPart (defs.BodyPartDef (defs.ItemSettings.ItemIDToArtificialLimb (limbItemID)), currentLimb);
 							break;
 						}
 					}
@@ -1214,7 +1214,6 @@ namespace Game
 				if(this.mBody.Character.DropItem(this.mHeldItem)) { };
 			}
 
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			ItemSettings settings = GnomanEmpire.Instance.GameDefs.ItemSettings;
 			foreach (BodySection current in this.mConnectsTo)
 			{
@@ -1225,7 +1224,7 @@ namespace Game
 					{
 						if (currentLimb == current.BodyPart.ProstheticPart)
 						{
-							Item limb = current.RemoveArtificialPart();
+							current.RemoveArtificialPart();
 							break;
 						}
 					}

@@ -12,7 +12,7 @@ namespace Game
 
         public BodySectionTile(BodySectionTileDef tileID, Body body, bool left, bool decoration = false)
         {
-            BodyDef bodyDef = GnomanEmpire.Instance.GameDefs.BodyDef(body.Character.RaceDef.BodyID);
+            GnomanEmpire.Instance.GameDefs.BodyDef(body.Character.RaceDef.BodyID);
             BodySectionTileDetails randomTile = tileID.RandomTileDetails(GnomanEmpire.Instance.Rand);
             // The "残" sprite ID is kept bare, with no race prefix, so callers can compare against
             // it to drop the tile.

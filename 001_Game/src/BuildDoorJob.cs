@@ -62,8 +62,6 @@ namespace Game
             // Without a floor the job ends with nothing built and no reward.
             if (cell.HasFloor() == true)
             {
-                GameEntityManager entities = GnomanEmpire.Instance.EntityManager;
-
                 if (AreComponentsGathered() == true)
                 {
                     Map gameMap = GnomanEmpire.Instance.Map;

@@ -80,7 +80,6 @@ namespace Game
 				Console.WriteLine("FIX ME: BuildMechanismJob data was null");
 				return;
 			}
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			if (this.AreComponentsGathered())
 			{
 				Fortress fortress = GnomanEmpire.Instance.Fortress;

@@ -54,7 +54,7 @@ namespace Game
             {
                if (below.HasNaturalWall() == true)
                {
-                  Item removedItem = map.RemoveWall(pos);
+                  map.RemoveWall(pos);
                }
                else if (below.HasEmbeddedWall() == true)
                {
@@ -68,7 +68,7 @@ namespace Game
             
             if (below.HasNaturalFloor() == true)
             {       
-               Item removedItem = map.RemoveFloor(pos, true);
+               map.RemoveFloor(pos, true);
             }
             else if (below.HasEmbeddedFloor() == true)
             {

@@ -49,7 +49,7 @@ namespace Game
                     // anything is used or placed.
                     if (map_cell.HasNaturalWall())
                     {
-                        Item item = map.RemoveWall(loc0);
+                        map.RemoveWall(loc0);
                     }
                     else if (map_cell.HasEmbeddedWall())
                     {
@@ -59,7 +59,7 @@ namespace Game
 
                 if (map_cell.HasNaturalFloor())
                 {
-                    Item item = map.RemoveFloor(loc0, false);
+                    map.RemoveFloor(loc0, false);
                 }
                 else if (map_cell.HasEmbeddedFloor())
                 {

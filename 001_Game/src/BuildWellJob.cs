@@ -55,7 +55,6 @@ namespace Game
             {
                 return;
             }
-            GameEntityManager entities = GnomanEmpire.Instance.EntityManager;
 
             if (AreComponentsGathered() == true)
             {

@@ -162,8 +162,6 @@ namespace Game
             }
             else
             {
-			    GameEntityManager entities = GnomanEmpire.Instance.EntityManager;
-
                 if (AreComponentsGathered() == true)
                 {
                     Fortress fortress = GnomanEmpire.Instance.Fortress;

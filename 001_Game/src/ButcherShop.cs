@@ -226,7 +226,7 @@ namespace Game {
                 // The animal died or vanished before slaughter, so its queue entry and the job are
                 // dropped, and a new job is looked for below.
                 if (liveAnimalJob.RequiredCharacter == null || liveAnimalJob.RequiredCharacter.Body == null || liveAnimalJob.RequiredCharacter.Body.IsDead) {
-                    bool removedItemsAndInsertedBody = RemoveDeadBodyPartItem(liveAnimalJob);
+                    RemoveDeadBodyPartItem(liveAnimalJob);
                     liveAnimalJob.RemoveJob();
                     liveAnimalJob = null;
                 } else {
@@ -379,7 +379,7 @@ namespace Game {
 
 				// A slaughtered animal is swapped for its body part, put at the front of the queue
 				// so it is butchered next.
-				bool removedDeadItemAndInsertedBody = RemoveDeadBodyPartItem(job);
+				RemoveDeadBodyPartItem(job);
 
 				bodyPart.ButcherShop = this;
 				butcherList.Insert(0, bodyPart);
@@ -543,7 +543,7 @@ namespace Game {
 
         private Job CreateButcherJob(BodyPartItem bodyPartItem) {
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            GameLibrary.WorkshopDef workshopDef = gameDefs.WorkshopDef(WorkshopID);
+            gameDefs.WorkshopDef(WorkshopID);
             coolButcherJob = new ButcherJob(CraftPos(), ComponentsPos(), bodyPartItem, GlobalVariables.Instance.componentGatherSpeed, GlobalVariables.Instance.componentPrereqPriority, new ButcherJobData(ID));
             return coolButcherJob;
         }

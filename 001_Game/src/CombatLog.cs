@@ -228,7 +228,7 @@ namespace Game
         /// </summary>
         public bool RemoveCombatant(CharacterHistory combatant)
         {
-            bool removed = activeCombatants.Remove(combatant);
+            activeCombatants.Remove(combatant);
             // The return value tells whether anyone is left, not whether the combatant was found.
             // Calling this for a non-member of an empty report still returns true.
             return activeCombatants.Count == 0;
@@ -271,7 +271,7 @@ namespace Game
                     // The recent list is rebuilt from the saved per-day lists in dictionary order
                     // and capped at 8. This keeps the last 8 notifications read, which are not
                     // always the newest by day.
-                    LinkedListNode<Notification> entry = this.recentNotifications.AddLast(notification);
+                    this.recentNotifications.AddLast(notification);
                     if (this.recentNotifications.Count > 8)
                     {
                         this.recentNotifications.RemoveFirst();
@@ -410,7 +410,7 @@ namespace Game
                     entries.Add(announcement);
                     notifications[day] = entries;
                 }
-                LinkedListNode<Notification> entry = recentNotifications.AddLast(announcement);
+                recentNotifications.AddLast(announcement);
                 // The recent list is capped at 8, dropping the oldest first.
                 if (recentNotifications.Count > 8)
                 {
@@ -495,7 +495,7 @@ namespace Game
                             // began.
                             AddCombatReport(report.Report);
                         }
-                        bool removed = activeCombatLog.Remove(report);
+                        activeCombatLog.Remove(report);
                     }
                     break;
                 }

@@ -65,7 +65,7 @@ namespace Game
             // Calculate the colors for the generated sprites
             float lightLevel = map.GetCell(position).LightLevel;
 
-            Color baseColor = gameDefs.MaterialDef(MaterialID).ConvertColor(lightLevel);
+            gameDefs.MaterialDef(MaterialID).ConvertColor(lightLevel);
             // Sprites that use the top material index are drawn with the untinted colour darkened
             // by light, not with their material colour.
             Color secondaryColor = GameEntity.Darken(SpriteDef.NoTintColor, lightLevel);

@@ -362,7 +362,7 @@ namespace Game
       var gameDefs = GnomanEmpire.Instance.GameDefs;
 
       float lightLevel = Cell().LightLevel;
-      Color matTintColor = gameDefs.MaterialDef(MaterialID).ConvertColor(lightLevel);
+      gameDefs.MaterialDef(MaterialID).ConvertColor(lightLevel);
       Color tintColor = GameEntity.Darken(SpriteDef.NoTintColor, lightLevel);
 
       var screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(Position);
@@ -449,7 +449,7 @@ namespace Game
 
       if (cell.Designation is Room) {
         Room room = cell.Designation as Room;
-        bool added = room.AddFurniture(this);
+        room.AddFurniture(this);
       }
 
       var fortress = GnomanEmpire.Instance.Fortress;
@@ -461,7 +461,7 @@ namespace Game
       MapCell cell = Cell();
       if (cell.Designation is Room) {
         Room room = cell.Designation as Room;
-        bool removed = room.RemoveFurniture(this);
+        room.RemoveFurniture(this);
       }
 
       var fortress = GnomanEmpire.Instance.Fortress;
