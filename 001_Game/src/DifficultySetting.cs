@@ -56,14 +56,14 @@ namespace Game
                 for (int i = 0; i < count; i += sizeof(int))
                 {
                     var id = ((GameLibrary.RaceID)reader.ReadInt32()).ToString();
-                    var unused = unallowedRaces.Add(id);
+                    unallowedRaces.Add(id);
                 }
             }
             else
             {
                 for (int i = 0; i < count; i++)
                 {
-                    var unused = unallowedRaces.Add(reader.ReadString());
+                    unallowedRaces.Add(reader.ReadString());
                 }
             }
 
@@ -415,12 +415,12 @@ namespace Game
             if (allow && unallowedRaces.Contains(raceID))
             {
                 SetCustomDifficulty();
-                var unused = unallowedRaces.Remove(raceID);
+                unallowedRaces.Remove(raceID);
             }
             else if (!allow && !unallowedRaces.Contains(raceID))
             {
                 SetCustomDifficulty();
-                var unused = unallowedRaces.Add(raceID);
+                unallowedRaces.Add(raceID);
             }
         }
 

@@ -59,7 +59,6 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell a = map.GetCell(base.Position);
             // A cell that has gained a wall or a designation since the job was made is left as it
@@ -80,7 +79,7 @@ namespace Game
             {
                 if (cell.HasNaturalWall())
                 {
-                    Item item = map.RemoveWall(cellPos, true);
+                    map.RemoveWall(cellPos, true);
                 }
                 else if (cell.HasEmbeddedWall())
                 {

@@ -94,7 +94,6 @@ namespace Game
         {
             base.Complete(character);
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
@@ -105,7 +104,7 @@ namespace Game
                 // remove any tile from this cell
                 if (mapCell.HasNaturalWall() == true)
                 {
-                    Item tile = map.RemoveWall(Position, true);
+                    map.RemoveWall(Position, true);
                 }
                 else if (mapCell.EmbeddedWall is ConstructedTerrain)
                 {

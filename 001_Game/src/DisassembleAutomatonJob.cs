@@ -71,7 +71,7 @@ namespace Game
         /// </summary>
         public override bool Progress(Character character, float dt)
         {
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
 
             if (Position == mAutomaton.Position)
             {
@@ -95,7 +95,7 @@ namespace Game
             base.Complete(character);
 
             mAutomaton.Abandon();
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
 
             // The automaton is released even when it has wandered off; disassembly and rewards
             // apply only if it is still at the job cell.

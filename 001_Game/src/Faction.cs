@@ -345,7 +345,7 @@ namespace Game
         {
             if (mFactionDef.Type == FactionType.Merchant)
                 return;
-            float totalTime = GnomanEmpire.Instance.Region.TotalTime();
+            GnomanEmpire.Instance.Region.TotalTime();
             // The index advances only when the current envoy stays in the list, because RemoveAt
             // shifts the next envoy into slot i.
             for (int i = 0; i < mEnvoys.Count; )
@@ -442,8 +442,6 @@ namespace Game
         public virtual Character SpawnMember(Vector3 pos, RaceClassDef raceClassDef,
             BehaviorType behaviorType = BehaviorType.Default)
         {
-            Random rand = GnomanEmpire.Instance.Rand;
-
             Character character = new Character(pos, raceClassDef, mID);
             // Every member of the player faction becomes a Citizen, whatever behavior is asked
             // for.
@@ -783,8 +781,6 @@ namespace Game
                 return false;
             }
 
-            Region region = GnomanEmpire.Instance.Region;
-
             Ambassador ambassador = SpawnAmbassador(envoy);
 
             // If no high ranking member of the faction is in the game at the moment, don't spawn
@@ -839,8 +835,6 @@ namespace Game
                 envoy.StallArrival(20.0f);
                 return;
             }
-
-            Region region = GnomanEmpire.Instance.Region;
 
             Character merchant = FindMarketStallForMerchant(envoy);
             if (merchant != null)
@@ -977,8 +971,6 @@ namespace Game
         protected virtual Golem SpawnGolem(Vector3 pos, RaceClassDef raceClassDef,
             List<Item> parts, BehaviorType behaviorType = BehaviorType.Default)
         {
-            Random rand = GnomanEmpire.Instance.Rand;
-
             Golem character = new Golem(pos, parts, raceClassDef, mID);
             if (mID == PlayerFactionID)
                 character.SetBehavior(BehaviorType.PlayerCharacter);
@@ -1736,7 +1728,7 @@ namespace Game
 
         public void RemoveMember(uint id)
         {
-            bool res = mMembers.Remove(id);
+            mMembers.Remove(id);
         }
 
         /// <summary>

@@ -34,7 +34,6 @@ namespace Game
         {
             base.Complete( character );
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( this.Position );
 
@@ -55,8 +54,6 @@ namespace Game
                 // component is expected to share one material.
                 List<Item> tempList = new List<Item>(this.ClaimedComponents);
                 string materialID = tempList[0].MaterialID;
-
-                Fortress fortress = GnomanEmpire.Instance.Fortress;
 
                 foreach( Item item in tempList)
                 {
@@ -171,7 +168,6 @@ namespace Game
         {
             base.Complete( character );
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( this.Position );
 
@@ -252,7 +248,7 @@ namespace Game
             Tree entityTree = cell.EmbeddedWall as Tree;
             if (entityTree != null)
             {
-                Item newItem = entityTree.SpawnFruit();
+                entityTree.SpawnFruit();
             }
             
             GnomanEmpire.Instance.AudioManager.FireSFXEvent3D("ForageSFX", mPosition);

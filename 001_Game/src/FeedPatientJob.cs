@@ -105,7 +105,6 @@ namespace Game
                 // removed from its cell and destroyed.
                 c.ClaimedBy.ConsumeItem(ClaimedComponents[0]);
                 c.ClaimedBy.CurrentNeedGoal = null;
-                Fortress fortress = GnomanEmpire.Instance.Fortress;
                 foreach (Item item in ClaimedComponents)
                 {
                     item.Cell().RemoveObject(item);

@@ -47,8 +47,8 @@ namespace Game
 				// A tree with clippings drops a clipping and fruit only about one time in twenty.
 				if (tree.HasClipping && GnomanEmpire.Instance.Rand.NextDouble() < 0.05000000074505806)
 				{
-					Item item = tree.SpawnClipping();
-					Item item2 = tree.SpawnFruit();
+					tree.SpawnClipping();
+					tree.SpawnFruit();
 				}
 				GameLibrary.PlantDef plantDef = GnomanEmpire.Instance.GameDefs.PlantDefFromMaterial(tree.MaterialID);
 				PlantDef.HarvestedItem[] harvestedItems = plantDef.HarvestedItems;

@@ -57,7 +57,6 @@ namespace Game
         {
             base.Complete(character);
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
 
             //remove the ramp on this cell, if there is one

@@ -112,7 +112,6 @@ namespace Game
             // branch is never entered again.
             if (mEnvoy == null)
             {
-                GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
                 //Make the character leave.
                 character.TravelOffMap();
                 //If we're here, we're claiming items from the fortress.
@@ -186,7 +185,7 @@ namespace Game
                     // starts once the stay exceeds the difficulty set on arrival.
                     if (mProgression > mDifficulty)
                     {
-                        bool b = mEnvoy.MemberReturning(character.ID);
+                        mEnvoy.MemberReturning(character.ID);
                         Faction f = GnomanEmpire.Instance.World.AIDirector.Faction(Data.FactionID);
                         mEnvoy.Return(f.Distance);
                     }
@@ -217,7 +216,7 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
             ForeignTradeJobData data = Data;
             // Data of the wrong type ends completion before the worker is placed back on the map
             // and before any goods are spawned.

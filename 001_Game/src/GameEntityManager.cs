@@ -534,7 +534,7 @@ namespace Game
         /// <param name="gameEnt"></param>
         public void RemoveFromMoveList(GameEntity gameEnt)
         {
-            bool rem = this.mMoveList.Remove(gameEnt);
+            this.mMoveList.Remove(gameEnt);
         }
 
         public void AddToSerializationFinishedCallback(GameEntity gameEnt)
@@ -556,7 +556,7 @@ namespace Game
                 gameEnt.PrepareForDeletion(true);
                 this.mDeleteEntityList.Add(gameEnt);
 
-                bool rem = this.mAddUpdateList.Remove(gameEnt);
+                this.mAddUpdateList.Remove(gameEnt);
             }
         }
 
@@ -584,7 +584,7 @@ namespace Game
         {
             // Returns null for an ID that is unknown or already removed.
             GameEntity ent = null;
-            bool contains = this.mContainer.TryGetValue(id, out ent);
+            this.mContainer.TryGetValue(id, out ent);
             return ent;
         }
 
@@ -659,7 +659,7 @@ namespace Game
         {
             foreach (GameEntity ent in this.mRemoveUpdateList)
             {
-                bool rem = this.mUpdateList.Remove(ent);
+                this.mUpdateList.Remove(ent);
             }
 
             this.mRemoveUpdateList.Clear();

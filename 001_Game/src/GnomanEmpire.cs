@@ -783,7 +783,7 @@ namespace Game
 
 			if ( !Directory.Exists( path ) )
 			{
-				DirectoryInfo di = Directory.CreateDirectory( path );
+				Directory.CreateDirectory( path );
 			}
 
 			return path;

@@ -485,12 +485,12 @@ namespace Game
 			// Here base runs before the raider is removed, while MemberLeftRegion removes the
 			// raider first. Keep each order as it is.
 			base.MemberDied(character);
-			bool isRemoved = mRaiders.Remove(character);
+			mRaiders.Remove(character);
 		}
 
 		public override void MemberLeftRegion(Character character)
 		{
-			bool isRemoved = mRaiders.Remove(character);
+			mRaiders.Remove(character);
 			base.MemberLeftRegion(character);
 		}
 

@@ -100,7 +100,7 @@ namespace Game
       GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
       float lightLevel = this.Cell().LightLevel;
       Microsoft.Xna.Framework.Color color = GameEntity.Darken(SpriteDef.NoTintColor, lightLevel);
-      Microsoft.Xna.Framework.Color tint = gameDefs.MaterialDef(this.MaterialID).ConvertColor(lightLevel);
+      gameDefs.MaterialDef(this.MaterialID).ConvertColor(lightLevel);
       Microsoft.Xna.Framework.Vector2 drawPosition = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(this.Position);
       SpriteDesc[] spriteDescArray = this.mConstructionDef.SpriteIDs;
       // When the flag is not set the state sprite set is drawn instead of the default sprites.
@@ -110,7 +110,7 @@ namespace Game
       foreach (SpriteDesc spriteDesc in spriteDescArray)
       {
         string materialAtIndex = this.MaterialAtIndex(spriteDesc.MaterialIndex);
-        string spriteId = spriteDesc.GetSpriteID(materialAtIndex);
+        spriteDesc.GetSpriteID(materialAtIndex);
         // Sprites with the special material index get the untinted, light-darkened color; others
         // take their material's color.
         entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), drawPosition, spriteDesc.MaterialIndex == A.ConstantPool.GetInt32(80612) ? color : gameDefs.MaterialDef(materialAtIndex).ConvertColor(lightLevel));

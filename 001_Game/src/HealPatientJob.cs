@@ -108,7 +108,6 @@ namespace Game
                 // The patient's need goal is cleared so the patient stops waiting on the bed.
                 c.ClaimedBy.HealDestroyedBodySection();
                 c.ClaimedBy.CurrentNeedGoal = null;
-                Fortress fortress = GnomanEmpire.Instance.Fortress;
                 foreach (Item item in ClaimedComponents)
                 {
                     item.Cell().RemoveObject(item);

@@ -123,7 +123,7 @@ namespace Game
 
         public void RemoveHistory(uint id)
         {
-            bool flag = m_characterHistories.Remove(id);
+            m_characterHistories.Remove(id);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Game
 
         public void RemoveItemHistory(uint id)
         {
-            bool flag = m_itemHistories.Remove(id);
+            m_itemHistories.Remove(id);
         }
 
         public ItemHistory ItemHistory(uint id)

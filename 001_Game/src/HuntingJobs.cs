@@ -125,7 +125,7 @@ namespace Game
             }
 
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(this.ComponentPosition);
+            GnomanEmpire.Instance.Map.GetCell(this.ComponentPosition);
 
             if (this.AreComponentsGathered() == true)
             {
@@ -222,7 +222,7 @@ namespace Game
 
             ButcherShop butcherShop = GnomanEmpire.Instance.EntityManager.Entity(data.WorkshopID) as ButcherShop;
             // The shop is told so it can release the animal it had queued for this job.
-            bool foundAnimal = butcherShop.CancelingButcherLiveAnimalJob(this);
+            butcherShop.CancelingButcherLiveAnimalJob(this);
         }
 
         public override void Complete( Character character )

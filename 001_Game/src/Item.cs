@@ -318,7 +318,7 @@ namespace Game
           component = this.mHistory.Components[A.ConstantPool.GetInt32(8712)];
           if (component.ItemID == ((object) (ItemID) A.ConstantPool.GetInt32(8716)).ToString())
           {
-            bool flag = this.mHistory.Components.Remove(component);
+            this.mHistory.Components.Remove(component);
             component.Destroy();
           }
         }
@@ -774,7 +774,7 @@ namespace Game
     {
       if (this.mFallStartPosition != -Vector3.One)
       {
-        bool flag = this.HasLanded();
+        this.HasLanded();
       }
       else
       {
@@ -811,7 +811,7 @@ namespace Game
         // the given property flag is deconstructed instead.
         if (this.Cell().HasNaturalWall())
         {
-          Item wall = GnomanEmpire.Instance.Map.RemoveWall(this.Position);
+          GnomanEmpire.Instance.Map.RemoveWall(this.Position);
         }
         else
         {

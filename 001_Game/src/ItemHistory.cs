@@ -82,7 +82,6 @@ namespace Game
 
 		public ItemHistory(string id, string materialID, string name = "")
 		{
-			GameEntityManager eManager = GnomanEmpire.Instance.EntityManager;
 			this.mID = 0u;
 			this.mItemID = id;
 			this.mMaterialID = materialID;

@@ -190,7 +190,7 @@ namespace Game
 			// This isn't saved anymore, but we still gotta read it in for savegame compatibility.
 			if ( GnomanEmpire.Instance.LoadingSaveVersion < (int)UpdateScripts.Version.MaterialsAndQuality )
 			{
-				int placeHolder = reader.ReadInt32();
+				reader.ReadInt32();
 			}
 			
 			MapCell cell = GnomanEmpire.Instance.Map.GetCell( mPosition );
@@ -448,7 +448,6 @@ namespace Game
 			
 			StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 			
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			
 			foreach ( string id in transportContainers )

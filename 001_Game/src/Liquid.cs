@@ -474,7 +474,6 @@ namespace Game
             }
             if (total > 0.01f)
             {
-                Vector3 downPos = Position + new Vector3(0, 0, 1);
                 // Despite its name, cellAbove is the cell above. This step only runs when that
                 // cell has no floor. It assumes the cell exists, so a liquid on the top layer of
                 // the map would fail here.
