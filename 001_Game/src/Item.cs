@@ -500,8 +500,7 @@ namespace Game
       foreach (Item component in this.History.Components)
         total += component.RawValue();
       ItemDef itemDef = GnomanEmpire.Instance.GameDefs.ItemDef(this.History.ItemID);
-      float num2 = (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + itemDef.BaseValue);
-      return num2;
+      return (float) ((double) total * (double) Item.ValueMultiplier(this.History.ItemID, this.History.Quality) + itemDef.BaseValue);
     }
 
     /// <summary>
