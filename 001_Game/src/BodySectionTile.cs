@@ -12,7 +12,7 @@ namespace Game
 
         public BodySectionTile(BodySectionTileDef tileID, Body body, bool left, bool decoration = false)
         {
-            BodyDef bodyDef = GnomanEmpire.Instance.GameDefs.BodyDef(body.Character.RaceDef.BodyID);
+            GnomanEmpire.Instance.GameDefs.BodyDef(body.Character.RaceDef.BodyID);
             BodySectionTileDetails randomTile = tileID.RandomTileDetails(GnomanEmpire.Instance.Rand);
             // The "残" sprite ID is kept bare, with no race prefix, so callers can compare against
             // it to drop the tile.
@@ -59,7 +59,7 @@ namespace Game
                 tilename = reader.ReadString();
             }
             // Byte order R, G, B, A must match Serialize.
-            color = new Color((int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
+            color = new Color(reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), (int)reader.ReadByte());
         }
 
         public string SpriteID

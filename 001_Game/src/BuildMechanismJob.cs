@@ -80,7 +80,6 @@ namespace Game
 				Console.WriteLine("FIX ME: BuildMechanismJob data was null");
 				return;
 			}
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			if (this.AreComponentsGathered())
 			{
 				Fortress fortress = GnomanEmpire.Instance.Fortress;
@@ -211,19 +210,19 @@ namespace Game
 			for (int i = 0; i < spriteIDs.Length; i++)
 			{
 				SpriteDesc spriteDesc = spriteIDs[i];
-				string text = spriteDesc.SpriteID;
+				string spriteID = spriteDesc.SpriteID;
 				// Rotating constructions add a suffix for the orientation to each sprite ID.
 				if (constructionDef.Rotates)
 				{
-					text += GnomanEmpire.Instance.Camera.RotationSpriteSuffix(buildMechanismJobData.Orientation);
+					spriteID += GnomanEmpire.Instance.Camera.RotationSpriteSuffix(buildMechanismJobData.Orientation);
 				}
-				entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(text), pos, color);
+				entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteID), pos, color);
 			}
 		}
 		public override void ShowUI()
 		{
-			InGameHUD hUD = GnomanEmpire.Instance.GuiManager.HUD;
-			hUD.ShowWindow(new ViewBuildJobUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
+			InGameHUD hud = GnomanEmpire.Instance.GuiManager.HUD;
+			hud.ShowWindow(new ViewBuildJobUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
 		}
 		private BuildMechanismJobData BuildMechanismJobData
 		{

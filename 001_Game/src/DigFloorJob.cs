@@ -11,7 +11,7 @@ namespace Game
     /// </summary>
     public sealed class DigFloorJob : OrderedJob
     {
-        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, 10f, 0, null, true)
+        public DigFloorJob(Vector3 position) : base(JobType.DigHole, position, true, JobConstants.JOB_AVERAGE_AMT, JobConstants.JOB_AVERAGE_TIME, null, true)
         {
             this.mAttributeUsed = CharacterAttributeType.Count;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
@@ -59,7 +59,6 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell a = map.GetCell(base.Position);
             // A cell that has gained a wall or a designation since the job was made is left as it
@@ -80,7 +79,7 @@ namespace Game
             {
                 if (cell.HasNaturalWall())
                 {
-                    Item item = map.RemoveWall(cellPos, true);
+                    map.RemoveWall(cellPos, true);
                 }
                 else if (cell.HasEmbeddedWall())
                 {
@@ -114,19 +113,19 @@ namespace Game
             }
             // In adjacent mode the worker is beside the hole, so the item made from the floor is
             // brought to the worker and added to the fortress stores.
-            Item item2 = map.RemoveFloor(this.Position, this.mAdjacent == false);
-            if ((item2 != null) && this.mAdjacent)
+            Item floorItem = map.RemoveFloor(this.Position, this.mAdjacent == false);
+            if ((floorItem != null) && this.mAdjacent)
             {
                 // An item held in a parent is moved through that parent, so the two stay together.
-                if (item2.Parent != null)
+                if (floorItem.Parent != null)
                 {
-                    item2.Parent.MoveTo(character.Position, true);
+                    floorItem.Parent.MoveTo(character.Position, true);
                 }
                 else
                 {
-                    item2.MoveTo(character.Position, true);
+                    floorItem.MoveTo(character.Position, true);
                 }
-                GnomanEmpire.Instance.Fortress.AddItem(item2);
+                GnomanEmpire.Instance.Fortress.AddItem(floorItem);
             }
             // Experience grows with difficulty: at the base difficulty of 10 the attribute gain is
             // 5.

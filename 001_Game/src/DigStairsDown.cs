@@ -102,7 +102,6 @@ namespace Game
         {
             base.Complete(character);
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
@@ -111,7 +110,7 @@ namespace Game
                 // remove any tile from this cell
                 if (mapCell.HasNaturalWall() == true)
                 {
-                    Item tile = map.RemoveWall(Position, true);
+                    map.RemoveWall(Position, true);
                 }
                 else if (mapCell.EmbeddedWall is ConstructedTerrain)
                 {
@@ -176,7 +175,7 @@ namespace Game
 
                 // Character is used here without a null check, so this job requires a worker to
                 // complete it.
-                character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
+                character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                 this.IncreaseSkills(character);
             }
         }

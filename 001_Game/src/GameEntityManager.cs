@@ -37,7 +37,7 @@ namespace Game
 
         public GameEntityManager()
         {
-            this.mNextID = (uint)1;
+            this.mNextID = 1;
             this.mAddEntityList = new List<GameEntity>();
             this.mUpdateList = new List<GameEntity>();
             this.mAddUpdateList = new List<GameEntity>();
@@ -369,7 +369,7 @@ namespace Game
             {
                 // The type tag must come first so GetDerrivedEntityFromFile can choose the
                 // constructor before reading the body.
-                writer.Write((Int32)iEnt.Value.TypeID());
+                writer.Write(iEnt.Value.TypeID());
                 iEnt.Value.Serialize(writer);
             }
 
@@ -534,7 +534,7 @@ namespace Game
         /// <param name="gameEnt"></param>
         public void RemoveFromMoveList(GameEntity gameEnt)
         {
-            bool rem = this.mMoveList.Remove(gameEnt);
+            this.mMoveList.Remove(gameEnt);
         }
 
         public void AddToSerializationFinishedCallback(GameEntity gameEnt)
@@ -556,7 +556,7 @@ namespace Game
                 gameEnt.PrepareForDeletion(true);
                 this.mDeleteEntityList.Add(gameEnt);
 
-                bool rem = this.mAddUpdateList.Remove(gameEnt);
+                this.mAddUpdateList.Remove(gameEnt);
             }
         }
 
@@ -584,7 +584,7 @@ namespace Game
         {
             // Returns null for an ID that is unknown or already removed.
             GameEntity ent = null;
-            bool contains = this.mContainer.TryGetValue(id, out ent);
+            this.mContainer.TryGetValue(id, out ent);
             return ent;
         }
 
@@ -659,7 +659,7 @@ namespace Game
         {
             foreach (GameEntity ent in this.mRemoveUpdateList)
             {
-                bool rem = this.mUpdateList.Remove(ent);
+                this.mUpdateList.Remove(ent);
             }
 
             this.mRemoveUpdateList.Clear();
@@ -772,24 +772,24 @@ namespace Game
             // This is a fixed step of roughly one 60 Hz frame. Liquids settle as if that much time
             // passed on each pass.
             float dt = 0.016f;
-            int num = 128;
+            int liquidCount = 128;
             // Each pass counts liquids starting from 2, so passes repeat until no more than 18
             // liquid entities are still on the update list. With 128 the first test always passes,
             // so at least one pass runs. If liquids never leave the update list, this never
             // returns.
-            while (num > 20)
+            while (liquidCount > 20)
             {
                 // Runs the same add, update-list, move, remove and delete phases as Update, but
                 // only Liquid entities get Update calls. Other entities wait until normal ticks
                 // resume.
                 AddEntities();
                 UpdateUpdateList();
-                num = 2;
+                liquidCount = 2;
                 foreach (GameEntity e in this.mUpdateList)
                 {
                     if (e is Liquid && e.IsValid())
                     {
-                        num++;
+                        liquidCount++;
                         e.Update(dt);
                     }
                 }

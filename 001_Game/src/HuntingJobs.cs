@@ -56,7 +56,7 @@ namespace Game
             // Components are read back from the save in the same order and width that Serialize
             // writes them: X, Y, Z as 32-bit ints. Any fractional part of the position is lost, so
             // a job at (3.6, 2, 1) reloads at (3, 2, 1).
-            this.mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), (float)reader.ReadInt32());
+            this.mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
         }
 
         public override void Serialize(System.IO.BinaryWriter writer)
@@ -125,7 +125,7 @@ namespace Game
             }
 
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(this.ComponentPosition);
+            GnomanEmpire.Instance.Map.GetCell(this.ComponentPosition);
 
             if (this.AreComponentsGathered() == true)
             {
@@ -222,7 +222,7 @@ namespace Game
 
             ButcherShop butcherShop = GnomanEmpire.Instance.EntityManager.Entity(data.WorkshopID) as ButcherShop;
             // The shop is told so it can release the animal it had queued for this job.
-            bool foundAnimal = butcherShop.CancelingButcherLiveAnimalJob(this);
+            butcherShop.CancelingButcherLiveAnimalJob(this);
         }
 
         public override void Complete( Character character )
