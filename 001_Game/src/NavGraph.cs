@@ -955,21 +955,21 @@ namespace Game
             int bottom = biggest.Area.Bottom;
             int level = biggest.Level;
 
-            List<NavGraphNode> bigGuys = new List<NavGraphNode>();
+            List<NavGraphNode> mergedNodes = new List<NavGraphNode>();
 
             while (true)
             {
-                List<NavGraphNode> containedBig = new List<NavGraphNode>();
+                List<NavGraphNode> foundNodes = new List<NavGraphNode>();
 
-                bool big = CleanupMergeAreaBigLuck(ref left, ref right, ref top, ref bottom, level, ref containedBig);
+                bool grew = CleanupMergeAreaGrow(ref left, ref right, ref top, ref bottom, level, ref foundNodes);
 
-                if (!big)
+                if (!grew)
                     break;
 
-                foreach (var n in containedBig)
+                foreach (var n in foundNodes)
                 {
-                    if (!bigGuys.Contains(n))
-                        bigGuys.Add(n);
+                    if (!mergedNodes.Contains(n))
+                        mergedNodes.Add(n);
                 }
             }
 
@@ -979,11 +979,11 @@ namespace Game
             if (mergeArea == biggest.Area)
                 return false;
 
-            bigGuys.Add(biggest);
+            mergedNodes.Add(biggest);
 
             // Nodes the box only partly covered make the box bigger, so the whole of each node is
             // cleared and rebuilt.
-            foreach (var n in bigGuys)
+            foreach (var n in mergedNodes)
             {
                 if (n.Area.Left < left)
                     left = n.Area.Left;
@@ -1025,39 +1025,39 @@ namespace Game
         /// <summary>
         /// Tries to add a column on the right, then on the left. Each column must come with a row
         /// added below, or else above, and every new cell must be walkable. On failure the bounds
-        /// are put back and newGuys is emptied.
+        /// are put back and foundNodes is emptied.
         /// </summary>
-        private bool CleanupMergeAreaBigLuck(ref int left, ref int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> newGuys)
+        private bool CleanupMergeAreaGrow(ref int left, ref int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             int tempLeft = left;
             int tempRight = right;
 
             // Grow one column to the right together with one row below or above
             right = right + 1;
-            if (CleanupMergeAreaBigLuckCheckTopToBottomRight(right, top, bottom, level, ref newGuys))
+            if (CleanupMergeAreaCheckTopToBottomRight(right, top, bottom, level, ref foundNodes))
             {
-                if (CleanupMergeAreaBigLuckGrowVertical(left, right, ref top, ref bottom, level, ref newGuys))
+                if (CleanupMergeAreaGrowVertical(left, right, ref top, ref bottom, level, ref foundNodes))
                     return true;
             }
 
             right = tempRight;
-            newGuys.Clear();
+            foundNodes.Clear();
 
             // Otherwise grow one column to the left together with one row below or above
             left = left - 1;
-            if (CleanupMergeAreaBigLuckCheckTopToBottomLeft(left, top, bottom, level, ref newGuys))
+            if (CleanupMergeAreaCheckTopToBottomLeft(left, top, bottom, level, ref foundNodes))
             {
-                if (CleanupMergeAreaBigLuckGrowVertical(left, right, ref top, ref bottom, level, ref newGuys))
+                if (CleanupMergeAreaGrowVertical(left, right, ref top, ref bottom, level, ref foundNodes))
                     return true;
             }
 
             left = tempLeft;
-            newGuys.Clear();
+            foundNodes.Clear();
 
             return false;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckTopToBottomLeft(int left, int top, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckTopToBottomLeft(int left, int top, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = top; i <= bottom; ++i)
@@ -1070,15 +1070,15 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckTopToBottomRight(int right, int top, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckTopToBottomRight(int right, int top, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = top; i <= bottom; ++i)
@@ -1091,8 +1091,8 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
@@ -1103,16 +1103,16 @@ namespace Game
         /// Tries to grow bottom, then top. Bounds that fail are put back, so on failure the caller
         /// keeps its old top and bottom.
         /// </summary>
-        private bool CleanupMergeAreaBigLuckGrowVertical(int left, int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> newGuys)
+        private bool CleanupMergeAreaGrowVertical(int left, int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             bottom = bottom + 1;
-            if (!CleanupMergeAreaBigLuckCheckLeftToRightBottom(left, right, bottom, level, ref newGuys))
+            if (!CleanupMergeAreaCheckLeftToRightBottom(left, right, bottom, level, ref foundNodes))
             {
                 bottom = bottom - 1;
-                newGuys.Clear();
+                foundNodes.Clear();
 
                 top = top - 1;
-                if (!CleanupMergeAreaBigLuckCheckLeftToRightTop(left, right, top, level, ref newGuys))
+                if (!CleanupMergeAreaCheckLeftToRightTop(left, right, top, level, ref foundNodes))
                 {
                     top = top + 1;
                     return false;
@@ -1122,7 +1122,7 @@ namespace Game
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckLeftToRightTop(int left, int right, int top, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckLeftToRightTop(int left, int right, int top, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = left; i <= right; ++i)
@@ -1135,15 +1135,15 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckLeftToRightBottom(int left, int right, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckLeftToRightBottom(int left, int right, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = left; i <= right; ++i)
@@ -1156,8 +1156,8 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
@@ -1364,37 +1364,37 @@ namespace Game
         /// <summary>
         /// Breadth-first walk from node that sets id on every node it reaches through links. A node
         /// that already has id is not walked through, so a region that already has that ID stops
-        /// the walk. haset holds the nodes waiting in the queue and doned the nodes already
+        /// the walk. queued holds the nodes waiting in the queue and visited the nodes already
         /// visited, so each node is handled once even in cycles.
         /// </summary>
         private void ReplaceIDsConnected(NavGraphNode node, uint id)
         {
-            LinkedList<NavGraphNode> liifo = new LinkedList<NavGraphNode>();
-            HashSet<NavGraphNode> haset = new HashSet<NavGraphNode>();
-            HashSet<NavGraphNode> doned = new HashSet<NavGraphNode>();
+            LinkedList<NavGraphNode> queue = new LinkedList<NavGraphNode>();
+            HashSet<NavGraphNode> queued = new HashSet<NavGraphNode>();
+            HashSet<NavGraphNode> visited = new HashSet<NavGraphNode>();
 
-            LinkedListNode<NavGraphNode> current = liifo.AddFirst(node);
-            bool hAdd = haset.Add(node);
+            LinkedListNode<NavGraphNode> current = queue.AddFirst(node);
+            bool hAdd = queued.Add(node);
 
-            while (liifo.Count > 0)
+            while (queue.Count > 0)
             {
-                NavGraphNode gni = liifo.First();
-                liifo.RemoveFirst();
-                bool hRemove = haset.Remove(gni);
-                bool dAdd = doned.Add(gni);
+                NavGraphNode next = queue.First();
+                queue.RemoveFirst();
+                bool hRemove = queued.Remove(next);
+                bool dAdd = visited.Add(next);
 
-                gni.NavGraphID = id;
+                next.NavGraphID = id;
 
-                foreach (var cn in gni.Connections)
+                foreach (var neighbour in next.Connections)
                 {
-                    if (cn.NavGraphID != id)
+                    if (neighbour.NavGraphID != id)
                     {
-                        if (!haset.Contains(cn))
+                        if (!queued.Contains(neighbour))
                         {
-                            if (!doned.Contains(cn))
+                            if (!visited.Contains(neighbour))
                             {
-                                LinkedListNode<NavGraphNode> llnLast = liifo.AddLast(cn);
-                                bool hadd = haset.Add(cn);
+                                LinkedListNode<NavGraphNode> llnLast = queue.AddLast(neighbour);
+                                bool hadd = queued.Add(neighbour);
                             }
                         }
                     }
