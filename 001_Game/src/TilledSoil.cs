@@ -95,14 +95,14 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(position);
             Color color = defs.MaterialDef(mapCell.Floor).ConvertColor(mapCell.LightLevel);
-            Vector2 zero = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
+            Vector2 screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
             GameEntityManager entMan = GnomanEmpire.Instance.EntityManager;
             // Decayed soil draws no tilled sprite but still draws any seed still growing in it.
             if (!Decayed)
             {
                 foreach (SpriteDesc desc in GnomanEmpire.Instance.GameDefs.DesignationSettings.TilledSoilSprite)
                 {
-                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(desc.SpriteID), zero, color);
+                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(desc.SpriteID), screenPos, color);
                 }
             }
             if (mPlantedSeed != null)
@@ -110,7 +110,7 @@ namespace Game
                 Color tintColor = Darken(SpriteDef.NoTintColor, mapCell.LightLevel);
                 foreach (SpriteDesc desc in mPlantedSeed.ItemDef.StateSprites["growing"])
                 {
-                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(desc.GetSpriteID(mPlantedSeed.MaterialID)), zero, tintColor);
+                    entMan.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(desc.GetSpriteID(mPlantedSeed.MaterialID)), screenPos, tintColor);
                 }
             }
             base.Draw(spriteBatch, position);
