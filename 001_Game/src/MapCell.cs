@@ -158,11 +158,11 @@ namespace Game
             // A plain "as" cast means an ID that resolves to something other than an Axle loads as
             // no axle. The same applies to the ramp and liquid reads below.
             this.axle = (entityManager.Entity(reader.ReadUInt32()) as Axle);
-            int num = reader.ReadInt32();
-            this.objects = new List<GameEntity>(num);
+            int count = reader.ReadInt32();
+            this.objects = new List<GameEntity>(count);
             // Every object ID must be consumed even when the lookup fails, or the stream would go
             // out of step. Unresolved objects are simply left out of the list.
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 GameEntity gameEntity = entityManager.Entity(reader.ReadUInt32());
                 if (gameEntity != null)
@@ -170,9 +170,9 @@ namespace Game
                     this.objects.Add(gameEntity);
                 }
             }
-            num = reader.ReadInt32();
-            this.characters = new List<Character>(num);
-            for (int j = 0; j < num; j++)
+            count = reader.ReadInt32();
+            this.characters = new List<Character>(count);
+            for (int j = 0; j < count; j++)
             {
                 // Unlike the objects loop, there is no null filter here, so an unresolved
                 // character ID adds a null entry to the list.
@@ -952,8 +952,8 @@ namespace Game
                 if (map.ShowDarkness && !this.AreEnemiesVisible() && !this.BlocksLOS())
                 {
                     TerrainSettings terrainSettings = gameDefs.TerrainSettings;
-                    Vector2 position2 = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
-                    entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(terrainSettings.DarknessIndicatorSpriteID), position2, terrainSettings.DarknessIndicatorColor);
+                    Vector2 screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
+                    entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(terrainSettings.DarknessIndicatorSpriteID), screenPos, terrainSettings.DarknessIndicatorColor);
                 }
                 if (this.embeddedWall != null)
                 {

@@ -517,9 +517,9 @@ namespace Game
             // layout.
             Vector3 adjacency = Position - mechanism.Position;
             bool found = false ;
-            foreach (Vector3 vector in connections)
+            foreach (Vector3 connection in connections)
             {
-                if (vector == adjacency)
+                if (connection == adjacency)
                 {
                     found = true;
                     break;

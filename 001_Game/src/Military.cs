@@ -43,37 +43,37 @@ namespace Game
         /// <param name="reader"></param>
         public Military(BinaryReader reader)
         {
-            int num = reader.ReadInt32();
-            m_uniforms = new List<Uniform>(num);
-            for (int i = 0; i < num; i++)
+            int count = reader.ReadInt32();
+            m_uniforms = new List<Uniform>(count);
+            for (int i = 0; i < count; i++)
             {
                 m_uniforms.Add(new Uniform(reader));
             }
 
-            num = reader.ReadInt32();
-            m_positions = new List<SquadPosition>(num);
-            for (int i = 0; i < num; i++)
+            count = reader.ReadInt32();
+            m_positions = new List<SquadPosition>(count);
+            for (int i = 0; i < count; i++)
             {
                 m_positions.Add(new SquadPosition(reader, this));
             }
 
-            num = reader.ReadInt32();
-            m_formations = new List<Formation>(num);
-            for (int i = 0; i < num; i++)
+            count = reader.ReadInt32();
+            m_formations = new List<Formation>(count);
+            for (int i = 0; i < count; i++)
             {
                 m_formations.Add(new Formation(reader, this));
             }
 
-            num = reader.ReadInt32();
-            m_guardStations = new List<GuardStation>(num);
-            for (int i = 0; i < num; i++)
+            count = reader.ReadInt32();
+            m_guardStations = new List<GuardStation>(count);
+            for (int i = 0; i < count; i++)
             {
                 m_guardStations.Add(new GuardStation(reader));
             }
 
-            num = reader.ReadInt32();
-            m_patrolRoutes = new List<PatrolRoute>(num);
-            for (int i = 0; i < num; i++)
+            count = reader.ReadInt32();
+            m_patrolRoutes = new List<PatrolRoute>(count);
+            for (int i = 0; i < count; i++)
             {
                 m_patrolRoutes.Add(new PatrolRoute(reader));
             }
@@ -83,9 +83,9 @@ namespace Game
             // empty list.
             if (GnomanEmpire.Instance.LoadingSaveVersion >= 1023)
             {
-                num = reader.ReadInt32();
-                m_trainingStations = new List<TrainingStation>(num);
-                for (int i = 0; i < num; i++)
+                count = reader.ReadInt32();
+                m_trainingStations = new List<TrainingStation>(count);
+                for (int i = 0; i < count; i++)
                 {
                     m_trainingStations.Add(new TrainingStation(reader));
                 }
@@ -104,9 +104,9 @@ namespace Game
             // the stream.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 273)
             {
-                num = reader.ReadInt32();
-                enemies = new List<Character>(num);
-                for (int i = 0; i < num; i++)
+                count = reader.ReadInt32();
+                enemies = new List<Character>(count);
+                for (int i = 0; i < count; i++)
                 {
                     // Entity ids that no longer resolve to a Character are dropped, so the list
                     // can end up shorter than the count read from the stream.
@@ -125,9 +125,9 @@ namespace Game
                 if (GnomanEmpire.Instance.LoadingSaveVersion < 274)
                 {
                     //273 was saved with old version
-                    num = reader.ReadInt32();
-                    civs = new List<Character>(num);
-                    for (int i = 0; i < num; i++)
+                    count = reader.ReadInt32();
+                    civs = new List<Character>(count);
+                    for (int i = 0; i < count; i++)
                     {
                         Character civ = entityManager.Entity(reader.ReadUInt32()) as Character;
                         if (civ != null)
@@ -138,9 +138,9 @@ namespace Game
                 }
             }
 
-            num = reader.ReadInt32();
-            m_squads = new List<Squad>(num);
-            for (int i = 0; i < num; i++)
+            count = reader.ReadInt32();
+            m_squads = new List<Squad>(count);
+            for (int i = 0; i < count; i++)
             {
                 Squad squad = new Squad(reader, this);
                 m_squads.Add(squad);
@@ -441,23 +441,23 @@ namespace Game
                 // anything else that checks LoadingSaveVersion later sees the version of the
                 // imported file.
                 GnomanEmpire.Instance.LoadingSaveVersion = reader.ReadUInt32();
-                int num = reader.ReadInt32();
-                m_uniforms = new List<Uniform>(num);
-                for (int i = 0; i < num; i++)
+                int count = reader.ReadInt32();
+                m_uniforms = new List<Uniform>(count);
+                for (int i = 0; i < count; i++)
                 {
                     m_uniforms.Add(new Uniform(reader));
                 }
 
-                num = reader.ReadInt32();
-                m_positions = new List<SquadPosition>(num);
-                for (int i = 0; i < num; i++)
+                count = reader.ReadInt32();
+                m_positions = new List<SquadPosition>(count);
+                for (int i = 0; i < count; i++)
                 {
                     m_positions.Add(new SquadPosition(reader, this));
                 }
 
-                num = reader.ReadInt32();
-                m_formations = new List<Formation>(num);
-                for (int i = 0; i < num; i++)
+                count = reader.ReadInt32();
+                m_formations = new List<Formation>(count);
+                for (int i = 0; i < count; i++)
                 {
                     m_formations.Add(new Formation(reader, this));
                 }

@@ -60,13 +60,13 @@ namespace Game
         public static int CurrentShift()
         {
             float secondVal = GnomanEmpire.Instance.Region.Time.Value;
-            float num2 = secondVal / 3600f;
-            float num3 = num2 * 24f;
-            if ((num3 >= 4f) && (num3 < 14f))
+            float dayFraction = secondVal / 3600f;
+            float hour = dayFraction * 24f;
+            if ((hour >= 4f) && (hour < 14f))
             {
                 return 1;
             }
-            if ((num3 >= 14f) && (num3 < 20f))
+            if ((hour >= 14f) && (hour < 20f))
             {
                 return 2;
             }

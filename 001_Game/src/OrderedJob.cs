@@ -82,10 +82,10 @@ namespace Game
             // Acts as the "nothing found" ceiling; only a neighbour priority below it changes this
             // job.
             uint priority = 0x80000000;
-            foreach (Vector3 vector in vectorArray)
+            foreach (Vector3 offset in vectorArray)
             {
                 MapCell cell;
-                Vector3 position = this.mPosition + vector;
+                Vector3 position = this.mPosition + offset;
                 if ((cell = map.GetCell(position)) == null)
                 {
                     continue;
@@ -95,34 +95,34 @@ namespace Game
                 {
                     continue;
                 }
-                bool flag = false;
+                bool neighbourHasSameJob = false;
                 if (cell.ProposedJob != null)
                 {
                     if (cell.ProposedJob.Type == this.Type)
                     {
-                        flag = true;
+                        neighbourHasSameJob = true;
                     }
                     else if (cell.ProposedJob.Type == JobType.BuildWallFloor)
                     {
                         BuildWallFloorJob job = cell.ProposedJob as BuildWallFloorJob;
                         if (job.CurrentJobType == this.Type)
                         {
-                            flag = true;
+                            neighbourHasSameJob = true;
                         }
                     }
                 }
                 // A neighbour holding a job of the same type, direct or through a wall/floor build
                 // job, fixes this job at 0x80000001 and stops the scan, so a neighbour's lower
                 // priority is never taken over through that path.
-                if (flag)
+                if (neighbourHasSameJob)
                 {
                     this.setPriority(0x80000001, ignoreNeighbors);
                     return;
                 }
-                OrderedJob job2 = cell.ProposedJob as OrderedJob;
-                if (job2 != null && job2.Priority < priority)
+                OrderedJob proposedJob = cell.ProposedJob as OrderedJob;
+                if (proposedJob != null && proposedJob.Priority < priority)
                 {
-                    priority = job2.Priority;
+                    priority = proposedJob.Priority;
                 }
             }
             // With no usable neighbour the priority is left as it was. Otherwise it is one below
@@ -145,10 +145,10 @@ namespace Game
             HashSet<Vector3> set2 = new HashSet<Vector3>();
             LinkedList<Vector3> list = new LinkedList<Vector3>();
             // The starting job itself is never recomputed here, only cells reached from it.
-            foreach (Vector3 vector in vectorArray)
+            foreach (Vector3 offset in vectorArray)
             {
-                LinkedListNode<Vector3> node1 = list.AddFirst(this.mPosition + vector);
-                bool flag1 = set2.Add(this.mPosition + vector);
+                LinkedListNode<Vector3> node1 = list.AddFirst(this.mPosition + offset);
+                bool flag1 = set2.Add(this.mPosition + offset);
             }
             while (list.Count > 0)
             {
@@ -173,9 +173,9 @@ namespace Game
                     // ignoreNeighbors is true so each recompute does not start another pass of its
                     // own; this pass already takes care of the spread.
                     job.UpdatePriority(true);
-                    foreach (Vector3 vector2 in vectorArray)
+                    foreach (Vector3 offset in vectorArray)
                     {
-                        Vector3 position = job.Position + vector2;
+                        Vector3 position = job.Position + offset;
                         if (!set2.Contains(position) && !set.Contains(position))
                         {
                             LinkedListNode<Vector3> node3 = list.AddLast(position);

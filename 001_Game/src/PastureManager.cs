@@ -145,11 +145,11 @@ public sealed class PastureManager
 				// before the job is kept.
 				if (character.CanReach(position, A.ConstantPool.GetInt32(67368) != 0))
 				{
-					Character character2 = current.FindUnpasturedAnimal(character);
-					if (character2 != null)
+					Character animal = current.FindUnpasturedAnimal(character);
+					if (animal != null)
 					{
-						PastureAnimalJob pastureAnimalJob = new PastureAnimalJob(position, character2, A.ConstantPool.GetSingle(67372), A.ConstantPool.GetInt32(67376));
-						if (character2.CanReach(pastureAnimalJob.Position, A.ConstantPool.GetInt32(67380) != 0) && pastureAnimalJob.PathTo(character))
+						PastureAnimalJob pastureAnimalJob = new PastureAnimalJob(position, animal, A.ConstantPool.GetSingle(67372), A.ConstantPool.GetInt32(67376));
+						if (animal.CanReach(pastureAnimalJob.Position, A.ConstantPool.GetInt32(67380) != 0) && pastureAnimalJob.PathTo(character))
 						{
 							return pastureAnimalJob;
 						}
@@ -178,10 +178,10 @@ public sealed class PastureManager
 		{
 			if (!current.Suspended)
 			{
-				Character character2 = current.FindFarmableAnimal();
-				if (character2 != null)
+				Character animal = current.FindFarmableAnimal();
+				if (animal != null)
 				{
-					FarmAnimalJob farmAnimalJob = new FarmAnimalJob(character2.Position, character2, A.ConstantPool.GetSingle(67384), A.ConstantPool.GetInt32(67388));
+					FarmAnimalJob farmAnimalJob = new FarmAnimalJob(animal.Position, animal, A.ConstantPool.GetSingle(67384), A.ConstantPool.GetInt32(67388));
 					if (farmAnimalJob.PathTo(character))
 					{
 						return farmAnimalJob;

@@ -22,10 +22,10 @@ namespace Game
             Map mmap = GnomanEmpire.Instance.Map;
             // Every waypoint cell is marked with this route as its designation, in the order
             // given.
-            foreach (Vector3 vector in waypoints)
+            foreach (Vector3 waypoint in waypoints)
             {
-                this.mPath.Add(vector);
-                mmap.GetCell(vector).Designation = this;
+                this.mPath.Add(waypoint);
+                mmap.GetCell(waypoint).Designation = this;
             }
             this.mLoop = true;
             // Each shift keeps its own position on the path, so the three squads advance
@@ -110,9 +110,9 @@ namespace Game
             Map mmap = GnomanEmpire.Instance.Map;
             // A cell's designation is cleared only while it still points at this route, so cells
             // taken over by another designation are left alone.
-            foreach (Vector3 vector in this.mPath)
+            foreach (Vector3 waypoint in this.mPath)
             {
-                MapCell cell = mmap.GetCell(vector);
+                MapCell cell = mmap.GetCell(waypoint);
                 if (cell.Designation == this)
                 {
                     cell.Designation = null;
@@ -137,11 +137,11 @@ namespace Game
         {
             base.Serialize(writer);
             writer.Write(this.mPath.Count);
-            foreach (Vector3 vector in this.mPath)
+            foreach (Vector3 waypoint in this.mPath)
             {
-                writer.Write(vector.X);
-                writer.Write(vector.Y);
-                writer.Write(vector.Z);
+                writer.Write(waypoint.X);
+                writer.Write(waypoint.Y);
+                writer.Write(waypoint.Z);
             }
             writer.Write(this.mLoop);
             PatrolRouteStatus[] mPatrolStatus = this.mPatrolStatus;

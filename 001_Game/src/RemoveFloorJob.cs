@@ -82,12 +82,12 @@ namespace Game
 			MapCell mapCell = map.GetCell(Position);
 			for (int i = 0; i < mapCell.Characters.Count; i++)
 			{
-				Character character2 = mapCell.Characters[i];
-				if (character2.Pathfinder.Pathing)
+				Character occupant = mapCell.Characters[i];
+				if (occupant.Pathfinder.Pathing)
 				{
 					return false;
 				}
-				character2.MoveTo(character.Position, true);
+				occupant.MoveTo(character.Position, true);
 			}
 			return base.Progress(character, dt);
 		}

@@ -23,16 +23,16 @@ namespace Game
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             // Difficulty scales with the hardness of the current floor plus any constructed floor
             // embedded in it.
-            float num = gameDefs.MaterialDef(cell.Floor).Strength;
+            float strength = gameDefs.MaterialDef(cell.Floor).Strength;
             if (cell.HasEmbeddedFloor())
             {
                 ConstructedTerrain constructedTerrain = cell.EmbeddedFloor as ConstructedTerrain;
                 if (constructedTerrain != null)
                 {
-                    num += gameDefs.MaterialDef(constructedTerrain.MaterialID).Strength;
+                    strength += gameDefs.MaterialDef(constructedTerrain.MaterialID).Strength;
                 }
             }
-            this.mDifficulty *= num;
+            this.mDifficulty *= strength;
         }
 
         /// <summary>
@@ -74,11 +74,11 @@ namespace Game
             if (cell.HasNaturalFloor())
             {
                 Item item = null;
-                string text = gameDefs.MaterialFromIndex(cell.Floor);
-                string text2 = gameDefs.ItemSettings.MaterialTypeToItemID(gameDefs.MaterialDef(text).Type);
-                if (text2 != null)
+                string materialID = gameDefs.MaterialFromIndex(cell.Floor);
+                string itemID = gameDefs.ItemSettings.MaterialTypeToItemID(gameDefs.MaterialDef(materialID).Type);
+                if (itemID != null)
                 {
-                    item = new Item(character.Position, text2, text);
+                    item = new Item(character.Position, itemID, materialID);
                     GnomanEmpire.Instance.Fortress.CreateItem(item);
                 }
                 // Natural floor is set to air before the new floor goes in; debris is dropped only
@@ -100,10 +100,10 @@ namespace Game
                 }
             }
             Fortress fortress = GnomanEmpire.Instance.Fortress;
-            foreach (Item item2 in this.ClaimedComponents)
+            foreach (Item component in this.ClaimedComponents)
             {
-                item2.Cell().RemoveObject(item2);
-                fortress.RemoveItem(item2);
+                component.Cell().RemoveObject(component);
+                fortress.RemoveItem(component);
             }
             ConstructionSettings constructionSettings = gameDefs.ConstructionSettings;
 
@@ -112,9 +112,9 @@ namespace Game
                 // Natural-terrain constructions take the material of the first claimed component,
                 // so at least one component is needed.
                 cell.Floor = gameDefs.IndexOfMaterial(this.ClaimedComponents[0].MaterialID);
-                foreach (Item item3 in this.ClaimedComponents)
+                foreach (Item component in this.ClaimedComponents)
                 {
-                    item3.Destroy();
+                    component.Destroy();
                 }
             }
             else
@@ -135,13 +135,13 @@ namespace Game
             this.IncreaseSkills(character);
             // Coordinates are truncated to whole tiles, so the cell directly above at Z+1 is
             // addressed exactly.
-            Vector3 vector = new Vector3((float)((int)this.Position.X), (float)((int)this.Position.Y), (float)((int)this.Position.Z + 1));
-            MapCell cell2 = map.GetCell(vector);
+            Vector3 above = new Vector3((float)((int)this.Position.X), (float)((int)this.Position.Y), (float)((int)this.Position.Z + 1));
+            MapCell cellAbove = map.GetCell(above);
             // A ramp is removed only if it sits at exactly this position, not merely if it
             // overlaps the cell above.
-            if (cell2 != null && cell2.HasRamp() && cell2.Ramp.Position == vector)
+            if (cellAbove != null && cellAbove.HasRamp() && cellAbove.Ramp.Position == above)
             {
-                cell2.Ramp.Deconstruct();
+                cellAbove.Ramp.Deconstruct();
             }
         }
 
@@ -149,7 +149,7 @@ namespace Game
         {
             Camera camera = GnomanEmpire.Instance.Camera;
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-            Vector2 vector = camera.MapIndexToScreenCoords(position);
+            Vector2 screenPos = camera.MapIndexToScreenCoords(position);
             Color color = (this.Claimed ? new Color(0, 255, 0, 128) : new Color(255, 165, 0, 128));
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             ConstructionDef constructionDef = gameDefs.ConstructionDef(this.BuildData().ConstructionID);
@@ -157,7 +157,7 @@ namespace Game
             for (int i = 0; i < spriteIDs.Length; i++)
             {
                 SpriteDesc spriteDesc = spriteIDs[i];
-                entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), vector, color);
+                entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), screenPos, color);
             }
         }
 

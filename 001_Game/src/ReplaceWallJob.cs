@@ -23,16 +23,16 @@ namespace Game
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             // Difficulty scales with the hardness of the wall being replaced, plus the hardness of
             // any constructed wall embedded in the cell.
-            float num = gameDefs.MaterialDef(cell.Wall).Strength;
+            float strength = gameDefs.MaterialDef(cell.Wall).Strength;
             if (cell.HasEmbeddedWall())
             {
                 ConstructedTerrain constructedTerrain = cell.EmbeddedWall as ConstructedTerrain;
                 if (constructedTerrain != null)
                 {
-                    num += gameDefs.MaterialDef(constructedTerrain.MaterialID).Strength;
+                    strength += gameDefs.MaterialDef(constructedTerrain.MaterialID).Strength;
                 }
             }
-            this.mDifficulty *= num;
+            this.mDifficulty *= strength;
         }
 
         /// <summary>
@@ -79,14 +79,14 @@ namespace Game
             // Delete walls
             if (cell.HasNaturalWall())
             {
-                string text = gameDefs.MaterialFromIndex(cell.Wall);
+                string materialID = gameDefs.MaterialFromIndex(cell.Wall);
                 Item item = null;
                 // Material types with no mapped item ID yield no debris, yet the wall is still
                 // cleared to air.
-                string text2 = gameDefs.ItemSettings.MaterialTypeToItemID(gameDefs.MaterialDef(text).Type);
-                if (text2 != null)
+                string itemID = gameDefs.ItemSettings.MaterialTypeToItemID(gameDefs.MaterialDef(materialID).Type);
+                if (itemID != null)
                 {
-                    item = new Item(character.Position, text2, text);
+                    item = new Item(character.Position, itemID, materialID);
                     GnomanEmpire.Instance.Fortress.CreateItem(item);
                 }
                 cell.Wall = gameDefs.IndexOfMaterial(gameDefs.TerrainSettings.AirMaterialID);
@@ -104,10 +104,10 @@ namespace Game
             Fortress fortress = GnomanEmpire.Instance.Fortress;
             // Components leave both their cell and the fortress stock before they are turned into
             // terrain or handed to the new entity.
-            foreach (Item item2 in this.ClaimedComponents)
+            foreach (Item component in this.ClaimedComponents)
             {
-                item2.Cell().RemoveObject(item2);
-                fortress.RemoveItem(item2);
+                component.Cell().RemoveObject(component);
+                fortress.RemoveItem(component);
             }
             ConstructionSettings constructionSettings = gameDefs.ConstructionSettings;
 
@@ -116,9 +116,9 @@ namespace Game
                 // Natural-terrain constructions take the material of the first claimed component
                 // only, so the list must not be empty here.
                 cell.Wall = gameDefs.IndexOfMaterial(this.ClaimedComponents[0].MaterialID);
-                foreach (Item item3 in this.ClaimedComponents)
+                foreach (Item component in this.ClaimedComponents)
                 {
-                    item3.Destroy();
+                    component.Destroy();
                 }
             }
             else
@@ -138,7 +138,7 @@ namespace Game
         {
             Camera camera = GnomanEmpire.Instance.Camera;
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
-            Vector2 vector = camera.MapIndexToScreenCoords(position);
+            Vector2 screenPos = camera.MapIndexToScreenCoords(position);
             // Claimed jobs are tinted translucent green and unclaimed ones translucent orange.
             Color color = (this.Claimed ? new Color(0, 255, 0, 128) : new Color(255, 165, 0, 128));
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
@@ -147,7 +147,7 @@ namespace Game
             for (int i = 0; i < spriteIDs.Length; i++)
             {
                 SpriteDesc spriteDesc = spriteIDs[i];
-                entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), vector, color);
+                entityManager.DrawObjectIsoTile(spriteBatch, gameDefs.SpriteDef(spriteDesc.SpriteID), screenPos, color);
             }
         }
 

@@ -234,14 +234,14 @@ namespace Game
 
                 if (wep != null)
                 {
-                    uint num = wep.SmeltAmount;
+                    uint smeltAmount = wep.SmeltAmount;
                     Vector3 position = w.NewItemPos();
                     string material = smelt.MaterialID;
 
                     Random rand = GnomanEmpire.Instance.Rand;
                     // The output count is about a tenth of the smelt amount, spread by 20 percent;
                     // a SmeltAmount of 50 gives mean 5 and a roll from 4 to 6 inclusive.
-                    float mean = (float)num / 10.0f;
+                    float mean = (float)smeltAmount / 10.0f;
                     // Random.Next excludes its upper bound, hence the +1.
                     int rn = rand.Next((int)mean - (int)(mean * 0.2f), (int)(mean + 0.5f) + (int)(mean * 0.2f) + 1);
                     for (int i = 0; i < rn; ++i)

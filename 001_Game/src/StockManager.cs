@@ -841,14 +841,14 @@ namespace Game
                         }
                     }
 
-                    StockItemJob job3 = findStockItemJob( character, pile, itemID, materialID );
-                    while( job3 != null )
+                    StockItemJob stockJob = findStockItemJob( character, pile, itemID, materialID );
+                    while( stockJob != null )
                     {
                         // Items that turn into resource piles take the resource-pile route right
                         // away, ending batching.
-                        if( itemSettings.ConvertsToResourcePile( job3.ClaimedComponents[0].ItemID ) )
+                        if( itemSettings.ConvertsToResourcePile( stockJob.ClaimedComponents[0].ItemID ) )
                         {
-                            job = findStockResourcePileJob( character, job3 );
+                            job = findStockResourcePileJob( character, stockJob );
                             return job;
                         }
 
@@ -869,7 +869,7 @@ namespace Game
                                     if( storage == null || !storage.RequireSame )
                                         break;
 
-                                    JobComponent requiredItem = job3.RequiredComponents[0];
+                                    JobComponent requiredItem = stockJob.RequiredComponents[0];
                                     materialID = requiredItem.MaterialID;
                                     break;
                                 }
@@ -879,11 +879,11 @@ namespace Game
                         // here.
                         if( storage == null )
                         {
-                            return job3;
+                            return stockJob;
                         }
 
-                        job3.Claim( character );
-                        stockJobs.Add( job3 );
+                        stockJob.Claim( character );
+                        stockJobs.Add( stockJob );
 
                         if( itemDef != null )
                         {
@@ -901,7 +901,7 @@ namespace Game
                             break;
                         }
 
-                        job3 = findStockItemJob( character, pile, itemID, materialID );
+                        stockJob = findStockItemJob( character, pile, itemID, materialID );
                     }
                     if( breakWhile )
                         break;
@@ -988,15 +988,15 @@ namespace Game
                         if( item.Claimed )
                             continue;
 
-                        StockItemJob job2 = findStockItemJob( character, theirPile, item );
-                        if( job2 != null )
+                        StockItemJob stockJob = findStockItemJob( character, theirPile, item );
+                        if( stockJob != null )
                         {
                             // if you can pull a resource pile then we need to stop 
-                            if( itemSettings.ConvertsToResourcePile( job2.ClaimedComponents[0].ItemID ) )
+                            if( itemSettings.ConvertsToResourcePile( stockJob.ClaimedComponents[0].ItemID ) )
                             {
                                 // The whole material bucket is offered as merge candidates for the
                                 // resource pile.
-                                job = findStockResourcePileJob( character, job2, kvp2.Value );
+                                job = findStockResourcePileJob( character, stockJob, kvp2.Value );
                                 return true;
                             }
 
@@ -1021,8 +1021,8 @@ namespace Game
                                 }
                             }
 
-                            job2.Claim( character );
-                            stockJobs.Add( job2 );
+                            stockJob.Claim( character );
+                            stockJobs.Add( stockJob );
                             // Without a container one item makes a complete job, so stop after it.
                             if( storage == null )
                                 return true;
@@ -1127,12 +1127,12 @@ namespace Game
                         // not the pile entity itself.
                         Item claimedItem = isResourcePile ? (obj as ResourcePile).ContainedResources[0] : obj;
 
-                        StockItemJob job2 = findStockItemJob( character, pile, claimedItem );
-                        if( job2 != null )
+                        StockItemJob stockJob = findStockItemJob( character, pile, claimedItem );
+                        if( stockJob != null )
                         {
                             if( isResourcePile )
                             {
-                                item.ChildJob = findStockResourcePileJob( character, job2, cell.Objects );
+                                item.ChildJob = findStockResourcePileJob( character, stockJob, cell.Objects );
                                 return item;
                             }
 
@@ -1159,12 +1159,12 @@ namespace Game
                             }
                             if( storage == null )
                             {
-                                item.ChildJob = job2;
+                                item.ChildJob = stockJob;
                                 return item;
                             }
 
-                            job2.Claim( character );
-                            stockJobs.Add( job2 );
+                            stockJob.Claim( character );
+                            stockJobs.Add( stockJob );
                             if( itemDef != null )
                             {
                                 if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )

@@ -40,9 +40,9 @@ namespace Game
 		{
 			// Reads back in the order Serialize writes: base job state, a count, then each sub-job
 			// in list order.
-			int num = reader.ReadInt32();
-			this.mStockJobs = new List<StockItemJob>(num);
-			for (int i = A.ConstantPool.GetInt32(89320); i < num; i += A.ConstantPool.GetInt32(89324))
+			int count = reader.ReadInt32();
+			this.mStockJobs = new List<StockItemJob>(count);
+			for (int i = A.ConstantPool.GetInt32(89320); i < count; i += A.ConstantPool.GetInt32(89324))
 			{
 				this.mStockJobs.Add(new StockItemJob(reader));
 			}
@@ -65,17 +65,17 @@ namespace Game
 		public override void Validate()
 		{
 			base.Validate();
-			int num = A.ConstantPool.GetInt32(89224);
-			while (num < this.mStockJobs.Count)
+			int index = A.ConstantPool.GetInt32(89224);
+			while (index < this.mStockJobs.Count)
 			{
-				this.mStockJobs[num].Validate();
-				if (this.mStockJobs[num].ClaimedBy == null)
+				this.mStockJobs[index].Validate();
+				if (this.mStockJobs[index].ClaimedBy == null)
 				{
-					this.mStockJobs.RemoveAt(num);
+					this.mStockJobs.RemoveAt(index);
 				}
 				else
 				{
-					num += A.ConstantPool.GetInt32(89228);
+					index += A.ConstantPool.GetInt32(89228);
 				}
 			}
 			// With no sub-jobs left the bundle has nothing to do, so it clears itself.
@@ -122,14 +122,14 @@ namespace Game
 		private Item FindClosestComponent(Vector3 position)
 		{
 			Item result = null;
-			float num = A.ConstantPool.GetSingle(89240);
+			float closest = A.ConstantPool.GetSingle(89240);
 			foreach (Item mClaimedComponent in this.mClaimedComponents)
 			{
-				float num2 = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
-				if (num2 < num)
+				float distance = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
+				if (distance < closest)
 				{
 					result = mClaimedComponent;
-					num = num2;
+					closest = distance;
 				}
 			}
 			return result;

@@ -37,9 +37,9 @@ namespace Game
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			uint iD = reader.ReadUInt32();
 			mStockContainer = (entityManager.Entity(iD) as StorageContainer);
-			int num = reader.ReadInt32();
-			mStockItems = new List<Item>(num);
-			for (int i = A.ConstantPool.GetInt32(89488); i < num; i += A.ConstantPool.GetInt32(89492))
+			int count = reader.ReadInt32();
+			mStockItems = new List<Item>(count);
+			for (int i = A.ConstantPool.GetInt32(89488); i < count; i += A.ConstantPool.GetInt32(89492))
 			{
 				mStockItems.Add((entityManager.Entity(reader.ReadUInt32())) as Item);
 			}

@@ -102,41 +102,41 @@ namespace Game
         /// </summary>
         public Vector2 OffSet(TileSection borderPos)
         {
-            float num = this.mTileSize.X / 2f;
-            float num2 = this.mTileSize.Y / 2f;
+            float halfWidth = this.mTileSize.X / 2f;
+            float halfHeight = this.mTileSize.Y / 2f;
             switch (borderPos)
             {
                 case TileSection.AboveLeftCorner:
                 case TileSection.AboveLeftInside:
-                    return new Vector2(-num, -num2);
+                    return new Vector2(-halfWidth, -halfHeight);
 
                 case TileSection.AboveLeftEdge:
                 case TileSection.AboveRightEdge:
-                    return new Vector2(0f, -num2);
+                    return new Vector2(0f, -halfHeight);
 
                 case TileSection.AboveRightCorner:
                 case TileSection.AboveRightInside:
-                    return new Vector2(num, -num2);
+                    return new Vector2(halfWidth, -halfHeight);
 
                 case TileSection.LeftAboveEdge:
                 case TileSection.LeftBelowEdge:
-                    return new Vector2(-num, 0f);
+                    return new Vector2(-halfWidth, 0f);
 
                 case TileSection.RightAboveEdge:
                 case TileSection.RightBelowEdge:
-                    return new Vector2(num, 0f);
+                    return new Vector2(halfWidth, 0f);
 
                 case TileSection.BelowLeftCorner:
                 case TileSection.BelowLeftInside:
-                    return new Vector2(-num, num2);
+                    return new Vector2(-halfWidth, halfHeight);
 
                 case TileSection.BelowLeftEdge:
                 case TileSection.BelowRightEdge:
-                    return new Vector2(0f, num2);
+                    return new Vector2(0f, halfHeight);
 
                 case TileSection.BelowRightCorner:
                 case TileSection.BelowRightInside:
-                    return new Vector2(num, num2);
+                    return new Vector2(halfWidth, halfHeight);
             }
             return new Vector2(0f, 0f);
         }
@@ -148,23 +148,23 @@ namespace Game
         /// </summary>
         public Vector2 Origin(TileSection borderPos)
         {
-            float num = this.mTileSize.X * 2f;
-            float num2 = this.mTileSize.Y * 2f;
+            float doubleWidth = this.mTileSize.X * 2f;
+            float doubleHeight = this.mTileSize.Y * 2f;
             switch (borderPos)
             {
                 case TileSection.AboveLeftEdge:
                 case TileSection.AboveRightEdge:
                 case TileSection.BelowLeftEdge:
                 case TileSection.BelowRightEdge:
-                    return new Vector2(num * 0.75f, num2);
+                    return new Vector2(doubleWidth * 0.75f, doubleHeight);
 
                 case TileSection.LeftAboveEdge:
                 case TileSection.LeftBelowEdge:
                 case TileSection.RightAboveEdge:
                 case TileSection.RightBelowEdge:
-                    return new Vector2(num, num2 * 0.75f);
+                    return new Vector2(doubleWidth, doubleHeight * 0.75f);
             }
-            return new Vector2(num, num2);
+            return new Vector2(doubleWidth, doubleHeight);
         }
 
         public enum TileSection

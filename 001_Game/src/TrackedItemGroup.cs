@@ -64,7 +64,7 @@ namespace Game
 		public TrackedItemGroup(BinaryReader reader)
 		{
 			this.name = new GameProperty<string>(reader.ReadString());
-			int num;
+			int count;
 			// Saves older than version 59 hold numeric item ids and enum-valued materials; newer
 			// ones hold strings.
 			if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
@@ -79,15 +79,15 @@ namespace Game
 			else
 			{
 				this.allowedItems = new ItemGroup();
-				num = reader.ReadInt32();
-				for (int j = 0; j < num; j++)
+				count = reader.ReadInt32();
+				for (int j = 0; j < count; j++)
 				{
 					this.allowedItems.AddItem(reader.ReadString());
 				}
 			}
-			num = reader.ReadInt32();
-			this.allowedMaterials = new Dictionary<string, HashSet<string>>(num);
-			for (int k = 0; k < num; k++)
+			count = reader.ReadInt32();
+			this.allowedMaterials = new Dictionary<string, HashSet<string>>(count);
+			for (int k = 0; k < count; k++)
 			{
 				string text;
 				if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
@@ -100,18 +100,18 @@ namespace Game
 				{
 					text = reader.ReadString();
 				}
-				int num2 = reader.ReadInt32();
+				int materialCount = reader.ReadInt32();
 				HashSet<string> hashSet = new HashSet<string>();
 				if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
 				{
-					for (int l = 0; l < num2; l++)
+					for (int l = 0; l < materialCount; l++)
 					{
 						bool flag = hashSet.Add(((Material)reader.ReadInt32()).ToString());
 					}
 				}
 				else
 				{
-					for (int m = 0; m < num2; m++)
+					for (int m = 0; m < materialCount; m++)
 					{
 						bool flag = hashSet.Add(reader.ReadString());
 					}

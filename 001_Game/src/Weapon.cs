@@ -336,12 +336,12 @@ namespace Game
             var squadPosition = character.SquadPosition();
             foreach (var attackMove in weaponDef.AttackMoves)
             {
-                var num = attackMove.AttackRange.Y;
+                var maxRange = attackMove.AttackRange.Y;
                 // The range perk stretches only the upper bound by 10%, and only when it is
                 // positive. The test compares distanceSquared with both bounds directly.
-                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
-                    num *= 1.1f;
-                if (attackMove.AttackRange.X <= distanceSquared && num >= distanceSquared && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && maxRange > 0)
+                    maxRange *= 1.1f;
+                if (attackMove.AttackRange.X <= distanceSquared && maxRange >= distanceSquared && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
                     return true;
             }
             return false;
@@ -376,10 +376,10 @@ namespace Game
             var attackDefList = new List<AttackDef>();
             foreach (var attackMove in weaponDef.AttackMoves)
             {
-                var num = attackMove.AttackRange.Y;
-                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
-                    num *= 1.1f;
-                if (attackMove.AttackRange.X <= distanceSquared && num >= distanceSquared && (character.SkillLevel(weaponDef.Skill) >= attackMove.MinimumSkillLevel && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this))))
+                var maxRange = attackMove.AttackRange.Y;
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && maxRange > 0)
+                    maxRange *= 1.1f;
+                if (attackMove.AttackRange.X <= distanceSquared && maxRange >= distanceSquared && (character.SkillLevel(weaponDef.Skill) >= attackMove.MinimumSkillLevel && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this))))
                     attackDefList.Add(attackMove);
             }
             return WeightedRandomAttack(rand, attackDefList);
@@ -397,10 +397,10 @@ namespace Game
             {
                 if (targetedAttackMove.TargetedMaterials.Contains(materialProperty.Type))
                 {
-                    var num = targetedAttackMove.AttackDef.AttackRange.Y;
-                    if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && num > 0)
-                        num *= 1.1f;
-                    if (targetedAttackMove.AttackDef.AttackRange.X <= distanceSquared && num >= distanceSquared && (!targetedAttackMove.AttackDef.RequiresAmmo || character.Body.HasAmmo(this)) && character.SkillLevel(weaponDef.Skill) >= targetedAttackMove.AttackDef.MinimumSkillLevel)
+                    var maxRange = targetedAttackMove.AttackDef.AttackRange.Y;
+                    if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && maxRange > 0)
+                        maxRange *= 1.1f;
+                    if (targetedAttackMove.AttackDef.AttackRange.X <= distanceSquared && maxRange >= distanceSquared && (!targetedAttackMove.AttackDef.RequiresAmmo || character.Body.HasAmmo(this)) && character.SkillLevel(weaponDef.Skill) >= targetedAttackMove.AttackDef.MinimumSkillLevel)
                         attackDefList.Add(targetedAttackMove.AttackDef);
                 }
             }
@@ -417,15 +417,15 @@ namespace Game
         /// </summary>
         AttackDef WeightedRandomAttack(Random rand, List<AttackDef> attacks)
         {
-            var num1 = 0.0f;
+            var totalWeight = 0.0f;
             foreach (var attackDef in attacks)
-                num1 += attackDef.Weight;
-            var num2 = (float)rand.NextDouble() * num1;
-            var num3 = 0.0f;
+                totalWeight += attackDef.Weight;
+            var roll = (float)rand.NextDouble() * totalWeight;
+            var cumulativeWeight = 0.0f;
             foreach (var attackDef in attacks)
             {
-                num3 += attackDef.Weight;
-                if (num2 < num3)
+                cumulativeWeight += attackDef.Weight;
+                if (roll < cumulativeWeight)
                     return attackDef;
             }
             return null;

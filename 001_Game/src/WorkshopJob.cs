@@ -158,26 +158,26 @@ namespace Game
             }
 
             //Construct the materials
-            int num2 = reader.ReadInt32();
-            this.MaterialIDs = new List<string>(num2);
+            int materialCount = reader.ReadInt32();
+            this.MaterialIDs = new List<string>(materialCount);
             if (GnomanEmpire.Instance.LoadingSaveVersion < 78)
             {
-                for (int j = 0; j < num2; j++)
+                for (int j = 0; j < materialCount; j++)
                 {
                     this.MaterialIDs.Add(Map.ConvertMaterialID(reader.ReadInt32()));
                 }
             }
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 79)
             {
-                for (int j = 0; j < num2; j++) this.MaterialIDs.Add(Map.ConvertMaterialID_Pre76(reader.ReadString()));
+                for (int j = 0; j < materialCount; j++) this.MaterialIDs.Add(Map.ConvertMaterialID_Pre76(reader.ReadString()));
             }
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 80)
             {
-                for (int j = 0; j < num2; j++) this.MaterialIDs.Add(Map.ConvertMaterialID_Pre78(reader.ReadString()));
+                for (int j = 0; j < materialCount; j++) this.MaterialIDs.Add(Map.ConvertMaterialID_Pre78(reader.ReadString()));
             }
             else
             {
-                for (int j = 0; j < num2; j++) this.MaterialIDs.Add(reader.ReadString());
+                for (int j = 0; j < materialCount; j++) this.MaterialIDs.Add(reader.ReadString());
             }
 
             //Repeat

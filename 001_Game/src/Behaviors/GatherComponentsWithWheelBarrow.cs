@@ -62,8 +62,8 @@ namespace Game.Behaviors
             // Only succeeds when the wheelbarrow lies loose in the character's own cell; the
             // result of PickupItem is ignored, so Success is returned even if pickup did not take.
             GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
-            MapCell cell1 = character.Cell();
-            foreach (GameEntity entity in cell1.Objects)
+            MapCell cell = character.Cell();
+            foreach (GameEntity entity in cell.Objects)
             {
                 Item item = entity as Item;
                 if (item == character.Job.Wheelbarrow)
@@ -181,8 +181,8 @@ namespace Game.Behaviors
             // container is checked last.
             foreach (GameEntity entity in cell.Objects)
             {
-                Item item2 = entity as Item;
-                if (item2 == item)
+                Item candidate = entity as Item;
+                if (candidate == item)
                 {
                     AddToWheelbarrow(item, character.Job.Wheelbarrow);
                     return TaskResult.Success;

@@ -61,13 +61,13 @@ namespace Game.Behaviors
             }
             foreach (GameEntity entity in character.Cell().Objects)
             {
-                Item item2 = entity as Item;
-                if (item2 == item)
+                Item candidate = entity as Item;
+                if (candidate == item)
                 {
-                    character.PickupItem(item2);
+                    character.PickupItem(candidate);
                     // PickingUpComponent is called after every successful pickup so the job
                     // records the part as taken.
-                    character.Job.PickingUpComponent(item2);
+                    character.Job.PickingUpComponent(candidate);
                     return TaskResult.Success;
                 }
                 StorageContainer container = entity as StorageContainer;

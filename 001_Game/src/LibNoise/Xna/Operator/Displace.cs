@@ -62,10 +62,10 @@ namespace LibNoise.Xna.Operator
 		{
 			// Each offset module is sampled at the unshifted point. Example: X offset 0.5 at (1,
 			// 2, 3) samples the source at x = 1.5.
-			double num = x + m_modules[1].GetValue(x, y, z);
-			double num2 = y + m_modules[2].GetValue(x, y, z);
-			double num3 = z + m_modules[3].GetValue(x, y, z);
-			return m_modules[0].GetValue(num, num2, num3);
+			double displacedX = x + m_modules[1].GetValue(x, y, z);
+			double displacedY = y + m_modules[2].GetValue(x, y, z);
+			double displacedZ = z + m_modules[3].GetValue(x, y, z);
+			return m_modules[0].GetValue(displacedX, displacedY, displacedZ);
 		}
 	}
 }

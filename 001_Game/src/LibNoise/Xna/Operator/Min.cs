@@ -24,9 +24,9 @@ namespace LibNoise.Xna.Operator
 
         public override double GetValue(double x, double y, double z)
         {
-            double num = base.m_modules[0].GetValue(x, y, z);
-            double num2 = base.m_modules[1].GetValue(x, y, z);
-            return Math.Min(num, num2);
+            double value0 = base.m_modules[0].GetValue(x, y, z);
+            double value1 = base.m_modules[1].GetValue(x, y, z);
+            return Math.Min(value0, value1);
         }
     }
 }
