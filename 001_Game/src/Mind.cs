@@ -95,7 +95,7 @@ public sealed class Mind
 	{
 		if (mCharacter == null)
 		{
-			writer.Write((uint)0);
+			writer.Write(GameEntity.INVALID);
 		}
 		else
 		{

@@ -47,7 +47,7 @@ namespace Game
 
             // A zero ID stands for no owner; the loading constructor reads this same uint.
             if (mOwner == null)
-                writer.Write((uint)0);
+                writer.Write(GameEntity.INVALID);
             else
                 writer.Write(mOwner.ID);
 		}

@@ -140,7 +140,7 @@ namespace Game
                             }
                             GnomanEmpire.Instance.Fortress.AddItem(floorItem);
                         }
-                        character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
+                        character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                         this.IncreaseSkills(character);
 
                         // Neighbouring cells are updated because the missing floor changes what is

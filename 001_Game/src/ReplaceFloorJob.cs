@@ -131,7 +131,7 @@ namespace Game
                 // walkable floors stay reachable.
                 map.NavGraph.RemoveTile(this.Position);
             }
-            character.IncreaseAttribute(this.mAttributeUsed, 0.001f * this.mDifficulty);
+            character.IncreaseAttribute(this.mAttributeUsed, JobConstants.JOB_ATTRIBUTE_INCREASE * this.mDifficulty);
             this.IncreaseSkills(character);
             // Coordinates are truncated to whole tiles, so the cell directly above at Z+1 is
             // addressed exactly.

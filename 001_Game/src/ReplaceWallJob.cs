@@ -127,7 +127,7 @@ namespace Game
                 // The copy keeps the construction's item list separate from ClaimedComponents.
                 entityManager.SpawnEntityImmediate(new ConstructedTerrain(this.Position, data.ConstructionID, list, ConstructedTerrainType.Chiseled));
             }
-            character.IncreaseAttribute(this.mAttributeUsed, 0.001f * this.mDifficulty);
+            character.IncreaseAttribute(this.mAttributeUsed, JobConstants.JOB_ATTRIBUTE_INCREASE * this.mDifficulty);
             this.IncreaseSkills(character);
             // A wall always blocks movement, so the tile leaves the navigation graph
             // unconditionally.

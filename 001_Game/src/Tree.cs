@@ -39,11 +39,11 @@ namespace Game
             {
                 mMaterialID = Map.ConvertMaterialID( reader.ReadInt32() );
             }
-            else if( GnomanEmpire.Instance.LoadingSaveVersion < 76 )
+            else if( GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID )
             {
                 mMaterialID = Map.ConvertMaterialID_Pre76( reader.ReadString() );
             }
-            else if( GnomanEmpire.Instance.LoadingSaveVersion < 78 )
+            else if( GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs )
             {
                 mMaterialID = Map.ConvertMaterialID_Pre78( reader.ReadString() );
             }

@@ -326,7 +326,7 @@ namespace Game {
             if( mCharacterWorkshopOwner != null )
                 writer.Write( mCharacterWorkshopOwner.ID );
             else
-                writer.Write( (uint)0 );
+                writer.Write( GameEntity.INVALID );
             writer.Write( mRebuildAutomotonJobQueue.Count );
             foreach( RebuildAutomotonWorkshopJob job in mRebuildAutomotonJobQueue ) {
                 job.Serialize( writer );
