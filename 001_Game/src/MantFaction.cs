@@ -16,10 +16,10 @@ namespace Game
         public MantFaction(FactionDef factionDef, string name = null, float distance = 6.0f) : base(factionDef, name, distance)
         {
             // The first spawn time is 420 * (0.5 + 0.95..1.05), so about 609..651.
-            mNextSpawnTime = ((float)420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)));
+            mNextSpawnTime = (420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)));
             mReadyToSpawn = true;
             // A faction created after day 5 waits far longer, 20 to 28 weeks of ticks.
-            if ((float)GnomanEmpire.Instance.Region.Day > 5.0f)
+            if (GnomanEmpire.Instance.Region.Day > 5.0f)
             {
                 mNextSpawnTime = ((Region.FullDayLength * 7) * GnomanEmpire.Instance.RandomInRange(20.0f, 28.0f));
             }
@@ -51,7 +51,7 @@ namespace Game
             {
                 if (GnomanEmpire.Instance.Region.Day < 5)
                 {
-                    mNextSpawnTime = ((float)420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)) - GnomanEmpire.Instance.Region.Day);
+                    mNextSpawnTime = (420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)) - GnomanEmpire.Instance.Region.Day);
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace Game
         protected override float SpawnStrength()
         {
             Fortress fortress = GnomanEmpire.Instance.Fortress;
-            Single val = (Single)fortress.TotalWealth;
+            Single val = fortress.TotalWealth;
             Single a = 0.0625f * val;
             Single b = 0.25f * val;
             Single c = 100.0f;

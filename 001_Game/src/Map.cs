@@ -660,7 +660,7 @@ namespace Game
 
                 for (int i = 0; i < forestQuantity; i++)
                 {
-                    forest.Generate(new Vector3(mRand.Next(mMapWidth), (float)mRand.Next(mMapHeight), (float)forestGrowthSettings.StartDepth), forestGrowthSettings.MinSize, forestGrowthSettings.MaxSize, forestGrowthSettings.SelectMaterial(mRand));
+                    forest.Generate(new Vector3(mRand.Next(mMapWidth), mRand.Next(mMapHeight), forestGrowthSettings.StartDepth), forestGrowthSettings.MinSize, forestGrowthSettings.MaxSize, forestGrowthSettings.SelectMaterial(mRand));
                 }
             }
 
@@ -672,7 +672,7 @@ namespace Game
 
                 for (int j = 0; j < grassQuantity; j++)
                 {
-                    grass.Generate(new Vector3(mRand.Next(mMapWidth), (float)mRand.Next(mMapHeight), (float)grassGrowthSettings.StartDepth), grassGrowthSettings.MinSize, grassGrowthSettings.MaxSize, grassGrowthSettings.SelectMaterial(mRand));
+                    grass.Generate(new Vector3(mRand.Next(mMapWidth), mRand.Next(mMapHeight), grassGrowthSettings.StartDepth), grassGrowthSettings.MinSize, grassGrowthSettings.MaxSize, grassGrowthSettings.SelectMaterial(mRand));
                 }
             }
         }
@@ -697,7 +697,7 @@ namespace Game
 
                 for (int i = 0; i < quantity; i++)
                 {
-                    Vector3 startPos = new Vector3(mRand.Next(mMapWidth), mRand.Next(mMapHeight), (float)mRand.Next(minerals.StartDepth, minerals.EndDepth + 1));
+                    Vector3 startPos = new Vector3(mRand.Next(mMapWidth), mRand.Next(mMapHeight), mRand.Next(minerals.StartDepth, minerals.EndDepth + 1));
 
                     if (minerals.Type == GameLibrary.TerrainSettings.GrowthType.Cluster)
                     {
@@ -716,7 +716,7 @@ namespace Game
             Camera gameCamera = GnomanEmpire.Instance.Camera;
 
             // Integer halving: a width of 127 centres on column 63.
-            gameCamera.MoveTo(new Vector2((float)(this.mMapWidth / 2), (float)(this.mMapHeight / 2)));
+            gameCamera.MoveTo(new Vector2(this.mMapWidth / 2, this.mMapHeight / 2));
             gameCamera.Level.Value = 0;
             gameCamera.DesiredZoomIndex = 16;
         }
@@ -1070,7 +1070,7 @@ namespace Game
                     // they do not cover it.
                     if ((!currentCell.HasFloor()) || mShowAxles)
                     {
-                        currentCell.Axle.Draw(spriteBatch, new Vector3((float)col, (float)row, (float)level));
+                        currentCell.Axle.Draw(spriteBatch, new Vector3(col, row, level));
                     }
                 }
 
@@ -1088,7 +1088,7 @@ namespace Game
                     if (currentCell.HasEmbeddedFloor())
                     {
                         if (!ShowAxles || !currentCell.HasAxle())
-                            currentCell.EmbeddedFloor.Draw(spriteBatch, new Vector3((float)col, (float)row, (float)level));
+                            currentCell.EmbeddedFloor.Draw(spriteBatch, new Vector3(col, row, level));
                     }
 
                     if (!isWall)
@@ -1108,7 +1108,7 @@ namespace Game
                 DrawNaturalWall(spriteBatch, col, row, level, pos);
             }
 
-            currentCell.DrawObjects(spriteBatch, new Vector3((float)col, (float)row, (float)level), pos);
+            currentCell.DrawObjects(spriteBatch, new Vector3(col, row, level), pos);
         }
 
         /// <summary>
@@ -1432,7 +1432,7 @@ namespace Game
         {
             int levelSize = (mMapWidth * mMapHeight);
             int rowSize = packedPos % levelSize;
-            return new Vector3((int)(rowSize % mMapWidth), (int)(rowSize / mMapWidth), (int)(packedPos / levelSize));
+            return new Vector3(rowSize % mMapWidth, rowSize / mMapWidth, packedPos / levelSize);
         }
 
         public MapCell GetCell(Vector3 pos)
@@ -1463,7 +1463,7 @@ namespace Game
         {
             int levelSize = (mMapWidth * mMapHeight);
             int rowSize = packedPos % levelSize;
-            return GetCell((int)(packedPos / levelSize), (int)(rowSize / mMapWidth), (int)(rowSize % mMapWidth));
+            return GetCell(packedPos / levelSize, rowSize / mMapWidth, rowSize % mMapWidth);
         }
 
         private MapCell GetCellSpecial(int level, int row, int col)
@@ -1546,7 +1546,7 @@ namespace Game
                 new Vector3(1, 0, 0),
                 new Vector3(0, -1, 0),
             };
-            Vector3 pos = new Vector3((float)col, (float)row, (float)level);
+            Vector3 pos = new Vector3(col, row, level);
 
             MapCell cell;
 
@@ -1601,7 +1601,7 @@ namespace Game
 
         public void PropagateVisibility(int level, int row, int col, bool outside = false)
         {
-            PropagateVisibility(new Vector3((float)col, (float)row, (float)level), outside);
+            PropagateVisibility(new Vector3(col, row, level), outside);
         }
 
         /// <summary>
@@ -1794,16 +1794,16 @@ namespace Game
             {
                 if (mapAbove.IsAir())
                 {
-                    PropagateOutside(new Vector3((float)col, (float)row, (float)level), mapAbove.Outside);
+                    PropagateOutside(new Vector3(col, row, level), mapAbove.Outside);
                 }
                 else if (mapAbove.HasFloor())
                 {
-                    PropagateOutside(new Vector3((float)col, (float)row, (float)level), true);
+                    PropagateOutside(new Vector3(col, row, level), true);
                 }
             }
             else
             {
-                PropagateOutside(new Vector3((float)col, (float)row, (float)level), false);
+                PropagateOutside(new Vector3(col, row, level), false);
             }
             PropagateVisibility(level, row, col);
 
@@ -2102,7 +2102,7 @@ namespace Game
         {
             float dx = a.X - b.X;
             float dy = a.Y - b.Y;
-            float dz = (a.Z - b.Z) * (float)GnomanEmpire.Instance.Settings.DepthDistanceBias;
+            float dz = (a.Z - b.Z) * GnomanEmpire.Instance.Settings.DepthDistanceBias;
             return dx * dx + dy * dy + dz * dz;
         }
 
@@ -2168,7 +2168,7 @@ namespace Game
                     {
                         // The margins allow one tile on each side and two below, so sprites that
                         // extend past their tile are still traced.
-                        Vector2 screenPos = Vector2.Transform(camera.MapIndexToScreenCoords(new Vector2((float)col, (float)row)), camera.Transform);
+                        Vector2 screenPos = Vector2.Transform(camera.MapIndexToScreenCoords(new Vector2(col, row)), camera.Transform);
                         if (screenPos.X >= -tileWidth && screenPos.Y >= -tileHeight &&
                             screenPos.X <= settings.ScreenWidth + tileWidth && screenPos.Y <= settings.ScreenHeight + tileHeight * 2f)
                         {
@@ -2222,7 +2222,7 @@ namespace Game
                 // A visible blocking cell, or an opaque hidden non-air cell, ends the column.
                 if ((cell.IsVisible && cell.BlocksVerticalLOS()) || (!cell.IsVisible && map.OpaqueHiddenBlocks && (!skipHiddenAir || !cell.IsAir())))
                 {
-                    MapPos mapPos = new MapPos(new Vector3((float)col, (float)row, (float)level), map.mMapWidth, map.mMapHeight);
+                    MapPos mapPos = new MapPos(new Vector3(col, row, level), map.mMapWidth, map.mMapHeight);
                     if (!cell.HasBeenDrawn)
                     {
                         drawnPositions.Add(mapPos);
@@ -2235,7 +2235,7 @@ namespace Game
                 {
                     if (cell.HasStuffToDraw())
                     {
-                        MapPos mapPos = new MapPos(new Vector3((float)col, (float)row, (float)level), map.mMapWidth, map.mMapHeight);
+                        MapPos mapPos = new MapPos(new Vector3(col, row, level), map.mMapWidth, map.mMapHeight);
                         if (!cell.HasBeenDrawn)
                         {
                             drawnPositions.Add(mapPos);
@@ -2284,7 +2284,7 @@ namespace Game
 
                         if ((cell.IsVisible && cell.BlocksVerticalLOS()) || (!cell.IsVisible && map.OpaqueHiddenBlocks && (!skipHiddenAir || !cell.IsAir())))
                         {
-                            MapPos mapPos = new MapPos(new Vector3((float)col, (float)row, (float)level), map.mMapWidth, map.mMapHeight);
+                            MapPos mapPos = new MapPos(new Vector3(col, row, level), map.mMapWidth, map.mMapHeight);
                             if (!cell.HasBeenDrawn)
                             {
                                 drawnPositions.Add(mapPos);
@@ -2322,7 +2322,7 @@ namespace Game
                 Map map = GnomanEmpire.Instance.Map;
                 Camera camera = GnomanEmpire.Instance.Camera;
                 Vector2 direction = camera.RotateMapVector(offset);
-                Vector3 position = new Vector3(col + direction.X, row + direction.Y, (float)level);
+                Vector3 position = new Vector3(col + direction.X, row + direction.Y, level);
                 MapCell neighbour = map.GetCell(position);
 
                 if (neighbour == null || neighbour.HasBeenDrawn)

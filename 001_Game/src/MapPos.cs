@@ -15,7 +15,7 @@ namespace Game
 			Vector2 rotated = GnomanEmpire.Instance.Camera.RotateMapCoords(new Vector2(this.mPosition.X, this.mPosition.Y));
 			// Rank is fixed when the position is built, using the camera rotation at that moment.
 			// For width 10, height 10, rotated (2,3) and Z 1: 2 + 30 - 100 = -68.
-			this.mRank = rotated.X + rotated.Y * (float)width - this.mPosition.Z * (float)width * (float)height;
+			this.mRank = rotated.X + rotated.Y * width - this.mPosition.Z * width * height;
 		}
 
 		public override bool Equals(object obj)

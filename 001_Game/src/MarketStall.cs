@@ -143,7 +143,7 @@ namespace Game
         /// <returns>Type ID</returns>
         public override int TypeID()
         {
-            return (int)((int)GameEntityType.MarketStall);
+            return (int)GameEntityType.MarketStall;
         }
         #endregion
 

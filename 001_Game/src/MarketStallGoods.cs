@@ -157,7 +157,7 @@ namespace Game
             float total = .5f;
             foreach (var good in mOfferedItems)
             {
-                total += merchantGoods.BuyRate(good.ItemID) * (float)good.Value() * good.mQuantity;
+                total += merchantGoods.BuyRate(good.ItemID) * good.Value() * good.mQuantity;
             }
             mYourOfferAmount = (uint)Math.Floor(total);
         }

@@ -226,7 +226,7 @@ namespace Game
         /// <returns>Type ID</returns>
         public override int TypeID()
         {
-            return (int)((int)GameEntityType.Mechanism);
+            return (int)GameEntityType.Mechanism;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Game
         {
             // Lifetime is MaxMudTime scaled by a random factor in 1 minus to 1 plus the scale; for
             // example 100 with a scale of 0.2 gives 80 to 120.
-            mTimeToLive = (float)(GameConstants.Array.MaxMudTime) *
+            mTimeToLive = GameConstants.Array.MaxMudTime *
                 GnomanEmpire.Instance.RandomInRange(1f - GameConstants.Variable.MudDecayTimeRndScale,
                 1f + GameConstants.Variable.MudDecayTimeRndScale);
         }

@@ -177,7 +177,7 @@ namespace Game
             while (right || bottom)
             {
                 // This flips goLeft on every pass, so column steps and row steps alternate.
-                goLeft = ((bool)goLeft == false);
+                goLeft = (goLeft == false);
                 if (goLeft)
                 {
                     if(right)
@@ -441,13 +441,13 @@ namespace Game
                 {
                     // This is the cell on Level + 1, the level below. It is used for the support
                     // check on the downhill side and for the stair checks.
-                    MapCell cell = map.GetCell((int)node.Level + 1, cellRow, cellColumn);
+                    MapCell cell = map.GetCell(node.Level + 1, cellRow, cellColumn);
 
                     // Cell links for directional movement:
                     // Connect with cell to the West.
                     if (cellColumn == node.Area.Left)
                     {
-                        MapCell westCell = map.GetCell((int)node.Level, cellRow, node.Area.Left - 1);
+                        MapCell westCell = map.GetCell(node.Level, cellRow, node.Area.Left - 1);
                         if (westCell != null)
                         {
                             // The neighbour on the same level has support. If this edge cell has a
@@ -455,12 +455,12 @@ namespace Game
                             // the link goes to that upper node instead.
                             if (westCell.HasSupport())
                             {
-                                MapCell westCellBelow = map.GetCell((int)node.Level - 1, cellRow, node.Area.Left - 1);
+                                MapCell westCellBelow = map.GetCell(node.Level - 1, cellRow, node.Area.Left - 1);
                                 if (westCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Left - 1, cellRow, node.Level - 1)) && westCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, cellRow, node.Area.Left);
+                                        MapCell linkCell = map.GetCell(node.Level, cellRow, node.Area.Left);
                                         if (linkCell.HasRamp())
                                             westCell = westCellBelow;
                                     }
@@ -468,7 +468,7 @@ namespace Game
                             }
                             else if (!westCell.HasFloor())
                             {
-                                MapCell westCellAbove = map.GetCell((int)node.Level + 1, cellRow, node.Area.Left - 1);
+                                MapCell westCellAbove = map.GetCell(node.Level + 1, cellRow, node.Area.Left - 1);
                                 if (cell.HasSupport() && westCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Left - 1, cellRow, node.Level + 1)) && westCellAbove.NavGraphNode != null)
@@ -488,17 +488,17 @@ namespace Game
                     // Check East.
                     if (cellColumn == node.Area.Right)
                     {
-                        MapCell eastCell = map.GetCell((int)node.Level, cellRow, node.Area.Right + 1);
+                        MapCell eastCell = map.GetCell(node.Level, cellRow, node.Area.Right + 1);
                         if (eastCell != null)
                         {
                             if (eastCell.HasSupport())
                             {
-                                MapCell eastCellBelow = map.GetCell((int)node.Level - 1, cellRow, node.Area.Right + 1);
+                                MapCell eastCellBelow = map.GetCell(node.Level - 1, cellRow, node.Area.Right + 1);
                                 if (eastCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Right + 1, cellRow, node.Level - 1)) && eastCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, cellRow, node.Area.Right);
+                                        MapCell linkCell = map.GetCell(node.Level, cellRow, node.Area.Right);
                                         if (linkCell.HasRamp())
                                             eastCell = eastCellBelow;
                                     }
@@ -506,7 +506,7 @@ namespace Game
                             }
                             else if (!eastCell.HasFloor())
                             {
-                                MapCell eastCellAbove = map.GetCell((int)node.Level + 1, cellRow, node.Area.Right + 1);
+                                MapCell eastCellAbove = map.GetCell(node.Level + 1, cellRow, node.Area.Right + 1);
                                 if (cell.HasSupport() && eastCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Right + 1, cellRow, node.Level + 1)) && eastCellAbove.NavGraphNode != null)
@@ -525,17 +525,17 @@ namespace Game
                     // Check North
                     if (cellRow == node.Area.Top)
                     {
-                        MapCell northCell = map.GetCell((int)node.Level, node.Area.Top - 1, cellColumn);
+                        MapCell northCell = map.GetCell(node.Level, node.Area.Top - 1, cellColumn);
                         if (northCell != null)
                         {
                             if (northCell.HasSupport())
                             {
-                                MapCell northCellBelow = map.GetCell((int)node.Level - 1, node.Area.Top - 1, cellColumn);
+                                MapCell northCellBelow = map.GetCell(node.Level - 1, node.Area.Top - 1, cellColumn);
                                 if (northCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Top - 1, node.Level - 1)) && northCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, node.Area.Top, cellColumn);
+                                        MapCell linkCell = map.GetCell(node.Level, node.Area.Top, cellColumn);
                                         if (linkCell.HasRamp())
                                             northCell = northCellBelow;
                                     }
@@ -543,7 +543,7 @@ namespace Game
                             }
                             else if (!northCell.HasFloor())
                             {
-                                MapCell northCellAbove = map.GetCell((int)node.Level + 1, node.Area.Top - 1, cellColumn);
+                                MapCell northCellAbove = map.GetCell(node.Level + 1, node.Area.Top - 1, cellColumn);
                                 if (cell.HasSupport() && northCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Top - 1, node.Level + 1)) && northCellAbove.NavGraphNode != null)
@@ -562,17 +562,17 @@ namespace Game
                     // Check South
                     if (cellRow == node.Area.Bottom)
                     {
-                        MapCell southCell = map.GetCell((int)node.Level, node.Area.Bottom + 1, cellColumn);
+                        MapCell southCell = map.GetCell(node.Level, node.Area.Bottom + 1, cellColumn);
                         if (southCell != null)
                         {
                             if (southCell.HasSupport())
                             {
-                                MapCell southCellBelow = map.GetCell((int)node.Level - 1, node.Area.Bottom + 1, cellColumn);
+                                MapCell southCellBelow = map.GetCell(node.Level - 1, node.Area.Bottom + 1, cellColumn);
                                 if (southCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Bottom + 1, node.Level - 1)) && southCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, node.Area.Bottom, cellColumn);
+                                        MapCell linkCell = map.GetCell(node.Level, node.Area.Bottom, cellColumn);
                                         if (linkCell.HasRamp())
                                             southCell = southCellBelow;
                                     }
@@ -580,7 +580,7 @@ namespace Game
                             }
                             else if (!southCell.HasFloor())
                             {
-                                MapCell southCellAbove = map.GetCell((int)node.Level + 1, node.Area.Bottom + 1, cellColumn);
+                                MapCell southCellAbove = map.GetCell(node.Level + 1, node.Area.Bottom + 1, cellColumn);
                                 if (cell.HasSupport() && southCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Bottom + 1, node.Level + 1)) && southCellAbove.NavGraphNode != null)
@@ -597,13 +597,13 @@ namespace Game
                     }
 
                     // Stairs connect this cell with the cells on the neighbouring levels
-                    MapCell stair = map.GetCell((int)node.Level, cellRow, cellColumn);
+                    MapCell stair = map.GetCell(node.Level, cellRow, cellColumn);
 
                     if (stair.HasStairs() || cell.HasStairs())
                     {
                         if (stair.HasStairs())
                         {
-                            MapCell stairAbove = map.GetCell((int)node.Level - 1, cellRow, cellColumn);
+                            MapCell stairAbove = map.GetCell(node.Level - 1, cellRow, cellColumn);
 
                             // If the stair goes up to a natural floor then we don't need to connect it, because people can't go up, only work
                             // and nothing walkable can be built above a stair meaning it won't generate a node to connect to.

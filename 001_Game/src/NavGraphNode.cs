@@ -102,14 +102,14 @@ namespace Game
             set { mNodeID = value; }
         }
 
-        private static uint mGlobalGUID = unchecked((uint)0);
-        private static uint mGlobalNavGraphID = unchecked((uint)0);
+        private static uint mGlobalGUID = 0;
+        private static uint mGlobalNavGraphID = 0;
 
 		public static void ResetGUIDs()
 		{
 			// Starts at 1, not 0, after a reset; the static initial value is 0.
-			mGlobalGUID = unchecked((uint)1);
-			mGlobalNavGraphID = unchecked((uint)1);
+			mGlobalGUID = 1;
+			mGlobalNavGraphID = 1;
 		}
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Game
             // expensive reach and component checks are placed last in the query.
             var query = from job in m_VisibleJobs orderby job.Priority descending, Map.DistanceSquaredWithBias(character.Position, job.Position)
                         where !job.Claimed && !job.IsSuspended() && character.Mind.AllowedToPerformJob(job) && job.Priority >= highestPriority
-                        && (!job.ToolRequired() || character.Body.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position, job.ToolID, Map.ANY, (ItemQuality)JobConstants.MIN_QUALITY_TOOL, true))
+                        && (!job.ToolRequired() || character.Body.HasItem(job.ToolID) || GnomanEmpire.Instance.Fortress.StockManager.IsItemAvailable(character.Position, job.ToolID, Map.ANY, JobConstants.MIN_QUALITY_TOOL, true))
                         where job.CanReach(character) && job.AllComponentsExist(character)
                         select job;
 

@@ -80,7 +80,7 @@ public sealed class PastureManager
 		{
 			for (int j = area.Left; j <= area.Right; j += A.ConstantPool.GetInt32(67344))
 			{
-				Microsoft.Xna.Framework.Vector3 position = new Microsoft.Xna.Framework.Vector3((float)j, (float)i, (float)level);
+				Microsoft.Xna.Framework.Vector3 position = new Microsoft.Xna.Framework.Vector3(j, i, level);
 				MapCell cell = map.GetCell(position);
 				if (cell != null)
 				{

@@ -88,7 +88,7 @@ namespace Game
         /// <returns>Type ID</returns>
         public override int TypeID()
         {
-            return (int)((int)GameEntityType.Powersource);
+            return (int)GameEntityType.Powersource;
         }
 
         /// <summary>

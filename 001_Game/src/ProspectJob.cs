@@ -60,7 +60,7 @@ namespace Game
         {
             mData = new CraftItemJobData(reader);
             // Read order must mirror Serialize; coordinates round-trip as integers.
-            mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), (float)reader.ReadInt32());
+            mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
         }
 
         public override Vector3 ComponentPosition

@@ -153,7 +153,7 @@ namespace Game
                     }
 
                     // Check to see if the target items quantity is below that of the job.
-                    if (GnomanEmpire.Instance.Fortress.StockManager.QuantityInStock(job.CraftableItem.ItemID, matId) < (long)job.CraftTo)   
+                    if (GnomanEmpire.Instance.Fortress.StockManager.QuantityInStock(job.CraftableItem.ItemID, matId) < job.CraftTo)   
                     {
                         // Below target, build the job.
                         DetermineProspectTarget(job);

@@ -135,7 +135,7 @@ namespace Game
             this.IncreaseSkills(character);
             // Coordinates are truncated to whole tiles, so the cell directly above at Z+1 is
             // addressed exactly.
-            Vector3 above = new Vector3((float)((int)this.Position.X), (float)((int)this.Position.Y), (float)((int)this.Position.Z + 1));
+            Vector3 above = new Vector3((int)this.Position.X, (int)this.Position.Y, (int)this.Position.Z + 1);
             MapCell cellAbove = map.GetCell(above);
             // A ramp is removed only if it sits at exactly this position, not merely if it
             // overlaps the cell above.

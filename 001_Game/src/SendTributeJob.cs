@@ -162,7 +162,7 @@ namespace Game
                     // Each item's value is added before the item is destroyed. For example, items
                     // worth 20 and 35 give a tribute of 55. With no claimed items the amount stays
                     // 0.
-                    mAmount += (float)item.Value();
+                    mAmount += item.Value();
                     fortress.RemoveItem(item);
                     item.Abandon();
                     item.InStockpile = false;

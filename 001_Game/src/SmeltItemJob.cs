@@ -46,7 +46,7 @@ namespace Game
             mData = new SmeltItemJobData(reader);
             // Coordinates are stored as integers, so a fractional component position does not
             // survive a save and load.
-            mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), (float)reader.ReadInt32());
+            mComponentPosition = new Vector3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
         }
 
         public override Vector3 ComponentPosition
@@ -241,7 +241,7 @@ namespace Game
                     Random rand = GnomanEmpire.Instance.Rand;
                     // The output count is about a tenth of the smelt amount, spread by 20 percent;
                     // a SmeltAmount of 50 gives mean 5 and a roll from 4 to 6 inclusive.
-                    float mean = (float)smeltAmount / 10.0f;
+                    float mean = smeltAmount / 10.0f;
                     // Random.Next excludes its upper bound, hence the +1.
                     int rn = rand.Next((int)mean - (int)(mean * 0.2f), (int)(mean + 0.5f) + (int)(mean * 0.2f) + 1);
                     for (int i = 0; i < rn; ++i)
@@ -258,7 +258,7 @@ namespace Game
                     Vector3 position = w.NewItemPos();
 
                     Random rand = GnomanEmpire.Instance.Rand;
-                    float mean = (float)components.Count / 10.0f;
+                    float mean = components.Count / 10.0f;
                     // The same tenth-with-spread rule decides how many recovered items survive;
                     // with 20 recovered, 2 to 2 are kept and the rest destroyed.
                     int rn = rand.Next((int)mean - (int)(mean * 0.2f), (int)(mean + 0.5f) + (int)(mean * 0.2f) + 1);

@@ -74,7 +74,7 @@ namespace Game
 
 		public override int TypeID()
 		{
-			return (int)(int)GameEntityType.Smelter;
+			return (int)GameEntityType.Smelter;
 		}
 
 		#region User Interface

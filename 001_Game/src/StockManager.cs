@@ -513,15 +513,15 @@ namespace Game
         /// </summary>
         bool IsFoodOrDrink( string itemID )
         {
-            if( itemID == ((ItemID)ItemID.Herb).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Insect).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Mushroom).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Fruit).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Beer).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Wine).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Food).ToString() ) return true;
+            if( itemID == ItemID.Herb.ToString() ) return true;
+            if( itemID == ItemID.Insect.ToString() ) return true;
+            if( itemID == ItemID.Mushroom.ToString() ) return true;
+            if( itemID == ItemID.Meat.ToString() ) return true;
+            if( itemID == ItemID.Meat.ToString() ) return true;
+            if( itemID == ItemID.Fruit.ToString() ) return true;
+            if( itemID == ItemID.Beer.ToString() ) return true;
+            if( itemID == ItemID.Wine.ToString() ) return true;
+            if( itemID == ItemID.Food.ToString() ) return true;
             return false;
         }
 
@@ -1341,7 +1341,7 @@ namespace Game
                         {
                             // Target container full: the gathered items become one job, and the
                             // next open spot becomes the new target.
-                            StockResourceJob newJob = new StockResourceJob( pos, con, stockedContainer as StorageContainer );
+                            StockResourceJob newJob = new StockResourceJob( pos, con, stockedContainer );
                             newJob.Claim( character );
                             resourceJobs.Add( newJob );
                             if( stockedContainer != null )
@@ -1385,7 +1385,7 @@ namespace Game
             {
                 // Without a target container the leftovers go back into the container the first
                 // item came from.
-                StockResourceJob newJob = new StockResourceJob( pos, con, (stockedContainer == null) ? (existingContainer as StorageContainer) : stockedContainer);
+                StockResourceJob newJob = new StockResourceJob( pos, con, (stockedContainer == null) ? existingContainer : stockedContainer);
                 newJob.Claim( character );
                 resourceJobs.Add( newJob );
 

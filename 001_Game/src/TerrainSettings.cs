@@ -245,10 +245,10 @@ namespace Game
 			this.dirtMaterialID = terrainSettings.DirtMaterialID;
 			this.clayMaterialID = terrainSettings.ClayMaterialID;
 			this.mudMaterialID = terrainSettings.MudMaterialID;
-			this.stoneMaterialIDs = new List<string>((IEnumerable<string>) terrainSettings.StoneMaterialIDs);
-			this.trees = new List<GameLibrary.TerrainSettings.GrowthSettings>((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Trees);
-			this.plants = new List<GameLibrary.TerrainSettings.GrowthSettings>((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Plants);
-			this.minerals = new List<GameLibrary.TerrainSettings.GrowthSettings>((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Minerals);
+			this.stoneMaterialIDs = new List<string>(terrainSettings.StoneMaterialIDs);
+			this.trees = new List<GameLibrary.TerrainSettings.GrowthSettings>(terrainSettings.Trees);
+			this.plants = new List<GameLibrary.TerrainSettings.GrowthSettings>(terrainSettings.Plants);
+			this.minerals = new List<GameLibrary.TerrainSettings.GrowthSettings>(terrainSettings.Minerals);
 		}
 
 		/// <summary>
@@ -296,9 +296,9 @@ namespace Game
 			}
 			// Growth lists are appended without any duplicate check, so the same entry supplied
 			// twice, or by two mods, appears twice.
-			this.trees.AddRange((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Trees);
-			this.plants.AddRange((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Plants);
-			this.minerals.AddRange((IEnumerable<GameLibrary.TerrainSettings.GrowthSettings>) terrainSettings.Minerals);
+			this.trees.AddRange(terrainSettings.Trees);
+			this.plants.AddRange(terrainSettings.Plants);
+			this.minerals.AddRange(terrainSettings.Minerals);
 		}
 
 		/// <summary>
@@ -311,7 +311,7 @@ namespace Game
 			SpriteDesc[] spriteDescArray;
 			if (this.materialsToEmbeddedSprites.TryGetValue(materialID, out spriteDescArray))
 				return spriteDescArray;
-			return (SpriteDesc[]) null;
+			return null;
 		}
 
 		/// <summary>
@@ -322,7 +322,7 @@ namespace Game
 			string str;
 			if (this.materialsToStairIDs.TryGetValue(materialID, out str))
 				return str;
-			return (string) null;
+			return null;
 		}
 
 		/// <summary>
@@ -333,7 +333,7 @@ namespace Game
 			string str;
 			if (this.materialsToRampIDs.TryGetValue(materialID, out str))
 				return str;
-			return (string) null;
+			return null;
 		}
 
 		/// <summary>
@@ -344,7 +344,7 @@ namespace Game
 			TerrainSprites terrainSprites;
 			if (this.terrainSprites.TryGetValue(materialID, out terrainSprites))
 				return terrainSprites;
-			return (TerrainSprites) null;
+			return null;
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace Game
     {
         //Used from Job.Clone
         public TradeItemJob(Vector3 position, TradeItemJobData data)
-            : base(JobType.TradeItem, position, false, 1f, 0, (JobData)data , true)
+            : base(JobType.TradeItem, position, false, 1f, 0, data , true)
         { }
 
         //Load from stream

@@ -100,7 +100,7 @@ namespace Game
 
             // rand.Next(0, 1) always returns 0, so the offset is 10 to 19 tiles on each axis at
             // depth offset 0.
-            Vector3 spawnPoint = new Vector3(rand.Next(10, 20), rand.Next(10, 20), (float)rand.Next(0, 1));
+            Vector3 spawnPoint = new Vector3(rand.Next(10, 20), rand.Next(10, 20), rand.Next(0, 1));
 
             // Support spawning in all 4 quadrants of a circle around the character.
             if (rand.NextDouble() > 0.5)

@@ -335,7 +335,7 @@ namespace Game {
         }
 
         public override int TypeID() {
-            return (int)(int)GameEntityType.Workshop;
+            return (int)GameEntityType.Workshop;
         }
 
         public override string Name() {
@@ -861,7 +861,7 @@ namespace Game {
         public virtual float Efficiency() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef(mWorkshopID);
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(NewItemPos());
-            return MathHelper.Clamp( 1.0f - ( (float)cell.Objects.Count / (float)workshopDef.MaxCapacity ), 0.0f, 1.0f );
+            return MathHelper.Clamp( 1.0f - ( (float)cell.Objects.Count / workshopDef.MaxCapacity ), 0.0f, 1.0f );
         }
 
         public virtual bool IsCluttered() {
@@ -1014,7 +1014,7 @@ namespace Game {
         public virtual uint Value() {
             float value = 1.0f;
             foreach( Item item in mComponents ) {
-                value += (float)item.Value();
+                value += item.Value();
             }
             return (uint)( value * GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID ).Value + 11 );
         }

@@ -112,7 +112,7 @@ namespace Game
                 // Saves older than 74 stored Make_Tans recipe positions from 3 upward three slots
                 // lower, so those are shifted up by 3 before the general remapping runs. Example:
                 // a stored 4 becomes 7.
-                if (this.WorkshopID == ((WorkshopID)GameLibrary.WorkshopID.Tannery).ToString() && craftableID >= 3)
+                if (this.WorkshopID == GameLibrary.WorkshopID.Tannery.ToString() && craftableID >= 3)
                 {
                     craftableID += 3;
                 }
@@ -253,7 +253,7 @@ namespace Game
             }
             if (didWrite == false)
             {
-                writer.Write((int)-1);
+                writer.Write(-1);
                 CraftableItem.Serialize(writer);
             }
 
@@ -279,7 +279,7 @@ namespace Game
             }
             else
             {
-                writer.Write((int)(-1));
+                writer.Write(-1);
             }
 
             // The child is stored as its workshop ID plus its position in that workshop's queue. A

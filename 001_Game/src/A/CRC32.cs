@@ -81,7 +81,7 @@ namespace A {
 			{
 				// The register starts at all ones and is inverted on return, so an empty stream
 				// gives 0.
-				uint temp = (uint)0xFFFFFFFF;
+				uint temp = 0xFFFFFFFF;
 
 				byte[] buffer = new byte[BUFFER_SIZE];
 				int readSize = BUFFER_SIZE;

@@ -71,12 +71,12 @@ namespace Game.Common
             _ModFolders.Clear();
 
             PublishedFileId_t[] vPublishedFileIds = new PublishedFileId_t[(int)GameSettings.STEAM_MAX_WORKSHOP_ITEMS];
-            uint resultCount = SteamUGC.GetSubscribedItems(vPublishedFileIds, (uint)GameSettings.STEAM_MAX_WORKSHOP_ITEMS);
+            uint resultCount = SteamUGC.GetSubscribedItems(vPublishedFileIds, GameSettings.STEAM_MAX_WORKSHOP_ITEMS);
 
             // The returned count can exceed the buffer we passed, so it is capped to avoid reading
             // past the array.
             if (resultCount > GameSettings.STEAM_MAX_WORKSHOP_ITEMS)
-                resultCount = (uint)GameSettings.STEAM_MAX_WORKSHOP_ITEMS;
+                resultCount = GameSettings.STEAM_MAX_WORKSHOP_ITEMS;
 
             for (uint i = 0; i < resultCount; i += 1)
             {

@@ -44,7 +44,7 @@ namespace LibNoise.Xna.Generator {
         public int OctaveCount {
             get { return _octaveCount; }
             // Clamped to 1 through Perlin.MaxOctave, so at least one octave is always summed.
-            set { _octaveCount = (int)MathHelper.Clamp(value, 1, Perlin.MaxOctave); }
+            set { _octaveCount = MathHelper.Clamp(value, 1, Perlin.MaxOctave); }
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace LibNoise.Xna.Generator {
                 // Each octave gets its own seed so its pattern differs from the others. The mask
                 // keeps the sum in unsigned 32-bit range, e.g. seed -1 at octave 0 becomes
                 // 0xffffffff.
-                var seed = (long)(_seed + curOctave) & 0xffffffff;
+                var seed = (_seed + curOctave) & 0xffffffff;
                 signal = Utils.GradCoherentNoise3D(nx, ny, nz, seed, _quality);
                 // Folding by absolute value turns zero crossings into sharp creases, and 2|s|-1
                 // maps a signal of -0.3 to -0.4.

@@ -41,7 +41,7 @@ namespace LibNoise.Xna.Generator
 
             for (int curOctave = 0; curOctave < m_octaveCount; curOctave++)
             {
-                long seed = (long)(m_seed + curOctave) & 0xffffffff;
+                long seed = (m_seed + curOctave) & 0xffffffff;
                 double signal = Utils.GradCoherentNoise3D(Utils.MakeInt32Range(x), Utils.MakeInt32Range(y), Utils.MakeInt32Range(z), seed, m_quality);
                 value += signal * curPersistence;
 
