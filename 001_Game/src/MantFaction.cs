@@ -36,7 +36,7 @@ namespace Game
             // ready to spawn.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 5800u)
             {
-                Boolean spawn = reader.ReadBoolean();
+                reader.ReadBoolean();
             }
             mReadyToSpawn = true;
         }
@@ -217,7 +217,6 @@ namespace Game
 
         private Character SpawnRaiderHelper(Vector3 spawnPosition, RaceClassDef classDef)
         {
-            System.Random random = GnomanEmpire.Instance.Rand;
             Character c = new Character(spawnPosition, classDef, ID);
             c.SetBehavior(BehaviorType.Termanoobtani);
 

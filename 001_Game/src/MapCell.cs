@@ -791,7 +791,7 @@ namespace Game
         public void RemoveObject(GameEntity ent)
         {
             // Removing an object that is not in the list does nothing.
-            bool flag = this.objects.Remove(ent);
+            this.objects.Remove(ent);
         }
 
         /// <summary>
@@ -831,7 +831,7 @@ namespace Game
         /// <param name="character">Character to remove</param>
         public void RemoveCharacter(Character character)
         {
-            bool flag = this.characters.Remove(character);
+            this.characters.Remove(character);
             // A pressure switch disengages only once the last character has left. This matches the
             // first-arrival rule in AddCharacter.
             if (this.characters.Count == 0 && this.embeddedWall != null)
@@ -1042,7 +1042,6 @@ namespace Game
         /// </summary>
         public void OnFloorRemoved(MapCell cell)
         {
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             foreach (GameEntity current in this.Objects)
             {
                 if (current != null)
@@ -1077,7 +1076,6 @@ namespace Game
         /// </summary>
         public void OnFloorAdded(MapCell cell)
         {
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             foreach (GameEntity current in this.Objects)
             {
                 if (current != null)

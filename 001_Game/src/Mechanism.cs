@@ -383,7 +383,7 @@ namespace Game
                     tempMechanism = cell.Axle;
                     if (null != tempMechanism && tempMechanism != this)
                     {
-                        bool dummy = AttemptConnection(tempMechanism, ref connectedSystems);
+                        AttemptConnection(tempMechanism, ref connectedSystems);
                     }
                 }
             }
@@ -502,8 +502,6 @@ namespace Game
             {
                 return false;
             }
-
-            Camera cam = GnomanEmpire.Instance.Camera;
 
             //
             // Correlate the connections between floor types here.
@@ -632,7 +630,7 @@ namespace Game
             LinkedList<Mechanism> toDiscover = new LinkedList<Mechanism>();
             LinkedList<Mechanism> discovered = new LinkedList<Mechanism>();
 
-            LinkedListNode<Mechanism> discoveredNode = toDiscover.AddFirst(mechanism);
+            toDiscover.AddFirst(mechanism);
 
             // This is a breadth-first flood: it takes from the front and adds to the back, across
             // every mechanism reachable from the start. Those already in newSystem are not
@@ -642,7 +640,7 @@ namespace Game
                 Mechanism current = toDiscover.First();
                 toDiscover.RemoveFirst();
 
-                LinkedListNode<Mechanism> currentNode = discovered.AddLast(current);
+                discovered.AddLast(current);
 
                 current.SetSystem(newSystem);
 
@@ -652,7 +650,7 @@ namespace Game
                     {
                         if (!toDiscover.Contains(currentConnection) && !discovered.Contains(currentConnection))
                         {
-                            LinkedListNode<Mechanism> tempNode = toDiscover.AddLast(currentConnection);
+                            toDiscover.AddLast(currentConnection);
                         }
                     }
                 }

@@ -267,7 +267,7 @@ namespace Game
             if (m_MarketStall != null)
             {
                 m_MarketStall.SetMerchant(this);
-                bool result = PathToMarketStall();
+                PathToMarketStall();
             }
         }
 
@@ -287,7 +287,7 @@ namespace Game
             if (m_MarketStall == null)
                 return false;
             
-            WorkshopDef def = GnomanEmpire.Instance.GameDefs.WorkshopDef(m_MarketStall.WorkshopID);
+            GnomanEmpire.Instance.GameDefs.WorkshopDef(m_MarketStall.WorkshopID);
 
             // True when the current pathing target is the stall's craft position.
             return DesiredPosition == m_MarketStall.CraftPos();
@@ -298,7 +298,7 @@ namespace Game
             if (m_MarketStall == null)
                 return false;
 
-            WorkshopDef def = GnomanEmpire.Instance.GameDefs.WorkshopDef(m_MarketStall.WorkshopID);
+            GnomanEmpire.Instance.GameDefs.WorkshopDef(m_MarketStall.WorkshopID);
             return PathTo(m_MarketStall.CraftPos());
         }
 
@@ -400,7 +400,7 @@ namespace Game
             if (m_MerchantLeaving)
             {
                 // A leaving merchant sets off for camp only after its goods are placed.
-                bool result = PathToExit();
+                PathToExit();
             }
         }
 
@@ -426,7 +426,7 @@ namespace Game
             if (GnomanEmpire.Instance.Region.Day - m_SpawnDay >= GameConstants.TRADER_STAY_DURATION)
             {
                 m_MerchantLeaving = true;
-                bool result = PathToExit();
+                PathToExit();
             }
         }
 

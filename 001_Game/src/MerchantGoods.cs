@@ -264,7 +264,7 @@ namespace Game
         {
             foreach ( AvailableGood good in goods )
             {
-                int pos = AddAvailableGood( good, good.mQuantity );
+                AddAvailableGood( good, good.mQuantity );
             }
         }
 
@@ -331,7 +331,7 @@ namespace Game
                     {
                         // Returns null when the neutral faction has no class for this race, and
                         // then no recruit appears for that unit.
-                        Character newChar = GenerateCharacter( newItemPos, good.RaceID, good.Gender );
+                        GenerateCharacter( newItemPos, good.RaceID, good.Gender );
                     }
                 }
             }

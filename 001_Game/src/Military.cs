@@ -495,7 +495,7 @@ namespace Game
 
         public void RemoveUniform(Uniform uniform)
         {
-            bool rv = m_uniforms.Remove(uniform);
+            m_uniforms.Remove(uniform);
             // References are cleared whether or not the uniform was in the list, so a position
             // still pointing at it loses that uniform.
             RemoveUniformRefs(uniform);
@@ -531,7 +531,7 @@ namespace Game
 
         public void RemovePosition(SquadPosition position)
         {
-            bool rv = m_positions.Remove(position);
+            m_positions.Remove(position);
             RemovePositionRefs(position);
         }
         public void RemovePosition(int index)
@@ -570,7 +570,7 @@ namespace Game
 
         public void RemoveFormation(Formation formation)
         {
-            bool rv = m_formations.Remove(formation);
+            m_formations.Remove(formation);
             RemoveFormationRefs(formation);
         }
         public void RemoveFormation(int index)

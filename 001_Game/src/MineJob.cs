@@ -69,7 +69,7 @@ namespace Game
         {
             base.Complete(character);
             // The dug material is returned here but not used further in this job.
-            Item item = GnomanEmpire.Instance.Map.RemoveWall(Position);
+            GnomanEmpire.Instance.Map.RemoveWall(Position);
             // A null character still clears the wall; only the training is skipped.
             if (character != null)
             {

@@ -78,7 +78,7 @@ namespace Game
                 {
                     if (underCell.HasNaturalWall())
                     {
-                        Item underRemovedItem = map.RemoveWall(underPosition);
+                        map.RemoveWall(underPosition);
                     }
                     else if (underCell.HasEmbeddedWall())
                     {
@@ -93,7 +93,7 @@ namespace Game
                 }
 
                 // Remove a natural floor
-                Item underFloorRemovedItem = map.RemoveFloor(underPosition, true);
+                map.RemoveFloor(underPosition, true);
             }
 
             // Remove the embedded wall

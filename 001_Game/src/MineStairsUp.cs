@@ -103,7 +103,7 @@ namespace Game
                     // If there's a natural wall, remove it
                     if (underCell.HasNaturalWall())
                     {
-                        Item underRemovedItem = map.RemoveWall(underPosition);
+                        map.RemoveWall(underPosition);
                     }
                     // If there's an artificial wall in the way, drop the item here and let it be moved
                     else if (underCell.HasEmbeddedWall())
@@ -123,7 +123,7 @@ namespace Game
                 // Remove a natural floor
                 if (underCell.HasNaturalFloor())
                 {
-                    Item underFloorRemovedItem = map.RemoveFloor(underPosition, true);
+                    map.RemoveFloor(underPosition, true);
                 }
                 // Drop this item and move on
                 else if (underCell.HasEmbeddedFloor())

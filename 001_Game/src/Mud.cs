@@ -51,8 +51,6 @@ namespace Game
         {
             Cell().EmbeddedFloor = this;
 
-            Map map = GnomanEmpire.Instance.Map;
-
             // Only outdoor mud joins the update list here; indoor mud updates only if added
             // elsewhere.
             if (IsOutside())

@@ -312,7 +312,7 @@ namespace Game
             LinkNodes(ngn);
 
             // Try to merge with eligible neighbors.
-            bool success = MergeNodeWithNeighbours(ngn);
+            MergeNodeWithNeighbours(ngn);
 
             return ngn;
         }
@@ -432,7 +432,6 @@ namespace Game
         private void LinkNodes(NavGraphNode node)
         {
             Map map = GnomanEmpire.Instance.Map;
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 
             // Loop through all cells of this node's area and connect to other nodes.
             for (int cellRow = node.Area.Top; cellRow <= node.Area.Bottom; ++cellRow)
@@ -739,7 +738,7 @@ namespace Game
             do
             {
                 n = cell.NavGraphNode;
-                bool success = MergeNodeWithNeighbours(cell.NavGraphNode);
+                MergeNodeWithNeighbours(cell.NavGraphNode);
                 // A merge can rebuild the area around the cell. If the cell ends up with no node,
                 // there is nothing more to merge.
                 if(cell.NavGraphNode == null)
@@ -1234,8 +1233,8 @@ namespace Game
 
             for (int px = gni.Area.Left; px <= gni.Area.Right; px++)
             {
-                MapCell upTile = map.GetCell(gni.Level, gni.Area.Top - 1, px);
-                MapCell downTile = map.GetCell(gni.Level, gni.Area.Bottom + 1, px);
+                map.GetCell(gni.Level, gni.Area.Top - 1, px);
+                map.GetCell(gni.Level, gni.Area.Bottom + 1, px);
 
                 if (!map.IsWalkable(new Vector3(px, gni.Area.Top - 1, gni.Level)) ||
                     !map.IsWalkable(new Vector3(px, gni.Area.Bottom + 1, gni.Level)))
@@ -1373,15 +1372,15 @@ namespace Game
             HashSet<NavGraphNode> queued = new HashSet<NavGraphNode>();
             HashSet<NavGraphNode> visited = new HashSet<NavGraphNode>();
 
-            LinkedListNode<NavGraphNode> current = queue.AddFirst(node);
-            bool hAdd = queued.Add(node);
+            queue.AddFirst(node);
+            queued.Add(node);
 
             while (queue.Count > 0)
             {
                 NavGraphNode next = queue.First();
                 queue.RemoveFirst();
-                bool hRemove = queued.Remove(next);
-                bool dAdd = visited.Add(next);
+                queued.Remove(next);
+                visited.Add(next);
 
                 next.NavGraphID = id;
 
@@ -1393,8 +1392,8 @@ namespace Game
                         {
                             if (!visited.Contains(neighbour))
                             {
-                                LinkedListNode<NavGraphNode> llnLast = queue.AddLast(neighbour);
-                                bool hadd = queued.Add(neighbour);
+                                queue.AddLast(neighbour);
+                                queued.Add(neighbour);
                             }
                         }
                     }

@@ -147,17 +147,17 @@ namespace Game
             // The starting job itself is never recomputed here, only cells reached from it.
             foreach (Vector3 offset in vectorArray)
             {
-                LinkedListNode<Vector3> node1 = list.AddFirst(this.mPosition + offset);
-                bool flag1 = set2.Add(this.mPosition + offset);
+                list.AddFirst(this.mPosition + offset);
+                set2.Add(this.mPosition + offset);
             }
             while (list.Count > 0)
             {
                 Vector3 item = list.First<Vector3>();
                 list.RemoveFirst();
-                bool flag = set2.Remove(item);
+                set2.Remove(item);
                 // Visited cells stay in the set for the rest of the pass, so each position is
                 // handled at most once even where jobs form loops.
-                flag = set.Add(item);
+                set.Add(item);
                 MapCell cell = map.GetCell(item);
                 if (cell == null)
                 {
@@ -178,8 +178,8 @@ namespace Game
                         Vector3 position = job.Position + offset;
                         if (!set2.Contains(position) && !set.Contains(position))
                         {
-                            LinkedListNode<Vector3> node3 = list.AddLast(position);
-                            bool flag2 = set2.Add(position);
+                            list.AddLast(position);
+                            set2.Add(position);
                         }
                     }
                     continue;

@@ -637,7 +637,7 @@ namespace Game
 
         public void RemoveTrough(Trough trough)
         {
-            bool removed = mTroughs.Remove(trough);
+            mTroughs.Remove(trough);
         }
 
         public void SetFoodMaterial(string materialID)

@@ -239,7 +239,6 @@ namespace Game
         /// </summary>
         public void Update(float dt)
         {
-            InputManager input = GnomanEmpire.Instance.InputManager;
             if (!GnomanEmpire.Instance.GuiManager.MouseOver)
             {
                 if (GnomanEmpire.Instance.IsActive)

@@ -76,7 +76,7 @@ namespace Game
         /// </summary>
         public override bool Progress(Character character, float dt)
         {
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
             // Progress builds only while the automaton stands at the job position.
             if (Position == mAutomaton.Position)
             {
@@ -101,12 +101,11 @@ namespace Game
             // The automaton is abandoned before the checks, so it is released even when the repair
             // does not apply.
             mAutomaton.Abandon();
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
             if (AreComponentsGathered() == true)
             {
                 if (mAutomaton.Position == Position)
                 {
-                    Fortress fortress = GnomanEmpire.Instance.Fortress;
                     foreach (Item item in ClaimedComponents)
                     {
                         // Each claimed item heals one wound on the automaton.

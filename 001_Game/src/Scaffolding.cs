@@ -61,7 +61,7 @@ namespace Game
 			if(cell.Designation is Room)
 			{
 				Room room = cell.Designation as Room;
-				bool success = room.AddFurniture(this);
+				room.AddFurniture(this);
 			}
 
 			// Add this construction to the fortress's list of constructions
@@ -83,7 +83,7 @@ namespace Game
 			if(cell.Designation is Room)
 			{
 				Room room = cell.Designation as Room;
-				bool isDeleted = room.RemoveFurniture(this);
+				room.RemoveFurniture(this);
 			}
 
 			// Remove this from the fortress's list of constructions

@@ -110,7 +110,6 @@ namespace Game
             // insult, so this block runs once per job.
             if (mEnvoy == null)
             {
-                GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
                 Fortress fortress = GnomanEmpire.Instance.Fortress;
                 character.TravelOffMap();
                 Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(SendInsultJobData.FactionID);
@@ -186,7 +185,7 @@ namespace Game
                     mProgression += dt;
                     if (mProgression > mDifficulty)
                     {
-                        bool init = mEnvoy.MemberReturning(character.ID);
+                        mEnvoy.MemberReturning(character.ID);
                         Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(SendInsultJobData.FactionID);
                         mEnvoy.Return(faction.Distance);
                         faction.Threaten(mInsult);
@@ -216,7 +215,7 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
             SendInsultJobData data = SendInsultJobData;
             // Without job data the faction cannot be found, so the worker is not put back on the
             // map here.

@@ -145,7 +145,6 @@ namespace Game
             // destroyed once, then the envoy is created.
             if (mEnvoy == null)
             {
-                GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
                 //Make the character leave.
                 character.TravelOffMap();
                 //If we're here, we're claiming items from the fortress.
@@ -219,7 +218,7 @@ namespace Game
                     // not when the worker gets home.
                     if (mProgression > mDifficulty)
                     {
-                        bool b = mEnvoy.MemberReturning(character.ID);
+                        mEnvoy.MemberReturning(character.ID);
                         Faction f = GnomanEmpire.Instance.World.AIDirector.Faction(Data.FactionID);
                         mEnvoy.Return(f.Distance);
                         f.GiveTribute(mAmount);
@@ -251,7 +250,7 @@ namespace Game
         public override void Complete(Character character)
         {
             base.Complete(character);
-            MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
+            GnomanEmpire.Instance.Map.GetCell(Position);
             SendTributeJobData data = Data;
             // Data of the wrong type stops completion before the worker returns to the map.
             if (data == null)

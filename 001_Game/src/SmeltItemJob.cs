@@ -225,7 +225,7 @@ namespace Game
 
                 GameDefs defs = GnomanEmpire.Instance.GameDefs;
 
-                ItemDef result = defs.ItemDef(data.CraftableItem.ItemID);
+                defs.ItemDef(data.CraftableItem.ItemID);
 
                 // Read after Destroy in the loop above, so only its ItemID, MaterialID and History
                 // are relied on here.
@@ -347,7 +347,7 @@ namespace Game
                     // Detached from the parent so that destroying the root does not take the
                     // recovered items with it.
                     component.Parent = null;
-                    bool b = root.History.Components.Remove(component);
+                    root.History.Components.Remove(component);
                 }
 
                 root.Destroy();

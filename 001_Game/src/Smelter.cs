@@ -376,8 +376,8 @@ namespace Game
 			var craftableItem = workshopJob.CraftableItem;
 			var materialIDs = workshopJob.MaterialIDs;
 			var gameDefs = GnomanEmpire.Instance.GameDefs;
-			var wd = gameDefs.WorkshopDef(WorkshopID);
-			var itemDef = gameDefs.ItemDef(craftableItem.ItemID);
+			gameDefs.WorkshopDef(WorkshopID);
+			gameDefs.ItemDef(craftableItem.ItemID);
 
 			//if the level materials don't match the number of components
 			if (craftableItem.Components.Length != materialIDs.Count)

@@ -160,7 +160,6 @@ namespace Game
             darkenedColor = GameEntity.Darken(darkenedColor, lightLevel);
 
             Vector2 drawingPosition = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(this.Position);
-            var cam = GnomanEmpire.Instance.Camera;
 
             foreach (var spriteDesc in mAnimation.TileDescs())
             {

@@ -197,8 +197,8 @@ namespace Game
             {
                 // Values from the old tracked-group format are read only to advance the stream;
                 // groups start out empty.
-                int count = reader.ReadInt32();
-                int capacity = reader.ReadInt32();
+                reader.ReadInt32();
+                reader.ReadInt32();
                 trackedItemGroups = new List<TrackedItemGroup>();
             }
             else
@@ -665,7 +665,7 @@ namespace Game
             if( !unstockedItemsByItemID.TryGetValue( item.ItemID, out lists ) )
                 return;
 
-            bool r = lists.RemoveItem( item );
+            lists.RemoveItem( item );
         }
 
         /// <summary>
@@ -1726,12 +1726,9 @@ namespace Game
         {
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( pos );
-            // A cell without a navigation node is treated as unreachable. The NavGraphID read
-            // below is not used afterwards.
+            // A cell without a navigation node is treated as unreachable.
             if( cell.NavGraphNode == null )
                 return false;
-            uint navGridId = cell.NavGraphNode.NavGraphID;
-            List<Item> items = new List<Item>();
 
             ItemsByQuality qualities;
             if( !stockedItemsByItemID.TryGetValue( itemID, out qualities ) )

@@ -102,12 +102,12 @@ namespace Game
 			// Builds a greedy nearest-neighbour route: first the item nearest the barrow, then
 			// each next item nearest the one just added, until the claimed list is empty.
 			Item item = this.FindClosestComponent(this.mWheelbarrow.Position);
-			bool flag = this.mClaimedComponents.Remove(item);
+			this.mClaimedComponents.Remove(item);
 			list.Add(item);
 			while (this.mClaimedComponents.Count > A.ConstantPool.GetInt32(89236))
 			{
 				item = this.FindClosestComponent(list[list.Count - A.ConstantPool.GetInt32(89232)].Position);
-				bool flag2 = this.mClaimedComponents.Remove(item);
+				this.mClaimedComponents.Remove(item);
 				list.Add(item);
 			}
 			// Replaces the claimed list with the ordered route; every item is moved across once,
@@ -145,18 +145,18 @@ namespace Game
 			{
 				StockItemJob stockItemJob = this.mStockJobs[A.ConstantPool.GetInt32(89248)];
 				this.mStockJobs.RemoveAt(A.ConstantPool.GetInt32(89252));
-				bool result = stockItemJob.Progress(character, dt);
+				stockItemJob.Progress(character, dt);
 				stockItemJob.Complete(character);
 				foreach (JobComponent requiredComponent in stockItemJob.RequiredComponents)
 				{
-					bool flag = base.RequiredComponents.Remove(requiredComponent);
+					base.RequiredComponents.Remove(requiredComponent);
 				}
 				foreach (Item claimedComponent in stockItemJob.ClaimedComponents)
 				{
 					// The item is abandoned here because the finished sub-job no longer needs it
 					// held by this bundle.
 					claimedComponent.Abandon();
-					bool flag2 = this.ClaimedComponents.Remove(claimedComponent);
+					this.ClaimedComponents.Remove(claimedComponent);
 				}
 				MapCell cell = GnomanEmpire.Instance.Map.GetCell(this.mPosition);
 				// When more sub-jobs remain, the job moves its position to the next sub-job and

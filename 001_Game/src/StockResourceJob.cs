@@ -55,7 +55,7 @@ namespace Game
 			if (mStockContainer != null)
 			{
 				writer.Write(mStockContainer.ID);
-				GameEntity gameEntity = GnomanEmpire.Instance.EntityManager.Entity(mStockContainer.ID);
+				GnomanEmpire.Instance.EntityManager.Entity(mStockContainer.ID);
 			}
 			else
 			{
@@ -200,7 +200,7 @@ namespace Game
 			MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
 			// The barrow is put down first so its contents can be moved; it is picked back up near
 			// the end if anything is left in it.
-			bool flag = character.DropItem(mWheelbarrow);
+			character.DropItem(mWheelbarrow);
 			if (mStockContainer != mWheelbarrow)
 			{
 				// Single-item case: if the target container is no longer valid, the item's pile
@@ -286,7 +286,7 @@ namespace Game
 					}
 					else
 					{
-						bool flag2 = character.PickupItem(mWheelbarrow);
+						character.PickupItem(mWheelbarrow);
 					}
 				}
 			}

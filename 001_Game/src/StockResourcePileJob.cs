@@ -132,14 +132,14 @@ namespace Game
                 // nearest the barrow, then each time the item nearest the one last picked.
                 List<Item> claimedComponents = new List<Item>();
                 Item resource2 = NextWheelbarrowComponent(mWheelbarrow.Position);
-                bool removed = mClaimedComponents.Remove(resource2);
+                mClaimedComponents.Remove(resource2);
                 claimedComponents.Add(resource2);
                 // Each pass removes one item, so the loop ends as long as NextWheelbarrowComponent
                 // finds a match in a non-empty list.
                 while (mClaimedComponents.Count > 0)
                 {
                     resource2 = NextWheelbarrowComponent(claimedComponents[claimedComponents.Count - 1].Position);
-                    removed = mClaimedComponents.Remove(resource2);
+                    mClaimedComponents.Remove(resource2);
                     claimedComponents.Add(resource2);
                 }
                 mClaimedComponents = claimedComponents;
@@ -184,16 +184,16 @@ namespace Game
             {
                 var job = mItemJobs[0];
                 mItemJobs.RemoveAt(0);
-                bool testProgress = job.Progress(character, dt);
+                job.Progress(character, dt);
                 job.Complete(character);
                 foreach (var component in job.RequiredComponents)
                 {
-                    bool succeedRemove = RequiredComponents.Remove(component);
+                    RequiredComponents.Remove(component);
                 }
                 foreach (var resource in job.ClaimedComponents)
                 {
                     resource.Abandon();
-                    bool succeedRemove = ClaimedComponents.Remove(resource);
+                    ClaimedComponents.Remove(resource);
                 }
                 // Drops this job's proposal on the old cell before moving the job to the next
                 // child's position.
@@ -315,12 +315,12 @@ namespace Game
                     return;
                 }
             }
-            bool succeed = mClaimedBy.DropItem(item);
+            mClaimedBy.DropItem(item);
             if (item.Parent is ResourcePile)
             {
                 mWheelbarrow = item.Parent as StorageContainer;
                 mWheelbarrow.Claim(mClaimedBy);
-                succeed = mClaimedBy.PickupItem(mWheelbarrow);
+                mClaimedBy.PickupItem(mWheelbarrow);
                 foreach (var job in mItemJobs)
                 {
                     job.SetWheelbarrow(mWheelbarrow);

@@ -419,7 +419,7 @@ namespace Game
         {
             if (mStockJobs.Contains(job))
             {
-                bool wasRemoved=mStockJobs.Remove(job);
+                mStockJobs.Remove(job);
                 
                 // When a job finishes, the next one in the list becomes the proposed job; with
                 // none left, the cell has no proposed job and reservations are dropped.

@@ -40,7 +40,6 @@ namespace Game
 		public override void Complete(Character character)
 		{
 			base.Complete(character);
-			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			Map map = GnomanEmpire.Instance.Map;
 			MapCell cell = map.GetCell(Position);
 			Tree tree = cell.EmbeddedWall as Tree;
@@ -49,8 +48,8 @@ namespace Game
 				// Clipping and fruit spawn every time here, unlike felling's 5% chance.
 				if (tree.HasClipping)
 				{
-					Item item = tree.SpawnClipping();
-					Item item2 = tree.SpawnFruit();
+					tree.SpawnClipping();
+					tree.SpawnFruit();
 				}
 			}
 			else

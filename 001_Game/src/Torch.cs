@@ -70,9 +70,6 @@ namespace Game
 		public override void OnSpawn()
 		{
 			base.OnSpawn();
-
-			// Get data for modification
-			var map = GnomanEmpire.Instance.Map;
 		}
 
 		public void CellChanged(Vector3 pos)

@@ -106,14 +106,14 @@ namespace Game
 				{
 					for (int l = 0; l < materialCount; l++)
 					{
-						bool flag = hashSet.Add(((Material)reader.ReadInt32()).ToString());
+						hashSet.Add(((Material)reader.ReadInt32()).ToString());
 					}
 				}
 				else
 				{
 					for (int m = 0; m < materialCount; m++)
 					{
-						bool flag = hashSet.Add(reader.ReadString());
+						hashSet.Add(reader.ReadString());
 					}
 				}
 				this.allowedMaterials.Add(text.ToString(), hashSet);
@@ -230,7 +230,7 @@ namespace Game
 				this.allowedItems.RemoveItem(itemID);
 				// The material set is dropped with the item kind so it cannot linger if the kind
 				// is allowed again.
-				bool flag = this.allowedMaterials.Remove(itemID);
+				this.allowedMaterials.Remove(itemID);
 				this.RecountItems();
 			}
 		}
@@ -243,12 +243,12 @@ namespace Game
 			HashSet<string> hashSet;
 			if (this.allowedMaterials.TryGetValue(itemID, out hashSet))
 			{
-				bool flag = hashSet.Add(materialID);
+				hashSet.Add(materialID);
 			}
 			else
 			{
 				hashSet = new HashSet<string>();
-				bool flag = hashSet.Add(materialID);
+				hashSet.Add(materialID);
 				this.allowedMaterials.Add(itemID, hashSet);
 			}
 			this.RecountItems();
@@ -259,7 +259,7 @@ namespace Game
 			HashSet<string> hashSet;
 			if (this.allowedMaterials.TryGetValue(itemID, out hashSet))
 			{
-				bool flag = hashSet.Remove(materialID);
+				hashSet.Remove(materialID);
 			}
 			else
 			{
@@ -269,9 +269,9 @@ namespace Game
 				Dictionary<string, List<Item>> itemsByMaterial = GnomanEmpire.Instance.Fortress.StockManager.ItemsByItemID(itemID);
 				foreach (var current in itemsByMaterial)
 				{
-					bool flag = hashSet.Add(current.Key);
+					hashSet.Add(current.Key);
 				}
-				bool flag2 = hashSet.Remove(materialID);
+				hashSet.Remove(materialID);
 				// An empty set is not stored, leaving the item kind on accept-all rather than
 				// accept-nothing.
 				if (hashSet.Count > 0)

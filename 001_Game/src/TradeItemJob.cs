@@ -87,7 +87,7 @@ namespace Game
             base.Complete(character);
 
             var map = GnomanEmpire.Instance.Map;
-            var cell = map.GetCell(Position);
+            map.GetCell(Position);
 
             // A missing or wrongly typed payload ends completion here, with no stall update and no
             // skill gain.

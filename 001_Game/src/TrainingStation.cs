@@ -233,7 +233,7 @@ namespace Game
 
             mTrainingGrounds = null;
 
-            Boolean success = GnomanEmpire.Instance.Region.Fortress.Military.TrainingStations.Remove(this);
+            GnomanEmpire.Instance.Region.Fortress.Military.TrainingStations.Remove(this);
         }
 
         public override void UnassignSquad(Int32 shift)
@@ -345,7 +345,7 @@ namespace Game
                         {
                             Character character = mJobPositions[j].ClaimedBy;
                             character.CancelJob(null);
-                            Boolean found = character.FindTrainingPost();
+                            character.FindTrainingPost();
                             break;
                         }
                     }
@@ -454,7 +454,7 @@ namespace Game
                     Character character = mJobPositions[i].ClaimedBy;
 
                     character.CancelJob(null);
-                    Boolean success = character.FindTrainingPost();
+                    character.FindTrainingPost();
                 }
             }
 

@@ -207,17 +207,17 @@ namespace Game
             int small = (int) Math.Round(GnomanEmpire.Instance.RandomInRange(diff * 5, 15 + diff*5) * settings.AttackSize);
 
             // Spawn the little guys and move them into position.
-            var newLittles = SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
+            SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
 
             if(highVal != lowVal)
             {
                 // Spawn the big guys and move them into position.
-                var newBigs = SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
+                SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
             }
 
             if (IsHostile(Faction.PlayerFactionID))
             {
-                var result = AttackPlayer();
+                AttackPlayer();
             }
         }
 

@@ -89,7 +89,7 @@ namespace Game
                     // Every allowed race class counts once for each squad that lists it, so a
                     // class in two squads is twice as likely.
                     RaceClassDef attacker = possibleAttackers[rand.Next(possibleAttackers.Count)];
-                    Character attackingCharacter = SpawnWildAnimal( position, attacker );
+                    SpawnWildAnimal( position, attacker );
                 }
             }
         }
@@ -100,7 +100,6 @@ namespace Game
         /// </summary>
         public Character SpawnWildAnimal( Vector3 pos, RaceClassDef raceClassDef )
         {
-            Random rand = GnomanEmpire.Instance.Rand;
             Character spawned = new Character( pos, raceClassDef, ID );
             spawned.SetBehavior( BehaviorType.ComputerNeutralAnimal );
             Profession profession = new Profession( raceClassDef.Name );

@@ -560,8 +560,8 @@ namespace Game {
         /// </summary>
         private void CreateCraftJob( CraftableItem CraftableItem, List<string> MaterialIDs ) {
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            WorkshopDef workshopDef = gameDefs.WorkshopDef(mWorkshopID);
-            ItemDef itemDef = gameDefs.ItemDef( CraftableItem.ItemID );
+            gameDefs.WorkshopDef(mWorkshopID);
+            gameDefs.ItemDef( CraftableItem.ItemID );
 
             // check all materials have been provided
             if( CraftableItem.Components.Length != MaterialIDs.Count ) {
@@ -596,9 +596,8 @@ namespace Game {
         /// </summary>
         private void CreateRebuildAutomatonCraftJob( CraftableItem CraftableItem, List<string> MaterialIDs, AutomatonCore Core ) {
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            GameEntityManager entities = GnomanEmpire.Instance.EntityManager;
-            WorkshopDef workshopDef = gameDefs.WorkshopDef( mWorkshopID );
-            ItemDef itemDef = gameDefs.ItemDef( CraftableItem.ItemID );
+            gameDefs.WorkshopDef( mWorkshopID );
+            gameDefs.ItemDef( CraftableItem.ItemID );
 
             // check all materials have been provided
             if( CraftableItem.Components.Length != MaterialIDs.Count ) {
@@ -634,8 +633,8 @@ namespace Game {
             if( !job.HasChildJob && job.mAutoQueue ) {
                 GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
                 StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
-                WorkshopDef workshopDef = gameDefs.WorkshopDef( mWorkshopID );
-                ItemDef itemDef = gameDefs.ItemDef( job.CraftableItem.ItemID );
+                gameDefs.WorkshopDef( mWorkshopID );
+                gameDefs.ItemDef( job.CraftableItem.ItemID );
 
                 // check all materials have been provided
                 if( job.CraftableItem.Components.Length != job.MaterialIDs.Count ) {

@@ -26,14 +26,12 @@ namespace Game.Behaviors
             {
                 return TaskResult.Failure;
             }
-            // manager is fetched but not used below.
-            GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
 
             //check if holding item
             if (me.Body.HasItem(nextComponent))
             {
                 //drop item
-                bool dropped = me.DropItem(nextComponent);
+                me.DropItem(nextComponent);
 
                 // Claim is called after the drop whatever DropItem returned, so the dropped item
                 // stays reserved for this character.

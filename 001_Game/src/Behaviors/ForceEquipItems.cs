@@ -141,7 +141,6 @@ namespace Game.Behaviors
             for( EquipmentType slot = EquipmentType.Head; slot <= EquipmentType.Foot; ++slot )
 			{
                 string targetItemID = uniform.EquipmentSlots[(int)slot].mItemID;
-                string targetMaterialID = uniform.EquipmentSlots[(int)slot].mMaterialID;
 
                 if( targetItemID == ItemDef.ITEMID_NONE )
                     character.UnequipItem( slot );

@@ -61,14 +61,13 @@ namespace Game.Behaviors
             }
             // Only succeeds when the wheelbarrow lies loose in the character's own cell; the
             // result of PickupItem is ignored, so Success is returned even if pickup did not take.
-            GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
             MapCell cell = character.Cell();
             foreach (GameEntity entity in cell.Objects)
             {
                 Item item = entity as Item;
                 if (item == character.Job.Wheelbarrow)
                 {
-                    bool flag = character.PickupItem(character.Job.Wheelbarrow);
+                    character.PickupItem(character.Job.Wheelbarrow);
                     return TaskResult.Success;
                 }
             }
@@ -175,7 +174,6 @@ namespace Game.Behaviors
             {
                 System.Console.Write("item dungport sux");
             }
-            GameEntityManager manager = GnomanEmpire.Instance.EntityManager;
             MapCell cell = character.Cell();
             // The part may lie loose in the cell or sit inside a container on it; an embedded wall
             // container is checked last.
@@ -232,7 +230,7 @@ namespace Game.Behaviors
             {
                 designation.RemoveItem(item);
             }
-            bool flag = wheelbarrow.AddItem(item);
+            wheelbarrow.AddItem(item);
         }
     }
 
@@ -270,7 +268,7 @@ namespace Game.Behaviors
             // part is unloaded.
             if (character.Job.Wheelbarrow.ContainedResources.Count == 0)
             {
-                bool flag = character.DropItem(character.Job.Wheelbarrow);
+                character.DropItem(character.Job.Wheelbarrow);
             }
             return TaskResult.Success;
         }

@@ -111,7 +111,7 @@ namespace Game.Behaviors
             Item itemIntendedToDrink = character.CurrentNeedGoal as Item;
             if (itemIntendedToDrink != null)
             {
-                bool pickedUp = character.PickupItem(itemIntendedToDrink);
+                character.PickupItem(itemIntendedToDrink);
                 character.DrinkItem(itemIntendedToDrink);
                 character.CurrentNeedGoal = null;
             }

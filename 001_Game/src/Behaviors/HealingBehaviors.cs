@@ -182,7 +182,7 @@ namespace Game.Behaviors
 			Item bandage = character.CurrentNeedGoal as Item;
 	
 			// Pretend to pick up the bandage
-			bool success = character.PickupItem(bandage);
+			character.PickupItem(bandage);
 
 			// Use bandage (which will destroy it)
 			character.HealWound(bandage);

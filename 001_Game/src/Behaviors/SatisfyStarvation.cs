@@ -149,7 +149,7 @@ namespace Game.Behaviors
                         if (removedJobItem != null)
                         {
                             // pickup the item anyway for someone else
-                            bool success = entity.PickupItem(removedJobItem);
+                            entity.PickupItem(removedJobItem);
                         }
                     }
                     return BehaviorTree.TaskResult.Success;
@@ -223,7 +223,7 @@ namespace Game.Behaviors
             // The goal is assumed to be an item here; any other goal type gives null to
             // PickupItem.
             Item item = entity.CurrentNeedGoal as Item;
-            bool ok = entity.PickupItem(item);
+            entity.PickupItem(item);
             // The goal is cleared even if the pickup did not succeed, and the step always
             // continues so the eating step runs on what is held.
             entity.CurrentNeedGoal = null;

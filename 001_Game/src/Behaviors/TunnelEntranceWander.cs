@@ -61,7 +61,7 @@ namespace Game.Behaviors
                 int x = r.Next( navnode.Area.Left, navnode.Area.Right + 1 );
                 int y = r.Next( navnode.Area.Top, navnode.Area.Bottom + 1 );
 
-                var result = character.PathTo( new Microsoft.Xna.Framework.Vector3( x, y, navnode.Level ), false );
+                character.PathTo( new Microsoft.Xna.Framework.Vector3( x, y, navnode.Level ), false );
                 // The PathTo result is not checked, so this passes even when no path is found; the
                 // Pathing check then fails and the wait runs again.
                 return TaskResult.Success;
@@ -73,7 +73,7 @@ namespace Game.Behaviors
             int x2 = r.Next( neighbour.Area.Left, neighbour.Area.Right + 1 );
             int y2 = r.Next( neighbour.Area.Top, neighbour.Area.Bottom + 1 );
 
-            var result2 = character.PathTo( new Microsoft.Xna.Framework.Vector3( x2, y2, neighbour.Level), false );
+            character.PathTo( new Microsoft.Xna.Framework.Vector3( x2, y2, neighbour.Level), false );
             return TaskResult.Success;
         }
 

@@ -45,30 +45,30 @@ namespace Game.Common
         public void SetItemTitle(string title)
         {
             // The setters ignore the bool Steam returns, so a rejected value goes unreported.
-            bool res = SteamUGC.SetItemTitle(_UpdateHandle, title);
+            SteamUGC.SetItemTitle(_UpdateHandle, title);
         }
 
         //max length 8000 characters
         public void SetItemDescription(string description)
         {
-            bool res = SteamUGC.SetItemDescription(_UpdateHandle, description);
+            SteamUGC.SetItemDescription(_UpdateHandle, description);
         }
 
         public void SetItemVisibility(ERemoteStoragePublishedFileVisibility visibility)
         {
-            bool res = SteamUGC.SetItemVisibility(_UpdateHandle, visibility);
+            SteamUGC.SetItemVisibility(_UpdateHandle, visibility);
         }
 
         //folder with mod in it
         public void SetItemContent(string absolutePath)
         {
-            bool res = SteamUGC.SetItemContent(_UpdateHandle, absolutePath);
+            SteamUGC.SetItemContent(_UpdateHandle, absolutePath);
         }
 
         //the image that is shown on the website and in-game
         public void SetItemPreview(string absolutePath)
         {
-            bool res = SteamUGC.SetItemPreview(_UpdateHandle, absolutePath);
+            SteamUGC.SetItemPreview(_UpdateHandle, absolutePath);
         }
 
         /// <summary>
