@@ -16,10 +16,10 @@ namespace Game
         public MantFaction(FactionDef factionDef, string name = null, float distance = 6.0f) : base(factionDef, name, distance)
         {
             // The first spawn time is 420 * (0.5 + 0.95..1.05), so about 609..651.
-            mNextSpawnTime = ((float)420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)));
+            mNextSpawnTime = (420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)));
             mReadyToSpawn = true;
             // A faction created after day 5 waits far longer, 20 to 28 weeks of ticks.
-            if ((float)GnomanEmpire.Instance.Region.Day > 5.0f)
+            if (GnomanEmpire.Instance.Region.Day > 5.0f)
             {
                 mNextSpawnTime = ((Region.FullDayLength * 7) * GnomanEmpire.Instance.RandomInRange(20.0f, 28.0f));
             }
@@ -36,7 +36,7 @@ namespace Game
             // ready to spawn.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 5800u)
             {
-                Boolean spawn = reader.ReadBoolean();
+                reader.ReadBoolean();
             }
             mReadyToSpawn = true;
         }
@@ -51,7 +51,7 @@ namespace Game
             {
                 if (GnomanEmpire.Instance.Region.Day < 5)
                 {
-                    mNextSpawnTime = ((float)420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)) - GnomanEmpire.Instance.Region.Day);
+                    mNextSpawnTime = (420 * (0.5f + GnomanEmpire.Instance.RandomInRange(0.95f, 1.05f)) - GnomanEmpire.Instance.Region.Day);
                 }
             }
         }
@@ -217,7 +217,6 @@ namespace Game
 
         private Character SpawnRaiderHelper(Vector3 spawnPosition, RaceClassDef classDef)
         {
-            System.Random random = GnomanEmpire.Instance.Rand;
             Character c = new Character(spawnPosition, classDef, ID);
             c.SetBehavior(BehaviorType.Termanoobtani);
 
@@ -326,7 +325,7 @@ namespace Game
         protected override float SpawnStrength()
         {
             Fortress fortress = GnomanEmpire.Instance.Fortress;
-            Single val = (Single)fortress.TotalWealth;
+            Single val = fortress.TotalWealth;
             Single a = 0.0625f * val;
             Single b = 0.25f * val;
             Single c = 100.0f;

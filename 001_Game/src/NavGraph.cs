@@ -177,7 +177,7 @@ namespace Game
             while (right || bottom)
             {
                 // This flips goLeft on every pass, so column steps and row steps alternate.
-                goLeft = ((bool)goLeft == false);
+                goLeft = (goLeft == false);
                 if (goLeft)
                 {
                     if(right)
@@ -312,7 +312,7 @@ namespace Game
             LinkNodes(ngn);
 
             // Try to merge with eligible neighbors.
-            bool success = MergeNodeWithNeighbours(ngn);
+            MergeNodeWithNeighbours(ngn);
 
             return ngn;
         }
@@ -432,7 +432,6 @@ namespace Game
         private void LinkNodes(NavGraphNode node)
         {
             Map map = GnomanEmpire.Instance.Map;
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 
             // Loop through all cells of this node's area and connect to other nodes.
             for (int cellRow = node.Area.Top; cellRow <= node.Area.Bottom; ++cellRow)
@@ -441,13 +440,13 @@ namespace Game
                 {
                     // This is the cell on Level + 1, the level below. It is used for the support
                     // check on the downhill side and for the stair checks.
-                    MapCell cell = map.GetCell((int)node.Level + 1, cellRow, cellColumn);
+                    MapCell cell = map.GetCell(node.Level + 1, cellRow, cellColumn);
 
                     // Cell links for directional movement:
                     // Connect with cell to the West.
                     if (cellColumn == node.Area.Left)
                     {
-                        MapCell westCell = map.GetCell((int)node.Level, cellRow, node.Area.Left - 1);
+                        MapCell westCell = map.GetCell(node.Level, cellRow, node.Area.Left - 1);
                         if (westCell != null)
                         {
                             // The neighbour on the same level has support. If this edge cell has a
@@ -455,12 +454,12 @@ namespace Game
                             // the link goes to that upper node instead.
                             if (westCell.HasSupport())
                             {
-                                MapCell westCellBelow = map.GetCell((int)node.Level - 1, cellRow, node.Area.Left - 1);
+                                MapCell westCellBelow = map.GetCell(node.Level - 1, cellRow, node.Area.Left - 1);
                                 if (westCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Left - 1, cellRow, node.Level - 1)) && westCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, cellRow, node.Area.Left);
+                                        MapCell linkCell = map.GetCell(node.Level, cellRow, node.Area.Left);
                                         if (linkCell.HasRamp())
                                             westCell = westCellBelow;
                                     }
@@ -468,7 +467,7 @@ namespace Game
                             }
                             else if (!westCell.HasFloor())
                             {
-                                MapCell westCellAbove = map.GetCell((int)node.Level + 1, cellRow, node.Area.Left - 1);
+                                MapCell westCellAbove = map.GetCell(node.Level + 1, cellRow, node.Area.Left - 1);
                                 if (cell.HasSupport() && westCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Left - 1, cellRow, node.Level + 1)) && westCellAbove.NavGraphNode != null)
@@ -488,17 +487,17 @@ namespace Game
                     // Check East.
                     if (cellColumn == node.Area.Right)
                     {
-                        MapCell eastCell = map.GetCell((int)node.Level, cellRow, node.Area.Right + 1);
+                        MapCell eastCell = map.GetCell(node.Level, cellRow, node.Area.Right + 1);
                         if (eastCell != null)
                         {
                             if (eastCell.HasSupport())
                             {
-                                MapCell eastCellBelow = map.GetCell((int)node.Level - 1, cellRow, node.Area.Right + 1);
+                                MapCell eastCellBelow = map.GetCell(node.Level - 1, cellRow, node.Area.Right + 1);
                                 if (eastCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Right + 1, cellRow, node.Level - 1)) && eastCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, cellRow, node.Area.Right);
+                                        MapCell linkCell = map.GetCell(node.Level, cellRow, node.Area.Right);
                                         if (linkCell.HasRamp())
                                             eastCell = eastCellBelow;
                                     }
@@ -506,7 +505,7 @@ namespace Game
                             }
                             else if (!eastCell.HasFloor())
                             {
-                                MapCell eastCellAbove = map.GetCell((int)node.Level + 1, cellRow, node.Area.Right + 1);
+                                MapCell eastCellAbove = map.GetCell(node.Level + 1, cellRow, node.Area.Right + 1);
                                 if (cell.HasSupport() && eastCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(node.Area.Right + 1, cellRow, node.Level + 1)) && eastCellAbove.NavGraphNode != null)
@@ -525,17 +524,17 @@ namespace Game
                     // Check North
                     if (cellRow == node.Area.Top)
                     {
-                        MapCell northCell = map.GetCell((int)node.Level, node.Area.Top - 1, cellColumn);
+                        MapCell northCell = map.GetCell(node.Level, node.Area.Top - 1, cellColumn);
                         if (northCell != null)
                         {
                             if (northCell.HasSupport())
                             {
-                                MapCell northCellBelow = map.GetCell((int)node.Level - 1, node.Area.Top - 1, cellColumn);
+                                MapCell northCellBelow = map.GetCell(node.Level - 1, node.Area.Top - 1, cellColumn);
                                 if (northCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Top - 1, node.Level - 1)) && northCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, node.Area.Top, cellColumn);
+                                        MapCell linkCell = map.GetCell(node.Level, node.Area.Top, cellColumn);
                                         if (linkCell.HasRamp())
                                             northCell = northCellBelow;
                                     }
@@ -543,7 +542,7 @@ namespace Game
                             }
                             else if (!northCell.HasFloor())
                             {
-                                MapCell northCellAbove = map.GetCell((int)node.Level + 1, node.Area.Top - 1, cellColumn);
+                                MapCell northCellAbove = map.GetCell(node.Level + 1, node.Area.Top - 1, cellColumn);
                                 if (cell.HasSupport() && northCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Top - 1, node.Level + 1)) && northCellAbove.NavGraphNode != null)
@@ -562,17 +561,17 @@ namespace Game
                     // Check South
                     if (cellRow == node.Area.Bottom)
                     {
-                        MapCell southCell = map.GetCell((int)node.Level, node.Area.Bottom + 1, cellColumn);
+                        MapCell southCell = map.GetCell(node.Level, node.Area.Bottom + 1, cellColumn);
                         if (southCell != null)
                         {
                             if (southCell.HasSupport())
                             {
-                                MapCell southCellBelow = map.GetCell((int)node.Level - 1, node.Area.Bottom + 1, cellColumn);
+                                MapCell southCellBelow = map.GetCell(node.Level - 1, node.Area.Bottom + 1, cellColumn);
                                 if (southCellBelow != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Bottom + 1, node.Level - 1)) && southCellBelow.NavGraphNode != null)
                                     {
-                                        MapCell linkCell = map.GetCell((int)node.Level, node.Area.Bottom, cellColumn);
+                                        MapCell linkCell = map.GetCell(node.Level, node.Area.Bottom, cellColumn);
                                         if (linkCell.HasRamp())
                                             southCell = southCellBelow;
                                     }
@@ -580,7 +579,7 @@ namespace Game
                             }
                             else if (!southCell.HasFloor())
                             {
-                                MapCell southCellAbove = map.GetCell((int)node.Level + 1, node.Area.Bottom + 1, cellColumn);
+                                MapCell southCellAbove = map.GetCell(node.Level + 1, node.Area.Bottom + 1, cellColumn);
                                 if (cell.HasSupport() && southCellAbove != null)
                                 {
                                     if (map.IsWalkable(new Vector3(cellColumn, node.Area.Bottom + 1, node.Level + 1)) && southCellAbove.NavGraphNode != null)
@@ -597,13 +596,13 @@ namespace Game
                     }
 
                     // Stairs connect this cell with the cells on the neighbouring levels
-                    MapCell stair = map.GetCell((int)node.Level, cellRow, cellColumn);
+                    MapCell stair = map.GetCell(node.Level, cellRow, cellColumn);
 
                     if (stair.HasStairs() || cell.HasStairs())
                     {
                         if (stair.HasStairs())
                         {
-                            MapCell stairAbove = map.GetCell((int)node.Level - 1, cellRow, cellColumn);
+                            MapCell stairAbove = map.GetCell(node.Level - 1, cellRow, cellColumn);
 
                             // If the stair goes up to a natural floor then we don't need to connect it, because people can't go up, only work
                             // and nothing walkable can be built above a stair meaning it won't generate a node to connect to.
@@ -739,7 +738,7 @@ namespace Game
             do
             {
                 n = cell.NavGraphNode;
-                bool success = MergeNodeWithNeighbours(cell.NavGraphNode);
+                MergeNodeWithNeighbours(cell.NavGraphNode);
                 // A merge can rebuild the area around the cell. If the cell ends up with no node,
                 // there is nothing more to merge.
                 if(cell.NavGraphNode == null)
@@ -955,21 +954,21 @@ namespace Game
             int bottom = biggest.Area.Bottom;
             int level = biggest.Level;
 
-            List<NavGraphNode> bigGuys = new List<NavGraphNode>();
+            List<NavGraphNode> mergedNodes = new List<NavGraphNode>();
 
             while (true)
             {
-                List<NavGraphNode> containedBig = new List<NavGraphNode>();
+                List<NavGraphNode> foundNodes = new List<NavGraphNode>();
 
-                bool big = CleanupMergeAreaBigLuck(ref left, ref right, ref top, ref bottom, level, ref containedBig);
+                bool grew = CleanupMergeAreaGrow(ref left, ref right, ref top, ref bottom, level, ref foundNodes);
 
-                if (!big)
+                if (!grew)
                     break;
 
-                foreach (var n in containedBig)
+                foreach (var n in foundNodes)
                 {
-                    if (!bigGuys.Contains(n))
-                        bigGuys.Add(n);
+                    if (!mergedNodes.Contains(n))
+                        mergedNodes.Add(n);
                 }
             }
 
@@ -979,11 +978,11 @@ namespace Game
             if (mergeArea == biggest.Area)
                 return false;
 
-            bigGuys.Add(biggest);
+            mergedNodes.Add(biggest);
 
             // Nodes the box only partly covered make the box bigger, so the whole of each node is
             // cleared and rebuilt.
-            foreach (var n in bigGuys)
+            foreach (var n in mergedNodes)
             {
                 if (n.Area.Left < left)
                     left = n.Area.Left;
@@ -1025,39 +1024,39 @@ namespace Game
         /// <summary>
         /// Tries to add a column on the right, then on the left. Each column must come with a row
         /// added below, or else above, and every new cell must be walkable. On failure the bounds
-        /// are put back and newGuys is emptied.
+        /// are put back and foundNodes is emptied.
         /// </summary>
-        private bool CleanupMergeAreaBigLuck(ref int left, ref int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> newGuys)
+        private bool CleanupMergeAreaGrow(ref int left, ref int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             int tempLeft = left;
             int tempRight = right;
 
             // Grow one column to the right together with one row below or above
             right = right + 1;
-            if (CleanupMergeAreaBigLuckCheckTopToBottomRight(right, top, bottom, level, ref newGuys))
+            if (CleanupMergeAreaCheckTopToBottomRight(right, top, bottom, level, ref foundNodes))
             {
-                if (CleanupMergeAreaBigLuckGrowVertical(left, right, ref top, ref bottom, level, ref newGuys))
+                if (CleanupMergeAreaGrowVertical(left, right, ref top, ref bottom, level, ref foundNodes))
                     return true;
             }
 
             right = tempRight;
-            newGuys.Clear();
+            foundNodes.Clear();
 
             // Otherwise grow one column to the left together with one row below or above
             left = left - 1;
-            if (CleanupMergeAreaBigLuckCheckTopToBottomLeft(left, top, bottom, level, ref newGuys))
+            if (CleanupMergeAreaCheckTopToBottomLeft(left, top, bottom, level, ref foundNodes))
             {
-                if (CleanupMergeAreaBigLuckGrowVertical(left, right, ref top, ref bottom, level, ref newGuys))
+                if (CleanupMergeAreaGrowVertical(left, right, ref top, ref bottom, level, ref foundNodes))
                     return true;
             }
 
             left = tempLeft;
-            newGuys.Clear();
+            foundNodes.Clear();
 
             return false;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckTopToBottomLeft(int left, int top, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckTopToBottomLeft(int left, int top, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = top; i <= bottom; ++i)
@@ -1070,15 +1069,15 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckTopToBottomRight(int right, int top, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckTopToBottomRight(int right, int top, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = top; i <= bottom; ++i)
@@ -1091,8 +1090,8 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
@@ -1103,16 +1102,16 @@ namespace Game
         /// Tries to grow bottom, then top. Bounds that fail are put back, so on failure the caller
         /// keeps its old top and bottom.
         /// </summary>
-        private bool CleanupMergeAreaBigLuckGrowVertical(int left, int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> newGuys)
+        private bool CleanupMergeAreaGrowVertical(int left, int right, ref int top, ref int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             bottom = bottom + 1;
-            if (!CleanupMergeAreaBigLuckCheckLeftToRightBottom(left, right, bottom, level, ref newGuys))
+            if (!CleanupMergeAreaCheckLeftToRightBottom(left, right, bottom, level, ref foundNodes))
             {
                 bottom = bottom - 1;
-                newGuys.Clear();
+                foundNodes.Clear();
 
                 top = top - 1;
-                if (!CleanupMergeAreaBigLuckCheckLeftToRightTop(left, right, top, level, ref newGuys))
+                if (!CleanupMergeAreaCheckLeftToRightTop(left, right, top, level, ref foundNodes))
                 {
                     top = top + 1;
                     return false;
@@ -1122,7 +1121,7 @@ namespace Game
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckLeftToRightTop(int left, int right, int top, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckLeftToRightTop(int left, int right, int top, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = left; i <= right; ++i)
@@ -1135,15 +1134,15 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
             return true;
         }
 
-        private bool CleanupMergeAreaBigLuckCheckLeftToRightBottom(int left, int right, int bottom, int level, ref List<NavGraphNode> newBoys)
+        private bool CleanupMergeAreaCheckLeftToRightBottom(int left, int right, int bottom, int level, ref List<NavGraphNode> foundNodes)
         {
             Map map = GnomanEmpire.Instance.Map;
             for (int i = left; i <= right; ++i)
@@ -1156,8 +1155,8 @@ namespace Game
 
                 if (cell.NavGraphNode != null)
                 {
-                    if (!newBoys.Contains(cell.NavGraphNode))
-                        newBoys.Add(cell.NavGraphNode);
+                    if (!foundNodes.Contains(cell.NavGraphNode))
+                        foundNodes.Add(cell.NavGraphNode);
                 }
             }
 
@@ -1234,8 +1233,8 @@ namespace Game
 
             for (int px = gni.Area.Left; px <= gni.Area.Right; px++)
             {
-                MapCell upTile = map.GetCell(gni.Level, gni.Area.Top - 1, px);
-                MapCell downTile = map.GetCell(gni.Level, gni.Area.Bottom + 1, px);
+                map.GetCell(gni.Level, gni.Area.Top - 1, px);
+                map.GetCell(gni.Level, gni.Area.Bottom + 1, px);
 
                 if (!map.IsWalkable(new Vector3(px, gni.Area.Top - 1, gni.Level)) ||
                     !map.IsWalkable(new Vector3(px, gni.Area.Bottom + 1, gni.Level)))
@@ -1364,37 +1363,37 @@ namespace Game
         /// <summary>
         /// Breadth-first walk from node that sets id on every node it reaches through links. A node
         /// that already has id is not walked through, so a region that already has that ID stops
-        /// the walk. haset holds the nodes waiting in the queue and doned the nodes already
+        /// the walk. queued holds the nodes waiting in the queue and visited the nodes already
         /// visited, so each node is handled once even in cycles.
         /// </summary>
         private void ReplaceIDsConnected(NavGraphNode node, uint id)
         {
-            LinkedList<NavGraphNode> liifo = new LinkedList<NavGraphNode>();
-            HashSet<NavGraphNode> haset = new HashSet<NavGraphNode>();
-            HashSet<NavGraphNode> doned = new HashSet<NavGraphNode>();
+            LinkedList<NavGraphNode> queue = new LinkedList<NavGraphNode>();
+            HashSet<NavGraphNode> queued = new HashSet<NavGraphNode>();
+            HashSet<NavGraphNode> visited = new HashSet<NavGraphNode>();
 
-            LinkedListNode<NavGraphNode> current = liifo.AddFirst(node);
-            bool hAdd = haset.Add(node);
+            queue.AddFirst(node);
+            queued.Add(node);
 
-            while (liifo.Count > 0)
+            while (queue.Count > 0)
             {
-                NavGraphNode gni = liifo.First();
-                liifo.RemoveFirst();
-                bool hRemove = haset.Remove(gni);
-                bool dAdd = doned.Add(gni);
+                NavGraphNode next = queue.First();
+                queue.RemoveFirst();
+                queued.Remove(next);
+                visited.Add(next);
 
-                gni.NavGraphID = id;
+                next.NavGraphID = id;
 
-                foreach (var cn in gni.Connections)
+                foreach (var neighbour in next.Connections)
                 {
-                    if (cn.NavGraphID != id)
+                    if (neighbour.NavGraphID != id)
                     {
-                        if (!haset.Contains(cn))
+                        if (!queued.Contains(neighbour))
                         {
-                            if (!doned.Contains(cn))
+                            if (!visited.Contains(neighbour))
                             {
-                                LinkedListNode<NavGraphNode> llnLast = liifo.AddLast(cn);
-                                bool hadd = haset.Add(cn);
+                                queue.AddLast(neighbour);
+                                queued.Add(neighbour);
                             }
                         }
                     }

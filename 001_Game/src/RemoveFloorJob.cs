@@ -82,12 +82,12 @@ namespace Game
 			MapCell mapCell = map.GetCell(Position);
 			for (int i = 0; i < mapCell.Characters.Count; i++)
 			{
-				Character character2 = mapCell.Characters[i];
-				if (character2.Pathfinder.Pathing)
+				Character occupant = mapCell.Characters[i];
+				if (occupant.Pathfinder.Pathing)
 				{
 					return false;
 				}
-				character2.MoveTo(character.Position, true);
+				occupant.MoveTo(character.Position, true);
 			}
 			return base.Progress(character, dt);
 		}
@@ -96,7 +96,6 @@ namespace Game
         {
             base.Complete(character);
 
-            GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             Map map = GnomanEmpire.Instance.Map;
             MapCell mapCell = map.GetCell(Position);
 
@@ -140,7 +139,7 @@ namespace Game
                             }
                             GnomanEmpire.Instance.Fortress.AddItem(floorItem);
                         }
-                        character.IncreaseAttribute(CharacterAttributeType.Fitness, 0.001f * mDifficulty);
+                        character.IncreaseAttribute(CharacterAttributeType.Fitness, JobConstants.JOB_ATTRIBUTE_INCREASE * mDifficulty);
                         this.IncreaseSkills(character);
 
                         // Neighbouring cells are updated because the missing floor changes what is

@@ -197,8 +197,8 @@ namespace Game
             {
                 // Values from the old tracked-group format are read only to advance the stream;
                 // groups start out empty.
-                int count = reader.ReadInt32();
-                int capacity = reader.ReadInt32();
+                reader.ReadInt32();
+                reader.ReadInt32();
                 trackedItemGroups = new List<TrackedItemGroup>();
             }
             else
@@ -513,15 +513,15 @@ namespace Game
         /// </summary>
         bool IsFoodOrDrink( string itemID )
         {
-            if( itemID == ((ItemID)ItemID.Herb).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Insect).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Mushroom).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Meat).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Fruit).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Beer).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Wine).ToString() ) return true;
-            if( itemID == ((ItemID)ItemID.Food).ToString() ) return true;
+            if( itemID == ItemID.Herb.ToString() ) return true;
+            if( itemID == ItemID.Insect.ToString() ) return true;
+            if( itemID == ItemID.Mushroom.ToString() ) return true;
+            if( itemID == ItemID.Meat.ToString() ) return true;
+            if( itemID == ItemID.Meat.ToString() ) return true;
+            if( itemID == ItemID.Fruit.ToString() ) return true;
+            if( itemID == ItemID.Beer.ToString() ) return true;
+            if( itemID == ItemID.Wine.ToString() ) return true;
+            if( itemID == ItemID.Food.ToString() ) return true;
             return false;
         }
 
@@ -665,7 +665,7 @@ namespace Game
             if( !unstockedItemsByItemID.TryGetValue( item.ItemID, out lists ) )
                 return;
 
-            bool r = lists.RemoveItem( item );
+            lists.RemoveItem( item );
         }
 
         /// <summary>
@@ -841,14 +841,14 @@ namespace Game
                         }
                     }
 
-                    StockItemJob job3 = findStockItemJob( character, pile, itemID, materialID );
-                    while( job3 != null )
+                    StockItemJob stockJob = findStockItemJob( character, pile, itemID, materialID );
+                    while( stockJob != null )
                     {
                         // Items that turn into resource piles take the resource-pile route right
                         // away, ending batching.
-                        if( itemSettings.ConvertsToResourcePile( job3.ClaimedComponents[0].ItemID ) )
+                        if( itemSettings.ConvertsToResourcePile( stockJob.ClaimedComponents[0].ItemID ) )
                         {
-                            job = findStockResourcePileJob( character, job3 );
+                            job = findStockResourcePileJob( character, stockJob );
                             return job;
                         }
 
@@ -869,7 +869,7 @@ namespace Game
                                     if( storage == null || !storage.RequireSame )
                                         break;
 
-                                    JobComponent requiredItem = job3.RequiredComponents[0];
+                                    JobComponent requiredItem = stockJob.RequiredComponents[0];
                                     materialID = requiredItem.MaterialID;
                                     break;
                                 }
@@ -879,11 +879,11 @@ namespace Game
                         // here.
                         if( storage == null )
                         {
-                            return job3;
+                            return stockJob;
                         }
 
-                        job3.Claim( character );
-                        stockJobs.Add( job3 );
+                        stockJob.Claim( character );
+                        stockJobs.Add( stockJob );
 
                         if( itemDef != null )
                         {
@@ -901,7 +901,7 @@ namespace Game
                             break;
                         }
 
-                        job3 = findStockItemJob( character, pile, itemID, materialID );
+                        stockJob = findStockItemJob( character, pile, itemID, materialID );
                     }
                     if( breakWhile )
                         break;
@@ -988,15 +988,15 @@ namespace Game
                         if( item.Claimed )
                             continue;
 
-                        StockItemJob job2 = findStockItemJob( character, theirPile, item );
-                        if( job2 != null )
+                        StockItemJob stockJob = findStockItemJob( character, theirPile, item );
+                        if( stockJob != null )
                         {
                             // if you can pull a resource pile then we need to stop 
-                            if( itemSettings.ConvertsToResourcePile( job2.ClaimedComponents[0].ItemID ) )
+                            if( itemSettings.ConvertsToResourcePile( stockJob.ClaimedComponents[0].ItemID ) )
                             {
                                 // The whole material bucket is offered as merge candidates for the
                                 // resource pile.
-                                job = findStockResourcePileJob( character, job2, kvp2.Value );
+                                job = findStockResourcePileJob( character, stockJob, kvp2.Value );
                                 return true;
                             }
 
@@ -1021,8 +1021,8 @@ namespace Game
                                 }
                             }
 
-                            job2.Claim( character );
-                            stockJobs.Add( job2 );
+                            stockJob.Claim( character );
+                            stockJobs.Add( stockJob );
                             // Without a container one item makes a complete job, so stop after it.
                             if( storage == null )
                                 return true;
@@ -1127,12 +1127,12 @@ namespace Game
                         // not the pile entity itself.
                         Item claimedItem = isResourcePile ? (obj as ResourcePile).ContainedResources[0] : obj;
 
-                        StockItemJob job2 = findStockItemJob( character, pile, claimedItem );
-                        if( job2 != null )
+                        StockItemJob stockJob = findStockItemJob( character, pile, claimedItem );
+                        if( stockJob != null )
                         {
                             if( isResourcePile )
                             {
-                                item.ChildJob = findStockResourcePileJob( character, job2, cell.Objects );
+                                item.ChildJob = findStockResourcePileJob( character, stockJob, cell.Objects );
                                 return item;
                             }
 
@@ -1159,12 +1159,12 @@ namespace Game
                             }
                             if( storage == null )
                             {
-                                item.ChildJob = job2;
+                                item.ChildJob = stockJob;
                                 return item;
                             }
 
-                            job2.Claim( character );
-                            stockJobs.Add( job2 );
+                            stockJob.Claim( character );
+                            stockJobs.Add( stockJob );
                             if( itemDef != null )
                             {
                                 if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
@@ -1341,7 +1341,7 @@ namespace Game
                         {
                             // Target container full: the gathered items become one job, and the
                             // next open spot becomes the new target.
-                            StockResourceJob newJob = new StockResourceJob( pos, con, stockedContainer as StorageContainer );
+                            StockResourceJob newJob = new StockResourceJob( pos, con, stockedContainer );
                             newJob.Claim( character );
                             resourceJobs.Add( newJob );
                             if( stockedContainer != null )
@@ -1385,7 +1385,7 @@ namespace Game
             {
                 // Without a target container the leftovers go back into the container the first
                 // item came from.
-                StockResourceJob newJob = new StockResourceJob( pos, con, (stockedContainer == null) ? (existingContainer as StorageContainer) : stockedContainer);
+                StockResourceJob newJob = new StockResourceJob( pos, con, (stockedContainer == null) ? existingContainer : stockedContainer);
                 newJob.Claim( character );
                 resourceJobs.Add( newJob );
 
@@ -1726,12 +1726,9 @@ namespace Game
         {
             Map map = GnomanEmpire.Instance.Map;
             MapCell cell = map.GetCell( pos );
-            // A cell without a navigation node is treated as unreachable. The NavGraphID read
-            // below is not used afterwards.
+            // A cell without a navigation node is treated as unreachable.
             if( cell.NavGraphNode == null )
                 return false;
-            uint navGridId = cell.NavGraphNode.NavGraphID;
-            List<Item> items = new List<Item>();
 
             ItemsByQuality qualities;
             if( !stockedItemsByItemID.TryGetValue( itemID, out qualities ) )

@@ -40,9 +40,9 @@ namespace Game
 		{
 			// Reads back in the order Serialize writes: base job state, a count, then each sub-job
 			// in list order.
-			int num = reader.ReadInt32();
-			this.mStockJobs = new List<StockItemJob>(num);
-			for (int i = A.ConstantPool.GetInt32(89320); i < num; i += A.ConstantPool.GetInt32(89324))
+			int count = reader.ReadInt32();
+			this.mStockJobs = new List<StockItemJob>(count);
+			for (int i = A.ConstantPool.GetInt32(89320); i < count; i += A.ConstantPool.GetInt32(89324))
 			{
 				this.mStockJobs.Add(new StockItemJob(reader));
 			}
@@ -65,17 +65,17 @@ namespace Game
 		public override void Validate()
 		{
 			base.Validate();
-			int num = A.ConstantPool.GetInt32(89224);
-			while (num < this.mStockJobs.Count)
+			int index = A.ConstantPool.GetInt32(89224);
+			while (index < this.mStockJobs.Count)
 			{
-				this.mStockJobs[num].Validate();
-				if (this.mStockJobs[num].ClaimedBy == null)
+				this.mStockJobs[index].Validate();
+				if (this.mStockJobs[index].ClaimedBy == null)
 				{
-					this.mStockJobs.RemoveAt(num);
+					this.mStockJobs.RemoveAt(index);
 				}
 				else
 				{
-					num += A.ConstantPool.GetInt32(89228);
+					index += A.ConstantPool.GetInt32(89228);
 				}
 			}
 			// With no sub-jobs left the bundle has nothing to do, so it clears itself.
@@ -102,12 +102,12 @@ namespace Game
 			// Builds a greedy nearest-neighbour route: first the item nearest the barrow, then
 			// each next item nearest the one just added, until the claimed list is empty.
 			Item item = this.FindClosestComponent(this.mWheelbarrow.Position);
-			bool flag = this.mClaimedComponents.Remove(item);
+			this.mClaimedComponents.Remove(item);
 			list.Add(item);
 			while (this.mClaimedComponents.Count > A.ConstantPool.GetInt32(89236))
 			{
 				item = this.FindClosestComponent(list[list.Count - A.ConstantPool.GetInt32(89232)].Position);
-				bool flag2 = this.mClaimedComponents.Remove(item);
+				this.mClaimedComponents.Remove(item);
 				list.Add(item);
 			}
 			// Replaces the claimed list with the ordered route; every item is moved across once,
@@ -122,14 +122,14 @@ namespace Game
 		private Item FindClosestComponent(Vector3 position)
 		{
 			Item result = null;
-			float num = A.ConstantPool.GetSingle(89240);
+			float closest = A.ConstantPool.GetSingle(89240);
 			foreach (Item mClaimedComponent in this.mClaimedComponents)
 			{
-				float num2 = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
-				if (num2 < num)
+				float distance = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
+				if (distance < closest)
 				{
 					result = mClaimedComponent;
-					num = num2;
+					closest = distance;
 				}
 			}
 			return result;
@@ -145,18 +145,18 @@ namespace Game
 			{
 				StockItemJob stockItemJob = this.mStockJobs[A.ConstantPool.GetInt32(89248)];
 				this.mStockJobs.RemoveAt(A.ConstantPool.GetInt32(89252));
-				bool result = stockItemJob.Progress(character, dt);
+				stockItemJob.Progress(character, dt);
 				stockItemJob.Complete(character);
 				foreach (JobComponent requiredComponent in stockItemJob.RequiredComponents)
 				{
-					bool flag = base.RequiredComponents.Remove(requiredComponent);
+					base.RequiredComponents.Remove(requiredComponent);
 				}
 				foreach (Item claimedComponent in stockItemJob.ClaimedComponents)
 				{
 					// The item is abandoned here because the finished sub-job no longer needs it
 					// held by this bundle.
 					claimedComponent.Abandon();
-					bool flag2 = this.ClaimedComponents.Remove(claimedComponent);
+					this.ClaimedComponents.Remove(claimedComponent);
 				}
 				MapCell cell = GnomanEmpire.Instance.Map.GetCell(this.mPosition);
 				// When more sub-jobs remain, the job moves its position to the next sub-job and

@@ -37,9 +37,9 @@ namespace Game
 			GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
 			uint iD = reader.ReadUInt32();
 			mStockContainer = (entityManager.Entity(iD) as StorageContainer);
-			int num = reader.ReadInt32();
-			mStockItems = new List<Item>(num);
-			for (int i = A.ConstantPool.GetInt32(89488); i < num; i += A.ConstantPool.GetInt32(89492))
+			int count = reader.ReadInt32();
+			mStockItems = new List<Item>(count);
+			for (int i = A.ConstantPool.GetInt32(89488); i < count; i += A.ConstantPool.GetInt32(89492))
 			{
 				mStockItems.Add((entityManager.Entity(reader.ReadUInt32())) as Item);
 			}
@@ -55,7 +55,7 @@ namespace Game
 			if (mStockContainer != null)
 			{
 				writer.Write(mStockContainer.ID);
-				GameEntity gameEntity = GnomanEmpire.Instance.EntityManager.Entity(mStockContainer.ID);
+				GnomanEmpire.Instance.EntityManager.Entity(mStockContainer.ID);
 			}
 			else
 			{
@@ -200,7 +200,7 @@ namespace Game
 			MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
 			// The barrow is put down first so its contents can be moved; it is picked back up near
 			// the end if anything is left in it.
-			bool flag = character.DropItem(mWheelbarrow);
+			character.DropItem(mWheelbarrow);
 			if (mStockContainer != mWheelbarrow)
 			{
 				// Single-item case: if the target container is no longer valid, the item's pile
@@ -286,7 +286,7 @@ namespace Game
 					}
 					else
 					{
-						bool flag2 = character.PickupItem(mWheelbarrow);
+						character.PickupItem(mWheelbarrow);
 					}
 				}
 			}

@@ -49,7 +49,7 @@ namespace Game
     {
         //Used from Job.Clone
         public TradeItemJob(Vector3 position, TradeItemJobData data)
-            : base(JobType.TradeItem, position, false, 1f, 0, (JobData)data , true)
+            : base(JobType.TradeItem, position, false, 1f, 0, data , true)
         { }
 
         //Load from stream
@@ -87,7 +87,7 @@ namespace Game
             base.Complete(character);
 
             var map = GnomanEmpire.Instance.Map;
-            var cell = map.GetCell(Position);
+            map.GetCell(Position);
 
             // A missing or wrongly typed payload ends completion here, with no stall update and no
             // skill gain.

@@ -100,7 +100,7 @@ namespace Game
 
             // rand.Next(0, 1) always returns 0, so the offset is 10 to 19 tiles on each axis at
             // depth offset 0.
-            Vector3 spawnPoint = new Vector3(rand.Next(10, 20), rand.Next(10, 20), (float)rand.Next(0, 1));
+            Vector3 spawnPoint = new Vector3(rand.Next(10, 20), rand.Next(10, 20), rand.Next(0, 1));
 
             // Support spawning in all 4 quadrants of a circle around the character.
             if (rand.NextDouble() > 0.5)
@@ -207,17 +207,17 @@ namespace Game
             int small = (int) Math.Round(GnomanEmpire.Instance.RandomInRange(diff * 5, 15 + diff*5) * settings.AttackSize);
 
             // Spawn the little guys and move them into position.
-            var newLittles = SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
+            SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
 
             if(highVal != lowVal)
             {
                 // Spawn the big guys and move them into position.
-                var newBigs = SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
+                SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
             }
 
             if (IsHostile(Faction.PlayerFactionID))
             {
-                var result = AttackPlayer();
+                AttackPlayer();
             }
         }
 

@@ -326,7 +326,7 @@ namespace Game {
             if( mCharacterWorkshopOwner != null )
                 writer.Write( mCharacterWorkshopOwner.ID );
             else
-                writer.Write( (uint)0 );
+                writer.Write( GameEntity.INVALID );
             writer.Write( mRebuildAutomotonJobQueue.Count );
             foreach( RebuildAutomotonWorkshopJob job in mRebuildAutomotonJobQueue ) {
                 job.Serialize( writer );
@@ -335,7 +335,7 @@ namespace Game {
         }
 
         public override int TypeID() {
-            return (int)(int)GameEntityType.Workshop;
+            return (int)GameEntityType.Workshop;
         }
 
         public override string Name() {
@@ -560,8 +560,8 @@ namespace Game {
         /// </summary>
         private void CreateCraftJob( CraftableItem CraftableItem, List<string> MaterialIDs ) {
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            WorkshopDef workshopDef = gameDefs.WorkshopDef(mWorkshopID);
-            ItemDef itemDef = gameDefs.ItemDef( CraftableItem.ItemID );
+            gameDefs.WorkshopDef(mWorkshopID);
+            gameDefs.ItemDef( CraftableItem.ItemID );
 
             // check all materials have been provided
             if( CraftableItem.Components.Length != MaterialIDs.Count ) {
@@ -596,9 +596,8 @@ namespace Game {
         /// </summary>
         private void CreateRebuildAutomatonCraftJob( CraftableItem CraftableItem, List<string> MaterialIDs, AutomatonCore Core ) {
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-            GameEntityManager entities = GnomanEmpire.Instance.EntityManager;
-            WorkshopDef workshopDef = gameDefs.WorkshopDef( mWorkshopID );
-            ItemDef itemDef = gameDefs.ItemDef( CraftableItem.ItemID );
+            gameDefs.WorkshopDef( mWorkshopID );
+            gameDefs.ItemDef( CraftableItem.ItemID );
 
             // check all materials have been provided
             if( CraftableItem.Components.Length != MaterialIDs.Count ) {
@@ -634,8 +633,8 @@ namespace Game {
             if( !job.HasChildJob && job.mAutoQueue ) {
                 GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
                 StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
-                WorkshopDef workshopDef = gameDefs.WorkshopDef( mWorkshopID );
-                ItemDef itemDef = gameDefs.ItemDef( job.CraftableItem.ItemID );
+                gameDefs.WorkshopDef( mWorkshopID );
+                gameDefs.ItemDef( job.CraftableItem.ItemID );
 
                 // check all materials have been provided
                 if( job.CraftableItem.Components.Length != job.MaterialIDs.Count ) {
@@ -861,7 +860,7 @@ namespace Game {
         public virtual float Efficiency() {
             WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef(mWorkshopID);
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(NewItemPos());
-            return MathHelper.Clamp( 1.0f - ( (float)cell.Objects.Count / (float)workshopDef.MaxCapacity ), 0.0f, 1.0f );
+            return MathHelper.Clamp( 1.0f - ( (float)cell.Objects.Count / workshopDef.MaxCapacity ), 0.0f, 1.0f );
         }
 
         public virtual bool IsCluttered() {
@@ -1014,7 +1013,7 @@ namespace Game {
         public virtual uint Value() {
             float value = 1.0f;
             foreach( Item item in mComponents ) {
-                value += (float)item.Value();
+                value += item.Value();
             }
             return (uint)( value * GnomanEmpire.Instance.GameDefs.WorkshopDef( mWorkshopID ).Value + 11 );
         }
