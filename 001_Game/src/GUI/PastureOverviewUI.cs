@@ -116,7 +116,7 @@ namespace Game.GUI
 			  {			  	
 				// The list can be empty when the pasture has no food item, and the index can go
 				// stale while the list is rebuilt. These checks stop an out-of-range lookup.
-				if (_foodMaterial.ItemIndex != -1)
+				if (_foodMaterial.ItemIndex != ListBox.InvalidIndex)
 				{
 					if (_foodMaterials.Count > 0)
 					{

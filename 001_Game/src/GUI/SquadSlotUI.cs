@@ -34,7 +34,7 @@ namespace Game.GUI
         void mPositionBox_ItemIndexChanged(object sender, EventArgs e)
         {
             // ItemIndex is -1 when nothing is selected, so no squad change is made.
-            if (this.mPositionBox.ItemIndex == -1)
+            if (this.mPositionBox.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             Squad squad = GnomanEmpire.Instance.Fortress.Military.Squads[this.SquadIndex];
@@ -173,7 +173,7 @@ namespace Game.GUI
         void mFormationBox_ItemIndexChanged(object sender, EventArgs e)
         {
             // ItemIndex is -1 when nothing is selected, so no squad change is made.
-            if (this.mFormationBox.ItemIndex == -1)
+            if (this.mFormationBox.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             Military military = GnomanEmpire.Instance.Fortress.Military;
