@@ -101,7 +101,7 @@ namespace Game
                 {
                     // Next(n) returns 0..n-1, so adding 1 keeps the far edge cell reachable. The
                     // level becomes the Z coordinate.
-                    Vector3 target = new Vector3(area.X + GnomanEmpire.Instance.Rand.Next(area.Width+1), area.Y + GnomanEmpire.Instance.Rand.Next(area.Height+1), (float)mLevel);
+                    Vector3 target = new Vector3(area.X + GnomanEmpire.Instance.Rand.Next(area.Width+1), area.Y + GnomanEmpire.Instance.Rand.Next(area.Height+1), mLevel);
                     return new DefendOrder(target);
                 }
             }

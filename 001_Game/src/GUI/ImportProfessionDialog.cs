@@ -41,7 +41,7 @@ namespace Game.GUI
                 string file = files[i];
                 // Replace removes every occurrence of each string, not just a leading or trailing
                 // one, so a name containing either string is shortened there too.
-                listBox.Items.Add((object) file
+                listBox.Items.Add(file
                     .Replace(GnomanEmpire.SaveFolderPath(A.StringPool.GetString(8713)), "")
                     .Replace(A.StringPool.GetString(8749), ""));
             }

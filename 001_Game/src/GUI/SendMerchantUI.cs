@@ -88,8 +88,8 @@ namespace Game.GUI
             {
                 SendMerchantUI.DefaultWidth = this.Width;
                 SendMerchantUI.DefaultHeight = this.Height;
-                SendMerchantUI.defaultPosition.X = (float) this.Left;
-                SendMerchantUI.defaultPosition.Y = (float) this.Top;
+                SendMerchantUI.defaultPosition.X = this.Left;
+                SendMerchantUI.defaultPosition.Y = this.Top;
             }
         // The remembered values are applied only after Center, so they override the centred
         // placement; on a first opening they equal the centred values set just above.
@@ -102,13 +102,13 @@ namespace Game.GUI
             this.Resize += (sender, a) => {
                 SendMerchantUI.DefaultWidth = this.Width;
                 SendMerchantUI.DefaultHeight = this.Height;
-                SendMerchantUI.defaultPosition.X = (float) this.Left;
-                SendMerchantUI.defaultPosition.Y = (float) this.Top;
+                SendMerchantUI.defaultPosition.X = this.Left;
+                SendMerchantUI.defaultPosition.Y = this.Top;
             };
             // Moving changes only the position; the stored size stays as it was.
             this.Move += (sender, a) => {
-                SendMerchantUI.defaultPosition.X = (float) this.Left;
-                SendMerchantUI.defaultPosition.Y = (float) this.Top;
+                SendMerchantUI.defaultPosition.X = this.Left;
+                SendMerchantUI.defaultPosition.Y = this.Top;
             };
         }
     }

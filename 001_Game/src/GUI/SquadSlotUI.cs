@@ -41,12 +41,12 @@ namespace Game.GUI
             // Row 0 is the "<Empty>" entry, which clears the slot instead of assigning a colonist.
             if (this.mPositionBox.ItemIndex == 0)
             {
-                squad.RemoveMember((uint)this.PositionSlot);
+                squad.RemoveMember(this.PositionSlot);
                 return;
             }
             // Combo row n (n ≥ 1) maps to dictionary key n - 1, because row 0 is the "<Empty>"
             // entry; e.g. row 3 adds the third faction member in key order.
-            squad.AddMember((uint)this.PositionSlot, this._IndexToCharacter[this.mPositionBox.ItemIndex - 1]);
+            squad.AddMember(this.PositionSlot, this._IndexToCharacter[this.mPositionBox.ItemIndex - 1]);
         }
 
         public System.Collections.Generic.Dictionary<int, Character> IndexToCharacter

@@ -78,7 +78,7 @@ namespace Game.GUI
 
             // This walks the same key-sorted member order used to fill the list, so the matched
             // key can be found in character_list.
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 if ( character.Value == this.mWorkshop.Worker )
                 {
@@ -222,7 +222,7 @@ namespace Game.GUI
             // Members are sorted by key so that the row order matches character_list and the
             // lookups in SetupPanel and the change handler. Without the sort, the row index would
             // not map back to the right character.
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 // Every member is added with no filtering, so character_list.Count always equals
                 // the number of worker rows. For example, with 3 members the combobox has 4 rows
@@ -259,7 +259,7 @@ namespace Game.GUI
             Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 
 
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 int row = this.character_list.IndexOf( character.Key );
                 if ( row < 0 )
