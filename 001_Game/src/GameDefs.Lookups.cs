@@ -334,7 +334,7 @@ namespace Game
             // WeaponDef.
             if (itemSettings.DefaultWeapon == null)
             {
-                var error = log.AppendLine($"defaultWeapon was NULL, probablily bad mod config");
+                log.AppendLine($"defaultWeapon was NULL, probablily bad mod config");
                 return;
             }
 

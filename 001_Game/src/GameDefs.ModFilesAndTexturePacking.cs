@@ -172,7 +172,7 @@ namespace Game
             if (textureDefs.ContainsKey(file))
                 return;
 
-            var sb = log.AppendLine($"Reading Texture Def located at: {file}");
+            log.AppendLine($"Reading Texture Def located at: {file}");
 
             // A missing file throws here and stops the whole load.
             using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read))

@@ -25,7 +25,7 @@ namespace Game
             // the mod file, when present, fully replaces vanilla.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 // The content pipeline path has no extension; the ".xml" path in filePath is used
                 // only for logging here.
@@ -65,7 +65,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             // Only direct children of the root element named "ItemDef" are parsed; any other
             // element name is ignored.
@@ -87,7 +87,7 @@ namespace Game
                 itemDefs.Add(id.ID, id);
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {id.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {id.ID} ");
             }
         }
 
@@ -105,7 +105,7 @@ namespace Game
             // adding to them.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (MaterialProperty i in GnomanEmpire.Instance.Content.Load<MaterialProperty[]>(vanillaXnb))
                 {
@@ -140,7 +140,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -159,7 +159,7 @@ namespace Game
             // on first add.
             if (!materials.ContainsKey(mp.ID))
             {
-                var log = this.log.AppendLine($"Add MaterialProperty ID: {mp.ID} Strength: {mp.Strength}");
+                this.log.AppendLine($"Add MaterialProperty ID: {mp.ID} Strength: {mp.Strength}");
                 materials.Add(mp.ID, mp);
                 // Index lookups through MaterialFromIndex depend on this order, so reordering the
                 // reads changes every material index.
@@ -167,7 +167,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {mp.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {mp.ID} ");
             }
         }
 
@@ -180,7 +180,7 @@ namespace Game
             // The mod's workshops.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (WorkshopDef wd in GnomanEmpire.Instance.Content.Load<WorkshopDef[]>(vanillaXnb))
                 {
@@ -215,7 +215,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -241,7 +241,7 @@ namespace Game
                 // the repeat is dropped.
                 val.CraftableItems = val.CraftableItems.Concat(wd.CraftableItems).ToArray();
 
-                var log = this.log.AppendLine($" attemped to add duplicate workshopDef ID: {wd.ID}");
+                this.log.AppendLine($" attemped to add duplicate workshopDef ID: {wd.ID}");
             }
         }
 
@@ -254,7 +254,7 @@ namespace Game
             // The mod's constructions.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (ConstructionDef cd in GnomanEmpire.Instance.Content.Load<ConstructionDef[]>(vanillaXnb))
                 {
@@ -288,7 +288,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -309,7 +309,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {cd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {cd.ID} ");
             }
         }
 
@@ -326,7 +326,7 @@ namespace Game
             // relative to the working directory.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (SpriteDef sd in GnomanEmpire.Instance.Content.Load<SpriteDef[]>(vanillaXnb))
                 {
@@ -374,7 +374,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -408,7 +408,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {spriteDef.SpriteID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {spriteDef.SpriteID} ");
             }
         }
 
@@ -422,7 +422,7 @@ namespace Game
             // The mod's plants.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (PlantDef pd in GnomanEmpire.Instance.Content.Load<PlantDef[]>(vanillaXnb))
                 {
@@ -456,7 +456,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -477,7 +477,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {pd.PlantID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {pd.PlantID} ");
             }
         }
 
@@ -490,7 +490,7 @@ namespace Game
             // The mod's liquids.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (LiquidDef ld in GnomanEmpire.Instance.Content.Load<LiquidDef[]>(vanillaXnb))
                 {
@@ -524,7 +524,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -545,7 +545,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {ld.LiquidID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {ld.LiquidID} ");
             }
         }
 
@@ -558,7 +558,7 @@ namespace Game
             // The mod's storages.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (StorageDef sd in GnomanEmpire.Instance.Content.Load<StorageDef[]>(vanillaXnb))
                 {
@@ -592,7 +592,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -613,7 +613,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {sd.StorageID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {sd.StorageID} ");
             }
         }
 
@@ -626,7 +626,7 @@ namespace Game
             // The mod's ammo.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (AmmoDef ad in GnomanEmpire.Instance.Content.Load<AmmoDef[]>(vanillaXnb))
                 {
@@ -660,7 +660,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -681,7 +681,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {ad.AmmoID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {ad.AmmoID} ");
             }
         }
 
@@ -694,7 +694,7 @@ namespace Game
             // The mod's mechanisms.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (MechanismDef md in GnomanEmpire.Instance.Content.Load<MechanismDef[]>(vanillaXnb))
                 {
@@ -728,7 +728,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -749,7 +749,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {md.MechanismID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {md.MechanismID} ");
             }
         }
 
@@ -762,7 +762,7 @@ namespace Game
             // The mod's traps.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (TrapDef td in GnomanEmpire.Instance.Content.Load<TrapDef[]>(vanillaXnb))
                 {
@@ -796,7 +796,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -817,7 +817,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {td.TrapID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {td.TrapID} ");
             }
         }
 
@@ -830,7 +830,7 @@ namespace Game
             // The mod's blueprints.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (BlueprintDef bd in GnomanEmpire.Instance.Content.Load<BlueprintDef[]>(vanillaXnb))
                 {
@@ -864,7 +864,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -885,7 +885,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {bd.BlueprintID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {bd.BlueprintID} ");
             }
         }
 
@@ -898,7 +898,7 @@ namespace Game
             // The mod's skills.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (SkillDef sd in GnomanEmpire.Instance.Content.Load<SkillDef[]>(vanillaXnb))
                 {
@@ -932,7 +932,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -953,7 +953,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {sd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {sd.ID} ");
             }
         }
 
@@ -966,7 +966,7 @@ namespace Game
             // The mod's races.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (RaceDef rd in GnomanEmpire.Instance.Content.Load<RaceDef[]>(vanillaXnb))
                 {
@@ -1000,7 +1000,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -1021,7 +1021,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {rd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {rd.ID} ");
             }
         }
 
@@ -1035,7 +1035,7 @@ namespace Game
             // The mod's factions.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (FactionDef fd in GnomanEmpire.Instance.Content.Load<FactionDef[]>(vanillaXnb))
                 {
@@ -1069,7 +1069,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -1090,7 +1090,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {fd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {fd.ID} ");
             }
         }
 
@@ -1103,7 +1103,7 @@ namespace Game
             // The mod's bodyparts.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (BodyPartDef bpd in GnomanEmpire.Instance.Content.Load<BodyPartDef[]>(vanillaXnb))
                 {
@@ -1137,7 +1137,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -1158,7 +1158,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {bpd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {bpd.ID} ");
             }
         }
 
@@ -1171,7 +1171,7 @@ namespace Game
             // The mod's bodies.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
 
                 foreach (BodyDef bd in GnomanEmpire.Instance.Content.Load<BodyDef[]>(vanillaXnb))
                 {
@@ -1205,7 +1205,7 @@ namespace Game
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(file);
 
-            var log = this.log.AppendLine($"Loading Mod File: {file}");
+            this.log.AppendLine($"Loading Mod File: {file}");
 
             foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
@@ -1226,7 +1226,7 @@ namespace Game
             }
             else
             {
-                var log = this.log.AppendLine($"attemped to add duplicate itemID: {bd.ID} ");
+                this.log.AppendLine($"attemped to add duplicate itemID: {bd.ID} ");
             }
         }
 
@@ -1241,12 +1241,12 @@ namespace Game
             String vanillaXnb = "settings\\itemSettings";
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 itemSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 // When the mod has its own itemSettings.xml it is read in place of the vanilla
                 // settings.
                 itemSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
@@ -1267,14 +1267,14 @@ namespace Game
             String vanillaXnb = "settings\\rightClickMenu";
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 // Menu settings objects are replaced on each load, unlike the constructor-made
                 // settings objects.
                 rightClickMenuSettings = GnomanEmpire.Instance.Content.Load<RightClickMenuSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 rightClickMenuSettings = RightClickMenuSettings.ParseXML(filePath);
             }
 
@@ -1286,7 +1286,7 @@ namespace Game
                 // Dependencies are optional; only an existing file is parsed and merged in.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     // Only the MenuItems of a dependency file are merged; its other fields are not
                     // taken.
                     rightClickMenuSettings.AddMenuItems(RightClickMenuSettings.ParseXML(filePath).MenuItems);
@@ -1302,12 +1302,12 @@ namespace Game
             // The mod's stockMenu.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 stockMenuSettings = GnomanEmpire.Instance.Content.Load<StockMenuSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 stockMenuSettings = StockMenuSettings.ParseXML(filePath);
             }
 
@@ -1319,7 +1319,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     stockMenuSettings.AddStockMenuSettings(StockMenuSettings.ParseXML(filePath));
                 }
             }
@@ -1332,12 +1332,12 @@ namespace Game
             // uniformSettings keeps the instance created in the constructor and is refilled here.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 uniformSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 uniformSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
             }
 
@@ -1357,12 +1357,12 @@ namespace Game
             // here.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 constructionSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 constructionSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
             }
 
@@ -1381,12 +1381,12 @@ namespace Game
             // Workshop settings feed ConstructionIDToWorkshopID in the getters.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 workshopSettings = GnomanEmpire.Instance.Content.Load<WorkshopSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 workshopSettings = WorkshopSettings.ParseXML(filePath);
             }
 
@@ -1398,7 +1398,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     workshopSettings.AddWorkshopSettings(WorkshopSettings.ParseXML(filePath));
                 }
             }
@@ -1413,12 +1413,12 @@ namespace Game
             String vanillaXnb = "settings\\designationSettings";
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 designationSettings = GnomanEmpire.Instance.Content.Load<DesignationSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 designationSettings = DesignationSettings.ParseXML(filePath);
             }
         }
@@ -1430,12 +1430,12 @@ namespace Game
             // The mod's prospectorSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 prospectorSettings = GnomanEmpire.Instance.Content.Load<ProspectorSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 prospectorSettings = ProspectorSettings.ParseXML(filePath);
             }
 
@@ -1447,7 +1447,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     prospectorSettings.AddProspectorSettings(ProspectorSettings.ParseXML(filePath));
                 }
             }
@@ -1459,12 +1459,12 @@ namespace Game
             // The mod's characterSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 characterSettings = GnomanEmpire.Instance.Content.Load<CharacterSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 characterSettings = CharacterSettings.ParseXML(filePath);
             }
 
@@ -1476,7 +1476,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     characterSettings.AddCharacterSettings(CharacterSettings.ParseXML(filePath));
                 }
             }
@@ -1488,12 +1488,12 @@ namespace Game
             // The mod's goblinSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 goblinSettings = GnomanEmpire.Instance.Content.Load<GoblinSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 goblinSettings = GoblinSettings.ParseXML(filePath);
             }
 
@@ -1505,7 +1505,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     goblinSettings.AddGoblinSettings(GoblinSettings.ParseXML(filePath));
                 }
             }
@@ -1518,12 +1518,12 @@ namespace Game
             // The mod's mantSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 mantSettings = GnomanEmpire.Instance.Content.Load<MantSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 mantSettings = MantSettings.ParseXML(filePath);
             }
 
@@ -1535,7 +1535,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     mantSettings.AddMantSettings(MantSettings.ParseXML(filePath));
                 }
             }
@@ -1548,12 +1548,12 @@ namespace Game
             // Golem settings supply the CoreItemID used by IsGolemOrAutomatonCore.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 golemSettings = GnomanEmpire.Instance.Content.Load<GolemSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 golemSettings = GolemSettings.ParseXML(filePath);
             }
 
@@ -1565,7 +1565,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     golemSettings.AddGolemSettings(GolemSettings.ParseXML(filePath));
                 }
             }
@@ -1580,12 +1580,12 @@ namespace Game
             String vanillaXnb = "settings\\automatonSettings";
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 automatonSettings = GnomanEmpire.Instance.Content.Load<AutomatonSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 automatonSettings = AutomatonSettings.ParseXML(filePath); // diff function overload provide the xml read capability
             }
         }
@@ -1597,12 +1597,12 @@ namespace Game
             // The mod's grassSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 grassSettings = GnomanEmpire.Instance.Content.Load<GrassSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 grassSettings = GrassSettings.ParseXML(filePath);
             }
 
@@ -1614,7 +1614,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     grassSettings.AddGrassSettings(GrassSettings.ParseXML(filePath));
                 }
             }
@@ -1627,12 +1627,12 @@ namespace Game
             // The mod's bloodSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 bloodSettings = GnomanEmpire.Instance.Content.Load<BloodSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 bloodSettings = BloodSettings.ParseXML(filePath);
             }
 
@@ -1644,7 +1644,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     bloodSettings.AddBloodSettings(BloodSettings.ParseXML(filePath));
                 }
             }
@@ -1657,12 +1657,12 @@ namespace Game
             // terrainSettings keeps the instance created in the constructor and is refilled here.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 terrainSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 terrainSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
             }
 
@@ -1681,12 +1681,12 @@ namespace Game
             // jobSettings keeps the instance created in the constructor and is refilled here.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 jobSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 jobSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
             }
 
@@ -1705,12 +1705,12 @@ namespace Game
             // The mod's newGameSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 newGameSettings = GnomanEmpire.Instance.Content.Load<NewGameSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 newGameSettings = NewGameSettings.ParseXML(filePath);
             }
 
@@ -1722,7 +1722,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     newGameSettings.AddNewGameSettings(NewGameSettings.ParseXML(filePath));
                 }
             }
@@ -1735,12 +1735,12 @@ namespace Game
             // Plant settings supply the material-to-plant map used by PlantDefFromMaterial.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 plantSettings = GnomanEmpire.Instance.Content.Load<PlantSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 plantSettings = PlantSettings.ParseXML(filePath);
             }
 
@@ -1752,7 +1752,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     plantSettings.AddPlantSettings(PlantSettings.ParseXML(filePath));
                 }
             }
@@ -1765,12 +1765,12 @@ namespace Game
             // Liquid settings supply the material-to-liquid map used by LiquidDefFromMaterial.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 liquidSettings = GnomanEmpire.Instance.Content.Load<LiquidSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 liquidSettings = LiquidSettings.ParseXML(filePath);
             }
 
@@ -1782,7 +1782,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     liquidSettings.AddLiquidSettings(LiquidSettings.ParseXML(filePath));
                 }
             }
@@ -1795,12 +1795,12 @@ namespace Game
             // Mechanism settings supply the mechanism-to-trap map used by TrapDefFromMechanismID.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 mechanismSettings.ReadDefsVanilla(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 mechanismSettings.ReadDefsMod(filePath); // diff function overload provide the xml read capability
             }
 
@@ -1822,7 +1822,7 @@ namespace Game
             // each with its own vanilla-or-mod choice.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 languageSettings.ReadLanguageDefsVanilla(vanillaXnb);
             }
             else
@@ -1839,7 +1839,7 @@ namespace Game
             // filePath is reused and overwritten by each IsVanillaFile call.
             if (IsVanillaFile(vanillaXnb, out filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 languageSettings.ReadNameDefsVanilla(vanillaXnb);
             }
             else
@@ -1855,7 +1855,7 @@ namespace Game
             vanillaXnb = "settings\\languageWordSettings";
             if (IsVanillaFile(vanillaXnb, out filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 languageSettings.ReadWordDefsVanilla(vanillaXnb);
             }
             else
@@ -1871,7 +1871,7 @@ namespace Game
             vanillaXnb = "settings\\nameRuleSettings";
             if (IsVanillaFile(vanillaXnb, out filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 languageSettings.ReadNameRulesVanilla(vanillaXnb);
             }
             else
@@ -1894,12 +1894,12 @@ namespace Game
             // The mod's professionMenuSettings.xml replaces the vanilla base when present.
             if (IsVanillaFile(vanillaXnb, out string filePath)) // process vanilla item file first 
             {
-                var log = this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
+                this.log.AppendLine($"Loading Vanilla Game File: {vanillaXnb} located => {filePath}");
                 professionMenuSettings = GnomanEmpire.Instance.Content.Load<ProfessionMenuSettings>(vanillaXnb);
             }
             else
             {
-                var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                this.log.AppendLine($"Loading Mod File: {filePath}");
                 professionMenuSettings = ProfessionMenuSettings.ParseXML(filePath);
             }
 
@@ -1911,7 +1911,7 @@ namespace Game
                 // Only dependency files that exist are parsed and merged.
                 if (File.Exists(filePath))
                 {
-                    var log = this.log.AppendLine($"Loading Mod File: {filePath}");
+                    this.log.AppendLine($"Loading Mod File: {filePath}");
                     professionMenuSettings.AddProfessionMenuSettings(ProfessionMenuSettings.ParseXML(filePath));
                 }
             }

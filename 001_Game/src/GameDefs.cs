@@ -106,15 +106,15 @@ namespace Game
             ReadProfessionMenuSettings();
 
             // Finish log
-            var endlog = sb.AppendLine();
-            endlog = sb.AppendLine("End Definiton processing");
+            sb.AppendLine();
+            sb.AppendLine("End Definiton processing");
 
             // The log is written to disk before it is cleared, so the file holds the whole run.
             CreateLog();
 
             // Clearing here means the Log property is empty after ReadDefs returns; the text
             // survives only in the log file, and only for a mod.
-            StringBuilder clear_log = log.Clear();
+            log.Clear();
         }
 
         /// <summary>

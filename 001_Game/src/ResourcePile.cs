@@ -15,7 +15,7 @@ namespace Game
             // The item leaves its map cell before the pile takes it, so it is never on the ground
             // and in the pile at once.
             item.Cell().RemoveObject(item);
-            bool itemAdded = AddItem(item);
+            AddItem(item);
         }
 
         public ResourcePile(System.IO.BinaryReader reader, GameEntityManager entMan) : base(reader, entMan)

@@ -167,7 +167,7 @@ namespace Game
                     // CompleteStockJob, and gives no skill gain.
                     if (storage.CanContain(item))
                     {
-                        bool success = storage.AddItem(item);
+                        storage.AddItem(item);
                         mapCell.RemoveObject(item);
                     }
                     else
@@ -187,7 +187,7 @@ namespace Game
                     // containers.
                     if (item.Parent == null)
                     {
-                        bool removed = stockpile.CheckForNewContainers(item);
+                        stockpile.CheckForNewContainers(item);
                     }
                 }
 
