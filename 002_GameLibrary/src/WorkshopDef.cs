@@ -403,9 +403,9 @@ namespace GameLibrary
                             workshopDef.Bounds = rectangle;
                         break;
                     case "CraftPosition":
-                        Vector2 vector2;
-                        if (ParseXMLHelper.Vector2(itemNode, out vector2))
-                            workshopDef.CraftPosition = vector2;
+                        Vector2 craftPosition;
+                        if (ParseXMLHelper.Vector2(itemNode, out craftPosition))
+                            workshopDef.CraftPosition = craftPosition;
                         break;
                     case "ComponentsPosition":
                         Vector2 tempVect;
