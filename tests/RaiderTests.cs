@@ -11,8 +11,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Goblin raiders and tunnelers and breeding animals through their own trees (issue 26, points
-    /// 3 to 5, and the tunnel walks), on PathfinderTests' map or StockTests' stock, with creatures
+    /// Goblin raiders and tunnelers and breeding animals through their own trees, on PathfinderTests'
+    /// map or StockTests' stock, with creatures
     /// made as GnomeWorkTests makes them; a goblin belongs to a goblin faction and tunnels made
     /// without their constructors. The jobs stop at hidden pools: a found valuable at Item.Claimed,
     /// a dug entrance in GoblinTunnel's constructor, a dig in GoblinTunnel.ProgressDig, mating in
