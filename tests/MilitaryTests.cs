@@ -8,7 +8,7 @@ namespace Tests
 {
     /// <summary>
     /// Squad formation rules through the military classes. A Squad itself cannot be built here: its
-    /// constructor reads A.ConstantPool (57680) at Game.Squad.cs:29.
+    /// constructor reads A.ConstantPool (57680) at Squad.cs:29.
     /// </summary>
     public class MilitaryTests
     {
