@@ -1,302 +1,38 @@
-using System;
-using System.Text;
-
+using GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GameLibrary;
+using System.Linq;
+using System.IO;
 
 namespace Game
 {
-    public sealed class GuardStation : MilitaryStation
+    /// <summary>
+    /// Work order to defend a position, restored from a save through the base Job reader.
+    /// </summary>
+    public sealed class DefendOrder : Job
     {
-        public GuardStation(int level) : base(level)
+        public DefendOrder(Vector3 pos)
+            : base(JobType.DefendOrder, pos, false, 1f, 0, null, false)
         {
-            //has to be after base
-            mType = MilitaryStationType.GuardArea;
-            mColor = new Color(230, 149, 105, 72);
+
         }
 
-        public GuardStation(System.IO.BinaryReader reader) : base(reader)
+        public DefendOrder(BinaryReader reader)
+            : base(reader)
         {
-            // Saves older than version 25 don't store the station type, so it is set here. Newer
-            // saves rely on the base reader.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 25)
-            {
-                mType = MilitaryStationType.GuardArea;
-            }
+            // A loaded order must not stay as the cell's proposed job, so the cell link is dropped
+            // here if it points at this instance.
+            var prCell = GnomanEmpire.Instance.Map.GetCell(this.Position);
+            if (prCell.ProposedJob == this)
+                prCell.ProposedJob = null;
         }
 
-        public override void Serialize(System.IO.BinaryWriter writer)
-        {
-            base.Serialize(writer);
-        }
-
-        protected override bool CanDesignateCell(MapCell cell, Vector3 pos)
-        {
-                // A cell can be designated only when it is walkable, has no wall, and has no
-                // pending job or other designation.
-                if (GnomanEmpire.Instance.Map.IsWalkable(pos))
-                {
-                    if (!cell.HasWall())
-                    {
-                        if (cell.ProposedJob == null)
-                        {
-                            return !cell.HasDesignation();
-                        }
-                    }
-                }
-
-            return false;
-        }
-
-        protected override void FinishedDividingAreas()
-        {
-            //makes no sense to scan out here because dividing areas only happens before it's officially placed
-        }
-
-        protected override void AddingCell(MapCell cell)
-        {
-            //we don't need these to actually do anything except add themselves to the defending list
-        }
-
-        public override void RemoveFromManager()
-        {
-            GnomanEmpire.Instance.Fortress.Military.RemoveGuardStation(this);
-        }
-
-        protected override void RemovingCell(MapCell cell)
-        {
-        }
-
-        protected override bool ShouldDraw()
-        {
-            return !mMouseHovered && GnomanEmpire.Instance.Settings.ShowGuardArea;
-        }
-        protected override string GenerateName()
-        {
-            return Localization.Get("GuardStationLevel" + mLevel + "Name");
-        }
-
-        public DefendOrder FindGuardPost()
-        {
-            float totalSurfaces = 0;
-            foreach (Rectangle area in mAreas)
-            {
-                // Rectangle Width/Height are treated as inclusive spans, so a rectangle with Width
-                // 2 and Height 0 covers 3 x 1 = 3 cells. This sum must use the same formula as the
-                // loop below, or the draw can fall outside every area.
-                totalSurfaces += (area.Width + 1) * (area.Height + 1);
-            }
-
-            // The draw lies in [0, totalSurfaces), so each area is picked in proportion to its
-            // cell count. With areas of 3 and 6 cells, a draw of 4.5 skips the first (total 3) and
-            // lands in the second (total 9).
-            float random = (float)GnomanEmpire.Instance.Rand.NextDouble() * totalSurfaces;
-
-            float total = 0;
-            foreach (Rectangle area in mAreas)
-            {
-                total += (area.Width + 1) * (area.Height + 1);
-                if (random < total)
-                {
-                    // Next(n) returns 0..n-1, so adding 1 keeps the far edge cell reachable. The
-                    // level becomes the Z coordinate.
-                    Vector3 target = new Vector3(area.X + GnomanEmpire.Instance.Rand.Next(area.Width+1), area.Y + GnomanEmpire.Instance.Rand.Next(area.Height+1), (float)mLevel);
-                    return new DefendOrder(target);
-                }
-            }
-
-            // Only reached when there are no areas, since with any area the draw is always below
-            // the final running total.
-            return null;
-        }
-
-        public override void ShowUI()
-        {
-            GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new Game.GUI.GuardStationUI(GnomanEmpire.Instance.GuiManager.Manager, this), true);
-        }
-    }
-
-    public sealed class ResourcePile : StorageContainer
-    {
         /// <summary>
-        /// The pile takes the pile ID mapped from the item and the item's material, so it holds one
-        /// kind of goods only.
+        /// Left empty so the order is not drawn in the world batch.
         /// </summary>
-        public ResourcePile(Vector3 position, Item item) : base(position, GnomanEmpire.Instance.GameDefs.ItemSettings.ItemIDToPileID(item.ItemID), item.MaterialID)
+        public override void Draw(SpriteBatch spriteBatch, Vector3 position)
         {
-            // The item leaves its map cell before the pile takes it, so it is never on the ground
-            // and in the pile at once.
-            item.Cell().RemoveObject(item);
-            bool itemAdded = AddItem(item);
-        }
-
-        public ResourcePile(System.IO.BinaryReader reader, GameEntityManager entMan) : base(reader, entMan)
-        {
-        }
-
-        public override void Serialize(System.IO.BinaryWriter writer)
-        {
-            base.Serialize(writer);
-        }
-
-        public override void OnSerializationComplete()
-        {
-            base.OnSerializationComplete();
-            // A pile loaded from a save may be empty. This removes it once loading has finished.
-            TryDeletingPile();
-        }
-
-        public override int TypeID()
-        {
-            return (int)GameEntityType.ResourcePile;
-        }
-
-        public override void OnSpawn()
-        {
-            base.OnSpawn();
-
-            // An empty pile is taken out of the fortress and deleted as soon as it spawns.
-            if (mContainedResources.Count == 0)
-            {
-                GnomanEmpire.Instance.Fortress.RemoveItem(this);
-                GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
-            }
-        }
-
-        public override void OnDelete()
-        {
-            base.OnDelete();
-        }
-
-        public override void PrepareForDeletion(bool cleanUp = false)
-        {
-            base.PrepareForDeletion(cleanUp);
-        }
-
-        public override string Name()
-        {
-            if (mContainedResources.Count == 0)
-            {
-                // An empty pile has no item to name itself after.
-                return "";
-            }
-
-            var defs = GnomanEmpire.Instance.GameDefs;
-            // The name comes from the first contained item, which assumes every item in the pile
-            // is of the same kind.
-            var baseItemDef = defs.ItemDef(mContainedResources[0].ItemID);
-            var pileItemDef = defs.ItemDef(ItemID);
-            var mat = defs.MaterialDef(MaterialID);
-            var result = new System.Text.StringBuilder();
-
-            if (baseItemDef.Prefix != null)
-            {
-                result.AppendFormat("{0} ", baseItemDef.Prefix);
-            }
-
-            result.Append(mat.Name);
-
-            if (mContainedResources.Count == 1)
-            {
-                if (baseItemDef.Name != null)
-                {
-                    result.AppendFormat(" {0}", baseItemDef.Name);
-                }
-
-                if (baseItemDef.Suffix != null)
-                {
-                    result.AppendFormat(" {0}", baseItemDef.Suffix);
-                }
-            }
-            else
-            {
-                // The format only uses {0} and {1}, so the third argument never shows up in the
-                // text, e.g. "Oak Logs (4)".
-                result.AppendFormat(" {0} ({1})", pileItemDef.Name, mContainedResources.Count, (int)pileItemDef.EffectAmount(ItemEffectType.Storage));
-            }
-
-            return result.ToString();
-        }
-
-        public override void ShowDetailsUI()
-        {
-            // A pile of one item shows that item's details instead of the container's.
-            if (mContainedResources.Count == 1)
-            {
-                mContainedResources[0].ShowDetailsUI();
-            }
-            else
-            {
-                base.ShowDetailsUI();
-            }
-        }
-
-        public override bool AddItem(Item item)
-        {
-            return base.AddItem(item);
-        }
-
-        public override void RemoveItem(Item item)
-        {
-            base.RemoveItem(item);
-            TryDeletingPile();
-        }
-
-        public override void CompleteStockJob(Job job)
-        {
-            base.CompleteStockJob(job);
-            TryDeletingPile();
-        }
-
-        private void TryDeletingPile()
-        {
-            if (mContainedResources.Count == 0)
-            {
-                // An empty pile stays while stock jobs are still open, so an item sent out for it
-                // can still find it.
-                if (mStockJobs.Count == 0) // waiting for item we sent out to find us
-                {
-                    var stockpile = Cell().Designation as Stockpile;
-                    if (stockpile != null)
-                    {
-                        // The pile leaves the stockpile on its cell before it is deleted, so the
-                        // stockpile keeps no reference to a deleted entity.
-                        stockpile.RemoveItem(this);
-                        InStockpile = false;
-                    }
-                    GnomanEmpire.Instance.EntityManager.DeleteEntity(this);
-                    GnomanEmpire.Instance.Fortress.RemoveItem(this);
-                }
-            }
-        }
-
-        public override void Draw(SpriteBatch spriteBatch, Vector3 position, SpriteEffects spriteEffect)
-        {
-            if (mContainedResources.Count == 0)
-            {
-                return;
-            }
-
-            var defs = GnomanEmpire.Instance.GameDefs;
-            var map = GnomanEmpire.Instance.Map;
-
-            var lightLevel = Cell().LightLevel;
-            var color = defs.MaterialDef(MaterialID).ConvertColor(lightLevel);
-            var altColor = Darken(GameLibrary.SpriteDef.NoTintColor, lightLevel);
-            var screenPos = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(Position);
-
-            var entityManager = GnomanEmpire.Instance.EntityManager;
-            
-            var sprites = defs.ItemDef(mContainedResources[0].ItemID).SpriteIDs;
-
-            foreach (GameLibrary.SpriteDesc spriteDesc in sprites)
-            {
-                // Sprite layers with material index 0 take the material color. Other layers take
-                // the untinted color, darkened by the cell's light level.
-                entityManager.DrawObjectIsoTile(spriteBatch, defs.SpriteDef(spriteDesc.SpriteID), screenPos, spriteDesc.MaterialIndex == 0 ? color : altColor);
-            }
-            
+            // don't draw it besides from the Ui drawbatch
         }
     }
 }

@@ -8,53 +8,6 @@ using Game.GUI.Controls;
 
 namespace Game.GUI
 {
-    //An Overview window for a Liquid - Currently fairly basic, can be expanded with extra tabs as required.
-    public sealed class LiquidOverviewUI : TabbedWindowPanel
-    {
-        private Liquid liquid;
-
-
-        public LiquidOverviewUI( Manager manager, Liquid liquid )
-            : base( manager )
-        {
-            this.liquid = liquid;
-        }
-
-
-        public override void SetupPanel()
-        {
-            //Amount Label
-            Label txtAmount = new Label( Manager );
-            txtAmount.Init();
-            // Amount is scaled by LiquidQuantityPerUnit and cut to an int for display, so any
-            // fraction is dropped rather than rounded.
-            txtAmount.Text = string.Format( "Amount: {0}", (int)( liquid.Amount * GnomanEmpire.LiquidQuantityPerUnit ) );
-            txtAmount.Height = this.iStdHeight;
-            txtAmount.Width = 150;
-            txtAmount.Top = txtAmount.Margins.Top;
-            txtAmount.Left = txtAmount.Margins.Left;
-            Add( txtAmount );
-
-            //Liquid Description
-            LiquidDef liquidDef = GnomanEmpire.Instance.GameDefs.LiquidDefFromMaterial( liquid.MaterialID );
-            MultilineLabel txtDescription = new MultilineLabel( Manager );
-            txtDescription.Init();
-            txtDescription.Text = liquidDef.Description;
-            txtDescription.Alignment = Alignment.TopLeft;
-            txtDescription.Height = this.iStdHeight;
-            txtDescription.Width = this.ClientWidth - txtDescription.Margins.Horizontal;
-            txtDescription.Anchor = Anchors.Left;
-            // The description sits directly below the amount label, separated by both labels'
-            // margins.
-            txtDescription.Top = txtAmount.Top + txtAmount.Height + txtAmount.Margins.Bottom + txtDescription.Margins.Top;
-            txtDescription.Left = txtDescription.Margins.Left;
-            Add( txtDescription );
-
-        }
-    }
-
-
-
     //An Overview window for a Workshop
     public sealed class WorkshopOverviewUI : TabbedWindowPanel
     {
@@ -125,7 +78,7 @@ namespace Game.GUI
 
             // This walks the same key-sorted member order used to fill the list, so the matched
             // key can be found in character_list.
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 if ( character.Value == this.mWorkshop.Worker )
                 {
@@ -269,7 +222,7 @@ namespace Game.GUI
             // Members are sorted by key so that the row order matches character_list and the
             // lookups in SetupPanel and the change handler. Without the sort, the row index would
             // not map back to the right character.
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 // Every member is added with no filtering, so character_list.Count always equals
                 // the number of worker rows. For example, with 3 members the combobox has 4 rows
@@ -306,7 +259,7 @@ namespace Game.GUI
             Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
 
 
-            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => (uint)c.Key ) )
+            foreach ( KeyValuePair<uint, Character> character in playerFaction.Members.OrderBy( c => c.Key ) )
             {
                 int row = this.character_list.IndexOf( character.Key );
                 if ( row < 0 )

@@ -34,19 +34,19 @@ namespace Game.GUI
         void mPositionBox_ItemIndexChanged(object sender, EventArgs e)
         {
             // ItemIndex is -1 when nothing is selected, so no squad change is made.
-            if (this.mPositionBox.ItemIndex == -1)
+            if (this.mPositionBox.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             Squad squad = GnomanEmpire.Instance.Fortress.Military.Squads[this.SquadIndex];
             // Row 0 is the "<Empty>" entry, which clears the slot instead of assigning a colonist.
             if (this.mPositionBox.ItemIndex == 0)
             {
-                squad.RemoveMember((uint)this.PositionSlot);
+                squad.RemoveMember(this.PositionSlot);
                 return;
             }
             // Combo row n (n ≥ 1) maps to dictionary key n - 1, because row 0 is the "<Empty>"
             // entry; e.g. row 3 adds the third faction member in key order.
-            squad.AddMember((uint)this.PositionSlot, this._IndexToCharacter[this.mPositionBox.ItemIndex - 1]);
+            squad.AddMember(this.PositionSlot, this._IndexToCharacter[this.mPositionBox.ItemIndex - 1]);
         }
 
         public System.Collections.Generic.Dictionary<int, Character> IndexToCharacter
@@ -173,7 +173,7 @@ namespace Game.GUI
         void mFormationBox_ItemIndexChanged(object sender, EventArgs e)
         {
             // ItemIndex is -1 when nothing is selected, so no squad change is made.
-            if (this.mFormationBox.ItemIndex == -1)
+            if (this.mFormationBox.ItemIndex == ListBox.InvalidIndex)
                 return;
 
             Military military = GnomanEmpire.Instance.Fortress.Military;
