@@ -13,7 +13,7 @@ namespace Tests
 {
     /// <summary>
     /// An automaton's own tree, AutomatonBehavior. A new automaton stops in its body as a gnome does
-    /// (BodySection.cs:61) and its update before the tree (Character.3.cs:33), so it is made here as
+    /// (BodySection.cs:61) and its update before the tree (Character.BehaviorAndFleeing.cs:33), so it is made here as
     /// GnomeWorkTests makes a gnome, with its fuel and not falling, on that test's fortress and map.
     /// </summary>
     [Collection("Game")]

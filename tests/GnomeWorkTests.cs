@@ -21,7 +21,7 @@ namespace Tests
     /// and behaviour trees that take a job stop there at run time. Below, a gnome, its body, the
     /// fortress and a squad are made with RuntimeHelpers.GetUninitializedObject and only the fields
     /// the finders and trees read, on PathfinderTests' map (gnomes start at (1, 1, 1)). Doing the
-    /// work itself stops at the pool: ProgressJob reads Body.JobPenalty (Body.5.cs:341).
+    /// work itself stops at the pool: ProgressJob reads Body.JobPenalty (Body.UnequipBreedingAndCare.cs:341).
     /// </summary>
     [Collection("Game")]
     public class GnomeWorkTests

@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// Subtrees of the gnome and pasture-animal trees below the conditions that read a pool when
-    /// the game joins them (SatisfyBreathing's IsSuffocating, Body.cs:346, comes before all the
+    /// the game joins them (SatisfyBreathing's IsSuffocating, Body.SaveLoadAndNeeds.cs:346, comes before all the
     /// rest): a squad member retreating for its claimed ammo, a suffocating gnome whose walk ends
     /// in water, an idle gnome and its uniform, a hungry animal and its food. Gnomes (animals
     /// too) as GnomeWorkTests makes them, on PathfinderTests' map; items and item definitions are
