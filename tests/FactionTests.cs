@@ -23,7 +23,7 @@ namespace Tests
         {
             GnomanEmpire game = GameStart.Game;
             Map map = JobBoardTests.FloorMap(game, 4);
-            map.CreateMap(4, 4, 201);                   // FindGroundPos comes down from level 200
+            map.CreateMap(4, 4, 201);                   // FindGroundPos goes up from level 0, the ground
             string air = game.GameDefs.TerrainSettings.AirMaterialID;
             for (int z = 0; z < 201; z++)
                 for (int y = 0; y < 4; y++)
