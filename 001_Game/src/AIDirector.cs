@@ -168,8 +168,8 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					current2.Value.OnSerializationComplete();
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					factionEntry.Value.OnSerializationComplete();
 				}
 			}
 			// Saves older than 62 have no wildlife, beetle or mantid factions, and saves older
@@ -193,11 +193,11 @@ namespace Game
 			{
 				while (enumerator3.MoveNext())
 				{
-					KeyValuePair<Vector3, float> current3 = enumerator3.Current;
+					KeyValuePair<Vector3, float> minedCell = enumerator3.Current;
 					// 168 hours is 7 days. This matches the expiry test in CanSpawnUnderground.
-					if (currentHour - current3.Value > 168f)
+					if (currentHour - minedCell.Value > 168f)
 					{
-						this.mMinedCellTimes.Remove(current3.Key);
+						this.mMinedCellTimes.Remove(minedCell.Key);
 					}
 				}
 			}
@@ -226,11 +226,11 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<Vector3, float> current2 = enumerator2.Current;
-					writer.Write(current2.Key.X);
-					writer.Write(current2.Key.Y);
-					writer.Write(current2.Key.Z);
-					writer.Write(current2.Value);
+					KeyValuePair<Vector3, float> minedCell = enumerator2.Current;
+					writer.Write(minedCell.Key.X);
+					writer.Write(minedCell.Key.Y);
+					writer.Write(minedCell.Key.Z);
+					writer.Write(minedCell.Value);
 				}
 			}
 		}
@@ -362,22 +362,22 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					GameLibrary.NewGameSettings.FarmAnimal current2 = enumerator2.Current;
-					if (current2.Offset.X < result.Left)
+					GameLibrary.NewGameSettings.FarmAnimal farmAnimal = enumerator2.Current;
+					if (farmAnimal.Offset.X < result.Left)
 					{
-						result.X = (int)current2.Offset.X;
+						result.X = (int)farmAnimal.Offset.X;
 					}
-					if (current2.Offset.X > result.Right)
+					if (farmAnimal.Offset.X > result.Right)
 					{
-						result.Width = (int)current2.Offset.X - result.Left;
+						result.Width = (int)farmAnimal.Offset.X - result.Left;
 					}
-					if (current2.Offset.Y < result.Top)
+					if (farmAnimal.Offset.Y < result.Top)
 					{
-						result.Y = (int)current2.Offset.Y;
+						result.Y = (int)farmAnimal.Offset.Y;
 					}
-					if (current2.Offset.Y > result.Bottom)
+					if (farmAnimal.Offset.Y > result.Bottom)
 					{
-						result.Height = (int)current2.Offset.Y - result.Top;
+						result.Height = (int)farmAnimal.Offset.Y - result.Top;
 					}
 				}
 			}
@@ -385,22 +385,22 @@ namespace Game
 			{
 				while (enumerator3.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ItemGenSettings current3 = enumerator3.Current;
-					if (current3.Offset.X < result.Left)
+					GameLibrary.NewGameSettings.ItemGenSettings itemGenSettings = enumerator3.Current;
+					if (itemGenSettings.Offset.X < result.Left)
 					{
-						result.X = (int)current3.Offset.X;
+						result.X = (int)itemGenSettings.Offset.X;
 					}
-					if (current3.Offset.X > result.Right)
+					if (itemGenSettings.Offset.X > result.Right)
 					{
-						result.Width = (int)current3.Offset.X - result.Left;
+						result.Width = (int)itemGenSettings.Offset.X - result.Left;
 					}
-					if (current3.Offset.Y < result.Top)
+					if (itemGenSettings.Offset.Y < result.Top)
 					{
-						result.Y = (int)current3.Offset.Y;
+						result.Y = (int)itemGenSettings.Offset.Y;
 					}
-					if (current3.Offset.Y > result.Bottom)
+					if (itemGenSettings.Offset.Y > result.Bottom)
 					{
-						result.Height = (int)current3.Offset.Y - result.Top;
+						result.Height = (int)itemGenSettings.Offset.Y - result.Top;
 					}
 				}
 			}
@@ -408,23 +408,23 @@ namespace Game
 			{
 				while (enumerator4.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ContainerGenSettings current4 = enumerator4.Current;
+					GameLibrary.NewGameSettings.ContainerGenSettings containerGenSettings = enumerator4.Current;
 
-					if (current4.Offset.X < result.Left)
+					if (containerGenSettings.Offset.X < result.Left)
 					{
-						result.X = (int)current4.Offset.X;
+						result.X = (int)containerGenSettings.Offset.X;
 					}
-					if (current4.Offset.X > result.Right)
+					if (containerGenSettings.Offset.X > result.Right)
 					{
-						result.Width = (int)current4.Offset.X - result.Left;
+						result.Width = (int)containerGenSettings.Offset.X - result.Left;
 					}
-					if (current4.Offset.Y < result.Top)
+					if (containerGenSettings.Offset.Y < result.Top)
 					{
-						result.Y = (int)current4.Offset.Y;
+						result.Y = (int)containerGenSettings.Offset.Y;
 					}
-					if (current4.Offset.Y > result.Bottom)
+					if (containerGenSettings.Offset.Y > result.Bottom)
 					{
-						result.Height = (int)current4.Offset.Y - result.Top;
+						result.Height = (int)containerGenSettings.Offset.Y - result.Top;
 					}
 				}
 			}
@@ -432,22 +432,22 @@ namespace Game
 			{
 				while (enumerator6.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ItemGenSettings current6 = enumerator6.Current;
-					if (current6.Offset.X < result.Left)
+					GameLibrary.NewGameSettings.ItemGenSettings pileGenSettings = enumerator6.Current;
+					if (pileGenSettings.Offset.X < result.Left)
 					{
-						result.X = (int)current6.Offset.X;
+						result.X = (int)pileGenSettings.Offset.X;
 					}
-					if (current6.Offset.X > result.Right)
+					if (pileGenSettings.Offset.X > result.Right)
 					{
-						result.Width = (int)current6.Offset.X - result.Left;
+						result.Width = (int)pileGenSettings.Offset.X - result.Left;
 					}
-					if (current6.Offset.Y < result.Top)
+					if (pileGenSettings.Offset.Y < result.Top)
 					{
-						result.Y = (int)current6.Offset.Y;
+						result.Y = (int)pileGenSettings.Offset.Y;
 					}
-					if (current6.Offset.Y > result.Bottom)
+					if (pileGenSettings.Offset.Y > result.Bottom)
 					{
-						result.Height = (int)current6.Offset.Y - result.Top;
+						result.Height = (int)pileGenSettings.Offset.Y - result.Top;
 					}
 				}
 			}
@@ -497,32 +497,32 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					GameLibrary.NewGameSettings.FarmAnimal current2 = enumerator2.Current;
-					this.CreateFarmAnimal(center, current2);
+					GameLibrary.NewGameSettings.FarmAnimal farmAnimal = enumerator2.Current;
+					this.CreateFarmAnimal(center, farmAnimal);
 				}
 			}
 			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator3 = newGameSettings.Items.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ItemGenSettings current3 = enumerator3.Current;
-					this.CreateItem(center, current3);
+					GameLibrary.NewGameSettings.ItemGenSettings itemGenSettings = enumerator3.Current;
+					this.CreateItem(center, itemGenSettings);
 				}
 			}
 			using (List<GameLibrary.NewGameSettings.ContainerGenSettings>.Enumerator enumerator4 = newGameSettings.Containers.GetEnumerator())
 			{
 				while (enumerator4.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ContainerGenSettings current4 = enumerator4.Current;
-					this.CreateContainer(center, current4);
+					GameLibrary.NewGameSettings.ContainerGenSettings containerGenSettings = enumerator4.Current;
+					this.CreateContainer(center, containerGenSettings);
 				}
 			}
 			using (List<GameLibrary.NewGameSettings.ItemGenSettings>.Enumerator enumerator6 = newGameSettings.Piles.GetEnumerator())
 			{
 				while (enumerator6.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ItemGenSettings current6 = enumerator6.Current;
-					this.CreatePile(center, current6);
+					GameLibrary.NewGameSettings.ItemGenSettings pileGenSettings = enumerator6.Current;
+					this.CreatePile(center, pileGenSettings);
 				}
 			}
 		}
@@ -624,8 +624,8 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					if (current2.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv || current2.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					if (factionEntry.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv || factionEntry.Value.FactionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
 						distanceScale += 35f;
 					}
@@ -636,11 +636,11 @@ namespace Game
 			{
 				while (enumerator3.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current3 = enumerator3.Current;
+					KeyValuePair<uint, Faction> factionEntry = enumerator3.Current;
 					// Sets neutral relation (0) both ways with every faction that already exists.
 					// Factions added later set their own relations with this one.
-					goblinFaction.SetFactionRelation(current3.Value.ID, 0f);
-					current3.Value.SetFactionRelation(goblinFaction.ID, 0f);
+					goblinFaction.SetFactionRelation(factionEntry.Value.ID, 0f);
+					factionEntry.Value.SetFactionRelation(goblinFaction.ID, 0f);
 				}
 			}
 			this.AddFaction(goblinFaction);
@@ -669,9 +669,9 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					beetleFaction.SetFactionRelation(current2.Value.ID, 0f);
-					current2.Value.SetFactionRelation(beetleFaction.ID, 0f);
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					beetleFaction.SetFactionRelation(factionEntry.Value.ID, 0f);
+					factionEntry.Value.SetFactionRelation(beetleFaction.ID, 0f);
 				}
 			}
 			this.AddFaction(beetleFaction);
@@ -700,11 +700,11 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
 					// Mantids start at -100 both ways with every faction that exists at this
 					// point.
-					mantFaction.SetFactionRelation(current2.Value.ID, -100f);
-					current2.Value.SetFactionRelation(mantFaction.ID, -100f);
+					mantFaction.SetFactionRelation(factionEntry.Value.ID, -100f);
+					factionEntry.Value.SetFactionRelation(mantFaction.ID, -100f);
 				}
 			}
 			this.AddFaction(mantFaction);
@@ -896,8 +896,8 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					current2.Value.SetFactionRelation(faction.ID, 0f);
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					factionEntry.Value.SetFactionRelation(faction.ID, 0f);
 				}
 			}
 			this.AddFaction(faction);
@@ -926,9 +926,9 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					faction.SetFactionRelation(current2.Value.ID, 0f);
-					current2.Value.SetFactionRelation(faction.ID, 0f);
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					faction.SetFactionRelation(factionEntry.Value.ID, 0f);
+					factionEntry.Value.SetFactionRelation(faction.ID, 0f);
 				}
 			}
 			this.AddFaction(faction);
@@ -960,8 +960,8 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<uint, Faction> current2 = enumerator2.Current;
-					current2.Value.SetFactionRelation(faction.ID, -100f);
+					KeyValuePair<uint, Faction> factionEntry = enumerator2.Current;
+					factionEntry.Value.SetFactionRelation(faction.ID, -100f);
 				}
 			}
 			this.AddFaction(faction);
@@ -1261,19 +1261,19 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					KeyValuePair<string, List<GameLibrary.CraftableItem>> current2 = enumerator2.Current;
-					foreach (GameLibrary.CraftableItem current3 in current2.Value)
+					KeyValuePair<string, List<GameLibrary.CraftableItem>> workshopRecipes = enumerator2.Current;
+					foreach (GameLibrary.CraftableItem recipe in workshopRecipes.Value)
 					{
-						if (current3.ConversionMaterial != "MATERIALID_NONE")
+						if (recipe.ConversionMaterial != "MATERIALID_NONE")
 						{
-							if (current3.ConversionMaterial == materialID)
+							if (recipe.ConversionMaterial == materialID)
 							{
-								this.CropToWorkshop(ref dictionary3, current2.Key, current3);
+								this.CropToWorkshop(ref dictionary3, workshopRecipes.Key, recipe);
 							}
 						}
 						else
 						{
-							this.CropToWorkshop(ref dictionary2, current2.Key, current3);
+							this.CropToWorkshop(ref dictionary2, workshopRecipes.Key, recipe);
 						}
 					}
 				}
@@ -1323,16 +1323,16 @@ namespace Game
 			{
 				while (enumerator2.MoveNext())
 				{
-					string current2 = enumerator2.Current;
-					if (character.Mind.IsSkillAllowed(current2))
+					string laborSkill = enumerator2.Current;
+					if (character.Mind.IsSkillAllowed(laborSkill))
 					{
 						// Allowed labor skills range 8 to 20 around a mean of 14. Disallowed ones
 						// are set to 0 explicitly.
-						this.AssignSkill(character, current2, 8, 20, 14);
+						this.AssignSkill(character, laborSkill, 8, 20, 14);
 					}
 					else
 					{
-						this.AssignSkill(character, current2, 0, 0, 0);
+						this.AssignSkill(character, laborSkill, 0, 0, 0);
 					}
 				}
 			}
@@ -1341,8 +1341,8 @@ namespace Game
 			{
 				while (enumerator3.MoveNext())
 				{
-					string current3 = enumerator3.Current;
-					this.AssignSkill(character, current3, 5, 14, 10);
+					string combatSkill = enumerator3.Current;
+					this.AssignSkill(character, combatSkill, 5, 14, 10);
 				}
 			}
 			GnomanEmpire.Instance.EntityManager.SpawnEntity(character);
@@ -1350,13 +1350,13 @@ namespace Game
 			{
 				while (enumerator4.MoveNext())
 				{
-					GameLibrary.NewGameSettings.ItemSettings current4 = enumerator4.Current;
-					string itemID = current4.SelectItem(GnomanEmpire.Instance.Rand);
+					GameLibrary.NewGameSettings.ItemSettings heldItem = enumerator4.Current;
+					string itemID = heldItem.SelectItem(GnomanEmpire.Instance.Rand);
 					// A quantity of -1 means one item.
-					int quantity = (current4.Quantity == -1) ? 1 : current4.Quantity;
+					int quantity = (heldItem.Quantity == -1) ? 1 : heldItem.Quantity;
 					for (int i = 0; i < quantity; i++)
 					{
-						character.PickupItem(this.CreateItem(spawnPoint, itemID, current4.MaterialID));
+						character.PickupItem(this.CreateItem(spawnPoint, itemID, heldItem.MaterialID));
 					}
 				}
 			}
@@ -1387,10 +1387,10 @@ namespace Game
 					{
 						while (enumerator2.MoveNext())
 						{
-							GameLibrary.RaceClassDef current2 = enumerator2.Current;
-							if (current2.RaceID == farmAnimal.RaceID)
+							GameLibrary.RaceClassDef raceClass = enumerator2.Current;
+							if (raceClass.RaceID == farmAnimal.RaceID)
 							{
-								raceClassDef = current2;
+								raceClassDef = raceClass;
 								break;
 							}
 						}

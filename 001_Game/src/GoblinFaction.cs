@@ -192,11 +192,11 @@ namespace Game
 			foreach (SquadDef current in combatGroups)
 			{
 				validRaceClasses.Clear();
-				foreach (RaceClassDef current2 in current.Classes)
+				foreach (RaceClassDef raceClass in current.Classes)
 				{
-					if (difficulty.IsRaceAllowed(current2.RaceID))
+					if (difficulty.IsRaceAllowed(raceClass.RaceID))
 					{
-						validRaceClasses.Add(current2);
+						validRaceClasses.Add(raceClass);
 					}
 				}
 
@@ -253,11 +253,11 @@ namespace Game
 			foreach (SquadDef current in combatGroups)
 			{
 				validRaceClasses.Clear();
-				foreach (RaceClassDef current2 in current.Classes)
+				foreach (RaceClassDef raceClass in current.Classes)
 				{
-					if (difficulty.IsRaceAllowed(current2.RaceID))
+					if (difficulty.IsRaceAllowed(raceClass.RaceID))
 					{
-						validRaceClasses.Add(current2);
+						validRaceClasses.Add(raceClass);
 					}
 				}
 
@@ -392,7 +392,7 @@ namespace Game
 				// squad tier. lowerTier is a lower tier that never falls below its floor.
 				int topTier = (int)System.Math.Min(System.Math.Floor((double)strength), A.ConstantPool.GetDouble(80252));
 				int lowerTier = System.Math.Max(topTier - A.ConstantPool.GetInt32(80260), A.ConstantPool.GetInt32(80264));
-				List<SquadDef> list = new List<SquadDef>();
+				List<SquadDef> topTierSquads = new List<SquadDef>();
 				List<SquadDef> lowerTierSquads = new List<SquadDef>();
 				var values = this.FactionDef.Squads;
 
@@ -410,34 +410,34 @@ namespace Game
 					// A single disallowed race excludes the whole squad.
 					if (group.BaseCombatValue == topTier)
 					{
-						bool flag = A.ConstantPool.GetInt32(80268) != 0;
+						bool squadEligible = A.ConstantPool.GetInt32(80268) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
 						{
 							RaceClassDef item = group.Classes[index2];
 							if (!difficultySettings.IsRaceAllowed(item.RaceID))
 							{
-								flag = A.ConstantPool.GetInt32(80272) != 0;
+								squadEligible = A.ConstantPool.GetInt32(80272) != 0;
 								break;
 							}
 						}
-						if (flag)
+						if (squadEligible)
 						{
-							list.Add(group);
+							topTierSquads.Add(group);
 						}
 					}
 					else if (group.BaseCombatValue == lowerTier)
 					{
-						bool flag2 = A.ConstantPool.GetInt32(80276) != 0;
+						bool squadEligible = A.ConstantPool.GetInt32(80276) != 0;
 						for (int index2 = 0; index2 < group.Classes.Count; index2++)
 						{
 							RaceClassDef item = group.Classes[index2];
 							if (!difficultySettings.IsRaceAllowed(item.RaceID))
 							{
-								flag2 = (A.ConstantPool.GetInt32(80280) != 0);
+								squadEligible = (A.ConstantPool.GetInt32(80280) != 0);
 								break;
 							}
 						}
-						if (flag2)
+						if (squadEligible)
 						{
 							lowerTierSquads.Add(group);
 						}
@@ -449,7 +449,7 @@ namespace Game
 				float strengthFraction = strength - topTier;
 				int topTierCount = (int)((float)difficultySettings.AttackSize * (A.ConstantPool.GetSingle(80284) * strengthFraction) + A.ConstantPool.GetSingle(80288));
 				int lowerTierCount = (int)((float)difficultySettings.AttackSize * Math.Round((double)GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80292) + A.ConstantPool.GetSingle(80296) * strengthFraction, A.ConstantPool.GetSingle(80300) + A.ConstantPool.GetSingle(80304) * strengthFraction)));
-				IEnumerable<Character> source = this.SpawnFromList(entryPoint, topTierCount, list, BehaviorType.Gobsoldier);
+				IEnumerable<Character> source = this.SpawnFromList(entryPoint, topTierCount, topTierSquads, BehaviorType.Gobsoldier);
 				// When both tiers land on the same value, lowerTierSquads is empty anyway. Skipping
 				// the second tier here avoids spawning from it twice.
 				if (lowerTier != topTier)
@@ -512,23 +512,23 @@ namespace Game
 						// fallback result.
 						break;
 					}
-					bool flag = A.ConstantPool.GetInt32(80328) != 0;
-					foreach (Item current2 in character.Body.HeldItems)
+					bool emptyHanded = A.ConstantPool.GetInt32(80328) != 0;
+					foreach (Item heldItem in character.Body.HeldItems)
 					{
-						if (IsItemValuable(current2.ItemID))
+						if (IsItemValuable(heldItem.ItemID))
 						{
-							raidingEnvoy.Collected(current2);
-							flag = (A.ConstantPool.GetInt32(80332) != 0);
+							raidingEnvoy.Collected(heldItem);
+							emptyHanded = (A.ConstantPool.GetInt32(80332) != 0);
 						}
 					}
-					if (flag)
+					if (emptyHanded)
 					{
 						raidingEnvoy.ReturningEmptyHanded();
 					}
-					List<Item> list = character.Body.DropItems();
-					foreach (Item current3 in list)
+					List<Item> droppedItems = character.Body.DropItems();
+					foreach (Item droppedItem in droppedItems)
 					{
-						current3.Destroy();
+						droppedItem.Destroy();
 					}
 					return raidingEnvoy.FinishedRaiding();
 				}
@@ -645,9 +645,9 @@ namespace Game
 			DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
 			foreach (SquadDef current in combatGroups)
 			{
-				foreach (RaceClassDef current2 in current.Classes)
+				foreach (RaceClassDef raceClass in current.Classes)
 				{
-					if (difficulty.IsRaceAllowed(current2.RaceID))
+					if (difficulty.IsRaceAllowed(raceClass.RaceID))
 					{
 						this.mEnvoys.Add(new RaidingEnvoy(GnomanEmpire.Instance.Region.TotalTime() + this.mDistance + additionalTime, GoblinFaction.AdjustedGoblinStrength() * this.mRaidStrengthMultiplier, EnvoyState.Departing));
 						this.mNextSpawnTime = GnomanEmpire.Instance.RandomInRange(A.ConstantPool.GetSingle(80424), A.ConstantPool.GetSingle(80428));

@@ -207,9 +207,9 @@ namespace Game
 				writer.Write(this.mCrafterHistory.CharacterID);
 			}
 			writer.Write(this.mKills.Count);
-			foreach (KeyValuePair<uint, CharacterHistory> current2 in this.mKills)
+			foreach (KeyValuePair<uint, CharacterHistory> kill in this.mKills)
 			{
-				writer.Write(current2.Key);
+				writer.Write(kill.Key);
 			}
 		}
 

@@ -171,20 +171,20 @@ namespace Game
 			this.wornEquipment = new Dictionary<string, WornEquipmentDef>();
 			// Duplicate item IDs in the file are skipped rather than letting Dictionary.Add throw;
 			// the first entry wins.
-			foreach (WornEquipmentDef current2 in settings.WornEquipment)
+			foreach (WornEquipmentDef wornEquipmentDef in settings.WornEquipment)
 			{
-				if (!this.wornEquipment.ContainsKey(current2.ItemID))
+				if (!this.wornEquipment.ContainsKey(wornEquipmentDef.ItemID))
 				{
-					this.wornEquipment.Add(current2.ItemID, current2);
+					this.wornEquipment.Add(wornEquipmentDef.ItemID, wornEquipmentDef);
 				}
 			}
 			this.furniture = new HashSet<string>(settings.Furniture);
 			this.toolSettings = new Dictionary<string, ToolSettings>();
-			foreach (ToolSettings current3 in settings.Tools)
+			foreach (ToolSettings tool in settings.Tools)
 			{
-				if (!this.toolSettings.ContainsKey(current3.ItemID))
+				if (!this.toolSettings.ContainsKey(tool.ItemID))
 				{
-					this.toolSettings.Add(current3.ItemID, current3);
+					this.toolSettings.Add(tool.ItemID, tool);
 				}
 			}
 			this.weapons = new HashSet<string>(settings.Weapons);
@@ -194,9 +194,9 @@ namespace Game
 			// from item A to pile P makes P a pile and A convertible.
 			this.itemIDToPileItemID = new Dictionary<string, string>(settings.ItemIDToPileItemID);
 			this.pileIDset = new HashSet<string>();
-			foreach (KeyValuePair<string, string> current4 in this.itemIDToPileItemID)
+			foreach (KeyValuePair<string, string> pileMapping in this.itemIDToPileItemID)
 			{
-				this.pileIDset.Add(current4.Value);
+				this.pileIDset.Add(pileMapping.Value);
 			}
 			this.storages = new Dictionary<string, string>(settings.ItemIDToStorageID);
 			this.materialTypeToItemID = new Dictionary<MaterialType, string>(settings.MaterialTypeToItemID);
@@ -205,11 +205,11 @@ namespace Game
 			this.ammoContainerIDs = new HashSet<string>();
 			// Flattens every container list into one set so IsAmmoContainer is a single lookup. A
 			// container shared by several ammo types appears once.
-			foreach (KeyValuePair<string, List<string>> current5 in this.ammoContainers)
+			foreach (KeyValuePair<string, List<string>> ammoEntry in this.ammoContainers)
 			{
-				foreach (string current6 in current5.Value)
+				foreach (string containerID in ammoEntry.Value)
 				{
-					this.ammoContainerIDs.Add(current6);
+					this.ammoContainerIDs.Add(containerID);
 				}
 			}
 			this.itemIDtoArtificialBodypartID = new Dictionary<string, string>(settings.ItemIDToArtificialLimbBodyPartID);
@@ -296,9 +296,9 @@ namespace Game
                     // The mod's list instance is stored as is, and ContainersByAmmoItemID hands
                     // that same list out.
                     this.ammoContainers.Add(current.Key, current.Value);
-                    foreach (string current2 in current.Value)
+                    foreach (string containerID in current.Value)
                     {
-                        this.ammoContainerIDs.Add(current2);
+                        this.ammoContainerIDs.Add(containerID);
                     }
                 }
             }
