@@ -354,14 +354,14 @@ namespace Game
             //-- Pathing
             if ( mFallTarget != -Vector3.One )
             {
-                mMoveProgress += GameConstants.Fact4 * dt;
-                // Each pass of this loop drops the character by GameConstants.Fact2 in Z and takes
-                // GameConstants.Fact4 back off the accumulator. Falling stops at the first cell
+                mMoveProgress += GameConstants.FallStep * dt;
+                // Each pass of this loop drops the character by GameConstants.FallStepLevels in Z and takes
+                // GameConstants.FallStep back off the accumulator. Falling stops at the first cell
                 // that is walkable or has a floor, so one frame can fall several cells.
                 while ( mMoveProgress > 1.0f / GameConstants.PathingFPS )
                 {
-                    mMoveProgress -= GameConstants.Fact4;
-                    MoveTo( new Vector3( Position.X, Position.Y, Position.Z - GameConstants.Fact2 ), true );
+                    mMoveProgress -= GameConstants.FallStep;
+                    MoveTo( new Vector3( Position.X, Position.Y, Position.Z - GameConstants.FallStepLevels ), true );
 
                     if ( map.IsWalkable( Position ) || Cell().HasFloor() )
                     {

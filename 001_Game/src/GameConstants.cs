@@ -21,11 +21,11 @@ namespace Game
         /// <summary>Days a trader stays in the kingdom before leaving.</summary>
         public const uint TRADER_STAY_DURATION = 3;
 
-        // Falling: the fall accumulator grows by Fact4 a second; each step past 1 / PathingFPS
-        // drops the character Fact2 levels.
+        // Falling: the fall accumulator grows by FallStep a second; each step past 1 / PathingFPS
+        // drops the character FallStepLevels levels.
         public const int PathingFPS = 10;
-        public const float Fact4 = 0.1f;
-        public const float Fact2 = 1f;
+        public const float FallStep = 0.1f;
+        public const float FallStepLevels = 1f;
 
         // Weapon handling (AbilityLevel, the share of working parts) needed for one-handed and
         // two-handed weapons.
@@ -39,13 +39,13 @@ namespace Game
         public const float JOB_WISDOM_PER_UNIT_DIFFICULTY = 1f;
         public const float JOB_STRENGTH_PER_UNIT_DIFFICULTY = 1f;
 
-        public static class Array
+        public static class Durations
         {
             /// <summary>Seconds mud lasts before it dries.</summary>
             public const int MaxMudTime = 300;
         }
 
-        public static class Variable
+        public static class Scales
         {
             public const float MudDecayTimeRndScale = 0.2f;
             public const float RoughstoneFloorColorScale = 1f;

@@ -17,9 +17,9 @@ namespace Game
         {
             // Lifetime is MaxMudTime scaled by a random factor in 1 minus to 1 plus the scale; for
             // example 100 with a scale of 0.2 gives 80 to 120.
-            mTimeToLive = GameConstants.Array.MaxMudTime *
-                GnomanEmpire.Instance.RandomInRange(1f - GameConstants.Variable.MudDecayTimeRndScale,
-                1f + GameConstants.Variable.MudDecayTimeRndScale);
+            mTimeToLive = GameConstants.Durations.MaxMudTime *
+                GnomanEmpire.Instance.RandomInRange(1f - GameConstants.Scales.MudDecayTimeRndScale,
+                1f + GameConstants.Scales.MudDecayTimeRndScale);
         }
 
         public Mud(BinaryReader reader, GameEntityManager entMan)
@@ -92,7 +92,7 @@ namespace Game
 
             MapCell cell = map.GetCell(position);
 
-            Color color = material.ConvertColor(cell.LightLevel * GameConstants.Variable.RoughstoneFloorColorScale);
+            Color color = material.ConvertColor(cell.LightLevel * GameConstants.Scales.RoughstoneFloorColorScale);
 
             Vector2 screenCoords = GnomanEmpire.Instance.Camera.MapIndexToScreenCoords(position);
 
