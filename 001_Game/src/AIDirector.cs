@@ -982,8 +982,7 @@ namespace Game
 						// Assumes every Zombies-type faction is an UndeadFaction. A plain Faction
 						// of that type would make undeadFaction null and throw.
 						UndeadFaction undeadFaction = current.Value as UndeadFaction;
-						Zombie result = undeadFaction.SpawnZombie(character);
-						return result;
+						return undeadFaction.SpawnZombie(character);
 					}
 				}
 			}

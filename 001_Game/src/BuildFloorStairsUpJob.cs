@@ -119,8 +119,7 @@ namespace Game
       {
          var data = mData as BuildConstructionJobData;
          var settings = GnomanEmpire.Instance.GameDefs.ConstructionSettings;
-         string floor = settings.GetMatchingFloor(data.ConstructionID);
-         return floor;
+         return settings.GetMatchingFloor(data.ConstructionID);
       }
 
       public override void Claim(Character character)

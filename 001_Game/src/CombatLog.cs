@@ -565,8 +565,7 @@ namespace Game
                     // itself was removed, not merely the report.
                     if (entry.Count == 0)
                     {
-                        bool removed = combatLog.Remove(day);
-                        return removed;
+                        return combatLog.Remove(day);
                     }
                 }
             }
