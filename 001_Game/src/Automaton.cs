@@ -361,11 +361,11 @@ namespace Game
 				}
 			}
 
-			AutomatonSettings as1 = gameDefs.AutomatonSettings;
+			AutomatonSettings automatonSettings = gameDefs.AutomatonSettings;
 
 			for (int i = 0; i < _FuelAmount; i += 1)
 			{
-				Item item = new Item(Position, as1.FuelItemID, as1.FuelMaterialID);
+				Item item = new Item(Position, automatonSettings.FuelItemID, automatonSettings.FuelMaterialID);
 				fort.CreateItem(item);
 			}
 
