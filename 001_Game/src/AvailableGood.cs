@@ -67,7 +67,7 @@ namespace Game
         /// </summary>
         public AvailableGood(System.IO.BinaryReader reader)
         {
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 72)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < SaveGame.RACEID_REWRITE_FIXED_VERSION)
             {
                 this.mRaceID = AIDirector.ConvertRaceID(reader.ReadInt32());
             }
