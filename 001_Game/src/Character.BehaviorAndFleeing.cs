@@ -282,7 +282,7 @@ namespace Game
             }
             else
             {
-                return ShouldAttack(target);
+                return ShouldFlee(target);
             }
         }
 
@@ -318,12 +318,12 @@ namespace Game
             return this.mHistory.RaceDef.CombatSightRadius;
         }
         /// <summary>
-        /// Despite the name, this returns true when the character should flee. Guard squad
+        /// Returns true when the character should flee. Guard squad
         /// positions never flee. Otherwise it flees when the target is worth more than twice this
         /// character's value plus the other combat value. For example, 2 × (3 + 2) = 10 &lt; 11
         /// means flee.
         /// </summary>
-        private bool ShouldAttack(Character t)
+        private bool ShouldFlee(Character target)
         {
             SquadPosition squadPosition = this.SquadPosition();
             if (squadPosition != null)
@@ -334,7 +334,7 @@ namespace Game
                 }
             }
             
-            return 2 * (this.CombatValue() + this.mMind.CombatValue()) < t.CombatValue();
+            return 2 * (this.CombatValue() + this.mMind.CombatValue()) < target.CombatValue();
         }
 
         private bool IsAttackTargetMember(Character t)
@@ -403,7 +403,7 @@ namespace Game
                 // outclasses this character.
                 if (this.mNoTargetTime <= 10f)
                 {
-                    if (this.ShouldAttack(this.mCurrentTarget))
+                    if (this.ShouldFlee(this.mCurrentTarget))
                     {
                         this.mMind.AdjustHappiness(30);
                     }
