@@ -51,10 +51,10 @@ namespace Game
             writer.Write(this._experience);
         }
 
-        private int NormalDistribution(int a, int b, int c)
+        private int NormalDistribution(int min, int max, int mean)
         {
-            double X = GnomanEmpire.MappedNormalDistribution(a, b, c, Math.Max(c - a, b - c) * 2.5f);
-            return (int)Math.Round(X);
+            double level = GnomanEmpire.MappedNormalDistribution(min, max, mean, Math.Max(mean - min, max - mean) * 2.5f);
+            return (int)Math.Round(level);
         }
 
         public bool Increase(float xp)
