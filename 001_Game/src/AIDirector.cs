@@ -315,13 +315,13 @@ namespace Game
 						spot.X = mapCenter.X + k;
 						if (this.RectHasWater(spot, groupBounds))
 						{
-							this.GenerateWildlife(spot);
+							this.PlaceStartingGroup(spot);
 							return;
 						}
 					}
 				}
 			}
-			this.GenerateWildlife(mapCenter);
+			this.PlaceStartingGroup(mapCenter);
 		}
 
 		/// <summary>
@@ -476,11 +476,11 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Despite the name, this moves the camera to the chosen spot and places the settlers, farm
+		/// Moves the camera to the chosen spot and places the settlers, farm
 		/// animals, items, containers and piles from the new-game settings, each at its offset from
 		/// center.
 		/// </summary>
-		private void GenerateWildlife(Vector2 center)
+		private void PlaceStartingGroup(Vector2 center)
 		{
 			Map map = GnomanEmpire.Instance.Map;
 			map.MoveCamera(this.EmbarkSpawnPoint(center));
