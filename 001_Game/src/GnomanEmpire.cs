@@ -41,7 +41,7 @@ namespace Game
 		Task				   _backgroundJob;
 		
 		double			       _fpsUpdateTime		= 0;
-		float				   _maxFPSTimeDelta		= 0;
+		float				   _fpsFrameCount		= 0;
 		int					   _sampledFPS			= 0;
 		
 		System.Random				_rand;
@@ -314,7 +314,7 @@ namespace Game
 			_world.CreateWorld();
 
 			_fpsUpdateTime          = 0;
-			_maxFPSTimeDelta        = 0;
+			_fpsFrameCount          = 0;
 
 			base.Initialize();
 		}
@@ -465,18 +465,18 @@ namespace Game
 
 		/// <summary>
 		/// Counts frames per accumulated second. For example, 61 frames over 1.02 s gives (int)(61
-		/// / 1.02 + 0.5) = 60. _maxFPSTimeDelta is used as a frame counter despite its name.
+		/// / 1.02 + 0.5) = 60.
 		/// </summary>
 		private void UpdateFPSSampler( float deltaSeconds )
 		{
 		    _fpsUpdateTime += deltaSeconds;
-			_maxFPSTimeDelta += 1f;
+			_fpsFrameCount += 1f;
 
 		    if ( _fpsUpdateTime > 1.0 )
 		    {
-		        _sampledFPS = (int)( _maxFPSTimeDelta / _fpsUpdateTime + 0.5 );
+		        _sampledFPS = (int)( _fpsFrameCount / _fpsUpdateTime + 0.5 );
 		        _fpsUpdateTime = 0;
-		        _maxFPSTimeDelta = 0;
+		        _fpsFrameCount = 0;
 		    }
 		}
 
