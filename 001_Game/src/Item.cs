@@ -86,9 +86,9 @@ namespace Game
         int length = reader.ReadInt32();
         // A length at or below the threshold yields no array. The loop below then does not run, so
         // nothing further is read.
-        float[] numArray = length <= A.ConstantPool.GetInt32(9420) ? (float[]) null : new float[length];
+        float[] legacyDamage = length <= A.ConstantPool.GetInt32(9420) ? (float[]) null : new float[length];
         for (int index = A.ConstantPool.GetInt32(9424); index < length; index += A.ConstantPool.GetInt32(9428))
-          numArray[index] = reader.ReadSingle();
+          legacyDamage[index] = reader.ReadSingle();
       }
       else
         this.mDamageTaken = reader.ReadSingle();
