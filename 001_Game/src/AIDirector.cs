@@ -578,23 +578,23 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.FriendlyCiv)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.FriendlyCiv)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
 			// Throws if no AIKingdom FactionDef is defined, because Random.Next(0) returns 0 and
 			// indexing an empty list fails. The same holds for every Generate* method that picks
 			// from a filtered list.
-			Faction faction = new Faction(list[random.Next(list.Count)], null, 80f);
+			Faction faction = new Faction(candidateDefs[random.Next(candidateDefs.Count)], null, 80f);
 			this.AddFaction(faction);
 		}
 
@@ -603,16 +603,16 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.EnemyCiv || value.Type == GameLibrary.FactionType.Orcs)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.EnemyCiv || factionDef.Type == GameLibrary.FactionType.Orcs)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
@@ -631,7 +631,7 @@ namespace Game
 					}
 				}
 			}
-			GoblinFaction goblinFaction = new GoblinFaction(list[random.Next(list.Count)], null, GnomanEmpire.Instance.RandomInRange(1000f + 500f * distanceScale, 3000f + 500f * distanceScale));
+			GoblinFaction goblinFaction = new GoblinFaction(candidateDefs[random.Next(candidateDefs.Count)], null, GnomanEmpire.Instance.RandomInRange(1000f + 500f * distanceScale, 3000f + 500f * distanceScale));
 			using (Dictionary<uint, Faction>.Enumerator enumerator3 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
@@ -651,20 +651,20 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Beetle)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Beetle)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
-			BeetleFaction beetleFaction = new BeetleFaction(list[random.Next(list.Count)], null);
+			BeetleFaction beetleFaction = new BeetleFaction(candidateDefs[random.Next(candidateDefs.Count)], null);
 			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -682,20 +682,20 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Mant)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Mant)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
-			MantFaction mantFaction = new MantFaction(list[random.Next(list.Count)], null, 200f);
+			MantFaction mantFaction = new MantFaction(candidateDefs[random.Next(candidateDefs.Count)], null, 200f);
 			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -715,16 +715,16 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Undead)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Undead)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
@@ -733,7 +733,7 @@ namespace Game
 			int factionCount = (int)((float)map.MapHeight * map.mMapWidth * 0.0002f);
 			for (int i = 0; i < factionCount; i++)
 			{
-				Faction faction = new Faction(list[random.Next(list.Count)], null, -50f);
+				Faction faction = new Faction(candidateDefs[random.Next(candidateDefs.Count)], null, -50f);
 				int x = random.Next(map.MapWidth);
 				int y = random.Next(map.MapHeight);
 				int marginX = (int)(map.mMapWidth / 8f);
@@ -792,22 +792,22 @@ namespace Game
 		{
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.EnemySmall)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.EnemySmall)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
 			// Bandits are built through CreateOrcs, so they get the same strength range and the
 			// same neutral relation with the player.
-			this.CreateOrcs(list[random.Next(list.Count)], startingBandits);
+			this.CreateOrcs(candidateDefs[random.Next(candidateDefs.Count)], startingBandits);
 		}
 
 		private void GenerateOrcs(bool startingOrcs = false)
@@ -818,11 +818,11 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Orcs)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Orcs)
 					{
 						// Only the first Orcs definition found is used.
-						this.CreateOrcs(value, startingOrcs);
+						this.CreateOrcs(factionDef, startingOrcs);
 						break;
 					}
 				}
@@ -875,20 +875,20 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Wild)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Wild)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
-			WildFaction faction = new WildFaction(list[random.Next(list.Count)], null);
+			WildFaction faction = new WildFaction(candidateDefs[random.Next(candidateDefs.Count)], null);
 			// Relation is set one way with the player here, and the loop sets it from each
 			// existing faction toward wildlife.
 			faction.SetFactionRelation(Game.Faction.PlayerFactionID, 0f);
@@ -908,20 +908,20 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Undead)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Undead)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
-			UndeadFaction faction = new UndeadFaction(list[random.Next(list.Count)], null);
+			UndeadFaction faction = new UndeadFaction(candidateDefs[random.Next(candidateDefs.Count)], null);
 			using (Dictionary<uint, Faction>.Enumerator enumerator2 = this.mFactions.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -939,20 +939,20 @@ namespace Game
 			Map map = GnomanEmpire.Instance.Map;
 			Random random = GnomanEmpire.Instance.Rand;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
-			List<GameLibrary.FactionDef> list = new List<GameLibrary.FactionDef>();
+			List<GameLibrary.FactionDef> candidateDefs = new List<GameLibrary.FactionDef>();
 			using (Dictionary<string, GameLibrary.FactionDef>.Enumerator enumerator = gameDefs.FactionDefs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<string, GameLibrary.FactionDef> current = enumerator.Current;
-					GameLibrary.FactionDef value = current.Value;
-					if (value.Type == GameLibrary.FactionType.Subteranean)
+					GameLibrary.FactionDef factionDef = current.Value;
+					if (factionDef.Type == GameLibrary.FactionType.Subteranean)
 					{
-						list.Add(value);
+						candidateDefs.Add(factionDef);
 					}
 				}
 			}
-			Faction faction = new Faction(list[random.Next(list.Count)], null, 0f);
+			Faction faction = new Faction(candidateDefs[random.Next(candidateDefs.Count)], null, 0f);
 			// Loyalists start at -100 with the player, and every existing faction is set to -100
 			// toward them.
 			faction.SetFactionRelation(Game.Faction.PlayerFactionID, -100f);
