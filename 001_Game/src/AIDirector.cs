@@ -186,10 +186,10 @@ namespace Game
 			}
 			// A copy is enumerated so that entries can be removed from mMinedCellTimes inside the
 			// loop.
-			List<KeyValuePair<Vector3, float>> list = Enumerable.ToList<KeyValuePair<Vector3, float>>(this.mMinedCellTimes);
+			List<KeyValuePair<Vector3, float>> minedCells = Enumerable.ToList<KeyValuePair<Vector3, float>>(this.mMinedCellTimes);
 			// Current game hour. For example, day 3 at time 5.5 gives 3 * 24 + 5.5 = 77.5.
 			float currentHour = GnomanEmpire.Instance.Region.Day * 24f + GnomanEmpire.Instance.Region.Time.Value;
-			using (List<KeyValuePair<Vector3, float>>.Enumerator enumerator3 = list.GetEnumerator())
+			using (List<KeyValuePair<Vector3, float>>.Enumerator enumerator3 = minedCells.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
@@ -1018,17 +1018,17 @@ namespace Game
 		/// </summary>
 		public float GuessValue(string itemID, string materialID, GameLibrary.ItemQuality quality = GameLibrary.ItemQuality.Average)
 		{
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
-			if (dictionary.Count == 0)
+			Dictionary<string, List<GameLibrary.CraftableItem>> recipesByWorkshop = this.FindCraftableItems(itemID, materialID);
+			if (recipesByWorkshop.Count == 0)
 			{
 				return Item.Value(itemID, materialID, quality);
 			}
-			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
-			if (list.Count == 0)
+			List<GameLibrary.CraftableItem> recipes = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(recipesByWorkshop)[GnomanEmpire.Instance.Rand.Next(recipesByWorkshop.Count)].Value;
+			if (recipes.Count == 0)
 			{
 				return Item.Value(itemID, materialID, quality);
 			}
-			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			GameLibrary.CraftableItem ci = recipes[GnomanEmpire.Instance.Rand.Next(recipes.Count)];
 			// A conversion recipe sets the material outright, so the value is read directly for
 			// that material.
 			if (ci.ConversionMaterial != "MATERIALID_NONE")
@@ -1065,17 +1065,17 @@ namespace Game
 			{
 				materialID = this.GuessMaterial(itemID, "MATERIALID_NONE");
 			}
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
-			if (dictionary.Count == 0)
+			Dictionary<string, List<GameLibrary.CraftableItem>> recipesByWorkshop = this.FindCraftableItems(itemID, materialID);
+			if (recipesByWorkshop.Count == 0)
 			{
 				return new Item(position, itemID, materialID);
 			}
-			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
-			if (list.Count == 0)
+			List<GameLibrary.CraftableItem> recipes = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(recipesByWorkshop)[GnomanEmpire.Instance.Rand.Next(recipesByWorkshop.Count)].Value;
+			if (recipes.Count == 0)
 			{
 				return new Item(position, itemID, materialID);
 			}
-			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			GameLibrary.CraftableItem ci = recipes[GnomanEmpire.Instance.Rand.Next(recipes.Count)];
 			if (ci.ConversionMaterial != "MATERIALID_NONE")
 			{
 				return new Item(position, itemID, ci.ConversionMaterial)
@@ -1092,17 +1092,17 @@ namespace Game
 
 		public StorageContainer GenerateStorageContainer(Vector3 position, string itemID, string materialID, GameLibrary.ItemQuality quality = GameLibrary.ItemQuality.Average)
 		{
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
-			if (dictionary.Count == 0)
+			Dictionary<string, List<GameLibrary.CraftableItem>> recipesByWorkshop = this.FindCraftableItems(itemID, materialID);
+			if (recipesByWorkshop.Count == 0)
 			{
 				return new StorageContainer(position, itemID, materialID);
 			}
-			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
-			if (list.Count == 0)
+			List<GameLibrary.CraftableItem> recipes = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(recipesByWorkshop)[GnomanEmpire.Instance.Rand.Next(recipesByWorkshop.Count)].Value;
+			if (recipes.Count == 0)
 			{
 				return new StorageContainer(position, itemID, materialID);
 			}
-			GameLibrary.CraftableItem ci = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			GameLibrary.CraftableItem ci = recipes[GnomanEmpire.Instance.Rand.Next(recipes.Count)];
 			List<Item> proto_items = this.GenerateProtoItems(position, ci, materialID);
 			return new StorageContainer(position, itemID, proto_items)
 			{
@@ -1160,17 +1160,17 @@ namespace Game
 		public string GuessMaterial(string itemID, string materialID = "MATERIALID_NONE")
 		{
 			GameLibrary.WorkshopSettings workshopSettings = GnomanEmpire.Instance.GameDefs.WorkshopSettings;
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = this.FindCraftableItems(itemID, materialID);
-			if (dictionary.Count == 0)
+			Dictionary<string, List<GameLibrary.CraftableItem>> recipesByWorkshop = this.FindCraftableItems(itemID, materialID);
+			if (recipesByWorkshop.Count == 0)
 			{
 				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
 			}
-			List<GameLibrary.CraftableItem> list = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(dictionary)[GnomanEmpire.Instance.Rand.Next(dictionary.Count)].Value;
-			if (list.Count == 0)
+			List<GameLibrary.CraftableItem> recipes = Enumerable.ToList<KeyValuePair<string, List<GameLibrary.CraftableItem>>>(recipesByWorkshop)[GnomanEmpire.Instance.Rand.Next(recipesByWorkshop.Count)].Value;
+			if (recipes.Count == 0)
 			{
 				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
 			}
-			GameLibrary.CraftableItem craftableItem = list[GnomanEmpire.Instance.Rand.Next(list.Count)];
+			GameLibrary.CraftableItem craftableItem = recipes[GnomanEmpire.Instance.Rand.Next(recipes.Count)];
 			if (craftableItem.Components.Length == 0)
 			{
 				return workshopSettings.PickWeightedMaterial(itemID, GnomanEmpire.Instance.Rand, materialID);
@@ -1207,7 +1207,7 @@ namespace Game
 			StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 			GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 			GameLibrary.WorkshopSettings workshopSettings = gameDefs.WorkshopSettings;
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			Dictionary<string, List<GameLibrary.CraftableItem>> recipesByWorkshop = new Dictionary<string, List<GameLibrary.CraftableItem>>();
 			using (Dictionary<string, GameLibrary.WorkshopDef>.Enumerator enumerator = gameDefs.WorkshopDefs.GetEnumerator())
 			{
 			    while (enumerator.MoveNext())
@@ -1215,9 +1215,9 @@ namespace Game
 			        KeyValuePair<string, GameLibrary.WorkshopDef> current = enumerator.Current;
 			        if (!(current.Key == workshopSettings.ButcherShopID) && !(current.Key == workshopSettings.TinkerBenchID) && !(current.Key == workshopSettings.MarketStallID) && !(current.Key == workshopSettings.SmelterID) && !(current.Key == workshopSettings.ProspectorID) && !(current.Key == workshopSettings.TrainingGroundsID))
 			        {
-			            GameLibrary.WorkshopDef value = current.Value;
-			            List<GameLibrary.CraftableItem> list = new List<GameLibrary.CraftableItem>();
-			            GameLibrary.CraftableItem[] craftableItems = value.CraftableItems;
+			            GameLibrary.WorkshopDef workshopDef = current.Value;
+			            List<GameLibrary.CraftableItem> recipes = new List<GameLibrary.CraftableItem>();
+			            GameLibrary.CraftableItem[] craftableItems = workshopDef.CraftableItems;
 			            for (int i = 0; i < craftableItems.Length; i++)
 			            {
 			                GameLibrary.CraftableItem craftableItem = craftableItems[i];
@@ -1240,23 +1240,23 @@ namespace Game
 			                            {
 			                                continue;
 			                            }
-			                            list.Add(craftableItem);
+			                            recipes.Add(craftableItem);
 			                            continue;
 			                        }
 			                    }
-			                    list.Add(craftableItem);
+			                    recipes.Add(craftableItem);
 			                }
 			            }
-			            if (list.Count > 0)
+			            if (recipes.Count > 0)
 			            {
-			                dictionary.Add(current.Key, list);
+			                recipesByWorkshop.Add(current.Key, recipes);
 			            }
 			        }
 			    }
 			}
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary2 = new Dictionary<string, List<GameLibrary.CraftableItem>>();
-			Dictionary<string, List<GameLibrary.CraftableItem>> dictionary3 = new Dictionary<string, List<GameLibrary.CraftableItem>>();
-			using (Dictionary<string, List<GameLibrary.CraftableItem>>.Enumerator enumerator2 = dictionary.GetEnumerator())
+			Dictionary<string, List<GameLibrary.CraftableItem>> nonConversions = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			Dictionary<string, List<GameLibrary.CraftableItem>> conversions = new Dictionary<string, List<GameLibrary.CraftableItem>>();
+			using (Dictionary<string, List<GameLibrary.CraftableItem>>.Enumerator enumerator2 = recipesByWorkshop.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
 				{
@@ -1267,25 +1267,25 @@ namespace Game
 						{
 							if (recipe.ConversionMaterial == materialID)
 							{
-								this.CropToWorkshop(ref dictionary3, workshopRecipes.Key, recipe);
+								this.CropToWorkshop(ref conversions, workshopRecipes.Key, recipe);
 							}
 						}
 						else
 						{
-							this.CropToWorkshop(ref dictionary2, workshopRecipes.Key, recipe);
+							this.CropToWorkshop(ref nonConversions, workshopRecipes.Key, recipe);
 						}
 					}
 				}
 			}
-			if (dictionary3.Count > 0)
+			if (conversions.Count > 0)
 			{
-				return dictionary3;
+				return conversions;
 			}
-			if (dictionary2.Count > 0)
+			if (nonConversions.Count > 0)
 			{
-				return dictionary2;
+				return nonConversions;
 			}
-			return dictionary;
+			return recipesByWorkshop;
 		}
 
 		private void CreateSettler(Vector2 embarkPoint, GameLibrary.NewGameSettings.Settler settler)
