@@ -68,8 +68,8 @@ namespace Game{
 			this.mHistory = new CharacterHistory(this.mRaceID, factionID, "");
 			// Only player-faction characters get a random name from their race's language here.
 			if(factionID == Faction.PlayerFactionID){
-				RaceDef races = GnomanEmpire.Instance.GameDefs.RaceDef(this.mRaceID);
-				this.mHistory.SetName(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomPersonName(races.LanguageID, this.mHistory.Gender));
+				RaceDef raceDef = GnomanEmpire.Instance.GameDefs.RaceDef(this.mRaceID);
+				this.mHistory.SetName(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomPersonName(raceDef.LanguageID, this.mHistory.Gender));
 			}
 			this.mMind = new Mind(this);
 			this.mBody = new Body(this);
@@ -108,8 +108,8 @@ namespace Game{
 			this.mRaceID = raceClassDef.RaceID;
 			this.mHistory = new CharacterHistory(this.mRaceID, factionID, raceClassDef, "");
 			if(factionID == Faction.PlayerFactionID){
-				RaceDef races = GnomanEmpire.Instance.GameDefs.RaceDef(this.mRaceID);
-				this.mHistory.SetName(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomPersonName(races.LanguageID, this.mHistory.Gender));
+				RaceDef raceDef = GnomanEmpire.Instance.GameDefs.RaceDef(this.mRaceID);
+				this.mHistory.SetName(GnomanEmpire.Instance.GameDefs.LanguageSettings.RandomPersonName(raceDef.LanguageID, this.mHistory.Gender));
 			}
 			this.mMind = new Mind(this);
 			this.mBody = new Body(this);

@@ -742,14 +742,14 @@ namespace Game
         {
             // A horizontal flip mirrors the X offset too, so the sprite stays on the same side of
             // its anchor.
-            Vector2 pos2 = tileDef.Offset;
+            Vector2 offset = tileDef.Offset;
             if (spriteEffect == SpriteEffects.FlipHorizontally)
             {
-                pos2.X = -pos2.X;
+                offset.X = -offset.X;
             }
 
             spriteBatch.Draw(GnomanEmpire.Instance.Map.TileSet.mTexture,
-                pos + pos2,
+                pos + offset,
                 tileDef.SourceRectangle, color,
                 rotation,
                 new Vector2((int)(tileDef.SourceRectangle.Width * 0.5f), (int)(tileDef.SourceRectangle.Height * .5f)),
