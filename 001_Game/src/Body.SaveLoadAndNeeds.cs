@@ -50,8 +50,8 @@ namespace Game
             {
                 while (enumerator2.MoveNext())
                 {
-                    KeyValuePair<HealthStatusAilment, HealthStatusEffect> keyValuePair = enumerator2.Current;
-                    keyValuePair.Value.Serialize(writer);
+                    KeyValuePair<HealthStatusAilment, HealthStatusEffect> statusEffect = enumerator2.Current;
+                    statusEffect.Value.Serialize(writer);
                 }
             }
             // These scalars are read back in this same sequence, so their order is part of the
@@ -68,25 +68,25 @@ namespace Game
             writer.Write(this.m_BodyFunctions.Count);
             // Each entry is written as its key cast to int, then its value. The count written
             // above tells the reader how many pairs follow.
-            foreach (KeyValuePair<BodyFunction, int> keyValuePair2 in this.m_BodyFunctions)
+            foreach (KeyValuePair<BodyFunction, int> bodyFunction in this.m_BodyFunctions)
             {
-                writer.Write((int)keyValuePair2.Key);
-                writer.Write(keyValuePair2.Value);
+                writer.Write((int)bodyFunction.Key);
+                writer.Write(bodyFunction.Value);
             }
             writer.Write(this.m_BodyFunctionsModifiers.Count);
-            foreach (KeyValuePair<BodyFunction, int> keyValuePair3 in this.m_BodyFunctionsModifiers)
+            foreach (KeyValuePair<BodyFunction, int> modifier in this.m_BodyFunctionsModifiers)
             {
-                writer.Write((int)keyValuePair3.Key);
-                writer.Write(keyValuePair3.Value);
+                writer.Write((int)modifier.Key);
+                writer.Write(modifier.Value);
             }
             writer.Write(this.m_BodyFunctionAlerts.Count);
             using (Dictionary<BodyFunction, bool>.Enumerator enumerator3 = this.m_BodyFunctionAlerts.GetEnumerator())
             {
                 while (enumerator3.MoveNext())
                 {
-                    KeyValuePair<BodyFunction, bool> keyValuePair4 = enumerator3.Current;
-                    writer.Write((int)keyValuePair4.Key);
-                    writer.Write(keyValuePair4.Value);
+                    KeyValuePair<BodyFunction, bool> alert = enumerator3.Current;
+                    writer.Write((int)alert.Key);
+                    writer.Write(alert.Value);
                 }
             }
             writer.Write(this.m_BodyFunctionCritical.Count);
@@ -94,9 +94,9 @@ namespace Game
             {
                 while (enumerator4.MoveNext())
                 {
-                    KeyValuePair<BodyFunction, bool> keyValuePair5 = enumerator4.Current;
-                    writer.Write((int)keyValuePair5.Key);
-                    writer.Write(keyValuePair5.Value);
+                    KeyValuePair<BodyFunction, bool> critical = enumerator4.Current;
+                    writer.Write((int)critical.Key);
+                    writer.Write(critical.Value);
                 }
             }
             // Carried items are stored by entity ID only. OnSerializationComplete turns the IDs

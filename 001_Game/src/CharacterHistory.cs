@@ -444,9 +444,9 @@ namespace Game
                 this.mAttributes[j].Serialize(writer);
             }
             writer.Write(this.mKills.Count);
-            foreach (KeyValuePair<uint, CharacterHistory> keyValuePair2 in mKills)
+            foreach (KeyValuePair<uint, CharacterHistory> kill in mKills)
             {
-                writer.Write(keyValuePair2.Key);
+                writer.Write(kill.Key);
             }
             if (mTemplateMaterialIDs != null)
             {

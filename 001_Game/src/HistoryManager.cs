@@ -85,30 +85,30 @@ namespace Game
             // Layout must mirror the loading constructor: count, then key and record pairs,
             // characters before items.
             writer.Write(m_characterHistories.Count);
-            foreach (KeyValuePair<uint, CharacterHistory> keyValuePair in m_characterHistories)
+            foreach (KeyValuePair<uint, CharacterHistory> characterEntry in m_characterHistories)
             {
-                writer.Write(keyValuePair.Key);
-                keyValuePair.Value.Serialize(writer);
+                writer.Write(characterEntry.Key);
+                characterEntry.Value.Serialize(writer);
             }
 
             writer.Write(m_itemHistories.Count);
-            foreach (KeyValuePair<uint, ItemHistory> keyValuePair2 in m_itemHistories)
+            foreach (KeyValuePair<uint, ItemHistory> itemEntry in m_itemHistories)
             {
-                writer.Write(keyValuePair2.Key);
-                keyValuePair2.Value.Serialize(writer);
+                writer.Write(itemEntry.Key);
+                itemEntry.Value.Serialize(writer);
             }
         }
 
         public void OnSerializationComplete()
         {
-            foreach (KeyValuePair<uint, CharacterHistory> keyValuePair in m_characterHistories)
+            foreach (KeyValuePair<uint, CharacterHistory> characterEntry in m_characterHistories)
             {
-                keyValuePair.Value.OnSerializationComplete();
+                characterEntry.Value.OnSerializationComplete();
             }
 
-            foreach (KeyValuePair<uint, ItemHistory> keyValuePair2 in m_itemHistories)
+            foreach (KeyValuePair<uint, ItemHistory> itemEntry in m_itemHistories)
             {
-                keyValuePair2.Value.OnSerializationComplete();
+                itemEntry.Value.OnSerializationComplete();
             }
         }
 
