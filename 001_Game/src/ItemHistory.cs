@@ -147,11 +147,11 @@ namespace Game
 			// Quality is read as a raw int, so renumbering ItemQuality members breaks every
 			// existing save.
 			this.mQuality = (ItemQuality)reader.ReadInt32();
-			// Saves up to version 100 could carry a quality on item 41; it is cleared here before
+			// Saves up to version 100 could carry a quality on a Handcrank; it is cleared here before
 			// the rest of the record is read.
 			if (GnomanEmpire.Instance.LoadingSaveVersion <= 100u)
 			{
-				if (this.mItemID == ((GameLibrary.ItemID)41).ToString())
+				if (this.mItemID == GameLibrary.ItemID.Handcrank.ToString())
 				{
 					this.mQuality = ItemQuality.Any;
 				}
