@@ -212,15 +212,15 @@ namespace Game
 				// "no workshop job" and no index follows it.
 				if ( workshopJobWorkshopID != GameEntity.INVALID )
 				{
-					int workshopJobJob = reader.ReadInt32();
+					int workshopJobIndex = reader.ReadInt32();
 					
 					Workshop w = GnomanEmpire.Instance.EntityManager.Entity( workshopJobWorkshopID ) as Workshop;
 					// The saved index comes from IndexOf, which gives -1 when the job has left the
 					// queue; only indices inside the current queue are restored.
-					if ( workshopJobJob > -1 &&
-						workshopJobJob < w.JobQueue.Count )
+					if ( workshopJobIndex > -1 &&
+						workshopJobIndex < w.JobQueue.Count )
 					{
-						mWorkShopJob = w.JobQueue[ workshopJobJob ];
+						mWorkShopJob = w.JobQueue[ workshopJobIndex ];
 					}
 					else
 					{

@@ -151,8 +151,8 @@ namespace Game
 				}
 				else if (this.mInProgressJobList[j] is ResetTrapJob)
 				{
-					TrapJobData trapJobData2 = this.mInProgressJobList[j].Data as TrapJobData;
-					if (trapJobData2 == null || trapJobData2.Trap == null)
+					TrapJobData trapJobData = this.mInProgressJobList[j].Data as TrapJobData;
+					if (trapJobData == null || trapJobData.Trap == null)
 					{
 						this.RemoveJob(this.mInProgressJobList[j]);
 					}
@@ -344,31 +344,31 @@ namespace Game
 		public void Serialize(BinaryWriter writer)
 		{
 			writer.Write(this.mJobList.Count);
-			foreach (Job current in this.mJobList)
+			foreach (Job job in this.mJobList)
 			{
-				JobBoard.SerializeJob(writer, current);
+				JobBoard.SerializeJob(writer, job);
 			}
 			writer.Write(this.mInProgressJobList.Count);
-			foreach (Job current2 in this.mInProgressJobList)
+			foreach (Job job in this.mInProgressJobList)
 			{
-				JobBoard.SerializeJob(writer, current2);
+				JobBoard.SerializeJob(writer, job);
 			}
 			writer.Write(this.mUnlistedJobs.Count);
-			foreach (Job current3 in this.mUnlistedJobs)
+			foreach (Job job in this.mUnlistedJobs)
 			{
-				JobBoard.SerializeJob(writer, current3);
+				JobBoard.SerializeJob(writer, job);
 			}
 			// Unlisted jobs are only queued for the next save and are emptied once written.
 			this.mUnlistedJobs.Clear();
 			writer.Write(this.mGroupedMiningJobs.Count);
-			foreach (OrderedJobGroup current4 in this.mGroupedMiningJobs)
+			foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 			{
-				current4.Serialize(writer);
+				group.Serialize(writer);
 			}
 			writer.Write(this.mGroupedBuildJobs.Count);
-			foreach (OrderedJobGroup current5 in this.mGroupedBuildJobs)
+			foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 			{
-				current5.Serialize(writer);
+				group.Serialize(writer);
 			}
 		}
 
@@ -381,9 +381,9 @@ namespace Game
 			{
 				OrderedJob orderedJob = job as OrderedJob;
 				bool found = false;
-				foreach (OrderedJobGroup current in this.mGroupedMiningJobs)
+				foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 				{
-					if (current.IsInProgress(orderedJob))
+					if (group.IsInProgress(orderedJob))
 					{
 						found = true;
 						break;
@@ -391,9 +391,9 @@ namespace Game
 				}
 				if (!found)
 				{
-					foreach (OrderedJobGroup current2 in this.mGroupedBuildJobs)
+					foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 					{
-						if (current2.IsInProgress(orderedJob))
+						if (group.IsInProgress(orderedJob))
 						{
 							break;
 						}
@@ -433,30 +433,30 @@ namespace Game
 
 		public List<Job> GetGroupedMiningJobs(Character character)
 		{
-			List<Job> list = new List<Job>();
-			foreach (OrderedJobGroup current in this.mGroupedMiningJobs)
+			List<Job> jobs = new List<Job>();
+			foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 			{
-				Job job = current.GetJob(character);
+				Job job = group.GetJob(character);
 				if (job != null)
 				{
-					list.Add(job);
+					jobs.Add(job);
 				}
 			}
-			return list;
+			return jobs;
 		}
 
 		public List<Job> GetGroupedBuildJobs(Character character)
 		{
-			List<Job> list = new List<Job>();
-			foreach (OrderedJobGroup current in this.mGroupedBuildJobs)
+			List<Job> jobs = new List<Job>();
+			foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 			{
-				Job job = current.GetJob(character);
+				Job job = group.GetJob(character);
 				if (job != null)
 				{
-					list.Add(job);
+					jobs.Add(job);
 				}
 			}
-			return list;
+			return jobs;
 		}
 
 		public void AddJob(Job job)
@@ -493,8 +493,8 @@ namespace Game
 				{
 					while (enumerator.MoveNext())
 					{
-						OrderedJobGroup current = enumerator.Current;
-						if (current.ClaimJob(orderedJob, character))
+						OrderedJobGroup group = enumerator.Current;
+						if (group.ClaimJob(orderedJob, character))
 						{
 							return true;
 						}
@@ -504,8 +504,8 @@ namespace Game
 				{
 					while (enumerator2.MoveNext())
 					{
-						OrderedJobGroup current2 = enumerator2.Current;
-						if (current2.ClaimJob(orderedJob, character))
+						OrderedJobGroup group = enumerator2.Current;
+						if (group.ClaimJob(orderedJob, character))
 						{
 							return true;
 						}
@@ -540,18 +540,18 @@ namespace Game
 				OrderedJob orderedJob = job as OrderedJob;
 				if (orderedJob != null)
 				{
-					foreach (OrderedJobGroup current in this.mGroupedMiningJobs)
+					foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 					{
 						// The break only stops the mining loop; build groups are still searched
 						// afterwards.
-						if (current.CancelJob(orderedJob))
+						if (group.CancelJob(orderedJob))
 						{
 							break;
 						}
 					}
-					foreach (OrderedJobGroup current2 in this.mGroupedBuildJobs)
+					foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 					{
-						if (current2.CancelJob(orderedJob))
+						if (group.CancelJob(orderedJob))
 						{
 							break;
 						}
@@ -571,16 +571,16 @@ namespace Game
 				OrderedJob orderedJob = job as OrderedJob;
 				if (orderedJob != null)
 				{
-					foreach (OrderedJobGroup current in this.mGroupedMiningJobs)
+					foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 					{
-						if (current.RemoveJob(orderedJob))
+						if (group.RemoveJob(orderedJob))
 						{
 							break;
 						}
 					}
-					foreach (OrderedJobGroup current2 in this.mGroupedBuildJobs)
+					foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 					{
-						if (current2.RemoveJob(orderedJob))
+						if (group.RemoveJob(orderedJob))
 						{
 							break;
 						}
@@ -600,16 +600,16 @@ namespace Game
 				OrderedJob orderedJob = job as OrderedJob;
 				if (orderedJob != null)
 				{
-					foreach (OrderedJobGroup current in this.mGroupedMiningJobs)
+					foreach (OrderedJobGroup group in this.mGroupedMiningJobs)
 					{
-						if (current.CompleteJob(orderedJob))
+						if (group.CompleteJob(orderedJob))
 						{
 							break;
 						}
 					}
-					foreach (OrderedJobGroup current2 in this.mGroupedBuildJobs)
+					foreach (OrderedJobGroup group in this.mGroupedBuildJobs)
 					{
-						if (current2.CompleteJob(orderedJob))
+						if (group.CompleteJob(orderedJob))
 						{
 							break;
 						}

@@ -92,10 +92,10 @@ namespace Game
             // ignored, and IDs that are already present are appended again.
             foreach (JobSetting setting in settings.Jobs)
             {
-                JobSetting setting2;
-                if (this.assignedDict.TryGetValue(setting.Type, out setting2))
+                JobSetting loadedSetting;
+                if (this.assignedDict.TryGetValue(setting.Type, out loadedSetting))
                 {
-                    setting2.ConstructionIDs.AddRange(setting.ConstructionIDs);
+                    loadedSetting.ConstructionIDs.AddRange(setting.ConstructionIDs);
                 }
             }
         }

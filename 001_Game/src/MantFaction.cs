@@ -163,7 +163,7 @@ namespace Game
             {
                 envoy.Return(mDistance);
             }
-            var raceClasseTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack orderby raceClass.BaseCombatValue descending select raceClass;
+            var raceClasseTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Attack orderby squad.BaseCombatValue descending select squad;
             List<SquadDef> validSquads = raceClasseTypes.ToList();
 
             // If we couldn't find a raiding group, we are done here
@@ -279,7 +279,7 @@ namespace Game
         protected void CreateScoutParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.MantScout select raceClass;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.MantScout select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {
@@ -304,7 +304,7 @@ namespace Game
         public void CreateFoodRaidParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack select raceClass;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Attack select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {

@@ -420,14 +420,14 @@ namespace Game
                 writer.Write(0u);
             }
             writer.Write(this.objects.Count);
-            foreach (GameEntity current in this.objects)
+            foreach (GameEntity entity in this.objects)
             {
-                writer.Write(current.ID);
+                writer.Write(entity.ID);
             }
             writer.Write(this.characters.Count);
-            foreach (Character current2 in this.characters)
+            foreach (Character character in this.characters)
             {
-                writer.Write(current2.ID);
+                writer.Write(character.ID);
             }
             if (this.ramp != null)
             {
@@ -959,11 +959,11 @@ namespace Game
                 {
                     this.embeddedWall.Draw(spriteBatch, position);
                 }
-                foreach (GameEntity current in this.objects)
+                foreach (GameEntity entity in this.objects)
                 {
-                    if (current != null)
+                    if (entity != null)
                     {
-                        current.Draw(spriteBatch, position);
+                        entity.Draw(spriteBatch, position);
                     }
                     else
                     {
@@ -1002,11 +1002,11 @@ namespace Game
         {
             // The objects, embedded wall, embedded floor, ramp, liquid and designation are all
             // taken from this cell.
-            foreach (GameEntity current in this.Objects)
+            foreach (GameEntity entity in this.Objects)
             {
-                if (current != null)
+                if (entity != null)
                 {
-                    current.OnWallRemoved(cell);
+                    entity.OnWallRemoved(cell);
                 }
                 else
                 {
@@ -1042,11 +1042,11 @@ namespace Game
         /// </summary>
         public void OnFloorRemoved(MapCell cell)
         {
-            foreach (GameEntity current in this.Objects)
+            foreach (GameEntity entity in this.Objects)
             {
-                if (current != null)
+                if (entity != null)
                 {
-                    current.OnFloorRemoved(cell);
+                    entity.OnFloorRemoved(cell);
                 }
                 else
                 {
@@ -1076,11 +1076,11 @@ namespace Game
         /// </summary>
         public void OnFloorAdded(MapCell cell)
         {
-            foreach (GameEntity current in this.Objects)
+            foreach (GameEntity entity in this.Objects)
             {
-                if (current != null)
+                if (entity != null)
                 {
-                    current.OnFloorAdded(cell);
+                    entity.OnFloorAdded(cell);
                 }
                 else
                 {
