@@ -80,11 +80,11 @@ namespace Game
         /// </summary>
         public Liquid(BinaryReader reader, GameEntityManager entMan) : base(reader, entMan)
         {
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 76)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID)
             {
                 mMaterialID = Map.ConvertMaterialID(reader.ReadInt32());
             }
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < 78)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs)
             {
                 mMaterialID = Map.ConvertMaterialID_Pre76(reader.ReadString());
             }

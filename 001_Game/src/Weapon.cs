@@ -81,9 +81,9 @@ namespace Game
             size = reader.ReadSingle();
             // Older saves stored the material in earlier formats; each range goes through the
             // converter for that format so the loaded ID matches the current one.
-            if (GnomanEmpire.Instance.LoadingSaveVersion < 76U)
+            if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID)
                 materialID = Map.ConvertMaterialID(reader.ReadInt32());
-            else if (GnomanEmpire.Instance.LoadingSaveVersion < 78U)
+            else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs)
                 materialID = Map.ConvertMaterialID_Pre76(reader.ReadString());
             else if (GnomanEmpire.Instance.LoadingSaveVersion < 80U)
                 materialID = Map.ConvertMaterialID_Pre78(reader.ReadString());
