@@ -575,7 +575,7 @@ namespace Game
 			// Progress per tick scales with game speed, skill modifier and attribute level,
 			// divided by difficulty; e.g. dt 1, speed 1, modifier 2, attribute 5 and difficulty
 			// 100 add 0.1.
-			dt *=(float)( 
+			dt *=( 
 				GnomanEmpire.Instance.Settings.SpeedOfGameplay * 
 				character.SkillModifier( mSkillUsed ) * 
 				character.AttributeLevel( mAttributeUsed ) ) / mDifficulty;

@@ -154,7 +154,7 @@ namespace Game
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
             count = GnomanEmpire.Instance.RandomInRange(count * 0.9f, count * 1.1f) * difficulty.EnemyStrength * difficulty.AttackSize;
             // The next raid is due in about six days of ticks (±10%), divided by AttackRate.
-            mNextSpawnTime = (float)(Region.FullDayLength * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
+            mNextSpawnTime = (Region.FullDayLength * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
 
             // The count is truncated toward zero, not rounded, and the loop below runs that many
             // times.
@@ -212,7 +212,7 @@ namespace Game
             }
 
             envoy.ExitPos = spawnPosition;
-            Boolean areItems = AttackPlayer();
+            AttackPlayer();
         }
 
         private Character SpawnRaiderHelper(Vector3 spawnPosition, RaceClassDef classDef)

@@ -135,7 +135,7 @@ namespace Game
             // keep the stream aligned and then discarded.
             if (GnomanEmpire.Instance.LoadingSaveVersion < 21u)
             {
-                byte b = reader.ReadByte();
+                reader.ReadByte();
             }
             if (GnomanEmpire.Instance.LoadingSaveVersion < 40u)
             {
@@ -147,7 +147,7 @@ namespace Game
             }
             if (GnomanEmpire.Instance.LoadingSaveVersion < 21u)
             {
-                byte b2 = reader.ReadByte();
+                reader.ReadByte();
             }
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             // Entity references are stored as IDs, and Serialize writes 0 for "none". Every entity
@@ -894,7 +894,7 @@ namespace Game
         {
             // The liquid amount is compared as a float against the suffocation threshold, and the
             // comparison is strictly greater than.
-            return this.liquid != null && (float)this.liquid.Amount > GameDefs.SUFFOCATION_THRESHOLD;
+            return this.liquid != null && this.liquid.Amount > GameDefs.SUFFOCATION_THRESHOLD;
         }
 
         /// <summary>
