@@ -27,9 +27,9 @@ namespace Game
 			return (obj as MapPos).mPosition.Equals(this.mPosition);
 		}
 
-		public bool Equals(MapPos breadcrumb)
+		public bool Equals(MapPos other)
 		{
-			return breadcrumb.mPosition.Equals(this.mPosition);
+			return other.mPosition.Equals(this.mPosition);
 		}
 
 		public bool Equals(Vector3 pos)

@@ -52,9 +52,9 @@ namespace Game
 		{
 			base.Serialize(writer);
 			writer.Write(this.mStockJobs.Count);
-			foreach (StockItemJob value in this.mStockJobs)
+			foreach (StockItemJob job in this.mStockJobs)
 			{
-				value.Serialize(writer);
+				job.Serialize(writer);
 			}
 		}
 
@@ -98,21 +98,21 @@ namespace Game
 			{
 				return;
 			}
-			List<Item> list = new List<Item>();
+			List<Item> route = new List<Item>();
 			// Builds a greedy nearest-neighbour route: first the item nearest the barrow, then
 			// each next item nearest the one just added, until the claimed list is empty.
 			Item item = this.FindClosestComponent(this.mWheelbarrow.Position);
 			this.mClaimedComponents.Remove(item);
-			list.Add(item);
+			route.Add(item);
 			while (this.mClaimedComponents.Count > A.ConstantPool.GetInt32(89236))
 			{
-				item = this.FindClosestComponent(list[list.Count - A.ConstantPool.GetInt32(89232)].Position);
+				item = this.FindClosestComponent(route[route.Count - A.ConstantPool.GetInt32(89232)].Position);
 				this.mClaimedComponents.Remove(item);
-				list.Add(item);
+				route.Add(item);
 			}
 			// Replaces the claimed list with the ordered route; every item is moved across once,
 			// so the count is unchanged.
-			this.mClaimedComponents = list;
+			this.mClaimedComponents = route;
 		}
 
 		/// <summary>
@@ -123,12 +123,12 @@ namespace Game
 		{
 			Item result = null;
 			float closest = A.ConstantPool.GetSingle(89240);
-			foreach (Item mClaimedComponent in this.mClaimedComponents)
+			foreach (Item component in this.mClaimedComponents)
 			{
-				float distance = Map.DistanceSquaredWithBias(mClaimedComponent.Position, position);
+				float distance = Map.DistanceSquaredWithBias(component.Position, position);
 				if (distance < closest)
 				{
-					result = mClaimedComponent;
+					result = component;
 					closest = distance;
 				}
 			}

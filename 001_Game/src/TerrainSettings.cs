@@ -287,11 +287,11 @@ namespace Game
 				}
 			}
 			// List.Contains makes this check linear per ID; it keeps each stone ID listed once.
-			foreach (string str in terrainSettings.StoneMaterialIDs)
+			foreach (string stoneID in terrainSettings.StoneMaterialIDs)
 			{
-				if (!this.stoneMaterialIDs.Contains(str))
+				if (!this.stoneMaterialIDs.Contains(stoneID))
 				{
-					this.stoneMaterialIDs.Add(str);
+					this.stoneMaterialIDs.Add(stoneID);
 				}
 			}
 			// Growth lists are appended without any duplicate check, so the same entry supplied
@@ -319,9 +319,9 @@ namespace Game
 		/// </summary>
 		public string MaterialToStairID(string materialID)
 		{
-			string str;
-			if (this.materialsToStairIDs.TryGetValue(materialID, out str))
-				return str;
+			string stairID;
+			if (this.materialsToStairIDs.TryGetValue(materialID, out stairID))
+				return stairID;
 			return null;
 		}
 
@@ -330,9 +330,9 @@ namespace Game
 		/// </summary>
 		public string MaterialToRampID(string materialID)
 		{
-			string str;
-			if (this.materialsToRampIDs.TryGetValue(materialID, out str))
-				return str;
+			string rampID;
+			if (this.materialsToRampIDs.TryGetValue(materialID, out rampID))
+				return rampID;
 			return null;
 		}
 

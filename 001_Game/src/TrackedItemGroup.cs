@@ -69,12 +69,12 @@ namespace Game
 			// ones hold strings.
 			if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
 			{
-				uint[] array = new uint[reader.ReadInt32()];
-				for (int i = 0; i < array.Length; i++)
+				uint[] itemIDs = new uint[reader.ReadInt32()];
+				for (int i = 0; i < itemIDs.Length; i++)
 				{
-					array[i] = reader.ReadUInt32();
+					itemIDs[i] = reader.ReadUInt32();
 				}
-				this.allowedItems = new ItemGroup(array);
+				this.allowedItems = new ItemGroup(itemIDs);
 			}
 			else
 			{
@@ -89,34 +89,34 @@ namespace Game
 			this.allowedMaterials = new Dictionary<string, HashSet<string>>(count);
 			for (int k = 0; k < count; k++)
 			{
-				string text;
+				string itemID;
 				if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
 				{
 					// Old numeric ids pass through the ItemID and Material enums so the keys match
 					// the string form used from version 59 on.
-					text = ((ItemID)reader.ReadInt32()).ToString();
+					itemID = ((ItemID)reader.ReadInt32()).ToString();
 				}
 				else
 				{
-					text = reader.ReadString();
+					itemID = reader.ReadString();
 				}
 				int materialCount = reader.ReadInt32();
-				HashSet<string> hashSet = new HashSet<string>();
+				HashSet<string> materials = new HashSet<string>();
 				if (GnomanEmpire.Instance.LoadingSaveVersion < 59u)
 				{
 					for (int l = 0; l < materialCount; l++)
 					{
-						hashSet.Add(((Material)reader.ReadInt32()).ToString());
+						materials.Add(((Material)reader.ReadInt32()).ToString());
 					}
 				}
 				else
 				{
 					for (int m = 0; m < materialCount; m++)
 					{
-						hashSet.Add(reader.ReadString());
+						materials.Add(reader.ReadString());
 					}
 				}
-				this.allowedMaterials.Add(text.ToString(), hashSet);
+				this.allowedMaterials.Add(itemID.ToString(), materials);
 			}
 			// The stored count is restored as written; it is only rebuilt by RecountItems.
 			this.itemCount = new GameProperty<int>(reader.ReadInt32());
@@ -130,18 +130,18 @@ namespace Game
 		{
 			writer.Write((string)this.name);
 			writer.Write(this.allowedItems.AllowedItems.Count);
-			foreach (string current in this.allowedItems.AllowedItems)
+			foreach (string itemID in this.allowedItems.AllowedItems)
 			{
-				writer.Write(current);
+				writer.Write(itemID);
 			}
 			writer.Write(this.allowedMaterials.Count);
-			foreach (KeyValuePair<string, HashSet<string>> current2 in this.allowedMaterials)
+			foreach (KeyValuePair<string, HashSet<string>> entry in this.allowedMaterials)
 			{
-				writer.Write(current2.Key);
-				writer.Write(current2.Value.Count);
-				foreach (string current3 in current2.Value)
+				writer.Write(entry.Key);
+				writer.Write(entry.Value.Count);
+				foreach (string materialID in entry.Value)
 				{
-					writer.Write(current3);
+					writer.Write(materialID);
 				}
 			}
 			writer.Write(this.itemCount.Value);
@@ -152,21 +152,21 @@ namespace Game
 			// Reset first, since the loop below only adds.
 			this.itemCount.Value = 0;
 			StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
-			foreach (string current in GnomanEmpire.Instance.GameDefs.ItemDefs.Keys)
+			foreach (string itemID in GnomanEmpire.Instance.GameDefs.ItemDefs.Keys)
 			{
-				if (this.IsItemAllowed(current))
+				if (this.IsItemAllowed(itemID))
 				{
-					ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(current);
+					ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(itemID);
 					if (itemsByQuality != null)
 					{
-						HashSet<string> hashSet;
-						if (this.allowedMaterials.TryGetValue(current, out hashSet))
+						HashSet<string> materials;
+						if (this.allowedMaterials.TryGetValue(itemID, out materials))
 						{
-							foreach (string current2 in hashSet)
+							foreach (string materialID in materials)
 							{
 								// Only Average quality stock is counted, summed once per allowed
 								// material.
-								this.itemCount.Value += itemsByQuality.QuantityInStock(ItemQuality.Average, current2);
+								this.itemCount.Value += itemsByQuality.QuantityInStock(ItemQuality.Average, materialID);
 							}
 							continue;
 						}
@@ -208,10 +208,10 @@ namespace Game
 			{
 				return false;
 			}
-			HashSet<string> hashSet;
+			HashSet<string> materials;
 			// An item kind with no material set accepts every material; once a set exists, only
 			// listed materials count.
-			return !this.allowedMaterials.TryGetValue(itemID, out hashSet) || hashSet.Contains(materialID);
+			return !this.allowedMaterials.TryGetValue(itemID, out materials) || materials.Contains(materialID);
 		}
 
 		public void AddAllowedItem(string itemID)
@@ -240,43 +240,43 @@ namespace Game
 			// Adding a material also allows its item kind; that call recounts only when the kind
 			// was new.
 			this.AddAllowedItem(itemID);
-			HashSet<string> hashSet;
-			if (this.allowedMaterials.TryGetValue(itemID, out hashSet))
+			HashSet<string> materials;
+			if (this.allowedMaterials.TryGetValue(itemID, out materials))
 			{
-				hashSet.Add(materialID);
+				materials.Add(materialID);
 			}
 			else
 			{
-				hashSet = new HashSet<string>();
-				hashSet.Add(materialID);
-				this.allowedMaterials.Add(itemID, hashSet);
+				materials = new HashSet<string>();
+				materials.Add(materialID);
+				this.allowedMaterials.Add(itemID, materials);
 			}
 			this.RecountItems();
 		}
 
 		public void RemoveAllowedMaterial(string itemID, string materialID)
 		{
-			HashSet<string> hashSet;
-			if (this.allowedMaterials.TryGetValue(itemID, out hashSet))
+			HashSet<string> materials;
+			if (this.allowedMaterials.TryGetValue(itemID, out materials))
 			{
-				hashSet.Remove(materialID);
+				materials.Remove(materialID);
 			}
 			else
 			{
-				hashSet = new HashSet<string>();
+				materials = new HashSet<string>();
 				// With no set yet, every material currently in stock is allowed, so removing one
 				// builds the set from stock minus that material.
 				Dictionary<string, List<Item>> itemsByMaterial = GnomanEmpire.Instance.Fortress.StockManager.ItemsByItemID(itemID);
-				foreach (var current in itemsByMaterial)
+				foreach (var entry in itemsByMaterial)
 				{
-					hashSet.Add(current.Key);
+					materials.Add(entry.Key);
 				}
-				hashSet.Remove(materialID);
+				materials.Remove(materialID);
 				// An empty set is not stored, leaving the item kind on accept-all rather than
 				// accept-nothing.
-				if (hashSet.Count > 0)
+				if (materials.Count > 0)
 				{
-					this.allowedMaterials.Add(itemID, hashSet);
+					this.allowedMaterials.Add(itemID, materials);
 				}
 			}
 			this.RecountItems();
