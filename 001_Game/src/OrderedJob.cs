@@ -77,12 +77,12 @@ namespace Game
         {
             // Only the four horizontal neighbours on the same level are checked; diagonals and
             // other levels never count.
-            Vector3[] vectorArray = new Vector3[] { new Vector3(0f, -1f, 0f), new Vector3(0f, 1f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(1f, 0f, 0f) };
+            Vector3[] offsets = new Vector3[] { new Vector3(0f, -1f, 0f), new Vector3(0f, 1f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(1f, 0f, 0f) };
             Map map = GnomanEmpire.Instance.Map;
             // Acts as the "nothing found" ceiling; only a neighbour priority below it changes this
             // job.
             uint priority = 0x80000000;
-            foreach (Vector3 offset in vectorArray)
+            foreach (Vector3 offset in offsets)
             {
                 MapCell cell;
                 Vector3 position = this.mPosition + offset;
@@ -139,25 +139,25 @@ namespace Game
         /// </summary>
         protected void UpdateNeighbours()
         {
-            Vector3[] vectorArray = new Vector3[] { new Vector3(0f, -1f, 0f), new Vector3(0f, 1f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(1f, 0f, 0f) };
+            Vector3[] offsets = new Vector3[] { new Vector3(0f, -1f, 0f), new Vector3(0f, 1f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(1f, 0f, 0f) };
             Map map = GnomanEmpire.Instance.Map;
-            HashSet<Vector3> set = new HashSet<Vector3>();
-            HashSet<Vector3> set2 = new HashSet<Vector3>();
-            LinkedList<Vector3> list = new LinkedList<Vector3>();
+            HashSet<Vector3> visited = new HashSet<Vector3>();
+            HashSet<Vector3> queued = new HashSet<Vector3>();
+            LinkedList<Vector3> frontier = new LinkedList<Vector3>();
             // The starting job itself is never recomputed here, only cells reached from it.
-            foreach (Vector3 offset in vectorArray)
+            foreach (Vector3 offset in offsets)
             {
-                list.AddFirst(this.mPosition + offset);
-                set2.Add(this.mPosition + offset);
+                frontier.AddFirst(this.mPosition + offset);
+                queued.Add(this.mPosition + offset);
             }
-            while (list.Count > 0)
+            while (frontier.Count > 0)
             {
-                Vector3 item = list.First<Vector3>();
-                list.RemoveFirst();
-                set2.Remove(item);
+                Vector3 item = frontier.First<Vector3>();
+                frontier.RemoveFirst();
+                queued.Remove(item);
                 // Visited cells stay in the set for the rest of the pass, so each position is
                 // handled at most once even where jobs form loops.
-                set.Add(item);
+                visited.Add(item);
                 MapCell cell = map.GetCell(item);
                 if (cell == null)
                 {
@@ -173,13 +173,13 @@ namespace Game
                     // ignoreNeighbors is true so each recompute does not start another pass of its
                     // own; this pass already takes care of the spread.
                     job.UpdatePriority(true);
-                    foreach (Vector3 offset in vectorArray)
+                    foreach (Vector3 offset in offsets)
                     {
                         Vector3 position = job.Position + offset;
-                        if (!set2.Contains(position) && !set.Contains(position))
+                        if (!queued.Contains(position) && !visited.Contains(position))
                         {
-                            list.AddLast(position);
-                            set2.Add(position);
+                            frontier.AddLast(position);
+                            queued.Add(position);
                         }
                     }
                     continue;

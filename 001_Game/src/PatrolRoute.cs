@@ -46,12 +46,12 @@ namespace Game
             this.mPath = new List<Vector3>(capacity);
             for (int i = 0; i < capacity; i++)
             {
-                Vector3 item = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
-                this.mPath.Add(item);
+                Vector3 waypoint = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+                this.mPath.Add(waypoint);
                 // Map cells are claimed as designations only for saves from version 0x12 onward.
                 if (GnomanEmpire.Instance.LoadingSaveVersion >= 0x12)
                 {
-                    mmap.GetCell(item).Designation = this;
+                    mmap.GetCell(waypoint).Designation = this;
                 }
             }
             this.mLoop = reader.ReadBoolean();

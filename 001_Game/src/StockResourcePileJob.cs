@@ -131,16 +131,16 @@ namespace Game
                 // Reorders the claimed items into a nearest-neighbour route: first the item
                 // nearest the barrow, then each time the item nearest the one last picked.
                 List<Item> claimedComponents = new List<Item>();
-                Item resource2 = NextWheelbarrowComponent(mWheelbarrow.Position);
-                mClaimedComponents.Remove(resource2);
-                claimedComponents.Add(resource2);
+                Item nextItem = NextWheelbarrowComponent(mWheelbarrow.Position);
+                mClaimedComponents.Remove(nextItem);
+                claimedComponents.Add(nextItem);
                 // Each pass removes one item, so the loop ends as long as NextWheelbarrowComponent
                 // finds a match in a non-empty list.
                 while (mClaimedComponents.Count > 0)
                 {
-                    resource2 = NextWheelbarrowComponent(claimedComponents[claimedComponents.Count - 1].Position);
-                    mClaimedComponents.Remove(resource2);
-                    claimedComponents.Add(resource2);
+                    nextItem = NextWheelbarrowComponent(claimedComponents[claimedComponents.Count - 1].Position);
+                    mClaimedComponents.Remove(nextItem);
+                    claimedComponents.Add(nextItem);
                 }
                 mClaimedComponents = claimedComponents;
             }

@@ -235,31 +235,31 @@ namespace Game
             var claimedBy = item.ClaimedBy;
             if (claimedBy == null)
                 return 0;
-            var list = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Back);
-            if (list.Count == 0)
+            var backItems = claimedBy.Body.EquippedItemsInSlot(EquipmentType.Back);
+            if (backItems.Count == 0)
                 return 0;
-            var storageContainer = list[0] as StorageContainer;
+            var storageContainer = backItems[0] as StorageContainer;
             if (storageContainer == null || storageContainer.ContainedResources.Count == 0)
                 return 0;
             var gameDefs = GnomanEmpire.Instance.GameDefs;
             var containedResource = storageContainer.ContainedResources[0];
-            var materialProperty1 = gameDefs.MaterialDef(containedResource.MaterialID);
-            var materialProperty2 = gameDefs.MaterialDef(materialID);
-            var strength = materialProperty2.Strength;
+            var ammoMaterial = gameDefs.MaterialDef(containedResource.MaterialID);
+            var weaponMaterial = gameDefs.MaterialDef(materialID);
+            var strength = weaponMaterial.Strength;
             // Ammo material adds its strength unless it is Air; the default case uses only the
             // weapon material's strength.
-            if (materialProperty1.Type != MaterialType.Air)
-                strength += materialProperty1.Strength;
+            if (ammoMaterial.Type != MaterialType.Air)
+                strength += ammoMaterial.Strength;
             switch (damageType)
             {
                 case DamageType.Pierce:
-                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * materialProperty2.PierceModifier * ammoDef.Point * QualityModifier();
+                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * weaponMaterial.PierceModifier * ammoDef.Point * QualityModifier();
                 case DamageType.Slash:
-                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * materialProperty2.SlashModifier * ammoDef.Edge * QualityModifier();
+                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * weaponMaterial.SlashModifier * ammoDef.Edge * QualityModifier();
                 case DamageType.Blunt:
-                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * materialProperty2.BluntModifier * ammoDef.BluntModifier * QualityModifier();
+                    return ammoDef.WeaponSize * strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * weaponMaterial.BluntModifier * ammoDef.BluntModifier * QualityModifier();
                 default:
-                    return ammoDef.WeaponSize * materialProperty2.Strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * QualityModifier();
+                    return ammoDef.WeaponSize * weaponMaterial.Strength * weaponDef.ProjectileModifier * ammoDef.VelocityModifier * QualityModifier();
             }
         }
 
@@ -353,17 +353,17 @@ namespace Game
         /// </summary>
         public float MaxRange(Character character)
         {
-            var val1 = 0f;
+            var maxRange = 0f;
             var squadPosition = character.SquadPosition();
             foreach (var attackMove in weaponDef.AttackMoves)
             {
-                var val2 = attackMove.AttackRange.Y;
-                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && val2 > 0)
-                    val2 *= 1.1f;
-                if (val2 > val1 && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
-                    val1 = val2;
+                var range = attackMove.AttackRange.Y;
+                if (squadPosition != null && squadPosition.Perk == SquadPositionPerk.Sharpshooter && range > 0)
+                    range *= 1.1f;
+                if (range > maxRange && (!attackMove.RequiresAmmo || character.Body.HasAmmo(this)))
+                    maxRange = range;
             }
-            return val1;
+            return maxRange;
         }
 
         /// <summary>

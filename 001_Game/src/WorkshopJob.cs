@@ -239,12 +239,12 @@ namespace Game
         {
             writer.Write(WorkshopID);
             bool didWrite = false;
-            WorkshopDef WS = GnomanEmpire.Instance.GameDefs.WorkshopDef(WorkshopID);
+            WorkshopDef workshopDef = GnomanEmpire.Instance.GameDefs.WorkshopDef(WorkshopID);
             // The recipe is compared by reference, so only the workshop definition's own instance
             // is saved as an index. Any other instance is saved as -1 followed by its full data.
-            for (int i = 0; i < WS.CraftableItems.Length; i++)
+            for (int i = 0; i < workshopDef.CraftableItems.Length; i++)
             {
-                if (WS.CraftableItems[i] == CraftableItem)
+                if (workshopDef.CraftableItems[i] == CraftableItem)
                 {
                     writer.Write(i);
                     didWrite = true;
@@ -440,11 +440,11 @@ namespace Game
             // set.
             if (mParentJob != null) return "Job Board";
 
-            Workshop entity2 = GnomanEmpire.Instance.EntityManager.Entity(mParentWorkshop) as Workshop;
-            if (entity2 == null) return "";
+            Workshop parentWorkshop = GnomanEmpire.Instance.EntityManager.Entity(mParentWorkshop) as Workshop;
+            if (parentWorkshop == null) return "";
             // The name shown is that of the parent order that has this job as its child. If no
             // such order is found, the result is an empty string.
-            foreach (WorkshopJob workshopJob in entity2.JobQueue)
+            foreach (WorkshopJob workshopJob in parentWorkshop.JobQueue)
             {
                 if (workshopJob.mChildJob == this)
                 {
