@@ -95,8 +95,7 @@ namespace Game
 				while(cellBelow.Objects.Count > 0)
 				{
 					bool force = false;
-					var obj = cellBelow.Objects[0];
-					obj.MoveTo(this.Position, force);
+					cellBelow.Objects[0].MoveTo(this.Position, force);
 				}
 			}
 		} // end of OnDelete()
@@ -155,8 +154,7 @@ namespace Game
 				while(cellBelow.Objects.Count > 0)
 				{
 					bool force = false;
-					var obj = cellBelow.Objects[0];
-					obj.MoveTo(this.Position, force);
+					cellBelow.Objects[0].MoveTo(this.Position, force);
 				}
 			}
 

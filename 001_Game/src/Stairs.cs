@@ -100,8 +100,7 @@ namespace Game
 				while(cellBelow.Objects.Count > 0)
 				{
 					bool force = false;
-					var obj = cellBelow.Objects[0];
-					obj.MoveTo(this.Position, force);
+					cellBelow.Objects[0].MoveTo(this.Position, force);
 				}
 			}
 		} // end of OnDelete()
@@ -121,8 +120,7 @@ namespace Game
 				while(cellBelow.Objects.Count > 0)
 				{
 					bool force = false;
-					var obj = cellBelow.Objects[0];
-					obj.MoveTo(this.Position, force);
+					cellBelow.Objects[0].MoveTo(this.Position, force);
 				}
 			}
 

@@ -233,10 +233,10 @@ namespace Game
 			this.rightWallBorderID = terrainSettings.RightWallBorderID;
 			this.bottomLeftBorderID = terrainSettings.BottomLeftBorderID;
 			this.bottomRightBorderID = terrainSettings.BottomRightBorderID;
-			this.terrainSprites = new Dictionary<string, TerrainSprites>((IDictionary<string, TerrainSprites>) terrainSettings.TerrainSprites);
-			this.materialsToStairIDs = new Dictionary<string, string>((IDictionary<string, string>) terrainSettings.MaterialIDsToStairIDs);
-			this.materialsToRampIDs = new Dictionary<string, string>((IDictionary<string, string>) terrainSettings.MaterialIDsToRampIDs);
-			this.materialsToEmbeddedSprites = new Dictionary<string, SpriteDesc[]>((IDictionary<string, SpriteDesc[]>) terrainSettings.MaterialIDsToEmbeddedSprites);
+			this.terrainSprites = new Dictionary<string, TerrainSprites>(terrainSettings.TerrainSprites);
+			this.materialsToStairIDs = new Dictionary<string, string>(terrainSettings.MaterialIDsToStairIDs);
+			this.materialsToRampIDs = new Dictionary<string, string>(terrainSettings.MaterialIDsToRampIDs);
+			this.materialsToEmbeddedSprites = new Dictionary<string, SpriteDesc[]>(terrainSettings.MaterialIDsToEmbeddedSprites);
 			this.airMaterialID = terrainSettings.AirMaterialID;
 			this.waterMaterialID = terrainSettings.WaterMaterialID;
 			this.rainMaterialID = terrainSettings.RainMaterialID;
