@@ -36,17 +36,17 @@ public sealed class PastureManager
 	/// </summary>
 	public void OnSerializationComplete()
 	{
-		foreach (Pasture current in this.mPastures)
+		foreach (Pasture pasture in this.mPastures)
 		{
-			current.OnSerializationComplete();
+			pasture.OnSerializationComplete();
 		}
 	}
 	public void Serialize(System.IO.BinaryWriter writer)
 	{
 		writer.Write(this.mPastures.Count);
-		foreach (Pasture current in this.mPastures)
+		foreach (Pasture pasture in this.mPastures)
 		{
-			current.Serialize(writer);
+			pasture.Serialize(writer);
 		}
 	}
 	/// <summary>
@@ -74,7 +74,7 @@ public sealed class PastureManager
 	/// </summary>
 	public System.Collections.Generic.List<Pasture> ConnectedPastures(Microsoft.Xna.Framework.Rectangle area, int level)
 	{
-		System.Collections.Generic.List<Pasture> list = new System.Collections.Generic.List<Pasture>();
+		System.Collections.Generic.List<Pasture> pastures = new System.Collections.Generic.List<Pasture>();
 		Map map = GnomanEmpire.Instance.Map;
 		for (int i = area.Top; i <= area.Bottom; i += A.ConstantPool.GetInt32(67348))
 		{
@@ -88,15 +88,15 @@ public sealed class PastureManager
 					if (designation is Pasture)
 					{
 						Pasture pasture = designation as Pasture;
-						if (!list.Contains(pasture))
+						if (!pastures.Contains(pasture))
 						{
-							list.Add(pasture);
+							pastures.Add(pasture);
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return pastures;
 	}
 	/// <summary>
 	/// Extends only when the area touches a single pasture; touching none or several falls through
@@ -104,10 +104,10 @@ public sealed class PastureManager
 	/// </summary>
 	private bool TryExtendExistingPasture(Microsoft.Xna.Framework.Rectangle area, int level)
 	{
-		System.Collections.Generic.List<Pasture> list = this.ConnectedPastures(area, level);
-		if (list.Count == A.ConstantPool.GetInt32(67352))
+		System.Collections.Generic.List<Pasture> pastures = this.ConnectedPastures(area, level);
+		if (pastures.Count == A.ConstantPool.GetInt32(67352))
 		{
-			list[A.ConstantPool.GetInt32(67356)].DivideIntoAllowedAreas(area);
+			pastures[A.ConstantPool.GetInt32(67356)].DivideIntoAllowedAreas(area);
 			return A.ConstantPool.GetInt32(67360) != 0;
 		}
 		return A.ConstantPool.GetInt32(67364) != 0;
@@ -136,16 +136,16 @@ public sealed class PastureManager
 		{
 			return Map.DistanceSquaredWithBias(pasture.CenterPosition(), character.Position);
 		}));
-		foreach (Pasture current in orderedPastures)
+		foreach (Pasture pasture in orderedPastures)
 		{
-			if (!current.Suspended)
+			if (!pasture.Suspended)
 			{
-				Microsoft.Xna.Framework.Vector3 position = current.RandomPosition();
+				Microsoft.Xna.Framework.Vector3 position = pasture.RandomPosition();
 				// The random spot must be reachable by the worker, and below, by the animal too,
 				// before the job is kept.
 				if (character.CanReach(position, A.ConstantPool.GetInt32(67368) != 0))
 				{
-					Character animal = current.FindUnpasturedAnimal(character);
+					Character animal = pasture.FindUnpasturedAnimal(character);
 					if (animal != null)
 					{
 						PastureAnimalJob pastureAnimalJob = new PastureAnimalJob(position, animal, A.ConstantPool.GetSingle(67372), A.ConstantPool.GetInt32(67376));
@@ -174,11 +174,11 @@ public sealed class PastureManager
 		{
 			return Map.DistanceSquaredWithBias(pasture.CenterPosition(), character.Position);
 		}));
-		foreach (Pasture current in orderedPastures)
+		foreach (Pasture pasture in orderedPastures)
 		{
-			if (!current.Suspended)
+			if (!pasture.Suspended)
 			{
-				Character animal = current.FindFarmableAnimal();
+				Character animal = pasture.FindFarmableAnimal();
 				if (animal != null)
 				{
 					FarmAnimalJob farmAnimalJob = new FarmAnimalJob(animal.Position, animal, A.ConstantPool.GetSingle(67384), A.ConstantPool.GetInt32(67388));
@@ -197,9 +197,9 @@ public sealed class PastureManager
 	/// </summary>
 	public bool CanBePastured(Character character)
 	{
-		foreach (Pasture current in this.mPastures)
+		foreach (Pasture pasture in this.mPastures)
 		{
-			if (current.CanFitAnimal(character))
+			if (pasture.CanFitAnimal(character))
 			{
 				return A.ConstantPool.GetInt32(67392) != 0;
 			}
@@ -219,11 +219,11 @@ public sealed class PastureManager
 		{
 			return Map.DistanceSquaredWithBias(pasture.CenterPosition(), character.Position);
 		}));
-		foreach (Pasture current in orderedPastures)
+		foreach (Pasture pasture in orderedPastures)
 		{
-			if (!current.Suspended)
+			if (!pasture.Suspended)
 			{
-				Trough trough = current.FindTroughToFill();
+				Trough trough = pasture.FindTroughToFill();
 				if (trough != null)
 				{
 					FillTroughJob fillTroughJob = new FillTroughJob(trough.Position);

@@ -357,13 +357,13 @@ namespace Game
                     // Drops land at a random column inside the map bounds, since Random.Next(n)
                     // returns 0 to n-1. They use the region's own rain generator, so rain does not
                     // disturb the global random sequence.
-                    Liquid mercury = new Liquid(new Vector3(mRainRand.Next(mMap.mMapWidth), mRainRand.Next(mMap.mMapHeight), (float)VarCategory.Solar.Get(StringTable.gDefsCommon)), 
+                    Liquid drop = new Liquid(new Vector3(mRainRand.Next(mMap.mMapWidth), mRainRand.Next(mMap.mMapHeight), (float)VarCategory.Solar.Get(StringTable.gDefsCommon)), 
                         gDefs.TerrainSettings.RainMaterialID, 
                         (float)VarCategory.Solar.Get(StringTable.RainAmount), 
                         Vector3.Zero, 
                         ((int)VarCategory.Weather.Get(StringTable.Source) == 0) ? false : true, 
                         ((int)VarCategory.Weather.Get(StringTable.Infinite) == 0) ? false : true);
-                    GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(mercury);
+                    GnomanEmpire.Instance.EntityManager.SpawnEntityImmediate(drop);
                 }
             }
         }

@@ -47,14 +47,14 @@ namespace Game
         {
             GameEntityManager entityManager = GnomanEmpire.Instance.EntityManager;
             int count = reader.ReadInt32();
-            List<Construction> list = new List<Construction>(count);
+            List<Construction> constructions = new List<Construction>(count);
             for (int i = 0; i < count; ++i)
             {
                 Construction construction = entityManager.Entity(reader.ReadUInt32()) as Construction;
                 if (construction != null)
-                    list.Add(construction);
+                    constructions.Add(construction);
             }
-            return list;
+            return constructions;
         }
 
         public RoomType RoomType { get { return mRoomType; } }
