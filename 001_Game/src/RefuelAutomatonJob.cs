@@ -63,11 +63,11 @@ namespace Game
 		{
 			base.Complete(character);
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
-			foreach (Item current in this.ClaimedComponents)
+			foreach (Item fuel in this.ClaimedComponents)
 			{
-				current.Cell().RemoveObject(current);
-				fortress.RemoveItem(current);
-				this.Automaton.AddFuel(current);
+				fuel.Cell().RemoveObject(fuel);
+				fortress.RemoveItem(fuel);
+				this.Automaton.AddFuel(fuel);
 			}
 		}
 	}

@@ -40,11 +40,11 @@ namespace Game
 			Fortress fortress = GnomanEmpire.Instance.Fortress;
 			// Each claimed item leaves the map and stock and is then added as fuel, so none of
 			// them stays in the world.
-			foreach (Item current in this.ClaimedComponents)
+			foreach (Item fuel in this.ClaimedComponents)
 			{
-				current.Cell().RemoveObject(current);
-				fortress.RemoveItem(current);
-				steamEngine.AddFuel(current);
+				fuel.Cell().RemoveObject(fuel);
+				fortress.RemoveItem(fuel);
+				steamEngine.AddFuel(fuel);
 			}
 		}
 		private PowersourceJobData PowersourceJobData

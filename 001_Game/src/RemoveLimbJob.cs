@@ -58,16 +58,16 @@ namespace Game
         public override bool Progress(Character character, float dt)
         {
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
-            Construction c = cell.EmbeddedWall as Construction;
+            Construction bed = cell.EmbeddedWall as Construction;
             // Bed removed or no longer occupied: the job cancels and reports unfinished.
-            if (c == null || !c.Claimed)
+            if (bed == null || !bed.Claimed)
             {
                 this.Cancel();
                 return false;
             }
             else
             {
-                if (c.ClaimedBy.Position == c.Position)
+                if (bed.ClaimedBy.Position == bed.Position)
                 {
                     // Same rate as the other bed jobs: about 6 units of time at difficulty 1 with
                     // unit factors.
@@ -85,25 +85,25 @@ namespace Game
         {
             base.Complete(character);
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
-            Construction c = cell.EmbeddedWall as Construction;
-            if (c == null || !c.Claimed)
+            Construction bed = cell.EmbeddedWall as Construction;
+            if (bed == null || !bed.Claimed)
             {
                 return;
             }
             else
             {
-                if (c.ClaimedBy.Position != c.Position)
+                if (bed.ClaimedBy.Position != bed.Position)
                 {
                     return;
                 }
             }
             // With no limb to remove, the job still completes and grants experience.
-            Item limb = c.ClaimedBy.Body.NeedsArtificialLimbRemoved();
+            Item limb = bed.ClaimedBy.Body.NeedsArtificialLimbRemoved();
             if (limb != null)
             {
-                c.ClaimedBy.Body.UninstallArtificialLimb(limb);
+                bed.ClaimedBy.Body.UninstallArtificialLimb(limb);
             }
-            c.ClaimedBy.CurrentNeedGoal = null;
+            bed.ClaimedBy.CurrentNeedGoal = null;
             character.IncreaseAttribute(CharacterAttributeType.Nimbleness, 10 * mDifficulty); 
             character.IncreaseAttribute(CharacterAttributeType.Curiosity, 10 * mDifficulty); 
             IncreaseSkills(character);

@@ -67,21 +67,21 @@ namespace Game
             Map map = GnomanEmpire.Instance.Map;
             // The four side neighbours on the same level, with coordinates truncated to whole
             // cells.
-            Vector3[] n = 
+            Vector3[] neighbours = 
                 {
                     new Vector3((int)Position.X - 1, (int)Position.Y, (int)Position.Z),
                     new Vector3((int)Position.X, (int)Position.Y - 1, (int)Position.Z),
                     new Vector3((int)Position.X + 1, (int)Position.Y, (int)Position.Z),
                     new Vector3((int)Position.X, (int)Position.Y + 1, (int)Position.Z)
                 };
-            foreach (Vector3 pt in n)
+            foreach (Vector3 pt in neighbours)
             {
-                MapCell c = map.GetCell(pt);
-                if (c != null)
+                MapCell neighbourCell = map.GetCell(pt);
+                if (neighbourCell != null)
                 {
-                    if (c.HasEmbeddedFloor())
+                    if (neighbourCell.HasEmbeddedFloor())
                     {
-                        Grass plot = c.EmbeddedFloor as Grass;
+                        Grass plot = neighbourCell.EmbeddedFloor as Grass;
                         if (plot != null)
                             GnomanEmpire.Instance.EntityManager.AddToUpdateList(plot);
                     }
