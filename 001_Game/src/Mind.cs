@@ -122,14 +122,14 @@ public sealed class Mind
 
 	public void Update( float dt)
 	{
-		float val = 1f;
+		float adjustMultiplier = 1f;
 
 		if (mHappinessLevel > GameConfigUtils.MaxTrainingHappinessLevel)
 		{
-			val = GameConfigUtils.MaxHappinessLevelAdjustMultiplier;
+			adjustMultiplier = GameConfigUtils.MaxHappinessLevelAdjustMultiplier;
 		}
 
-		float amount = GameConfigUtils.HappinessLevelAdjustRate * dt * val;
+		float amount = GameConfigUtils.HappinessLevelAdjustRate * dt * adjustMultiplier;
 
 		// Snaps to neutral when within one step so the value lands exactly on neutral rather than
 		// overshooting it.

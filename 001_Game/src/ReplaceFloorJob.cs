@@ -119,8 +119,8 @@ namespace Game
             }
             else
             {
-                List<Item> list = new List<Item>(this.ClaimedComponents);
-                entityManager.SpawnEntityImmediate(new ConstructedTerrain(this.Position, data.ConstructionID, list, ConstructedTerrainType.Chiseled));
+                List<Item> components = new List<Item>(this.ClaimedComponents);
+                entityManager.SpawnEntityImmediate(new ConstructedTerrain(this.Position, data.ConstructionID, components, ConstructedTerrainType.Chiseled));
             }
             // The floor is registered with the map before the movement check below, so that check
             // sees the new tile.

@@ -123,9 +123,9 @@ namespace Game
             }
             else
             {
-                List<Item> list = new List<Item>(this.ClaimedComponents);
+                List<Item> components = new List<Item>(this.ClaimedComponents);
                 // The copy keeps the construction's item list separate from ClaimedComponents.
-                entityManager.SpawnEntityImmediate(new ConstructedTerrain(this.Position, data.ConstructionID, list, ConstructedTerrainType.Chiseled));
+                entityManager.SpawnEntityImmediate(new ConstructedTerrain(this.Position, data.ConstructionID, components, ConstructedTerrainType.Chiseled));
             }
             character.IncreaseAttribute(this.mAttributeUsed, JobConstants.JOB_ATTRIBUTE_INCREASE * this.mDifficulty);
             this.IncreaseSkills(character);
