@@ -148,20 +148,20 @@ namespace Game
 
             // Capped at 5, so with the example the primary squads have combat value 5 and the
             // secondary ones 3.
-            int lowVal = (int)Math.Min(Math.Floor(playerImber), 5);
+            int primaryValue = (int)Math.Min(Math.Floor(playerImber), 5);
 
-            // Never below 1; at lowVal 1 or 2 it equals 1, and at lowVal 1 no second group is
+            // Never below 1; at primaryValue 1 or 2 it equals 1, and at primaryValue 1 no second group is
             // spawned.
-            int highVal = Math.Max(lowVal - 2, 1);
+            int secondaryValue = Math.Max(primaryValue - 2, 1);
 
-            List<SquadDef> highList = new List<SquadDef>();
-            List<SquadDef> lowList = new List<SquadDef>();
+            List<SquadDef> primarySquads = new List<SquadDef>();
+            List<SquadDef> secondarySquads = new List<SquadDef>();
 
             // check if we have some squads with a combat value == our baseValue
             foreach (var squadDef in FactionDef.Squads)
             {
                 // A squad is kept only if every race in it is allowed by the difficulty settings.
-                if (squadDef.BaseCombatValue == lowVal)
+                if (squadDef.BaseCombatValue == primaryValue)
                 {
                     // Check if all of the races are allowed
                     bool allowed = true;
@@ -175,10 +175,10 @@ namespace Game
                     }
                     if (allowed)
                     {
-                        highList.Add(squadDef);
+                        primarySquads.Add(squadDef);
                     }
                 }
-                else if (squadDef.BaseCombatValue == highVal)
+                else if (squadDef.BaseCombatValue == secondaryValue)
                 {
                     // Check if all of the races are allowed
                     bool allowed = true;
@@ -192,14 +192,14 @@ namespace Game
                     }
                     if (allowed)
                     {
-                        lowList.Add(squadDef);
+                        secondarySquads.Add(squadDef);
                     }
                 }
             }
 
             // The part of the strength above the cap grows the second group: with 7 and 5, diff is
             // 2, so 10 to 25 units before AttackSize.
-            var diff = playerImber - lowVal;
+            var diff = playerImber - primaryValue;
 
             // rand.Next's upper bound is exclusive, so this gives 10 to 20 units before
             // AttackSize.
@@ -207,12 +207,12 @@ namespace Game
             int small = (int) Math.Round(GnomanEmpire.Instance.RandomInRange(diff * 5, 15 + diff*5) * settings.AttackSize);
 
             // Spawn the little guys and move them into position.
-            SpawnFromList(spawnLocation, big, highList, BehaviorType.Default);
+            SpawnFromList(spawnLocation, big, primarySquads, BehaviorType.Default);
 
-            if(highVal != lowVal)
+            if(secondaryValue != primaryValue)
             {
                 // Spawn the big guys and move them into position.
-                SpawnFromList(spawnLocation, small, lowList, BehaviorType.Default);
+                SpawnFromList(spawnLocation, small, secondarySquads, BehaviorType.Default);
             }
 
             if (IsHostile(Faction.PlayerFactionID))
