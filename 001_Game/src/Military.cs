@@ -110,10 +110,10 @@ namespace Game
                 {
                     // Entity ids that no longer resolve to a Character are dropped, so the list
                     // can end up shorter than the count read from the stream.
-                    Character e = entityManager.Entity(reader.ReadUInt32()) as Character;
-                    if (e != null)
+                    Character enemy = entityManager.Entity(reader.ReadUInt32()) as Character;
+                    if (enemy != null)
                     {
-                        enemies.Add(e);
+                        enemies.Add(enemy);
                     }
                 }
             }

@@ -56,8 +56,8 @@ namespace Game
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
             if (cell.EmbeddedWall is AlarmBell)
             {
-                AlarmBell temp = cell.EmbeddedWall as AlarmBell;
-                temp.RemovingJob(this);
+                AlarmBell bell = cell.EmbeddedWall as AlarmBell;
+                bell.RemovingJob(this);
             }
         }
         #endregion
@@ -72,8 +72,8 @@ namespace Game
             MapCell cell = GnomanEmpire.Instance.Map.GetCell(Position);
             if (cell.EmbeddedWall is AlarmBell)
             {
-                AlarmBell temp = cell.EmbeddedWall as AlarmBell;
-                temp.RemovingJob(this);
+                AlarmBell bell = cell.EmbeddedWall as AlarmBell;
+                bell.RemovingJob(this);
             }
         }
         #endregion

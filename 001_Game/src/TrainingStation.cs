@@ -355,7 +355,7 @@ namespace Game
 
         public Boolean StartSparring()
         {
-            List<Character> temp = new List<Character>();
+            List<Character> readySoldiers = new List<Character>();
             // Only posts 0 and 2 can start a bout. A claimant counts only once it stands on its
             // post, so a soldier still walking there is not pulled into combat.
             for (Int32 i = 0; i <= 2; i += 2)
@@ -364,18 +364,18 @@ namespace Game
                 {
                     if (mJobPositions[i].ClaimedBy.Position == mJobPositions[i].Position)
                     {
-                        temp.Add(mJobPositions[i].ClaimedBy);
+                        readySoldiers.Add(mJobPositions[i].ClaimedBy);
                     }
                 }
             }
-            if (temp.Count > 1)
+            if (readySoldiers.Count > 1)
             {
-                if (temp[0].CurrentTarget == null)
+                if (readySoldiers[0].CurrentTarget == null)
                 {
-                    if (temp[1].CurrentTarget == null)
+                    if (readySoldiers[1].CurrentTarget == null)
                     {
-                        mCombatants[0] = temp[0];
-                        mCombatants[1] = temp[1];
+                        mCombatants[0] = readySoldiers[0];
+                        mCombatants[1] = readySoldiers[1];
 
                         // Each soldier drops its train order before entering combat, so the posts
                         // fall free for FindTrainingPost to hand out again.
