@@ -240,8 +240,8 @@ namespace Game
             if (Contains2D(pos))
                 return new Vector3(pos.X, pos.Y, mLevel);
             return new Vector3(
-                Math.Min(Math.Max(mArea.Left, (float)pos.X), mArea.Right),
-                Math.Min(Math.Max(mArea.Top, (float)pos.Y), mArea.Bottom),
+                Math.Min(Math.Max(mArea.Left, pos.X), mArea.Right),
+                Math.Min(Math.Max(mArea.Top, pos.Y), mArea.Bottom),
                 mLevel);
         }
 
