@@ -1055,50 +1055,50 @@ namespace Game
             // ToList makes a snapshot, so RemoveJob below does not break this enumeration. The
             // foreach cast assumes every CLEAR_TILE_JOB is a ClearTileJob.
             List<Job> clearJobs = GnomanEmpire.Instance.Fortress.JobBoard.Jobs.Where( j => j.Type == JobType.CleanFloor ).OrderBy( j => Map.DistanceSquaredWithBias( character.Position, j.Position ) ).ToList();
-            foreach( ClearTileJob item in clearJobs )
+            foreach( ClearTileJob clearJob in clearJobs )
             {
                 // An unclaimed child job is dropped so the tile can be given a fresh haul.
-                if( item.ChildJob != null )
+                if( clearJob.ChildJob != null )
                 {
-                    if( item.ChildJob.Claimed )
+                    if( clearJob.ChildJob.Claimed )
                     {
                         continue;
                     }
                     else
                     {
-                        item.ChildJob = null;
+                        clearJob.ChildJob = null;
                     }
                 }
 
-                MapCell cell = map.GetCell( item.Position );
+                MapCell cell = map.GetCell( clearJob.Position );
                 if( cell.Objects.Count == 0 || (cell.Objects.Count == 1 && cell.HasBlood()))
                 {
-                    GnomanEmpire.Instance.Fortress.JobBoard.RemoveJob( item );
+                    GnomanEmpire.Instance.Fortress.JobBoard.RemoveJob( clearJob );
                     continue;
                 }
-                if( !character.CanReach( item.Position, false ) )
+                if( !character.CanReach( clearJob.Position, false ) )
                     continue;
 
                 foreach( var entity in cell.Objects )
                 {
-                    Item obj = entity as Item;
-                    if( obj == null )
+                    Item tileItem = entity as Item;
+                    if( tileItem == null )
                         continue;
 
-                    if( obj.Claimed )
+                    if( tileItem.Claimed )
                         continue;
 
                     // container item needs to be findable
                     if( stockJobs.Count > 0 )
                     {
-                        if( storage != null && !storage.AllowedItems.IsItemAllowed( obj.ItemID ) )
+                        if( storage != null && !storage.AllowedItems.IsItemAllowed( tileItem.ItemID ) )
                         {
                             continue;
                         }
                         if( storage != null && storage.RequireSame )
                         {
                             JobComponent requiredItem = stockJobs[0].RequiredComponents[0];
-                            if( requiredItem.ItemID != obj.ItemID || requiredItem.MaterialID != obj.MaterialID )
+                            if( requiredItem.ItemID != tileItem.ItemID || requiredItem.MaterialID != tileItem.MaterialID )
                             {
                                 continue;
                             }
@@ -1111,13 +1111,13 @@ namespace Game
                         if( !pile.HasRoom() )
                             continue;
 
-                        if( !pile.IsMaterialAllowed( obj.ItemID, obj.MaterialID ) )
+                        if( !pile.IsMaterialAllowed( tileItem.ItemID, tileItem.MaterialID ) )
                             continue;
 
-                        bool isResourcePile = obj is ResourcePile;
+                        bool isResourcePile = tileItem is ResourcePile;
                         if( isResourcePile )
                         {
-                            ResourcePile rPile = obj as ResourcePile;
+                            ResourcePile rPile = tileItem as ResourcePile;
                             if( rPile.ContainedResources.Count == 0 || !pile.IsMaterialAllowed( rPile.ContainedResources[0].ItemID, rPile.ContainedResources[0].MaterialID ) )
                             {
                                 continue;
@@ -1125,15 +1125,15 @@ namespace Game
                         }
                         // For a resource pile it is the first contained resource that gets hauled,
                         // not the pile entity itself.
-                        Item claimedItem = isResourcePile ? (obj as ResourcePile).ContainedResources[0] : obj;
+                        Item claimedItem = isResourcePile ? (tileItem as ResourcePile).ContainedResources[0] : tileItem;
 
                         StockItemJob stockJob = findStockItemJob( character, pile, claimedItem );
                         if( stockJob != null )
                         {
                             if( isResourcePile )
                             {
-                                item.ChildJob = findStockResourcePileJob( character, stockJob, cell.Objects );
-                                return item;
+                                clearJob.ChildJob = findStockResourcePileJob( character, stockJob, cell.Objects );
+                                return clearJob;
                             }
 
                             // decide if we need to grab a container
@@ -1146,7 +1146,7 @@ namespace Game
                                 foreach( var storageID in handledContainers )
                                 {
                                     StorageDef itemStorage = gameDefs.StorageDef( itemSettings.ItemIDToStorageID( storageID ) );
-                                    if( itemStorage.AllowedItems.IsItemAllowed( obj.ItemID ) )
+                                    if( itemStorage.AllowedItems.IsItemAllowed( tileItem.ItemID ) )
                                     {
                                         if( IsItemAvailable( character.Position, storageID, Map.ANY ) )
                                         {
@@ -1159,8 +1159,8 @@ namespace Game
                             }
                             if( storage == null )
                             {
-                                item.ChildJob = stockJob;
-                                return item;
+                                clearJob.ChildJob = stockJob;
+                                return clearJob;
                             }
 
                             stockJob.Claim( character );
@@ -1170,8 +1170,8 @@ namespace Game
                                 if( stockJobs.Count >= itemDef.EffectAmount( ItemEffectType.Storage ) )
                                 {
                                     StockMultiple multi = findStockMultiple( stockJobs );
-                                    item.ChildJob = multi;
-                                    return item;
+                                    clearJob.ChildJob = multi;
+                                    return clearJob;
                                 }
                             }
                             // Only one pile is tried per object; the next object may still add to
@@ -1185,14 +1185,14 @@ namespace Game
                 {
                     if( stockJobs.Count == 1 )
                     {
-                        item.ChildJob = stockJobs[0];
-                        return item;
+                        clearJob.ChildJob = stockJobs[0];
+                        return clearJob;
                     }
                     else
                     {
                         StockMultiple multi = findStockMultiple( stockJobs );
-                        item.ChildJob = multi;
-                        return item;
+                        clearJob.ChildJob = multi;
+                        return clearJob;
                     }
                 }
             }
