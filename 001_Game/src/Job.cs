@@ -212,15 +212,15 @@ namespace Game
 				// "no workshop job" and no index follows it.
 				if ( workshopJobWorkshopID != GameEntity.INVALID )
 				{
-					int workshopJobJob = reader.ReadInt32();
+					int workshopJobIndex = reader.ReadInt32();
 					
 					Workshop w = GnomanEmpire.Instance.EntityManager.Entity( workshopJobWorkshopID ) as Workshop;
 					// The saved index comes from IndexOf, which gives -1 when the job has left the
 					// queue; only indices inside the current queue are restored.
-					if ( workshopJobJob > -1 &&
-						workshopJobJob < w.JobQueue.Count )
+					if ( workshopJobIndex > -1 &&
+						workshopJobIndex < w.JobQueue.Count )
 					{
-						mWorkShopJob = w.JobQueue[ workshopJobJob ];
+						mWorkShopJob = w.JobQueue[ workshopJobIndex ];
 					}
 					else
 					{
@@ -575,7 +575,7 @@ namespace Game
 			// Progress per tick scales with game speed, skill modifier and attribute level,
 			// divided by difficulty; e.g. dt 1, speed 1, modifier 2, attribute 5 and difficulty
 			// 100 add 0.1.
-			dt *=(float)( 
+			dt *=( 
 				GnomanEmpire.Instance.Settings.SpeedOfGameplay * 
 				character.SkillModifier( mSkillUsed ) * 
 				character.AttributeLevel( mAttributeUsed ) ) / mDifficulty;

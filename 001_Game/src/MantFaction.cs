@@ -154,7 +154,7 @@ namespace Game
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
             count = GnomanEmpire.Instance.RandomInRange(count * 0.9f, count * 1.1f) * difficulty.EnemyStrength * difficulty.AttackSize;
             // The next raid is due in about six days of ticks (±10%), divided by AttackRate.
-            mNextSpawnTime = (float)(Region.FullDayLength * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
+            mNextSpawnTime = (Region.FullDayLength * 6 * GnomanEmpire.Instance.RandomInRange(0.9f, 1.1f) / difficulty.AttackRate);
 
             // The count is truncated toward zero, not rounded, and the loop below runs that many
             // times.
@@ -163,7 +163,7 @@ namespace Game
             {
                 envoy.Return(mDistance);
             }
-            var raceClasseTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack orderby raceClass.BaseCombatValue descending select raceClass;
+            var raceClasseTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Attack orderby squad.BaseCombatValue descending select squad;
             List<SquadDef> validSquads = raceClasseTypes.ToList();
 
             // If we couldn't find a raiding group, we are done here
@@ -212,7 +212,7 @@ namespace Game
             }
 
             envoy.ExitPos = spawnPosition;
-            Boolean areItems = AttackPlayer();
+            AttackPlayer();
         }
 
         private Character SpawnRaiderHelper(Vector3 spawnPosition, RaceClassDef classDef)
@@ -279,7 +279,7 @@ namespace Game
         protected void CreateScoutParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.MantScout select raceClass;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.MantScout select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {
@@ -304,7 +304,7 @@ namespace Game
         public void CreateFoodRaidParty(float additionalTime = 0.0f)
         {
             DifficultySetting difficulty = GnomanEmpire.Instance.World.DifficultySettings;
-            var raceClassTypes = from raceClass in FactionDef.Squads where raceClass.Type == SquadType.Attack select raceClass;
+            var raceClassTypes = from squad in FactionDef.Squads where squad.Type == SquadType.Attack select squad;
             List<SquadDef> validSquads = raceClassTypes.ToList();
             foreach (SquadDef squad in validSquads)
             {
