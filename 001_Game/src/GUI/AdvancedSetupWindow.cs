@@ -797,30 +797,30 @@ namespace Game.GUI
                 }
             };
 
-            Button buttonDefaults = new Game.GUI.Controls.Button(Manager);
-            buttonDefaults.Init();
-            buttonDefaults.Margins = new Margins(10, 5, 10, 5);
+            Button buttonCancel = new Game.GUI.Controls.Button(Manager);
+            buttonCancel.Init();
+            buttonCancel.Margins = new Margins(10, 5, 10, 5);
             // The button row sits at the bottom of the panel, and every other button copies this
             // Top.
-            buttonDefaults.Top = topPanel.ClientHeight - buttonDefaults.Height - buttonDefaults.Margins.Bottom;
-            buttonDefaults.Text = Strings.Cancel;
-            buttonDefaults.Width = 68;
-            buttonDefaults.Left = buttonDefaults.Margins.Left;
-            buttonDefaults.Click += delegate(object sender, EventArgs e)
+            buttonCancel.Top = topPanel.ClientHeight - buttonCancel.Height - buttonCancel.Margins.Bottom;
+            buttonCancel.Text = Strings.Cancel;
+            buttonCancel.Width = 68;
+            buttonCancel.Left = buttonCancel.Margins.Left;
+            buttonCancel.Click += delegate(object sender, EventArgs e)
             {
                 // Closes this window and returns to the menu below it, leaving the options object
                 // as edited so far.
                 GnomanEmpire.Instance.GuiManager.MenuStack.PopWindow();
             };
-            topPanel.Add(buttonDefaults);
+            topPanel.Add(buttonCancel);
 
             Button buttonSetDefault = new Game.GUI.Controls.Button( Manager );
             buttonSetDefault.Init();
             buttonSetDefault.Margins = new Margins(10, 5, 10, 5);
-            buttonSetDefault.Top = buttonDefaults.Top;
+            buttonSetDefault.Top = buttonCancel.Top;
             buttonSetDefault.Text = Strings.Make_Default;
             buttonSetDefault.Width = 68;
-            buttonSetDefault.Left = buttonDefaults.Left + buttonDefaults.Width + buttonDefaults.Margins.Right + buttonSetDefault.Margins.Left;
+            buttonSetDefault.Left = buttonCancel.Left + buttonCancel.Width + buttonCancel.Margins.Right + buttonSetDefault.Margins.Left;
             buttonSetDefault.Click += delegate(object sender, EventArgs e)
             {
                 // Only the terrain settings are reset here. The sliders are then pushed back to
@@ -835,7 +835,7 @@ namespace Game.GUI
             Button buttonStartWorld = new Game.GUI.Controls.Button(Manager);
             buttonStartWorld.Init();
             buttonStartWorld.Margins = new Margins(10, 5, 10, 5);
-            buttonStartWorld.Top = buttonDefaults.Top;
+            buttonStartWorld.Top = buttonCancel.Top;
             buttonStartWorld.Width = 100;
             buttonStartWorld.Left = topPanel.ClientWidth - buttonStartWorld.Width - buttonStartWorld.Margins.Right;
             buttonStartWorld.Text = Strings.Start_World;
@@ -851,7 +851,7 @@ namespace Game.GUI
             Button buttonPreview = new Game.GUI.Controls.Button(Manager);
             buttonPreview.Init();
             buttonPreview.Margins = new Margins(10, 5, 10, 5);
-            buttonPreview.Top = buttonDefaults.Top;
+            buttonPreview.Top = buttonCancel.Top;
             buttonPreview.Width = 100;
             buttonPreview.Left = buttonStartWorld.Left - buttonStartWorld.Margins.Left - buttonPreview.Width - buttonPreview.Margins.Right;
             buttonPreview.Text = Strings.Preview_World;
@@ -1035,7 +1035,7 @@ namespace Game.GUI
         /// Runs when the graphics device resets. It takes the new screen size before centring,
         /// because the centring uses this window's Width and Height.
         /// </summary>
-        private void onWindowResize(object bob, System.EventArgs a)
+        private void onWindowResize(object sender, System.EventArgs a)
         {
 			Width = Manager.ScreenWidth;
 			Height = Manager.ScreenHeight;

@@ -63,14 +63,14 @@ namespace Game.GUI
             }//end if
             
             // Value Label
-            var nameLabel = new Label(Manager);
-            nameLabel.Init();
-            nameLabel.Text = String.Format("Value: {0:n0}", construction.Value());
-            nameLabel.Height = 20;
-            nameLabel.Width = 240;
-            nameLabel.Top = offsetTop + nameLabel.Margins.Top;
-            nameLabel.Left = nameLabel.Margins.Left;
-            Add(nameLabel);
+            var valueLabel = new Label(Manager);
+            valueLabel.Init();
+            valueLabel.Text = String.Format("Value: {0:n0}", construction.Value());
+            valueLabel.Height = 20;
+            valueLabel.Width = 240;
+            valueLabel.Top = offsetTop + valueLabel.Margins.Top;
+            valueLabel.Left = valueLabel.Margins.Left;
+            Add(valueLabel);
             
             var constructionDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(construction.ConstructionID);
             // Description Label
@@ -98,7 +98,7 @@ namespace Game.GUI
             descriptionLabel.Text = builder.ToString();
             descriptionLabel.Height = 20;
             descriptionLabel.Width = 240;
-            descriptionLabel.Top = nameLabel.Top + nameLabel.Height + nameLabel.Margins.Bottom + descriptionLabel.Margins.Top;
+            descriptionLabel.Top = valueLabel.Top + valueLabel.Height + valueLabel.Margins.Bottom + descriptionLabel.Margins.Top;
             descriptionLabel.Left = descriptionLabel.Margins.Left;
             Add(descriptionLabel);
 

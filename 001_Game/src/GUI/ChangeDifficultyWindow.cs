@@ -49,24 +49,24 @@ namespace Game.GUI
 
 
             // OK and Cancel
-            Button cOkBtn = new Button(Manager);
-            cOkBtn.Init();
-            cOkBtn.Anchor = Anchors.Left | Anchors.Bottom;
-            cOkBtn.Left = cOkBtn.Margins.Left;
-            cOkBtn.Top = ClientHeight - cOkBtn.Height - cOkBtn.Margins.Bottom;
-            cOkBtn.Click += delegate
+            Button cCancelBtn = new Button(Manager);
+            cCancelBtn.Init();
+            cCancelBtn.Anchor = Anchors.Left | Anchors.Bottom;
+            cCancelBtn.Left = cCancelBtn.Margins.Left;
+            cCancelBtn.Top = ClientHeight - cCancelBtn.Height - cCancelBtn.Margins.Bottom;
+            cCancelBtn.Click += delegate
             {
                 GnomanEmpire.Instance.GuiManager.HUD.PopActiveWindow();
             };
-            cOkBtn.Text = A.StringPool.GetString(unchecked((int)0x92F6C113) /* Cancel */ );
-            Add(cOkBtn);
+            cCancelBtn.Text = A.StringPool.GetString(unchecked((int)0x92F6C113) /* Cancel */ );
+            Add(cCancelBtn);
 
-            Button cCancelBtn = new Button(Manager);
-            cCancelBtn.Init();
-            cCancelBtn.Anchor = Anchors.Right | Anchors.Bottom;
-            cCancelBtn.Left = ClientWidth - cCancelBtn.Width - cCancelBtn.Margins.Right;
-            cCancelBtn.Top = cOkBtn.Top;
-            cCancelBtn.Click += delegate
+            Button cResetWorldBtn = new Button(Manager);
+            cResetWorldBtn.Init();
+            cResetWorldBtn.Anchor = Anchors.Right | Anchors.Bottom;
+            cResetWorldBtn.Left = ClientWidth - cResetWorldBtn.Width - cResetWorldBtn.Margins.Right;
+            cResetWorldBtn.Top = cCancelBtn.Top;
+            cResetWorldBtn.Click += delegate
             {
                 ChangeDifficultyDialog cPrompt = new ChangeDifficultyDialog(Manager);
 
@@ -80,15 +80,15 @@ namespace Game.GUI
                     }
                 };
             };
-            cCancelBtn.Text = A.StringPool.GetString(unchecked((int)0x4B1C5BE9) /* Reset World */ );
-            Add(cCancelBtn);
+            cResetWorldBtn.Text = A.StringPool.GetString(unchecked((int)0x4B1C5BE9) /* Reset World */ );
+            Add(cResetWorldBtn);
 
             // Settings panel.
             cInnerPnl.Anchor = Anchors.All;
             cInnerPnl.Left = cInnerPnl.Margins.Left;
             cInnerPnl.Top = cInnerPnl.Margins.Top;
             cInnerPnl.Width = ClientWidth - cInnerPnl.Margins.Horizontal;
-            cInnerPnl.Height = (ClientHeight - cInnerPnl.Margins.Vertical) - cOkBtn.Height - cOkBtn.Margins.Top;
+            cInnerPnl.Height = (ClientHeight - cInnerPnl.Margins.Vertical) - cCancelBtn.Height - cCancelBtn.Margins.Top;
             Add(cInnerPnl);
 
             // Difficulties

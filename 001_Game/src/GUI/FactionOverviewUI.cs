@@ -16,9 +16,9 @@ namespace Game.GUI
 
 		private Button _tradeButton;
 
-		private Button _tributeButton;
+		private Button _insultButton;
 
-		private Button _threatButton;
+		private Button _tributeButton;
 
 		public FactionOverviewUI(Manager manager, Faction faction) : base(manager)
 		{
@@ -158,14 +158,14 @@ namespace Game.GUI
 		}
 
 		/// <summary>
-		/// Rebuilds the button held in _tributeButton, removing the old one first so repeated calls
+		/// Rebuilds the button held in _insultButton, removing the old one first so repeated calls
 		/// from OnActivate do not stack duplicates.
 		/// </summary>
 		private void UpdateInsultActions(ref int top)
 		{
-			if (this._tributeButton != null)
+			if (this._insultButton != null)
 			{
-				this.Remove(this._tributeButton);
+				this.Remove(this._insultButton);
 			}
 			string text;
 			if (this._faction.PlayerEnvoy != null)
@@ -190,29 +190,29 @@ namespace Game.GUI
 			{
 				text = "Send Insult Delegation";
 			}
-			this._tributeButton = new Button(this.Manager);
-			this._tributeButton.Init();
-			this._tributeButton.Text = text;
-			this._tributeButton.Width = 85584;
-			this._tributeButton.Left = this._tributeButton.Margins.Left;
-			this._tributeButton.Top = top;
-			this._tributeButton.Click += delegate(object sender, EventArgs args)
+			this._insultButton = new Button(this.Manager);
+			this._insultButton.Init();
+			this._insultButton.Text = text;
+			this._insultButton.Width = 85584;
+			this._insultButton.Left = this._insultButton.Margins.Left;
+			this._insultButton.Top = top;
+			this._insultButton.Click += delegate(object sender, EventArgs args)
 			{
 				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendThreatUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
 			};
-			this.Add(this._tributeButton);
+			this.Add(this._insultButton);
 			// Advances the shared layout cursor only when a button was actually added.
-			top += this._tributeButton.Height + this._tributeButton.Margins.Bottom;
+			top += this._insultButton.Height + this._insultButton.Margins.Bottom;
 		}
 
 		/// <summary>
-		/// Same rebuild pattern as UpdateInsultActions, but for the button held in _threatButton.
+		/// Same rebuild pattern as UpdateInsultActions, but for the button held in _tributeButton.
 		/// </summary>
 		private void UpdateTributeActions(ref int top)
 		{
-			if (this._threatButton != null)
+			if (this._tributeButton != null)
 			{
-				this.Remove(this._threatButton);
+				this.Remove(this._tributeButton);
 			}
 			string text;
 			if (this._faction.PlayerEnvoy != null)
@@ -236,18 +236,18 @@ namespace Game.GUI
 			{
 				text = "Send Tribute Delegation";
 			}
-			this._threatButton = new Button(this.Manager);
-			this._threatButton.Init();
-			this._threatButton.Text = text;
-			this._threatButton.Width = 85588;
-			this._threatButton.Left = this._threatButton.Margins.Left;
-			this._threatButton.Top = top;
-			this._threatButton.Click += delegate(object sender, EventArgs args)
+			this._tributeButton = new Button(this.Manager);
+			this._tributeButton.Init();
+			this._tributeButton.Text = text;
+			this._tributeButton.Width = 85588;
+			this._tributeButton.Left = this._tributeButton.Margins.Left;
+			this._tributeButton.Top = top;
+			this._tributeButton.Click += delegate(object sender, EventArgs args)
 			{
 				GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new SendTributeUI(GnomanEmpire.Instance.GuiManager.Manager, this._faction), true);
 			};
-			this.Add(this._threatButton);
-			top += this._threatButton.Height + this._threatButton.Margins.Bottom;
+			this.Add(this._tributeButton);
+			top += this._tributeButton.Height + this._tributeButton.Margins.Bottom;
 		}
 
 		/// <summary>
@@ -286,13 +286,13 @@ namespace Game.GUI
 				int top = 85596;
 				// Reuses the position of whichever delegation button still exists as the stacking
 				// origin, so rebuilt buttons land where the old ones were.
-				if (this._tributeButton != null)
+				if (this._insultButton != null)
+				{
+					top = this._insultButton.Top;
+				}
+				else if (this._tributeButton != null)
 				{
 					top = this._tributeButton.Top;
-				}
-				else if (this._threatButton != null)
-				{
-					top = this._threatButton.Top;
 				}
 				this.UpdateInsultActions(ref top);
 				this.UpdateTributeActions(ref top);

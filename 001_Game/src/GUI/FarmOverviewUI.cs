@@ -75,24 +75,24 @@ namespace Game.GUI
             priorityLabel.Width = 400 - priorityLabel.Left;
             priorityLabel.Text = "Priority (1 is highest, 9 is lowest)";
             base.Add(priorityLabel);
-            Game.GUI.Controls.CheckBox quarantine = new Game.GUI.Controls.CheckBox(this.Manager);
-            quarantine.Init();
-            quarantine.Left = quarantine.Margins.Left;
-            quarantine.Top = priority.Top + priority.Height + priority.Margins.Bottom + quarantine.Margins.Top;
-            quarantine.Width = 380;
-            quarantine.Text = "Suspended";
-            quarantine.Checked = this.m_farm.Suspended;
-            quarantine.CheckedChanged += (sender, e) =>
+            Game.GUI.Controls.CheckBox suspended = new Game.GUI.Controls.CheckBox(this.Manager);
+            suspended.Init();
+            suspended.Left = suspended.Margins.Left;
+            suspended.Top = priority.Top + priority.Height + priority.Margins.Bottom + suspended.Margins.Top;
+            suspended.Width = 380;
+            suspended.Text = "Suspended";
+            suspended.Checked = this.m_farm.Suspended;
+            suspended.CheckedChanged += (sender, e) =>
             {
-                this.m_farm.Suspended = quarantine.Checked;
+                this.m_farm.Suspended = suspended.Checked;
             };
-            base.Add(quarantine);
+            base.Add(suspended);
             Game.GUI.Controls.Button center = new Game.GUI.Controls.Button(this.Manager);
             center.Init();
             center.Margins = new Game.GUI.Controls.Margins(5);
             center.Left = center.Margins.Left;
             // Doubling the checkbox height leaves a blank row between the checkbox and the button.
-            center.Top = quarantine.Top + quarantine.Height * 2 + quarantine.Margins.Bottom + center.Margins.Top;
+            center.Top = suspended.Top + suspended.Height * 2 + suspended.Margins.Bottom + center.Margins.Top;
             center.Text = "Center the Camera";
             center.Width = 130;
             center.Click += this.OnCenterClick;

@@ -93,20 +93,20 @@ namespace Game.GUI
 			suspendedCheckbox.CheckedChanged += delegate { myHospital.Suspended = suspendedCheckbox.Checked; };
 			Add(suspendedCheckbox);
 
-			var sizeLabel = new Button(Manager);
-			sizeLabel.Init();
-			sizeLabel.Margins = new Margins(15);
-			sizeLabel.Left = sizeLabel.Margins.Left;
+			var focusButton = new Button(Manager);
+			focusButton.Init();
+			focusButton.Margins = new Margins(15);
+			focusButton.Left = focusButton.Margins.Left;
 			// Twice the checkbox height leaves a blank row between the checkbox and the Focus
 			// button.
-			sizeLabel.Top = suspendedCheckbox.Top + suspendedCheckbox.Height*2 +
-			                suspendedCheckbox.Margins.Bottom + sizeLabel.Margins.Top;
-			sizeLabel.Text = "Focus";
-			sizeLabel.Width = 110;
+			focusButton.Top = suspendedCheckbox.Top + suspendedCheckbox.Height*2 +
+			                suspendedCheckbox.Margins.Bottom + focusButton.Margins.Top;
+			focusButton.Text = "Focus";
+			focusButton.Width = 110;
 			// The camera target is read at click time, so it follows the hospital's current centre
 			// rather than its position when the panel was built.
-			sizeLabel.Click += delegate { GnomanEmpire.Instance.Camera.MoveTo(myHospital.CenterPosition()); };
-			Add(sizeLabel);
+			focusButton.Click += delegate { GnomanEmpire.Instance.Camera.MoveTo(myHospital.CenterPosition()); };
+			Add(focusButton);
 
 			var costPanel = new LoweredPanel(Manager);
 			costPanel.Init();

@@ -73,17 +73,17 @@ namespace Game.GUI
 			for (int i = 1; i < strings.Length; i++)
 				descPlusData.Append(ReplaceMacro(strings[i]));
 			
-			var labelheight = new MultilineLabel(Manager);
-			labelheight.Init();
-			labelheight.Height = 64;
-			labelheight.Text = descPlusData.ToString();
-			labelheight.Alignment = Alignment.TopLeft;
-			labelheight.Width = 400;
-			labelheight.Top = valuelabel.Top + valuelabel.Height + valuelabel.Margins.Bottom + labelheight.Margins.Top;
-			labelheight.Left = labelheight.Margins.Left;
-			Add(labelheight);
+			var descriptionLabel = new MultilineLabel(Manager);
+			descriptionLabel.Init();
+			descriptionLabel.Height = 64;
+			descriptionLabel.Text = descPlusData.ToString();
+			descriptionLabel.Alignment = Alignment.TopLeft;
+			descriptionLabel.Width = 400;
+			descriptionLabel.Top = valuelabel.Top + valuelabel.Height + valuelabel.Margins.Bottom + descriptionLabel.Margins.Top;
+			descriptionLabel.Left = descriptionLabel.Margins.Left;
+			Add(descriptionLabel);
 			
-			top = labelheight.Top + labelheight.Height + labelheight.Margins.Bottom;
+			top = descriptionLabel.Top + descriptionLabel.Height + descriptionLabel.Margins.Bottom;
 			
 			// A position of (-1,-1,-1) is treated as "not placed in the world", so no camera
 			// button is shown.
