@@ -38,7 +38,7 @@ namespace Game.GUI
 
             // This must run before GetFortGoods, because GetFortGoods subtracts what is already
             // offered from each fort stack.
-            RemoveInsultGoods();
+            RemoveNonInsultGoods();
 
             // An envoy still on the map has its insult job's claimed items passed along, so
             // CheckOfferedItems can take them into account. An envoy already off the map skips
@@ -147,7 +147,7 @@ namespace Game.GUI
 
             // There are three modes. "Confirm" is used while the envoy is off the map, "Offer"
             // when no envoy exists, and "Parlay" while an envoy is still on the map.
-            if (BothOutposts())
+            if (IsEnvoyOffMap())
             {
                 mOfferButton.Text = "Confirm";
                 mOfferButton.Enabled = this.mAvailableAmbassadors.Count != 0;
@@ -213,7 +213,7 @@ namespace Game.GUI
         /// This is true only when an envoy exists and is already off the map. In that state the
         /// offer can no longer be edited.
         /// </summary>
-        private bool BothOutposts()
+        private bool IsEnvoyOffMap()
         {
             if (this.mFaction.PlayerEnvoy != null)
             {
@@ -227,7 +227,7 @@ namespace Game.GUI
         /// Removing an item shifts the next one into slot i, so i only advances when the item is
         /// kept. Every non-insulting item is stripped in one pass.
         /// </summary>
-        private void RemoveInsultGoods()
+        private void RemoveNonInsultGoods()
         {
             List<AvailableGood> offeredItems = mFaction.PlayerGoods.OfferedItems;
             for (int i = 0; i < offeredItems.Count; )
@@ -521,7 +521,7 @@ namespace Game.GUI
             {
                 mCachedRegionPosition = -Vector3.One;
 
-                mOfferButton.Enabled = ValidateOfferAmount() && !BothOutposts();
+                mOfferButton.Enabled = ValidateOfferAmount() && !IsEnvoyOffMap();
                 // Goods can only be moved while no envoy is assigned.
                 mRemoveGoodButton.Enabled = mFaction.PlayerEnvoy == null;
                 mAddGoodButton.Enabled = mFaction.PlayerEnvoy == null;
@@ -602,7 +602,7 @@ namespace Game.GUI
 
         private void AddGoodButton_Click(object sender, EventArgs e)
         {
-            if (BothOutposts())
+            if (IsEnvoyOffMap())
             {
                 return;
             }
@@ -669,7 +669,7 @@ namespace Game.GUI
 
         private void RemoveGoodButton_Click(object sender, EventArgs e)
         {
-            if (BothOutposts())
+            if (IsEnvoyOffMap())
             {
                 return;
             }
@@ -751,7 +751,7 @@ namespace Game.GUI
                     if (mAvailableAmbassadors[i] == mFaction.PlayerEnvoy)
                     {
                         mAmbassadorComboBox.ItemIndex = i + 1;
-                        mAmbassadorComboBox.Enabled = this.BothOutposts() == false;
+                        mAmbassadorComboBox.Enabled = this.IsEnvoyOffMap() == false;
                         break;
                     }
                 }

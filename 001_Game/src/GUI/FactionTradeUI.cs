@@ -153,7 +153,7 @@ namespace Game.GUI
                     {
                         return;
                     }
-                    mAvailableGoodsUI.SelectedIndex = - 1;
+                    mAvailableGoodsUI.SelectedIndex = ListBox.InvalidIndex;
 
                     txt_amountOffered.Text = mFaction.FactionGoods.OfferedGoods[mOfferedGoodsUI.SelectedIndex].mQuantity.ToString();
                 });
@@ -213,7 +213,7 @@ namespace Game.GUI
 
             // Must run before mStockGoodsUI is built, because that list is filled from
             // mAvailableGoods.
-            PlayerGoodsStepTwo(mFaction.PlayerGoods);
+            BuildStockGoods(mFaction.PlayerGoods);
           
             mStockGoodsUI = new TradePanelUI(this.Manager);
             mStockGoodsUI.Top = lb_character_select.Top + lb_character_select.Height + lb_character_select.Margins.Bottom;
@@ -358,13 +358,13 @@ namespace Game.GUI
                     {
                         mFaction.PlayerEnvoy.CancelJob(null);
 
-                        // The lists are cleared before PlayerGoodsStepTwo rebuilds
+                        // The lists are cleared before BuildStockGoods rebuilds
                         // mAvailableGoods, so the stock rows and their indices line up again.
                         mOfferedGoodsUI.RemoveAllGoods();
                         mPlayerGoodsUI.RemoveAllGoods();
                         mStockGoodsUI.RemoveAllGoods();
 
-                        PlayerGoodsStepTwo(mFaction.PlayerGoods);
+                        BuildStockGoods(mFaction.PlayerGoods);
                         mStockGoodsUI.BuildItems(this.mAvailableGoods, mFaction.FactionGoods, true);
 
                         lbOffering.Text = String.Format("Offering: {0}", this.mFaction.FactionGoods.OfferAmount);
@@ -381,7 +381,7 @@ namespace Game.GUI
                         return;
                     }
 
-                    // Combo index 0 is the placeholder entry added by CharacterListStepTwo, so
+                    // Combo index 0 is the placeholder entry added by BuildCharacterList, so
                     // list index N maps to dictionary key N-1. CanTrade above has already rejected
                     // 0 and -1.
                     Character envoy = mAmbassadorDictionary[mCharacterComboBox.ItemIndex - 1];
@@ -405,7 +405,7 @@ namespace Game.GUI
                             {
                                 // Advances past claimed items; this relies on the stock list
                                 // holding at least mQuantity unclaimed items of this material,
-                                // which PlayerGoodsStepTwo counted when building the stock list.
+                                // which BuildStockGoods counted when building the stock list.
                                 item = iMaterials[good.MaterialID][++itemIndex];
                             }
 
@@ -448,9 +448,9 @@ namespace Game.GUI
 
             Add(mCharacterComboBox);
 
-            // IsRegionWorld is true only while the envoy is off the map; the button is then locked
+            // IsEnvoyOffMap is true only while the envoy is off the map; the button is then locked
             // until the envoy returns.
-            if (IsRegionWorld())
+            if (IsEnvoyOffMap())
             {
                 btn_send_ambassador.Text = "Envoy Away";
                 btn_send_ambassador.Enabled = false;
@@ -479,7 +479,7 @@ namespace Game.GUI
                     // and CanTrade searches again for this character.
                     mExitDestination = -Vector3.One;
 
-                    btn_send_ambassador.Enabled = CanTrade() && IsRegionWorld() == false;
+                    btn_send_ambassador.Enabled = CanTrade() && IsEnvoyOffMap() == false;
 
                     // Offers stay editable only while no envoy has been sent.
                     btn_offer.Enabled = mFaction.PlayerEnvoy == null;
@@ -525,7 +525,7 @@ namespace Game.GUI
             btn_retract.Click += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mAvailableGoodsUI.SelectedIndex == ListBox.InvalidIndex || mAvailableGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.AvailableGoods.Count)
+                    if (IsEnvoyOffMap() || mAvailableGoodsUI.SelectedIndex == ListBox.InvalidIndex || mAvailableGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.AvailableGoods.Count)
                     {
                         return;
                     }
@@ -578,7 +578,7 @@ namespace Game.GUI
             btn_offer.Click += new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mOfferedGoodsUI.SelectedIndex == ListBox.InvalidIndex || mOfferedGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.OfferedGoods.Count)
+                    if (IsEnvoyOffMap() || mOfferedGoodsUI.SelectedIndex == ListBox.InvalidIndex || mOfferedGoodsUI.SelectedIndex >= this.mFaction.FactionGoods.OfferedGoods.Count)
                     {
                         return;
                     }
@@ -625,7 +625,7 @@ namespace Game.GUI
             btn_offer_player.Click +=new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mPlayerGoodsUI.SelectedIndex == ListBox.InvalidIndex || mPlayerGoodsUI.SelectedIndex >= this.mFaction.PlayerGoods.OfferedItems.Count)
+                    if (IsEnvoyOffMap() || mPlayerGoodsUI.SelectedIndex == ListBox.InvalidIndex || mPlayerGoodsUI.SelectedIndex >= this.mFaction.PlayerGoods.OfferedItems.Count)
                     {
                         return;
                     }
@@ -682,7 +682,7 @@ namespace Game.GUI
             btn_retract_player.Click +=new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
-                    if (IsRegionWorld() || mStockGoodsUI.SelectedIndex == ListBox.InvalidIndex || mStockGoodsUI.SelectedIndex >= this.mAvailableGoods.Count)
+                    if (IsEnvoyOffMap() || mStockGoodsUI.SelectedIndex == ListBox.InvalidIndex || mStockGoodsUI.SelectedIndex >= this.mAvailableGoods.Count)
                     {
                         return;
                     }
@@ -788,7 +788,7 @@ namespace Game.GUI
         {
             base.OnActivate();
 
-            this.CharacterListStepTwo();
+            this.BuildCharacterList();
 
             if (this.mFaction.PlayerEnvoy != null)
             {
@@ -800,7 +800,7 @@ namespace Game.GUI
                     {
                         this.mCharacterComboBox.ItemIndex = i + 1;
                         // The selection can only be changed while the envoy is off the map.
-                        this.mCharacterComboBox.Enabled = this.IsRegionWorld() == true;
+                        this.mCharacterComboBox.Enabled = this.IsEnvoyOffMap() == true;
 
                         return;
                     }
@@ -815,7 +815,7 @@ namespace Game.GUI
         /// <summary>
         /// True only while an envoy exists and is off the map; no envoy means false.
         /// </summary>
-        private bool IsRegionWorld()
+        private bool IsEnvoyOffMap()
         {
             if (mFaction.PlayerEnvoy != null)
             {
@@ -860,7 +860,7 @@ namespace Game.GUI
         /// item value. Units already in the player's offer are subtracted, so stock and offer
         /// together never count an item twice.
         /// </summary>
-        private void PlayerGoodsStepTwo(MarketStallGoods faction)
+        private void BuildStockGoods(MarketStallGoods playerGoods)
         {
             mAvailableGoods.Clear();
 
@@ -914,7 +914,7 @@ namespace Game.GUI
                         {
                             int count = kvp.Value;
 
-                            foreach (AvailableGood good in faction.OfferedItems)
+                            foreach (AvailableGood good in playerGoods.OfferedItems)
                             {
                                 if (good.ItemID == itemId && good.MaterialID == iMaterials.Key && good.Quality == iQual.Key && good.mFixedValue == kvp.Key)
                                 {
@@ -944,7 +944,7 @@ namespace Game.GUI
             }
         }
 
-        private void CharacterListStepTwo()
+        private void BuildCharacterList()
         {
             // Dictionary keys run from 0 in member-key order, one below the combo index because of
             // the placeholder at index 0.
@@ -965,9 +965,9 @@ namespace Game.GUI
             }
         }
 
-        private void UpdateCharacterListStepTwo()
+        private void UpdateCharacterList()
         {
-            // Only runs after CharacterListStepTwo has filled the list; starting at 1 skips the
+            // Only runs after BuildCharacterList has filled the list; starting at 1 skips the
             // placeholder.
             if (mCharacterComboBox.Items.Count == 0)
             {

@@ -240,19 +240,19 @@ namespace Game.GUI
 				{
 					while (enumerator.MoveNext())
 					{
-						AvailableGood current = enumerator.Current;
-						ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(current.ItemID);
-						Dictionary<string, List<Item>> itemsByMaterial = itemsByQuality.ItemsOfQuality(current.Quality, true).Items;
+						AvailableGood offeredGood = enumerator.Current;
+						ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(offeredGood.ItemID);
+						Dictionary<string, List<Item>> itemsByMaterial = itemsByQuality.ItemsOfQuality(offeredGood.Quality, true).Items;
 						int index = 0;
-						for (int i = 0; i < current.mQuantity; i++)
+						for (int i = 0; i < offeredGood.mQuantity; i++)
 						{
 							// Skips items already claimed by other jobs; the quantity shown was
 							// computed from unclaimed items only, so this assumes enough unclaimed
 							// ones remain in the list, otherwise the index runs past its end.
-							Item item = itemsByMaterial[current.MaterialID][index];
+							Item item = itemsByMaterial[offeredGood.MaterialID][index];
 							while (item.Claimed)
 							{
-								item = itemsByMaterial[current.MaterialID][++index];
+								item = itemsByMaterial[offeredGood.MaterialID][++index];
 							}
 							StorageContainer storageContainer = item as StorageContainer;
 							if (storageContainer != null)
@@ -282,7 +282,7 @@ namespace Game.GUI
 			this.m_characterBox.Top = sendCancelButton.Top;
 			this.m_characterBox.Left = sendCancelButton.Left + sendCancelButton.Width + sendCancelButton.Margins.Right + this.m_characterBox.Margins.Left;
 			this.Add(this.m_characterBox);
-			if (this.EnvoyHasArrivedDwarf())
+			if (this.IsEnvoyOffMap())
 			{
 				sendCancelButton.Text = Strings.RetrieveCuriosity;
 				sendCancelButton.Enabled = false;
@@ -308,14 +308,14 @@ namespace Game.GUI
 					return;
 				}
 				this.m_exitLocation = -Vector3.One;
-				sendCancelButton.Enabled = (this.CheckTributeOffer() && !this.EnvoyHasArrivedDwarf());
+				sendCancelButton.Enabled = (this.CheckTributeOffer() && !this.IsEnvoyOffMap());
 				// Goods can only be moved while no envoy is assigned.
 				addButton.Enabled = (this.m_faction.PlayerEnvoy == null);
 				removeButton.Enabled = (this.m_faction.PlayerEnvoy == null);
 			};
 			removeButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (this.EnvoyHasArrivedDwarf() || this.m_playerTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_playerTradePanel.SelectedIndex >= this.m_faction.PlayerGoods.OfferedItems.Count)
+				if (this.IsEnvoyOffMap() || this.m_playerTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_playerTradePanel.SelectedIndex >= this.m_faction.PlayerGoods.OfferedItems.Count)
 				{
 					return;
 				}
@@ -365,7 +365,7 @@ namespace Game.GUI
 			};
 			addButton.Click += delegate(object sender, EventArgs e)
 			{
-				if (this.EnvoyHasArrivedDwarf() || this.m_factionTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_factionTradePanel.SelectedIndex >= this.m_items.Count)
+				if (this.IsEnvoyOffMap() || this.m_factionTradePanel.SelectedIndex == ListBox.InvalidIndex || this.m_factionTradePanel.SelectedIndex >= this.m_items.Count)
 				{
 					return;
 				}
@@ -456,7 +456,7 @@ namespace Game.GUI
 			return this.m_exitLocation != -Vector3.One;
 		}
 
-		private bool EnvoyHasArrivedDwarf()
+		private bool IsEnvoyOffMap()
 		{
 			return this.m_faction.PlayerEnvoy != null && this.m_faction.PlayerEnvoy.IsOffMap;
 		}
@@ -481,7 +481,7 @@ namespace Game.GUI
 			}
 		}
 
-		private void BuildFactionItems(MarketStallGoods items)
+		private void BuildFactionItems(MarketStallGoods playerGoods)
 		{
 			this.m_items.Clear();
 			StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
@@ -490,59 +490,59 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					string current = enumerator.Current;
-					ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(current);
+					string itemID = enumerator.Current;
+					ItemsByQuality itemsByQuality = stockManager.ItemsByQuality(itemID);
 					if (itemsByQuality != null)
 					{
 						using (Dictionary<ItemQuality, ItemsByMaterial>.Enumerator enumerator2 = itemsByQuality.Items.GetEnumerator())
 						{
 							while (enumerator2.MoveNext())
 							{
-								KeyValuePair<ItemQuality, ItemsByMaterial> current2 = enumerator2.Current;
-								using (Dictionary<string, List<Item>>.Enumerator enumerator3 = current2.Value.Items.GetEnumerator())
+								KeyValuePair<ItemQuality, ItemsByMaterial> qualityItems = enumerator2.Current;
+								using (Dictionary<string, List<Item>>.Enumerator enumerator3 = qualityItems.Value.Items.GetEnumerator())
 								{
 									while (enumerator3.MoveNext())
 									{
-										KeyValuePair<string, List<Item>> current3 = enumerator3.Current;
+										KeyValuePair<string, List<Item>> materialItems = enumerator3.Current;
 										// Items of the same ID, material and quality are grouped
 										// again by value, giving one stock row per value.
-										Dictionary<uint, int> dictionary = new Dictionary<uint, int>();
-										using (List<Item>.Enumerator enumerator4 = current3.Value.GetEnumerator())
+										Dictionary<uint, int> countByValue = new Dictionary<uint, int>();
+										using (List<Item>.Enumerator enumerator4 = materialItems.Value.GetEnumerator())
 										{
 											while (enumerator4.MoveNext())
 											{
-												Item current4 = enumerator4.Current;
-												if (!current4.Claimed)
+												Item item = enumerator4.Current;
+												if (!item.Claimed)
 												{
-													uint key = current4.Value();
+													uint key = item.Value();
 													int count;
-													if (dictionary.TryGetValue(key, out count))
+													if (countByValue.TryGetValue(key, out count))
 													{
-														dictionary[key] = count + 1;
+														countByValue[key] = count + 1;
 													}
 													else
 													{
-														dictionary[key] = 1;
+														countByValue[key] = 1;
 													}
 												}
 											}
 										}
-										using (Dictionary<uint, int>.Enumerator enumerator5 = dictionary.GetEnumerator())
+										using (Dictionary<uint, int>.Enumerator enumerator5 = countByValue.GetEnumerator())
 										{
 											while (enumerator5.MoveNext())
 											{
-												KeyValuePair<uint, int> current5 = enumerator5.Current;
-												int available = current5.Value;
-												using (List<AvailableGood>.Enumerator enumerator6 = items.OfferedItems.GetEnumerator())
+												KeyValuePair<uint, int> valueCount = enumerator5.Current;
+												int available = valueCount.Value;
+												using (List<AvailableGood>.Enumerator enumerator6 = playerGoods.OfferedItems.GetEnumerator())
 												{
 													while (enumerator6.MoveNext())
 													{
-														AvailableGood current6 = enumerator6.Current;
-														if (current6.ItemID == current && current6.MaterialID == current3.Key && current6.Quality == current2.Key && current6.mFixedValue == current5.Key)
+														AvailableGood offeredGood = enumerator6.Current;
+														if (offeredGood.ItemID == itemID && offeredGood.MaterialID == materialItems.Key && offeredGood.Quality == qualityItems.Key && offeredGood.mFixedValue == valueCount.Key)
 														{
 															// Subtracts what is already offered, so each good is
 															// listed once, split between stock and offer.
-															available = current5.Value - current6.mQuantity;
+															available = valueCount.Value - offeredGood.mQuantity;
 															break;
 														}
 													}
@@ -551,7 +551,7 @@ namespace Game.GUI
 												// stock row.
 												if (available > 0)
 												{
-													this.m_items.Add(new AvailableGood(current, current3.Key, current2.Key, available, current5.Key));
+													this.m_items.Add(new AvailableGood(itemID, materialItems.Key, qualityItems.Key, available, valueCount.Key));
 												}
 											}
 										}
@@ -575,11 +575,11 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<uint, Character> current = enumerator.Current;
+					KeyValuePair<uint, Character> member = enumerator.Current;
 					// Members are ordered by key so the list order, and the mapping to characters,
 					// stays stable between openings.
-					this.m_listToCharacterMap[index] = current.Value;
-					this.m_characterBox.Items.Add(new ListItem(current.Value.NameAndTitle(), ""));
+					this.m_listToCharacterMap[index] = member.Value;
+					this.m_characterBox.Items.Add(new ListItem(member.Value.NameAndTitle(), ""));
 					index++;
 				}
 			}
@@ -598,10 +598,10 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					KeyValuePair<uint, Character> current = enumerator.Current;
-					if (current.Value.Squad == null)
+					KeyValuePair<uint, Character> member = enumerator.Current;
+					if (member.Value.Squad == null)
 					{
-						this.m_characterBox.Items[row] = new ListItem(current.Value.NameAndTitle(), "");
+						this.m_characterBox.Items[row] = new ListItem(member.Value.NameAndTitle(), "");
 						row++;
 					}
 				}
@@ -643,7 +643,7 @@ namespace Game.GUI
 					if (this.m_listToCharacterMap[i] == this.m_faction.PlayerEnvoy)
 					{
 						this.m_characterBox.ItemIndex = i + 1;
-						this.m_characterBox.Enabled = !this.EnvoyHasArrivedDwarf();
+						this.m_characterBox.Enabled = !this.IsEnvoyOffMap();
 						break;
 					}
 				}
