@@ -110,7 +110,7 @@ namespace Game.GUI
         /// Wraps one or two controls in a transparent, non-focusable panel so a slot row can show a
         /// left and a right piece, such as two sides of the body.
         /// </summary>
-        private Panel PanelWrap(Control control1, Control control2)
+        private Panel PanelWrap(Control leftControl, Control rightControl)
         {
             Panel panel = new Panel(Manager);
             panel.Init();
@@ -119,31 +119,31 @@ namespace Game.GUI
             panel.CanFocus = false;
             panel.Margins = new Margins(4, 0, 4, 0);
             panel.Anchor = Anchors.Top | Anchors.Right | Anchors.Left;
-            panel.Height = control1.Height;
+            panel.Height = leftControl.Height;
             // The initial width fits two controls side by side plus an 8 pixel gap, e.g. two 88
-            // wide labels give 184, even when control2 is null.
-            panel.Width = control1.Width*2 + 8;
-            panel.Add(control1);
+            // wide labels give 184, even when rightControl is null.
+            panel.Width = leftControl.Width*2 + 8;
+            panel.Add(leftControl);
 
-            if (control2 != null)
-                panel.Add(control2);
+            if (rightControl != null)
+                panel.Add(rightControl);
 
             // On resize the left control takes half the panel width and the right one takes the
             // rest after a 4 pixel gap, e.g. a 180 wide panel gives 90 and 86.
             panel.Resize += (sender, e) =>
             {
-                control1.Width = (int)(panel.Width / 2.0f);
-                if (control2 != null)
+                leftControl.Width = (int)(panel.Width / 2.0f);
+                if (rightControl != null)
                 {
-                    control2.Left = control1.Width + 4;
-                    control2.Width = panel.Width - control2.Left;
+                    rightControl.Left = leftControl.Width + 4;
+                    rightControl.Width = panel.Width - rightControl.Left;
                 }
             };
 
             return panel;
         }
 
-        private Label Label(string text, Label control)
+        private Label Label(string text, Label previous)
         {
             Label label = new Label(Manager);
             label.Init();
@@ -151,8 +151,8 @@ namespace Game.GUI
             label.Height = 30;
             // Stacks the new label below the given one using both labels' margins, e.g. a label at
             // Top 6 with Height 30 and bottom margin 4 puts the next at 6 + 30 + 4 + 6 = 46.
-            if (control != null)
-                label.Top = control.Top + control.Height + control.Margins.Bottom + label.Margins.Top;
+            if (previous != null)
+                label.Top = previous.Top + previous.Height + previous.Margins.Bottom + label.Margins.Top;
             else
                 label.Top = label.Margins.Top;
             label.Left = label.Margins.Left;

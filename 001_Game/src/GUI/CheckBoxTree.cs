@@ -148,9 +148,9 @@ namespace Game.GUI
         /// </summary>
         public void EvaluateState()
         {
-            bool children = false;
-            bool partial = false;
-            bool unchecked_s = false;
+            bool anyChecked = false;
+            bool anyPartial = false;
+            bool anyUnchecked = false;
 
             foreach( Control c in mChildrenControls )
             {
@@ -159,15 +159,15 @@ namespace Game.GUI
                 {
                     if( cb.PartialChecked )
                     {
-                        partial = true;
+                        anyPartial = true;
                     }
                     else if( cb.Checked )
                     {
-                        children = true;
+                        anyChecked = true;
                     }
                     else
                     {
-                        unchecked_s = true;
+                        anyUnchecked = true;
                     }
                 }
                 else
@@ -177,24 +177,24 @@ namespace Game.GUI
                     {
                         if( checkBox.Checked )
                         {
-                            children = true;
+                            anyChecked = true;
                         }
                         else
                         {
-                            unchecked_s = true;
+                            anyUnchecked = true;
                         }
                     }
                 }
             }
-            if( ( children || partial ) && ( unchecked_s || partial ) )
+            if( ( anyChecked || anyPartial ) && ( anyUnchecked || anyPartial ) )
             {
                 mState = State.PartialChecked;
             }
-            else if( children && !unchecked_s )
+            else if( anyChecked && !anyUnchecked )
             {
                 mState = State.Checked;
             }
-            else if( !children && unchecked_s )
+            else if( !anyChecked && anyUnchecked )
             {
                 mState = State.Unchecked;
             }
