@@ -97,23 +97,23 @@ namespace Game.GUI
 			this.modifierKey = (Keys)A.ConstantPool.GetInt32(63860);
 			for (int i = A.ConstantPool.GetInt32(63864); i < modifierKeys.Length; i += A.ConstantPool.GetInt32(63868))
 			{
-				Keys keys = modifierKeys[i];
-				if (pressedKeys.Contains(keys))
+				Keys modifier = modifierKeys[i];
+				if (pressedKeys.Contains(modifier))
 				{
-					this.modifierKey = keys;
+					this.modifierKey = modifier;
 					break;
 				}
 			}
 			for (int j = A.ConstantPool.GetInt32(63872); j < pressedKeys.Length; j += A.ConstantPool.GetInt32(63888))
 			{
-				Keys keys2 = pressedKeys[j];
+				Keys pressedKey = pressedKeys[j];
 				// Modifiers alone never complete a binding; the dialog keeps waiting while only
 				// they are held.
-				if (!modifierKeys.Contains(keys2))
+				if (!modifierKeys.Contains(pressedKey))
 				{
 					// This one key does not bind itself; it writes a fixed pair and closes at
 					// once.
-					if ((int)keys2 == A.ConstantPool.GetInt32(63876))
+					if ((int)pressedKey == A.ConstantPool.GetInt32(63876))
 					{
 						this.newKeys = new Tuple<Keys, Keys>((Keys)A.ConstantPool.GetInt32(63880), (Keys)A.ConstantPool.GetInt32(63884));
 						this.Close();
@@ -123,11 +123,11 @@ namespace Game.GUI
 					// single-key case checked on close.
 					if (this.modifierKey == Keys.None)
 					{
-						this.newKeys = new Tuple<Keys, Keys>(keys2, this.modifierKey);
+						this.newKeys = new Tuple<Keys, Keys>(pressedKey, this.modifierKey);
 					}
 					else
 					{
-						this.newKeys = new Tuple<Keys, Keys>(this.modifierKey, keys2);
+						this.newKeys = new Tuple<Keys, Keys>(this.modifierKey, pressedKey);
 					}
 					this.Close();
 					return;

@@ -154,7 +154,7 @@ namespace Game.GUI
 			// Must run before the ItemIndexChanged handler is attached and ItemIndex is set to 0,
 			// so the day list and mSessionBattles already exist when the handler first reads them.
 			ParseCombatReports();
-			var combatLog2 = nManager.CombatLog;
+			var combatLog = nManager.CombatLog;
 
 			mSelectDayComboBox.ItemIndexChanged += delegate(object sender, EventArgs e)
 				{
@@ -199,7 +199,7 @@ namespace Game.GUI
 					else
 					{
 						var selectedDay = mSessionBattles[day];
-						foreach (CombatReport battle in combatLog2[selectedDay])
+						foreach (CombatReport battle in combatLog[selectedDay])
 						{
 							CreateMessages(battle, ref mainControl);
 						}
@@ -426,12 +426,12 @@ namespace Game.GUI
 			foreach (var file in files)
 			{
 				//remove the path first
-				string temp = Path.GetFileName(file).Replace(name, "");
-				temp = temp.Replace(".txt","");
-				int i;
-				if (int.TryParse(temp, out i))
+				string numberText = Path.GetFileName(file).Replace(name, "");
+				numberText = numberText.Replace(".txt","");
+				int number;
+				if (int.TryParse(numberText, out number))
 				{
-					used.Add(i);
+					used.Add(number);
 				}
 			}
 			while (used.Contains(index))

@@ -69,13 +69,13 @@ namespace Game.GUI
 			// before then.
 			Console1.MessageSent += delegate(object sender, ConsoleMessageEventArgs e)
 			{
-				// The text is split on single spaces, so array[0] is the command name and a length
+				// The text is split on single spaces, so words[0] is the command name and a length
 				// of 2 means exactly one argument. Empty text gives one empty token, which matches
 				// no command.
-				string[] array = e.Message.Text.Split(' ');
-				if (array.Length >= 1 && Commands.TryGetValue(array[0].ToLower(), out var value))
+				string[] words = e.Message.Text.Split(' ');
+				if (words.Length >= 1 && Commands.TryGetValue(words[0].ToLower(), out var command))
 				{
-					value(array);
+					command(words);
 				}
 			};
 			// This runs before Commands exists; it is fine because AddMessage only touches the

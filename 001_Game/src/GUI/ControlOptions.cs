@@ -79,9 +79,9 @@ namespace Game.GUI
 				// Resets every binding to its default and applies the change. OnActivate then
 				// rewrites all button texts, because the existing buttons would otherwise still
 				// show the old keys.
-				GameSettings instance2 = GnomanEmpire.Instance.Settings;
-				instance2.AssignDefaultKeys();
-				instance2.ApplyControlChanges();
+				GameSettings settings = GnomanEmpire.Instance.Settings;
+				settings.AssignDefaultKeys();
+				settings.ApplyControlChanges();
 				this.OnActivate();
 			};
 			base.Add(button2);
@@ -96,13 +96,13 @@ namespace Game.GUI
 			base.OnActivate();
 			// The start, upper bound and step come from looked-up values. The bound is inclusive,
 			// so it must not exceed the number of rows that AddKeyRow created.
-			for (KeyboardActions keyboardActions = (KeyboardActions)A.ConstantPool.GetInt32(64000); keyboardActions <= (KeyboardActions)A.ConstantPool.GetInt32(64008); keyboardActions = (KeyboardActions)((int)keyboardActions + A.ConstantPool.GetInt32(64004)))
+			for (KeyboardActions action = (KeyboardActions)A.ConstantPool.GetInt32(64000); action <= (KeyboardActions)A.ConstantPool.GetInt32(64008); action = (KeyboardActions)((int)action + A.ConstantPool.GetInt32(64004)))
 			{
 				// Indexes the button list by the action's integer value, so this works only while
 				// the enum values run 0, 1, 2… in order. Enum.GetValues returns values sorted by
 				// value, so the row order in SetupPanel matches these indexes. A gap in the enum,
 				// or a bound past the last row, would update the wrong button or throw.
-				this.keyButtons[(int)keyboardActions].Text = GnomanEmpire.Instance.Settings.GetFriendlyKeyString(keyboardActions);
+				this.keyButtons[(int)action].Text = GnomanEmpire.Instance.Settings.GetFriendlyKeyString(action);
 			}
 		}
 
@@ -112,7 +112,7 @@ namespace Game.GUI
 		/// </summary>
 		private void AddKeyRow(KeyboardActions action, Panel panel, ref int top)
 		{
-			string text = ControlOptions.KeyboardActionToolTip(action);
+			string toolTip = ControlOptions.KeyboardActionToolTip(action);
 			Label label = new Label(base.Manager);
 			label.Init();
 			label.Left = label.Margins.Left;
@@ -121,9 +121,9 @@ namespace Game.GUI
 			label.Text = ControlOptions.KeyboardActionFriendlyName(action);
 			// A null tooltip means the action has none. The label and button tooltips are then
 			// left untouched instead of being set to null.
-			if (text != null)
+			if (toolTip != null)
 			{
-				label.ToolTip.Text = text;
+				label.ToolTip.Text = toolTip;
 			}
 			panel.Add(label);
 			top += label.Height + label.Margins.Bottom;
@@ -136,9 +136,9 @@ namespace Game.GUI
 			button.Height = label.Height;
 			button.Width = A.ConstantPool.GetInt32(64016);
 			button.Text = GnomanEmpire.Instance.Settings.GetFriendlyKeyString(action);
-			if (text != null)
+			if (toolTip != null)
 			{
-				button.ToolTip.Text = text;
+				button.ToolTip.Text = toolTip;
 			}
 			button.Click += delegate(object sender, Game.GUI.Controls.EventArgs e)
 			{
@@ -163,8 +163,7 @@ namespace Game.GUI
 		/// </summary>
 		public static string KeyboardActionToolTip(KeyboardActions action)
 		{
-			KeyboardActions keyboardActions = action;
-			if (keyboardActions == (KeyboardActions)A.ConstantPool.GetInt32(64020))
+			if (action == (KeyboardActions)A.ConstantPool.GetInt32(64020))
 			{
 				return A.StringPool.GetString(36270);
 			}

@@ -114,12 +114,12 @@ namespace Game.GUI
             this.m_seedType.Width = ClientWidth - this.m_seedType.Left - this.m_seedType.Margins.Right;
             GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
             string plantTypeName = gameDefs.DesignationSettings.FarmSeedItemID;
-            Dictionary<string, List<Item>> dictionary =
+            Dictionary<string, List<Item>> stockedSeeds =
                 GnomanEmpire.Instance.Fortress.StockManager.ItemsByItemID(plantTypeName);
             this.m_seedMaterials = new List<string>();
-            if (dictionary != null && dictionary.Count > 0)
+            if (stockedSeeds != null && stockedSeeds.Count > 0)
             {
-                foreach (var pair in dictionary)
+                foreach (var pair in stockedSeeds)
                 {
                     PlantDef plantDef = gameDefs.PlantDefFromMaterial(pair.Key);
                     // Only seeds whose plant matches the farm's surface or underground setting are

@@ -37,9 +37,9 @@ namespace Game.GUI
 				formation.Name = value;
 				this.formations.Items[this.formations.ItemIndex] = value;
 			};
-			foreach (Formation current in GnomanEmpire.Instance.Fortress.Military.Formations)
+			foreach (Formation formation in GnomanEmpire.Instance.Fortress.Military.Formations)
 			{
-				this.formations.Items.Add(current.Name);
+				this.formations.Items.Add(formation.Name);
 			}
 			base.Add(this.formations);
 			Button button = new Button(Manager);
@@ -55,9 +55,9 @@ namespace Game.GUI
 				// mirrors whatever order AddFormation leaves.
 				this.formations.Items.Clear();
 				GnomanEmpire.Instance.Fortress.Military.AddFormation(new Formation("Formation"));
-				foreach (Formation current2 in GnomanEmpire.Instance.Fortress.Military.Formations)
+				foreach (Formation formation in GnomanEmpire.Instance.Fortress.Military.Formations)
 				{
-					this.formations.Items.Add(current2.Name);
+					this.formations.Items.Add(formation.Name);
 				}
 				// Selects the last entry, which assumes AddFormation puts the new formation at the
 				// end.

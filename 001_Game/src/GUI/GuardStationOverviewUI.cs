@@ -113,11 +113,11 @@ namespace Game.GUI
 			int index = 0;
 			int itemIndex = 0;
 			cb.Items.Add("#SQUAD_UNASSIGNED#");
-			foreach (Squad current in GnomanEmpire.Instance.Fortress.Military.Squads)
+			foreach (Squad squad in GnomanEmpire.Instance.Fortress.Military.Squads)
 			{
-				cb.Items.Add(current.Name);
+				cb.Items.Add(squad.Name);
 				index++;
-				if (current == this.station.GetAssignedSquad(position))
+				if (squad == this.station.GetAssignedSquad(position))
 				{
 					itemIndex = index;
 				}

@@ -29,11 +29,11 @@ namespace Game.GUI
             listBox.HideSelection = false;
             // The ".lm" files Military.Export writes into the save folder are listed.
             var files = Directory.GetFiles(GnomanEmpire.SaveFolderPath(GnomanEmpire.MODS_SUBFOLDER), "*.lm");
-            foreach (var s2 in files)
+            foreach (var file in files)
             {
                 // The list shows each file's name without its folder and ".lm", the name passed
                 // to ImportMilitary.
-                listBox.Items.Add(Path.GetFileNameWithoutExtension(s2));
+                listBox.Items.Add(Path.GetFileNameWithoutExtension(file));
             }
             Add(listBox);
 

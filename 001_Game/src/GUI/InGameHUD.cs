@@ -258,18 +258,18 @@ namespace Game.GUI
                 }
                 mWindows.RemoveAt(mWindows.Count - 1);
 
-                Window window2 = ActiveWindow;
-                if (window2 != null)
+                Window topWindow = ActiveWindow;
+                if (topWindow != null)
                 {
-                    window2.Closing += this.OnWindowClosing;
-                    window2.Show();
-                    window2.Focused = true;
+                    topWindow.Closing += this.OnWindowClosing;
+                    topWindow.Show();
+                    topWindow.Focused = true;
 
                     // Tabbed windows need to refresh their contents when they come back to the
                     // top.
-                    if (window2 is TabbedWindow)
+                    if (topWindow is TabbedWindow)
                     {
-                        (window2 as TabbedWindow).OnActivate();
+                        (topWindow as TabbedWindow).OnActivate();
                     }
                 }
             }

@@ -162,18 +162,18 @@ namespace Game.GUI
 			this.seedIds.Add(context.allFilterKey);
 			foreach (Farm farm in context.allFarms)
 			{
-				List<Farm> list;
+				List<Farm> seedFarms;
 				// Farms are grouped by SeedMaterialID; each seed id goes into seedIds once, in the
 				// order its first farm appears, not in the sorted order of farmsBySeed.
-				if (context.farmsBySeed.TryGetValue(farm.SeedMaterialID, out list))
+				if (context.farmsBySeed.TryGetValue(farm.SeedMaterialID, out seedFarms))
 				{
-					list.Add(farm);
+					seedFarms.Add(farm);
 				}
 				else
 				{
-					list = new List<Farm>();
-					list.Add(farm);
-					context.farmsBySeed[farm.SeedMaterialID] = list;
+					seedFarms = new List<Farm>();
+					seedFarms.Add(farm);
+					context.farmsBySeed[farm.SeedMaterialID] = seedFarms;
 					this.seedIds.Add(farm.SeedMaterialID);
 				}
 			}

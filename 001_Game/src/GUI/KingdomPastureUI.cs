@@ -29,16 +29,16 @@ namespace Game.GUI
 			this.animalIDs.Add("All Animals");
 			foreach (Pasture pasture in pastures)
 			{
-				List<Pasture> list;
-				if (pasturesByType.TryGetValue(pasture.AnimalID, out list))
+				List<Pasture> typePastures;
+				if (pasturesByType.TryGetValue(pasture.AnimalID, out typePastures))
 				{
-					list.Add(pasture);
+					typePastures.Add(pasture);
 				}
 				else
 				{
-					list = new List<Pasture>();
-					list.Add(pasture);
-					pasturesByType[pasture.AnimalID] = list;
+					typePastures = new List<Pasture>();
+					typePastures.Add(pasture);
+					pasturesByType[pasture.AnimalID] = typePastures;
 					// Each kind is added only on first sight, so IDs keep the order in which
 					// pastures list them, not the sorted order of pasturesByType.
 					this.animalIDs.Add(pasture.AnimalID);

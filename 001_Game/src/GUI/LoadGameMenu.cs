@@ -54,16 +54,16 @@ namespace Game.GUI
             // Keys of the save files, kept in step index for index with saveList.Items, which
             // shows only faction names. Any removal must be done in both lists or later lookups
             // hit the wrong save.
-            List<string> list = new List<string>();
+            List<string> saveKeys = new List<string>();
             Dictionary<string, GameSaveHeader> saveFileHeaders = GnomanEmpire.Instance.SaveFileHeaders(this.fallenKingdom);
             // Newest played first, so index 0 is the most recent save.
             IOrderedEnumerable<KeyValuePair<string, GameSaveHeader>> sortedHeaders = from saveFile in saveFileHeaders
                                                                                orderby saveFile.Value.LastPlayed descending
                                                                                select saveFile;
-			foreach (KeyValuePair<string, GameSaveHeader> current in sortedHeaders)
+			foreach (KeyValuePair<string, GameSaveHeader> saveEntry in sortedHeaders)
 			{
-				list.Add(current.Key);
-				saveList.Items.Add(current.Value.FactionName);
+				saveKeys.Add(saveEntry.Key);
+				saveList.Items.Add(saveEntry.Value.FactionName);
 			}
 			this.mainPanel.Add(saveList);
 			LoweredPanel loweredPanel = new LoweredPanel(base.Manager);
@@ -107,7 +107,7 @@ namespace Game.GUI
             {
                 // Covers no selection (-1), including the list emptied by deleting the last save.
                 // All detail labels are blanked.
-                if (saveList.ItemIndex == ListBox.InvalidIndex || saveList.ItemIndex >= list.Count)
+                if (saveList.ItemIndex == ListBox.InvalidIndex || saveList.ItemIndex >= saveKeys.Count)
                 {
                     label.Text = "";
                     label2.Text = "";
@@ -115,7 +115,7 @@ namespace Game.GUI
                     label4.Text = "";
                     return;
                 }
-                GameSaveHeader gameSaveHeader = saveFileHeaders[list[saveList.ItemIndex]];
+                GameSaveHeader gameSaveHeader = saveFileHeaders[saveKeys[saveList.ItemIndex]];
                 label.Text = gameSaveHeader.FactionName;
                 label2.Text = Region.DayString(gameSaveHeader.Day);
                 label3.Text = string.Format(Resources.LoadGameWindowLastPlayed, gameSaveHeader.LastPlayed.ToString(Resources.DateTimeFormat));
@@ -158,7 +158,7 @@ namespace Game.GUI
             };
             // Setting the index raises ItemIndexChanged, so the details panel is filled at open.
             // This must come after the handler is attached. With no saves the index stays unset.
-            if (list.Count > 0)
+            if (saveKeys.Count > 0)
             {
                 saveList.ItemIndex = 0;
             }
@@ -183,7 +183,7 @@ namespace Game.GUI
                 {
                     return;
                 }
-                GnomanEmpire.Instance.StartLoadingGame(list[saveList.ItemIndex], this.fallenKingdom);
+                GnomanEmpire.Instance.StartLoadingGame(saveKeys[saveList.ItemIndex], this.fallenKingdom);
             };
 			this.mainPanel.Add(loadButton);
 			Button button2 = new Button(base.Manager);
@@ -209,8 +209,8 @@ namespace Game.GUI
 					{
 						// The file is deleted while the index still points at its key. Only then
 						// are both lists shrunk.
-						GnomanEmpire.Instance.DeleteSave(list[saveList.ItemIndex], this.fallenKingdom);
-						list.RemoveAt(saveList.ItemIndex);
+						GnomanEmpire.Instance.DeleteSave(saveKeys[saveList.ItemIndex], this.fallenKingdom);
+						saveKeys.RemoveAt(saveList.ItemIndex);
 						saveList.Items.RemoveAt(saveList.ItemIndex);
 						// Keeps the same index, so the next save moves up, or steps back when the
 						// last row was removed. For example, with 3 saves and index 2 deleted, the
