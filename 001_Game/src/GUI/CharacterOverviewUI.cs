@@ -398,7 +398,7 @@ namespace Game.GUI
         {
             Label label = new Label(Manager);
             label.Init();
-            label.Margins = new Margins(0, 1, 1, 0);
+            label.Margins = AttachedLabelMargins;
             label.Left = left + label.Margins.Left;
             label.Top = top + label.Margins.Top;
             label.Text = text;
