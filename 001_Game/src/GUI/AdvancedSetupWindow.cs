@@ -108,8 +108,7 @@ namespace Game.GUI
             worldSize.Width = 110;
             worldSize.Top = worldSizeLabel.Top;
             worldSize.MaxItems = 5;
-            List<object> worldSizeItems = worldSize.Items;
-            worldSizeItems.AddRange(new string[] { Strings.Tiny, Strings.Small, Strings.Moderate, Strings.Large, Strings.Huge });
+            worldSize.Items.AddRange(new string[] { Strings.Tiny, Strings.Small, Strings.Moderate, Strings.Large, Strings.Huge });
             worldSize.ItemIndexChanged += delegate(object sender, EventArgs e)
             {
                 // Each world size is square, so the index sets X and Y to the same side length.
@@ -505,8 +504,7 @@ namespace Game.GUI
             metalWhereBox.Width = 137;
             metalWhereBox.Top = metalLabel.Top;
             metalWhereBox.MaxItems = 4;
-            List<object> metalWhereItems = metalWhereBox.Items;
-            metalWhereItems.AddRange(new string[] { Strings.Sky, Strings.Moderate, Strings.Ground });
+            metalWhereBox.Items.AddRange(new string[] { Strings.Sky, Strings.Moderate, Strings.Ground });
             // The metal depth index is used directly as the combo index, in the order Sky,
             // Moderate, Ground.
             metalWhereBox.ItemIndex = options.DifficultySettings.MetalDepth;
@@ -543,8 +541,7 @@ namespace Game.GUI
             metalAccessibleBox.Width = 137;
             metalAccessibleBox.Top = metalAmountLabel.Top;
             metalAccessibleBox.MaxItems = 4;
-            List<object> metalAccessibleItems = metalAccessibleBox.Items;
-            metalAccessibleItems.AddRange(new string[] { Strings.Sparse, Strings.Moderate, Strings.Plenty });
+            metalAccessibleBox.Items.AddRange(new string[] { Strings.Sparse, Strings.Moderate, Strings.Plenty });
             // The metal amount index is used directly as the combo index, in the order Sparse,
             // Moderate, Plenty.
             metalAccessibleBox.ItemIndex = options.DifficultySettings.MetalAmount;

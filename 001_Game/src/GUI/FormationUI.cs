@@ -221,8 +221,7 @@ namespace Game.GUI
 				PositionSlotUI[] slots = this.positionSlots;
 				for (int k = 0; k < slots.Length; k++)
 				{
-					PositionSlotUI positionSlotUI = slots[k];
-					positionSlotUI.PopulatePositions();
+					slots[k].PopulatePositions();
 				}
 				if (this.formations.ItemIndex >= 0 && this.formations.ItemIndex < military.Formations.Count)
 				{
@@ -253,8 +252,7 @@ namespace Game.GUI
 			PositionSlotUI[] slots = this.positionSlots;
 			for (int i = 0; i < slots.Length; i++)
 			{
-				PositionSlotUI positionSlotUI = slots[i];
-				positionSlotUI.PopulatePositions();
+				slots[i].PopulatePositions();
 			}
 			// Each time the panel opens it falls back to the first formation.
 			this.formations.ItemIndex = 0;

@@ -180,10 +180,10 @@ namespace Game.GUI
                     switch(bodyItem.Type)
                     {
                         case GameLibrary.HelpBodyItemType.Text:
-                            MultilineLabel bodyText = CreateMultilineLabel(bodyItem.Body, ref textTop);
+                            CreateMultilineLabel(bodyItem.Body, ref textTop);
                             break;
                         case GameLibrary.HelpBodyItemType.Image:
-                            ImageBox img = CreateImage(bodyItem.Body, ref textTop);
+                            CreateImage(bodyItem.Body, ref textTop);
                             break;
                     }
                 }
@@ -221,11 +221,11 @@ namespace Game.GUI
             return bodyText;
         }
 
-        private ImageBox CreateImage(string pHelpText, ref int yBase)
+        private ImageBox CreateImage(string imageName, ref int yBase)
         {
             // The body string is used as a skin image name; an unknown name skips the item without
             // moving the layout.
-            var image = Manager.Skin.Images[pHelpText];
+            var image = Manager.Skin.Images[imageName];
 
             if (image == null)
             {

@@ -182,8 +182,7 @@ namespace Game.GUI
 					{
 						// The pasture is read back from the button's Tag rather than from the loop
 						// variable.
-						Pasture atag = (Pasture)pastureButton.Tag;
-						atag.ShowUI();
+						((Pasture)pastureButton.Tag).ShowUI();
 					};
 					// Buttons stack vertically from a 4 px start: each one takes top margin + 25 +
 					// bottom margin, so 4+4 = 8 for the first, then 8+25+4+4 = 41 for the second.

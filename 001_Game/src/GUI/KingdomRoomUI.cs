@@ -119,30 +119,30 @@ namespace Game.GUI
 						{
 							// The returned button is not needed, because CreateButtonIcon already
 							// adds it to the panel and to _roomButtons.
-							Button button = this.CreateButtonIcon(pq, PreviewPanel, ref labelTop, ref roomsTotalWorth );
+							this.CreateButtonIcon(pq, PreviewPanel, ref labelTop, ref roomsTotalWorth );
 						}
 						foreach ( PersonalQuarters pq in roomManager.ClaimedBedrooms )
 						{
-							Button button = this.CreateButtonIcon(pq, PreviewPanel, ref labelTop, ref roomsTotalWorth );
+							this.CreateButtonIcon(pq, PreviewPanel, ref labelTop, ref roomsTotalWorth );
 						}
 					}
 					if ( this.RoomKindCombo.ItemIndex == 0 || this.RoomKindCombo.ItemIndex == 2 )
 						if ( roomManager.CommunityRooms.TryGetValue( RoomType.RecreationRoom, out CommRooms ) )
 							foreach ( CommunityRoom cr in CommRooms )
 							{
-								Button button = this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
+								this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
 							}
 					if ( this.RoomKindCombo.ItemIndex == 0 || this.RoomKindCombo.ItemIndex == 3 )
 						if ( roomManager.CommunityRooms.TryGetValue( RoomType.DiningRoom, out CommRooms ) )
 							foreach ( CommunityRoom cr in CommRooms )
 							{
-								Button button = this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
+								this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
 							}
 					if ( this.RoomKindCombo.ItemIndex == 0 || this.RoomKindCombo.ItemIndex == 4 )
 						if ( roomManager.CommunityRooms.TryGetValue( RoomType.CommunityRoom, out CommRooms ) )
 							foreach ( CommunityRoom cr in CommRooms )
 							{
-								Button button = this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
+								this.CreateButtonIcon(cr, PreviewPanel, ref labelTop, ref roomsTotalWorth );
 							}
 
 					labelCursor.Text = string.Format( Strings.ContainingNumberedList, roomsTotalWorth );

@@ -137,7 +137,7 @@ namespace Game.GUI
                 {
                     foreach (GuardStation station in militaryState.GuardStations)
                     {
-                        Button button = this.AddStationEntry(station, this.m_stationListPanel, ref top, ref assignedSquads);
+                        this.AddStationEntry(station, this.m_stationListPanel, ref top, ref assignedSquads);
                     }
                 }
 
@@ -145,7 +145,7 @@ namespace Game.GUI
                 {
                     foreach (PatrolRoute route in militaryState.PatrolRoutes)
                     {
-                        Button button = this.AddStationEntry(route, this.m_stationListPanel, ref top, ref assignedSquads);
+                        this.AddStationEntry(route, this.m_stationListPanel, ref top, ref assignedSquads);
                     }
                 }
 
