@@ -112,14 +112,14 @@ namespace Game.GUI
 			this.m_playerTradePanel.Height = this.m_factionTradePanel.Height;
 			this.m_playerTradePanel.BuildItems(this.m_faction.PlayerGoods.OfferedItems, this.m_faction.FactionGoods, false);
 			this.Add(this.m_playerTradePanel);
-			TextBox searchBox = new TextBox(base.Manager);
-			searchBox.Init();
-			searchBox.Width = 150;
-			searchBox.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
+			TextBox quantityBox = new TextBox(base.Manager);
+			quantityBox.Init();
+			quantityBox.Width = 150;
+			quantityBox.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
 			// Centres the quantity box vertically beside the panels, leaving 22 pixels below it
 			// for the arrow buttons.
-			searchBox.Top = this.m_factionTradePanel.Top + (this.m_factionTradePanel.Height - searchBox.Height - 22) / 2;
-			searchBox.TextChanged += delegate(object sender, EventArgs e)
+			quantityBox.Top = this.m_factionTradePanel.Top + (this.m_factionTradePanel.Height - quantityBox.Height - 22) / 2;
+			quantityBox.TextChanged += delegate(object sender, EventArgs e)
 			{
 				AvailableGood availableGood = null;
 				if (this.m_factionTradePanel.SelectedIndex != ListBox.InvalidIndex)
@@ -134,20 +134,20 @@ namespace Game.GUI
 				{
 					// With nothing selected the box is cleared; the inequality check stops the
 					// reset from firing TextChanged again without end.
-					if (searchBox.Text != "")
+					if (quantityBox.Text != "")
 					{
-						searchBox.Text = "";
+						quantityBox.Text = "";
 					}
 					return;
 				}
 				int quantity;
-				if (!int.TryParse(searchBox.Text, out quantity))
+				if (!int.TryParse(quantityBox.Text, out quantity))
 				{
-					if (searchBox.Text != "")
+					if (quantityBox.Text != "")
 					{
 						// Non-numeric input reverts to the selected good's full quantity; empty
 						// text is allowed so the user can clear the box while typing.
-						searchBox.Text = availableGood.mQuantity.ToString();
+						quantityBox.Text = availableGood.mQuantity.ToString();
 					}
 					return;
 				}
@@ -155,14 +155,14 @@ namespace Game.GUI
 				// TextChanged once more and then passes unchanged.
 				if (quantity < 1)
 				{
-					searchBox.Text = Strings.One;
+					quantityBox.Text = Strings.One;
 				}
 				else if (quantity > availableGood.mQuantity)
 				{
-					searchBox.Text = availableGood.mQuantity.ToString();
+					quantityBox.Text = availableGood.mQuantity.ToString();
 				}
 			};
-			this.Add(searchBox);
+			this.Add(quantityBox);
 			this.m_factionTradePanel.OnSelectionChange += delegate(object sender, EventArgs e)
 			{
 				if (this.m_factionTradePanel.SelectedIndex == ListBox.InvalidIndex)
@@ -172,7 +172,7 @@ namespace Game.GUI
 				// Only one panel keeps a selection at a time, so the quantity box always refers to
 				// a single good.
 				this.m_playerTradePanel.SelectedIndex = ListBox.InvalidIndex;
-				searchBox.Text = this.m_items[this.m_factionTradePanel.SelectedIndex].mQuantity.ToString();
+				quantityBox.Text = this.m_items[this.m_factionTradePanel.SelectedIndex].mQuantity.ToString();
 			};
 			this.m_playerTradePanel.OnSelectionChange += delegate(object sender, EventArgs e)
 			{
@@ -181,7 +181,7 @@ namespace Game.GUI
 					return;
 				}
 				this.m_factionTradePanel.SelectedIndex = ListBox.InvalidIndex;
-				searchBox.Text = this.m_faction.PlayerGoods.OfferedItems[this.m_playerTradePanel.SelectedIndex].mQuantity.ToString();
+				quantityBox.Text = this.m_faction.PlayerGoods.OfferedItems[this.m_playerTradePanel.SelectedIndex].mQuantity.ToString();
 			};
 			Button removeButton = new Button(base.Manager);
 			removeButton.Init();
@@ -190,7 +190,7 @@ namespace Game.GUI
 			removeButton.Height = 40;
 			removeButton.Width = 60;
 			removeButton.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
-			removeButton.Top = searchBox.Top + searchBox.Height + searchBox.Margins.Bottom;
+			removeButton.Top = quantityBox.Top + quantityBox.Height + quantityBox.Margins.Bottom;
 			this.Add(removeButton);
 			Button addButton = new Button(base.Manager);
 			addButton.Init();
@@ -198,7 +198,7 @@ namespace Game.GUI
 			addButton.Glyph.SizeMode = SizeMode.Fit;
 			addButton.Height = 40;
 			addButton.Width = 60;
-			addButton.Left = searchBox.Left + searchBox.Width - addButton.Width;
+			addButton.Left = quantityBox.Left + quantityBox.Width - addButton.Width;
 			addButton.Top = removeButton.Top;
 			this.Add(addButton);
 			Button sendCancelButton = new Button(base.Manager);
@@ -320,7 +320,7 @@ namespace Game.GUI
 					return;
 				}
 				int quantity;
-				if (!int.TryParse(searchBox.Text, out quantity))
+				if (!int.TryParse(quantityBox.Text, out quantity))
 				{
 					quantity = 1;
 				}
@@ -338,7 +338,7 @@ namespace Game.GUI
 					this.m_playerTradePanel.SelectedItem().Quantity(availableGood.mQuantity);
 					if (availableGood.mQuantity < quantity)
 					{
-						searchBox.Text = availableGood.mQuantity.ToString();
+						quantityBox.Text = availableGood.mQuantity.ToString();
 					}
 				}
 				else
@@ -370,7 +370,7 @@ namespace Game.GUI
 					return;
 				}
 				int quantity;
-				if (!int.TryParse(searchBox.Text, out quantity))
+				if (!int.TryParse(quantityBox.Text, out quantity))
 				{
 					quantity = 1;
 				}
@@ -383,7 +383,7 @@ namespace Game.GUI
 					this.m_factionTradePanel.SelectedItem().Quantity(availableGood.mQuantity);
 					if (availableGood.mQuantity < quantity)
 					{
-						searchBox.Text = availableGood.mQuantity.ToString();
+						quantityBox.Text = availableGood.mQuantity.ToString();
 					}
 				}
 				else
@@ -412,11 +412,11 @@ namespace Game.GUI
 			// resizes.
 			this.m_factionTradePanel.Resize += delegate(object sender, ResizeEventArgs e)
 			{
-				searchBox.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
-				searchBox.Top = this.m_factionTradePanel.Top + (this.m_factionTradePanel.Height - searchBox.Height - 22) / 2;
+				quantityBox.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
+				quantityBox.Top = this.m_factionTradePanel.Top + (this.m_factionTradePanel.Height - quantityBox.Height - 22) / 2;
 				removeButton.Left = this.m_factionTradePanel.Left + this.m_factionTradePanel.Width + this.m_factionTradePanel.Margins.Right;
-				removeButton.Top = searchBox.Top + searchBox.Height + searchBox.Margins.Bottom;
-				addButton.Left = searchBox.Left + searchBox.Width - addButton.Width;
+				removeButton.Top = quantityBox.Top + quantityBox.Height + quantityBox.Margins.Bottom;
+				addButton.Left = quantityBox.Left + quantityBox.Width - addButton.Width;
 				addButton.Top = removeButton.Top;
 				offerAmountYou.Top = this.m_factionTradePanel.Top + this.m_factionTradePanel.Height + this.m_factionTradePanel.Margins.Bottom + offerAmountYou.Margins.Top;
 				offerAmount2Dwarf.Top = offerAmountYou.Top + offerAmountYou.Height + offerAmountYou.Margins.Bottom + offerAmount2Dwarf.Margins.Top;
