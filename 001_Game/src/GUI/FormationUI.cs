@@ -37,9 +37,9 @@ namespace Game.GUI
 				formation.Name = value;
 				this.formations.Items[this.formations.ItemIndex] = value;
 			};
-			foreach (Formation current in GnomanEmpire.Instance.Fortress.Military.Formations)
+			foreach (Formation formation in GnomanEmpire.Instance.Fortress.Military.Formations)
 			{
-				this.formations.Items.Add(current.Name);
+				this.formations.Items.Add(formation.Name);
 			}
 			base.Add(this.formations);
 			Button button = new Button(Manager);
@@ -55,9 +55,9 @@ namespace Game.GUI
 				// mirrors whatever order AddFormation leaves.
 				this.formations.Items.Clear();
 				GnomanEmpire.Instance.Fortress.Military.AddFormation(new Formation("Formation"));
-				foreach (Formation current2 in GnomanEmpire.Instance.Fortress.Military.Formations)
+				foreach (Formation formation in GnomanEmpire.Instance.Fortress.Military.Formations)
 				{
-					this.formations.Items.Add(current2.Name);
+					this.formations.Items.Add(formation.Name);
 				}
 				// Selects the last entry, which assumes AddFormation puts the new formation at the
 				// end.
@@ -221,8 +221,7 @@ namespace Game.GUI
 				PositionSlotUI[] slots = this.positionSlots;
 				for (int k = 0; k < slots.Length; k++)
 				{
-					PositionSlotUI positionSlotUI = slots[k];
-					positionSlotUI.PopulatePositions();
+					slots[k].PopulatePositions();
 				}
 				if (this.formations.ItemIndex >= 0 && this.formations.ItemIndex < military.Formations.Count)
 				{
@@ -253,8 +252,7 @@ namespace Game.GUI
 			PositionSlotUI[] slots = this.positionSlots;
 			for (int i = 0; i < slots.Length; i++)
 			{
-				PositionSlotUI positionSlotUI = slots[i];
-				positionSlotUI.PopulatePositions();
+				slots[i].PopulatePositions();
 			}
 			// Each time the panel opens it falls back to the first formation.
 			this.formations.ItemIndex = 0;
