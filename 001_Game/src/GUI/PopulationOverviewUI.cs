@@ -35,8 +35,8 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		label2.Width = A.ConstantPool.GetInt32(81632);
 		label2.Height = A.ConstantPool.GetInt32(81636);
 		Add(label2);
-		int num = A.ConstantPool.GetInt32(81640);
-		int num2 = A.ConstantPool.GetInt32(81644);
+		int idleCount = A.ConstantPool.GetInt32(81640);
+		int unhealthyCount = A.ConstantPool.GetInt32(81644);
 		foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 		{
 			// A member counts as idle only with no job and while awake. Unhealthy is counted
@@ -45,17 +45,17 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			{
 				if (!member.Value.Body.IsSleeping)
 				{
-					num += A.ConstantPool.GetInt32(81648);
+					idleCount += A.ConstantPool.GetInt32(81648);
 				}
 			}
 			if (!member.Value.IsHealthy())
 			{
-				num2 += A.ConstantPool.GetInt32(81652);
+				unhealthyCount += A.ConstantPool.GetInt32(81652);
 			}
 		}
 		Label label3 = new Label(Manager);
 		label3.Init();
-		label3.Text = string.Format(A.StringPool.GetString(29644), num);
+		label3.Text = string.Format(A.StringPool.GetString(29644), idleCount);
 		label3.Left = label.Left;
 		label3.Top = label2.Top + label2.Height;
 		label3.Width = A.ConstantPool.GetInt32(81656);
@@ -63,7 +63,7 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		Add(label3);
 		Label label4 = new Label(Manager);
 		label4.Init();
-		label4.Text = string.Format(A.StringPool.GetString(50153), num2);
+		label4.Text = string.Format(A.StringPool.GetString(50153), unhealthyCount);
 		label4.Left = label.Left;
 		label4.Top = label3.Top + label3.Height;
 		label4.Width = A.ConstantPool.GetInt32(81664);
@@ -181,23 +181,23 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		left = A.ConstantPool.GetInt32(81744);
 		GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
-		foreach (string item in laborSkills)
+		foreach (string skill in laborSkills)
 		{
 			Label label8 = new Label(Manager);
 			label8.Init();
 			label8.Height = A.ConstantPool.GetInt32(81748);
 			label8.Left = left + label8.Margins.Left;
 			label8.Width = A.ConstantPool.GetInt32(81752);
-			label8.Text = string.Format(A.StringPool.GetString(12774), gameDefs.SkillDef(item).Title);
+			label8.Text = string.Format(A.StringPool.GetString(12774), gameDefs.SkillDef(skill).Title);
 			label8.Top = top;
 			top += label8.Height;
 			laborPanel.Add(label8);
-			int num6 = A.ConstantPool.GetInt32(81756);
-			foreach (KeyValuePair<uint, Character> member2 in playerFaction.Members)
+			int allowedCount = A.ConstantPool.GetInt32(81756);
+			foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 			{
-				if (member2.Value.Mind.IsSkillAllowed(item))
+				if (member.Value.Mind.IsSkillAllowed(skill))
 				{
-					num6 += A.ConstantPool.GetInt32(81760);
+					allowedCount += A.ConstantPool.GetInt32(81760);
 				}
 			}
 			Label label9 = new Label(Manager);
@@ -205,7 +205,7 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			label9.Height = A.ConstantPool.GetInt32(81764);
 			label9.Left = label8.Left + label8.Width + label8.Margins.Right;
 			label9.Top = label8.Top;
-			label9.Text = num6.ToString();
+			label9.Text = allowedCount.ToString();
 			// The count stretches to the panel's right edge.
 			label9.Width = laborPanel.Width - label9.Left;
 			laborPanel.Add(label9);
@@ -226,10 +226,10 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		int top = laborCountLabels[A.ConstantPool.GetInt32(81772)].Top;
 		// Only the count labels are rebuilt. The skill title rows from SetupPanel stay, so the new
 		// counts line up only while LaborSkills keeps the same order and length.
-		foreach (Label item in laborCountLabels)
+		foreach (Label countLabel in laborCountLabels)
 		{
-			item.Dispose();
-			laborPanel.Remove(item);
+			countLabel.Dispose();
+			laborPanel.Remove(countLabel);
 		}
 		laborCountLabels.Clear();
 		Faction playerFaction = GnomanEmpire.Instance.World.AIDirector.PlayerFaction;
@@ -237,12 +237,12 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 		List<string> laborSkills = gameDefs.CharacterSettings.LaborSkills;
 		foreach (string skill in laborSkills)
 		{
-			int num = A.ConstantPool.GetInt32(81776);
+			int allowedCount = A.ConstantPool.GetInt32(81776);
 			foreach (KeyValuePair<uint, Character> member in playerFaction.Members)
 			{
 				if (member.Value.Mind.IsSkillAllowed(skill))
 				{
-					num += A.ConstantPool.GetInt32(81780);
+					allowedCount += A.ConstantPool.GetInt32(81780);
 				}
 			}
 			Label label = new Label(Manager);
@@ -250,7 +250,7 @@ public sealed class PopulationOverviewUI : TabbedWindowPanel
 			label.Height = A.ConstantPool.GetInt32(81784);
 			label.Left = left;
 			label.Top = top;
-			label.Text = num.ToString();
+			label.Text = allowedCount.ToString();
 			label.Width = laborPanel.Width - label.Left;
 			laborPanel.Add(label);
 			laborCountLabels.Add(label);
