@@ -12,9 +12,9 @@ namespace Game.GUI
 
         private PatrolRouteUI m_window;
 
-        public PatrolRouteOverviewUI(Game.GUI.Controls.Manager manager, PatrolRoute station, PatrolRouteUI window) : base(manager)
+        public PatrolRouteOverviewUI(Game.GUI.Controls.Manager manager, PatrolRoute patrolRoute, PatrolRouteUI window) : base(manager)
         {
-            this.m_patrolRoute = station;
+            this.m_patrolRoute = patrolRoute;
             this.m_window = window;
         }
 
@@ -36,12 +36,9 @@ namespace Game.GUI
             Game.GUI.Controls.TextBox textBox1 = new Game.GUI.Controls.TextBox(manager);
             textBox1.Init();
             textBox1.Text = this.m_patrolRoute.Name;
-            Game.GUI.Controls.TextBox textBox = textBox1;
-            textBox.Top = textBox1.Margins.Top;
-            Game.GUI.Controls.TextBox textBox3 = textBox1;
-            textBox3.Left = textBox1.Margins.Left;
-            Game.GUI.Controls.TextBox textBox5 = textBox1;
-            textBox5.Width = this.ClientWidth - textBox1.Left - textBox1.Margins.Right;
+            textBox1.Top = textBox1.Margins.Top;
+            textBox1.Left = textBox1.Margins.Left;
+            textBox1.Width = this.ClientWidth - textBox1.Left - textBox1.Margins.Right;
             textBox1.Anchor = (Anchors.Left | Anchors.Top | Anchors.Right);
             // Every keystroke renames the route and retitles the owning window, so the title
             // tracks the name as it is typed.
@@ -80,8 +77,7 @@ namespace Game.GUI
             checkBox1.ToolTip.Text = "If checked, one squad will travel patrol route over and over until disbanded.";
             checkBox1.Margins = new Game.GUI.Controls.Margins(3, 0, 3, 0);
             checkBox1.Top = top + checkBox1.Margins.Top;
-            Game.GUI.Controls.CheckBox checkBox2 = checkBox1;
-            checkBox2.Left = checkBox1.Margins.Left;
+            checkBox1.Left = checkBox1.Margins.Left;
             checkBox1.Checked = this.m_patrolRoute.Loop;
             checkBox1.CheckedChanged += (sender, e) => this.m_patrolRoute.Loop = checkBox1.Checked;
             this.Add(checkBox1);
@@ -135,11 +131,9 @@ namespace Game.GUI
             comboBox1.Init();
             comboBox1.ReadOnly = false;
             comboBox1.Margins = new Game.GUI.Controls.Margins(0, 40, 1, 3);
-            Game.GUI.Controls.ComboBox comboBox = comboBox1;
-            comboBox.Top = label1.Top;
-            Game.GUI.Controls.ComboBox comboBox2 = comboBox1;
-            comboBox2.Left = label1.Left + label1.Width + label1.Margins.Right + comboBox1.Margins.Left;
-            comboBox2.Width = this.ClientWidth - comboBox1.Left - comboBox1.Margins.Right;
+            comboBox1.Top = label1.Top;
+            comboBox1.Left = label1.Left + label1.Width + label1.Margins.Right + comboBox1.Margins.Left;
+            comboBox1.Width = this.ClientWidth - comboBox1.Left - comboBox1.Margins.Right;
             comboBox1.Anchor = Anchors.Horizontal;
             // index counts squads added so far; selectedIndex ends as the list position of the squad
             // assigned to this role, or 0 ("None") when no listed squad matches.
@@ -157,10 +151,9 @@ namespace Game.GUI
                     selectedIndex = index;
                 }
             }
-            Game.GUI.Controls.ComboBox comboBox3 = comboBox1;
             // Set before the change handler is attached, so showing the current assignment does
             // not reassign it.
-            comboBox3.ItemIndex = selectedIndex;
+            comboBox1.ItemIndex = selectedIndex;
             comboBox1.ItemIndexChanged += (sender, e) =>
             {
                 // -1 means nothing is selected; the assignment is left unchanged.

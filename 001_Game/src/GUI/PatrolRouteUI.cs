@@ -8,9 +8,9 @@ namespace Game.GUI
     /// </summary>
     public sealed class PatrolRouteUI : TabbedWindow
     {
-        public PatrolRouteUI(Game.GUI.Controls.Manager manager, PatrolRoute station) : base(manager)
+        public PatrolRouteUI(Game.GUI.Controls.Manager manager, PatrolRoute patrolRoute) : base(manager)
         {
-            this.Text = station.Name;
+            this.Text = patrolRoute.Name;
             this.MinimumHeight = 100;
             this.MinimumWidth = 175;
             this.Height = 150;
@@ -18,7 +18,7 @@ namespace Game.GUI
             this.Resizable = true;
             this.ResizeEdge = Anchors.Right | Anchors.Bottom;
             // The panel gets this window so renaming the route can also update the title.
-            this.AddPage("Overview", new PatrolRouteOverviewUI(manager, station, this));
+            this.AddPage("Overview", new PatrolRouteOverviewUI(manager, patrolRoute, this));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Game.GUI
             this.Height = A.ConstantPool.GetInt32(7572);
             this.Width = A.ConstantPool.GetInt32(7576);
             this.Resizable = A.ConstantPool.GetInt32(7580) != 0;
-            this.Text = string.Format(A.StringPool.GetString(8758), (object) faction.Name);
+            this.Text = string.Format(A.StringPool.GetString(8758), faction.Name);
             this.AddPage(A.StringPool.GetString(8799), new FactionTradeUI(this.Manager, faction));
             base.OnActivate();
             this.Center();
