@@ -16,18 +16,18 @@ namespace Game.GUI
 		}
 		public override void SetupPanel()
 		{
-			List<Control> list = new List<Control>();
+			List<Control> controls = new List<Control>();
 			int top = 32;
 			this.dwarvesComboBoxes = new List<ComboBox>();
 			// Members are sorted by key so rows keep a stable order between openings.
-			foreach (KeyValuePair<uint, Character> current in from p in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members
+			foreach (KeyValuePair<uint, Character> member in from p in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members
 			orderby p.Key
 			select p)
 			{
-				Button button = this.CreateLabelButton(current.Value.Name(), current.Value);
+				Button button = this.CreateLabelButton(member.Value.Name(), member.Value);
 				top += button.Margins.Top;
 				button.Top = top;
-				list.Add(button);
+				controls.Add(button);
 				ComboBox cb = new ComboBox(base.Manager);
 				cb.Init();
 				cb.Margins = new Margins(4, 4, 8, 4);
@@ -41,24 +41,24 @@ namespace Game.GUI
 				top += cb.Height + cb.Margins.Bottom;
 				// A profession not in the fortress list gets an extra first item, so every
 				// fortress index shifts up by one.
-				bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(current.Value.Mind.Profession);
-				if (hasNoProfession)
+				bool isCustomProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(member.Value.Mind.Profession);
+				if (isCustomProfession)
 				{
-					cb.Items.Add(current.Value.Mind.Profession.Title);
+					cb.Items.Add(member.Value.Mind.Profession.Title);
 				}
-				foreach (Profession current2 in GnomanEmpire.Instance.Fortress.Professions)
+				foreach (Profession profession in GnomanEmpire.Instance.Fortress.Professions)
 				{
-					cb.Items.Add(current2.Title);
+					cb.Items.Add(profession.Title);
 				}
-				if (hasNoProfession)
+				if (isCustomProfession)
 				{
 					cb.ItemIndex = 0;
 				}
 				else
 				{
-					cb.ItemIndex = GnomanEmpire.Instance.Fortress.Professions.IndexOf(current.Value.Mind.Profession);
+					cb.ItemIndex = GnomanEmpire.Instance.Fortress.Professions.IndexOf(member.Value.Mind.Profession);
 				}
-				cb.Tag = current.Value;
+				cb.Tag = member.Value;
 				cb.ItemIndexChanged += delegate(object sender, EventArgs e)
 				{
 					// ItemIndex -1 means no selection; nothing is assigned.
@@ -67,9 +67,9 @@ namespace Game.GUI
 						return;
 					}
 					Character character = (Character)cb.Tag;
-					bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
+					bool isCustomProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
 					int professionIndex = cb.ItemIndex;
-					if (hasNoProfession)
+					if (isCustomProfession)
 					{
 						// Index 0 is the character's own unlisted profession, so picking it
 						// changes nothing.
@@ -88,9 +88,9 @@ namespace Game.GUI
 					}
 				};
 				this.dwarvesComboBoxes.Add(cb);
-				list.Add(cb);
+				controls.Add(cb);
 			}
-			base.AddRange(list);
+			base.AddRange(controls);
 		}
 		/// <summary>
 		/// Rebuilds items because the fortress profession list may have changed since the panel was
@@ -102,25 +102,25 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					ComboBox current = enumerator.Current;
-					Character character = (Character)current.Tag;
-					current.Items.Clear();
-					bool hasNoProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
-					if (hasNoProfession)
+					ComboBox comboBox = enumerator.Current;
+					Character character = (Character)comboBox.Tag;
+					comboBox.Items.Clear();
+					bool isCustomProfession = !GnomanEmpire.Instance.Fortress.Professions.Contains(character.Mind.Profession);
+					if (isCustomProfession)
 					{
-						current.Items.Add(character.Mind.Profession.Title);
+						comboBox.Items.Add(character.Mind.Profession.Title);
 					}
-					foreach (Profession current2 in GnomanEmpire.Instance.Fortress.Professions)
+					foreach (Profession profession in GnomanEmpire.Instance.Fortress.Professions)
 					{
-						current.Items.Add(current2.Title);
+						comboBox.Items.Add(profession.Title);
 					}
-					if (hasNoProfession)
+					if (isCustomProfession)
 					{
-						current.ItemIndex = 0;
+						comboBox.ItemIndex = 0;
 					}
 					else
 					{
-						current.ItemIndex = GnomanEmpire.Instance.Fortress.Professions.IndexOf(character.Mind.Profession);
+						comboBox.ItemIndex = GnomanEmpire.Instance.Fortress.Professions.IndexOf(character.Mind.Profession);
 					}
 				}
 			}

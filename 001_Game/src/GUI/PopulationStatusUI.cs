@@ -86,10 +86,10 @@ namespace Game.GUI
         {
             // Controls are disposed and detached before LoadPanel rebuilds them, so activation
             // shows the current roster without duplicates.
-            foreach (Control current in this.controls)
+            foreach (Control control in this.controls)
             {
-                current.Dispose();
-                this.Remove(current);
+                control.Dispose();
+                this.Remove(control);
             }
 
             LoadPanel();

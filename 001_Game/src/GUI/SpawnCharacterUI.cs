@@ -57,10 +57,10 @@ namespace Game.GUI
 			// Holds the dictionary key for each faction entry, at the same index as its item in
 			// comboBox, so an item index can be turned back into a key.
 			var keys = new List<string>();
-			foreach (KeyValuePair<string, FactionDef> current in factionDefs)
+			foreach (KeyValuePair<string, FactionDef> factionEntry in factionDefs)
 			{
-				keys.Add(current.Key);
-				comboBox.Items.Add(current.Value.Type.ToString());
+				keys.Add(factionEntry.Key);
+				comboBox.Items.Add(factionEntry.Value.Type.ToString());
 			}
 			raisedPanel.Add(comboBox);
 			Controls.Label label2 = new Controls.Label(this.Manager);
@@ -122,10 +122,10 @@ namespace Game.GUI
 		/// faction. For squads with 2 and 3 classes, index 3 is the second class of the second
 		/// squad.
 		/// </summary>
-		private RaceClassDef GetRaceClassDef(string factionDef, int index)
+		private RaceClassDef GetRaceClassDef(string factionKey, int index)
         {
 			Dictionary<string, FactionDef> factionDefs = GnomanEmpire.Instance.GameDefs.FactionDefs;
-			FactionDef fd = factionDefs[factionDef];
+			FactionDef fd = factionDefs[factionKey];
 			int i = 0;
 			foreach (SquadDef sd in fd.Squads)
 			{

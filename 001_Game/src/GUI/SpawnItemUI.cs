@@ -94,42 +94,42 @@ namespace Game.GUI
             b1.Anchor = Anchors.Left | Anchors.Bottom;
             panel.Add(b1);
 
-            var e2 = new Game.GUI.Controls.SpinBox(Manager, SpinBoxMode.Number);
-            e2.Init();
-            e2.Anchor = Anchors.Left | Anchors.Bottom;
-            e2.Left = b1.Left + b1.Width + b1.Margins.Right + e2.Margins.Left;
-            e2.Top = b1.Top;
-            e2.Width = 85;
-            e2.Minimum = 0;
-            e2.Maximum = 999;
-            e2.Step = 1;
-            e2.Rounding = 0;
-            e2.Value = 1;
-            e2.ReadOnly = false;
-            e2.TextChanged += (sender, e) =>
+            var countBox = new Game.GUI.Controls.SpinBox(Manager, SpinBoxMode.Number);
+            countBox.Init();
+            countBox.Anchor = Anchors.Left | Anchors.Bottom;
+            countBox.Left = b1.Left + b1.Width + b1.Margins.Right + countBox.Margins.Left;
+            countBox.Top = b1.Top;
+            countBox.Width = 85;
+            countBox.Minimum = 0;
+            countBox.Maximum = 999;
+            countBox.Step = 1;
+            countBox.Rounding = 0;
+            countBox.Value = 1;
+            countBox.ReadOnly = false;
+            countBox.TextChanged += (sender, e) =>
             {
                 uint v;
-                if (uint.TryParse(e2.Text, out v)) e2.Value = v;
-                else if (e2.Text == "") e2.Value = 1;
+                if (uint.TryParse(countBox.Text, out v)) countBox.Value = v;
+                else if (countBox.Text == "") countBox.Value = 1;
             };
-            panel.Add(e2);
+            panel.Add(countBox);
 
-            var e3 = new Game.GUI.Controls.ComboBox(this.Manager);
-            e3.Init();
-            e3.Margins = new Game.GUI.Controls.Margins(7);
-            e3.ReadOnly = true;
-            e3.Width = 260;
-            e3.MaxItems = 200;
-            e3.Top = e2.Top;
-            e3.Left = e2.Left + e2.Width + e2.Margins.Right + e3.Margins.Left;
-            e3.Items.Add("DEBUG");
-            e3.Items.Add("EXTRA");
-            e3.Items.Add("ADVANCED");
-            e3.Items.Add("MASTERWORK");
-            e3.Items.Add("FINE");
-            e3.Items.Add("REGULAR");
-            e3.ItemIndex = 5;
-            panel.Add(e3);
+            var qualityBox = new Game.GUI.Controls.ComboBox(this.Manager);
+            qualityBox.Init();
+            qualityBox.Margins = new Game.GUI.Controls.Margins(7);
+            qualityBox.ReadOnly = true;
+            qualityBox.Width = 260;
+            qualityBox.MaxItems = 200;
+            qualityBox.Top = countBox.Top;
+            qualityBox.Left = countBox.Left + countBox.Width + countBox.Margins.Right + qualityBox.Margins.Left;
+            qualityBox.Items.Add("DEBUG");
+            qualityBox.Items.Add("EXTRA");
+            qualityBox.Items.Add("ADVANCED");
+            qualityBox.Items.Add("MASTERWORK");
+            qualityBox.Items.Add("FINE");
+            qualityBox.Items.Add("REGULAR");
+            qualityBox.ItemIndex = 5;
+            panel.Add(qualityBox);
 
             b1.Click += (sender, e) =>
             {
@@ -144,18 +144,18 @@ namespace Game.GUI
                     this._sSelItem == ((ItemID)345).ToString() ||
                     this._sSelItem == ((ItemID)346).ToString())
                 {
-                    for (int i = 0; i < e2.Value; i += 1)
+                    for (int i = 0; i < countBox.Value; i += 1)
                     {
                         fort.CreateItem(director.GenerateStorageContainer(this._postion, this._sSelItem,
-                                                         this._sSelMat, (ItemQuality)e3.ItemIndex
+                                                         this._sSelMat, (ItemQuality)qualityBox.ItemIndex
                                                          ));
                     }
                 }
                 else
                 {
-                    for (int i = 0; i < e2.Value; i += 1)
+                    for (int i = 0; i < countBox.Value; i += 1)
                     {
-                        fort.CreateItem(director.GenerateItem(this._postion, this._sSelItem, this._sSelMat, (ItemQuality)e3.ItemIndex));
+                        fort.CreateItem(director.GenerateItem(this._postion, this._sSelItem, this._sSelMat, (ItemQuality)qualityBox.ItemIndex));
                     }
                 }
             };
@@ -219,18 +219,18 @@ namespace Game.GUI
             foreach (var kvp in MaterialProperties)
             {
                 _descMat.Add(kvp.Key);
-                var A = kvp.Value;
+                var material = kvp.Value;
                 var Control = new Button(manager);
 
-                string sWho = A.Name;
+                string name = material.Name;
                 // An empty name falls back to the group name, and a null group name leaves the row
                 // blank.
-                if (sWho == "")
+                if (name == "")
                 {
-                    if (A.GroupName != null)
-                        sWho = A.GroupName;
+                    if (material.GroupName != null)
+                        name = material.GroupName;
                 }
-                conlistBox.Items.Add(sWho);
+                conlistBox.Items.Add(name);
             }
             conlistBox.ItemIndexChanged += (sender, e) =>
             {

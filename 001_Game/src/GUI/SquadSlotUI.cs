@@ -68,8 +68,7 @@ namespace Game.GUI
 
             Squad selectedSquad = GnomanEmpire.Instance.Fortress.Military.Squads[this.SquadIndex];
 
-            Character checkMember = selectedSquad.Members[this.PositionSlot];
-            this.SetMember(checkMember);
+            this.SetMember(selectedSquad.Members[this.PositionSlot]);
         }
 
         public void SetMember(Character member)
@@ -201,8 +200,7 @@ namespace Game.GUI
 
             Squad selectedSquad = GnomanEmpire.Instance.Fortress.Military.Squads[this.SquadIndex];
 
-            var checkFormation = selectedSquad.Formation;
-            this.SetFormation(checkFormation);
+            this.SetFormation(selectedSquad.Formation);
         }
 
         public void SetFormation(Formation formation)

@@ -24,8 +24,8 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					Squad current = enumerator.Current;
-					this.mSquadNameBox.Items.Add(current.Name);
+					Squad squad = enumerator.Current;
+					this.mSquadNameBox.Items.Add(squad.Name);
 				}
 			}
 			this.Add(this.mSquadNameBox);
@@ -149,8 +149,7 @@ namespace Game.GUI
 			MemberSlotUI[] slots = this.mMemberBoxes;
 			for (int i = 0; i < slots.Length; i++)
 			{
-				MemberSlotUI memberSlot = slots[i];
-				memberSlot.PopulateMembers();
+				slots[i].PopulateMembers();
 			}
 			// Member lists are filled before the selection is reset, so the index change runs
 			// against current lists.
@@ -200,8 +199,8 @@ namespace Game.GUI
 			{
 				while (enumerator.MoveNext())
 				{
-					Squad current = enumerator.Current;
-					this.mSquadNameBox.Items.Add(current.Name);
+					Squad squad = enumerator.Current;
+					this.mSquadNameBox.Items.Add(squad.Name);
 				}
 			}
 			// AddSquad is followed by selecting the last item, so the newly added squad becomes

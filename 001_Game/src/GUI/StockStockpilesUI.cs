@@ -74,17 +74,17 @@ namespace Game.GUI
 		{
 			// Old buttons are disposed and detached before the list is cleared, so repeated
 			// refreshes do not stack controls in the panel.
-			foreach (Button current in this.stockpileButtons)
+			foreach (Button button in this.stockpileButtons)
 			{
-				current.Dispose();
-				this.stockpileButtonsPanel.Remove(current);
+				button.Dispose();
+				this.stockpileButtonsPanel.Remove(button);
 			}
 			this.stockpileButtons.Clear();
 			Dictionary<uint, Stockpile> stockpiles = GnomanEmpire.Instance.Fortress.StockManager.Stockpiles;
 			int top = 15;
-			foreach (KeyValuePair<uint, Stockpile> current2 in stockpiles)
+			foreach (KeyValuePair<uint, Stockpile> entry in stockpiles)
 			{
-				Stockpile stockpile = current2.Value;
+				Stockpile stockpile = entry.Value;
 				// With nothing ticked the filter is empty, and whether every stockpile then shows
 				// depends on AreAllAllowed.
 				if (stockpile.AllowedItems.AreAllAllowed(this.itemFilter))
@@ -103,8 +103,7 @@ namespace Game.GUI
 					{
 						// The stockpile is read back from Tag at click time rather than from the
 						// loop variable.
-						Stockpile stockpile2 = (button.Tag as Stockpile);
-						stockpile2.ShowUI();
+						(button.Tag as Stockpile).ShowUI();
 					};
 					// Buttons stack top-down from y 15: the first sits at 20, each takes 20 plus 5
 					// above and below, so the next starts at 50.
@@ -131,11 +130,11 @@ namespace Game.GUI
 
 		private void AddMenuItems(CheckBoxTree parent, List<GameLibrary.StockMenuSettings.MenuItem> menuItems)
 		{
-			foreach (GameLibrary.StockMenuSettings.MenuItem current in menuItems)
+			foreach (GameLibrary.StockMenuSettings.MenuItem menuItem in menuItems)
 			{
-				if (current.Children.Count > 0)
+				if (menuItem.Children.Count > 0)
 				{
-					CheckBoxTree checkBoxTree = this.CreateMenuItemTree(current);
+					CheckBoxTree checkBoxTree = this.CreateMenuItemTree(menuItem);
 					parent.AddChild(checkBoxTree);
 					// Evaluated after the subtree is built and attached, so the parent's state
 					// reflects its children's initial checks.
@@ -143,7 +142,7 @@ namespace Game.GUI
 				}
 				else
 				{
-					parent.AddChild(this.CreateItemCheckBox(current.ItemID));
+					parent.AddChild(this.CreateItemCheckBox(menuItem.ItemID));
 				}
 			}
 		}
