@@ -65,29 +65,29 @@ namespace Game.GUI
             this.itemIds = new List<string>();
 			ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
             Dictionary<string, ItemDef> itemDefs = GnomanEmpire.Instance.GameDefs.ItemDefs;
-            foreach (string current in itemDefs.Keys)
+            foreach (string itemID in itemDefs.Keys)
 			{
                 // Storage containers are left out unless they are transport, ammunition or
                 // corpse/limb kinds.
-                if (itemSettings.IsStorage(current))
+                if (itemSettings.IsStorage(itemID))
 				{
-                    if (!itemSettings.IsTransportContainer(current) && !itemSettings.IsAmmoContainer(current) && !itemSettings.IsCorpseOrLimb(current))
+                    if (!itemSettings.IsTransportContainer(itemID) && !itemSettings.IsAmmoContainer(itemID) && !itemSettings.IsCorpseOrLimb(itemID))
 					{
 						continue;
 					}
 				}
-                Dictionary<string, List<Item>> dictionary = this.stockpile.ItemsByItemID(current);
-				if (dictionary != null)
+                Dictionary<string, List<Item>> itemsByMaterial = this.stockpile.ItemsByItemID(itemID);
+				if (itemsByMaterial != null)
 				{
                     int count = 0;
-					foreach (KeyValuePair<string, List<Item>> current2 in dictionary)
+					foreach (KeyValuePair<string, List<Item>> entry in itemsByMaterial)
 					{
-						count += current2.Value.Count;
+						count += entry.Value.Count;
 					}
 					if (count != 0)
 					{
-                        this.itemIds.Add(current);
-                        this.itemTypeList.Items.Add(string.Format("$(2137)", count, Item.GroupName(current)));
+                        this.itemIds.Add(itemID);
+                        this.itemTypeList.Items.Add(string.Format("$(2137)", count, Item.GroupName(itemID)));
 					}
 				}
 			}
@@ -116,8 +116,8 @@ namespace Game.GUI
 				return;
 			}
             string itemID = this.itemIds[this.itemTypeList.ItemIndex];
-            Dictionary<string, List<Item>> dictionary = this.stockpile.ItemsByItemID(itemID);
-			if (dictionary == null)
+            Dictionary<string, List<Item>> itemsByMaterial = this.stockpile.ItemsByItemID(itemID);
+			if (itemsByMaterial == null)
 			{
 				return;
 			}
@@ -126,20 +126,20 @@ namespace Game.GUI
 			if (GnomanEmpire.Instance.GameDefs.ItemSettings.IsCorpseOrLimb(itemID))
 			{
                 int count = 0;
-				foreach (KeyValuePair<string, List<Item>> current in dictionary)
+				foreach (KeyValuePair<string, List<Item>> entry in itemsByMaterial)
 				{
-					count += current.Value.Count;
+					count += entry.Value.Count;
 				}
                 contentsList.Items.Add(string.Format("$(2137)", count, Item.GroupName(itemID)));
 			}
 			else
 			{
-				foreach (KeyValuePair<string, List<Item>> current2 in dictionary)
+				foreach (KeyValuePair<string, List<Item>> entry in itemsByMaterial)
 				{
 					// Empty variant lists are skipped so no zero-count rows appear.
-					if (current2.Value.Count != 0)
+					if (entry.Value.Count != 0)
 					{
-                        contentsList.Items.Add(string.Format("$(2137)", current2.Value.Count, Item.Name(itemID, current2.Key, null)));
+                        contentsList.Items.Add(string.Format("$(2137)", entry.Value.Count, Item.Name(itemID, entry.Key, null)));
 					}
 				}
 			}

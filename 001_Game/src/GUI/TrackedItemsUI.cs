@@ -176,9 +176,9 @@ namespace Game.GUI
                     // the list, then selects 2.
                     GnomanEmpire.Instance.GuiManager.HUD.HUD.MoveStockTrackLabelUp(lstGroups.ItemIndex);
 
-                    object s2 = lstGroups.Items[lstGroups.ItemIndex];
+                    object row = lstGroups.Items[lstGroups.ItemIndex];
                     lstGroups.Items.RemoveAt(lstGroups.ItemIndex);
-                    lstGroups.Items.Insert(lstGroups.ItemIndex - 1, s2);
+                    lstGroups.Items.Insert(lstGroups.ItemIndex - 1, row);
 
                     lstGroups.ItemIndex = lstGroups.ItemIndex - 1;
                 };
@@ -207,9 +207,9 @@ namespace Game.GUI
                     sm.TrackedItemGroups.Insert(lstGroups.ItemIndex + 1, temp);
                     GnomanEmpire.Instance.GuiManager.HUD.HUD.MoveStockTrackLabelDown(lstGroups.ItemIndex);
 
-                    object s2 = lstGroups.Items[lstGroups.ItemIndex];
+                    object row = lstGroups.Items[lstGroups.ItemIndex];
                     lstGroups.Items.RemoveAt(lstGroups.ItemIndex);
-                    lstGroups.Items.Insert(lstGroups.ItemIndex + 1, s2);
+                    lstGroups.Items.Insert(lstGroups.ItemIndex + 1, row);
 
                     // Changing the selection last fires ItemIndexChanged, which reloads the same
                     // group that now sits at the new index.
@@ -266,7 +266,7 @@ namespace Game.GUI
 
         private CheckBoxTree CreateStockList()
         {
-            GameLibrary.StockMenuSettings seta = GnomanEmpire.Instance.GameDefs.StockMenuSettings;
+            GameLibrary.StockMenuSettings menuSettings = GnomanEmpire.Instance.GameDefs.StockMenuSettings;
             CheckBoxTree chkItems = new CheckBoxTree(Manager);
 
             chkItems.Left = chkItems.Margins.Left;
@@ -274,7 +274,7 @@ namespace Game.GUI
             chkItems.Expanded = false;
             chkItems.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
 
-            CreateCheckBoxTree(chkItems, seta.MenuItems);
+            CreateCheckBoxTree(chkItems, menuSettings.MenuItems);
 
             return chkItems;
         }
@@ -322,7 +322,7 @@ namespace Game.GUI
         private Control CreateMenuItemTree(string itemid)
         {
             var itemsbymat = GnomanEmpire.Instance.Fortress.StockManager.ItemsByItemID(itemid);
-            var materialDefs = new Dictionary<string, CheckBox>();
+            var materialCheckBoxes = new Dictionary<string, CheckBox>();
 
             // Falls back to a single check box when the stock manager has no material breakdown
             // for the item, or the item is a corpse or limb. In either case tracking is per item,
@@ -338,13 +338,13 @@ namespace Game.GUI
                 chkItem.Height = 18;
                 chkItem.Text = Item.GroupName(itemid);
 
-                materialDefs.Add(Strings.UI.All, chkItem);
+                materialCheckBoxes.Add(Strings.UI.All, chkItem);
 
                 // The first control built for an item ID owns its checkBoxes entry. If the same ID
                 // appears again in the menu, the later controls still edit groups but are not
                 // refreshed when the selection changes.
                 if (!checkBoxes.ContainsKey(itemid))
-                    checkBoxes.Add(itemid, materialDefs);
+                    checkBoxes.Add(itemid, materialCheckBoxes);
 
                 var stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 
@@ -392,7 +392,7 @@ namespace Game.GUI
                         chkItem.Text = matprop.Name;
                     }
 
-                    materialDefs.Add(pair.Key, chkItem);
+                    materialCheckBoxes.Add(pair.Key, chkItem);
 
                     // The material ID is kept in Tag, and the handler reads it from there rather
                     // than from the loop variable.
@@ -417,7 +417,7 @@ namespace Game.GUI
                 }
 
                 if (!checkBoxes.ContainsKey(itemid))
-                    checkBoxes.Add(itemid, materialDefs);
+                    checkBoxes.Add(itemid, materialCheckBoxes);
 
                 chkList.MainControl.Click += (s, e) =>
                     {

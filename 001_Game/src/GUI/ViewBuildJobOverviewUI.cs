@@ -146,18 +146,18 @@ namespace Game.GUI
                 // If no items of this ID are stocked, no tooltip is set and the row stays grey.
                 if (items != null)
                 {
-                    string str = "";
-                    foreach (KeyValuePair<string, List<Item>> keyValuePair in items)
+                    string tooltipText = "";
+                    foreach (KeyValuePair<string, List<Item>> stone in items)
                     {
-                        if (str != "")
-                            str += "\n";
-                        str += string.Format("[ {0} ] {1}", keyValuePair.Value.Count, Item.Name(component.ItemID, keyValuePair.Key, null));
+                        if (tooltipText != "")
+                            tooltipText += "\n";
+                        tooltipText += string.Format("[ {0} ] {1}", stone.Value.Count, Item.Name(component.ItemID, stone.Key, null));
                         // One stone kind that alone holds enough units is enough to turn the row
                         // white.
-                        if (keyValuePair.Value.Count >= count)
+                        if (stone.Value.Count >= count)
                             componentLabel.TextColor = Color.White;
                     }
-                    componentLabel.ToolTip.Text = str;
+                    componentLabel.ToolTip.Text = tooltipText;
                 }
             }
             else if (count <= inStock)

@@ -76,15 +76,15 @@ namespace Game.GUI
             if (workshop.WorkshopID == settings.RepairWorkshopID)
             {
                 var bm = GnomanEmpire.Instance.Fortress.BlueprintManager;
-                var special = GnomanEmpire.Instance.World.AIDirector.FindCraftableItems(settings.AutomatonItemID, "Rebuild Automaton");
+                var craftablesByWorkshop = GnomanEmpire.Instance.World.AIDirector.FindCraftableItems(settings.AutomatonItemID, "Rebuild Automaton");
                 var automatonAdded = false;
                 // The inner break leaves only the inner loop, so the flag stops the outer loop too
                 // and the tab is added at most once.
-                foreach (var xx in special)
+                foreach (var workshopEntry in craftablesByWorkshop)
                 {
-                    foreach (var x in xx.Value)
+                    foreach (var craftable in workshopEntry.Value)
                     {
-                        if (bm.UnlockedBlueprint(x.BlueprintID))
+                        if (bm.UnlockedBlueprint(craftable.BlueprintID))
                         {
                             AddPage("Cannibalize", new WorkshopRebuildAutomatonUI(Manager, workshop));
                             automatonAdded = true;
