@@ -130,12 +130,12 @@ namespace Game.GUI
 			Add(_foodMaterial);
 
 			// Select raceID
-			var raceDefs = GnomanEmpire.Instance.GameDefs;
+			var gameDefs = GnomanEmpire.Instance.GameDefs;
 			_animalIDs = new List<string>();
 							
 			// Only livestock races are listed. Each row shows the race name and FoodCount for that
 			// race key.
-			foreach (KeyValuePair<string, RaceDef> kvp in raceDefs.RaceDefs)
+			foreach (KeyValuePair<string, RaceDef> kvp in gameDefs.RaceDefs)
 			{
 				if(kvp.Value.Livestock)
 				{
@@ -358,14 +358,14 @@ namespace Game.GUI
 		/// that race with no pasture adds 100. For example, three such animals give 300 and none
 		/// give 0.
 		/// </summary>
-		int FoodCount(string foodMaterial)
+		int FoodCount(string raceID)
 		{
 			int count = 0;
 	
 			var faction = GnomanEmpire.Instance.World.AIDirector.NeutralFaction;
 			foreach (KeyValuePair<uint, Character> character in faction.Members)
 			{
-				if(character.Value.RaceID == foodMaterial)
+				if(character.Value.RaceID == raceID)
 				{
 					if (character.Value.Pasture == null) // Uncaged
 						count += 100;

@@ -11,7 +11,7 @@ namespace Game.GUI
     {
         private Label mQtyLabel;
         private Label mNameLabel;
-        private Label mStorageLabel;
+        private Label mPriceLabel;
 
         public TradeItemUI(Manager manager, int width, AvailableGood good, MerchantGoods tradeGoods, bool merchantStock)
             : base(manager)
@@ -56,35 +56,35 @@ namespace Game.GUI
 
             Add(mNameLabel);
 
-            mStorageLabel = new Label(Manager);
+            mPriceLabel = new Label(Manager);
 
-            mStorageLabel.Init();
+            mPriceLabel.Init();
 
-            mStorageLabel.Anchor = Anchors.All;
+            mPriceLabel.Anchor = Anchors.All;
 
-            mStorageLabel.Height = Height;
-            mStorageLabel.Width = 100;
+            mPriceLabel.Height = Height;
+            mPriceLabel.Width = 100;
 
-            mStorageLabel.Left = mNameLabel.Left + mNameLabel.Width;
-            mStorageLabel.Top = 0;
+            mPriceLabel.Left = mNameLabel.Left + mNameLabel.Width;
+            mPriceLabel.Top = 0;
 
-            float rate;
+            float price;
 
             // Goods in the merchant's stock are priced with the merchant's sell rate, and the
             // player's goods with the buy rate. For example, a value of 10 at a rate of 1.5 shows
             // 15.
             if (merchantStock)
             {
-                rate = good.Value() * tradeGoods.SellRate(good.ItemID);
+                price = good.Value() * tradeGoods.SellRate(good.ItemID);
             }
             else
             {
-                rate = good.Value() * tradeGoods.BuyRate(good.ItemID);
+                price = good.Value() * tradeGoods.BuyRate(good.ItemID);
             }
 
-            mStorageLabel.Text = string.Format(Localization.Get("Gui.Hauling.WagonCost"), rate);
+            mPriceLabel.Text = string.Format(Localization.Get("Gui.Hauling.WagonCost"), price);
 
-            Add(mStorageLabel);
+            Add(mPriceLabel);
         }
 
         public void Select()

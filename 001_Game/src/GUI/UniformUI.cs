@@ -105,17 +105,17 @@ namespace Game.GUI
             string weapon = _slots[(int)EquipmentType.RightHand].ItemID;
             if(GnomanEmpire.Instance.GameDefs.UniformSettings.Is2HWeapon(weapon))
             {
-                Controls.ComboBox weaponMat = _slots[(int)EquipmentType.RightHand].ItemBox;
-                Controls.ComboBox shieldMat = _slots[(int)EquipmentType.LeftHand].ItemBox;
+                Controls.ComboBox weaponItemBox = _slots[(int)EquipmentType.RightHand].ItemBox;
+                Controls.ComboBox shieldItemBox = _slots[(int)EquipmentType.LeftHand].ItemBox;
 
                 // This lines up the off-hand item index with the main-hand before the off-hand
                 // boxes are locked.
-                if(weaponMat.ItemIndex != shieldMat.ItemIndex)
+                if(weaponItemBox.ItemIndex != shieldItemBox.ItemIndex)
                 {
-                    shieldMat.ItemIndex = weaponMat.ItemIndex;
+                    shieldItemBox.ItemIndex = weaponItemBox.ItemIndex;
                 }
 
-                shieldMat.Enabled = false;
+                shieldItemBox.Enabled = false;
                 _slots[(int)EquipmentType.LeftHand].MaterialBox.Enabled = false;
             }
         }

@@ -29,20 +29,20 @@ namespace Game.GUI
         /// </summary>
         public override void SetupPanel()
         {
-            var txtPositionLabel = new global::Game.GUI.Controls.Label(this.Manager);
-            txtPositionLabel.Init();
-            txtPositionLabel.Height = 24;
-            txtPositionLabel.Width = 85;
-            txtPositionLabel.Top = txtPositionLabel.Margins.Top;
-            txtPositionLabel.Left = txtPositionLabel.Margins.Left;
-            txtPositionLabel.Text = string.Format("{0}", mJob.JobName());
-            this.Add(txtPositionLabel);
+            var jobNameLabel = new global::Game.GUI.Controls.Label(this.Manager);
+            jobNameLabel.Init();
+            jobNameLabel.Height = 24;
+            jobNameLabel.Width = 85;
+            jobNameLabel.Top = jobNameLabel.Margins.Top;
+            jobNameLabel.Left = jobNameLabel.Margins.Left;
+            jobNameLabel.Text = string.Format("{0}", mJob.JobName());
+            this.Add(jobNameLabel);
 
             var lblJobAssignedTo = new global::Game.GUI.Controls.Label(this.Manager);
             lblJobAssignedTo.Init();
             lblJobAssignedTo.Height = 24;
             lblJobAssignedTo.Width = 100;
-            lblJobAssignedTo.Top = txtPositionLabel.Top + txtPositionLabel.Height + txtPositionLabel.Margins.Bottom + lblJobAssignedTo.Margins.Top;
+            lblJobAssignedTo.Top = jobNameLabel.Top + jobNameLabel.Height + jobNameLabel.Margins.Bottom + lblJobAssignedTo.Margins.Top;
             lblJobAssignedTo.Left = lblJobAssignedTo.Margins.Left;
             lblJobAssignedTo.Text = "Job Assigned To:";
             this.Add(lblJobAssignedTo);

@@ -62,15 +62,15 @@ namespace Game.GUI
 				Add(btnCrafterName);
 			}
 
-			Label quality = new Label(Manager);
+			Label valueLabel = new Label(Manager);
 
-			quality.Init();
-			quality.Text = "Value: " + well.Value();
-			quality.Height = 24;
-			quality.Width = 0;
-			quality.Top = prevY + quality.Margins.Top;
-			quality.Left = quality.Margins.Left;
-			Add(quality);
+			valueLabel.Init();
+			valueLabel.Text = "Value: " + well.Value();
+			valueLabel.Height = 24;
+			valueLabel.Width = 0;
+			valueLabel.Top = prevY + valueLabel.Margins.Top;
+			valueLabel.Left = valueLabel.Margins.Left;
+			Add(valueLabel);
 
 			GameLibrary.ConstructionDef def =
 				GnomanEmpire.Instance.GameDefs.ConstructionDef(well.ConstructionID);
@@ -93,7 +93,7 @@ namespace Game.GUI
 			label2.Text = sourceString.ToString();
 			label2.Height = 24;
 			label2.Width = 0;
-			label2.Top = quality.Top + quality.Height + quality.Margins.Bottom
+			label2.Top = valueLabel.Top + valueLabel.Height + valueLabel.Margins.Bottom
 			             + label2.Margins.Top;
 			label2.Left = label2.Margins.Left;
 			Add(label2);

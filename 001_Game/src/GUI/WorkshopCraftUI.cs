@@ -72,18 +72,18 @@ namespace Game.GUI
             GameDefs gamedefs = GnomanEmpire.Instance.GameDefs;
             WorkshopDef workshopDef = gamedefs.WorkshopDef(mWorkshop.WorkshopID);
 
-            Label component = new Label(manager);
-            component.Text = A.StringPool.GetString(14041);//"Components...";
-            component.Anchor = Anchors.Left | Anchors.Top;
-            component.Left = component.Margins.Left;
-            component.Top = mCraftableItemsPanel.Top + mCraftableItemsPanel.Height + mCraftableItemsPanel.Margins.Top + component.Margins.Top;
-            component.Width = ClientWidth / 3;
-            Add(component);
+            Label skillLabel = new Label(manager);
+            skillLabel.Text = A.StringPool.GetString(14041);//"Components...";
+            skillLabel.Anchor = Anchors.Left | Anchors.Top;
+            skillLabel.Left = skillLabel.Margins.Left;
+            skillLabel.Top = mCraftableItemsPanel.Top + mCraftableItemsPanel.Height + mCraftableItemsPanel.Margins.Top + skillLabel.Margins.Top;
+            skillLabel.Width = ClientWidth / 3;
+            Add(skillLabel);
 
             // column2 item selected ingredients
             mIngredientsPanel = new CraftItemPanel(manager);
             mIngredientsPanel.Anchor = Anchors.Left | Anchors.Top;
-            mIngredientsPanel.Top = component.Top + component.Height + component.Margins.Bottom + mIngredientsPanel.Margins.Top;
+            mIngredientsPanel.Top = skillLabel.Top + skillLabel.Height + skillLabel.Margins.Bottom + mIngredientsPanel.Margins.Top;
             mIngredientsPanel.Left = mIngredientsPanel.Margins.Left;
             mIngredientsPanel.Width = ClientWidth / 3;
             Add(mIngredientsPanel);
@@ -95,7 +95,7 @@ namespace Game.GUI
                 int selectedWorkshopIndex = mCraftItemsPanelIndexToWorkshopCrafablesIndex[0];
                 mIngredientsPanel.UpdateComponent(workshopDef.CraftableItems[selectedWorkshopIndex]);
 
-                component.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(workshopDef.CraftableItems[selectedWorkshopIndex].SkillUsed).Name, workshopDef.CraftableItems[selectedWorkshopIndex].RequiredSkillLevel);
+                skillLabel.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(workshopDef.CraftableItems[selectedWorkshopIndex].SkillUsed).Name, workshopDef.CraftableItems[selectedWorkshopIndex].RequiredSkillLevel);
             }
 
             // This handler and the one added in createCraftableItemsPanel both run on a selection
@@ -111,7 +111,7 @@ namespace Game.GUI
                 CraftableItem craftableItem = workshopDef.CraftableItems[actualIndex];
                 mIngredientsPanel.UpdateComponent(craftableItem);
 
-                component.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
+                skillLabel.Text = String.Format(A.StringPool.GetString(1882), gamedefs.SkillDef(craftableItem.SkillUsed).Name, craftableItem.RequiredSkillLevel);
 
                 // The panel is created before mCraftButton, so a selection change that fired
                 // before this point would find the button null. The first programmatic selection
@@ -616,27 +616,27 @@ namespace Game.GUI
         /// </summary>
         protected void CreateJobQueue(int left)
         {
-            Label component = new Label(Manager);
-            component.Init();
-            component.Text = A.StringPool.GetString(14422);// "Job Queue";
-            component.Left = left + component.Margins.Left;
-            component.Top = component.Margins.Top;
-            component.Width = ClientWidth / 3;
-            Add(component);
+            Label queueLabel = new Label(Manager);
+            queueLabel.Init();
+            queueLabel.Text = A.StringPool.GetString(14422);// "Job Queue";
+            queueLabel.Left = left + queueLabel.Margins.Left;
+            queueLabel.Top = queueLabel.Margins.Top;
+            queueLabel.Width = ClientWidth / 3;
+            Add(queueLabel);
 
             mJobQueueBox = new ListBox(Manager);
             mJobQueueBox.Init();
             mJobQueueBox.HideSelection = false;
             mJobQueueBox.Anchor = Anchors.Left | Anchors.Top | Anchors.Bottom;
-            mJobQueueBox.Top = component.ControlRect.Bottom + component.Margins.Bottom + mJobQueueBox.Margins.Top;
+            mJobQueueBox.Top = queueLabel.ControlRect.Bottom + queueLabel.Margins.Bottom + mJobQueueBox.Margins.Top;
             mJobQueueBox.Left = left + mJobQueueBox.Margins.Left;
             mJobQueueBox.Width = ClientWidth / 3;
             // The header follows the list's position and width when CreateJobQueue_Resize moves
             // the list.
             mJobQueueBox.Resize += new ResizeEventHandler((sender, e) =>
             {
-                component.Width = mJobQueueBox.Width;
-                component.Left = mJobQueueBox.Left;
+                queueLabel.Width = mJobQueueBox.Width;
+                queueLabel.Left = mJobQueueBox.Left;
             });
 
             foreach (WorkshopJob job in mWorkshop.JobQueue)

@@ -32,13 +32,13 @@ namespace Game.GUI
 
 
             // create Label (below title) for the worker selection
-            Game.GUI.Controls.Label workshop_id_label = new Game.GUI.Controls.Label( manager );
-            workshop_id_label.Init();
-            workshop_id_label.Text = "Worker:";
-            workshop_id_label.Left = workshop_id_label.Margins.Left;
-            workshop_id_label.Top = workshop_id_label.Margins.Top;
-            workshop_id_label.Width = 150;
-            this.Add( workshop_id_label );
+            Game.GUI.Controls.Label worker_label = new Game.GUI.Controls.Label( manager );
+            worker_label.Init();
+            worker_label.Text = "Worker:";
+            worker_label.Left = worker_label.Margins.Left;
+            worker_label.Top = worker_label.Margins.Top;
+            worker_label.Width = 150;
+            this.Add( worker_label );
 
 
             // create ComboBox for assigning a worker for this workshop
@@ -47,8 +47,8 @@ namespace Game.GUI
             this.combobox_assigned_worker.ReadOnly = Convert.ToBoolean( 0 );
             this.combobox_assigned_worker.MaxItems = 15;
             this.combobox_assigned_worker.Margins = new Game.GUI.Controls.Margins( 5, 5, 5, 5 );
-            this.combobox_assigned_worker.Top = workshop_id_label.Top;
-            this.combobox_assigned_worker.Left = workshop_id_label.Left + workshop_id_label.Width + workshop_id_label.Margins.Right + this.combobox_assigned_worker.Margins.Left;
+            this.combobox_assigned_worker.Top = worker_label.Top;
+            this.combobox_assigned_worker.Left = worker_label.Left + worker_label.Width + worker_label.Margins.Right + this.combobox_assigned_worker.Margins.Left;
             // The combobox fills the rest of the row to the right of the label. The Left and Right
             // anchors let it stretch when the panel is resized.
             this.combobox_assigned_worker.Width = this.ClientWidth - this.combobox_assigned_worker.Left - this.combobox_assigned_worker.Margins.Right;
@@ -104,7 +104,7 @@ namespace Game.GUI
             // create SpinBox control to change priority
             Game.GUI.Controls.SpinBox spinbox_setpriority = new Game.GUI.Controls.SpinBox( this.Manager, Game.GUI.Controls.SpinBoxMode.Up );
             spinbox_setpriority.Init();
-            spinbox_setpriority.Top = workshop_id_label.Top + workshop_id_label.Height + workshop_id_label.Margins.Bottom + spinbox_setpriority.Margins.Top;
+            spinbox_setpriority.Top = worker_label.Top + worker_label.Height + worker_label.Margins.Bottom + spinbox_setpriority.Margins.Top;
             spinbox_setpriority.Left = spinbox_setpriority.Margins.Left;
             spinbox_setpriority.Width = 60;
             spinbox_setpriority.Step = 1;
@@ -251,7 +251,7 @@ namespace Game.GUI
         /// members not in it, such as those that joined after the list was filled, are skipped.
         /// It adds no rows.
         /// </summary>
-        private void FillComboboxWithValidWorkersNew()
+        private void RefreshWorkerRows()
         {
             int workerstartindex = 1; // Where to start adding character names in the dropdown box
 
@@ -302,7 +302,7 @@ namespace Game.GUI
             // Assigning a worker can change the text shown for a worker, such as the bedroom count
             // in brackets. The worker rows are rewritten in place so the selected index stays
             // valid, which a full refill would not keep.
-            this.FillComboboxWithValidWorkersNew();
+            this.RefreshWorkerRows();
 
 
             // The combobox text does not follow the rewritten item on its own, so it is copied
