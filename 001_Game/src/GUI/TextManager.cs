@@ -18,7 +18,7 @@ namespace Game.GUI
             { "GameUI_Kills", "Kills" },
         };
 
-        public string ReplaceColors(string text)
+        public string FillTextMarks(string text)
         {
             return Regex.Replace(text, "#([A-Za-z0-9_]+)#", m =>
             {

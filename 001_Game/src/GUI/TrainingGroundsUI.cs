@@ -22,7 +22,7 @@ namespace Game.GUI
             Resizable = true;
             ResizeEdge = Anchors.All;
 
-            AddPage( TextManager.Instance.ReplaceColors( "#GameUI_Overview#" ),
+            AddPage( TextManager.Instance.FillTextMarks( "#GameUI_Overview#" ),
                      new TrainingGroundsOverviewUI( manager, trainingGrounds, this ) );
         }
     }

@@ -21,18 +21,18 @@ namespace Game.GUI
             Center();
 
             AddPage(
-                 TextManager.Instance.ReplaceColors( "#GameUI_Overview#" ),
+                 TextManager.Instance.FillTextMarks( "#GameUI_Overview#" ),
                  new CharacterHistoryOverviewUI( Manager, history ) );
 
             AddPage(
-                TextManager.Instance.ReplaceColors( "#GameUI_Skills#" ),
+                TextManager.Instance.FillTextMarks( "#GameUI_Skills#" ),
                 new CharacterSkillsUI( Manager, history ) );
 
             // An empty kills list gets no tab at all, rather than an empty page.
             if( history.Kills.Count > 0 )
             {
                 AddPage(
-                    TextManager.Instance.ReplaceColors( "#GameUI_Kills#" ),
+                    TextManager.Instance.FillTextMarks( "#GameUI_Kills#" ),
                     new CharacterKillsUI( Manager, history ) );
             }
         }
