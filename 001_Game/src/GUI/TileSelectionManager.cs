@@ -998,15 +998,15 @@ namespace Game.GUI
         }
 
         // Drops an open air cell down to the first ground below it
-        private Vector3 TransformCoordinate(Vector3 vector3)
+        private Vector3 TransformCoordinate(Vector3 cellPos)
         {
             Map map = GnomanEmpire.Instance.Map;
-            MapCell cell = map.GetCell(vector3);
+            MapCell cell = map.GetCell(cellPos);
             if (cell != null) {
                 if (cell.IsAir()) {
                     if (cell.ProposedJob == null) {
                         if (!cell.HasAxle()) {
-                            Vector3 bottomcell = new Vector3(vector3.X, vector3.Y, vector3.Z + 1f);
+                            Vector3 bottomcell = new Vector3(cellPos.X, cellPos.Y, cellPos.Z + 1f);
                             cell = map.GetCell(bottomcell);
                             while (cell != null && cell.IsAir()) {
                                 bottomcell.Z += 1;
@@ -1026,7 +1026,7 @@ namespace Game.GUI
                 }
             }
 
-            return vector3;
+            return cellPos;
         }
 
         /// <summary>
@@ -1656,11 +1656,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildRampUpJob rampTimeInTheWorld = new BuildRampUpJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildRampUpJob rampUpJob = new BuildRampUpJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            rampTimeInTheWorld.RequiredComponents.Add(iNeed);
+                            rampUpJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(rampTimeInTheWorld);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(rampUpJob);
                     }
                     break;
                 }
@@ -1670,11 +1670,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildRampDownJob rampTimeInTheWorld = new BuildRampDownJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildRampDownJob rampDownJob = new BuildRampDownJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            rampTimeInTheWorld.RequiredComponents.Add(iNeed);
+                            rampDownJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(rampTimeInTheWorld);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(rampDownJob);
                     }
                     break;
                 }

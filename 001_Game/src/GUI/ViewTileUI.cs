@@ -266,12 +266,12 @@ namespace Game.GUI
 
             if (m_Cell.HasAxle())
             {
-                var axle = GenButton(m_Cell.Axle.Name(), m_Cell.Axle);
-                top += axle.Margins.Top;
-                axle.Top = top;
-                top += (axle.Height + axle.Margins.Bottom);
-                Add(axle);
-                m_Controls.Add(axle);
+                var axleButton = GenButton(m_Cell.Axle.Name(), m_Cell.Axle);
+                top += axleButton.Margins.Top;
+                axleButton.Top = top;
+                top += (axleButton.Height + axleButton.Margins.Bottom);
+                Add(axleButton);
+                m_Controls.Add(axleButton);
             }
 
             if (m_Cell.HasEmbeddedFloor())
@@ -354,13 +354,13 @@ namespace Game.GUI
         /// </summary>
         private Button GenButton(string text)
         {
-            var label = new Button(GnomanEmpire.Instance.GuiManager.Manager);
-            label.Text = text;
-            label.Init();
-            label.Margins = new Margins(5, 5, 5, 5);
-            label.Left = label.Margins.Left;
-            label.Width = ClientWidth - label.Left - label.Margins.Right;
-            return label;
+            var button = new Button(GnomanEmpire.Instance.GuiManager.Manager);
+            button.Text = text;
+            button.Init();
+            button.Margins = new Margins(5, 5, 5, 5);
+            button.Left = button.Margins.Left;
+            button.Width = ClientWidth - button.Left - button.Margins.Right;
+            return button;
         }
 
         /// <summary>
@@ -369,10 +369,10 @@ namespace Game.GUI
         /// </summary>
         private Button GenButton(string text, GameEntity tag)
         {
-            var label = GenButton(text);
-            label.Tag = tag;
-            label.Click += (o, s) => ((GameEntity)label.Tag).ShowDetailsUI();
-            return label;
+            var button = GenButton(text);
+            button.Tag = tag;
+            button.Click += (o, s) => ((GameEntity)button.Tag).ShowDetailsUI();
+            return button;
         }
 
         /// <summary>
@@ -381,19 +381,19 @@ namespace Game.GUI
         /// </summary>
         private Button GenDesignationButton(string text, Designation designation)
         {
-            var label = GenButton(text);
-            label.Tag = designation;
-            label.Click += (o, s) => ((Designation)label.Tag).ShowUI();
-            return label;
+            var button = GenButton(text);
+            button.Tag = designation;
+            button.Click += (o, s) => ((Designation)button.Tag).ShowUI();
+            return button;
         }
 
         private Button GenJobButton(Job job)
         {
             // Text 1839 is a format string that takes the job name as its only argument.
-            var label = GenButton(string.Format(A.StringPool.GetString(1839), job.JobName()));
-            label.Tag = job;
-            label.Click += (o, s) => ((Job)label.Tag).ShowUI();
-            return label;
+            var button = GenButton(string.Format(A.StringPool.GetString(1839), job.JobName()));
+            button.Tag = job;
+            button.Click += (o, s) => ((Job)button.Tag).ShowUI();
+            return button;
         }
     }
 }
