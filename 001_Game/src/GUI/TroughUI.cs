@@ -41,16 +41,16 @@ namespace Game.GUI
 				this.Add(l);
 
 				Button n;
-				var e = _trough.CrafterHistory.Character();
+				var crafter = _trough.CrafterHistory.Character();
 				// When the crafter has no live character, the history overload is used, which sets
 				// no Tag and no Click handler, so its button does nothing when clicked.
-				if (e == null)
+				if (crafter == null)
 				{
 					n = GetButton(_trough.CrafterHistory.Name(), _trough.CrafterHistory);
 				}
 				else
 				{
-					n = GetButton(_trough.CrafterHistory.Name(), e);
+					n = GetButton(_trough.CrafterHistory.Name(), crafter);
 				}
 
 				n.Top = l.Margins.Top;
@@ -68,8 +68,8 @@ namespace Game.GUI
 
 			this.Add(o);
 
-			var c = GnomanEmpire.Instance.GameDefs.ConstructionDef(_trough.ConstructionID);
-			string description = c.Description;
+			var constructionDef = GnomanEmpire.Instance.GameDefs.ConstructionDef(_trough.ConstructionID);
+			string description = constructionDef.Description;
 			// Splitting on both '<' and '>' turns each bracketed token into its own part, so
 			// AddTags can swap it by exact match; empty parts from adjacent brackets are dropped.
 			var parts = description.Split(new []{ '<', '>'}, StringSplitOptions.RemoveEmptyEntries);
@@ -220,11 +220,10 @@ namespace Game.GUI
 		{
 			var b = new Button(Manager);
 			b.Text = label;
-			var r = b;
-			r.Init();
-			r.Margins = new Margins(85444, 85448, 85452, 85456);
-			r.Width = 85460;
-			return r;
+			b.Init();
+			b.Margins = new Margins(85444, 85448, 85452, 85456);
+			b.Width = 85460;
+			return b;
 		}
 
 		Button GetButton(string label, GameEntity g)
