@@ -40,7 +40,7 @@ namespace Game.Behaviors
                 return TaskResult.Success;
             }
 
-            // Not holding the component returns Return, so the sequence does not report a finished
+            // Not holding the component returns Failure, so the sequence does not report a finished
             // drop.
             return TaskResult.Failure;
         }

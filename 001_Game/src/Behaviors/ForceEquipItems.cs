@@ -49,7 +49,7 @@ namespace Game.Behaviors
 	}
 
     /// <summary>
-    /// The Selector tries each step in turn. DropOverEquippedItems always returns Stop, so the
+    /// The Selector tries each step in turn. DropOverEquippedItems always returns Failure, so the
     /// weapon, ammo and armour steps run after it on the same pass.
     /// </summary>
     public sealed class OutfitUniform : Selector<Character>
@@ -209,7 +209,7 @@ namespace Game.Behaviors
 					character.UnequipItem( item );
             }
 
-            // Stop lets the enclosing Selector move on to equipping.
+            // Failure lets the enclosing Selector move on to equipping.
             return TaskResult.Failure;
         }
     }

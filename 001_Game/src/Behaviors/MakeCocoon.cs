@@ -56,7 +56,7 @@ namespace Game.Behaviors
                 {
                     MakeCocoonJob job = new MakeCocoonJob(item);
                     beetle.TakeJob(job);
-                    // TakeJob may leave Job unset; then Continue is returned so the tree retries
+                    // TakeJob may leave Job unset; then Running is returned so the tree retries
                     // next tick instead of failing.
                     if (beetle.Job != null)
                     {

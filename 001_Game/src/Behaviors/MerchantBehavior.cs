@@ -173,7 +173,7 @@ namespace Game.Behaviors
                 (cc, dt) =>
                 {
                     Merchant merchant = cc as Merchant;
-                    // Continue keeps this node running while the walk is under way.
+                    // Running keeps this node going while the walk is under way.
                     if (merchant.PathToMarketStall())
                         return TaskResult.Running;
 

@@ -59,7 +59,7 @@ namespace Game.Behaviors
 			}
 
 			// Arriving counts as complete only when the reached position is this workshop's spot,
-			// so arriving somewhere else falls through to Failed and lets the selector try
+			// so arriving somewhere else falls through to Failure and lets the selector try
 			// FindPath.
 			if (who.AtEndPosition())
 			{

@@ -20,7 +20,7 @@ namespace Game.Behaviors
 
             // Life threatening
             AddNode(new SatisfyBreathing());
-            // Falling yields CONTINUE and otherwise SUCCESS. The same result convention is used by
+            // Falling yields Success and otherwise Failure. The same result convention is used by
             // all the conditions below.
             AddNode(new Condition<Character>((c, dt) => c.IsFalling ? TaskResult.Success : TaskResult.Failure));
             // Retreating to heal, equip or reload is placed ahead of threat handling, so a squad
@@ -282,7 +282,7 @@ namespace Game.Behaviors
         {
             AddNode(new Condition<Character>((c, dt) =>
             {
-                // A character with no target yields CONTINUE here. With a target, the check only
+                // A character with no target yields Failure here. With a target, the check only
                 // goes on when the character is not fleeing it.
                 if (c.CurrentTarget != null)
                 {
@@ -433,7 +433,7 @@ namespace Game.Behaviors
             AddNode(new Condition<Character>((c, dt) =>
             {
                 // Attacks happen only while stationary. While a path is being followed, this step
-                // still reports SUCCESS without attacking.
+                // still reports Success without attacking.
                 if (c.Pathfinder.Pathing == false)
                     c.AttackTarget(dt);
 
@@ -454,7 +454,7 @@ namespace Game.Behaviors
             AddNode(new Action<Character>((c, dt) =>
             {
                 // Characters that prefer range move out to maximum range. This always yields
-                // CONTINUE, so PathToEnemy is still consulted afterwards.
+                // Failure, so PathToEnemy is still consulted afterwards.
                 if (c.ShouldMoveToMaxRange())
                 {
                     bool getInRange = c.MoveToMaxRange();
@@ -480,8 +480,8 @@ namespace Game.Behaviors
         {
             AddNode(new Condition<Character>((c, dt) =>
             {
-                // Being within range of the target yields CONTINUE here. Out of range yields
-                // SUCCESS.
+                // Being within range of the target yields Success here. Out of range yields
+                // Failure.
                 if (c.WithinTargetRange())
                     return TaskResult.Success;
 
@@ -515,7 +515,7 @@ namespace Game.Behaviors
             AddNode(new Action<Character>((c, dt) =>
             {
                 // The path goes to the target's current position. Failing to find one yields
-                // CONTINUE.
+                // Failure.
                 bool path = c.PathTo(c.CurrentTarget.Position, false);
                 if (path)
                     return TaskResult.Success;
