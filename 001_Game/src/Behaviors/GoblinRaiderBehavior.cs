@@ -82,8 +82,7 @@ namespace Game.Behaviors
 
 		private BehaviorTree.TaskResult FindItem(Character character, float dt)
 		{
-			var settings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
-			List<string> validitems = settings.DesirableItemIDs;
+			List<string> validitems = GnomanEmpire.Instance.GameDefs.GoblinSettings.DesirableItemIDs;
 
 			var goods = new List<Item>();
 			StockManager manager = GnomanEmpire.Instance.Fortress.StockManager;

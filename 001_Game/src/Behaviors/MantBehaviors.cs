@@ -94,8 +94,7 @@ namespace Game.Behaviors
              AddNode(new BehaviorTree.Action<Character>((c, dt) =>
                  {
                      //find some goals
-                     var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-                     var desireableItems = tdefs.DesirableItemIDs;
+                     var desireableItems = GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs;
                      var possibleGoals = new List<Item>();
 
                      var ss = GnomanEmpire.Instance.Fortress.StockManager;
@@ -134,9 +133,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;
@@ -178,9 +175,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;
@@ -211,9 +206,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;

@@ -34,9 +34,7 @@ namespace Game.Behaviors
         public TaskResult PathInPasture(Character character, float dt)
         {
             // Fails when no path to the chosen random pasture position can be made.
-            bool result = character.PathTo(character.Pasture.RandomPosition());
-
-            return result ? TaskResult.Running : TaskResult.Failure;
+            return character.PathTo(character.Pasture.RandomPosition()) ? TaskResult.Running : TaskResult.Failure;
         }
 
         public TaskResult Wait(Character character, float dt)

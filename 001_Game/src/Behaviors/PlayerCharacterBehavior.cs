@@ -235,7 +235,7 @@ namespace Game.Behaviors
                 // Unequip undesired items
                 foreach (Item item in dropItems)
                 {
-                    bool unequip = c.DropItem(item);
+                    c.DropItem(item);
                 }
 
                 return TaskResult.Failure;
@@ -343,7 +343,7 @@ namespace Game.Behaviors
                         allCombatMessages.Add(new CombatMessage(CombatMessageType.Status, pickupMessage.ToString()));
 
                         // Pickup item
-                        bool pickup = c.PickupItem(pickupItem);
+                        c.PickupItem(pickupItem);
                         return TaskResult.Success;
                     }
                 }
@@ -457,7 +457,7 @@ namespace Game.Behaviors
                 // Failure, so PathToEnemy is still consulted afterwards.
                 if (c.ShouldMoveToMaxRange())
                 {
-                    bool getInRange = c.MoveToMaxRange();
+                    c.MoveToMaxRange();
 
                     // Continue into position or while idle
                     return TaskResult.Failure;
@@ -516,8 +516,7 @@ namespace Game.Behaviors
             {
                 // The path goes to the target's current position. Failing to find one yields
                 // Failure.
-                bool path = c.PathTo(c.CurrentTarget.Position, false);
-                if (path)
+                if (c.PathTo(c.CurrentTarget.Position, false))
                     return TaskResult.Success;
 
                 return TaskResult.Failure;
@@ -586,8 +585,7 @@ namespace Game.Behaviors
             {
                 // An unreachable last location also ends tracking, so the character does not retry
                 // the same path forever.
-                bool path = c.PathTo(c.LastEnemyLocation, false);
-                if (path)
+                if (c.PathTo(c.LastEnemyLocation, false))
                     return TaskResult.Success;
 
                 // Did not path to last location
