@@ -59,15 +59,15 @@ namespace Game.Behaviors
     {
         public HandleExhaustion() : base()
         {
-            this.AddNode(new Condition<Character>(this.IsWellRestedEnough));
+            this.AddNode(new Condition<Character>(this.NeedsSleep));
             this.AddNode(new FindSomePlaceToSleep());
         }
 
         /// <summary>
-        /// Despite the name, Continue means the character is exhausted and should sleep.
+        /// Success means the character is exhausted and should sleep.
         /// Starvation, thirst and lockdown block sleep so those needs come first.
         /// </summary>
-        private TaskResult IsWellRestedEnough(Character charObject, float dt)
+        private TaskResult NeedsSleep(Character charObject, float dt)
         {
             if (charObject.Body.IsExhausted && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)
@@ -81,7 +81,7 @@ namespace Game.Behaviors
     {
         public SatisfyPassOut() : base()
         {
-            this.AddNode(new Condition<Character>(this.IsWellRestedEnough));
+            this.AddNode(new Condition<Character>(this.MustPassOut));
             this.AddNode(new BehaviorTree.Action<Character>(this.SatisfyPassOutToSleep));
         }
 
@@ -89,7 +89,7 @@ namespace Game.Behaviors
         /// Same gating as HandleExhaustion, but keyed on ShouldPassOut, so the character drops at
         /// once instead of looking for a bed.
         /// </summary>
-        private TaskResult IsWellRestedEnough(Character charObject, float dt)
+        private TaskResult MustPassOut(Character charObject, float dt)
         {
             if (charObject.Body.ShouldPassOut && !charObject.Body.IsStarving &&
                 !charObject.Body.IsDyingOfThirst && !GnomanEmpire.Instance.Fortress.LockDown)

@@ -54,7 +54,7 @@ namespace Game.Behaviors
 			AddNode(new Condition<Character>(HasValuable));
 			// An existing need goal counts as already found, so FindItem runs only when the raider
 			// has no target.
-			AddNode(new Condition<Character>(NoNeedGoal));
+			AddNode(new Condition<Character>(HasNeedGoal));
 			AddNode(new Action<Character>(FindItem));
 		}
 
@@ -72,7 +72,7 @@ namespace Game.Behaviors
 			return TaskResult.Failure;
 		}
 
-		private BehaviorTree.TaskResult NoNeedGoal(Character character, float dt)
+		private BehaviorTree.TaskResult HasNeedGoal(Character character, float dt)
 		{
 			if (character.CurrentNeedGoal == null)
 				return TaskResult.Failure;

@@ -55,12 +55,12 @@ namespace Game.Behaviors
 		public BandageSelf()
 			: base()
 		{
-			AddNode(new Condition<Character>(This_HasWounds));
+			AddNode(new Condition<Character>(This_CanGrip));
 			AddNode(new LookForBandage());
 			AddNode(new UseBandage());
 		} // end of Constructor()
 
-		private TaskResult This_HasWounds(Character character, float deltaTime)
+		private TaskResult This_CanGrip(Character character, float deltaTime)
 		{
 			// Passes only while the body keeps some practical-craft ability, so one unable to work
 			// with hands falls back to GetBandaged.
@@ -70,7 +70,7 @@ namespace Game.Behaviors
 			}
 
 			return TaskResult.Failure;
-		} // end of This_HasWounds()
+		} // end of This_CanGrip()
 	} // end of class BandageSelf
 
 	public sealed class SeekMedicalHelp : Sequence<Character>
@@ -202,7 +202,7 @@ namespace Game.Behaviors
 		public PathToBandage()
 			: base()
 		{
-			AddNode(new Condition<Character>(HandsAreFreeOrMoving));
+			AddNode(new Condition<Character>(IsAtOrPathingToBandage));
 			AddNode(new Action<Character>(This_PathForBandage));
 		} // end of Constructor()
 
@@ -223,7 +223,7 @@ namespace Game.Behaviors
 		/// <summary>
 		/// Returns running while moving towards the bandage, success when it has been reached
 		/// </summary>
-		private TaskResult HandsAreFreeOrMoving(Character character, float deltaTime)
+		private TaskResult IsAtOrPathingToBandage(Character character, float deltaTime)
 		{
 			// Make sure path isn't deadend
 			if(character.Pathfinder.Pathing)
@@ -250,6 +250,6 @@ namespace Game.Behaviors
 
 			// If we can't path to it, i.e. its lost or an error somewhere then fail
 			return TaskResult.Failure;
-		} // end of HandsAreFreeOrMoving()
+		} // end of IsAtOrPathingToBandage()
 	} // end of class PathToBandage
 } // end of namespace Game.Behaviors

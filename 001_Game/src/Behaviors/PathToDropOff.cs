@@ -12,15 +12,15 @@ namespace Game.Behaviors
     {
         public PathToDropOff()
         {
-            AddNode(new Condition<Character>(DoAfter));
-            AddNode(new BehaviorTree.Action<Character>(DoBefore));
+            AddNode(new Condition<Character>(IsAtOrPathingToDropOff));
+            AddNode(new BehaviorTree.Action<Character>(StartPathToDropOff));
         }
 
         /// <summary>
         /// Running while the active path, Success once the finished path, targets the job's
-        /// component position; any other destination falls through to DoBefore to re-path.
+        /// component position; any other destination falls through to StartPathToDropOff to re-path.
         /// </summary>
-        private TaskResult DoAfter(Character me, float time)
+        private TaskResult IsAtOrPathingToDropOff(Character me, float time)
         {
             if (me.Pathfinder.Pathing)
             {
@@ -44,7 +44,7 @@ namespace Game.Behaviors
         /// AdjacentComponents is passed with the target, so the route may end next to the drop-off
         /// rather than on it.
         /// </summary>
-        private TaskResult DoBefore(Character me, float time)
+        private TaskResult StartPathToDropOff(Character me, float time)
         {
             if (!me.PathTo(me.Job.ComponentPosition, me.Job.AdjacentComponents))
             {

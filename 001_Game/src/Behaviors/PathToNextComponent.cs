@@ -8,22 +8,22 @@ using Game.BehaviorTree;
 namespace Game.Behaviors
 {
     /// <summary>
-    /// Selector tries DoAfter first; only when it fails does DoBefore issue a new path
+    /// Selector tries IsAtOrPathingToComponent first; only when it fails does StartPathToComponent issue a new path
     /// request, so an already valid route is not recomputed each tick.
     /// </summary>
     public sealed class PathToNextComponent : Selector<Character>
     {
         public PathToNextComponent()
         {
-            AddNode(new Condition<Character>(DoAfter));
-            AddNode(new BehaviorTree.Action<Character>(DoBefore));
+            AddNode(new Condition<Character>(IsAtOrPathingToComponent));
+            AddNode(new BehaviorTree.Action<Character>(StartPathToComponent));
         }
 
         /// <summary>
         /// Running means the current path still leads to the next component; arrival, or a
         /// component that has become invalid when not pathing, yields Success.
         /// </summary>
-        private TaskResult DoAfter(Character me, float time)
+        private TaskResult IsAtOrPathingToComponent(Character me, float time)
         {
             var nextComponent = me.Job.NextComponent();
             if (me.Pathfinder.Pathing)
@@ -48,7 +48,7 @@ namespace Game.Behaviors
             return TaskResult.Failure;
         }
 
-        private TaskResult DoBefore(Character me, float time)
+        private TaskResult StartPathToComponent(Character me, float time)
         {
             if (PathToJobComponent(me))
             {
