@@ -39,7 +39,7 @@ namespace Game.Behaviors
 
                 
 
-                StockManager sm = GnomanEmpire.Instance.Fortress.StockManager;
+                StockManager stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 
                 foreach (var diet in c.RaceDef.AdditionalDiet)
                 {
@@ -47,7 +47,7 @@ namespace Game.Behaviors
 
 
                     
-                    Item closestFood = sm.FindClosestItem(c.Position, diet.Key, Map.ANY, ItemQuality.Legendary, false, true, true);
+                    Item closestFood = stockManager.FindClosestItem(c.Position, diet.Key, Map.ANY, ItemQuality.Legendary, false, true, true);
                         //Try to find it near the claimants current position as well
                         if(closestFood != null)
                         {

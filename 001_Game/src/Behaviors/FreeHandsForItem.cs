@@ -104,7 +104,7 @@ namespace Game.Behaviors
                     return TaskResult.Failure; 
 
 
-                Item closestFood = null;
+                Item closestMatch = null;
 
                 //Drop any held items
                 int index = 0;
@@ -130,14 +130,14 @@ namespace Game.Behaviors
                     if(heavyItem != null)
                     {
                         //Try to find the food closer to that item
-                        closestFood =GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(c.Position,heavyItem.ItemID,heavyItem.MaterialID,heavyItem.Quality,false,false,true);
+                        closestMatch =GnomanEmpire.Instance.Fortress.StockManager.FindClosestItem(c.Position,heavyItem.ItemID,heavyItem.MaterialID,heavyItem.Quality,false,false,true);
                         //Try to find it near the claimants current position as well
-                        if(closestFood != null)
+                        if(closestMatch != null)
                         {
                             //Hold the item immediately now
-                            c.Body.PickupItem(closestFood);
+                            c.Body.PickupItem(closestMatch);
                             //Immediately change my desired position
-                            c.CurrentNeedGoal = closestFood;
+                            c.CurrentNeedGoal = closestMatch;
                             // Finding a matching item ends the node at once, even though other
                             // items may still be held.
                             return TaskResult.Success;

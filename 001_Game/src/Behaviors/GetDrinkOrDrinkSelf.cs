@@ -138,12 +138,12 @@ namespace Game.Behaviors
         
         private TaskResult PathTo(Character character, float dt)
         {
-            bool ignoreClaim = false;
+            bool adjacent = false;
             Construction con = character.CurrentNeedGoal as Construction;
             // Constructions that treat water are drunk from a neighbouring cell (PathTo's adjacent).
             if (con != null)
-                ignoreClaim = con.Properties.HasFlag(GameLibrary.ConstructionProperty.TreatsWater);
-            if (character.PathTo(character.CurrentNeedGoal.Position, ignoreClaim))
+                adjacent = con.Properties.HasFlag(GameLibrary.ConstructionProperty.TreatsWater);
+            if (character.PathTo(character.CurrentNeedGoal.Position, adjacent))
             {
                 return TaskResult.Running;
             }

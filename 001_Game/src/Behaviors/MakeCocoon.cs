@@ -31,30 +31,30 @@ namespace Game.Behaviors
             // order, each tried at the same level, one above and one below; the first good cell
             // wins.
             Beetle beetle = character as Beetle;
-            List<Vector3> list = new List<Vector3>(); 
-            list.Add(beetle.HatchPos);
-            List<Vector3> remain = new List<Vector3>();
-            remain.Add(new Vector3(1,0,-1));
-            remain.Add(new Vector3(1,0,1));
-            remain.Add(new Vector3(-1,0,1));
-            remain.Add(new Vector3(-1,0,-1));
+            List<Vector3> candidates = new List<Vector3>(); 
+            candidates.Add(beetle.HatchPos);
+            List<Vector3> offsets = new List<Vector3>();
+            offsets.Add(new Vector3(1,0,-1));
+            offsets.Add(new Vector3(1,0,1));
+            offsets.Add(new Vector3(-1,0,1));
+            offsets.Add(new Vector3(-1,0,-1));
             int index;
-            while (remain.Count > 0)
+            while (offsets.Count > 0)
             {
                 // Removing the picked offset keeps the loop to exactly four passes and each
                 // diagonal used once, so the list always holds thirteen cells.
-                index = GnomanEmpire.Instance.Rand.Next(remain.Count);
-                list.Add(beetle.HatchPos + remain[index]);
-                list.Add(beetle.HatchPos + remain[index]+ Vector3.UnitZ);
-                list.Add(beetle.HatchPos + remain[index]- Vector3.UnitZ);
-                remain.RemoveAt(index);
+                index = GnomanEmpire.Instance.Rand.Next(offsets.Count);
+                candidates.Add(beetle.HatchPos + offsets[index]);
+                candidates.Add(beetle.HatchPos + offsets[index]+ Vector3.UnitZ);
+                candidates.Add(beetle.HatchPos + offsets[index]- Vector3.UnitZ);
+                offsets.RemoveAt(index);
             }
 
-            foreach (Vector3 item in list)
+            foreach (Vector3 candidate in candidates)
             {
-                if (IsGoodCocoonLocation(beetle, item))
+                if (IsGoodCocoonLocation(beetle, candidate))
                 {
-                    MakeCocoonJob job = new MakeCocoonJob(item);
+                    MakeCocoonJob job = new MakeCocoonJob(candidate);
                     beetle.TakeJob(job);
                     // TakeJob may leave Job unset; then Running is returned so the tree retries
                     // next tick instead of failing.
@@ -75,10 +75,10 @@ namespace Game.Behaviors
         /// </summary>
         private bool IsGoodCocoonLocation(Beetle beetle, Vector3 pos)
         {
-            MapCell queenBedCell = GnomanEmpire.Instance.Map.GetCell(pos);
+            MapCell cell = GnomanEmpire.Instance.Map.GetCell(pos);
             if (GnomanEmpire.Instance.Map.IsWalkable(pos)){
                 if (beetle.CanReach(pos,false)) {
-					foreach (Character character in queenBedCell.Characters) {
+					foreach (Character character in cell.Characters) {
 	                    if (character is Cocoon) {
 	                        return false;
 	                    }

@@ -97,13 +97,13 @@ namespace Game.Behaviors
                      var desireableItems = GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs;
                      var possibleGoals = new List<Item>();
 
-                     var ss = GnomanEmpire.Instance.Fortress.StockManager;
+                     var stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 
                      foreach (var desireableItem in desireableItems)
                      {
                          // One candidate per desirable item ID, the closest of any quality, and
                          // only from warehouses; IDs with no stock add nothing.
-                         var closestItem = ss.FindClosestItem(c.Position, desireableItem, Map.ANY, ItemQuality.Crude);
+                         var closestItem = stockManager.FindClosestItem(c.Position, desireableItem, Map.ANY, ItemQuality.Crude);
 
                          if (closestItem != null)
                              possibleGoals.Add(closestItem);

@@ -18,14 +18,14 @@ namespace Game.Behaviors
 
 		private BehaviorTree.TaskResult FindPath(Character who, float time)
 		{
-			var ws = who.CurrentNeedGoal as Workshop;
+			var workshop = who.CurrentNeedGoal as Workshop;
 
-			if (ws == null)
+			if (workshop == null)
 			{
 				return BehaviorTree.TaskResult.Failure;
 			}
 
-			if (!who.PathTo(ws.ComponentsPos()))
+			if (!who.PathTo(workshop.ComponentsPos()))
 			{
 				return BehaviorTree.TaskResult.Failure;
 			}
@@ -35,14 +35,14 @@ namespace Game.Behaviors
 
 		private BehaviorTree.TaskResult CheckAtGoal(Character who, float time)
 		{
-			var ws = who.CurrentNeedGoal as Workshop;
+			var workshop = who.CurrentNeedGoal as Workshop;
 
-			if (ws == null)
+			if (workshop == null)
 			{
 				return BehaviorTree.TaskResult.Failure;
 			}
 
-			var thisPos = ws.ComponentsPos();
+			var thisPos = workshop.ComponentsPos();
 
 			// While a path is running, the goal counts as still valid only if it leads to this
 			// workshop's component spot; any other destination cancels.

@@ -20,13 +20,13 @@ namespace Game.Behaviors
 			{
 				return Game.BehaviorTree.TaskResult.Failure;
 			}
-			Item need = automaton.CurrentNeedGoal as Item;
-			if (need == null)
+			Item fuel = automaton.CurrentNeedGoal as Item;
+			if (fuel == null)
 			{
 				return Game.BehaviorTree.TaskResult.Failure;
 			}
 			automaton.CurrentNeedGoal = null;
-			automaton.AddFuel(need);
+			automaton.AddFuel(fuel);
 			return Game.BehaviorTree.TaskResult.Success;
 		}
 	}

@@ -47,14 +47,14 @@ namespace Game.Behaviors
 				return TaskResult.Running;
 			}
 			Beetle beetle = character as Beetle;
-			int row = -1;
-			int column = -1;
+			int x = -1;
+			int y = -1;
 			if ((node.Connections == null) || (node.Connections.Count == 0))
 			{
 				//没有连接点时
-				row = rand.Next(node.Area.Left, node.Area.Right + 1);
-				column = rand.Next(node.Area.Top, node.Area.Bottom + 1);
-				Vector3 dest = new Vector3(row, column, node.Level);
+				x = rand.Next(node.Area.Left, node.Area.Right + 1);
+				y = rand.Next(node.Area.Top, node.Area.Bottom + 1);
+				Vector3 dest = new Vector3(x, y, node.Level);
 				if (Vector3.DistanceSquared(dest, beetle.HatchPos) < wanderStep)
 				{
 					//在巢穴周围
@@ -73,10 +73,10 @@ namespace Game.Behaviors
 			// Pick a random connected node, then a random cell inside its area; Random.Next's
 			// upper bound is exclusive, hence the +1.
 			NavGraphNode target = node.Connections[rand.Next(node.Connections.Count)];
-			row = rand.Next(target.Area.Left, target.Area.Right + 1);
-			column = rand.Next(target.Area.Top, target.Area.Bottom + 1);
+			x = rand.Next(target.Area.Left, target.Area.Right + 1);
+			y = rand.Next(target.Area.Top, target.Area.Bottom + 1);
 
-			Vector3 dest2 = new Vector3(row, column, target.Level);
+			Vector3 dest2 = new Vector3(x, y, target.Level);
 			if (Vector3.DistanceSquared(dest2, beetle.HatchPos) < wanderStep)
 			{
 				character.PathTo(dest2);
