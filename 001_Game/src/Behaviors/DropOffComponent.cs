@@ -16,10 +16,10 @@ namespace Game.Behaviors
         public DropOffComponent()
         {
             AddNode(new PathToDropOff());
-            AddNode(new BehaviorTree.Action<Character>(GetThere));          
+            AddNode(new BehaviorTree.Action<Character>(DropCarriedComponent));          
         }
 
-        private TaskResult GetThere(Character me, float time)
+        private TaskResult DropCarriedComponent(Character me, float time)
         {
             var nextComponent = me.Job.NextComponent();
             if (nextComponent == null)

@@ -33,7 +33,7 @@ namespace Game.Behaviors
             {
                 StockManager manager = GnomanEmpire.Instance.Fortress.StockManager;
                 ItemSettings itemSettings = GnomanEmpire.Instance.GameDefs.ItemSettings;
-                GameDefs def = GnomanEmpire.Instance.GameDefs;
+                GameDefs gameDefs = GnomanEmpire.Instance.GameDefs;
 
                 // Walks every slot from LeftHand to RightHand inclusive, which relies on
                 // those enum values lying next to each other.
@@ -42,7 +42,7 @@ namespace Game.Behaviors
                     List<Item> items = c.Body.HeldItemsInSlot(slot);
                     foreach (Item item in items)
                     {
-                        ItemDef itemDef = def.ItemDef(item.ItemID);
+                        ItemDef itemDef = gameDefs.ItemDef(item.ItemID);
                         // A null list means no container type holds this weapon's ammo, so the
                         // item is skipped.
                         List<string> names = itemSettings.ContainersByAmmoItemID(itemDef.WeaponDef.AmmoItemID);

@@ -15,14 +15,14 @@ namespace Game.Behaviors
             AddNode( new Action<Character>((c,dt) =>
                 {
                     //CurrentNeedGoal should be the tool by now
-                     Item i = c.CurrentNeedGoal as Item;
+                     Item tool = c.CurrentNeedGoal as Item;
 
-                     if(!c.PickupItem(i))
+                     if(!c.PickupItem(tool))
                      {
                          // A failed pickup releases the claim only if this worker holds it, so
                          // another worker's claim is left alone.
-                         if(i.ClaimedBy == c)
-                            i.Abandon();
+                         if(tool.ClaimedBy == c)
+                            tool.Abandon();
                      }
 
                      c.CurrentNeedGoal = null;

@@ -313,14 +313,14 @@ namespace Game.Behaviors
 				return TaskResult.Failure;
 			if (faction.TunnelEntrance.LinkedTunnel != null)
 			{
-				MapCell mcell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
+				MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
 				MapCell charcell = character.Cell();
 				// Fails only when both cells have nav nodes in different graphs; a missing node or
 				// cell is treated as reachable.
-				if (mcell != null && 
-					 mcell.NavGraphNode != null &&
+				if (tunnelCell != null && 
+					 tunnelCell.NavGraphNode != null &&
 					 charcell.NavGraphNode != null &&
-					 mcell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
+					 tunnelCell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
 					 return TaskResult.Failure;
 				return TaskResult.Success;
 			}
@@ -363,14 +363,14 @@ namespace Game.Behaviors
 			if (faction == null ||
 				 faction.TunnelEntrance == null)
 				return TaskResult.Failure;
-			MapCell mcell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
+			MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
 			MapCell charcell = character.Cell();
 			// This compares against the entrance cell, not the linked end, unlike
 			// EntranceCondition.
-			if (mcell != null && 
-				 mcell.NavGraphNode != null &&
+			if (tunnelCell != null && 
+				 tunnelCell.NavGraphNode != null &&
 				 charcell.NavGraphNode != null &&
-				 mcell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
+				 tunnelCell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
 				 return TaskResult.Failure;
 			return TaskResult.Success;
 		}

@@ -115,8 +115,8 @@ namespace Game.Behaviors
 			}
 
 			// Check if character needs an artificial limb removed
-			Item badSection = character.Body.NeedsArtificialLimbRemoved();
-			if(badSection != null)
+			Item limbToRemove = character.Body.NeedsArtificialLimbRemoved();
+			if(limbToRemove != null)
 			{
 				return TaskResult.Success;
 			}

@@ -16,11 +16,11 @@ namespace Game.Behaviors
             {
                 if(c.CurrentNeedGoal != null)
                 {
-                    Item i = c.CurrentNeedGoal as Item;
+                    Item tool = c.CurrentNeedGoal as Item;
 
-                    if(i != null)
+                    if(tool != null)
                     {
-                        if( i.ItemID == c.Job.ToolID )
+                        if( tool.ItemID == c.Job.ToolID )
                             return TaskResult.Success;
                     }
                 }
