@@ -54,7 +54,7 @@ namespace Game.Behaviors
 			AddNode(new Condition<Character>(HasValuable));
 			// An existing need goal counts as already found, so FindItem runs only when the raider
 			// has no target.
-			AddNode(new Condition<Character>(NoNeedGoal));
+			AddNode(new Condition<Character>(HasNeedGoal));
 			AddNode(new Action<Character>(FindItem));
 		}
 
@@ -72,7 +72,7 @@ namespace Game.Behaviors
 			return TaskResult.Failure;
 		}
 
-		private BehaviorTree.TaskResult NoNeedGoal(Character character, float dt)
+		private BehaviorTree.TaskResult HasNeedGoal(Character character, float dt)
 		{
 			if (character.CurrentNeedGoal == null)
 				return TaskResult.Failure;
@@ -82,8 +82,7 @@ namespace Game.Behaviors
 
 		private BehaviorTree.TaskResult FindItem(Character character, float dt)
 		{
-			var settings = GnomanEmpire.Instance.GameDefs.GoblinSettings;
-			List<string> validitems = settings.DesirableItemIDs;
+			List<string> validitems = GnomanEmpire.Instance.GameDefs.GoblinSettings.DesirableItemIDs;
 
 			var goods = new List<Item>();
 			StockManager manager = GnomanEmpire.Instance.Fortress.StockManager;
@@ -314,14 +313,14 @@ namespace Game.Behaviors
 				return TaskResult.Failure;
 			if (faction.TunnelEntrance.LinkedTunnel != null)
 			{
-				MapCell mcell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
+				MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
 				MapCell charcell = character.Cell();
 				// Fails only when both cells have nav nodes in different graphs; a missing node or
 				// cell is treated as reachable.
-				if (mcell != null && 
-					 mcell.NavGraphNode != null &&
+				if (tunnelCell != null && 
+					 tunnelCell.NavGraphNode != null &&
 					 charcell.NavGraphNode != null &&
-					 mcell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
+					 tunnelCell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
 					 return TaskResult.Failure;
 				return TaskResult.Success;
 			}
@@ -364,14 +363,14 @@ namespace Game.Behaviors
 			if (faction == null ||
 				 faction.TunnelEntrance == null)
 				return TaskResult.Failure;
-			MapCell mcell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
+			MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
 			MapCell charcell = character.Cell();
 			// This compares against the entrance cell, not the linked end, unlike
 			// EntranceCondition.
-			if (mcell != null && 
-				 mcell.NavGraphNode != null &&
+			if (tunnelCell != null && 
+				 tunnelCell.NavGraphNode != null &&
 				 charcell.NavGraphNode != null &&
-				 mcell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
+				 tunnelCell.NavGraphNode.NavGraphID != charcell.NavGraphNode.NavGraphID)
 				 return TaskResult.Failure;
 			return TaskResult.Success;
 		}

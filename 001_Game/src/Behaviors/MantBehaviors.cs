@@ -94,17 +94,16 @@ namespace Game.Behaviors
              AddNode(new BehaviorTree.Action<Character>((c, dt) =>
                  {
                      //find some goals
-                     var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-                     var desireableItems = tdefs.DesirableItemIDs;
+                     var desireableItems = GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs;
                      var possibleGoals = new List<Item>();
 
-                     var ss = GnomanEmpire.Instance.Fortress.StockManager;
+                     var stockManager = GnomanEmpire.Instance.Fortress.StockManager;
 
                      foreach (var desireableItem in desireableItems)
                      {
                          // One candidate per desirable item ID, the closest of any quality, and
                          // only from warehouses; IDs with no stock add nothing.
-                         var closestItem = ss.FindClosestItem(c.Position, desireableItem, Map.ANY, ItemQuality.Crude);
+                         var closestItem = stockManager.FindClosestItem(c.Position, desireableItem, Map.ANY, ItemQuality.Crude);
 
                          if (closestItem != null)
                              possibleGoals.Add(closestItem);
@@ -134,9 +133,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;
@@ -178,9 +175,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;
@@ -211,9 +206,7 @@ namespace Game.Behaviors
 
         private bool DesirableItem(string itemID)
         {
-            var tdefs = GnomanEmpire.Instance.GameDefs.MantSettings;
-
-            if (tdefs.DesirableItemIDs.Contains(itemID))
+            if (GnomanEmpire.Instance.GameDefs.MantSettings.DesirableItemIDs.Contains(itemID))
                 return true;
 
             return false;
