@@ -44,11 +44,9 @@ namespace GameLibrary
 			itemDef.Effects = new List<ItemEffect>();
 			List<SpriteDesc> spriteIDs = new List<SpriteDesc>();
 			List<SpriteDesc> heldSpriteIDs = new List<SpriteDesc>();
-			foreach (object obj in xmlNode.ChildNodes)
+			foreach (XmlNode childNode in xmlNode.ChildNodes)
 			{
-				XmlNode childNode = (XmlNode)obj;
-				string name;
-				switch (name = childNode.Name)
+				switch (childNode.Name)
 				{
 				case "ID":
 					itemDef.ID = childNode.InnerText;

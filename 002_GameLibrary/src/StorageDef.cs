@@ -44,11 +44,9 @@ namespace GameLibrary
 			// Replaces the group the constructor made, so parsing always starts from an empty
 			// group.
 			storageDef.AllowedItems = new ItemGroup();
-			foreach (object obj in xmlNode.ChildNodes)
+			foreach (XmlNode childNode in xmlNode.ChildNodes)
 			{
-				XmlNode childNode = (XmlNode)obj;
-				string name;
-				switch (name = childNode.Name)
+				switch (childNode.Name)
 				{
 				case "StorageID":
 					storageDef.StorageID = childNode.InnerText;

@@ -50,8 +50,7 @@ namespace Protection
 					}
 					else
 					{
-						string value = fullName.Substring(num, 16);
-						long token = long.Parse(value, System.Globalization.NumberStyles.HexNumber);
+						long token = long.Parse(fullName.Substring(num, 16), System.Globalization.NumberStyles.HexNumber);
 						// BitConverter returns the bytes in machine order. Reversing them on a
 						// little-endian machine restores the written order, so "0123456789abcdef"
 						// gives 01 23 45 … ef.
@@ -76,8 +75,7 @@ namespace Protection
 		/// </summary>
 		internal static byte[] Decode(sbyte tag, Stream input)
 		{
-			object syncRoot = ResourceDecoder.SyncRoot;
-			lock (syncRoot)
+			lock (ResourceDecoder.SyncRoot)
 			{
 				Stream stream = input;
 				MemoryStream memoryStream = null;
@@ -139,15 +137,15 @@ namespace Protection
 					// rest, from one byte up to a full block, goes to TransformFinalBlock, which
 					// removes the padding.
 					int position = (int)input.Position;
-					while ((long)(position + blockSize) < input.Length)
+					while (position + blockSize < input.Length)
 					{
 						input.Read(inputBlock, 0, blockSize);
 						int written = cryptoTransform.TransformBlock(inputBlock, 0, blockSize, outputBlock, 0);
 						ResourceDecoder.DecryptBuffer.Write(outputBlock, 0, written);
 						position += blockSize;
 					}
-					input.Read(inputBlock, 0, (int)(input.Length - (long)position));
-					byte[] finalBlock = cryptoTransform.TransformFinalBlock(inputBlock, 0, (int)(input.Length - (long)position));
+					input.Read(inputBlock, 0, (int)(input.Length - position));
+					byte[] finalBlock = cryptoTransform.TransformFinalBlock(inputBlock, 0, (int)(input.Length - position));
 					ResourceDecoder.DecryptBuffer.Write(finalBlock, 0, finalBlock.Length);
 					// The inflate step below reads from the decrypted buffer, rewound to its
 					// start, instead of the raw input.

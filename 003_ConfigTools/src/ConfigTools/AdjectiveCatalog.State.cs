@@ -42,8 +42,7 @@ namespace ConfigTools
             public bool MatchesSearch(PartOfSpeech candidate)
             {
                 // Plain equality on the word kind; a null search matches only a null candidate.
-                bool matches = candidate == search;
-                return matches;
+                return candidate == search;
             }
         }
         private sealed class CharMap
@@ -58,8 +57,7 @@ namespace ConfigTools
             {
                 // Throws KeyNotFoundException for a character with no entry, and
                 // NullReferenceException if map was never set.
-                string value = map[key];
-                return value;
+                return map[key];
             }
         }
         private sealed class FileListWorker

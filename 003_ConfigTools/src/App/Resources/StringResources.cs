@@ -29,8 +29,7 @@ namespace App.Resources
             get
             {
                 // A null culture means lookups use the current UI culture.
-                global::System.Globalization.CultureInfo culture = resourceCulture;
-                for (; ; ) return culture;
+                for (; ; ) return resourceCulture;
             }
             set
             {
