@@ -37,7 +37,7 @@ namespace ConfigTools
             }
         }
 
-        public bool LoadConfig(string arg)
+        public bool LoadConfig(string settingName)
         {
             string[] cfg = File.ReadAllLines(StringDecoder.Decode(""), Encoding.Default);
             try
@@ -47,7 +47,7 @@ namespace ConfigTools
                     if (!cnf.StartsWith(StringDecoder.Decode(":")))
                     {
                         string[] cmd = cnf.ToLower().Split('=');
-                        if (cmd[0].Trim().Equals(arg.ToLower()))
+                        if (cmd[0].Trim().Equals(settingName.ToLower()))
                         {
                             return Convert.ToBoolean(cmd[1].Trim());
                         }

@@ -23,8 +23,8 @@ namespace ConfigTools
 			string pattern = StringDecoder.Decode("");
 			string nounForm = string.Empty;
 			string key = string.Empty;
-			Dictionary<string, PartOfSpeech> dictionary = new Dictionary<string, PartOfSpeech>();
-			List<string> list = new List<string>();
+			Dictionary<string, PartOfSpeech> partByWord = new Dictionary<string, PartOfSpeech>();
+			List<string> outputWords = new List<string>();
 			words = words.Replace(StringDecoder.Decode("pūɧ̡"), StringDecoder.Decode(""));
 			string[] wordList = words.Split(new char[]
 			{
@@ -42,15 +42,15 @@ namespace ConfigTools
 						' '
 					});
 				}
-				foreach (string key2 in wordList)
+				foreach (string word in wordList)
 				{
-					if (key2.Equals(StringDecoder.Decode("")))
+					if (word.Equals(StringDecoder.Decode("")))
 					{
-						dictionary.Add(key, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(key, renderedRule.SpeechParts[partIndex]);
 					}
 					else
 					{
-						dictionary.Add(key2, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
 					}
 					partIndex++;
 				}
@@ -62,24 +62,24 @@ namespace ConfigTools
 				{
 					' '
 				});
-				foreach (string key3 in wordList)
+				foreach (string word in wordList)
 				{
-					dictionary.Add(key3, renderedRule.SpeechParts[partIndex]);
+					partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
 					partIndex++;
 				}
 				partIndex = 0;
 			}
-			foreach (string word in dictionary.Keys)
+			foreach (string word in partByWord.Keys)
 			{
 				try
 				{
-					switch (dictionary[word])
+					switch (partByWord[word])
 					{
 					case PartOfSpeech.Adjective:
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					case PartOfSpeech.Noun:
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveN:
 						nounForm = Nouns()[word.ToLower()][0];
@@ -92,32 +92,32 @@ namespace ConfigTools
 							nounForm = Nouns()[word.ToLower()][2];
 						}
 						gender = this.GetGrammaticalGender(nounForm);
-						list.Add(nounForm);
+						outputWords.Add(nounForm);
 						break;
 					case PartOfSpeech.Ladjective:
 						gender = this.GetGrammaticalGender(word);
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveA:
 						adjectiveIndex = partIndex;
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					case PartOfSpeech.LadjectiveV:
 						nounForm = Nouns()[word.ToLower()][2];
-						list.Add(nounForm);
+						outputWords.Add(nounForm);
 						break;
 					case PartOfSpeech.Verb:
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					case PartOfSpeech.ProperNoun:
 					case PartOfSpeech.FirstName:
 					case PartOfSpeech.LastName:
 					case PartOfSpeech.Nickname:
 					case PartOfSpeech.PlaceName:
-						list.Add(this.cyrillic_from_latin(word));
+						outputWords.Add(this.cyrillic_from_latin(word));
 						break;
 					default:
-						list.Add(word);
+						outputWords.Add(word);
 						break;
 					}
 					partIndex++;
@@ -130,35 +130,35 @@ namespace ConfigTools
 			{
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Noun))
 				{
-					list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][1];
+					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
 				}
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Adjective))
 				{
-					list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][3];
+					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][3];
 				}
 				if (renderedRule.SpeechParts.Contains(PartOfSpeech.LadjectiveN) || renderedRule.SpeechParts.Contains(PartOfSpeech.Ladjective))
 				{
 					switch (gender)
 					{
 					case 1:
-						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][1];
+						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
 						break;
 					case 2:
-						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
 						break;
 					case 3:
-						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
 						break;
 					default:
-						list[adjectiveIndex] = Adjectives()[list[adjectiveIndex].ToLower()][0];
+						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][0];
 						break;
 					}
 				}
 			}
 			words = string.Empty;
-			foreach (string str in list)
+			foreach (string outputWord in outputWords)
 			{
-				words = words + StringDecoder.Decode("!") + LanguageSettings.UppercaseFirst(str);
+				words = words + StringDecoder.Decode("!") + LanguageSettings.UppercaseFirst(outputWord);
 			}
 			return words.Trim();
 		}
@@ -179,10 +179,10 @@ namespace ConfigTools
 
 		public int GetGrammaticalGender(string word)
 		{
-			char[] array = word.ToCharArray();
-			char c = array[array.Length - 1];
+			char[] letters = word.ToCharArray();
+			char lastLetter = letters[letters.Length - 1];
 			int result;
-			switch (c)
+			switch (lastLetter)
 			{
 			case 'е':
 			case 'о':
@@ -285,17 +285,17 @@ namespace ConfigTools
 					return current;
 				}
 				string[] files = Directory.GetFiles(StringDecoder.Decode(""));
-				List<string> list = files.ToList<string>();
-				if (list.Count > 1)
+				List<string> tileSheets = files.ToList<string>();
+				if (tileSheets.Count > 1)
 				{
-					int index = list.IndexOf(GnomanEmpire.Instance.World.TileSheet.Replace(StringDecoder.Decode("."), StringDecoder.Decode("]")));
-					if (index < list.Count - 1)
+					int index = tileSheets.IndexOf(GnomanEmpire.Instance.World.TileSheet.Replace(StringDecoder.Decode("."), StringDecoder.Decode("]")));
+					if (index < tileSheets.Count - 1)
 					{
-						GnomanEmpire.Instance.World.TileSheet = list[index + 1].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
+						GnomanEmpire.Instance.World.TileSheet = tileSheets[index + 1].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
 					}
 					else
 					{
-						GnomanEmpire.Instance.World.TileSheet = list[0].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
+						GnomanEmpire.Instance.World.TileSheet = tileSheets[0].Replace(StringDecoder.Decode("]"), StringDecoder.Decode("."));
 					}
 				}
 				GnomanEmpire.Instance.Map.TileSet = new TileSet(GnomanEmpire.Instance.World.GetTilesheet(), new Vector2(32f, 16f));
@@ -328,10 +328,10 @@ namespace ConfigTools
 							if (Directory.Exists(directoryName))
 							{
 								DirectoryInfo directoryInfo = new DirectoryInfo(directoryName);
-								FileInfo[] files2 = directoryInfo.GetFiles();
-								for (int i = 0; i < files2.Length; i++)
+								FileInfo[] files = directoryInfo.GetFiles();
+								for (int i = 0; i < files.Length; i++)
 								{
-									FileInfo fileInfo = files2[i];
+									FileInfo fileInfo = files[i];
 									File.Delete(fileInfo.FullName);
 								}
 							}
@@ -375,19 +375,19 @@ namespace ConfigTools
 				{
 					return current;
 				}
-				string directoryName2 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				directoryName2 += StringDecoder.Decode("");
-				string text = GnomanEmpire.SaveFolderPath(null);
-				if (Directory.Exists(directoryName2))
+				string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+				directoryName += StringDecoder.Decode("");
+				string saveFolderPath = GnomanEmpire.SaveFolderPath(null);
+				if (Directory.Exists(directoryName))
 				{
 					FileListWorker worker = new FileListWorker();
 					worker.files = new List<string>();
-					DirectoryInfo directoryInfo2 = new DirectoryInfo(directoryName2);
-					FileInfo[] files3 = directoryInfo2.GetFiles();
-					for (int i = 0; i < files3.Length; i++)
+					DirectoryInfo directoryInfo = new DirectoryInfo(directoryName);
+					FileInfo[] files = directoryInfo.GetFiles();
+					for (int i = 0; i < files.Length; i++)
 					{
-						FileInfo fileInfo2 = files3[i];
-						worker.files.Add(Path.GetFileName(fileInfo2.FullName));
+						FileInfo fileInfo = files[i];
+						worker.files.Add(Path.GetFileName(fileInfo.FullName));
 					}
 					if (worker.files.Count > 0)
 					{
@@ -404,8 +404,8 @@ namespace ConfigTools
 						}
 						else
 						{
-							Thread thread2 = new Thread(new ThreadStart(worker.BeginLoadGame));
-							thread2.Start();
+							Thread thread = new Thread(new ThreadStart(worker.BeginLoadGame));
+							thread.Start();
 						}
 					}
 					else if (GnomanEmpire.Instance.IsSinglePlayer())
