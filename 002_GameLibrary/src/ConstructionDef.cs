@@ -90,11 +90,11 @@ namespace GameLibrary
 		/// </summary>
 		public static ConstructionDef ParseXML(XmlNode xmlNode)
 		{
-			ConstructionDef obj = new ConstructionDef();
+			ConstructionDef constructionDef = new ConstructionDef();
 
 			// Effects is always a list after parsing, even if empty, so EffectAmount can iterate
 			// it without a null check.
-			obj.Effects = new List<ItemEffect>();
+			constructionDef.Effects = new List<ItemEffect>();
 
 			List<SpriteDesc> workingSprites = new List<SpriteDesc>();
 
@@ -108,42 +108,42 @@ namespace GameLibrary
 				{
 					case Strings.ID:
 						{
-							obj.ID = node.InnerText;
+							constructionDef.ID = node.InnerText;
 							break;
 						}
 					case Strings.PREFIX:
 						{
-							obj.Prefix = node.InnerText;
+							constructionDef.Prefix = node.InnerText;
 							break;
 						}
 					case Strings.NAME:
 						{
-							obj.Name = node.InnerText;
+							constructionDef.Name = node.InnerText;
 							break;
 						}
 					case Strings.DESCRIPTION:
 						{
-							obj.Description = node.InnerText;
+							constructionDef.Description = node.InnerText;
 							break;
 						}
 					case Strings.TOOLTIP:
 						{
-							obj.ToolTip = node.InnerText;
+							constructionDef.ToolTip = node.InnerText;
 							break;
 						}
 					case Strings.GROUPNAME:
 						{
-							obj.GroupName = node.InnerText;
+							constructionDef.GroupName = node.InnerText;
 							break;
 						}
 					case Strings.PROPERTIES:
 						{
-							obj.Properties = ConstructionProperties.ParseXML(node);
+							constructionDef.Properties = ConstructionProperties.ParseXML(node);
 							break;
 						}
 					case Strings.EFFECT:
 						{
-							obj.Effects.Add(ItemEffect.ParseXML(node));
+							constructionDef.Effects.Add(ItemEffect.ParseXML(node));
 							break;
 						}
 					case Strings.VALUE:
@@ -153,7 +153,7 @@ namespace GameLibrary
 							// 0) rather than throwing.
 							if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result) == true)
 							{
-								obj.Value = result;
+								constructionDef.Value = result;
 							}
 							break;
 						}
@@ -166,11 +166,11 @@ namespace GameLibrary
 						{
 							// StateSprites stays null when no StateSprite tag is present, so
 							// callers must check for null.
-							if (obj.StateSprites == null)
+							if (constructionDef.StateSprites == null)
 							{
-								obj.StateSprites = new Dictionary<string, SpriteDesc[]>();
+								constructionDef.StateSprites = new Dictionary<string, SpriteDesc[]>();
 							}
-							ParseXMLHelper.StateSprite(node, obj.StateSprites);
+							ParseXMLHelper.StateSprite(node, constructionDef.StateSprites);
 							break;
 						}
 					case Strings.ANIMFRAME:
@@ -185,7 +185,7 @@ namespace GameLibrary
 							// anything else such as "1" leaves the field unchanged.
 							if (bool.TryParse(node.InnerText, out result) == true)
 							{
-								obj.Rotates = result;
+								constructionDef.Rotates = result;
 							}
 							break;
 						}
@@ -194,7 +194,7 @@ namespace GameLibrary
 							bool result;
 							if (bool.TryParse(node.InnerText, out result) == true)
 							{
-								obj.Destructible = result;
+								constructionDef.Destructible = result;
 							}
 							break;
 						}
@@ -203,7 +203,7 @@ namespace GameLibrary
 							float result;
 							if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result) == true)
 							{
-								obj.Thickness = result;
+								constructionDef.Thickness = result;
 							}
 							break;
 						}
@@ -212,7 +212,7 @@ namespace GameLibrary
 							bool result;
 							if (bool.TryParse(node.InnerText, out result) == true)
 							{
-								obj.BuildAdjacent = result;
+								constructionDef.BuildAdjacent = result;
 							}
 							break;
 						}
@@ -221,7 +221,7 @@ namespace GameLibrary
 							bool result;
 							if (bool.TryParse(node.InnerText, out result) == true)
 							{
-								obj.RequiresFloor = result;
+								constructionDef.RequiresFloor = result;
 							}
 							break;
 						}
@@ -230,13 +230,13 @@ namespace GameLibrary
 							bool result;
 							if (bool.TryParse(node.InnerText, out result) == true)
 							{
-								obj.RequiresSupportWall = result;
+								constructionDef.RequiresSupportWall = result;
 							}
 							break;
 						}
 					case Strings.BLUEPRINTID:
 						{
-							obj.BlueprintID = node.InnerText;
+							constructionDef.BlueprintID = node.InnerText;
 							break;
 						}
 					case Strings.COMPONENT:
@@ -249,11 +249,11 @@ namespace GameLibrary
 
 			// Arrays are always built, so SpriteIDs, Animation and Components are empty rather
 			// than null when their tags are absent.
-			obj.SpriteIDs = workingSprites.ToArray();
-			obj.Animation = workingAnimFrames.ToArray();
-			obj.Components = workingComponents.ToArray();
+			constructionDef.SpriteIDs = workingSprites.ToArray();
+			constructionDef.Animation = workingAnimFrames.ToArray();
+			constructionDef.Components = workingComponents.ToArray();
 
-			return obj;
+			return constructionDef;
 		}
 
 		/// <summary>

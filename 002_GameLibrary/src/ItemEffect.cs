@@ -21,7 +21,7 @@ namespace GameLibrary
         /// </summary>
         public static ItemEffect ParseXML(XmlNode xmlNode)
         {
-            ItemEffect obj = new ItemEffect();
+            ItemEffect itemEffect = new ItemEffect();
 
             foreach (XmlNode node in xmlNode)
             {
@@ -31,20 +31,20 @@ namespace GameLibrary
                         ItemEffectType effect;
                         if (Enum.TryParse<ItemEffectType>(node.InnerText, out effect))
                         {
-                            obj.Effect = effect;
+                            itemEffect.Effect = effect;
                         }
                         break;
                     case "Amount":
                         float amount;
                         if (float.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out amount))
                         {
-                            obj.Amount = amount;
+                            itemEffect.Amount = amount;
                         }
                         break;
                 }
             }
 
-            return obj;
+            return itemEffect;
         }
     }
 }

@@ -52,8 +52,8 @@ namespace GameLibrary
         /// </summary>
         public static ProfessionMenuSettings ParseXML(string path)
         {            
-            ProfessionMenuSettings stockMenus = new ProfessionMenuSettings();
-            stockMenus.MenuItems = new List<MenuItem>();
+            ProfessionMenuSettings professionMenus = new ProfessionMenuSettings();
+            professionMenus.MenuItems = new List<MenuItem>();
 
             XmlDocument xmlDoc = new XmlDocument();
             // With no resolver, external DTDs and entities are not fetched while loading.
@@ -64,14 +64,14 @@ namespace GameLibrary
                 switch (node.Name)
                 {
                     case "MenuItem":
-                        stockMenus.MenuItems.Add(MenuItem.ParseXML(node));
+                        professionMenus.MenuItems.Add(MenuItem.ParseXML(node));
                         break;
                 }
 
             }
 
 
-            return stockMenus;
+            return professionMenus;
         }
 
 
@@ -92,23 +92,23 @@ namespace GameLibrary
             /// </summary>
             public static MenuItem ParseXML(XmlNode xmlNode)
             {
-                MenuItem obj = new MenuItem();
-                obj.SkillIDs = new List<string>();
+                MenuItem menuItem = new MenuItem();
+                menuItem.SkillIDs = new List<string>();
 
                 foreach (XmlNode node in xmlNode.ChildNodes)
                 {
                     switch (node.Name)
                     {
                         case "Text":
-                            obj.Text = node.InnerText;
+                            menuItem.Text = node.InnerText;
                             break;
                         case "SkillID":
-                            obj.SkillIDs.Add(node.InnerText);
+                            menuItem.SkillIDs.Add(node.InnerText);
                             break;                        
                     }
                 }
 
-                return obj;
+                return menuItem;
             }
         }
 

@@ -188,26 +188,26 @@ namespace GameLibrary
             /// </summary>
             public static MenuItem ParseXML(XmlNode xmlNode)
             {
-                MenuItem obj = new MenuItem();
-                obj.Children = new List<StockMenuSettings.MenuItem>();
+                MenuItem menuItem = new MenuItem();
+                menuItem.Children = new List<StockMenuSettings.MenuItem>();
 
                 foreach (XmlNode node in xmlNode.ChildNodes)
                 {
                     switch (node.Name)
                     {                    
                         case "Text":
-                            obj.Text = node.InnerText;
+                            menuItem.Text = node.InnerText;
                             break;
                         case "MenuItem":
-                            obj.Children.Add(ParseXML(node));
+                            menuItem.Children.Add(ParseXML(node));
                             break;
                         case "ItemID":
-                            obj.ItemID = node.InnerText;
+                            menuItem.ItemID = node.InnerText;
                             break;
                     }
                 }
 
-                return obj;
+                return menuItem;
             }
         }
 
@@ -228,23 +228,23 @@ namespace GameLibrary
             /// </summary>
             public static TrackedItem ParseXML(XmlNode xmlNode)
             {
-                TrackedItem obj = new TrackedItem();
-                obj.TrackedItemIDs = new List<string>();
+                TrackedItem trackedItem = new TrackedItem();
+                trackedItem.TrackedItemIDs = new List<string>();
 
                 foreach (XmlNode node in xmlNode.ChildNodes)
                 {
                     switch (node.Name)
                     {
                         case "Name":
-                            obj.Name = node.InnerText;
+                            trackedItem.Name = node.InnerText;
                             break;
                         case "TrackedItemID":
-                            obj.TrackedItemIDs.Add(node.InnerText);
+                            trackedItem.TrackedItemIDs.Add(node.InnerText);
                             break;
                     }
                 }
 
-                return obj;
+                return trackedItem;
             }
         }
     }

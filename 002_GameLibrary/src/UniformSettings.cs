@@ -38,17 +38,17 @@ namespace GameLibrary
 
 		public static UniformSettings ParseXML(string path)
 		{
-			UniformSettings obj = new UniformSettings();
+			UniformSettings uniformSettings = new UniformSettings();
 
-			obj.DefaultUniforms = new List<Uniform>();
-			obj.MaterialGroups = new List<MaterialGroup>();
+			uniformSettings.DefaultUniforms = new List<Uniform>();
+			uniformSettings.MaterialGroups = new List<MaterialGroup>();
 
-			obj.Weapons = new List<string>();
-			obj.Shield = new List<string>();
-			obj.Armor = new List<string>();
+			uniformSettings.Weapons = new List<string>();
+			uniformSettings.Shield = new List<string>();
+			uniformSettings.Armor = new List<string>();
 
-			obj.Any1HWeapon = new List<List<string>>();
-			obj.Any2HWeapon = new List<List<string>>();
+			uniformSettings.Any1HWeapon = new List<List<string>>();
+			uniformSettings.Any2HWeapon = new List<List<string>>();
 
 			XmlDocument doc = new XmlDocument();
 			// A null resolver stops the document from fetching external DTDs or entities while
@@ -63,12 +63,12 @@ namespace GameLibrary
 				{
 					case Strings.DEFAULTUNIFORM:
 						{
-							obj.DefaultUniforms.Add(Uniform.ParseXML(node));
+							uniformSettings.DefaultUniforms.Add(Uniform.ParseXML(node));
 							break;
 						}
 					case Strings.MATERIALGROUP:
 						{
-							obj.MaterialGroups.Add(MaterialGroup.ParseXML(node));
+							uniformSettings.MaterialGroups.Add(MaterialGroup.ParseXML(node));
 							break;
 						}
 					// Weapon, Shield and Armor sections may repeat; their ItemID children are
@@ -79,7 +79,7 @@ namespace GameLibrary
 							{
 								if (n.Name == Strings.ITEMID)
 								{
-									obj.Weapons.Add(n.InnerText);
+									uniformSettings.Weapons.Add(n.InnerText);
 								}
 							}
 							break;
@@ -90,7 +90,7 @@ namespace GameLibrary
 							{
 								if (n.Name == Strings.ITEMID)
 								{
-									obj.Shield.Add(n.InnerText);
+									uniformSettings.Shield.Add(n.InnerText);
 								}
 							}
 							break;
@@ -101,7 +101,7 @@ namespace GameLibrary
 							{
 								if (n.Name == Strings.ITEMID)
 								{
-									obj.Armor.Add(n.InnerText);
+									uniformSettings.Armor.Add(n.InnerText);
 								}
 							}
 							break;
@@ -111,33 +111,33 @@ namespace GameLibrary
 							// Each Any1HWeapon section becomes its own inner list of MaterialID
 							// values, so the outer list keeps one entry per section, even an empty
 							// one.
-							List<string> list = new List<string>();
+							List<string> materialIDs = new List<string>();
 							foreach (XmlNode n in node.ChildNodes)
 							{
 								if (n.Name == Strings.MATERIALID)
 								{
-									list.Add(n.InnerText);
+									materialIDs.Add(n.InnerText);
 								}
 							}
-							obj.Any1HWeapon.Add(list);
+							uniformSettings.Any1HWeapon.Add(materialIDs);
 							break;
 						}
 					case Strings.ANY2HWEAPON:
 						{
-							List<string> list = new List<string>();
+							List<string> materialIDs = new List<string>();
 							foreach (XmlNode n in node.ChildNodes)
 							{
 								if (n.Name == Strings.MATERIALID)
 								{
-									list.Add(n.InnerText);
+									materialIDs.Add(n.InnerText);
 								}
 							}
-							obj.Any2HWeapon.Add(list);
+							uniformSettings.Any2HWeapon.Add(materialIDs);
 							break;
 						}
 				}
 			}
-			return obj;
+			return uniformSettings;
 		}
 
 		public sealed class Uniform
@@ -161,7 +161,7 @@ namespace GameLibrary
 			/// </summary>
 			public static Uniform ParseXML(XmlNode xmlNode)
 			{
-				Uniform obj = new Uniform();
+				Uniform uniform = new Uniform();
 
 				foreach (XmlNode node in xmlNode.ChildNodes)
 				{
@@ -169,52 +169,52 @@ namespace GameLibrary
 					{
 						case Strings.NAME:
 						{
-							obj.Name = node.InnerText;
+							uniform.Name = node.InnerText;
 							break;
 						}
 						case Strings.HEADITEMID:
 						{
-							obj.HeadItemID = node.InnerText;
+							uniform.HeadItemID = node.InnerText;
 							break;
 						}
 						case Strings.FOOTITEMID:
 						{
-							obj.FootItemID = node.InnerText;
+							uniform.FootItemID = node.InnerText;
 							break;
 						}
 						case Strings.BODYITEMID:
 						{
-							obj.BodyItemID = node.InnerText;
+							uniform.BodyItemID = node.InnerText;
 							break;
 						}
 						case Strings.ARMITEMID:
 						{
-							obj.ArmItemID = node.InnerText;
+							uniform.ArmItemID = node.InnerText;
 							break;
 						}
 						case Strings.LEGITEMID:
 						{
-							obj.LegItemID = node.InnerText;
+							uniform.LegItemID = node.InnerText;
 							break;
 						}
 						case Strings.GLOVEITEMID:
 						{
-							obj.GloveItemID = node.InnerText;
+							uniform.GloveItemID = node.InnerText;
 							break;
 						}
 						case Strings.LEFTITEMID:
 						{
-							obj.LeftHandItemID = node.InnerText;
+							uniform.LeftHandItemID = node.InnerText;
 							break;
 						}
 						case Strings.RIGHTITEMID:
 						{
-							obj.RightHandItemID = node.InnerText;
+							uniform.RightHandItemID = node.InnerText;
 							break;
 						}
 					}
 				}
-				return obj;
+				return uniform;
 			}
 		}
 
@@ -236,10 +236,10 @@ namespace GameLibrary
 			/// </summary>
 			public static MaterialGroup ParseXML(XmlNode xmlNode)
 			{
-				MaterialGroup obj = new MaterialGroup();
+				MaterialGroup materialGroup = new MaterialGroup();
 				
-				obj.OrderedMaterialIDs = new List<string>();
-				obj.ItemIDs = new List<string>();
+				materialGroup.OrderedMaterialIDs = new List<string>();
+				materialGroup.ItemIDs = new List<string>();
 
 				foreach (XmlNode node in xmlNode.ChildNodes)
 				{
@@ -247,17 +247,17 @@ namespace GameLibrary
 					{
 						case Strings.ORDEREDMATERIALID:
 							{
-								obj.OrderedMaterialIDs.Add(node.InnerText);
+								materialGroup.OrderedMaterialIDs.Add(node.InnerText);
 								break;
 							}
 						case Strings.ITEMID:
 							{
-								obj.ItemIDs.Add(node.InnerText);
+								materialGroup.ItemIDs.Add(node.InnerText);
 								break;
 							}
 					}
 				}
-				return obj;
+				return materialGroup;
 			}
 		}
 	}
