@@ -65,7 +65,7 @@ namespace GameLibrary
             // Replaces the field-initializer lists so each parse starts from fresh, empty lists.
             def.AdditionalEquipmentSlots = new List<EquipmentType>();
             def.FarmedItems = new List<FarmedAnimalItemDef>();
-            List<float> corpses = new List<float>();
+            List<float> corpseAngles = new List<float>();
 
             foreach (XmlNode childXmlNode in xmlNode.ChildNodes)
             {
@@ -92,7 +92,7 @@ namespace GameLibrary
                         {
                             float angle;
                             if (!float.TryParse(degree.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out angle)) continue;
-                            corpses.Add(angle);
+                            corpseAngles.Add(angle);
                         }
                         break;
                     case "AdditionalEquipmentSlot":
@@ -111,8 +111,8 @@ namespace GameLibrary
 
             // The default angles 0 and 90 are replaced only if at least one angle parsed, so an
             // empty or fully invalid list keeps the default.
-            if(corpses.Count > 0)
-                def.CorpseAngles = corpses;
+            if(corpseAngles.Count > 0)
+                def.CorpseAngles = corpseAngles;
 
             return def;
         }

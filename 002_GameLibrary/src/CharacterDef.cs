@@ -27,18 +27,18 @@ namespace GameLibrary
                 switch (current.Name)
                 {
                     case "Type":
-                        GenderType gt;
-                        if (!Enum.TryParse<GenderType>(current.InnerText, out gt))
+                        GenderType gender;
+                        if (!Enum.TryParse<GenderType>(current.InnerText, out gender))
                             continue;
-                        data.Gender = gt;
+                        data.Gender = gender;
                         break;
                     case "Name":
                         data.Name = current.InnerText;
                         break;
                     case "RandomWeight":
-                        float w;
-                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out w))
-                            data.RandomWeight = w;
+                        float randomWeight;
+                        if (float.TryParse(current.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out randomWeight))
+                            data.RandomWeight = randomWeight;
                         break;
                 }
             }
@@ -77,12 +77,12 @@ namespace GameLibrary
                 switch (current.Name)
                 {
                     case "Attribute":
-                        CharacterAttributeType ct;
+                        CharacterAttributeType attribute;
                         // A bad attribute name leaves Attribute at the enum's first value, so the
                         // definition may apply to the wrong attribute.
-                        if (!Enum.TryParse<CharacterAttributeType>(current.InnerText, out ct))
+                        if (!Enum.TryParse<CharacterAttributeType>(current.InnerText, out attribute))
                             continue;
-                        data.Attribute = ct;
+                        data.Attribute = attribute;
                         break;
                     case "Min":
                         int min;

@@ -138,9 +138,9 @@ namespace GameLibrary
                         // An empty Materials element still counts as found and registers an empty
                         // list for the type.
                         weightedMaterialIDsFound = true;
-                        foreach (XmlNode child2 in child.ChildNodes)
-                            if (child2.Name == "Material")
-                                weightedMaterialIDs.Add(WeightedMaterial.ParseXML(child2));
+                        foreach (XmlNode materialNode in child.ChildNodes)
+                            if (materialNode.Name == "Material")
+                                weightedMaterialIDs.Add(WeightedMaterial.ParseXML(materialNode));
                         break;
                 }
             }

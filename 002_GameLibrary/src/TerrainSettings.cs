@@ -434,8 +434,8 @@ namespace GameLibrary
         /// </summary>
         static void ParseTerrainSprites(XmlNode xmlNode, Dictionary<string, TerrainSprites> terrainSprites)
         {
-            string s = null;
-            TerrainSprites ts = null;
+            string materialID = null;
+            TerrainSprites sprites = null;
 
             foreach (XmlNode node in xmlNode.ChildNodes)
             {
@@ -444,10 +444,10 @@ namespace GameLibrary
                     // A repeated MaterialID or Sprites child overwrites the earlier one, so the
                     // last occurrence wins.
                     case "MaterialID":
-                        s = node.InnerText;
+                        materialID = node.InnerText;
                         break;
                     case "Sprites":
-                        ts = GameLibrary.TerrainSprites.ParseXML(node);
+                        sprites = GameLibrary.TerrainSprites.ParseXML(node);
                         break;
 
                     default:
@@ -455,11 +455,11 @@ namespace GameLibrary
                 }
             }
 
-            if (s != null && ts != null)
+            if (materialID != null && sprites != null)
             {
                 // Dictionary.Add throws ArgumentException if the same material ID appears in two
                 // TerrainSprites elements.
-                terrainSprites.Add(s, ts);
+                terrainSprites.Add(materialID, sprites);
             }
         }
     }

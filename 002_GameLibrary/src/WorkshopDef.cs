@@ -80,9 +80,9 @@ namespace GameLibrary
                             newCI.Difficulty = difficulty;
                         break;
                     case "DisallowAutoGen":
-                        bool automated = false;
-                        if (bool.TryParse(itemNode.InnerText, out automated))
-                            newCI.DisallowAutoGen = automated;
+                        bool disallowAutoGen = false;
+                        if (bool.TryParse(itemNode.InnerText, out disallowAutoGen))
+                            newCI.DisallowAutoGen = disallowAutoGen;
                         break;
                     case "BlueprintID":
                         newCI.BlueprintID = itemNode.InnerText;
@@ -408,9 +408,9 @@ namespace GameLibrary
                             workshopDef.CraftPosition = craftPosition;
                         break;
                     case "ComponentsPosition":
-                        Vector2 tempVect;
-                        if (ParseXMLHelper.Vector2(itemNode, out tempVect))
-                            workshopDef.ComponentsPosition = tempVect;
+                        Vector2 componentsPosition;
+                        if (ParseXMLHelper.Vector2(itemNode, out componentsPosition))
+                            workshopDef.ComponentsPosition = componentsPosition;
                         break;
                     case "StockPosition":
                         Vector2 stockPosition;

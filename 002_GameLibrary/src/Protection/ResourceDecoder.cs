@@ -14,10 +14,10 @@ namespace Protection
 		private static string GetAssemblyName(Assembly assembly)
 		{
 			string fullName = assembly.FullName;
-			int num = fullName.IndexOf(',');
-			if (num >= 0)
+			int commaIndex = fullName.IndexOf(',');
+			if (commaIndex >= 0)
 			{
-				fullName = fullName.Substring(0, num);
+				fullName = fullName.Substring(0, commaIndex);
 			}
 			return fullName;
 		}
@@ -32,25 +32,25 @@ namespace Protection
 			try
 			{
 				string fullName = assembly.FullName;
-				int num = fullName.IndexOf("PublicKeyToken=");
-				if (num < 0)
+				int tokenIndex = fullName.IndexOf("PublicKeyToken=");
+				if (tokenIndex < 0)
 				{
-					num = fullName.IndexOf("publickeytoken=");
+					tokenIndex = fullName.IndexOf("publickeytoken=");
 				}
-				if (num < 0)
+				if (tokenIndex < 0)
 				{
 					result = null;
 				}
 				else
 				{
-					num += 15;
-					if (fullName[num] == 'n' || fullName[num] == 'N')
+					tokenIndex += 15;
+					if (fullName[tokenIndex] == 'n' || fullName[tokenIndex] == 'N')
 					{
 						result = null;
 					}
 					else
 					{
-						long token = long.Parse(fullName.Substring(num, 16), System.Globalization.NumberStyles.HexNumber);
+						long token = long.Parse(fullName.Substring(tokenIndex, 16), System.Globalization.NumberStyles.HexNumber);
 						// BitConverter returns the bytes in machine order. Reversing them on a
 						// little-endian machine restores the written order, so "0123456789abcdef"
 						// gives 01 23 45 … ef.
