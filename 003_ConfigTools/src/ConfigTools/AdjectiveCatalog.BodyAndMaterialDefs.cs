@@ -50,22 +50,22 @@ namespace ConfigTools
 {StringDecoder.Decode(""),StringDecoder.Decode("")},{StringDecoder.Decode(""),StringDecoder.Decode("")},{StringDecoder.Decode(""),StringDecoder.Decode("")},
 {StringDecoder.Decode(""),StringDecoder.Decode("вԳعܿ")},{StringDecoder.Decode("tŶɲ͠"),StringDecoder.Decode("")}
 };
-                foreach (BodyPartDef wf in src)
+                foreach (BodyPartDef part in src)
                 {
-                    if (wf.Name != null)
+                    if (part.Name != null)
                     {
-                    if (Ruslat.ContainsKey(wf.Name))
-                        wf.Name = Ruslat[wf.Name];
-                    if (wf.ContainedParts.Count != 0)
-                        foreach (BodyPartDef ef in wf.ContainedParts)
+                    if (Ruslat.ContainsKey(part.Name))
+                        part.Name = Ruslat[part.Name];
+                    if (part.ContainedParts.Count != 0)
+                        foreach (BodyPartDef containedPart in part.ContainedParts)
                         {
-                            if (Ruslat.ContainsKey(ef.Name))
-                                ef.Name = Ruslat[ef.Name];
-                            if (ef.ContainedParts.Count != 0)
-                                foreach (BodyPartDef fe in ef.ContainedParts)
+                            if (Ruslat.ContainsKey(containedPart.Name))
+                                containedPart.Name = Ruslat[containedPart.Name];
+                            if (containedPart.ContainedParts.Count != 0)
+                                foreach (BodyPartDef innerPart in containedPart.ContainedParts)
                                 {
-                                    if (Ruslat.ContainsKey(fe.Name))
-                                        fe.Name = Ruslat[fe.Name];
+                                    if (Ruslat.ContainsKey(innerPart.Name))
+                                        innerPart.Name = Ruslat[innerPart.Name];
                                 }
                         }
                     }

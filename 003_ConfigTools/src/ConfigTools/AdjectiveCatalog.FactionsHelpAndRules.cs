@@ -15,12 +15,12 @@ namespace ConfigTools
 				factionsdefs.Add("Dwarf", new List<string>() { "Гномы", "Семь Подземелья королевство – родина жизни для многих гоблины и гномы." });
 				factionsdefs.Add("Goblin", new List<string>() { "Гоблины", "Гномы и гоблины два главных рас Семь Подземелья. В то время как состояние гоблины был друг власти, собственность создатель."});
 				factionsdefs.Add("Elf", new List<string>() { "Эльфы", "Эльфы король основал его Вест-Империя, Зараготical Эмпайр, с первоначального горстки колонистов люди. Кризис пришел когда колонисты доставлены из цивилизация привет сопротивление эльфы." });
-				foreach (FactionDef fac in orig)
+				foreach (FactionDef faction in orig)
 				{
-					if (factionsdefs.ContainsKey(fac.SubType))
+					if (factionsdefs.ContainsKey(faction.SubType))
 					{
-						fac.Description = factionsdefs[fac.SubType][1];
-						fac.SubType = factionsdefs[fac.SubType][0];
+						faction.Description = factionsdefs[faction.SubType][1];
+						faction.SubType = factionsdefs[faction.SubType][0];
 					}
 				}
 			}

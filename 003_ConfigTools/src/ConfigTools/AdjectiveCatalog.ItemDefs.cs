@@ -236,81 +236,81 @@ namespace ConfigTools
                 group_list.Add(StringDecoder.Decode(""), StringDecoder.Decode(""));
                 group_list.Add(StringDecoder.Decode(""), StringDecoder.Decode(""));
 
-                foreach (ItemDef id in defs)
+                foreach (ItemDef itemDef in defs)
                 {
                     try
                     {
-                        if (id.Name != null)
+                        if (itemDef.Name != null)
                         {
-                            if (id.Name.ToLower().Equals(StringDecoder.Decode("fŬɮ͵")))
+                            if (itemDef.Name.ToLower().Equals(StringDecoder.Decode("fŬɮ͵")))
                             {
-                                if (id.GroupName != null)
+                                if (itemDef.GroupName != null)
                                 {
-                                    if (id.GroupName.ToLower().Equals("записка"))
+                                    if (itemDef.GroupName.ToLower().Equals("записка"))
                                     {
-                                        id.GroupName = "Записка";
-                                        id.Name = StringDecoder.Decode("хՇظܼ<");
-                                        id.ObtainDescription = "Arcona";
+                                        itemDef.GroupName = "Записка";
+                                        itemDef.Name = StringDecoder.Decode("хՇظܼ<");
+                                        itemDef.ObtainDescription = "Arcona";
                                     }
                                 }
                                 else
                                 {
-                                    id.Name = StringDecoder.Decode("еԽع݃");
+                                    itemDef.Name = StringDecoder.Decode("еԽع݃");
                                 }
                             }
-                            if (namesAndDescriptions.ContainsKey(id.Name) == true)
+                            if (namesAndDescriptions.ContainsKey(itemDef.Name) == true)
                             {
-                                id.ObtainDescription = namesAndDescriptions[id.Name][1];
-                                id.Name = namesAndDescriptions[id.Name][0];
-                            }
-                        }
-                        if (id.Prefix != null)
-                        {
-                            if (prefixes.ContainsKey(id.Prefix))
-                            {
-                                id.Prefix = prefixes[id.Prefix];
+                                itemDef.ObtainDescription = namesAndDescriptions[itemDef.Name][1];
+                                itemDef.Name = namesAndDescriptions[itemDef.Name][0];
                             }
                         }
-                        if (id.GroupName != null)
+                        if (itemDef.Prefix != null)
                         {
-                            if (group_list.ContainsKey(id.GroupName))
+                            if (prefixes.ContainsKey(itemDef.Prefix))
                             {
-                                id.GroupName = group_list[id.GroupName];
-                                if (id.GroupName.Equals(StringDecoder.Decode("")))
+                                itemDef.Prefix = prefixes[itemDef.Prefix];
+                            }
+                        }
+                        if (itemDef.GroupName != null)
+                        {
+                            if (group_list.ContainsKey(itemDef.GroupName))
+                            {
+                                itemDef.GroupName = group_list[itemDef.GroupName];
+                                if (itemDef.GroupName.Equals(StringDecoder.Decode("")))
                                 {
-                                    id.ObtainDescription = StringDecoder.Decode("Легендарный удар подписи Армандица");
+                                    itemDef.ObtainDescription = StringDecoder.Decode("Легендарный удар подписи Армандица");
                                 }
-                                if (id.GroupName.Equals(StringDecoder.Decode("цԷؽܹM")))
+                                if (itemDef.GroupName.Equals(StringDecoder.Decode("цԷؽܹM")))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
-                                if (id.GroupName.Equals(""))
+                                if (itemDef.GroupName.Equals(""))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
-                                if (id.GroupName.Equals(""))
+                                if (itemDef.GroupName.Equals(""))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
-                                if (id.GroupName.Equals(StringDecoder.Decode("сՄـܸC")))
+                                if (itemDef.GroupName.Equals(StringDecoder.Decode("сՄـܸC")))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
-                                if (id.GroupName.Equals(StringDecoder.Decode("зՃغܰ")))
+                                if (itemDef.GroupName.Equals(StringDecoder.Decode("зՃغܰ")))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
-                                if (id.GroupName.Equals("iv_z"))
+                                if (itemDef.GroupName.Equals("iv_z"))
                                 {
-                                    id.ObtainDescription = "";
+                                    itemDef.ObtainDescription = "";
                                 }
                             }
                         }
-                        if (id.Description != null)
+                        if (itemDef.Description != null)
                         {
-                            if (desc_list.ContainsKey(id.Description))
+                            if (desc_list.ContainsKey(itemDef.Description))
                             {
-                                id.Description = desc_list[id.Description];
+                                itemDef.Description = desc_list[itemDef.Description];
                             }
                         }
                     }
