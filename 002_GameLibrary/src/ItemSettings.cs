@@ -67,22 +67,22 @@ namespace GameLibrary
       // Every collection is created up front, so a file that lacks a section still yields an empty
       // list or dictionary rather than null. CorpseItemID, LimbItemID and DefaultWeapon stay null
       // when their elements are absent.
-      ItemSettings d = new ItemSettings();
+      ItemSettings itemSettings = new ItemSettings();
 
-      d.TransportContainers = new List<string>();
-      d.WornEquipment = new List<WornEquipmentDef>();
-      d.Furniture = new List<string>();
-      d.Tools = new List<ToolSettings>();
-      d.Weapons = new List<string>();
-      d.Armor = new List<string>();
-      d.ItemIDToPileItemID = new Dictionary<string, string>();
-      d.ItemIDToStorageID = new Dictionary<string, string>();
-      d.MaterialTypeToItemID = new Dictionary<MaterialType, string>();
-      d.ItemIDToAmmoID = new Dictionary<string, string>();
-      d.AmmoContainersByAmmoItemID = new Dictionary<string, List<string>>();
-      d.ItemIDToArtificialLimbBodyPartID = new Dictionary<string, string>();
-      d.ArtificialLimbMaterialIDs = new List<string>();
-      d.BodyPartIDToItemID = new Dictionary<string, string>();
+      itemSettings.TransportContainers = new List<string>();
+      itemSettings.WornEquipment = new List<WornEquipmentDef>();
+      itemSettings.Furniture = new List<string>();
+      itemSettings.Tools = new List<ToolSettings>();
+      itemSettings.Weapons = new List<string>();
+      itemSettings.Armor = new List<string>();
+      itemSettings.ItemIDToPileItemID = new Dictionary<string, string>();
+      itemSettings.ItemIDToStorageID = new Dictionary<string, string>();
+      itemSettings.MaterialTypeToItemID = new Dictionary<MaterialType, string>();
+      itemSettings.ItemIDToAmmoID = new Dictionary<string, string>();
+      itemSettings.AmmoContainersByAmmoItemID = new Dictionary<string, List<string>>();
+      itemSettings.ItemIDToArtificialLimbBodyPartID = new Dictionary<string, string>();
+      itemSettings.ArtificialLimbMaterialIDs = new List<string>();
+      itemSettings.BodyPartIDToItemID = new Dictionary<string, string>();
 
       // parse XML
 
@@ -108,7 +108,7 @@ namespace GameLibrary
             if(childChildNode.Name == "ItemID")
             {
               // add to list
-              d.TransportContainers.Add(childChildNode.InnerText);
+              itemSettings.TransportContainers.Add(childChildNode.InnerText);
             }
           }
           break;
@@ -120,7 +120,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to list
-              d.WornEquipment.Add(WornEquipmentDef.ParseXML(childChildNode));
+              itemSettings.WornEquipment.Add(WornEquipmentDef.ParseXML(childChildNode));
             }
           }
           break;
@@ -132,7 +132,7 @@ namespace GameLibrary
             if(childChildNode.Name == "ItemID")
             {
               // add to list
-              d.Furniture.Add(childChildNode.InnerText);
+              itemSettings.Furniture.Add(childChildNode.InnerText);
             }
           }
           break;
@@ -144,7 +144,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Tool")
             {
               // add to list
-              d.Tools.Add(ToolSettings.ParseXML(childChildNode));
+              itemSettings.Tools.Add(ToolSettings.ParseXML(childChildNode));
             }
           }
           break;
@@ -156,7 +156,7 @@ namespace GameLibrary
             if(childChildNode.Name == "ItemID")
             {
               // add to list
-              d.Weapons.Add(childChildNode.InnerText);
+              itemSettings.Weapons.Add(childChildNode.InnerText);
             }
           }
           break;
@@ -168,7 +168,7 @@ namespace GameLibrary
             if(childChildNode.Name == "ItemID")
             {
               // add to list
-              d.Armor.Add(childChildNode.InnerText);
+              itemSettings.Armor.Add(childChildNode.InnerText);
             }
           }
           break;
@@ -182,7 +182,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to dict
-              ParseXMLHelper.StringStringDictionary(childChildNode, d.ItemIDToPileItemID);
+              ParseXMLHelper.StringStringDictionary(childChildNode, itemSettings.ItemIDToPileItemID);
             }
           }
           break;
@@ -194,7 +194,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to dict
-              ParseXMLHelper.StringStringDictionary(childChildNode, d.ItemIDToStorageID);
+              ParseXMLHelper.StringStringDictionary(childChildNode, itemSettings.ItemIDToStorageID);
             }
           }
           break;
@@ -206,7 +206,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to dict
-              MaterialTypeToItemIDDictionary(childChildNode, d.MaterialTypeToItemID);
+              MaterialTypeToItemIDDictionary(childChildNode, itemSettings.MaterialTypeToItemID);
             }
           }
           break;
@@ -218,7 +218,7 @@ namespace GameLibrary
 						if(childChildNode.Name == "Item")
 						{
 							// add to dict
-							ParseXMLHelper.StringStringDictionary(childChildNode, d.ItemIDToAmmoID);
+							ParseXMLHelper.StringStringDictionary(childChildNode, itemSettings.ItemIDToAmmoID);
 						}
 					}
 					break;
@@ -232,7 +232,7 @@ namespace GameLibrary
 							// The ammo item ID is read from the child named "MaterialType", and
 							// the container IDs from "Item" elements nested inside "ItemID". The
 							// data files must follow these element names exactly.
-							AmmoContainersByAmmoItemIDDictionary(childChildNode, d.AmmoContainersByAmmoItemID);
+							AmmoContainersByAmmoItemIDDictionary(childChildNode, itemSettings.AmmoContainersByAmmoItemID);
 						}
 					}
 					break;
@@ -245,7 +245,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to dict
-              ParseXMLHelper.StringStringDictionary(childChildNode, d.ItemIDToArtificialLimbBodyPartID);
+              ParseXMLHelper.StringStringDictionary(childChildNode, itemSettings.ItemIDToArtificialLimbBodyPartID);
             }
           }
           break;
@@ -258,7 +258,7 @@ namespace GameLibrary
             if(childChildNode.Name == "OrderedMaterialID")
             {
               // add
-              d.ArtificialLimbMaterialIDs.Add(childChildNode.InnerText);
+              itemSettings.ArtificialLimbMaterialIDs.Add(childChildNode.InnerText);
             }
           }
           break;
@@ -271,7 +271,7 @@ namespace GameLibrary
             if(childChildNode.Name == "Item")
             {
               // add to dict
-              ParseXMLHelper.StringStringDictionary(childChildNode, d.BodyPartIDToItemID);
+              ParseXMLHelper.StringStringDictionary(childChildNode, itemSettings.BodyPartIDToItemID);
             }
           }
           break;
@@ -279,13 +279,13 @@ namespace GameLibrary
         case "CorpseItemID":
           // InnerText is taken as is, with no trimming; surrounding whitespace in the XML becomes
           // part of the ID.
-          d.CorpseItemID = childNode.InnerText;
+          itemSettings.CorpseItemID = childNode.InnerText;
           break;
         case "LimbItemID":
-          d.LimbItemID = childNode.InnerText;
+          itemSettings.LimbItemID = childNode.InnerText;
           break;
         case "DefaultWeapon":
-          d.DefaultWeapon = WeaponDef.ParseXML(childNode);
+          itemSettings.DefaultWeapon = WeaponDef.ParseXML(childNode);
           break;
         // Unknown elements, comments and whitespace nodes are silently ignored, so a misspelled
         // section name leaves its collection empty with no error.
@@ -294,19 +294,19 @@ namespace GameLibrary
         }
       }
 
-      return d;
+      return itemSettings;
     } // ParseXML()
 
     // static MaterialTypeToItemIDDictionary
     private static void MaterialTypeToItemIDDictionary(XmlNode node, Dictionary<MaterialType, string> dict)
     {
-      // getID = false
+      // materialTypeFound = false
 
-      bool getID = false;
+      bool materialTypeFound = false;
 
-      // id
+      // materialType
 
-      MaterialType id = MaterialType.Air;
+      MaterialType materialType = MaterialType.Air;
 
       // itemID
 
@@ -323,10 +323,10 @@ namespace GameLibrary
         // bad value is skipped, not reported.
         case "MaterialType":
           // if parse successful
-          if(System.Enum.TryParse(child.InnerText, out id))
+          if(System.Enum.TryParse(child.InnerText, out materialType))
           {
-            // getID = true
-            getID = true;
+            // materialTypeFound = true
+            materialTypeFound = true;
           }
           break;
         case "ItemID":
@@ -336,11 +336,11 @@ namespace GameLibrary
         }
       }
 
-      // if getID and itemID != null
-      if(getID && itemID != null)
+      // if materialTypeFound and itemID != null
+      if(materialTypeFound && itemID != null)
       {
         // add to dict
-        dict.Add(id, itemID);
+        dict.Add(materialType, itemID);
       }
     } // MaterialTypeToItemIDDictionary()
 
