@@ -24,7 +24,7 @@ namespace GameLibrary
 		/// </summary>
 		public static AutomatonSettings ParseXML(string path)
 		{
-			var temp = new AutomatonSettings();
+			var automatonSettings = new AutomatonSettings();
 
 			XmlDocument xmlDocument = new XmlDocument();
 
@@ -35,27 +35,27 @@ namespace GameLibrary
 				switch (childNode.Name)
 				{
 					case "AutomatonItemID":
-						temp.AutomatonItemID = childNode.InnerText;
+						automatonSettings.AutomatonItemID = childNode.InnerText;
 						break;
 
 					case "CoreItemID":
-						temp.CoreItemID = childNode.InnerText;
+						automatonSettings.CoreItemID = childNode.InnerText;
 						break;
 					case "FuelItemID":
-						temp.FuelItemID = childNode.InnerText;
+						automatonSettings.FuelItemID = childNode.InnerText;
 						break;
 
 					case "FuelMaterialID":
-						temp.FuelMaterialID = childNode.InnerText;
+						automatonSettings.FuelMaterialID = childNode.InnerText;
 						break;
 
 					case "RepairWorkshopID":
-						temp.RepairWorkshopID = childNode.InnerText;
+						automatonSettings.RepairWorkshopID = childNode.InnerText;
 						break;
 				}
 			}
 
-			return temp;
+			return automatonSettings;
 		}
 	}
 }
