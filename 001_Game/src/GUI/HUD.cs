@@ -700,291 +700,244 @@ namespace Game.GUI
     /// </summary>
     public static void OnMine(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43400), (JobData)null, A.ConstantPool.GetInt32(43404) != 0, A.ConstantPool.GetInt32(43408) != 0, A.ConstantPool.GetInt32(43412) != 0, A.ConstantPool.GetInt32(43416) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43400), (JobData)null, A.ConstantPool.GetInt32(43404) != 0, A.ConstantPool.GetInt32(43408) != 0, A.ConstantPool.GetInt32(43412) != 0, A.ConstantPool.GetInt32(43416) != 0);
     }
 
     public static void OnMineStairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43420), (JobData)null, A.ConstantPool.GetInt32(43424) != 0, A.ConstantPool.GetInt32(43428) != 0, A.ConstantPool.GetInt32(43432) != 0, A.ConstantPool.GetInt32(43436) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43420), (JobData)null, A.ConstantPool.GetInt32(43424) != 0, A.ConstantPool.GetInt32(43428) != 0, A.ConstantPool.GetInt32(43432) != 0, A.ConstantPool.GetInt32(43436) != 0);
     }
 
     public static void OnMineRampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43440), (JobData)null, A.ConstantPool.GetInt32(43444) != 0, A.ConstantPool.GetInt32(43448) != 0, A.ConstantPool.GetInt32(43452) != 0, A.ConstantPool.GetInt32(43456) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43440), (JobData)null, A.ConstantPool.GetInt32(43444) != 0, A.ConstantPool.GetInt32(43448) != 0, A.ConstantPool.GetInt32(43452) != 0, A.ConstantPool.GetInt32(43456) != 0);
     }
 
     public static void OnDigFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43460), (JobData)null, A.ConstantPool.GetInt32(43464) != 0, A.ConstantPool.GetInt32(43468) != 0, A.ConstantPool.GetInt32(43472) != 0, A.ConstantPool.GetInt32(43476) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43460), (JobData)null, A.ConstantPool.GetInt32(43464) != 0, A.ConstantPool.GetInt32(43468) != 0, A.ConstantPool.GetInt32(43472) != 0, A.ConstantPool.GetInt32(43476) != 0);
     }
 
     public static void OnDigRampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // This handler uses the SetMouseAction overload without a JobData argument, unlike the
       // mining handlers above, which pass null explicitly.
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43480), A.ConstantPool.GetInt32(43484) != 0, A.ConstantPool.GetInt32(43488) != 0, A.ConstantPool.GetInt32(43492) != 0, A.ConstantPool.GetInt32(43496) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43480), A.ConstantPool.GetInt32(43484) != 0, A.ConstantPool.GetInt32(43488) != 0, A.ConstantPool.GetInt32(43492) != 0, A.ConstantPool.GetInt32(43496) != 0);
     }
 
     public static void OnDigStairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43500), A.ConstantPool.GetInt32(43504) != 0, A.ConstantPool.GetInt32(43508) != 0, A.ConstantPool.GetInt32(43512) != 0, A.ConstantPool.GetInt32(43516) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43500), A.ConstantPool.GetInt32(43504) != 0, A.ConstantPool.GetInt32(43508) != 0, A.ConstantPool.GetInt32(43512) != 0, A.ConstantPool.GetInt32(43516) != 0);
     }
 
     public static void OnRemoveFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43520), (JobData)null, A.ConstantPool.GetInt32(43524) != 0, A.ConstantPool.GetInt32(43528) != 0, A.ConstantPool.GetInt32(43532) != 0, A.ConstantPool.GetInt32(43536) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43520), (JobData)null, A.ConstantPool.GetInt32(43524) != 0, A.ConstantPool.GetInt32(43528) != 0, A.ConstantPool.GetInt32(43532) != 0, A.ConstantPool.GetInt32(43536) != 0);
     }
 
     public static void OnFlatten(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Uses the shorter overload with three flags instead of four.
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43540), A.ConstantPool.GetInt32(43544) != 0, A.ConstantPool.GetInt32(43548) != 0, A.ConstantPool.GetInt32(43552) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43540), A.ConstantPool.GetInt32(43544) != 0, A.ConstantPool.GetInt32(43548) != 0, A.ConstantPool.GetInt32(43552) != 0);
     }
 
     public static void OnFellTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43556), A.ConstantPool.GetInt32(43560) != 0, A.ConstantPool.GetInt32(43564) != 0, A.ConstantPool.GetInt32(43568) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43556), A.ConstantPool.GetInt32(43560) != 0, A.ConstantPool.GetInt32(43564) != 0, A.ConstantPool.GetInt32(43568) != 0);
     }
 
     public static void OnTakeClipping(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43572), A.ConstantPool.GetInt32(43576) != 0, A.ConstantPool.GetInt32(43580) != 0, A.ConstantPool.GetInt32(43584) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43572), A.ConstantPool.GetInt32(43576) != 0, A.ConstantPool.GetInt32(43580) != 0, A.ConstantPool.GetInt32(43584) != 0);
     }
 
     public static void OnPlantTree(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43588), A.ConstantPool.GetInt32(43592) != 0, A.ConstantPool.GetInt32(43596) != 0, A.ConstantPool.GetInt32(43600) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43588), A.ConstantPool.GetInt32(43592) != 0, A.ConstantPool.GetInt32(43596) != 0, A.ConstantPool.GetInt32(43600) != 0);
     }
 
     public static void OnStockpile(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43604), A.ConstantPool.GetInt32(43608) != 0, A.ConstantPool.GetInt32(43612) != 0, A.ConstantPool.GetInt32(43616) != 0, A.ConstantPool.GetInt32(43620) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43604), A.ConstantPool.GetInt32(43608) != 0, A.ConstantPool.GetInt32(43612) != 0, A.ConstantPool.GetInt32(43616) != 0, A.ConstantPool.GetInt32(43620) != 0);
     }
 
     public static void OnFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43624), A.ConstantPool.GetInt32(43628) != 0, A.ConstantPool.GetInt32(43632) != 0, A.ConstantPool.GetInt32(43636) != 0, A.ConstantPool.GetInt32(43640) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43624), A.ConstantPool.GetInt32(43628) != 0, A.ConstantPool.GetInt32(43632) != 0, A.ConstantPool.GetInt32(43636) != 0, A.ConstantPool.GetInt32(43640) != 0);
     }
 
     public static void OnUndergroundFarm(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43644), A.ConstantPool.GetInt32(43648) != 0, A.ConstantPool.GetInt32(43652) != 0, A.ConstantPool.GetInt32(43656) != 0, A.ConstantPool.GetInt32(43660) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43644), A.ConstantPool.GetInt32(43648) != 0, A.ConstantPool.GetInt32(43652) != 0, A.ConstantPool.GetInt32(43656) != 0, A.ConstantPool.GetInt32(43660) != 0);
     }
 
     public static void OnGrove(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43664), A.ConstantPool.GetInt32(43668) != 0, A.ConstantPool.GetInt32(43672) != 0, A.ConstantPool.GetInt32(43676) != 0, A.ConstantPool.GetInt32(43680) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43664), A.ConstantPool.GetInt32(43668) != 0, A.ConstantPool.GetInt32(43672) != 0, A.ConstantPool.GetInt32(43676) != 0, A.ConstantPool.GetInt32(43680) != 0);
     }
 
     public static void OnPasture(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43684), A.ConstantPool.GetInt32(43688) != 0, A.ConstantPool.GetInt32(43692) != 0, A.ConstantPool.GetInt32(43696) != 0, A.ConstantPool.GetInt32(43700) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43684), A.ConstantPool.GetInt32(43688) != 0, A.ConstantPool.GetInt32(43692) != 0, A.ConstantPool.GetInt32(43696) != 0, A.ConstantPool.GetInt32(43700) != 0);
     }
 
     public static void OnBedroom(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43704), A.ConstantPool.GetInt32(43708) != 0, A.ConstantPool.GetInt32(43712) != 0, A.ConstantPool.GetInt32(43716) != 0, A.ConstantPool.GetInt32(43720) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43704), A.ConstantPool.GetInt32(43708) != 0, A.ConstantPool.GetInt32(43712) != 0, A.ConstantPool.GetInt32(43716) != 0, A.ConstantPool.GetInt32(43720) != 0);
     }
 
     public static void OnDormitory(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43724), A.ConstantPool.GetInt32(43728) != 0, A.ConstantPool.GetInt32(43732) != 0, A.ConstantPool.GetInt32(43736) != 0, A.ConstantPool.GetInt32(43740) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43724), A.ConstantPool.GetInt32(43728) != 0, A.ConstantPool.GetInt32(43732) != 0, A.ConstantPool.GetInt32(43736) != 0, A.ConstantPool.GetInt32(43740) != 0);
     }
 
     public static void OnDiningRoom(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43744), A.ConstantPool.GetInt32(43748) != 0, A.ConstantPool.GetInt32(43752) != 0, A.ConstantPool.GetInt32(43756) != 0, A.ConstantPool.GetInt32(43760) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43744), A.ConstantPool.GetInt32(43748) != 0, A.ConstantPool.GetInt32(43752) != 0, A.ConstantPool.GetInt32(43756) != 0, A.ConstantPool.GetInt32(43760) != 0);
     }
 
     public static void OnHospital(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43764), A.ConstantPool.GetInt32(43768) != 0, A.ConstantPool.GetInt32(43772) != 0, A.ConstantPool.GetInt32(43776) != 0, A.ConstantPool.GetInt32(43780) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43764), A.ConstantPool.GetInt32(43768) != 0, A.ConstantPool.GetInt32(43772) != 0, A.ConstantPool.GetInt32(43776) != 0, A.ConstantPool.GetInt32(43780) != 0);
     }
 
     public static void OnForage(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43784), A.ConstantPool.GetInt32(43788) != 0, A.ConstantPool.GetInt32(43792) != 0, A.ConstantPool.GetInt32(43796) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43784), A.ConstantPool.GetInt32(43788) != 0, A.ConstantPool.GetInt32(43792) != 0, A.ConstantPool.GetInt32(43796) != 0);
     }
 
     public static void OnAttack(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43800), A.ConstantPool.GetInt32(43804) != 0, A.ConstantPool.GetInt32(43808) != 0, A.ConstantPool.GetInt32(43812) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43800), A.ConstantPool.GetInt32(43804) != 0, A.ConstantPool.GetInt32(43808) != 0, A.ConstantPool.GetInt32(43812) != 0);
     }
 
     public static void OnSquadStation(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43816), A.ConstantPool.GetInt32(43820) != 0, A.ConstantPool.GetInt32(43824) != 0, A.ConstantPool.GetInt32(43828) != 0, A.ConstantPool.GetInt32(43832) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43816), A.ConstantPool.GetInt32(43820) != 0, A.ConstantPool.GetInt32(43824) != 0, A.ConstantPool.GetInt32(43828) != 0, A.ConstantPool.GetInt32(43832) != 0);
     }
 
     public static void OnPatrolRoute(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43836), A.ConstantPool.GetInt32(43840) != 0, A.ConstantPool.GetInt32(43844) != 0, A.ConstantPool.GetInt32(43848) != 0, A.ConstantPool.GetInt32(43852) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43836), A.ConstantPool.GetInt32(43840) != 0, A.ConstantPool.GetInt32(43844) != 0, A.ConstantPool.GetInt32(43848) != 0, A.ConstantPool.GetInt32(43852) != 0);
     }
 
     public static void OnDeconstruct(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43856), A.ConstantPool.GetInt32(43860) != 0, A.ConstantPool.GetInt32(43864) != 0, A.ConstantPool.GetInt32(43868) != 0, A.ConstantPool.GetInt32(43872) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43856), A.ConstantPool.GetInt32(43860) != 0, A.ConstantPool.GetInt32(43864) != 0, A.ConstantPool.GetInt32(43868) != 0, A.ConstantPool.GetInt32(43872) != 0);
     }
 
     public static void OnRemoveDesignation(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43876), A.ConstantPool.GetInt32(43880) != 0, A.ConstantPool.GetInt32(43884) != 0, A.ConstantPool.GetInt32(43888) != 0, A.ConstantPool.GetInt32(43892) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43876), A.ConstantPool.GetInt32(43880) != 0, A.ConstantPool.GetInt32(43884) != 0, A.ConstantPool.GetInt32(43888) != 0, A.ConstantPool.GetInt32(43892) != 0);
     }
 
     public static void OnCancelJob(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43896), A.ConstantPool.GetInt32(43900) != 0, A.ConstantPool.GetInt32(43904) != 0, A.ConstantPool.GetInt32(43908) != 0, A.ConstantPool.GetInt32(43912) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43896), A.ConstantPool.GetInt32(43900) != 0, A.ConstantPool.GetInt32(43904) != 0, A.ConstantPool.GetInt32(43908) != 0, A.ConstantPool.GetInt32(43912) != 0);
     }
 
     public static void OnClearTile(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43916), A.ConstantPool.GetInt32(43920) != 0, A.ConstantPool.GetInt32(43924) != 0, A.ConstantPool.GetInt32(43928) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43916), A.ConstantPool.GetInt32(43920) != 0, A.ConstantPool.GetInt32(43924) != 0, A.ConstantPool.GetInt32(43928) != 0);
     }
 
     public static void OnSpawnLiquid(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43932), A.ConstantPool.GetInt32(43936) != 0, A.ConstantPool.GetInt32(43940) != 0, A.ConstantPool.GetInt32(43944) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43932), A.ConstantPool.GetInt32(43936) != 0, A.ConstantPool.GetInt32(43940) != 0, A.ConstantPool.GetInt32(43944) != 0);
     }
 
     public static void OnBuild_Wall(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Build handlers pass null JobData, so no job data is given with the mouse action they set.
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43948), (JobData)null, A.ConstantPool.GetInt32(43952) != 0, A.ConstantPool.GetInt32(43956) != 0, A.ConstantPool.GetInt32(43960) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43948), (JobData)null, A.ConstantPool.GetInt32(43952) != 0, A.ConstantPool.GetInt32(43956) != 0, A.ConstantPool.GetInt32(43960) != 0);
     }
 
     public static void OnReplaceWall(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43964), (JobData)null, A.ConstantPool.GetInt32(43968) != 0, A.ConstantPool.GetInt32(43972) != 0, A.ConstantPool.GetInt32(43976) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43964), (JobData)null, A.ConstantPool.GetInt32(43968) != 0, A.ConstantPool.GetInt32(43972) != 0, A.ConstantPool.GetInt32(43976) != 0);
     }
 
     public static void OnFillHole(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43980), (JobData)null, A.ConstantPool.GetInt32(43984) != 0, A.ConstantPool.GetInt32(43988) != 0, A.ConstantPool.GetInt32(43992) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43980), (JobData)null, A.ConstantPool.GetInt32(43984) != 0, A.ConstantPool.GetInt32(43988) != 0, A.ConstantPool.GetInt32(43992) != 0);
     }
 
     public static void OnBuild_Floor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43996), (JobData)null, A.ConstantPool.GetInt32(44000) != 0, A.ConstantPool.GetInt32(44004) != 0, A.ConstantPool.GetInt32(44008) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(43996), (JobData)null, A.ConstantPool.GetInt32(44000) != 0, A.ConstantPool.GetInt32(44004) != 0, A.ConstantPool.GetInt32(44008) != 0);
     }
 
     public static void OnReplaceFloor(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Unlike the other build handlers, replacing a floor passes four flags after the null
       // JobData.
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44012), (JobData)null, A.ConstantPool.GetInt32(44016) != 0, A.ConstantPool.GetInt32(44020) != 0, A.ConstantPool.GetInt32(44024) != 0, A.ConstantPool.GetInt32(44028) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44012), (JobData)null, A.ConstantPool.GetInt32(44016) != 0, A.ConstantPool.GetInt32(44020) != 0, A.ConstantPool.GetInt32(44024) != 0, A.ConstantPool.GetInt32(44028) != 0);
     }
 
     public static void OnBuild_StairsUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44032), (JobData)null, A.ConstantPool.GetInt32(44036) != 0, A.ConstantPool.GetInt32(44040) != 0, A.ConstantPool.GetInt32(44044) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44032), (JobData)null, A.ConstantPool.GetInt32(44036) != 0, A.ConstantPool.GetInt32(44040) != 0, A.ConstantPool.GetInt32(44044) != 0);
     }
 
     public static void OnBuild_StairsDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44048), (JobData)null, A.ConstantPool.GetInt32(44052) != 0, A.ConstantPool.GetInt32(44056) != 0, A.ConstantPool.GetInt32(44060) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44048), (JobData)null, A.ConstantPool.GetInt32(44052) != 0, A.ConstantPool.GetInt32(44056) != 0, A.ConstantPool.GetInt32(44060) != 0);
     }
 
     public static void OnBuild_Scaffolding(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44064), (JobData)null, A.ConstantPool.GetInt32(44068) != 0, A.ConstantPool.GetInt32(44072) != 0, A.ConstantPool.GetInt32(44076) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44064), (JobData)null, A.ConstantPool.GetInt32(44068) != 0, A.ConstantPool.GetInt32(44072) != 0, A.ConstantPool.GetInt32(44076) != 0);
     }
 
     public static void OnBuild_InclineUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44080), (JobData)null, A.ConstantPool.GetInt32(44084) != 0, A.ConstantPool.GetInt32(44088) != 0, A.ConstantPool.GetInt32(44092) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44080), (JobData)null, A.ConstantPool.GetInt32(44084) != 0, A.ConstantPool.GetInt32(44088) != 0, A.ConstantPool.GetInt32(44092) != 0);
     }
 
     public static void OnBuild_InclineDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44096), (JobData)null, A.ConstantPool.GetInt32(44100) != 0, A.ConstantPool.GetInt32(44104) != 0, A.ConstantPool.GetInt32(44108) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44096), (JobData)null, A.ConstantPool.GetInt32(44100) != 0, A.ConstantPool.GetInt32(44104) != 0, A.ConstantPool.GetInt32(44108) != 0);
     }
 
     public static void OnBuild_RampUp(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44112), (JobData)null, A.ConstantPool.GetInt32(44116) != 0, A.ConstantPool.GetInt32(44120) != 0, A.ConstantPool.GetInt32(44124) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44112), (JobData)null, A.ConstantPool.GetInt32(44116) != 0, A.ConstantPool.GetInt32(44120) != 0, A.ConstantPool.GetInt32(44124) != 0);
     }
 
     public static void OnBuild_RampDown(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44128), (JobData)null, A.ConstantPool.GetInt32(44132) != 0, A.ConstantPool.GetInt32(44136) != 0, A.ConstantPool.GetInt32(44140) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44128), (JobData)null, A.ConstantPool.GetInt32(44132) != 0, A.ConstantPool.GetInt32(44136) != 0, A.ConstantPool.GetInt32(44140) != 0);
     }
 
     public static void OnBuild_Door(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
       // Door and well placement use the overload without JobData.
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44144), A.ConstantPool.GetInt32(44148) != 0, A.ConstantPool.GetInt32(44152) != 0, A.ConstantPool.GetInt32(44156) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44144), A.ConstantPool.GetInt32(44148) != 0, A.ConstantPool.GetInt32(44152) != 0, A.ConstantPool.GetInt32(44156) != 0);
     }
 
     public static void OnBuild_Furniture(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44160), (JobData)null, A.ConstantPool.GetInt32(44164) != 0, A.ConstantPool.GetInt32(44168) != 0, A.ConstantPool.GetInt32(44172) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44160), (JobData)null, A.ConstantPool.GetInt32(44164) != 0, A.ConstantPool.GetInt32(44168) != 0, A.ConstantPool.GetInt32(44172) != 0);
     }
 
     public static void OnBuild_Well(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44176), A.ConstantPool.GetInt32(44180) != 0, A.ConstantPool.GetInt32(44184) != 0, A.ConstantPool.GetInt32(44188) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44176), A.ConstantPool.GetInt32(44180) != 0, A.ConstantPool.GetInt32(44184) != 0, A.ConstantPool.GetInt32(44188) != 0);
     }
 
     public static void OnBuild_Containers(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44192), (JobData)null, A.ConstantPool.GetInt32(44196) != 0, A.ConstantPool.GetInt32(44200) != 0, A.ConstantPool.GetInt32(44204) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44192), (JobData)null, A.ConstantPool.GetInt32(44196) != 0, A.ConstantPool.GetInt32(44200) != 0, A.ConstantPool.GetInt32(44204) != 0);
     }
 
     public static void OnBuild_Workshops(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44208), (JobData)null, A.ConstantPool.GetInt32(44212) != 0, A.ConstantPool.GetInt32(44216) != 0, A.ConstantPool.GetInt32(44220) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44208), (JobData)null, A.ConstantPool.GetInt32(44212) != 0, A.ConstantPool.GetInt32(44216) != 0, A.ConstantPool.GetInt32(44220) != 0);
     }
 
     public static void OnBuild_Mechanisms(object sender, Game.GUI.Controls.EventArgs eventArgs)
     {
-      TileSelectionManager a = GnomanEmpire.Instance.Region.TileSelectionManager;
-      a.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44224), (JobData)null, A.ConstantPool.GetInt32(44228) != 0, A.ConstantPool.GetInt32(44232) != 0, A.ConstantPool.GetInt32(44236) != 0);
+      GnomanEmpire.Instance.Region.TileSelectionManager.SetMouseAction((GameLibrary.JobType)A.ConstantPool.GetInt32(44224), (JobData)null, A.ConstantPool.GetInt32(44228) != 0, A.ConstantPool.GetInt32(44232) != 0, A.ConstantPool.GetInt32(44236) != 0);
     }
 
     private void OnPauseClick(object sender, Game.GUI.Controls.EventArgs e)
