@@ -1573,9 +1573,9 @@ namespace Game.GUI
                         components.Count > 0) {
                          
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildWallFloorJob buildWallFloorComponents = new BuildWallFloorJob(vec, m_StoredJobData as BuildConstructionJobData);
-                        buildWallFloorComponents.AddComponents(components);
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(buildWallFloorComponents);
+                        BuildWallFloorJob wallFloorJob = new BuildWallFloorJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        wallFloorJob.AddComponents(components);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(wallFloorJob);
                     }
                     break;
                 }
@@ -1585,11 +1585,11 @@ namespace Game.GUI
                         components.Count > 0) {
 
                             m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                            FillHoleJob holecomponents = new FillHoleJob(vec, m_StoredJobData as BuildConstructionJobData);
+                            FillHoleJob fillHoleJob = new FillHoleJob(vec, m_StoredJobData as BuildConstructionJobData);
                             foreach (JobComponent component in components) {
-                                holecomponents.RequiredComponents.Add(component);
+                                fillHoleJob.RequiredComponents.Add(component);
                             }
-                            GnomanEmpire.Instance.Fortress.JobBoard.AddJob(holecomponents);
+                            GnomanEmpire.Instance.Fortress.JobBoard.AddJob(fillHoleJob);
                         }
                         break;
                 }
@@ -1600,11 +1600,11 @@ namespace Game.GUI
                         components.Count > 0) {
 
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildFloorJob floorcomponents = new BuildFloorJob(vec, m_StoredJobData as BuildConstructionJobData, true);
+                        BuildFloorJob floorJob = new BuildFloorJob(vec, m_StoredJobData as BuildConstructionJobData, true);
                         foreach (JobComponent iNeed in components) {
-                            floorcomponents.RequiredComponents.Add(iNeed);
+                            floorJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(floorcomponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(floorJob);
                     }
                     break;
                 }
@@ -1615,9 +1615,9 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildFloorStairsUpJob stairscomponents = new BuildFloorStairsUpJob(vec, m_StoredJobData as BuildConstructionJobData);
-                        stairscomponents.AddComponents(components);
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(stairscomponents);
+                        BuildFloorStairsUpJob stairsUpJob = new BuildFloorStairsUpJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        stairsUpJob.AddComponents(components);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(stairsUpJob);
                     }
                     break;
                 }
@@ -1627,11 +1627,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildStairsDownJob downstairscomponents = new BuildStairsDownJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildStairsDownJob stairsDownJob = new BuildStairsDownJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            downstairscomponents.RequiredComponents.Add(iNeed);
+                            stairsDownJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(downstairscomponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(stairsDownJob);
                     }
                     break;
                 }
@@ -1642,11 +1642,11 @@ namespace Game.GUI
                         components.Count > 0) {
                         
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildScaffoldingJob ladders = new BuildScaffoldingJob(vec, m_StoredJobData as BuildConstructionJobData, true);
+                        BuildScaffoldingJob scaffoldingJob = new BuildScaffoldingJob(vec, m_StoredJobData as BuildConstructionJobData, true);
                         foreach (JobComponent iNeed in components) {
-                            ladders.RequiredComponents.Add(iNeed);
+                            scaffoldingJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(ladders);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(scaffoldingJob);
                     }
                     break;
                 }
@@ -1683,11 +1683,11 @@ namespace Game.GUI
                 {
                     if (components != null &&
                         components.Count > 0) {
-                        BuildDoorJob doorComponents = new BuildDoorJob(vec, m_StoredSubtype);
+                        BuildDoorJob doorJob = new BuildDoorJob(vec, m_StoredSubtype);
                         foreach (JobComponent iNeed in components) {
-                            doorComponents.RequiredComponents.Add(iNeed);
+                            doorJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(doorComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(doorJob);
                     }
                     break;
                 }
@@ -1697,11 +1697,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildTroughJob troughComponents = new BuildTroughJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildTroughJob troughJob = new BuildTroughJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            troughComponents.RequiredComponents.Add(iNeed);
+                            troughJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(troughComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(troughJob);
                     }
                     break;
                 }
@@ -1711,11 +1711,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildWellJob wellComponents = new BuildWellJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildWellJob wellJob = new BuildWellJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            wellComponents.RequiredComponents.Add(iNeed);
+                            wellJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(wellComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(wellJob);
                     }
                     break;
                 }
@@ -1727,11 +1727,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildConstructionJob constructionComponents = new BuildConstructionJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildConstructionJob constructionJob = new BuildConstructionJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            constructionComponents.RequiredComponents.Add(iNeed);
+                            constructionJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionJob);
                     }
                     break;
                 }
@@ -1741,11 +1741,11 @@ namespace Game.GUI
                     if (components != null &&
                         components.Count > 0) {
                         m_StoredJobData = new BuildConstructionJobData(m_StoredSubtype, m_StoredOrientation);
-                        BuildConstructionJob constructionComponents = new BuildConstructionJob(vec, m_StoredJobData as BuildConstructionJobData);
+                        BuildConstructionJob constructionJob = new BuildConstructionJob(vec, m_StoredJobData as BuildConstructionJobData);
                         foreach (JobComponent iNeed in components) {
-                            constructionComponents.RequiredComponents.Add(iNeed);
+                            constructionJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionJob);
                     }
                     break;
                 }
@@ -1757,11 +1757,11 @@ namespace Game.GUI
                         // The mechanism ID comes from the previous stored data, which must already
                         // be a BuildMechanismJobData set through SetMouseAction.
                         m_StoredJobData = new BuildMechanismJobData((m_StoredJobData as BuildMechanismJobData).MechanismID, m_StoredOrientation);
-                        BuildMechanismJob constructionComponents = new BuildMechanismJob(vec, m_StoredJobData as BuildMechanismJobData);
+                        BuildMechanismJob mechanismJob = new BuildMechanismJob(vec, m_StoredJobData as BuildMechanismJobData);
                         foreach (JobComponent iNeed in components) {
-                            constructionComponents.RequiredComponents.Add(iNeed);
+                            mechanismJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(mechanismJob);
                     }
                     break;
                 }
@@ -1774,14 +1774,14 @@ namespace Game.GUI
                         BuildWorkshopJobData jobdata = m_StoredJobData as BuildWorkshopJobData;
                         // A fresh data object takes the current rotation, while the stored
                         // workshop data keeps its original one.
-                        BuildWorkshopJob constructionComponents = new BuildWorkshopJob(vec, 
+                        BuildWorkshopJob workshopJob = new BuildWorkshopJob(vec, 
                                                                                        new BuildWorkshopJobData(
                                                                                             jobdata.WorkshopID, 
                                                                                             m_StoredOrientation));
                         foreach (JobComponent iNeed in components) {
-                            constructionComponents.RequiredComponents.Add(iNeed);
+                            workshopJob.RequiredComponents.Add(iNeed);
                         }
-                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(constructionComponents);
+                        GnomanEmpire.Instance.Fortress.JobBoard.AddJob(workshopJob);
                     }
                     break;
                 }
