@@ -78,6 +78,35 @@ namespace Tests
         }
 
         /// <summary>
+        /// A squad member with no uniform, in its position or profession, retreating for arrows it
+        /// claimed while holding a crossbow finds no ammo to fetch instead of failing the tick.
+        /// </summary>
+        [Fact]
+        public void ASquadMemberWithNoUniformRetreatingForAmmoFindsNone()
+        {
+            GameDefs defs = GameStart.Game.GameDefs;
+            GnomeWorkTests.MakeFortress();
+            var line = new Formation("Line");
+            line.Positions[0] = new SquadPosition("Archer");
+            Character archer = GnomeWorkTests.Gnome(GnomeWorkTests.MakeSquad(null, line));
+            archer.Mind.Profession.RemoveUniform();
+            var crossbow = (ItemDef)RuntimeHelpers.GetUninitializedObject(typeof(ItemDef));
+            crossbow.WeaponDef = new WeaponDef { AmmoItemID = "Bolt" };
+            defs.ItemDefs["Crossbow"] = crossbow;
+            try
+            {
+                Hold(archer, NewItem("Crossbow", archer.Position));
+                archer.CurrentNeedGoal = NewItem("Arrow", new Vector3(2, 4, 1));
+
+                Assert.Equal(TaskResult.Failure, new RetreatToWork().Execute(archer, 0.1f));
+            }
+            finally
+            {
+                defs.ItemDefs.Remove("Crossbow");
+            }
+        }
+
+        /// <summary>
         /// A suffocating gnome walking to a cell under water drops that walk for dry land.
         /// </summary>
         [Fact]

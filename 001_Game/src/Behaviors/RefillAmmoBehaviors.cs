@@ -213,7 +213,7 @@ namespace Game.Behaviors
 
                             // The bag's material is passed as a preference, but the returned ammo
                             // may still be of another material, which is handled below.
-                            Item ammoItem = uniform.FindAmmo(c, def.WeaponDef.AmmoItemID, material);
+                            Item ammoItem = uniform == null ? null : uniform.FindAmmo(c, def.WeaponDef.AmmoItemID, material);
                             if (ammoItem != null)
                             {
                                 //If we match scenario with ammo container at all, check if they match.
