@@ -100,7 +100,7 @@ namespace Tests
         }
 
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
-        static Faction LoadFaction(uint id, string def, Envoy envoy)
+        internal static Faction LoadFaction(uint id, string def, Envoy envoy)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);

@@ -231,6 +231,32 @@ namespace Tests
         }
 
         [Fact]
+        public void AHistoryWhoseClassIsInItsFactionsFirstSquadLoadsBackWithItsClass()
+        {
+            GnomanEmpire game = GameStart.Game;
+            JobBoardTests.FloorMap(game, 1);
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction goblins = FactionTests.LoadFaction(91u, "EnemyCiv", null);
+            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
+            try
+            {
+                GameLibrary.RaceClassDef raider = goblins.FactionDef.Squads[0].Classes[0];
+                var saved = new MemoryStream();
+                new CharacterHistory(raider.RaceID, goblins.ID, raider, "Grub").Serialize(new BinaryWriter(saved));
+                var reader = new BinaryReader(new MemoryStream(saved.ToArray()));
+                var back = new CharacterHistory(reader);
+
+                Assert.Equal(saved.Length, reader.BaseStream.Position);
+                Assert.Same(raider, back.RaceClassDef);
+            }
+            finally
+            {
+                game.World.AIDirector.Factions.Clear();
+            }
+        }
+
+        [Fact]
         public void ALocalModWhoseDependencyListHasABlankLineLoadsItsDefs()
         {
             GnomanEmpire game = GameStart.Game;

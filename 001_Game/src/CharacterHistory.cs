@@ -110,11 +110,16 @@ namespace Game
             mRaceDef = GnomanEmpire.Instance.GameDefs.RaceDef(mRaceID);
             mFactionID = reader.ReadUInt32();
             // The class is stored as a squad position and a class position inside the faction
-            // definition, not as an ID. A second int follows only when the first is above zero.
+            // definition, not as an ID. A second int follows only when the first is above zero;
+            // from 0xC0D00018 on the first is the squad position plus one, so squad 0 is kept.
             int squadIndex = reader.ReadInt32();
             if (squadIndex > 0)
             {
                 int classIndex = reader.ReadInt32();
+                if (GnomanEmpire.Instance.LoadingSaveVersion >= 0xC0D00018)
+                {
+                    squadIndex--;
+                }
                 // The faction must already be loaded. If it is missing, the class index is
                 // consumed but no class is set.
                 Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(this.FactionID);
@@ -413,13 +418,13 @@ namespace Game
                 bool written = false;
                 for (int i = 0; i < faction.FactionDef.Squads.Count; i++)
                 {
-                    // Writes the first squad that contains the class, followed by the class's
-                    // position in that squad. This is the pair the reading constructor looks up
-                    // again.
+                    // Writes the first squad that contains the class, plus one (0 means no
+                    // class), followed by the class's position in that squad. This is the pair
+                    // the reading constructor looks up again.
                     int value = faction.FactionDef.Squads[i].Classes.IndexOf(this.mRaceClassDef);
                     if (value != -1)
                     {
-                        writer.Write(i);
+                        writer.Write(i + 1);
                         writer.Write(value);
                         written = true;
                         break;

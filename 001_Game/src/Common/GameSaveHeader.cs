@@ -59,9 +59,10 @@ namespace Game.Common
 
         /// <summary>
         /// Every serializer writes its newest format, so a save is stamped with the highest
-        /// version any reader tests (BodyPart reads its prosthetic ID from 0xC0D00017 on).
+        /// version any reader tests (CharacterHistory reads its squad position plus one from
+        /// 0xC0D00018 on).
         /// </summary>
-        public static uint CurrentVersion = 0xC0D00017;
+        public static uint CurrentVersion = 0xC0D00018;
 
         /// <summary>
         /// Always writes every field, so the result only reads back correctly when SaveFileVersion
