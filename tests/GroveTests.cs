@@ -30,5 +30,27 @@ namespace Tests
             Tree tree = Assert.IsType<Tree>(map.GetCell(new Vector3(1, 1, 0)).EmbeddedWall);
             Assert.Equal("Wood", tree.MaterialID);
         }
+
+        [Theory]
+        [InlineData(75u, "svn.materials.air", "material.empty")]
+        [InlineData(77u, "svn.materials.dirt", "material.dirt")]
+        public void AGroveOfASaveBeforeTheMaterialRenamesLoadsItsClippingMaterialRenamed(uint saveVersion, string saved, string loaded)
+        {
+            GnomanEmpire game = GameStart.Game;
+            JobBoardTests.FloorMap(game, 1);
+            var stream = new System.IO.MemoryStream();
+            new Grove(0) { ClippingMaterialID = saved }.Serialize(new System.IO.BinaryWriter(stream));
+            uint version = game.LoadingSaveVersion;
+            game.LoadingSaveVersion = saveVersion;
+            try
+            {
+                var grove = new Grove(new System.IO.BinaryReader(new System.IO.MemoryStream(stream.ToArray())));
+                Assert.Equal(loaded, grove.ClippingMaterialID);
+            }
+            finally
+            {
+                game.LoadingSaveVersion = version;
+            }
+        }
     }
 }

@@ -152,17 +152,17 @@ namespace Game
 			this.mHarvest = reader.ReadBoolean();
 			this.mFell = reader.ReadBoolean();
 			// The encoding of the clipping material depends on the save version. Before 1 it is an
-			// int ID, before 74 and before 76 it is an older string form that gets converted, and
-			// from 76 on it is the current string ID.
+			// int ID, before 76 and before 78 it is an older string form that gets converted, and
+			// from 78 on it is the current string ID.
 			if (GnomanEmpire.Instance.LoadingSaveVersion < 1u)
 			{
 				this.mClippingMaterial = Map.ConvertMaterialID(reader.ReadInt32());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < 74u)
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.Full_MaterialID)
 			{
 				this.mClippingMaterial = Map.ConvertMaterialID_Pre76(reader.ReadString());
 			}
-			else if (GnomanEmpire.Instance.LoadingSaveVersion < 76u)
+			else if (GnomanEmpire.Instance.LoadingSaveVersion < GnomanEmpire.New_RND_MaterialIDs)
 			{
 				this.mClippingMaterial = Map.ConvertMaterialID_Pre78(reader.ReadString());
 			}
