@@ -63,5 +63,28 @@ namespace Tests
                 stones.Remove("Obsidian");
             }
         }
+
+        /// <summary>
+        /// Digging out the ground's floor under open sky (GnomeWorkTests' fortress on
+        /// PathfinderTests' map: air on levels 0 and 1, stone below, all of it seen) exposes the
+        /// stone cell below to the sky.
+        /// </summary>
+        [Fact]
+        public void TheCellBelowAFloorDugUnderOpenSkyIsOutside()
+        {
+            Fortress fortress = GnomeWorkTests.MakeFortress();
+            GnomeWorkTests.Set(fortress, "entitiesByEffect", new Dictionary<GameLibrary.ItemEffectType, List<GameEntity>>());
+            Map map = GameStart.Game.Map;
+            foreach (MapCell[][] level in map.Levels)
+                foreach (MapCell[] row in level)
+                    foreach (MapCell cell in row)
+                        cell.IsVisible = true;
+            MapCell below = map.GetCell(new Vector3(1, 1, 2));
+            below.Outside = false;
+
+            map.RemoveFloor(new Vector3(1, 1, 1), false);
+
+            Assert.True(below.Outside);
+        }
     }
 }

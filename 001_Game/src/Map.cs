@@ -1924,7 +1924,7 @@ namespace Game
 
             if (mapSource.IsAir() && mapSource.Outside)
             {
-                PropagateOutside(pos, false);
+                PropagateOutside(pos, true);
             }
 
             mapwall.OnFloorRemoved(mapSource);
