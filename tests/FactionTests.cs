@@ -99,6 +99,65 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// An insult job on GnomeWorkTests' fortress (ground on level 1), sent to a faction 80 days
+        /// away by a gnome at (1, 1, 1): it runs while the envoy is away and ends once the envoy is
+        /// home again. blockLevel1 walls level 1 over before the envoy comes home, so neither its
+        /// return cell nor any edge cell can take it, then clears it again.
+        /// </summary>
+        static void SendInsult(bool blockLevel1)
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.MakeFortress();
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction goblins = LoadFaction(91u, "EnemyCiv", null);
+            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
+            GnomeWorkTests.Set(game.World, "m_NotificationManager", new NotificationManager());
+            Character gnome = GnomeWorkTests.Gnome();
+            GnomeWorkTests.Set(gnome.Body, "m_BodySections", new System.Collections.Generic.List<BodySection>());
+            var job = new SendInsultJob(gnome.Position, new SendInsultJobData(goblins.ID));
+            try
+            {
+                Assert.False(job.Progress(gnome, 1f));                  // off the map, on the way
+                GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
+                Assert.False(job.Progress(gnome, 1f));                  // there
+                Assert.False(job.Progress(gnome, 100f));                // said, and on the way back
+                GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
+                if (blockLevel1)
+                {
+                    SetLevel1Walls(game, game.GameDefs.TerrainSettings.StoneMaterialIDs[0]);
+                    Assert.False(job.Progress(gnome, 1f));              // home, with no way in
+                    Assert.False(job.Progress(gnome, 1f));
+                    SetLevel1Walls(game, game.GameDefs.TerrainSettings.AirMaterialID);
+                }
+                Assert.True(job.Progress(gnome, 1f));
+            }
+            finally
+            {
+                game.World.AIDirector.Factions.Clear();
+            }
+        }
+
+        static void SetLevel1Walls(GnomanEmpire game, string material)
+        {
+            for (int y = 0; y < 7; y++)
+                for (int x = 0; x < 7; x++)
+                    game.Map.GetCell(new Microsoft.Xna.Framework.Vector3(x, y, 1)).SetWallFromMaterialID(material);
+        }
+
+        [Fact]
+        public void AnInsultJobRunsUntilItsEnvoyIsHomeAgain()
+        {
+            SendInsult(false);
+        }
+
+        [Fact]
+        public void AnInsultEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne()
+        {
+            SendInsult(true);
+        }
+
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
         static Faction LoadFaction(uint id, string def, Envoy envoy)
         {

@@ -140,17 +140,17 @@ namespace Game
                 mEnvoy.AddMember(character.ID);
             }
             // An Update that returns true marks a change of state; the switch handles the new
-            // state.
-            if (mEnvoy.Update(dt))
+            // state. An envoy home but not yet back on the map is handled again on each update.
+            if (mEnvoy.Update(dt) || mEnvoy.State == EnvoyState.Lost)
             {
                 switch (mEnvoy.State)
                 {
-                    case EnvoyState.Departing:
+                    case EnvoyState.OnLocation:
                         // Time spent on location is 0.1 times a random value from 30 to 180,
                         // giving 3 to 18 units that OnLocation counts against.
                         mDifficulty = 0.1f * GnomanEmpire.Instance.RandomInRange(30.0f, 180.0f);
                         break;
-                    case EnvoyState.Returning:
+                    case EnvoyState.Lost:
                         Map map = GnomanEmpire.Instance.Map;
                         MapCell cell = map.GetCell(mEnvoyLocation);
                         // The saved return point is re-checked because the map can change while
@@ -171,9 +171,9 @@ namespace Game
                                 return true;
                             }
                         }
-                        // Return location is valid and the envoy is back, so false lets Complete
+                        // Return location is valid and the envoy is back, so true lets Complete
                         // run.
-                        return false;
+                        return true;
                 }
             }
             else
@@ -192,8 +192,8 @@ namespace Game
                     }
                 }
             }
-            // True keeps the job running; only the Returning case above returns false.
-            return true;
+            // False keeps the job running; only the Lost case above returns true.
+            return false;
         }
 
         public override void Cancel()
