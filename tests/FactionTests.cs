@@ -100,12 +100,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// An insult job on GnomeWorkTests' fortress (ground on level 1), sent to a faction 80 days
-        /// away by a gnome at (1, 1, 1): it runs while the envoy is away and ends once the envoy is
-        /// home again. blockLevel1 walls level 1 over before the envoy comes home, so neither its
-        /// return cell nor any edge cell can take it, then clears it again.
+        /// A job that sends an envoy (an insult, tribute or a trade trip) on GnomeWorkTests' fortress
+        /// (ground on level 1), to a faction 80 days away, by a gnome at (1, 1, 1): it runs while the
+        /// envoy is away and ends once the envoy is home again. blockLevel1 walls level 1 over
+        /// before the envoy comes home, so neither its return cell nor any edge cell can take it,
+        /// then clears it again.
         /// </summary>
-        static void SendInsult(bool blockLevel1)
+        static void SendEnvoy(string job, bool blockLevel1)
         {
             GnomanEmpire game = GameStart.Game;
             GnomeWorkTests.MakeFortress();
@@ -116,22 +117,27 @@ namespace Tests
             GnomeWorkTests.Set(game.World, "m_NotificationManager", new NotificationManager());
             Character gnome = GnomeWorkTests.Gnome();
             GnomeWorkTests.Set(gnome.Body, "m_BodySections", new System.Collections.Generic.List<BodySection>());
-            var job = new SendInsultJob(gnome.Position, new SendInsultJobData(goblins.ID));
+            Job envoyJob = job == "Insult" ? new SendInsultJob(gnome.Position, new SendInsultJobData(goblins.ID))
+                : job == "Tribute" ? new SendTributeJob(gnome.Position, new SendTributeJobData(goblins.ID))
+                : new ForeignTradeJob(gnome.Position, new ForeignTradeJobData(goblins.ID));
             try
             {
-                Assert.False(job.Progress(gnome, 1f));                  // off the map, on the way
+                Assert.False(envoyJob.Progress(gnome, 1f));             // off the map, on the way
                 GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
-                Assert.False(job.Progress(gnome, 1f));                  // there
-                Assert.False(job.Progress(gnome, 100f));                // said, and on the way back
+                Assert.False(envoyJob.Progress(gnome, 1f));             // there
+                Assert.False(envoyJob.Progress(gnome, 100f));           // done, and on the way back
                 GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
                 if (blockLevel1)
                 {
                     SetLevel1Walls(game, game.GameDefs.TerrainSettings.StoneMaterialIDs[0]);
-                    Assert.False(job.Progress(gnome, 1f));              // home, with no way in
-                    Assert.False(job.Progress(gnome, 1f));
+                    Assert.False(envoyJob.Progress(gnome, 1f));         // home, with no way in
+                    Assert.False(envoyJob.Progress(gnome, 1f));
                     SetLevel1Walls(game, game.GameDefs.TerrainSettings.AirMaterialID);
+                    // An insult takes the way in it finds; tribute and trade check it on the next update.
+                    Assert.True(envoyJob.Progress(gnome, 1f) || envoyJob.Progress(gnome, 1f));
                 }
-                Assert.True(job.Progress(gnome, 1f));
+                else
+                    Assert.True(envoyJob.Progress(gnome, 1f));
             }
             finally
             {
@@ -146,16 +152,20 @@ namespace Tests
                     game.Map.GetCell(new Microsoft.Xna.Framework.Vector3(x, y, 1)).SetWallFromMaterialID(material);
         }
 
-        [Fact]
-        public void AnInsultJobRunsUntilItsEnvoyIsHomeAgain()
+        [Theory]
+        [InlineData("Insult")]
+        [InlineData("Tribute")]
+        public void AnEnvoyJobRunsUntilItsEnvoyIsHomeAgain(string job)
         {
-            SendInsult(false);
+            SendEnvoy(job, false);
         }
 
-        [Fact]
-        public void AnInsultEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne()
+        [Theory]
+        [InlineData("Insult")]
+        [InlineData("Tribute")]
+        public void AnEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne(string job)
         {
-            SendInsult(true);
+            SendEnvoy(job, true);
         }
 
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
