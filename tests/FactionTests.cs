@@ -155,6 +155,7 @@ namespace Tests
         [Theory]
         [InlineData("Insult")]
         [InlineData("Tribute")]
+        [InlineData("Trade")]
         public void AnEnvoyJobRunsUntilItsEnvoyIsHomeAgain(string job)
         {
             SendEnvoy(job, false);
@@ -163,6 +164,7 @@ namespace Tests
         [Theory]
         [InlineData("Insult")]
         [InlineData("Tribute")]
+        [InlineData("Trade")]
         public void AnEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne(string job)
         {
             SendEnvoy(job, true);

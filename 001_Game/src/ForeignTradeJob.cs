@@ -142,18 +142,18 @@ namespace Game
                     GnomanEmpire.Instance.Region.TotalTime() + f.Distance, 0.0f, EnvoyState.Departing);
                 mEnvoy.AddMember(character.ID);
             }
-            if (mEnvoy.Update(dt))
+            if (mEnvoy.Update(dt) || mEnvoy.State == EnvoyState.Lost)
             {
                 //We've either arrived at our destination, or we've made it back home.  In the latter case we're done with the job.
                 EnvoyState state = mEnvoy.State;
                 switch (state)
                 {
-                    case EnvoyState.Departing:
+                    case EnvoyState.OnLocation:
                         // Arriving sets the length of the stay. For example, a roll of 7 gives 7 *
                         // 6 = 42 units of progression.
                         mDifficulty = GnomanEmpire.Instance.RandomInRange(6, 10) * 6.0f;
                         break;
-                    case EnvoyState.Returning:
+                    case EnvoyState.Lost:
                         //We get back.  We're out of here!
                         MapCell cell = GnomanEmpire.Instance.Map.GetCell(mLocationPosition);
                         // The worker re-enters only where the cell exists, is walkable and would
@@ -166,10 +166,10 @@ namespace Game
                         Faction f = GnomanEmpire.Instance.World.AIDirector.Faction(Data.FactionID);
                         mLocationPosition = f.FindRegionEntryPosition();
                         // (-1,-1,-1) is the value returned when no entry position exists. The job
-                        // then completes anyway rather than waiting forever.
+                        // then stays unfinished, and the search runs again on the next update.
                         if (mLocationPosition == -Vector3.One)
                         {
-                            return true;
+                            return false;
                         }
                         //The character may have left the map, but he can get back on ok
                         return false;
