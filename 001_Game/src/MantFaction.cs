@@ -335,7 +335,7 @@ namespace Game
             Single d = a / (1000.0f + val) + b + c;
             if (d < 400.0f)
             {
-                return 400.0f;
+                return 0.5f;
             }
             if (d < 600.0f)
             {
