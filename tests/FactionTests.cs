@@ -99,6 +99,77 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A job that sends an envoy (an insult, tribute or a trade trip) on GnomeWorkTests' fortress
+        /// (ground on level 1), to a faction 80 days away, by a gnome at (1, 1, 1): it runs while the
+        /// envoy is away and ends once the envoy is home again. blockLevel1 walls level 1 over
+        /// before the envoy comes home, so neither its return cell nor any edge cell can take it,
+        /// then clears it again.
+        /// </summary>
+        static void SendEnvoy(string job, bool blockLevel1)
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.MakeFortress();
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction goblins = LoadFaction(91u, "EnemyCiv", null);
+            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
+            GnomeWorkTests.Set(game.World, "m_NotificationManager", new NotificationManager());
+            Character gnome = GnomeWorkTests.Gnome();
+            GnomeWorkTests.Set(gnome.Body, "m_BodySections", new System.Collections.Generic.List<BodySection>());
+            Job envoyJob = job == "Insult" ? new SendInsultJob(gnome.Position, new SendInsultJobData(goblins.ID))
+                : job == "Tribute" ? new SendTributeJob(gnome.Position, new SendTributeJobData(goblins.ID))
+                : new ForeignTradeJob(gnome.Position, new ForeignTradeJobData(goblins.ID));
+            try
+            {
+                Assert.False(envoyJob.Progress(gnome, 1f));             // off the map, on the way
+                GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
+                Assert.False(envoyJob.Progress(gnome, 1f));             // there
+                Assert.False(envoyJob.Progress(gnome, 100f));           // done, and on the way back
+                GnomeWorkTests.Set(game.Region, "mDay", game.Region.Day + 100);
+                if (blockLevel1)
+                {
+                    SetLevel1Walls(game, game.GameDefs.TerrainSettings.StoneMaterialIDs[0]);
+                    Assert.False(envoyJob.Progress(gnome, 1f));         // home, with no way in
+                    Assert.False(envoyJob.Progress(gnome, 1f));
+                    SetLevel1Walls(game, game.GameDefs.TerrainSettings.AirMaterialID);
+                    // An insult takes the way in it finds; tribute and trade check it on the next update.
+                    Assert.True(envoyJob.Progress(gnome, 1f) || envoyJob.Progress(gnome, 1f));
+                }
+                else
+                    Assert.True(envoyJob.Progress(gnome, 1f));
+            }
+            finally
+            {
+                game.World.AIDirector.Factions.Clear();
+            }
+        }
+
+        static void SetLevel1Walls(GnomanEmpire game, string material)
+        {
+            for (int y = 0; y < 7; y++)
+                for (int x = 0; x < 7; x++)
+                    game.Map.GetCell(new Microsoft.Xna.Framework.Vector3(x, y, 1)).SetWallFromMaterialID(material);
+        }
+
+        [Theory]
+        [InlineData("Insult")]
+        [InlineData("Tribute")]
+        [InlineData("Trade")]
+        public void AnEnvoyJobRunsUntilItsEnvoyIsHomeAgain(string job)
+        {
+            SendEnvoy(job, false);
+        }
+
+        [Theory]
+        [InlineData("Insult")]
+        [InlineData("Tribute")]
+        [InlineData("Trade")]
+        public void AnEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne(string job)
+        {
+            SendEnvoy(job, true);
+        }
+
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
         internal static Faction LoadFaction(uint id, string def, Envoy envoy)
         {
