@@ -177,6 +177,29 @@ namespace Tests
             Assert.IsType<MineJob>(map.GetCell(new Vector3(2, 1, 0)).ProposedJob);
         }
 
+        /// <summary>
+        /// A dig area in a corridor walled at its far end: the job beside the open floor is the
+        /// edge and ranks above the jobs inside, which take their rank from their neighbours.
+        /// </summary>
+        [Fact]
+        public void DigJobsInACorridorRankTheOpenEdgeFirst()
+        {
+            GnomanEmpire game = GameStart.Game;
+            string stone = game.GameDefs.TerrainSettings.StoneMaterialIDs[0];
+            Map map = FloorMap(game, 5);
+            for (int x = 0; x < 5; x++)
+            {
+                map.GetCell(new Vector3(x, 0, 0)).SetWallFromMaterialID(stone);
+                map.GetCell(new Vector3(x, 2, 0)).SetWallFromMaterialID(stone);
+            }
+            map.GetCell(new Vector3(4, 1, 0)).SetWallFromMaterialID(stone);
+            new JobBoard().AddGroupJobs(new Rectangle(1, 1, 2, 0), 0, JobType.DigHole);
+
+            uint edge = ((OrderedJob)map.GetCell(new Vector3(1, 1, 0)).ProposedJob).Priority;
+            Assert.True(edge > ((OrderedJob)map.GetCell(new Vector3(2, 1, 0)).ProposedJob).Priority);
+            Assert.True(edge > ((OrderedJob)map.GetCell(new Vector3(3, 1, 0)).ProposedJob).Priority);
+        }
+
         [Fact]
         public void CancelNeedsAJobOnTheCellAndDeconstructSomethingBuilt()
         {

@@ -9,7 +9,7 @@ namespace Game
 
     /// <summary>
     /// Job whose priority is derived from same-type jobs in the four horizontal neighbours, so
-    /// digging spreads inward from an open edge; lower values mean nearer that edge.
+    /// digging spreads inward from an open edge; higher values mean nearer that edge.
     /// </summary>
     public class OrderedJob : Job
     {
@@ -111,10 +111,10 @@ namespace Game
                         }
                     }
                 }
-                // A neighbour holding a job of the same type, direct or through a wall/floor build
-                // job, fixes this job at 0x80000001 and stops the scan, so a neighbour's lower
-                // priority is never taken over through that path.
-                if (neighbourHasSameJob)
+                // A standable neighbour holding no job of the same type, direct or through a
+                // wall/floor build job, is an open edge: it fixes this job at 0x80000001 and stops
+                // the scan. Neighbours holding such a job pass their priority on below.
+                if (!neighbourHasSameJob)
                 {
                     this.setPriority(0x80000001, ignoreNeighbors);
                     return;
