@@ -465,12 +465,12 @@ namespace Game
 					}
 					else if (stockManager.IsItemAvailable(CraftPos(), component.ItemID, component.MaterialID, data.Quality))
 					{
-						return true;
+						found = true;
 					}
 				}
 				else if (stockManager.IsItemAvailable(CraftPos(), component.ItemID, component.MaterialID, ItemQuality.Poor))
 				{
-					return true;
+					found = true;
 				}
 
 				// Any component that cannot be found makes the reclaim fail.
