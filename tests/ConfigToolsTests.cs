@@ -26,10 +26,22 @@ namespace Tests
 
             SpeechRule result = catalog.rules(rule);
 
-            Assert.Equal(new[] { PartOfSpeech.IntTotalCount, PartOfSpeech.Noun, PartOfSpeech.FloatTotalSum }, result.SpeechParts);
+            Assert.Equal(new[] { PartOfSpeech.IntTotalCount, PartOfSpeech.Noun }, result.SpeechParts);
             Assert.Equal(4, rule.SpeechParts.Count);
             Assert.Equal(new[] { PartOfSpeech.FloatTotalSum, PartOfSpeech.ItemString, PartOfSpeech.ItemString },
                 catalog.rules(Rule(PartOfSpeech.FloatTotalSum, PartOfSpeech.IntTotalSkill, PartOfSpeech.ItemName)).SpeechParts);
+        }
+
+        /// <summary>
+        /// The float total is moved last where the rule has it, and added to no rule that has not.
+        /// </summary>
+        [Fact]
+        public void RulesMoveTheSumLastOnlyWhereTheRuleHasOne()
+        {
+            Assert.Equal(new[] { PartOfSpeech.Adjective, PartOfSpeech.Noun, PartOfSpeech.FloatTotalSum },
+                catalog.rules(Rule(PartOfSpeech.Adjective, PartOfSpeech.FloatTotalSum, PartOfSpeech.Noun)).SpeechParts);
+            Assert.Equal(new[] { PartOfSpeech.Adjective, PartOfSpeech.GenericNoun },
+                catalog.rules(Rule(PartOfSpeech.Adjective, PartOfSpeech.GenericNoun)).SpeechParts);
         }
 
         [Fact]

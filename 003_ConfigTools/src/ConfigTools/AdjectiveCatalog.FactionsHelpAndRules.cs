@@ -116,8 +116,8 @@ namespace ConfigTools
 				newrule.SpeechParts.Remove(PartOfSpeech.PAnd);
 			if (!rule.SpeechParts[0].Equals(PartOfSpeech.FloatTotalSum))
 			{
-				newrule.SpeechParts.Remove(PartOfSpeech.FloatTotalSum);
-				newrule.SpeechParts.Add(PartOfSpeech.FloatTotalSum);
+				if (newrule.SpeechParts.Remove(PartOfSpeech.FloatTotalSum))
+					newrule.SpeechParts.Add(PartOfSpeech.FloatTotalSum);
 				newrule = part(newrule, PartOfSpeech.ItemName, PartOfSpeech.IntTotalCount);
 			}
 			if (newrule.SpeechParts[0].Equals(PartOfSpeech.ItemString) && newrule.SpeechParts[1].Equals(PartOfSpeech.IntTotalSum))
