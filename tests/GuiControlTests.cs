@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Game;
 using Game.GUI;
 using Game.GUI.Controls;
+using GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -106,6 +109,38 @@ namespace Tests
 			{
 				Game.GuiManager.Remove(window);
 			}
+		}
+
+		/// <summary>
+		/// A uniform's quality picked as an "and below" entry shows as that entry when the slot is shown
+		/// again. The military and its uniform are shells (a new one stops at a pool, EquipmentSlot.cs:26).
+		/// </summary>
+		[Fact]
+		public void AnAndBelowQualityPickedForAUniformSlotIsShownAgainWhenTheSlotIsSelected()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var slots = new EquipmentSlot[Uniform.NumberOfEquipmentSlots];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = (EquipmentSlot)RuntimeHelpers.GetUninitializedObject(typeof(EquipmentSlot));
+				slots[i].mItemID = EquipmentSlot.ItemIDNone;
+				slots[i].mMaterialID = EquipmentSlot.MaterialNone;
+				slots[i].mAtLeastQuality = true;
+			}
+			var uniform = (Uniform)RuntimeHelpers.GetUninitializedObject(typeof(Uniform));
+			GnomeWorkTests.Set(uniform, "mEquipmentSlots", slots);
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			GnomeWorkTests.Set(military, "m_uniforms", new List<Uniform> { uniform, uniform });
+			GnomeWorkTests.Set(fortress, "military", military);
+			var row = new EquipmentSlotUI(new Panel(Game.GuiManager.Manager), "Head", EquipmentType.Head);
+
+			row.SelectOptions(1, 0);
+			row.QualityBox.ItemIndex = 7;                  // an "and below" entry
+			Assert.False(slots[0].mAtLeastQuality);
+			row.QualityBox.ItemIndex = 0;                  // Any writes nothing
+			row.SelectOptions(1, 0);
+
+			Assert.Equal(7, row.QualityBox.ItemIndex);
 		}
 
 		/// <summary>

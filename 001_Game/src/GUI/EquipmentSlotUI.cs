@@ -80,7 +80,7 @@ namespace Game.GUI
             if (equipSlot.mAtLeastQuality)
                 qualityBox.ItemIndex = (int)equipSlot.mQuality;
             else
-                qualityBox.ItemIndex = (int)ItemQuality.Any - (int)equipSlot.mQuality + (int)ItemQuality.Legendary;
+                qualityBox.ItemIndex = (int)ItemQuality.Any - (int)equipSlot.mQuality;
 
             string materialID = equipSlot.mMaterialID;
             // With no item chosen there is nothing to match in the material list, so the material
