@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Game;
 using Game.GUI;
@@ -141,6 +142,63 @@ namespace Tests
 			row.SelectOptions(1, 0);
 
 			Assert.Equal(7, row.QualityBox.ItemIndex);
+		}
+
+		/// <summary>
+		/// A squad slot's colonist list built before one colonist left and another joined: a refresh
+		/// keeps each listed colonist on its own row, and showing the squad picks its member's row.
+		/// The player faction, gnomes, military and squad are shells (new ones stop at pools, as
+		/// GnomeWorkTests says); the slot's change handler then stops in Squad at a pool.
+		/// </summary>
+		[Fact]
+		public void ASquadSlotsRowsStayWithTheirColonistsWhenOneLeavesAndAnotherJoins()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			var squad = (Squad)RuntimeHelpers.GetUninitializedObject(typeof(Squad));
+			GnomeWorkTests.Set(military, "m_squads", new List<Squad> { squad });
+			GnomeWorkTests.Set(fortress, "military", military);
+			var player = (Faction)RuntimeHelpers.GetUninitializedObject(typeof(Faction));
+			var members = new Dictionary<uint, Character>();
+			GnomeWorkTests.Set(player, "mMembers", members);
+			uint playerID = Faction.PlayerFactionID;
+			Faction.PlayerFactionID = player.ID;
+			Game.World.AIDirector.AddFaction(player);
+			try
+			{
+				Character ann = Colonist("Ann"), bob = Colonist("Bob"), cid = Colonist("Cid");
+				members.Add(1u, ann);
+				members.Add(2u, bob);
+				var slot = new MemberSlotUI(Game.GuiManager.Manager);
+				slot.PopulateMembers();
+				members.Remove(1u);
+				members.Add(3u, cid);
+
+				slot.RepopulateMembers();
+				GnomeWorkTests.Set(squad, "_members", new Character[] { bob, null, null, null, null });
+				GnomeWorkTests.AssertStopsIn("Game.Squad.AddMember", Record.Exception(() => slot.SelectMember(0, 0)));
+
+				Assert.Equal(3, slot.mPositionBox.Items.Count);
+				Assert.StartsWith("Bob", slot.mPositionBox.Items[2].ToString());
+				Assert.Equal(2, slot.mPositionBox.ItemIndex);
+				Assert.Same(bob, slot.IndexToCharacter[slot.mPositionBox.ItemIndex - 1]);
+				// Ann's row, kept from before she left, empties the slot instead of adding her.
+				GnomeWorkTests.AssertStopsIn("Game.Squad.RemoveMember", Record.Exception(() => slot.mPositionBox.ItemIndex = 1));
+			}
+			finally
+			{
+				Faction.PlayerFactionID = playerID;
+				Game.World.CreateWorld();
+			}
+		}
+
+		static Character Colonist(string name)
+		{
+			Character gnome = GnomeWorkTests.Gnome();
+			object history = typeof(Character).GetField("mHistory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gnome);
+			GnomeWorkTests.Set(history, "mName", name);
+			GnomeWorkTests.Set(history, "mSkills", new Dictionary<string, CharacterSkill>());
+			return gnome;
 		}
 
 		/// <summary>

@@ -46,7 +46,14 @@ namespace Game.GUI
             }
             // Combo row n (n ≥ 1) maps to dictionary key n - 1, because row 0 is the "<Empty>"
             // entry; e.g. row 3 adds the third faction member in key order.
-            squad.AddMember(this.PositionSlot, this._IndexToCharacter[this.mPositionBox.ItemIndex - 1]);
+            Character member = this._IndexToCharacter[this.mPositionBox.ItemIndex - 1];
+            // A colonist who has left the faction since the list was built empties the slot.
+            if (!GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.ContainsValue(member))
+            {
+                squad.RemoveMember(this.PositionSlot);
+                return;
+            }
+            squad.AddMember(this.PositionSlot, member);
         }
 
         public System.Collections.Generic.Dictionary<int, Character> IndexToCharacter
@@ -79,15 +86,12 @@ namespace Game.GUI
                 return;
             }
 
-            Int32 index = 0;
-            // Must use the same OrderBy on Key as PopulateMembers so the loop counter matches the
-            // combo row; a member not found leaves the current selection unchanged.
-            foreach (var character in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.OrderBy(c => c.Key))
+            // The row is looked up in the map PopulateMembers built, as the faction may have
+            // changed since; a member not found leaves the current selection unchanged.
+            foreach (var character in this._IndexToCharacter)
             {
                 if (character.Value == member)
-                    this.mPositionBox.ItemIndex = index + 1;
-
-                index++;
+                    this.mPositionBox.ItemIndex = character.Key + 1;
             }
 
         }
@@ -125,12 +129,17 @@ namespace Game.GUI
             if (this.mPositionBox.Items.Count == 0)
                 return;
 
-            // Starts at 1 to skip "<Empty>"; rows are overwritten in place, so this assumes the
-            // faction has the same members in the same key order as at the last PopulateMembers,
-            // and the dictionary is not rebuilt.
+            // Rows are overwritten in place and the dictionary is not rebuilt: each member is
+            // written at its own row (its key plus one, past "<Empty>"); one not listed at the
+            // last PopulateMembers has no row.
             Int32 index = 1;
             foreach (var member in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.OrderBy(c => c.Key))
             {
+                if (!this._IndexToCharacter.ContainsValue(member.Value))
+                {
+                    continue;
+                }
+                index = this._IndexToCharacter.First(c => c.Value == member.Value).Key + 1;
                 if (member.Value.Squad == null)
                 {
                     this.mPositionBox.Items[index++] = new ListItem(member.Value.NameAndTitle(), member.Value.FormattedCombatSkills());
