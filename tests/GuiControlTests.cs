@@ -202,6 +202,58 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// A training grounds renamed in its window keeps the new name when the window opens again;
+		/// unrenamed, it shows its workshop's name. The grounds and station are shells (a new one
+		/// stops at pools), and the shipped defs hold no workshops, so one stands in for its def.
+		/// </summary>
+		[Fact]
+		public void ATrainingGroundsRenamedInItsWindowShowsTheNewNameWhenOpenedAgain()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			GnomeWorkTests.Set(military, "m_squads", new List<Squad>());
+			GnomeWorkTests.Set(fortress, "military", military);
+			var grounds = (TrainingGrounds)RuntimeHelpers.GetUninitializedObject(typeof(TrainingGrounds));
+			typeof(Workshop).GetField("mWorkshopID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(grounds, "T17Grounds");
+			var station = (TrainingStation)RuntimeHelpers.GetUninitializedObject(typeof(TrainingStation));
+			station.Name = "";
+			GnomeWorkTests.Set(station, "mTrainingGrounds", grounds);
+			grounds.Station = station;
+			Game.GameDefs.WorkshopDefs.Add("T17Grounds", new WorkshopDef { ID = "T17Grounds", Name = "Training Grounds" });
+			Manager manager = Game.GuiManager.Manager;
+			var window = new TrainingGroundsUI(manager, grounds);
+			var again = window;
+			try
+			{
+				TextBox name = Find<TextBox>(window);
+				Assert.Equal("Training Grounds", name.Text);
+				name.Text = "North yard";
+				Assert.Equal("North yard", window.Text);
+
+				again = new TrainingGroundsUI(manager, grounds);
+				Assert.Equal("North yard", again.Text);
+				Assert.Equal("North yard", Find<TextBox>(again).Text);
+			}
+			finally
+			{
+				Game.GameDefs.WorkshopDefs.Remove("T17Grounds");
+				Game.GuiManager.Remove(window);
+				Game.GuiManager.Remove(again);
+			}
+		}
+
+		static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.ClientControls)
+			{
+				T found = child as T ?? Find<T>(child);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// A stockpile with nothing in it: its contents tab is built and then shown, with no kinds listed.
 		/// </summary>
 		[Fact]

@@ -309,7 +309,8 @@ namespace Game
 
         protected override String GenerateName()
         {
-            return "TrainingStation";
+            // Unrenamed, the station goes by its grounds' name.
+            return mTrainingGrounds.Name();
         }
 
         public TrainOrder FindTrainingPost()

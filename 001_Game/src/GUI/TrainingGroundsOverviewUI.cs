@@ -41,12 +41,17 @@ namespace Game.GUI
 
             Controls.TextBox nameTextBox = new Controls.TextBox(manager);
             nameTextBox.Init();
-            // The name box is filled from Name(), but no handler here writes edits back.
-            nameTextBox.Text = m_trainingGrounds.Name();
+            // The name is the station's, which the save keeps; renaming also retitles the window.
+            nameTextBox.Text = m_trainingGrounds.Station.Name;
             nameTextBox.Top = nameTextBox.Margins.Top;
             nameTextBox.Left = nameTextBox.Margins.Left;
             nameTextBox.Width = ClientWidth - nameTextBox.Left - nameTextBox.Margins.Right;
             nameTextBox.Anchor = Anchors.Left | Anchors.Top | Anchors.Right;
+            nameTextBox.TextChanged += delegate(object sender, Controls.EventArgs evt)
+            {
+                m_trainingGrounds.Station.Name = nameTextBox.Text;
+                m_TrainingGroundsWindow.Text = m_trainingGrounds.Station.Name;
+            };
             Add(nameTextBox);
 
             Controls.Label swordsLabel = new Controls.Label(manager);

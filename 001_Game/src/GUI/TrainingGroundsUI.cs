@@ -12,7 +12,7 @@ namespace Game.GUI
     {
         public TrainingGroundsUI( Manager manager, TrainingGrounds trainingGrounds ) : base( manager )
         {
-            Text = trainingGrounds.Name();
+            Text = trainingGrounds.Station.Name;
 
             MinimumHeight = 800;
             MinimumWidth = 800;
