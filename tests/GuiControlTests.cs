@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Game;
 using Game.GUI;
 using Game.GUI.Controls;
+using GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -106,6 +110,147 @@ namespace Tests
 			{
 				Game.GuiManager.Remove(window);
 			}
+		}
+
+		/// <summary>
+		/// A uniform's quality picked as an "and below" entry shows as that entry when the slot is shown
+		/// again. The military and its uniform are shells (a new one stops at a pool, EquipmentSlot.cs:26).
+		/// </summary>
+		[Fact]
+		public void AnAndBelowQualityPickedForAUniformSlotIsShownAgainWhenTheSlotIsSelected()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var slots = new EquipmentSlot[Uniform.NumberOfEquipmentSlots];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = (EquipmentSlot)RuntimeHelpers.GetUninitializedObject(typeof(EquipmentSlot));
+				slots[i].mItemID = EquipmentSlot.ItemIDNone;
+				slots[i].mMaterialID = EquipmentSlot.MaterialNone;
+				slots[i].mAtLeastQuality = true;
+			}
+			var uniform = (Uniform)RuntimeHelpers.GetUninitializedObject(typeof(Uniform));
+			GnomeWorkTests.Set(uniform, "mEquipmentSlots", slots);
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			GnomeWorkTests.Set(military, "m_uniforms", new List<Uniform> { uniform, uniform });
+			GnomeWorkTests.Set(fortress, "military", military);
+			var row = new EquipmentSlotUI(new Panel(Game.GuiManager.Manager), "Head", EquipmentType.Head);
+
+			row.SelectOptions(1, 0);
+			row.QualityBox.ItemIndex = 7;                  // an "and below" entry
+			Assert.False(slots[0].mAtLeastQuality);
+			row.QualityBox.ItemIndex = 0;                  // Any writes nothing
+			row.SelectOptions(1, 0);
+
+			Assert.Equal(7, row.QualityBox.ItemIndex);
+		}
+
+		/// <summary>
+		/// A squad slot's colonist list built before one colonist left and another joined: a refresh
+		/// keeps each listed colonist on its own row, and showing the squad picks its member's row.
+		/// The player faction, gnomes, military and squad are shells (new ones stop at pools, as
+		/// GnomeWorkTests says); the slot's change handler then stops in Squad at a pool.
+		/// </summary>
+		[Fact]
+		public void ASquadSlotsRowsStayWithTheirColonistsWhenOneLeavesAndAnotherJoins()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			var squad = (Squad)RuntimeHelpers.GetUninitializedObject(typeof(Squad));
+			GnomeWorkTests.Set(military, "m_squads", new List<Squad> { squad });
+			GnomeWorkTests.Set(fortress, "military", military);
+			var player = (Faction)RuntimeHelpers.GetUninitializedObject(typeof(Faction));
+			var members = new Dictionary<uint, Character>();
+			GnomeWorkTests.Set(player, "mMembers", members);
+			uint playerID = Faction.PlayerFactionID;
+			Faction.PlayerFactionID = player.ID;
+			Game.World.AIDirector.AddFaction(player);
+			try
+			{
+				Character ann = Colonist("Ann"), bob = Colonist("Bob"), cid = Colonist("Cid");
+				members.Add(1u, ann);
+				members.Add(2u, bob);
+				var slot = new MemberSlotUI(Game.GuiManager.Manager);
+				slot.PopulateMembers();
+				members.Remove(1u);
+				members.Add(3u, cid);
+
+				slot.RepopulateMembers();
+				GnomeWorkTests.Set(squad, "_members", new Character[] { bob, null, null, null, null });
+				GnomeWorkTests.AssertStopsIn("Game.Squad.AddMember", Record.Exception(() => slot.SelectMember(0, 0)));
+
+				Assert.Equal(3, slot.mPositionBox.Items.Count);
+				Assert.StartsWith("Bob", slot.mPositionBox.Items[2].ToString());
+				Assert.Equal(2, slot.mPositionBox.ItemIndex);
+				Assert.Same(bob, slot.IndexToCharacter[slot.mPositionBox.ItemIndex - 1]);
+				// Ann's row, kept from before she left, empties the slot instead of adding her.
+				GnomeWorkTests.AssertStopsIn("Game.Squad.RemoveMember", Record.Exception(() => slot.mPositionBox.ItemIndex = 1));
+			}
+			finally
+			{
+				Faction.PlayerFactionID = playerID;
+				Game.World.CreateWorld();
+			}
+		}
+
+		static Character Colonist(string name)
+		{
+			Character gnome = GnomeWorkTests.Gnome();
+			object history = typeof(Character).GetField("mHistory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gnome);
+			GnomeWorkTests.Set(history, "mName", name);
+			GnomeWorkTests.Set(history, "mSkills", new Dictionary<string, CharacterSkill>());
+			return gnome;
+		}
+
+		/// <summary>
+		/// A training grounds renamed in its window keeps the new name when the window opens again;
+		/// unrenamed, it shows its workshop's name. The grounds and station are shells (a new one
+		/// stops at pools), and the shipped defs hold no workshops, so one stands in for its def.
+		/// </summary>
+		[Fact]
+		public void ATrainingGroundsRenamedInItsWindowShowsTheNewNameWhenOpenedAgain()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			GnomeWorkTests.Set(military, "m_squads", new List<Squad>());
+			GnomeWorkTests.Set(fortress, "military", military);
+			var grounds = (TrainingGrounds)RuntimeHelpers.GetUninitializedObject(typeof(TrainingGrounds));
+			typeof(Workshop).GetField("mWorkshopID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(grounds, "T17Grounds");
+			var station = (TrainingStation)RuntimeHelpers.GetUninitializedObject(typeof(TrainingStation));
+			station.Name = "";
+			GnomeWorkTests.Set(station, "mTrainingGrounds", grounds);
+			grounds.Station = station;
+			Game.GameDefs.WorkshopDefs.Add("T17Grounds", new WorkshopDef { ID = "T17Grounds", Name = "Training Grounds" });
+			Manager manager = Game.GuiManager.Manager;
+			var window = new TrainingGroundsUI(manager, grounds);
+			var again = window;
+			try
+			{
+				TextBox name = Find<TextBox>(window);
+				Assert.Equal("Training Grounds", name.Text);
+				name.Text = "North yard";
+				Assert.Equal("North yard", window.Text);
+
+				again = new TrainingGroundsUI(manager, grounds);
+				Assert.Equal("North yard", again.Text);
+				Assert.Equal("North yard", Find<TextBox>(again).Text);
+			}
+			finally
+			{
+				Game.GameDefs.WorkshopDefs.Remove("T17Grounds");
+				Game.GuiManager.Remove(window);
+				Game.GuiManager.Remove(again);
+			}
+		}
+
+		static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control child in root.ClientControls)
+			{
+				T found = child as T ?? Find<T>(child);
+				if (found != null)
+					return found;
+			}
+			return null;
 		}
 
 		/// <summary>
