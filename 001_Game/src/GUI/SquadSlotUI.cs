@@ -132,21 +132,20 @@ namespace Game.GUI
             // Rows are overwritten in place and the dictionary is not rebuilt: each member is
             // written at its own row (its key plus one, past "<Empty>"); one not listed at the
             // last PopulateMembers has no row.
-            Int32 index = 1;
             foreach (var member in GnomanEmpire.Instance.World.AIDirector.PlayerFaction.Members.OrderBy(c => c.Key))
             {
                 if (!this._IndexToCharacter.ContainsValue(member.Value))
                 {
                     continue;
                 }
-                index = this._IndexToCharacter.First(c => c.Value == member.Value).Key + 1;
+                Int32 index = this._IndexToCharacter.First(c => c.Value == member.Value).Key + 1;
                 if (member.Value.Squad == null)
                 {
-                    this.mPositionBox.Items[index++] = new ListItem(member.Value.NameAndTitle(), member.Value.FormattedCombatSkills());
+                    this.mPositionBox.Items[index] = new ListItem(member.Value.NameAndTitle(), member.Value.FormattedCombatSkills());
                 }
                 else
                 {
-                    this.mPositionBox.Items[index++] = new ListItem(
+                    this.mPositionBox.Items[index] = new ListItem(
                         String.Format("<b>{0}</b>", member.Value.NameAndTitle()),
                         member.Value.FormattedCombatSkills()
                     );
