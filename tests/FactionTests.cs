@@ -170,8 +170,36 @@ namespace Tests
             SendEnvoy(job, true);
         }
 
+        [Fact]
+        public void AMantFactionSendsOutNoNewScoutPartyWhileOneIsAway()
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.MakeFortress();
+            game.World.CreateWorld();
+            GnomeWorkTests.Set(game.World, "m_Difficulty", new DifficultySetting());
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            FactionDef def = game.GameDefs.FactionDefs["Mant"];
+            SquadDef scouts = new SquadDef { Type = SquadType.MantScout, Classes = def.Squads[0].Classes };
+            def.Squads.Add(scouts);
+            try
+            {
+                MantFaction mants = (MantFaction)LoadFaction(92u, "Mant", null, true);     // its spawn time is up
+                var envoys = (System.Collections.Generic.List<Envoy>)typeof(Faction)
+                    .GetField("mEnvoys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(mants);
+                mants.Update(1f);
+                Assert.Single(envoys);
+                mants.Update(1f);
+                Assert.Single(envoys);
+            }
+            finally
+            {
+                def.Squads.Remove(scouts);
+                GnomeWorkTests.Set(game.World, "m_Difficulty", null);
+            }
+        }
+
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
-        internal static Faction LoadFaction(uint id, string def, Envoy envoy)
+        internal static Faction LoadFaction(uint id, string def, Envoy envoy, bool mant = false)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
@@ -190,6 +218,8 @@ namespace Tests
             writer.Write(GameEntity.INVALID); writer.Write(GameEntity.INVALID);
             writer.Write(false); writer.Write(false);
             stream.Position = 0;
+            if (mant)
+                return new MantFaction(new BinaryReader(stream), GameStart.Game.World.AIDirector);
             return new Faction(new BinaryReader(stream), GameStart.Game.World.AIDirector);
         }
     }

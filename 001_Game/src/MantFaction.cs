@@ -66,10 +66,10 @@ namespace Game
             base.Update(dt);
             if (mReadyToSpawn)
             {
-                // A scout party is created whenever the next spawn time is under one week of
-                // ticks. Creating the party resets mNextSpawnTime to a small value, so this check
-                // usually fires again on later updates while mReadyToSpawn stays true.
-                if (mNextSpawnTime < Region.FullDayLength * 7)
+                // A scout party is created once the spawn time has run out. Creating the party
+                // resets mNextSpawnTime to 3..4, and the base Update holds that countdown while
+                // the party is away, so one party goes out at a time.
+                if (mNextSpawnTime < 0.0f)
                 {
                     CreateScoutParty(0.0f);
                 }
