@@ -257,6 +257,29 @@ namespace Tests
         }
 
         [Fact]
+        public void AGoblinFactionOfAnOrcDefinitionIsSavedUnderTheTagThatLoadsAGoblinFaction()
+        {
+            GnomanEmpire game = GameStart.Game;
+            JobBoardTests.FloorMap(game, 1);
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction loaded = FactionTests.LoadFaction(91u, "EnemyCiv", null);
+            var goblins = (GoblinFaction)RuntimeHelpers.GetUninitializedObject(typeof(GoblinFaction));
+            foreach (FieldInfo field in typeof(Faction).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+                field.SetValue(goblins, field.GetValue(loaded));
+            typeof(Faction).GetField("mFactionDef", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(goblins, new GameLibrary.FactionDef { ID = "Orcs", Type = GameLibrary.FactionType.Orcs });
+            GnomeWorkTests.Set(goblins, "mRaiders", new List<Character>());
+            var director = new AIDirector();
+            director.AddFaction(goblins);
+            var saved = new MemoryStream();
+            // Saving stops at the placeholder ID of the faction's missing tunnel, after the tag.
+            GnomeWorkTests.AssertStopsIn("Game.GoblinFaction.Serialize", Record.Exception(() => director.Serialize(new BinaryWriter(saved))));
+            saved.Position = 4;
+            Assert.Equal(GameLibrary.FactionType.EnemyCiv, (GameLibrary.FactionType)new BinaryReader(saved).ReadInt32());
+        }
+
+        [Fact]
         public void ALocalModWhoseDependencyListHasABlankLineLoadsItsDefs()
         {
             GnomanEmpire game = GameStart.Game;

@@ -207,7 +207,9 @@ namespace Game
 		/// <summary>
 		/// Writes the faction count, then for each faction its FactionDef type as an int followed
 		/// by its own data, then the dug-cell count and X, Y, Z, hour for each cell. The loading
-		/// constructor depends on this exact order.
+		/// constructor depends on this exact order. A GoblinFaction is tagged EnemyCiv whatever its
+		/// definition's type (GenerateStartingGoblins also picks Orcs definitions), since the tag
+		/// picks the class the loader builds.
 		/// </summary>
 		public void Serialize(BinaryWriter writer)
 		{
@@ -217,7 +219,7 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current = enumerator.Current;
-					writer.Write((int)current.Value.FactionDef.Type);
+					writer.Write((int)(current.Value is GoblinFaction ? GameLibrary.FactionType.EnemyCiv : current.Value.FactionDef.Type));
 					current.Value.Serialize(writer);
 				}
 			}
