@@ -530,10 +530,10 @@ namespace Game
 		}
 
 		/// <summary>
-		/// Starts at 400, adds 20 for each player-kingdom faction, then spawns one bandit faction
-		/// for each whole unit that player strength / 50 exceeds this threshold. For example,
-		/// strength 22500 gives 450, and with one kingdom the threshold is 420, so 30 bandit
-		/// factions are added. Day 0 never spawns.
+		/// Starts at 400, adds 20 for each bandit faction, then spawns one bandit faction for each
+		/// whole unit that player strength / 50 exceeds this threshold. For example, strength
+		/// 22500 gives 450, and with one bandit faction the threshold is 420, so 30 bandit
+		/// factions are added, which lifts the next day's threshold to 1020. Day 0 never spawns.
 		/// </summary>
 		private void HandleDayStart(object sender, EventArgs e)
 		{
@@ -543,7 +543,7 @@ namespace Game
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<uint, Faction> current = enumerator.Current;
-					if (current.Value.FactionDef.Type == GameLibrary.FactionType.PlayerCiv)
+					if (current.Value.FactionDef.Type == GameLibrary.FactionType.EnemySmall)
 					{
 						banditThreshold += 20;
 					}
