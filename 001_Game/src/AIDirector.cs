@@ -1294,7 +1294,7 @@ namespace Game
 		{
 			Vector3 spawnPoint = this.EmbarkSpawnPoint(embarkPoint + settler.Offset);
 			Character character = new Character(spawnPoint, settler.RaceID, Game.Faction.PlayerFactionID);
-			// Starting settlers get the Outlaw behavior.
+			// Starting settlers get the player-character behavior.
 			character.SetBehavior(BehaviorType.PlayerCharacter);
 			Profession profession = null;
 			using (List<Profession>.Enumerator enumerator = GnomanEmpire.Instance.Fortress.Professions.GetEnumerator())
