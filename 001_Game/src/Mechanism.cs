@@ -164,15 +164,15 @@ namespace Game
             }
             mSerializedConnections = null;
 
-            // The open flag picks the list the index refers to. If it is false and the index is 0,
-            // no job is restored.
+            // The open flag picks the list the index refers to. If it is false, the index is the
+            // in-progress position plus one, and 0 restores no job.
             if (mJobOpen)
             {
                 mMechanismJob = GnomanEmpire.Instance.Fortress.JobBoard.Jobs[mSerializedJobIndex];
             }
             else if (mSerializedJobIndex > 0)
             {
-                mMechanismJob = GnomanEmpire.Instance.Fortress.JobBoard.InProgressJobs[mSerializedJobIndex];
+                mMechanismJob = GnomanEmpire.Instance.Fortress.JobBoard.InProgressJobs[mSerializedJobIndex - 1];
             }
         }
 
@@ -198,12 +198,12 @@ namespace Game
             if (null != mMechanismJob)
             {
                 // The job's position is looked up on the open list first. If it is not there, its
-                // in-progress index is written with the flag false.
+                // in-progress index plus one is written with the flag false.
                 int openIndex = GnomanEmpire.Instance.Fortress.JobBoard.OpenIndex(mMechanismJob);
-                if (GameEntity.INVALID == openIndex)
+                if (GameEntity.InvalidID == openIndex)
                 {
                     writer.Write(false);
-                    openIndex = GnomanEmpire.Instance.Fortress.JobBoard.InProgressIndex(mMechanismJob);
+                    openIndex = GnomanEmpire.Instance.Fortress.JobBoard.InProgressIndex(mMechanismJob) + 1;
                 }
                 else
                 {
@@ -214,7 +214,7 @@ namespace Game
             else
             {
                 // False with index 0 means no job. On load, only an index above 0 restores a job
-                // from the in-progress list.
+                // from the in-progress list, at that index less one.
                 writer.Write(false);
                 writer.Write(0);
             }
