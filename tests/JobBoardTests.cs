@@ -178,6 +178,26 @@ namespace Tests
         }
 
         /// <summary>
+        /// A ramp mined up into a cell whose floor the player built: the shipped item settings give
+        /// the mined wall no item, which the stock can't take, so both ways end in an exception.
+        /// </summary>
+        [Fact]
+        public void ARampMinedUpToABuiltFloorLeavesTheFloor()
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.Set(GnomeWorkTests.MakeFortress(), "entitiesByEffect", new Dictionary<ItemEffectType, List<GameEntity>>());
+            game.EntityManager = new GameEntityManager();
+            MapCell above = game.Map.GetCell(new Vector3(3, 1, 0));     // open air over the wall at (3, 1, 1)
+            var floor = (ConstructedTerrain)RuntimeHelpers.GetUninitializedObject(typeof(ConstructedTerrain));
+            GnomeWorkTests.Set(floor, "mType", ConstructedTerrainType.Floor);
+            floor.Position = new Vector3(3, 1, 0);
+            above.SetInFloor(floor);
+
+            Record.Exception(() => new MineRampUp(new Vector3(3, 1, 1)).Complete(null));
+            Assert.Same(floor, above.EmbeddedFloor);
+        }
+
+        /// <summary>
         /// A dig area in a corridor walled at its far end: the job beside the open floor is the
         /// edge and ranks above the jobs inside, which take their rank from their neighbours.
         /// </summary>

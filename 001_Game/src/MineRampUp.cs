@@ -93,7 +93,16 @@ namespace Game
                 }
 
                 // Remove a natural floor
-                map.RemoveFloor(underPosition, true);
+                if (underCell.HasNaturalFloor())
+                {
+                    map.RemoveFloor(underPosition, true);
+                }
+                // A built floor blocks the ramp, and only the mined item goes to the fortress.
+                else if (underCell.HasEmbeddedFloor())
+                {
+                    GnomanEmpire.Instance.Fortress.AddItem(removedItem);
+                    return;
+                }
             }
 
             // Remove the embedded wall
