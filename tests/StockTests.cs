@@ -187,6 +187,25 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The pasture window's male limit set to the two males pastured: CanFitAnimal takes two.
+        /// </summary>
+        [Fact]
+        public void AMaleLimitSetToTheMalesPasturedKeepsThemAll()
+        {
+            StockMap(GameStart.Game);
+            Pasture pasture = new Pasture(1);
+            for (int i = 0; i < 2; i++)
+            {
+                Character male = GnomeWorkTests.Gnome();
+                GnomeWorkTests.Set(male.History, "mGender", GenderType.Male);
+                male.JoinPasture(pasture);
+            }
+
+            pasture.MaxMales = 2;
+            Assert.Equal(2, pasture.PasturedAnimals.Count);
+        }
+
         [Fact]
         public void AllowedItemsLyingOnANewPileCellBecomeStocked()
         {

@@ -532,7 +532,7 @@ namespace Game
 
         private void DetermineFateOfGender(GenderType gender)
         {
-            // Animals of this gender are removed from the point where the running count reaches
+            // Animals of this gender are removed from the point where the running count passes
             // the limit.
             int nums = gender == GenderType.Male ? mMaxMales : mMaxFemales;
             bool clear = false;
@@ -541,7 +541,7 @@ namespace Game
             while (i < mPasturedAnimals.Count)
             {
                 Character animal = mPasturedAnimals[i++];
-                if (animal.History.Gender == gender && ++count >= nums)
+                if (animal.History.Gender == gender && ++count > nums)
                 {
                     clear = true;
                     --i;    // since leaving pasture removes character from list
