@@ -257,6 +257,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AWeaponsAttackLoadsBackWithItsDamageScale()
+        {
+            var attack = new GameLibrary.AttackDef { Verb = "Hack", DamageTypes = new GameLibrary.DamageType[0], DamageScale = 2.5f };
+            var weapon = new GameLibrary.WeaponDef { Skill = "Axe", AttackMoves = new[] { attack },
+                TargetedAttackMoves = new GameLibrary.TargetedAttackDef[0], DefendMoves = new GameLibrary.DefendDef[0] };
+            var saved = new MemoryStream();
+            weapon.Serialize(new BinaryWriter(saved));
+            var reader = new BinaryReader(new MemoryStream(saved.ToArray()));
+
+            Assert.Equal(2.5f, new GameLibrary.WeaponDef(reader, GameSaveHeader.CurrentVersion).AttackMoves[0].DamageScale);
+            Assert.Equal(saved.Length, reader.BaseStream.Position);
+        }
+
+        [Fact]
         public void ALocalModWhoseDependencyListHasABlankLineLoadsItsDefs()
         {
             GnomanEmpire game = GameStart.Game;

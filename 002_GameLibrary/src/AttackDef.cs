@@ -141,6 +141,12 @@ namespace GameLibrary
             for (int i = 0; i < noDamageTypes; i += 1) {
                 DamageTypes[i] = (DamageType)reader.ReadInt32();
             }
+
+            // Saves from 0xC0D00019 on hold the damage scale after the damage types; older ones
+            // keep the default of 1.
+            if (saveFileVersion >= 0xC0D00019) {
+                DamageScale = reader.ReadSingle();
+            }
         }
 
         /// <summary>
@@ -272,6 +278,8 @@ namespace GameLibrary
             foreach (DamageType damageType in DamageTypes) {
                 writer.Write((Int32)damageType);
             }
+
+            writer.Write(this.DamageScale);
         }
 
         /// <summary>

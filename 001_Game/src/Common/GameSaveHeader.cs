@@ -59,10 +59,9 @@ namespace Game.Common
 
         /// <summary>
         /// Every serializer writes its newest format, so a save is stamped with the highest
-        /// version any reader tests (CharacterHistory reads its squad position plus one from
-        /// 0xC0D00018 on).
+        /// version any reader tests (AttackDef reads its damage scale from 0xC0D00019 on).
         /// </summary>
-        public static uint CurrentVersion = 0xC0D00018;
+        public static uint CurrentVersion = 0xC0D00019;
 
         /// <summary>
         /// Always writes every field, so the result only reads back correctly when SaveFileVersion
