@@ -88,6 +88,12 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosureKeepsAWordThatComesTwice()
+        {
+            Assert.Equal("Rock Rock", catalog.closure("rock rock", Rule(PartOfSpeech.Verb), Rule(PartOfSpeech.Noun, PartOfSpeech.Noun)));
+        }
+
+        [Fact]
         public void ClosureStopsWhenTheWordCountDiffersFromTheRule()
         {
             Assert.Throws<ArgumentException>(() => catalog.closure("big rock", Rule(PartOfSpeech.Noun), Rule(PartOfSpeech.Noun)));

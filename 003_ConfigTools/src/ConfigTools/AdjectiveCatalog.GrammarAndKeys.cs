@@ -23,7 +23,7 @@ namespace ConfigTools
 			string pattern = StringDecoder.Decode("");
 			string nounForm = string.Empty;
 			string key = string.Empty;
-			Dictionary<string, PartOfSpeech> partByWord = new Dictionary<string, PartOfSpeech>();
+			List<KeyValuePair<string, PartOfSpeech>> partByWord = new List<KeyValuePair<string, PartOfSpeech>>();
 			List<string> outputWords = new List<string>();
 			words = words.Replace(StringDecoder.Decode("pūɧ̡"), StringDecoder.Decode(""));
 			string[] wordList = words.Split(new char[]
@@ -46,11 +46,11 @@ namespace ConfigTools
 				{
 					if (word.Equals(StringDecoder.Decode("")))
 					{
-						partByWord.Add(key, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(new KeyValuePair<string, PartOfSpeech>(key, renderedRule.SpeechParts[partIndex]));
 					}
 					else
 					{
-						partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(new KeyValuePair<string, PartOfSpeech>(word, renderedRule.SpeechParts[partIndex]));
 					}
 					partIndex++;
 				}
@@ -64,16 +64,16 @@ namespace ConfigTools
 				});
 				foreach (string word in wordList)
 				{
-					partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
+					partByWord.Add(new KeyValuePair<string, PartOfSpeech>(word, renderedRule.SpeechParts[partIndex]));
 					partIndex++;
 				}
 				partIndex = 0;
 			}
-			foreach (string word in partByWord.Keys)
+			foreach ((string word, PartOfSpeech wordPart) in partByWord)
 			{
 				try
 				{
-					switch (partByWord[word])
+					switch (wordPart)
 					{
 					case PartOfSpeech.Adjective:
 						outputWords.Add(word);
