@@ -128,29 +128,30 @@ namespace ConfigTools
 			}
 			if (adjectiveIndex != -1)
 			{
+				string adjective = outputWords[adjectiveIndex].ToLower();
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Noun))
 				{
-					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
+					outputWords[adjectiveIndex] = Adjectives()[adjective][1];
 				}
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Adjective))
 				{
-					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][3];
+					outputWords[adjectiveIndex] = Adjectives()[adjective][3];
 				}
 				if (renderedRule.SpeechParts.Contains(PartOfSpeech.LadjectiveN) || renderedRule.SpeechParts.Contains(PartOfSpeech.Ladjective))
 				{
 					switch (gender)
 					{
 					case 1:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][1];
 						break;
 					case 2:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][2];
 						break;
 					case 3:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][2];
 						break;
 					default:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][0];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][0];
 						break;
 					}
 				}
