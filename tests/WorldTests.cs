@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Game;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Tests
@@ -61,6 +63,23 @@ namespace Tests
             finally
             {
                 stones.Remove("Obsidian");
+            }
+        }
+
+        [Fact]
+        public void TheVanillaTilesheetOpensAtItsPathInTheContentFolder()
+        {
+            GnomanEmpire game = GameStart.Game;
+            Directory.CreateDirectory(Path.Combine("content", "gfx"));
+            using (FileStream file = File.Create(game.World.TileSheet))
+                new Texture2D(game.GraphicsDevice, 3, 2).SaveAsPng(file, 3, 2);
+            try
+            {
+                Assert.Equal(3, game.World.GetTilesheet().Width);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine("content", "gfx"), true);
             }
         }
 

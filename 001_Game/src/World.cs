@@ -228,11 +228,9 @@ namespace Game
         {
             string path = TileSheet;
             string fullPath;
-            // A vanilla file gets "content/" put in front of its path. Any other file uses the
-            // full path that the lookup returned.
-            if(GnomanEmpire.Instance.GameDefs.IsVanillaFile(path, out fullPath, true))
-                path = "content/" + path;
-            else
+            // A vanilla file is opened at its own path, which already starts with "content/". Any
+            // other file uses the full path that the lookup returned.
+            if(!GnomanEmpire.Instance.GameDefs.IsVanillaFile(path, out fullPath, true))
                 path = fullPath;
 
             var texStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
