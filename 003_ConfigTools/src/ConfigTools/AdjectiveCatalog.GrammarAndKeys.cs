@@ -23,7 +23,7 @@ namespace ConfigTools
 			string pattern = StringDecoder.Decode("");
 			string nounForm = string.Empty;
 			string key = string.Empty;
-			Dictionary<string, PartOfSpeech> partByWord = new Dictionary<string, PartOfSpeech>();
+			List<KeyValuePair<string, PartOfSpeech>> partByWord = new List<KeyValuePair<string, PartOfSpeech>>();
 			List<string> outputWords = new List<string>();
 			words = words.Replace(StringDecoder.Decode("pūɧ̡"), StringDecoder.Decode(""));
 			string[] wordList = words.Split(new char[]
@@ -46,11 +46,11 @@ namespace ConfigTools
 				{
 					if (word.Equals(StringDecoder.Decode("")))
 					{
-						partByWord.Add(key, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(new KeyValuePair<string, PartOfSpeech>(key, renderedRule.SpeechParts[partIndex]));
 					}
 					else
 					{
-						partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
+						partByWord.Add(new KeyValuePair<string, PartOfSpeech>(word, renderedRule.SpeechParts[partIndex]));
 					}
 					partIndex++;
 				}
@@ -64,16 +64,16 @@ namespace ConfigTools
 				});
 				foreach (string word in wordList)
 				{
-					partByWord.Add(word, renderedRule.SpeechParts[partIndex]);
+					partByWord.Add(new KeyValuePair<string, PartOfSpeech>(word, renderedRule.SpeechParts[partIndex]));
 					partIndex++;
 				}
 				partIndex = 0;
 			}
-			foreach (string word in partByWord.Keys)
+			foreach ((string word, PartOfSpeech wordPart) in partByWord)
 			{
 				try
 				{
-					switch (partByWord[word])
+					switch (wordPart)
 					{
 					case PartOfSpeech.Adjective:
 						outputWords.Add(word);
@@ -128,29 +128,30 @@ namespace ConfigTools
 			}
 			if (adjectiveIndex != -1)
 			{
+				string adjective = outputWords[adjectiveIndex].ToLower();
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Noun))
 				{
-					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
+					outputWords[adjectiveIndex] = Adjectives()[adjective][1];
 				}
 				if (requestedRule.SpeechParts.Contains(PartOfSpeech.Adjective))
 				{
-					outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][3];
+					outputWords[adjectiveIndex] = Adjectives()[adjective][3];
 				}
 				if (renderedRule.SpeechParts.Contains(PartOfSpeech.LadjectiveN) || renderedRule.SpeechParts.Contains(PartOfSpeech.Ladjective))
 				{
 					switch (gender)
 					{
 					case 1:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][1];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][1];
 						break;
 					case 2:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][2];
 						break;
 					case 3:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][2];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][2];
 						break;
 					default:
-						outputWords[adjectiveIndex] = Adjectives()[outputWords[adjectiveIndex].ToLower()][0];
+						outputWords[adjectiveIndex] = Adjectives()[adjective][0];
 						break;
 					}
 				}
