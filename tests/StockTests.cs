@@ -246,6 +246,34 @@ namespace Tests
         }
 
         /// <summary>
+        /// A prospector's order for a Fine stone at most searches the stock for its Average rock
+        /// (the search stops at Item.Claimed) instead of being dropped unsearched. Workshop defs
+        /// ship empty, so the prospector's def is added here.
+        /// </summary>
+        [Fact]
+        public void AProspectorsAtMostOrderSearchesTheStock()
+        {
+            GnomanEmpire game = GameStart.Game;
+            string stone = game.GameDefs.TerrainSettings.StoneMaterialIDs[0];
+            string shopID = game.GameDefs.WorkshopSettings.ProspectorID;
+            StockMap(game);
+            typeof(GameDefs).GetMethod("AddWorkshopDef", Field).Invoke(game.GameDefs, new object[] { new WorkshopDef { ID = shopID } });
+            game.Camera ??= new Camera();
+            Fortress fortress = LoadFortress(game, NewItem(game, "Rock", stone, ItemQuality.Average, new Vector3(3, 3, 1)));
+            typeof(Fortress).GetField("jobBoard", Field).SetValue(fortress, new JobBoard());
+            Prospector prospector = Shell<Prospector>((typeof(Workshop), "mWorkshopID", shopID),
+                (typeof(Workshop), "mJobQueue", new System.Collections.Generic.List<WorkshopJob>()), (typeof(GameEntity), "m_id", nextID++));
+            prospector.Position = new Vector3(1, 1, 1);
+            ItemComponent rock = (ItemComponent)RuntimeHelpers.GetUninitializedObject(typeof(ItemComponent));
+            rock.ItemID = "Rock";
+            rock.Quantity = 1;
+            CraftableItem gem = new CraftableItem { ItemID = "Gem", Components = new[] { rock }, AttributeUsed = new[] { CharacterAttributeType.Fitness } };
+            prospector.CraftItem(gem, new System.Collections.Generic.List<string> { stone }, ItemQuality.Fine, true);
+
+            AssertStopsAtClaimedItem(Record.Exception(() => prospector.GetJob(null)));
+        }
+
+        /// <summary>
         /// A save of 0.9.18 holds no stock records and no food count: piles, the old tracked-group
         /// count and capacity, next pile ID.
         /// </summary>

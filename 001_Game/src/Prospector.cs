@@ -318,14 +318,13 @@ namespace Game
                                                     item.RequiredSkillLevel,
                                                     new CraftItemJobData(this.ID, item));
 
-            // Loop through the quality levels until we find quality that has enough components.
-            ItemQuality qualityAchieved = job.AtMostQuality ? ItemQuality.Legendary : job.Quality;
+            // Loop through the quality levels until we find quality that has enough components;
+            // an at-most order starts from Poor, as the smelter's does.
+            ItemQuality qualityAchieved = job.AtMostQuality ? ItemQuality.Poor : job.Quality;
 
             // Determine if the stock holds the first component at any allowed quality.
             bool completed = false;
 
-            // If the start value already exceeds job.Quality the loop never runs and the job is
-            // dropped.
             for (ItemQuality quality = qualityAchieved; quality <= job.Quality; ++quality)
             {
                 if (stockman.AreItemsAvailable(this.CraftPos(), item.Components[0].ItemID, item.Components[0].Quantity, materials[0], quality, true))
