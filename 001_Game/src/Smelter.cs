@@ -190,6 +190,7 @@ namespace Game
 				{
                     // Auto-smelt jobs are not stored by queue index; if this worker lacks the
                     // skill or a path, the job is dropped at once rather than left proposed.
+                    jobSelectedIndex = -1;
                     if (character.Mind.IsSkillAllowed(job.SkillUsed) && (job.PathTo(character)))
 					{
 						return job;
