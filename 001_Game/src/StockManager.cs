@@ -526,22 +526,19 @@ namespace Game
         }
 
         /// <summary>
-        /// Walks every item in the array-based index and lets each one repair its own claim state.
+        /// Walks every item in the stock index and lets each one repair its own claim state.
         /// </summary>
         public void FixClaimedItems()
         {
-            for( int i = 0; i < allItems.Length; ++i )
+            foreach( var lists in stockedItemsByItemID.Values )
             {
-                if( allItems[i] != null )
+                foreach( var qualityList in lists.Items )
                 {
-                    foreach( var qualityList in allItems[i].Items )
+                    foreach( var matList in qualityList.Value.Items )
                     {
-                        foreach( var matList in qualityList.Value.Items )
+                        for( int j = 0; j < matList.Value.Count; ++j )
                         {
-                            for( int j = 0; j < matList.Value.Count; ++j )
-                            {
-                                matList.Value[j].FixClaimedItems();
-                            }
+                            matList.Value[j].FixClaimedItems();
                         }
                     }
                 }
