@@ -258,7 +258,6 @@ namespace Tests
             string shopID = game.GameDefs.WorkshopSettings.ProspectorID;
             StockMap(game);
             typeof(GameDefs).GetMethod("AddWorkshopDef", Field).Invoke(game.GameDefs, new object[] { new WorkshopDef { ID = shopID } });
-            game.Camera ??= new Camera();
             Fortress fortress = LoadFortress(game, NewItem(game, "Rock", stone, ItemQuality.Average, new Vector3(3, 3, 1)));
             typeof(Fortress).GetField("jobBoard", Field).SetValue(fortress, new JobBoard());
             Prospector prospector = Shell<Prospector>((typeof(Workshop), "mWorkshopID", shopID),
