@@ -265,6 +265,54 @@ namespace Tests
         }
 
         /// <summary>
+        /// A prospector's order for a Fine stone at most searches the stock for its Average rock
+        /// (the search stops at Item.Claimed) instead of being dropped unsearched. Workshop defs
+        /// ship empty, so the prospector's def is added here.
+        /// </summary>
+        [Fact]
+        public void AProspectorsAtMostOrderSearchesTheStock()
+        {
+            GnomanEmpire game = GameStart.Game;
+            string stone = game.GameDefs.TerrainSettings.StoneMaterialIDs[0];
+            string shopID = game.GameDefs.WorkshopSettings.ProspectorID;
+            StockMap(game);
+            typeof(GameDefs).GetMethod("AddWorkshopDef", Field).Invoke(game.GameDefs, new object[] { new WorkshopDef { ID = shopID } });
+            Fortress fortress = LoadFortress(game, NewItem(game, "Rock", stone, ItemQuality.Average, new Vector3(3, 3, 1)));
+            typeof(Fortress).GetField("jobBoard", Field).SetValue(fortress, new JobBoard());
+            Prospector prospector = Shell<Prospector>((typeof(Workshop), "mWorkshopID", shopID),
+                (typeof(Workshop), "mJobQueue", new System.Collections.Generic.List<WorkshopJob>()), (typeof(GameEntity), "m_id", nextID++));
+            prospector.Position = new Vector3(1, 1, 1);
+            ItemComponent rock = (ItemComponent)RuntimeHelpers.GetUninitializedObject(typeof(ItemComponent));
+            rock.ItemID = "Rock";
+            rock.Quantity = 1;
+            CraftableItem gem = new CraftableItem { ItemID = "Gem", Components = new[] { rock }, AttributeUsed = new[] { CharacterAttributeType.Fitness } };
+            prospector.CraftItem(gem, new System.Collections.Generic.List<string> { stone }, ItemQuality.Fine, true);
+
+            AssertStopsAtClaimedItem(Record.Exception(() => prospector.GetJob(null)));
+        }
+
+        /// <summary>
+        /// Fixing claims walks the stock of a new game (empty) and of a loaded save: a log claimed
+        /// by a gnome that neither holds, wears nor works on it is let go (Item.Abandon reads
+        /// A.ConstantPool: that stop shows the claim was reached).
+        /// </summary>
+        [Fact]
+        public void FixingClaimsReachesAStaleClaimInTheStock()
+        {
+            GnomanEmpire game = GameStart.Game;
+            StockMap(game);
+            new StockManager().FixClaimedItems();
+            Item log = NewItem(game, "Log", "Wood", ItemQuality.Average, new Vector3(2, 1, 1));
+            Character gnome = GnomeWorkTests.Gnome();
+            GnomeWorkTests.Set(gnome.Body, "m_EquippedItems", new System.Collections.Generic.List<Item>());
+            log.Claim(gnome);
+
+            Exception stop = Record.Exception(() => LoadFortress(game, log).StockManager.FixClaimedItems());
+            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
+            Assert.Contains("Game.Item.Abandon", stop.StackTrace);
+        }
+
+        /// <summary>
         /// A save of 0.9.18 holds no stock records and no food count: piles, the old tracked-group
         /// count and capacity, next pile ID.
         /// </summary>
