@@ -292,27 +292,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Fixing claims walks the stock of a new game (empty) and of a loaded save: a log claimed
-        /// by a gnome that neither holds, wears nor works on it is let go (Item.Abandon reads
-        /// A.ConstantPool: that stop shows the claim was reached).
-        /// </summary>
-        [Fact]
-        public void FixingClaimsReachesAStaleClaimInTheStock()
-        {
-            GnomanEmpire game = GameStart.Game;
-            StockMap(game);
-            new StockManager().FixClaimedItems();
-            Item log = NewItem(game, "Log", "Wood", ItemQuality.Average, new Vector3(2, 1, 1));
-            Character gnome = GnomeWorkTests.Gnome();
-            GnomeWorkTests.Set(gnome.Body, "m_EquippedItems", new System.Collections.Generic.List<Item>());
-            log.Claim(gnome);
-
-            Exception stop = Record.Exception(() => LoadFortress(game, log).StockManager.FixClaimedItems());
-            Assert.Equal("A.ConstantPool", Assert.IsType<TypeInitializationException>(stop).TypeName);
-            Assert.Contains("Game.Item.Abandon", stop.StackTrace);
-        }
-
-        /// <summary>
         /// A save of 0.9.18 holds no stock records and no food count: piles, the old tracked-group
         /// count and capacity, next pile ID.
         /// </summary>

@@ -526,19 +526,22 @@ namespace Game
         }
 
         /// <summary>
-        /// Walks every item in the stock index and lets each one repair its own claim state.
+        /// Walks every item in the array-based index and lets each one repair its own claim state.
         /// </summary>
         public void FixClaimedItems()
         {
-            foreach( var lists in stockedItemsByItemID.Values )
+            for( int i = 0; i < allItems.Length; ++i )
             {
-                foreach( var qualityList in lists.Items )
+                if( allItems[i] != null )
                 {
-                    foreach( var matList in qualityList.Value.Items )
+                    foreach( var qualityList in allItems[i].Items )
                     {
-                        for( int j = 0; j < matList.Value.Count; ++j )
+                        foreach( var matList in qualityList.Value.Items )
                         {
-                            matList.Value[j].FixClaimedItems();
+                            for( int j = 0; j < matList.Value.Count; ++j )
+                            {
+                                matList.Value[j].FixClaimedItems();
+                            }
                         }
                     }
                 }
