@@ -85,6 +85,26 @@ namespace Tests
             Assert.Equal(74f, mind.HappinessLevel, 3);
         }
 
+        /// <summary>
+        /// Backing away from a target one cell west with a reach of 4.5 (squared): the cell east is 4
+        /// from it, the cell below that 5, out of reach. The step east is still taken.
+        /// </summary>
+        [Fact]
+        public void ACharacterBacksStraightAwayThoughTheCellBelowThatStepIsOutOfReach()
+        {
+            GnomeWorkTests.MakeFortress();
+            Character archer = GnomeWorkTests.Gnome(), target = GnomeWorkTests.Gnome();
+            archer.Position = new Microsoft.Xna.Framework.Vector3(5, 1, 1);
+            target.Position = new Microsoft.Xna.Framework.Vector3(4, 1, 1);
+            var reach = new WeaponDef { AttackMoves = new[] { new AttackDef { AttackRange = new Microsoft.Xna.Framework.Vector2(1.8f, 4.5f) } } };
+            GnomeWorkTests.Set(archer.Body, "m_HeldWeapons", new System.Collections.Generic.List<Weapon>());
+            GnomeWorkTests.Set(archer.Body, "m_NaturalWeapons", new System.Collections.Generic.List<Weapon> { new Weapon(new NaturalWeaponDef { WeaponDef = reach }) });
+            GnomeWorkTests.Set(archer, "mCurrentTarget", target);
+
+            Assert.True(archer.MoveToMaxRange());
+            Assert.Equal(new Microsoft.Xna.Framework.Vector3(6, 1, 1), archer.DesiredPosition);
+        }
+
         /// <summary>Casts light as a character's sight and a torch do, noting each cell it reaches.</summary>
         sealed class Eye : GameEntity
         {

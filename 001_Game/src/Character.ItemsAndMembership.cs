@@ -83,12 +83,8 @@ namespace Game
                     Vector3 trypos = Position + new Vector3(position, 1);
                     distance = (trypos - mCurrentTarget.Position).LengthSquared();
                     // The same distance rule is applied to every candidate, so a step toward the
-                    // target or out of range is never chosen.
-                    if (distance <= dist || distance > maxRange)
-                    {
-                        continue;
-                    }
-                    if(map.IsWalkable(trypos))
+                    // target or out of range is never chosen; the flat step below is still tried.
+                    if(distance > dist && distance <= maxRange && map.IsWalkable(trypos))
                     {
                         if (HasLOSTo(trypos, mCurrentTarget.Position))
                         {
@@ -99,18 +95,14 @@ namespace Game
                     }
                 }
 
-                // Checked for every angle, ramp or not. A failed distance test here skips the flat
-                // candidate for this angle as well.
+                // Checked for every angle, ramp or not. A failed distance test here skips only the
+                // step up; the flat candidate for this angle is still tried.
                 Vector3 upPosition = Position + new Vector3(position, 1);
                 distance = (upPosition - mCurrentTarget.Position).LengthSquared();
-                if (distance <= dist || distance > maxRange)
-                {
-                    continue;
-                }
                 //The path to the next cell via moving up has to be a basic one, since otherwise moving up a ramp could
                 //cause us to "move diagonally" instead of straight up between cells.
                 MapCell cell = map.GetCell(upPosition);
-                if (cell != null)
+                if (cell != null && distance > dist && distance <= maxRange)
                 {
                     // Going up is only considered when the cell above holds a ramp.
                     if (cell.HasRamp())
