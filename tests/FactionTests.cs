@@ -106,7 +106,7 @@ namespace Tests
         /// before the envoy comes home, so neither its return cell nor any edge cell can take it,
         /// then clears it again.
         /// </summary>
-        static void SendEnvoy(string job, bool blockLevel1)
+        static void SendEnvoy(string job, bool blockLevel1, Action<Job, Character, Faction> home = null)
         {
             GnomanEmpire game = GameStart.Game;
             GnomeWorkTests.MakeFortress();
@@ -138,6 +138,7 @@ namespace Tests
                 }
                 else
                     Assert.True(envoyJob.Progress(gnome, 1f));
+                home?.Invoke(envoyJob, gnome, goblins);
             }
             finally
             {
@@ -168,6 +169,53 @@ namespace Tests
         public void AnEnvoyWithNoWayBackOntoTheMapTriesAgainUntilThereIsOne(string job)
         {
             SendEnvoy(job, true);
+        }
+
+        /// <summary>
+        /// An insult or tribute carrier home again comes back alone: a recruit the goblins were
+        /// offering in a trade is not made (making one would stop here: the test has no neutral
+        /// faction to make it from).
+        /// </summary>
+        [Theory]
+        [InlineData("Insult")]
+        [InlineData("Tribute")]
+        public void AnInsultOrTributeCarrierHomeAgainBringsNoGoods(string job)
+        {
+            SendEnvoy(job, false, (envoyJob, gnome, goblins) =>
+            {
+                Faction player = LoadFaction(Faction.PlayerFactionID, "PlayerCiv", null);
+                GameStart.Game.World.AIDirector.Factions.Add(player.ID, player);   // goods follow its strength
+                RaceClassDef goblin = goblins.FactionDef.Squads[0].Classes[0];
+                goblin.TradeGoods = new TradeGood[0];               // the shipped class lists none
+                goblin.TradeModifiers = new TradeModifier[0];
+                goblins.GenerateGoods();
+                goblins.FactionGoods.OfferedGoods.Add(new AvailableGood("Settler", GenderType.Male, 1));
+
+                envoyJob.Complete(gnome);
+
+                Assert.Equal(new Microsoft.Xna.Framework.Vector3(1, 1, 1), gnome.Position);   // back on the map
+            });
+        }
+
+        /// <summary>An insult job shows the insult window (whose size, read from a pool, stops it here).</summary>
+        [Fact]
+        public void AnInsultJobShowsTheInsultWindow()
+        {
+            GnomanEmpire game = GameStart.Game;
+            GnomeWorkTests.MakeFortress();
+            game.World.CreateWorld();
+            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
+            Faction goblins = LoadFaction(91u, "EnemyCiv", null);
+            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
+            try
+            {
+                var job = new SendInsultJob(Microsoft.Xna.Framework.Vector3.One, new SendInsultJobData(goblins.ID));
+                GnomeWorkTests.AssertStopsIn("Game.GUI.SendThreatUI..ctor", Record.Exception(() => job.ShowUI()));
+            }
+            finally
+            {
+                game.World.AIDirector.Factions.Clear();
+            }
         }
 
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>

@@ -224,15 +224,14 @@ namespace Game
                 System.Console.WriteLine("Error: Recieving null job data");
                 return;
             }
-            // Return point confirmed in Progress; the faction's goods also spawn there, and the
-            // camera moves there when pausing.
+            // Return point confirmed in Progress; the worker comes back alone, and the camera moves
+            // there when pausing.
             character.ReturnToMap(mEnvoyLocation);
             Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(SendInsultJobData.FactionID);
-            faction.FactionGoods.SpawnGoods(mEnvoyLocation);
             faction.GenerateGoods();
             // Clearing PlayerEnvoy lets the faction take another envoy.
             faction.PlayerEnvoy = null;
-            GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format(Localization.Get("MerchantsArrived"), 
+            GnomanEmpire.Instance.World.NotificationManager.AddNotification(string.Format(Localization.Get("InsultCarrierBack"), 
                 character.Name(), faction.Name), mEnvoyLocation, false);
             if (GnomanEmpire.Instance.Settings.PauseOnMerchants)
             {
@@ -247,7 +246,7 @@ namespace Game
         public override void ShowUI()
         {
             Faction faction = GnomanEmpire.Instance.World.AIDirector.Faction(SendInsultJobData.FactionID);
-            GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new GUI.SendMerchantUI(GnomanEmpire.Instance.GuiManager.Manager, faction), true);
+            GnomanEmpire.Instance.GuiManager.HUD.ShowWindow(new GUI.SendThreatUI(GnomanEmpire.Instance.GuiManager.Manager, faction), true);
         }
 
         /// <summary>

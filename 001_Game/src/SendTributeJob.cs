@@ -262,9 +262,8 @@ namespace Game
             character.ReturnToMap(mLocationPosition);
 
             Faction f = GnomanEmpire.Instance.World.AIDirector.Faction(Data.FactionID);
-            // Goods are spawned at the return point, the faction's stock is regenerated, and its
-            // envoy slot is cleared.
-            f.FactionGoods.SpawnGoods(mLocationPosition);
+            // The worker comes back alone, the faction's stock is regenerated, and its envoy slot
+            // is cleared.
             f.GenerateGoods();
             f.PlayerEnvoy = null;
             GnomanEmpire.Instance.World.NotificationManager.AddNotification(
