@@ -192,6 +192,40 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// The military overview's second title counts the colonists in squads, and says so. The
+		/// player faction, a gnome, the military and the squad are shells, as above.
+		/// </summary>
+		[Fact]
+		public void TheMilitaryOverviewTitlesItsCountOfColonistsInSquads()
+		{
+			Fortress fortress = GnomeWorkTests.MakeFortress();
+			var military = (Military)RuntimeHelpers.GetUninitializedObject(typeof(Military));
+			GnomeWorkTests.Set(military, "m_squads", new List<Squad>());
+			GnomeWorkTests.Set(military, "m_guardStations", new List<GuardStation>());
+			GnomeWorkTests.Set(military, "m_patrolRoutes", new List<PatrolRoute>());
+			GnomeWorkTests.Set(fortress, "military", military);
+			var player = (Faction)RuntimeHelpers.GetUninitializedObject(typeof(Faction));
+			var squad = (Squad)RuntimeHelpers.GetUninitializedObject(typeof(Squad));
+			GnomeWorkTests.Set(player, "mMembers", new Dictionary<uint, Character> { { 1u, GnomeWorkTests.Gnome(squad) }, { 2u, GnomeWorkTests.Gnome() } });
+			uint playerID = Faction.PlayerFactionID;
+			Faction.PlayerFactionID = player.ID;
+			Game.World.AIDirector.AddFaction(player);
+			Manager manager = Game.GuiManager.Manager;
+			var overview = new MilitaryOverviewUI(manager);
+			var window = new TwoTabWindow(manager, overview, new CountingPanel(manager));
+			try
+			{
+				Assert.Equal("Soldiers (1)", overview.ClientControls.OfType<Label>().ElementAt(1).Text);
+			}
+			finally
+			{
+				Faction.PlayerFactionID = playerID;
+				Game.World.CreateWorld();
+				Game.GuiManager.Remove(window);
+			}
+		}
+
 		static Character Colonist(string name)
 		{
 			Character gnome = GnomeWorkTests.Gnome();

@@ -43,7 +43,7 @@ namespace Game.GUI
             this.m_enemiesTitleLabel = new Label(Manager);
             this.m_enemiesTitleLabel.Init();
             this.m_enemiesTitleLabel.Margins = new Margins(4, 4, 4, 0);
-            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", attackCount);
+            this.m_enemiesTitleLabel.Text = string.Format(@"Soldiers ({0})", attackCount);
             this.m_enemiesTitleLabel.Left = this.m_squadsTitleLabel.Left + this.m_squadsTitleLabel.Width + this.m_squadsTitleLabel.Margins.Right + this.m_enemiesTitleLabel.Margins.Left;
             this.m_enemiesTitleLabel.Top = this.m_squadsTitleLabel.Margins.Top;
             this.m_enemiesTitleLabel.Width = 300;
@@ -172,7 +172,7 @@ namespace Game.GUI
 
             var militaryState = GnomanEmpire.Instance.Fortress.Military;
 
-            this.m_enemiesTitleLabel.Text = string.Format(@"Confirmed hedgehog attacks ({0})", attackCount);
+            this.m_enemiesTitleLabel.Text = string.Format(@"Soldiers ({0})", attackCount);
             this.m_squadsTitleLabel.Text = string.Format(@"Squads ({0})", militaryState.Squads.Count);
 
             this.UpdateUI();
