@@ -229,21 +229,8 @@ namespace Tests
         [Fact]
         public void AnInsultJobShowsTheInsultWindow()
         {
-            GnomanEmpire game = GameStart.Game;
-            GnomeWorkTests.MakeFortress();
-            game.World.CreateWorld();
-            game.LoadingSaveVersion = GameSaveHeader.CurrentVersion;
-            Faction goblins = LoadFaction(91u, "EnemyCiv", null);
-            game.World.AIDirector.Factions.Add(goblins.ID, goblins);
-            try
-            {
-                var job = new SendInsultJob(Microsoft.Xna.Framework.Vector3.One, new SendInsultJobData(goblins.ID));
-                GnomeWorkTests.AssertStopsIn("Game.GUI.SendThreatUI..ctor", Record.Exception(() => job.ShowUI()));
-            }
-            finally
-            {
-                game.World.AIDirector.Factions.Clear();
-            }
+            SendEnvoy("Insult", false, (envoyJob, gnome, goblins) =>
+                GnomeWorkTests.AssertStopsIn("Game.GUI.SendThreatUI..ctor", Record.Exception(() => envoyJob.ShowUI())));
         }
 
         /// <summary>A faction as a save holds it, with no members and at most one envoy.</summary>
