@@ -78,13 +78,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// A raider fleeing through the tunnel walks to its far end (running all the way) and
-        /// comes out at the entrance.
+        /// With a wall between the entrance and the far end, a raider walks to the entrance (running
+        /// all the way) and comes out at the far end; fleeing, it walks to the far end and comes out
+        /// at the entrance.
         /// </summary>
         [Fact]
-        public void ARaiderWalksToTheTunnelsFarEndAndComesOutAtTheEntrance()
+        public void ARaiderGoesThroughTheTunnelPastAWallBothWays()
         {
             GnomeWorkTests.MakeFortress();
+            PathfinderTests.MakeMap(false);
             Character raider = GnomeWorkTests.Gnome();
             var entrance = (GoblinTunnel)RuntimeHelpers.GetUninitializedObject(typeof(GoblinTunnel));
             var exit = (GoblinTunnel)RuntimeHelpers.GetUninitializedObject(typeof(GoblinTunnel));
@@ -92,8 +94,16 @@ namespace Tests
             exit.Position = new Vector3(5, 1, 1);
             entrance.Link(exit);
             Goblins(raider).SetTunnelEntrance(entrance);
-            var flee = new TravelThroughTunnelExit();
 
+            var enter = new TravelThroughTunnel();
+            Assert.Equal(TaskResult.Running, enter.Execute(raider, 0.1f));
+            Assert.Equal(entrance.Position, raider.DesiredPosition);
+            GnomeWorkTests.Walk(raider, true);
+            Assert.Equal(TaskResult.Success, enter.Execute(raider, 0.1f));
+            Assert.Equal(exit.Position, raider.Position);
+
+            raider.Position = new Vector3(5, 5, 1);
+            var flee = new TravelThroughTunnelExit();
             Assert.Equal(TaskResult.Running, flee.Execute(raider, 0.1f));
             Assert.Equal(exit.Position, raider.DesiredPosition);
             GnomeWorkTests.Walk(raider, false);

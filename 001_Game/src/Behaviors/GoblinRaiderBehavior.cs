@@ -313,7 +313,7 @@ namespace Game.Behaviors
 				return TaskResult.Failure;
 			if (faction.TunnelEntrance.LinkedTunnel != null)
 			{
-				MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
+				MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
 				MapCell charcell = character.Cell();
 				// Fails only when both cells have nav nodes in different graphs; a missing node or
 				// cell is treated as reachable.
@@ -363,10 +363,10 @@ namespace Game.Behaviors
 			if (faction == null ||
 				 faction.TunnelEntrance == null)
 				return TaskResult.Failure;
-			MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.Position);
+			MapCell tunnelCell = GnomanEmpire.Instance.Map.GetCell(faction.TunnelEntrance.LinkedTunnel.Position);
 			MapCell charcell = character.Cell();
-			// This compares against the entrance cell, not the linked end, unlike
-			// EntranceCondition.
+			// This compares against the linked end, the cell walked to, as EntranceCondition
+			// compares against the entrance.
 			if (tunnelCell != null && 
 				 tunnelCell.NavGraphNode != null &&
 				 charcell.NavGraphNode != null &&
